@@ -1,0 +1,11 @@
+namespace Dalrotia.Connect.Installer.Deployment.App
+{
+    /// <summary>
+    /// Both values concern the rights prompt: user cancel versus failed authorization.
+    /// </summary>
+    public enum InstallationError
+    {
+        AuthorizationCanceled,
+        AuthorizationFailed
+    }
+}

@@ -1,0 +1,13 @@
+namespace Dalrotia.Connect.Installer.Deployment
+{
+    /// <summary>
+    /// Values are explicit, so reordering members keeps their numbers.
+    /// </summary>
+    public enum AppPrototype
+    {
+        Antivirus = 0,
+        Vpn = 1,
+        SafeSearch = 2,
+        Abs = 3,
+    }
+}

@@ -1,0 +1,122 @@
+namespace Dalrotia.Connect.Installer.REST.Authentication
+{
+    using System;
+    using System.Threading.Tasks;
+    using RestSharp;
+    using RestSharp.Authenticators;
+    using RestSharp.Deserializers;
+
+    public abstract class Authenticator : IAuthenticator
+    {
+        private enum AuthenticationStatus
+        {
+            NotAuthenticated,
+            Authenticating,
+            Authenticated
+        }
+
+        private AuthenticationStatus authenticationStatus = AuthenticationStatus.NotAuthenticated;
+        private Task<OAuthToken> authenticationTaskAsync;
+
+        public OAuthToken OAuthToken { get; protected set; }
+
+        /// <summary>
+        /// Called by RestSharp for every request; it blocks until a token exists.
+        /// </summary>
+        public void Authenticate(IRestClient client, IRestRequest request)
+        {
+            if (IsAuthenticationNeeded(request))
+            {
+                Authenticate();
+                AddTokenToRequest(request);
+            }
+        }
+
+        public void AddTokenToRequest(IRestRequest request)
+        {
+            // Throws when no token was obtained, because OAuthToken is then null.
+            request.AddParameter("Authorization", OAuthToken.AccessTokenAsBearer, ParameterType.HttpHeader);
+        }
+
+        public void Authenticate()
+        {
+            OnBeforeAuthenticate();
+            // Runs on the thread pool and waits; failures come out wrapped in an
+            // AggregateException.
+            Task.Run(() => AuthorizeAsync()).Wait();
+        }
+
+        protected virtual void OnBeforeAuthenticate()
+        {
+        }
+
+        protected abstract Task<OAuthToken> AuthenticateAsync();
+
+        protected virtual bool IsAuthenticationNeeded(IRestRequest request)
+        {
+            return true;
+        }
+
+        protected void EnsureSuccess(IRestResponse response)
+        {
+            string unableToObtainToken = "Unable to obtain token.";
+            if (response.ErrorException != null)
+            {
+                throw new System.Exception($"{unableToObtainToken} ErrorMessage: '{response.ErrorMessage}'",
+                    response.ErrorException);
+            }
+
+            if (response.ResponseStatus != ResponseStatus.Completed)
+            {
+                throw new System.Exception($"{unableToObtainToken} ResponseStatus: {response.ResponseStatus}");
+            }
+
+            // For a non-200 reply, tries to read an OAuth error body so its code goes into the
+            // message.
+            if (response.StatusCode != System.Net.HttpStatusCode.OK)
+            {
+                OAuthError error = null;
+                try
+                {
+                    error = new JsonDeserializer().Deserialize<OAuthError>(response);
+                }
+                catch (System.Runtime.Serialization.SerializationException e)
+                {
+                    throw new System.Exception($"{unableToObtainToken} StatusCode: {response.StatusCode}.", e);
+                }
+
+                throw new System.Exception(
+                    $"{unableToObtainToken} StatusCode: {response.StatusCode}. OAuth Error: {error?.Error}");
+            }
+        }
+
+        protected async Task AuthorizeAsync()
+        {
+            // Only the first caller starts authentication; later callers wait on the same task.
+            lock (this)
+            {
+                if (authenticationStatus == AuthenticationStatus.Authenticated)
+                {
+                    return;
+                }
+
+                if (authenticationStatus == AuthenticationStatus.NotAuthenticated)
+                {
+                    authenticationStatus = AuthenticationStatus.Authenticating;
+                    // If this task fails, the status stays Authenticating and the failed task is
+                    // kept, so every later call rethrows the same failure without trying again.
+                    authenticationTaskAsync = AuthenticateAsync();
+                }
+            }
+
+            if (authenticationTaskAsync != null)
+            {
+                OAuthToken = await authenticationTaskAsync;
+                lock (this)
+                {
+                    authenticationStatus = AuthenticationStatus.Authenticated;
+                }
+            }
+        }
+    }
+}

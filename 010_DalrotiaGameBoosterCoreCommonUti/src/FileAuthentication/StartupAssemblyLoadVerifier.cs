@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
+{
+    public static class StartupAssemblyLoadVerifier
+    {
+        private const string SubjectCn = "CN=Dalrotia Operations GmbH";
+        private const string SubjectO = "O=Dalrotia Operations GmbH";
+
+        private static string GetFullAssemblyFileName(string assemblyName)
+        {
+            var executingAssemblyLocation = Assembly.GetExecutingAssembly().Location;
+            return Path.Combine(Path.GetDirectoryName(executingAssemblyLocation) ?? string.Empty, assemblyName);
+        }
+
+        private static X509Certificate GetAssemblyCertificate(string fileName)
+        {
+            try
+            {
+                return X509Certificate.CreateFromSignedFile(fileName);
+            }
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+        
+        public static bool VerifyCommonTools()
+        {
+            return VerifyAssembly("Dalrotia.Optimizer.Common.Tools.dll");
+        }
+
+        public static bool VerifyAssembly(string assemblyName)
+        {
+            var fileName = GetFullAssemblyFileName(assemblyName);
+            var cert = GetAssemblyCertificate(fileName);
+
+            if (cert == null)
+            {
+                return false;
+            }
+
+            return cert.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
+                   cert.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
+{
+    /// <summary>
+    /// Checks a file's Authenticode certificate subject before the file is loaded.
+    /// </summary>
+    public static class StartupAssemblyLoadVerifier
+    {
+        private const string SubjectCn = "CN=Dalrotia Operations GmbH";
+        private const string SubjectO = "O=Dalrotia Operations GmbH";
+
+        private static string GetFullAssemblyFileName(string assemblyName)
+        {
+            return System.IO.Path.Combine(
+                System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty,
+                assemblyName);
+        }
+
+        private static X509Certificate GetAssemblyCertificate(string fileName)
+        {
+            try
+            {
+                // Throws CryptographicException for unsigned files, mapped to null so the check
+                // fails instead of crashing.
+                return X509Certificate.CreateFromSignedFile(fileName);
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return null;
+            }
+        }
+
+        public static bool VerifyCommonTools()
+        {
+            return VerifyAssembly("Dalrotia.Optimizer.Common.Tools.dll");
+        }
+
+        /// <summary>
+        /// Both CN and O must appear in the subject, compared case-insensitively; an unsigned or
+        /// missing file returns false.
+        /// </summary>
+        public static bool VerifyAssembly(string assemblyName)
+        {
+            var certificate = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
+            if (certificate == null)
+                return false;
+
+            return
+                certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
+                certificate.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+        }
+    }
+}

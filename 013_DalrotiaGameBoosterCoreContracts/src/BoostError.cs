@@ -1,0 +1,22 @@
+namespace Dalrotia.GameBooster.Core.Contracts
+{
+    public enum BoostError
+    {
+        /// <summary>
+        /// NoError is 0 and Unknown is 1. Later codes follow in order, so new codes go at the end
+        /// if values are stored.
+        /// </summary>
+        NoError = 0,
+        Unknown = 1,
+        CantLoadRamDiskDriver,
+        GameIsAlreadyLoaded,
+        InvalidGameInfo,
+        NotEnoughMemory,
+        GameImageNotFound,
+        CantCreateNewImage,
+        CantGetMountPoint,
+        CantCopyFilesToRamDisk,
+        CantCreateDevice,
+        BoostingCancelled
+    }
+}

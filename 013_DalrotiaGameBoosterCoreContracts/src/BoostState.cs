@@ -1,0 +1,16 @@
+namespace Dalrotia.GameBooster.Core.Contracts
+{
+    public enum BoostState
+    {
+        /// <summary>
+        /// Unknown is 0, the value of an unassigned BoostState.
+        /// </summary>
+        Unknown,
+        Boosted,
+        NotBoosted,
+        Boosting,
+        Restoring,
+        CreatingNewRamDisk,
+        Starting
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalrotia.OE.ServiceHost
+{
+    public enum AntivirusInstallerExitCodes
+    {
+        Success = 0
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Dalrotia.OE.CertificateTools
+{
+	internal interface IAuthenticodeVerifier
+	{
+		bool VerifyDalrotiaSignature(string file);
+		bool VerifySignature(string file, IEnumerable<string> validPublicKeys);
+		IEnumerable<string> GetValidPublicKeys();
+	}
+}

@@ -1,0 +1,10 @@
+namespace Dalrotia.OE.ServiceHost
+{
+    internal enum DownloadStatus
+    {
+        DownloadCompleted,
+        DownloadCanceled,
+        DownloadError,
+        DownloadUnknownStatus
+    }
+}

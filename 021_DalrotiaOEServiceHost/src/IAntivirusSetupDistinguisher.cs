@@ -1,0 +1,7 @@
+namespace Dalrotia.OE.ServiceHost
+{
+    public interface IAntivirusSetupDistinguisher
+    {
+        bool IsWebloader(string pathToSetup);
+    }
+}

@@ -1,0 +1,16 @@
+using System.ComponentModel.Composition;
+using Dalrotia.OE.WinCore;
+using Dalrotia.OE.WinCore.Interface;
+
+namespace Dalrotia.OE.ServiceHost.ServiceConnectors
+{
+    [Export(typeof(IServiceStatusProvider))]
+    public class OnlineShieldConnector : DesktopApplicationConnector
+    {
+        [ImportingConstructor]
+        public OnlineShieldConnector(IDesktopApplications desktopApplications)
+            : base(desktopApplications, "onlineshield")
+        {   
+        }
+    }
+}

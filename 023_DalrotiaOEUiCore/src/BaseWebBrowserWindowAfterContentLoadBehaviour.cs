@@ -1,0 +1,18 @@
+namespace Dalrotia.OE.UiCore
+{
+  /// <summary>
+  /// BaseWebBrowserWindowAfterContentLoadBehaviour
+  /// </summary>
+  public enum BaseWebBrowserWindowAfterContentLoadBehaviour
+  {
+    /// <summary>
+    /// Show window after content completed
+    /// </summary>
+    ShowWindow,
+
+    /// <summary>
+    /// Hide window after content completed
+    /// </summary>
+    HideWindow
+  }
+}

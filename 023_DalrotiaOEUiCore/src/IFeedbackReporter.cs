@@ -1,0 +1,10 @@
+namespace Dalrotia.OE.UiCore
+{
+    /// <summary>
+    /// Opens the feedback page; callers get no result back.
+    /// </summary>
+    public interface IFeedbackReporter
+    {
+        void OpenFeedbackPage();
+    }
+}

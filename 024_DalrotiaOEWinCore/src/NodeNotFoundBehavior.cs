@@ -1,0 +1,23 @@
+namespace Dalrotia.OE.WinCore
+{
+    /// <summary>
+    /// Behavior when a requested node does not exist
+    /// </summary>
+    public enum NodeNotFoundBehavior
+    {
+        /// <summary>
+        /// The node gets created
+        /// </summary>
+        CreateNode = 0,
+
+        /// <summary>
+        /// A node not found exception is thrown
+        /// </summary>
+        ThrowNodeNotFoundException = 1,
+
+        /// <summary>
+        /// Null is returned
+        /// </summary>
+        ReturnNull = 2
+    }
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel.Composition;
+using Dalrotia.Acp;
+using Dalrotia.OE.WinCore.AcpMessageProvider;
+using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
+
+namespace Dalrotia.OE.WinCore.RemoteResources
+{
+    /// <summary>
+    /// Counters resource at the backend "/v2/counters" path. It exposes no cache invalidation.
+    /// </summary>
+    [Export(typeof(IRemoteResource<Counter>))]
+    public class CounterRemoteResource : RemoteResource<Counter>
+    {
+        [ImportingConstructor]
+        public CounterRemoteResource(IAcpMessageBroker acpMessageBroker,
+                                     ISynchronizedAcpRequester synchronizedAcpRequester)
+            : base(acpMessageBroker, synchronizedAcpRequester, new ResourceLocation("backend", "/v2/counters"))
+        {
+        }
+    }
+}

@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Dalrotia.Optimizer.Core.Common.Library;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using TaskFactory = Dalrotia.Optimizer.Core.Common.Library.TaskFactory;
+
+namespace Dalrotia.Optimizer.Core.Client.Services.Services
+{
+    /// <summary>
+    /// Client proxy for boot optimization; after a successful start it polls the host every 500 ms
+    /// and raises progress and finish events.
+    /// </summary>
+    public class ClientBootApplyService : ClientBaseService, IBootApplyServiceClient
+    {
+        private Task _pollTask;
+        private bool _cancelled;
+
+        protected override Type HostServiceType
+        {
+            get { return typeof (IBootApplyServiceHost); }
+        }
+
+        public DefaultResponse Optimize(BootApplyOptimizeArgs args)
+        {
+            var response = SendRequest<DefaultResponse>(args, System.Reflection.MethodInfo.GetCurrentMethod());
+
+            // DataManipulated counts as a successful start here as well as Success; any other
+            // response returns without starting a poll.
+            if (response.Response == EResponse.Success || response.Response == EResponse.DataManipulated)
+            {
+                _cancelled = false;
+
+                // Only one poll loop runs at a time; a second Optimize while polling sends the
+                // request but reuses the existing loop.
+                if (_pollTask == null)
+                {
+                    _pollTask = TaskFactory.Start(MethodInfo.GetCurrentMethod().Name, () =>
+                    {
+                        if (OnStarted != null)
+                        {
+                            OnStarted();
+                        }
+
+                        var status = GetStatus();
+
+                        // Polling continues while the host reports Processing or DataManipulated;
+                        // any other response ends the loop and raises OnFinished.
+                        while (status.Response == EResponse.DataManipulated || status.Response == EResponse.Processing)
+                        {
+                            if (OnProgress != null)
+                            {
+                                OnProgress(new BootOptimizerCommandStatusResponse
+                                {
+                                    Stage = status.Stage,
+                                    Progress = status.Progress
+                                });
+                            }
+
+                            // Half-second pause between status requests, so a long apply costs
+                            // about two host calls per second.
+                            Thread.Sleep(500);
+
+                            status = GetStatus();
+                        }
+
+                        if (OnFinished != null)
+                        {
+                            // Finished-with-changes is true only when items were supplied and the
+                            // host reached the Storing stage or later; an empty item list always
+                            // reports false.
+                            OnFinished(args.Items.Any() && status.Stage >= BootOptimizerStage.Storing, _cancelled);
+                        }
+
+                        // Cleared last so a later Optimize can start a new poll loop.
+                        _pollTask = null;
+                    }, null);
+                }
+            }
+
+            return response;
+        }
+
+        public DefaultResponse Cancel()
+        {
+            // Set before the host request so the poll loop reports cancellation even if the
+            // request fails.
+            _cancelled = true;
+
+            return SendRequest<DefaultResponse>(MethodInfo.GetCurrentMethod());
+        }
+
+        public BootOptimizerCommandStatusResponse GetStatus()
+        {
+            return SendRequest<BootOptimizerCommandStatusResponse>(MethodInfo.GetCurrentMethod());
+        }
+
+        public event BootApplyStartedEventHandler OnStarted;
+        public event BootApplyProgressEventHandler OnProgress;
+        public event BootApplyFinishedEventHandler OnFinished;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalrotia.Optimizer.Core.Host.Library.WinServices
+{
+    public interface IProfileServiceBase: IServiceBase
+    {
+        bool CanStop();
+    }
+}

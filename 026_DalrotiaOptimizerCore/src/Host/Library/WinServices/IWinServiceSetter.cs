@@ -1,0 +1,7 @@
+namespace Dalrotia.Optimizer.Core.Host.Library.WinServices
+{
+    internal interface IWinServiceSetter
+    {
+        IWinService ParentService { set; }
+    }
+}

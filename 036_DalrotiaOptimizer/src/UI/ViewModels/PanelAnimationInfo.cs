@@ -1,0 +1,33 @@
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+	public class PanelAnimationInfo
+	{
+		public enum Direction
+		{
+			Up,
+			Down,
+			Left,
+			Right,
+			Center
+		};
+		public enum Animation
+		{
+			None,
+			Translate,
+			Scale,
+			HorizontalSplit,
+            Scroll,
+            ScrollBack
+		}
+
+		/// <summary>
+		/// The enum values are stored as names (via ToString), so renaming an enum member changes
+		/// what the view receives.
+		/// </summary>
+		public string AnimationType { get; set; }
+		public string TransitionDirection { get; set; }
+		public double EasingAmplitude { get; set; }
+		public double RelativeSizeOfSplittingPanels { get; set; }
+		public double Duration { get; set; }
+	}
+}

@@ -1,0 +1,41 @@
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+    using Dalrotia.Optimizer.Infrastructure.Presentation.ViewModel.Core;
+
+    /// <summary>
+    /// Display data for one boot service state; Color and ShowProBadge are object-typed for
+    /// binding.
+    /// </summary>
+    public class BootOptimizerServicesStates
+    {
+        public string Name
+        {
+            get;
+            set;
+        }
+
+        public string ProBadgeText
+        {
+            get;
+            set;
+        }
+
+        public object Color
+        {
+            get;
+            set;
+        }
+
+        public object ShowProBadge
+        {
+            get;
+            set;
+        }
+
+        public string AutomationIdString
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,65 @@
+ using System;
+
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// Outcome states; Error is the default value 0.
+    /// </summary>
+    [Serializable()]
+    public enum EResponse
+    {
+        Error,
+        Ok,
+        Denied,
+        Finished,
+        InProgress,
+        Initializing,
+        Busy,
+        Invalid,
+        ConnectionError,
+        Cancelling
+    };
+
+    /// <summary>
+    /// Encryption runs in the background; poll GetStatus or use client events.
+    /// </summary>
+    public interface IEncryptionToolServiceBase
+    {
+        // Encrypt items
+        DefaultResponse EncryptItems(EncryptionToolEncryptionArgs args);
+
+        EncryptionIntegrityResponse CheckIntegrity(EncryptionToolIntegrityArgs args);
+
+        // Decrypt items
+        DefaultResponse DecryptItems(EncryptionToolDecryptionArgs args);
+
+        EncryptionHintResponse GetPasswordHint(EncryptionToolHintArgs args);
+
+        /// <summary>
+        /// Stops the running encryption or decryption.
+        /// </summary>
+        DefaultResponse Cancel();
+
+        EncryptionStatusResponse GetStatus();
+
+        /// <summary>
+        /// Reads the result of the last integrity check.
+        /// </summary>
+        EncryptionIntegrityResponse GetIntegrityStatus();
+    }
+
+    // Events that can occur during an operation
+    public interface IEncryptionToolServiceClient : IEncryptionToolServiceBase
+    {
+        /// <summary>
+        /// Raised when an operation begins.
+        /// </summary>
+        event EncryptionStartedEventHandler Started;
+
+        event EncryptionProgressEventHandler Progress;
+
+        event EncryptionFinishedEventHandler Finished;
+
+        event EncryptionIntegrityCheckFinishedEventhandler IntegrityCheckFinished;
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// Sends one analytics event.
+    /// </summary>
+    public interface IMixpanelServiceBase
+    {
+        DefaultResponse SendEvent(MixpanelSendEventArgs args);
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// Serializable, so member order must stay fixed; add new members at the end.
+    /// </summary>
+    [Serializable]
+    public enum LicenseFeatureAvailable
+    {
+        Yes,
+        NoVisible,
+        HoHidden
+    }
+}

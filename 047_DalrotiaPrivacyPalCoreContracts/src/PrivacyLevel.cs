@@ -1,0 +1,17 @@
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// None is -1, so a zero default means Current and not None. Keep these explicit numbers
+    /// stable.
+    /// </summary>
+    public enum PrivacyLevel
+    {
+        None = -1,
+        Current = 0,
+        Light = 1,
+        Standard = 2,
+        Custom = 3,
+        Initial = 4,
+        CurrentChanged = 5
+    }
+}

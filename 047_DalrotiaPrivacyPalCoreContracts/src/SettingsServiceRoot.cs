@@ -1,0 +1,11 @@
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// Hklm is zero, so it is the default root when none is set.
+    /// </summary>
+    public enum SettingsServiceRoot
+    {
+        Hklm = 0,
+        Hkcu = 1
+    }
+}

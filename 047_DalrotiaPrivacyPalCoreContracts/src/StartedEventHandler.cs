@@ -1,0 +1,7 @@
+namespace Dalrotia.PrivacyPal.Core.Contracts
+{
+    /// <summary>
+    /// Notification that carries only the sender.
+    /// </summary>
+    public delegate void StartedEventHandler(object sender);
+}

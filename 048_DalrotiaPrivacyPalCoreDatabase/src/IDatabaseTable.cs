@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using Dalrotia.PrivacyPal.Infrastructure.Database;
+
+namespace Dalrotia.PrivacyPal.Core.Database
+{
+	/// <summary>
+	/// Version and CanMigrate let the setup decide whether stored data of an older version can be
+	/// migrated.
+	/// </summary>
+	public interface IDatabaseTable
+	{
+		string GetName();
+        int Version();
+		bool CanMigrate(int currentVersion);
+		Dictionary<object, DatabaseDataType> Layout();
+		List<Tuple<string, List<string>>> Index();
+	}
+
+	/// <summary>
+	/// Adds hooks called after a table is created or migrated from previousVersion.
+	/// </summary>
+	public interface IDatabaseTableEx : IDatabaseTable
+	{
+		void AfterCreation(IDatabaseService database);
+
+		void AfterMigration(IDatabaseService database, int previousVersion);
+	}
+}

@@ -1,0 +1,111 @@
+#region Using Directives
+
+using Dalrotia.PrivacyPal.Core.Contracts;
+using Dalrotia.PrivacyPal.Core.Database;
+
+#endregion
+
+namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
+{
+    /// <summary>
+    /// Lists browser history traces from TracesBrowserHistory. The PATH column is used both as the
+    /// filter column and as the item's FileName.
+    /// </summary>
+    public class DigitalTracesItemsBrowserHistory : DigitalTracesItemsBase
+    {
+        protected override void InitializeDb()
+        {
+            TableName = "TracesBrowserHistory";
+        }
+
+        protected override bool HasCategories()
+        {
+            return true;
+        }
+
+        protected override string ColumnToFilter()
+        {
+            return TracesBrowserHistoryTableColumn.colPATH.ToString();
+        }
+
+        /// <summary>
+        /// FileName comes from PATH and Path comes from PATH_EXT. Unlike the cookies class, these
+        /// are returned separately and not combined.
+        /// </summary>
+        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        {
+            return new DictionaryResponse
+            {
+                Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
+                {
+                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colCHECKED.ToString()]) },
+                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colDEFAULT.ToString()]) },
+                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.colID.ToString()], 0L) },
+                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesBrowserHistoryTableColumn.colPATH.ToString()] },
+                    new DictionaryResponseItem { Key = "Path", Value = item[TracesBrowserHistoryTableColumn.colPATH_EXT.ToString()] }
+                }
+            };
+        }
+
+        public override DefaultResponse QueryResultCategories(CleanerQueryCategoriesArgs args)
+        {
+            if (HasCategories() == false)
+                return new DefaultResponse { Response = EResponse.NotImplemented };
+
+            _queryCategoriesBusy = true;
+            _cacheCleanerCategories = null;
+            // Runs in the background and returns Success at once. Readers should poll
+            // _queryCategoriesBusy before using _cacheCleanerCategories, which is null until the
+            // query finishes and also after a failure.
+            CommonUtils.TaskFactory.Start(System.Reflection.MethodBase.GetCurrentMethod().Name, () =>
+            {
+                try
+                {
+                    // The Category, COUNT(Category) and SUM(Checked) texts are used by
+                    // OnQueryCategoryItem as result keys, so any change here must be made there as
+                    // well.
+                    string strQuery = "SELECT Category, COUNT(Category), SUM(Checked) FROM " + TableName + " GROUP BY Category";
+
+                    Infrastructure.Database.DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
+
+                    if (results != null)
+                    {
+                        _cacheCleanerCategories = new System.Collections.Generic.List<DictionaryResponse>();
+
+                        foreach (Infrastructure.Database.DatabaseBackendExecuteResultItem item in results)
+                            _cacheCleanerCategories.Add(OnQueryCategoryItem(item));
+                    }
+                }
+                catch (System.Exception ex)
+                {
+                    _cacheCleanerCategories = null;
+                    Optimizer.Common.Tools.Log.Error(Optimizer.Common.Tools.LogModule.Host, "QueryResultCategories failed: " + ex.Message);
+                }
+
+                _queryCategoriesBusy = false;
+            }, null);
+
+            return new DefaultResponse { Response = EResponse.Success };
+        }
+
+        /// <summary>
+        /// The Checked value is true when at least one row in the category is checked.
+        /// DiskSpaceToClean holds the row count, and EntriesToClean holds the number of checked
+        /// rows.
+        /// </summary>
+        protected override DictionaryResponse OnQueryCategoryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        {
+            return new DictionaryResponse
+            {
+                Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
+                {
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.Checked.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L) > 0 },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.DiskSpaceToClean.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.EntriesToClean.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,54 @@
+#region Using Directives
+
+using Dalrotia.PrivacyPal.Core.Contracts;
+using Dalrotia.PrivacyPal.Core.Database;
+
+#endregion
+
+namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
+{
+    /// <summary>
+    /// Lists chat log traces from TracesChatLogs, filtered by display name. It does not override
+    /// QueryResultCategories, so category queries use the base class behaviour.
+    /// </summary>
+    public class DigitalTracesItemsChatLogs : DigitalTracesItemsBase
+    {
+        protected override void InitializeDb()
+        {
+            TableName = "TracesChatLogs";
+        }
+
+        protected override bool HasCategories()
+        {
+            return true;
+        }
+
+        protected override string ColumnToFilter()
+        {
+            return TracesChatLogsTableColumn.colDISPLAY_NAME.ToString();
+        }
+
+        /// <summary>
+        /// Path is built with a literal backslash, not Path.Combine, so a PATH that already ends in
+        /// "\\" gives a doubled separator. The Query key carries the message count.
+        /// </summary>
+        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        {
+            return new DictionaryResponse
+            {
+                Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
+                {
+                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colCHECKED.ToString()]) },
+                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colDEFAULT.ToString()]) },
+                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.colID.ToString()], 0L) },
+                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                    new DictionaryResponseItem { Key = "Path", Value = item[TracesChatLogsTableColumn.colPATH.ToString()] + "\\" + item[TracesChatLogsTableColumn.colFILENAME.ToString()] },
+                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesChatLogsTableColumn.colFILENAME.ToString()] },
+                    new DictionaryResponseItem { Key = "DisplayName", Value = item[TracesChatLogsTableColumn.colDISPLAY_NAME.ToString()] },
+                    new DictionaryResponseItem { Key = "Type", Value = item[TracesChatLogsTableColumn.colTYPE.ToString()] },
+                    new DictionaryResponseItem { Key = "Query", Value = TableHelper.ToLong(item[TracesChatLogsTableColumn.colSTATS_NUM_MESSAGES.ToString()], 0L) }
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Dalrotia.PrivacyPal.Core.Contracts;
+using Dalrotia.PrivacyPal.Infrastructure.Communication.Interface;
+using System;
+
+namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
+{
+  public class ServiceCommunicationBase : IServiceCommunicationBase
+  {
+    public DefaultResponse WaitForQueryResult(PollQueryStatusHandler poll, Action<DefaultResponse> loopAction = null)
+    {
+      return PipeServiceHelper.WaitForQueryResult(poll, 200, int.MinValue, loopAction);
+    }
+
+    public DefaultResponse WaitForQueryResult(PollQueryStatusHandler poll, int pollIntervall, Action<DefaultResponse> loopAction = null)
+    {
+      return PipeServiceHelper.WaitForQueryResult(poll, pollIntervall, int.MinValue, loopAction);
+    }
+
+    public DefaultResponse WaitForQueryResult(PollQueryStatusHandler poll, int pollIntervall, int timeout, Action<DefaultResponse> loopAction = null)
+    {
+      return PipeServiceHelper.WaitForQueryResult(poll, pollIntervall, timeout, loopAction);
+    }
+  }
+}

@@ -1,0 +1,13 @@
+namespace Dalrotia.OE.ServiceHost.Deploy
+{
+    /// <summary>
+    /// The outcomes of a deployment.
+    /// </summary>
+    public enum DeploymentCompletedStates
+    {
+        Successfull,
+        Failed,
+        Canceled,
+        InvalidDeployMessage
+    }
+}

@@ -1,0 +1,12 @@
+using Dalrotia.Connect.Plugin;
+
+namespace Dalrotia.OE.ServiceHost
+{
+    /// <summary>
+    /// Builds the profile data sent to analytics.
+    /// </summary>
+    public interface IMixPanelProfileDataFactory
+    {
+        MixPanelProfileData Create();
+    }
+}

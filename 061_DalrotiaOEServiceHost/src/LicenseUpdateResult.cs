@@ -1,0 +1,11 @@
+namespace Dalrotia.OE.ServiceHost
+{
+    /// <summary>
+    /// Two outcomes only.
+    /// </summary>
+    public enum LicenseUpdateResult
+    {
+        Success,
+        Failed
+    }
+}

@@ -1,0 +1,14 @@
+using Automation.Libs.Core;
+using Newtonsoft.Json;
+using System.Windows;
+using System.Windows.Automation;
+
+namespace Overlay
+{
+    /// <summary>
+    /// Application shell with no members of its own.
+    /// </summary>
+    public class App : Application
+    {
+    }
+}

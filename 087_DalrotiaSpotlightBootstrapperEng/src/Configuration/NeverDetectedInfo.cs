@@ -1,0 +1,7 @@
+namespace Dalrotia.Spotlight.Bootstrapper.Engine.Configuration
+{
+    /// <summary>
+    /// This detection info never reports the package as present.
+    /// </summary>
+    public class NeverDetectedInfo : DetectionInfo { }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Dalrotia.Spotlight.Bootstrapper.Helper.Dialog
+{
+    public class ShowDialogRequestedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Threading;
+using System.Windows.Input;
+
+namespace Dalrotia.Spotlight.Bootstrapper.Helper
+{
+    /// <summary>
+    /// Groups all RelayCommands in a mutually exclusive block.
+    /// If any command starts execution - all other commands are locked.
+    /// Commands unlock only after ReleaseMutuallyExclusiveLock is called.
+    /// </summary>
+    public class MutuallyExclusiveCommandPool
+    {
+        public ICommand CreateCommand(Action execute)
+        {
+            return new ExclusiveCommand(_context, execute);
+        }
+
+        public void ReleaseMutuallyExclusiveLock()
+        {
+            _context.Release();
+        }
+
+        private readonly ExclusiveContext _context = new ExclusiveContext();
+
+        private class ExclusiveContext
+        {
+            public bool IsCaptured => _isCaptured != 0;
+
+            public void Release()
+            {
+                // A plain write is enough to release, because the field is volatile and only the
+                // holder resets it.
+                _isCaptured = 0;
+            }
+
+            public bool TryCapture()
+            {
+                // Atomic 0 to 1 transition: of two commands fired at once, only one gets true.
+                return Interlocked.CompareExchange(ref _isCaptured, 1, 0) == 0;
+            }
+
+            private volatile int _isCaptured;
+        }
+
+        private class ExclusiveCommand : RelayCommand
+        {
+            public ExclusiveCommand(ExclusiveContext context, Action execute)
+                : base(execute)
+            {
+                _context = context;
+            }
+
+            public override bool CanExecute(object parameter)
+            {
+                // The UI only re-queries this when CanExecuteChanged is raised, so releasing the
+                // lock alone does not re-enable bound controls.
+                return !_context.IsCaptured && base.CanExecute(parameter);
+            }
+
+            public override void Execute(object parameter)
+            {
+                if (!base.CanExecute(parameter) || !_context.TryCapture())
+                {
+                    return;
+                }
+
+                base.Execute(parameter);
+            }
+
+            private readonly ExclusiveContext _context;
+        }
+    }
+}

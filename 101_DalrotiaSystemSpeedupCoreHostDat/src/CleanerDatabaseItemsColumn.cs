@@ -1,0 +1,26 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Host.Database
+{
+    /// <summary>
+    /// Member names double as SQL column names; renaming one is a schema change for stored scan
+    /// results.
+    /// </summary>
+    public enum CleanerDatabaseItemsColumn
+    {
+        Id,
+        Backend,
+        RuleCategory,
+        RuleSubcategory,
+        RuleChecked,
+        UserChecked,
+        Database,
+        Value,
+        Query,
+        Format,
+        Flags,
+        FileSize,
+        Warning,
+        EntryKey,
+    }
+}

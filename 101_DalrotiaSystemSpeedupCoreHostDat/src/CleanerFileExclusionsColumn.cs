@@ -1,0 +1,12 @@
+namespace Dalrotia.SystemSpeedup.Core.Host.Database
+{
+    /// <summary>
+    /// Member names double as SQL column names; renaming one is a schema change.
+    /// </summary>
+    public enum CleanerFileExclusionsColumn
+    {
+        Id,
+        Location,
+        ExcludedAt
+    }
+}

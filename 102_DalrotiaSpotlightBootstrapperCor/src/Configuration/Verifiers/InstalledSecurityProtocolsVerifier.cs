@@ -1,0 +1,22 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper.SecurityProtocols;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Verification;
+using Dalrotia.Spotlight.Bootstrapper.Logging;
+using DryIocAttributes;
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Verifiers
+{
+  /// <summary>
+  /// Registered as a verifier that claims SecurityProtocolsVerificationInfo.
+  /// </summary>
+  [ExportEx(typeof (IVerifier))]
+  internal class InstalledSecurityProtocolsVerifier : IVerifier
+  {
+    private readonly ISecurityProtocolManager _securityProtocolManager;
+    private readonly ILogger _logger = LoggerFactory.GetLogger<InstalledSecurityProtocolsVerifier>();
+
+    public InstalledSecurityProtocolsVerifier(ISecurityProtocolManager securityProtocolManager) => this._securityProtocolManager = securityProtocolManager;
+
+    public bool Supports(IVerificationInfo value) => value is SecurityProtocolsVerificationInfo;
+  }
+}

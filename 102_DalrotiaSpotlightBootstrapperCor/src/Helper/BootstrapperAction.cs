@@ -1,0 +1,20 @@
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
+{
+    /// <summary>
+    /// Selected from the command line; each value routes to a separate flow.
+    /// </summary>
+    public enum BootstrapperAction
+    {
+        Install,
+        Uninstall,
+        Repair,
+        RegisterUninstaller,
+        PerformMigration,
+        Update,
+        RegisterFallbackUpdater,
+        RemoveFallbackUpdater,
+        PerformAvirastMigration,
+        CleanupAvirastMigration,
+        OpenAvirastInstaller,
+    }
+}

@@ -1,0 +1,21 @@
+namespace Dalrotia.SystemSpeedup.UI.Views
+{
+    using Dalrotia.SystemSpeedup.UI.Views.User_Controls;
+
+    /// <summary>
+    /// All behaviour comes from ProgressPage; this subclass only gives the page its own type.
+    /// </summary>
+    public class EmptyFileFinderClean : ProgressPage
+    {
+        #region Constructors and Destructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EmptyFileFinderClean" /> class.
+        /// </summary>
+        public EmptyFileFinderClean()
+        {
+        }
+
+        #endregion
+    }
+}

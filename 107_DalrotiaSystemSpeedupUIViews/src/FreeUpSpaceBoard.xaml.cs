@@ -1,0 +1,30 @@
+using System.Windows.Controls;
+using Dalrotia.SystemSpeedup.Infrastructure.Common.Logger;
+using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.UI.Views {
+    public partial class FreeUpSpaceBoard : UserControl, IHasDataContext, ISetScrollPosition {
+        [Dependency]
+        public IUnityContainer Container {
+            set {
+                this.SetDataContext(value);
+            }
+        }
+
+        public FreeUpSpaceBoard() {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Keeps the current scroll position when coming back from a FileShredder or UpgradeNow
+        /// view (prefix match); any other view resets to top. previousView must not be null.
+        /// </summary>
+        public void ScrollToTop(string previousView) {
+            if (!previousView.StartsWith("FileShredder") && !previousView.StartsWith("UpgradeNow")) {
+                this.scrollView.ScrollToHome();
+            }          
+        }
+    }
+}

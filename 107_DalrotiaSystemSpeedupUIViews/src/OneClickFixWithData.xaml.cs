@@ -1,0 +1,25 @@
+using System.Windows.Controls;
+using Dalrotia.SystemSpeedup.Infrastructure.Common.Logger;
+using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.UI.Views {
+    public partial class OneClickFixWithData : UserControl, IHasDataContext {
+
+        /// <summary>
+        /// Write-only. Unity fills it after construction because of [Dependency], and the container
+        /// is only handed to SetDataContext.
+        /// </summary>
+        [Dependency]
+        public IUnityContainer Container {
+            set {
+                this.SetDataContext(value);
+            }
+        }
+
+        public OneClickFixWithData() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
+
+namespace Dalrotia.SystemSpeedup.UI.Views.Pages.Tools
+{
+    public class FreeSpaceShredderProgress : DataShredderProgress
+    {
+        protected override string FeatureName
+        {
+            // Must stay the same feature as the Choose and Result views of this screen.
+            get { return ShreddingFeature.FreeSpaceWiper.ToString(); }
+        }
+
+        public FreeSpaceShredderProgress()
+        {
+        }
+    }
+}

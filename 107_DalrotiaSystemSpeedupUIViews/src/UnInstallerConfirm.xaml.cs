@@ -1,0 +1,41 @@
+using System.Windows;
+using System.Windows.Controls;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.UI.Views
+{
+    /// <summary>
+    /// Interaction logic for UnInstallerConfirm.xaml
+    /// </summary>
+    public partial class UninstallerConfirm : UserControl, IHasDataContext
+    {
+        [Dependency]
+        public IUnityContainer Container
+        {
+            set { this.SetDataContext(value); }
+        }
+
+        public UninstallerConfirm()
+        {
+            InitializeComponent();
+        }
+
+        #region IHasDataContext
+
+        object IHasDataContext.DataContext
+        {
+            get
+            {
+                return this.DataContext;
+            }
+            set
+            {
+                this.DataContext = value;
+            }
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,28 @@
+using System.Runtime.InteropServices;
+
+namespace Dalrotia.SystemSpeedup.Core.Common.Library
+{
+    public static class GlobalDefinitions
+    {
+        public const string ProductName = "SystemSpeedup";
+
+        public const string LegacyProductName = "Speedup";
+    }
+
+    /// <summary>
+    /// Wow64DisableWow64FsRedirection fills ptr with a state value that must be passed back to
+    /// Wow64RevertWow64FsRedirection on the same thread to restore redirection.
+    /// </summary>
+    public static class Wow64
+    {
+        [DllImport("kernel32.dll", EntryPoint = "Wow64DisableWow64FsRedirection", SetLastError = true)]
+        public static extern bool Wow64DisableWow64FsRedirection(ref System.IntPtr ptr);
+
+        /// <summary>
+        /// RE-ENABLE FOR REDIRECTION!
+        /// </summary>
+        [DllImport("kernel32.dll", EntryPoint = "Wow64RevertWow64FsRedirection", SetLastError = true)]
+        public static extern bool Wow64RevertWow64FsRedirection(System.IntPtr ptr);
+
+    }
+}

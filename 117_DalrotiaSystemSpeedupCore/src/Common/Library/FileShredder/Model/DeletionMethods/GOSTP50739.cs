@@ -1,0 +1,42 @@
+namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.DeletionMethods
+{
+    /// <summary>
+    /// Class GOSTP50739.
+    /// </summary>
+    public class GOSTP50739 : DeletionMethod
+    {
+        /// <summary>
+        /// Gets the shredder method.
+        /// </summary>
+        /// <value>The shredder method.</value>
+        public override ShredderMethods ShredderMethod
+        {
+            get
+            {
+                return ShredderMethods.Russian_GOST_P50739_95__2_Passes;
+            }
+        }
+
+        /// <summary>
+        /// Gets the method passes.
+        /// </summary>
+        /// <value>The method passes.</value>
+        public override int MethodPasses { get { return AllPasses.Length; } }
+
+        /// <summary>
+        /// Gets all passes.
+        /// </summary>
+        /// <value>All passes.</value>
+        public override DeletionMethodPass[] AllPasses
+        {
+            get
+            {
+                return new[]
+                       {
+                           new DeletionMethodPass(WriteConstantBuffer, new byte[] { 0x00 }),
+                           new DeletionMethodPass(WriteRandom)
+                       };
+            }
+        }
+    }
+}

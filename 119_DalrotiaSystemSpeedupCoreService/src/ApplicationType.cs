@@ -1,0 +1,18 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// All is a catch-all member listed last.
+    /// </summary>
+    [Serializable]
+    public enum ApplicationType
+    {
+        Application,
+        WindowsUpdate,
+        WindowsStoreApp,
+        TelemetryApp,
+        SystemComponent,
+        All
+    }
+}

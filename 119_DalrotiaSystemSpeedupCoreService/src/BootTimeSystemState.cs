@@ -1,0 +1,22 @@
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// Explicit numbers keep stored values stable. Do not renumber existing entries.
+    /// </summary>
+    public enum BootTimeSystemState
+    {
+        Booting = 0,
+        Running = 1
+    }
+
+    /// <summary>
+    /// Why the boot time was measured.
+    /// </summary>
+    public enum BootTimeReason
+    {
+        Unknown,
+        WindowsUpdate,
+        HyperBoost,
+        RegularOptimization,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// Target sections for connecting.
+    /// </summary>
+    [Serializable]
+    public enum ConnectSection
+    {
+        Login,
+        Dashboard,
+        BuyUrl
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// Profile VirtualMemory
+    /// </summary>
+    [Serializable]
+    public enum DiskOptimizerProfileVirtualMemory
+    {
+        // Windows will manage virtual memory settings for all drives.
+
+        SystemManaged, // AutomaticManagedPagefile
+
+        // No paging file
+        NoneSystemManaged,
+
+        // User defined - Customized paging file
+
+        Custom         
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    [Serializable]
+    public enum DiskOptimizerShortcut
+    {
+        /// <summary>
+        /// Explicit numbers keep stored values stable. Do not renumber existing entries.
+        /// </summary>
+        VirtualMemory = 0,
+
+        SystemRestore = 1,
+
+        PowerOption   = 2
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// Details of a single empty file item, looked up on request.
+    /// </summary>
+    [Serializable]
+    public class FetchEmptyItemInfosResponse : DefaultResponse
+    {
+        public string Path { get; set; }
+        public string FileName { get; set; }
+        public DateTime ModifiedDate { get; set; }
+    }
+}

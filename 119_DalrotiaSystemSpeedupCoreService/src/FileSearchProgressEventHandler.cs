@@ -1,0 +1,7 @@
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>
+    /// Raised while the file search index is loading.
+    /// </summary>
+    public delegate void FileSearchProgressEventHandler(FileSearchLoadProgressResponse response);
+}

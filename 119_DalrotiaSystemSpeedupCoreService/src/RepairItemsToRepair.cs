@@ -1,0 +1,23 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    [Serializable]
+    public enum RepairItemsToRepair
+    {
+        /// <summary>
+        /// Values start at 1, so a default zero matches no member.
+        /// </summary>
+        CheckedSafeOnly = 1,
+
+        CheckedOnly,
+
+        All,
+
+        AllSafe,
+
+        DefaultCheckedOnly,
+
+        AllDefault
+    }
+}

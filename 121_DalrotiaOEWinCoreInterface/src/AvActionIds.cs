@@ -1,0 +1,37 @@
+namespace Dalrotia.OE.WinCore.Interface
+{
+    public enum AvActionIds
+    {
+        /// <summary>
+        /// Negative, so it can never collide with a real message id.
+        /// </summary>
+        NoMessage = -1, // Special value, identifies missing message.
+
+        ComputerSecure = 0,
+        UpdateError = 1,
+        GuardDisabled = 2,
+        WebguardDisabled = 3,
+        MailguardDisabled = 4,
+        FirewallDisabled = 5,
+        GuardStopped = 6,
+        WebguardStopped = 7,
+        MailguardStopped = 8,
+        FirewallStopped = 9,
+        GuardUnknown = 10,
+        WebguardUnknown = 11,
+        MailguardUnknown = 12,
+        FirewallUnknown = 13,
+        LicenseError = 14,
+        MultipleServiceError = 15,
+        RestartRequired = 16,
+        UpdateAvailable = 17,
+        /// <summary>
+        /// The numbers are explicit and leave gaps, so new members need an unused value and
+        /// existing ones must not be renumbered.
+        /// </summary>
+        ErrorOccurred = 21,
+        GuardSnoozed = 33,
+        WebguardSnoozed = 34,
+        MailguardSnoozed = 35,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Dalrotia.OE.WinCore.Interface
+{
+    /// <summary>
+    /// Connected is zero and so is the default value.
+    /// </summary>
+    public enum ConnectionState
+    {
+        Connected,
+        Disconnected,
+        Connecting
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace Dalrotia.OE.WinCore.Interface
+{
+    /// <summary>
+    /// Status is only meaningful once InitializeAsync has run and StatusChanged has fired.
+    /// </summary>
+    public interface IInternetConnectionMonitor
+    {
+        event EventHandler StatusChanged;
+
+        InternetConnectionStatus LastKnownStatus { get; }
+
+        void InitializeAsync();
+    }
+
+}

@@ -1,0 +1,35 @@
+namespace Dalrotia.OE.WinCore.Interface
+{
+    #region Uses
+
+    #endregion
+
+    /// <summary>
+    /// Identifies if the operation can be performed with User or Admin  
+    /// level privilege
+    /// </summary>
+    public enum MessageAcl
+    {
+        /// <summary>
+        /// Allow user and admins to query
+        /// </summary>
+        User = 0x0001,
+        /// <summary>
+        /// only proper admin can query
+        /// </summary>
+        Admin = 0x0002
+    }
+
+    /// <summary>
+    /// Each Component who wants to communicate with ConnectApp have to implement
+    /// this interface
+    /// </summary>
+    public interface IMessageHandler
+    {
+        /// <summary>
+        /// messageAcl is the privilege level, User or Admin, under which this particular command is
+        /// to be handled.
+        /// </summary>
+        void HandleMessage(string command, string message, Session session, MessageAcl messageAcl);
+    }
+}

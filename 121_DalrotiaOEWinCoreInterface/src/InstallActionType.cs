@@ -1,0 +1,12 @@
+namespace Dalrotia.OE.WinCore.Interface
+{
+    /// <summary>
+    /// Members take implicit values 0, 1 and 2, so reordering them changes their numbers.
+    /// </summary>
+    public enum InstallActionType
+    {
+        DeployRequest,
+        MarketingCard,
+        Multiple
+    }
+}

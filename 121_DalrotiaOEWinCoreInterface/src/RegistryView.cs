@@ -1,0 +1,13 @@
+namespace Dalrotia.OE.WinCore.Interface
+{
+    /// <summary>
+    /// Shares its name with Microsoft.Win32.RegistryView; qualify it when both namespaces are
+    /// imported.
+    /// </summary>
+    public enum RegistryView
+    {
+        Default,
+        Registry32,
+        Registry64
+    }
+}

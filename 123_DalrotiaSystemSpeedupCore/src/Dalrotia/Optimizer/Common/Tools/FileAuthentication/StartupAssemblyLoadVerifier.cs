@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
+{
+    /// <summary>
+    /// Curtained class for verifying our assemblies with Authenticode
+    /// </summary>
+    public static class StartupAssemblyLoadVerifier
+    {
+        #region Const
+
+        private const string SubjectCn = "CN=Dalrotia Operations GmbH";
+        private const string SubjectO = "O=Dalrotia Operations GmbH";
+
+        #endregion
+
+        #region Dependencies between files
+
+        private static string GetFullAssemblyFileName(string assemblyName)
+        {
+            return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? string.Empty,
+                assemblyName);
+        }
+
+        /// <summary>
+        /// Get file certificate
+        /// </summary>
+        /// <param name="fileName">Path to file</param>
+        /// <returns>Certificate object</returns>
+        private static X509Certificate GetAssemblyCertificate(string fileName)
+        {
+            try
+            {
+                return X509Certificate.CreateFromSignedFile(fileName);
+            }
+            catch (CryptographicException)
+            {
+                return null;
+            }
+        }
+
+        #endregion
+
+        #region Verification per assembly
+
+        /// <summary>
+        /// Just wrapper function
+        /// </summary>
+        /// <returns>verification status</returns>
+        public static bool VerifyCommonTools() => VerifyAssembly("Dalrotia.Optimizer.Common.Tools.dll");
+
+        /// <summary>
+        /// Verify digital signature and certificate of assembly
+        /// </summary>
+        /// <param name="assemblyName">Name of the assembly</param>
+        /// <returns>Verification status</returns>
+        public static bool VerifyAssembly(string assemblyName)
+        {
+            X509Certificate cert = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
+
+            if (cert == null)
+            {
+                return false;
+            }
+
+            string subject = cert.Subject;
+
+            return subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
+                   subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace Dalrotia.SystemSpeedup.Infrastructure.Database
+{
+    public interface IDatabaseBackend
+    {
+        bool Open(string path);
+        DatabaseBackendExecuteResults ExecuteRead(string query, List<string> args);
+        int Execute(string query, List<string> args);
+        int ExecuteBulk(string query, List<List<string>> args);
+        bool Close();
+        bool Opened();
+    }
+
+    /// <summary>
+    /// Value maps follow SQLHelper rules: a value starting with "?" is inserted as raw SQL, any
+    /// other value is bound as a parameter, and null values are rejected when building SET and
+    /// WHERE clauses.
+    /// </summary>
+    public interface IDatabaseService
+    {
+        void Initialize(string dataBase);
+
+        string DatabaseName();
+
+        bool Insert(string tableName, Dictionary<string, string> data);
+
+        bool BulkInsert(string tableName, List<Dictionary<string, string>> data);
+
+        DatabaseBackendExecuteResults Select(string tableName, Dictionary<string, string> where);
+
+        DatabaseBackendExecuteResults CustomSelect(string query, List<string> args);
+
+        /// <summary>
+        /// limit and offset default to -1.
+        /// </summary>
+        DatabaseBackendExecuteResults SelectRange(string tableName, Dictionary<string, string> where, string orderBy = "Id", string orderSort = "Asc", int limit = -1, int offset = -1);
+
+        DatabaseBackendExecuteResults SelectDistinct(string tableName, string column, Dictionary<string, string> where);
+
+        long SelectSum(string tableName, string column, Dictionary<string, string> where);
+
+        long SelectCount(string tableName, Dictionary<string, string> where);
+
+        DatabaseBackendExecuteResults SelectInnerJoin(string tableName, string joinTableName, Dictionary<string, string> joinon, Dictionary<string, string> where);
+
+        bool Create(string tableName, Dictionary<string, string> columns);
+
+        bool Clear(string tableName);
+
+        bool Delete(string tableName, Dictionary<string, string> where);
+
+        bool BulkDelete(string tableName, List<Dictionary<string, string>> where);
+
+        bool Update(string tableName, Dictionary<string, string> data, Dictionary<string, string> where);
+
+        /// <summary>
+        /// data and where are parallel lists; entry n of each describes the same row.
+        /// </summary>
+        bool BulkUpdate(string tableName, List<Dictionary<string, string>> data, List<Dictionary<string, string>> where);
+
+        bool Exists(string tableName);
+
+        bool Index(string tableName, string indexName, List<string> columns);
+
+        bool BulkUpdateInsert(string tableName, List<Dictionary<string, string>> data, List<Dictionary<string, string>> where);
+
+        bool Drop(string tableName);
+
+        bool Alter(string tableName, Dictionary<string, string> columns);
+
+        DatabaseBackendExecuteResults Pragma(string pragmaName);
+
+        bool DropIndex(string indexName);
+
+        bool Vacuum();
+
+        void Dispose();
+
+        ScannerSubcategorySummary GetSubcategorySummary(string tableName, Dictionary<string, string> where);
+    }
+}

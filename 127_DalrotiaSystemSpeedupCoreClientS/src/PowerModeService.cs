@@ -1,0 +1,158 @@
+using System;
+using System.Reflection;
+using Dalrotia.SystemSpeedup.Core.Client.Services.Services;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+
+namespace Dalrotia.SystemSpeedup.Core.Client.Services
+{
+    /// <summary>
+    /// Initial PowerModeService Connector towards client host
+    /// </summary>
+    internal class PowerModeService : ClientBaseService, IPowerModeServiceClient
+    {
+        #region [Base class overrides]
+
+        /// <summary>
+        /// HostServiceType overrides to IPowerModeServiceHost, to connect to the Client Service Host's endpoints.
+        /// </summary>
+        protected override Type HostServiceType => typeof(IPowerModeServiceHost);
+
+        #endregion
+
+        #region Event callbacks
+
+        /// <summary>
+        /// If switch power scheme operation is awaiting
+        /// </summary>
+        public event Action<SwitchServicesProgress> OnProgress;
+        /// <summary>
+        /// When the switching state operation has finished.
+        /// </summary>
+        public event OnSwitchCurrentModeHandler OnSwitchCurrentState;
+        /// <summary>
+        /// When the query of the power scheme profiles list is resolved.
+        /// </summary>
+        public event OnQueryPowerSchemesHandler OnQueryPowerSchemes;
+
+        /// <summary>
+        /// When the query current state command is resolved
+        /// </summary>
+        public event OnQueryCurrentStateHandler OnQueryCurrentState;
+        #endregion
+
+        #region IPowerModeServiceClient Members
+
+        /// <summary>
+        /// Request the current power mode.
+        /// </summary>
+        public CurrentStateResponse GetCurrentMode()
+        {
+            return this.SendRequest<CurrentStateResponse>(MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>
+        /// Query all power scheme profiles installed in the system.
+        /// </summary>
+        public DefaultResponse QuerySchemes()
+        {
+            // Results arrive later through OnQueryPowerSchemes; this only reports whether the
+            // query started.
+            var reply = SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
+
+            // Only NoError starts the poller; InProgress or any other response raises no event.
+            if (reply.Response == EResponse.NoError)
+            {
+                TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
+                {
+                    var result = (PowerSchemesListResponse) WaitForQueryResult(GetQuerySchemesStatus);
+
+                    // A null result from the wait would throw here on the background task.
+                    if (result.Response != EResponse.InProgress)
+                    {
+                        // Handlers receive null when no scheme list is present.
+                        OnQueryPowerSchemes?.Invoke(result.PowerSchemeList?.SchemeList);
+                    }
+                });
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// Query the current power scheme installed in the system.
+        /// </summary>
+        public DefaultResponse QueryCurrentState()
+        {
+            // Synchronous: a single status request, with no background polling.
+            var result = GetQueryCurrentState();
+
+            // Fires only for Finished; any other state is ignored, yet NoError is always returned.
+            if (result.Response == EResponse.Finished)
+            {
+                OnQueryCurrentState?.Invoke(result.PowerState);
+            }
+
+            return new DefaultResponse{ Response = EResponse.NoError };
+        }
+
+        /// <summary>
+        /// Send request to some of the agent to set the computer to different power mode.
+        /// </summary>
+        public DefaultResponse SwitchCurrentState(SwitchStateRequest request)
+        {
+            // The poller starts even when the switch request fails.
+            var reply = SendRequest<DefaultResponse>(request, MethodBase.GetCurrentMethod());
+
+            TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
+            {
+                // Polls switching progress every 500 units, passing each intermediate progress to
+                // OnProgress.
+                var result = (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
+                    progress => { OnProgress?.Invoke((SwitchServicesProgress) progress); }
+                );
+
+                // Only success is reported; other outcomes raise no OnSwitchCurrentState event.
+                if (result.Response == EResponse.Finished)
+                {
+                    OnSwitchCurrentState?.Invoke(NotificationResult.Success);
+                }
+            });
+            return reply;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Get progress during the product swtiching
+        /// </summary>
+        public SwitchServicesProgress GetSwitchingProgress()
+        {
+            return SendRequest<SwitchServicesProgress>(MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>
+        /// Query power profiles list.
+        /// </summary>
+        public PowerSchemesListResponse GetQuerySchemesStatus()
+        {
+            return SendRequest<PowerSchemesListResponse>(MethodBase.GetCurrentMethod());
+        }
+        
+        /// <summary>
+        /// Get the current power profile installed in the operating system.
+        /// </summary>
+        public CurrentStateResponse GetQueryCurrentState()
+        {
+            return SendRequest<CurrentStateResponse>(MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>
+        /// Is BatterySaver enabled in the system?
+        /// </summary>
+        public BatterySaverResponse IsBatterySaverEnabled()
+        {
+            return SendRequest<BatterySaverResponse>(MethodBase.GetCurrentMethod());
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Infrastructure.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
+{
+    /// <summary>
+    /// Client proxy for boot optimization; Optimize starts a background poll that reports progress
+    /// until the host leaves the in-progress and waiting-for-reboot states.
+    /// </summary>
+    public class ClientBootApplyService : ClientBaseService, IBootApplyServiceClient
+    {
+        private System.Threading.Tasks.Task _pollTask;
+        private bool _cancelled;
+
+        protected override Type HostServiceType
+        {
+            get { return typeof(IBootApplyServiceHost); }
+        }
+
+        public DefaultResponse Optimize(BootApplyOptimizeArgs args)
+        {
+            var response = SendRequest<DefaultResponse>(args, MethodBase.GetCurrentMethod());
+
+            if (response.Response == EResponse.Success || response.Response == EResponse.InProgress)
+            {
+                // Reset here so a cancel from an earlier run is not reported as cancelling this
+                // one.
+                _cancelled = false;
+
+                // Only one poll task runs at a time; a repeated Optimize while polling reuses the
+                // running loop and its original args.
+                if (_pollTask == null)
+                {
+                    _pollTask = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
+                    {
+                        OnStarted?.Invoke();
+
+                        var status = GetStatus();
+                        // WaitingForReboot keeps the loop alive, so polling continues every 500 ms
+                        // until the host reports another state.
+                        while (status.Response == EResponse.InProgress || status.Response == EResponse.WaitingForReboot)
+                        {
+                            OnProgress?.Invoke(new BootOptimizerCommandStatusResponse { Stage = status.Stage, Progress = status.Progress });
+                            Thread.Sleep(500);
+                            status = GetStatus();
+                        }
+
+                        // Success needs a non-empty item list and a stage at or past Done; an
+                        // empty Items list always reports false.
+                        OnFinished?.Invoke(args.Items.Any() && status.Stage >= EStage.Done, _cancelled);
+                        // Cleared last so a later Optimize can start a new poll after this one has
+                        // reported.
+                        _pollTask = null;
+                    }, null);
+                }
+            }
+
+            return response;
+        }
+
+        public DefaultResponse Cancel()
+        {
+            // Set before the request so the poll loop sees the flag when it reports the finish.
+            _cancelled = true;
+
+            return SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
+        }
+
+        public BootOptimizerCommandStatusResponse GetStatus()
+        {
+            return SendRequest<BootOptimizerCommandStatusResponse>(MethodBase.GetCurrentMethod());
+        }
+
+        public event BootApplyStartedEventHandler OnStarted;
+        public event BootApplyProgressEventHandler OnProgress;
+        public event BootApplyFinishedEventHandler OnFinished;
+    }
+}

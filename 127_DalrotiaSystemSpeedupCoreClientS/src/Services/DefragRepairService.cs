@@ -1,0 +1,21 @@
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes;
+using Dalrotia.SystemSpeedup.Infrastructure.Communication.Interface;
+
+namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
+{
+    /// <summary>
+    /// Repair proxy registered under the name "Defrag".
+    /// </summary>
+    public class DefragRepairService : RepairServiceBase
+    {
+        public override string ServiceRegistrationName
+        {
+            get
+            {
+                return "Defrag";
+            }
+        }
+    }
+}

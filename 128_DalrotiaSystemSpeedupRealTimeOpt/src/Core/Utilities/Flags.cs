@@ -1,0 +1,20 @@
+using System;
+
+namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
+{
+
+    /// <summary>
+    /// Values are set, tested and cleared bitwise through AddFlag, HasFlag and RemoveFlag in
+    /// ProcInfo.
+    /// </summary>
+    [Flags]
+    public enum Flags
+    {
+        StartBoost = 0,
+        Exclude = 1,
+        AlwaysBoost = 2,
+        AlwaysThrottle = 3,
+        BoostNoThrottle = 4
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
+{
+    public interface IActivityLogEntry
+    {
+        /// <summary>
+        /// Invalidate the activity log entry.
+        /// </summary>
+        void Invalidate();
+    }
+}

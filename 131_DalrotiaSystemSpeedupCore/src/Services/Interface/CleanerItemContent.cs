@@ -1,0 +1,14 @@
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    // WARNING! Enum entries must be identical to enum CLEANER_ITEM_TYPE in cleaner_backend.h
+    public enum CleanerItemContent
+    {
+        /// <summary>
+        /// Values are positional, 0 through 3; inserting an entry shifts the native mapping.
+        /// </summary>
+        File,
+        Registry,
+        Database,
+        Startup
+    }
+}

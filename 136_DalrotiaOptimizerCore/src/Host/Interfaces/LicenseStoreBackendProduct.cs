@@ -1,0 +1,11 @@
+namespace Dalrotia.Optimizer.Core.Host.Interfaces
+{
+    /// <summary>
+    /// License tiers of the product.
+    /// </summary>
+    public enum LicenseStoreBackendProduct
+    {
+        Free,
+        Pro,
+    }
+}
