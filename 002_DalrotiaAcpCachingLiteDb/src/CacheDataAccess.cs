@@ -17,9 +17,10 @@ namespace Dalrotia.Acp.Caching.LiteDb
 
         public CacheDataAccess(string pathToDb)
         {
+            // (ServiceStack.Text 10 has no SerializeToString extension; JsonSerializer writes the object's JSON.)
             // This registration is global to the process and runs on every construction;
             // JsonObject values are stored as their serialized string and parsed back on read.
-            LiteDB.BsonMapper.Global.RegisterType<JsonObject>(jsonObj => jsonObj.SerializeToString(), bson => JsonObject.Parse(bson.AsString));
+            LiteDB.BsonMapper.Global.RegisterType<JsonObject>(jsonObj => JsonSerializer.SerializeToString(jsonObj), bson => JsonObject.Parse(bson.AsString));
 
             database = new LiteDB.LiteDatabase(pathToDb);
         }

@@ -15,12 +15,12 @@ namespace Dalrotia.Acp.Caching.LiteDb
             database = new LiteDatabase(pathToDb);
         }
 
-        private LiteCollection<PersistentCacheEntry> Responses
+        private ILiteCollection<PersistentCacheEntry> Responses
         {
             get { return database.GetCollection<PersistentCacheEntry>("Responses"); }
         }
 
-        private LiteCollection<PersistentDependency> Dependencies
+        private ILiteCollection<PersistentDependency> Dependencies
         {
             get { return database.GetCollection<PersistentDependency>("Dependencies"); }
         }
@@ -54,7 +54,7 @@ namespace Dalrotia.Acp.Caching.LiteDb
                 Responses.Delete(dependency.Location);
                 // This removes every dependency on the changed location at once; later iterations
                 // only delete their responses.
-                Dependencies.Delete(x => x.DependentLocation == dependency.DependentLocation);
+                Dependencies.DeleteMany(x => x.DependentLocation == dependency.DependentLocation);
             }
         }
 

@@ -3,6 +3,9 @@ using System.Runtime.Serialization;
 
 namespace Dalrotia.Acp.Messages.JsonApi {
     public abstract class Document {
+        [DataMember(Name = "meta")]
+        public Dalrotia.Acp.Common.JsonObjectWrapper Meta { get; set; }
+
         [DataMember(Name = "errors")]
         public List<Error> Errors { get; set; }
 

@@ -13,6 +13,9 @@ namespace Dalrotia.Acp.Messages.JsonApi {
         [DataMember(Name = "attributes")]
         public T Attributes { get; set; }
 
+        [DataMember(Name = "meta")]
+        public Dalrotia.Acp.Common.JsonObjectWrapper Meta { get; set; }
+
         [DataMember(Name = "relationships")]
         public Dictionary<string, Relationships> Relationships { get; set; }
 
