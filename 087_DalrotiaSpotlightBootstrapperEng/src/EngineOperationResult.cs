@@ -48,6 +48,21 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		/// <summary>
 		/// There was no response from the user.
 		/// </summary>
-		UserInputTimedOut
+		UserInputTimedOut,
+		Cancel,
+		Error,
+		FailWithNotify,
+		Failed,
+		HealthCheckFailed,
+		LaunchFailed,
+		Launched,
+		Reboot,
+		RestartRequired,
+		SilentReboot,
+		SuccessPendingComponent,
+		Successful,
+		UserCancel,
+		UserCancelled,
+		VerificationError,
 	}
 }

@@ -1,3 +1,6 @@
+using System.Linq;
+using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Detection;

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 namespace Dalrotia.Spotlight.Bootstrapper.Engine;
 
 /// <summary>

@@ -1,3 +1,6 @@
+using System.Linq;
+using System;
+using System.Collections.Generic;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Detection;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;

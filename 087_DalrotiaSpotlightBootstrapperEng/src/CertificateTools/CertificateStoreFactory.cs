@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;
 using System.Security.Cryptography.X509Certificates;
 using DryIocAttributes;
 

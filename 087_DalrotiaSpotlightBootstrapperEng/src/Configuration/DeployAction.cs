@@ -13,6 +13,18 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Configuration
 		/// <summary>
 		/// The package is installed again.
 		/// </summary>
-		Reinstall = 1
+		Reinstall = 1,
+		ActivateAndOffer,
+		Always,
+		AlwaysDoNothing,
+		Deploy,
+		Ignore,
+		Install,
+		NoDeployment,
+		None,
+		Nothing,
+		SkipPackage,
+		Uninstall,
+		Update,
 	}
 }

@@ -20,7 +20,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Detection
         public PackageState Detect()
         {
             var installPath = _registry.Read($@"HKEY_LOCAL_MACHINE\SOFTWARE\Google\Chrome\Extensions\{_extensionId}",
-                "update_url");
+                "update_url", (string)null);
 
             return installPath == "https://clients2.google.com/service/update2/crx"
                 ? PackageState.Installed()

@@ -20,7 +20,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Detection
         public PackageState Detect()
         {
             var installPath = _registry.Read($@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Edge\Extensions\{_extensionId}",
-                "update_url");
+                "update_url", (string)null);
 
             return installPath == "https://edge.microsoft.com/extensionwebstorebase/v1/crx"
                 ? PackageState.Installed()

@@ -5,6 +5,7 @@ using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Uninstallation;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Helper.Retry;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Tracking;
+using IRetryPolicy = Dalrotia.Spotlight.Bootstrapper.Engine.Helper.Retry.IRetryPolicy;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution
 {

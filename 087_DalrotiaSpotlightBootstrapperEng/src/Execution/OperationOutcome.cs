@@ -10,6 +10,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution
 		/// not reported as an error.
 		/// </summary>
 		Succeeded = 0,
+		Success = Succeeded,
 		Failed = 1,
 		UserCancelled = 2,
 		UserInputTimedOut = 3

@@ -2,7 +2,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution
 {
     public class OperationResult
     {
-        public OperationResult(OperationOutcome outcome, bool isRestartRequired, int exitCode, string[] errors)
+        public OperationResult(OperationOutcome outcome, bool isRestartRequired, int exitCode, string[] errors = null)
         {
             this.Outcome = outcome;
             this.IsRestartRequired = isRestartRequired;

@@ -21,7 +21,17 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
 		/// The process was restarted by our own application and will continue
 		/// <br/>operation based on the given arguments.
 		/// </summary>
-		Resume
+		Resume,
+		Install,
+		Normal,
+		RestartRequired,
+		Server,
+		StartAfterInstall,
+		UiInteractive,
+		Uninstall,
+		Updater,
+		User,
+		Weak,
 	}
 
 	/// <summary>

@@ -1,7 +1,7 @@
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Statistics
 {
     using DryIocAttributes;
-    using Engine.WindowsRegistry;
+    using Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry;
 
     [ExportEx(typeof(IWeeklyUpdateStats))]
     public class WeeklyUpdateStats : IWeeklyUpdateStats

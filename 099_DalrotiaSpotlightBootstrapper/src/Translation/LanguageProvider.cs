@@ -6,6 +6,7 @@ using System.Linq;
 using Dalrotia.Spotlight.Bootstrapper.ProductLabel.Common.Interfaces;
 using DryIoc;
 using DryIocAttributes;
+using ExportExAttribute = DryIocAttributes.ExportExAttribute;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Translation
 {

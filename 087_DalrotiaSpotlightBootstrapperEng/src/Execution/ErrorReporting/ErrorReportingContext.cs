@@ -20,7 +20,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.ErrorReporting
 
             _exitCode = errorReportData.ExitCode;
             _componentId = Guard.NotNullOrEmpty(errorReportData.PackageInfo.PackageId, nameof(errorReportData.PackageInfo.PackageId));
-            _logFileLocation = Guard.NotNull(errorReportData.PackageInfo.InstallInfo.LogFileLocation, nameof(OperationInfo.LogFileLocation));
+            _logFileLocation = Guard.NotNull(errorReportData.PackageInfo.InstallInfo.LogFileLocation, nameof(InstallInfo.LogFileLocation));
         }
 
         /// <summary>

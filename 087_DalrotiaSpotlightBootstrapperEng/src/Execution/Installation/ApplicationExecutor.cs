@@ -219,12 +219,12 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 			}
 
 			_installationContextFactory.Create(package, installerFile,
-				contextCreated: context =>
+				onContextCreated: context =>
 				{
 					pendingInstallation.Context = context;
 					ProcessPendingInstallations();
 				},
-				signatureVerificationFailed: () =>
+				onError: () =>
 				{
 					DownloadFinished?.Invoke(this, new DownloadFinishedEventArgs(package, Download.FinishedDownloadState.SignatureVerificationFailed, "Signature verification failed"));
 					HandleFailedPackage(package);

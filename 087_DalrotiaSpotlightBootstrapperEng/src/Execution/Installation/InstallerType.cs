@@ -18,6 +18,15 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 		/// <summary>
 		/// Installer is Msi type
 		/// </summary>
-		Msi
+		Msi,
+		Default,
+		Inno,
+		InnoSetup,
+		Innosetup,
+		Native,
+		Net,
+		Nsis,
+		Self,
+		WebView2,
 	}
 }
