@@ -4,17 +4,18 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using Dalrotia.Connect.Installer.Extensions;
+using Dalrotia.Connect.Installer.Security;
 using Dalrotia.Core;
 using Dalrotia.Mixpanel;
 
 
-namespace Dalrotia.Connect.Installer
+namespace Dalrotia.Connect.Installer.Deployment.App
 {
 	/// <summary>
 	/// Checks a package's signature, then starts this same executable elevated to run the system
 	/// installer. Output comes back over a per-install message channel.
 	/// </summary>
-	public class AppInstaller : IAppInstaller
+	public class AppInstaller : IAppInstaller, IDisposable
 	{
 		private const string InstallerProgressMessagePrefix = "installer:%";
 		private const string InstallerMessagePrefix = "installer: ";
@@ -42,7 +43,7 @@ namespace Dalrotia.Connect.Installer
 			this.messageReceiver.MessageReceived += this.MessageReceiver_MessageReceived;
 		}
 
-		public event EventHandler<InstallationProgressEventArgs> ProgressChanged;
+		public event EventHandler<ProgressEventArgs> ProgressChanged;
 
 		public event EventHandler<InstallationFinishedEventArgs> Finished;
 
@@ -176,7 +177,7 @@ namespace Dalrotia.Connect.Installer
 				// If parsing fails, progress becomes 0, and the event is still raised.
 				float.TryParse(e.MessageData.Substring(InstallerProgressMessagePrefix.Length), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out this.progress);
 
-				this.ProgressChanged?.Invoke(this, new InstallationProgressEventArgs(this.progress));
+				this.ProgressChanged?.Invoke(this, new ProgressEventArgs(this.progress));
 			}
 			else if (e.MessageData.StartsWith(InstallerMessagePrefix, StringComparison.Ordinal))
 			{
@@ -188,7 +189,7 @@ namespace Dalrotia.Connect.Installer
 		{
 			// Re-sends the current progress (0 after InstallApp reset it) so listeners get an
 			// event as soon as the installer starts.
-			this.ProgressChanged?.Invoke(this, new InstallationProgressEventArgs(this.progress));
+			this.ProgressChanged?.Invoke(this, new ProgressEventArgs(this.progress));
 		}
 
 		protected virtual void Dispose(bool disposing)

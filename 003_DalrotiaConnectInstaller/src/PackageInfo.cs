@@ -3,7 +3,7 @@ using System.Globalization;
 using System.IO;
 using Foundation;
 
-namespace Dalrotia.Connect.Installer
+namespace Dalrotia.Connect.Installer.Package
 {
     /// <summary>
     /// Install parameters encoded in the disk image file name, plus the app version.

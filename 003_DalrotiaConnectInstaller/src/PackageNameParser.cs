@@ -1,3 +1,4 @@
+using Dalrotia.Connect.Installer.Package;
 using System.Text.RegularExpressions;
 
 namespace Dalrotia.Connect.Installer

@@ -9,5 +9,6 @@ namespace Dalrotia.Connect.Installer.Deployment
         Vpn = 1,
         SafeSearch = 2,
         Abs = 3,
+        Pas = 4,
     }
 }

@@ -16,6 +16,8 @@ namespace Dalrotia.Connect.Installer.Deployment
         ApplyLicenseFailed,
         LicenseApplied,
         Canceled,
-        Finished
+        Finished,
+        Switched,
+        LicenseFailed = ApplyLicenseFailed
     }
 }

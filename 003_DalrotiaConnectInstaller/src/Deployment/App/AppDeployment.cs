@@ -9,7 +9,7 @@ using Foundation;
 
 namespace Dalrotia.Connect.Installer.Deployment.App
 {
-    public partial class AppDeployment : IProductDeployment
+    public partial class AppDeployment : IProductDeployment, IDisposable
     {
         private const string DownloadFailedErrorTextId = "DownloadFailedErrorText";
         private readonly string deploymentLogPrefix;

@@ -3,7 +3,7 @@ using CFMessagePort = CoreFoundation.CFMessagePort;
 
 namespace Dalrotia.Connect.Installer.Deployment.App
 {
-    public class AppInstallerMessageReceiver : IAppInstallerMessageReceiver
+    public class AppInstallerMessageReceiver : IAppInstallerMessageReceiver, IDisposable
     {
         private bool disposed;
         private CFMessagePort messagePort;

@@ -6,6 +6,9 @@ namespace Dalrotia.Connect.Installer.Deployment.App
     public enum InstallationError
     {
         AuthorizationCanceled,
-        AuthorizationFailed
+        AuthorizationFailed,
+        AuthenticationCanceled = AuthorizationCanceled,
+        RequestRightsCanceled = AuthorizationCanceled,
+        OperationCanceled = AuthorizationCanceled
     }
 }

@@ -7,6 +7,7 @@ namespace Dalrotia.Connect.Installer.Deployment.App
     {
         Succeeded,
         Error,
-        Canceled
+        Canceled,
+        Cancelled = Canceled
     }
 }

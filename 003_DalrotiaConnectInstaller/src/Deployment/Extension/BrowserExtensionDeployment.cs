@@ -11,7 +11,7 @@ namespace Dalrotia.Connect.Installer.Deployment.Extension
     /// Deploys one extension to every browser in the deployer list on a pool thread and raises
     /// DeploymentStateChanged along the way.
     /// </summary>
-    public class BrowserExtensionDeployment : IProductDeployment
+    public class BrowserExtensionDeployment : IProductDeployment, IDisposable
     {
         private readonly IDeploymentTracker deploymentTracker;
         private readonly List<IExtensionDeployer> extensionDeployer;

@@ -6,7 +6,7 @@ using Dalrotia.Connect.Installer.Utility;
 
 namespace Dalrotia.Connect.Installer.Deployment.Extension
 {
-    public class ChromeExtensionDeployer : IExtensionDeployer
+    public class ChromeExtensionDeployer : IExtensionDeployer, IDisposable
     {
         private readonly IElevatedCopyClient elevatedCopyClient;
 

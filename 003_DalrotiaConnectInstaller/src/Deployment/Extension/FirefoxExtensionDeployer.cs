@@ -11,7 +11,7 @@ namespace Dalrotia.Connect.Installer.Deployment.Extension
     /// Downloads the xpi into a temp folder, then copies it into the system Firefox extension
     /// folder with elevated rights.
     /// </summary>
-    public class FirefoxExtensionDeployer : IExtensionDeployer
+    public class FirefoxExtensionDeployer : IExtensionDeployer, IDisposable
     {
         private readonly IElevatedCopyClient elevatedCopyClient;
         private readonly FileDownloader.IFileDownloader fileDownloader;

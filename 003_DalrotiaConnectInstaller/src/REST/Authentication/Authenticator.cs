@@ -5,6 +5,7 @@ namespace Dalrotia.Connect.Installer.REST.Authentication
     using RestSharp;
     using RestSharp.Authenticators;
     using RestSharp.Deserializers;
+    using RestSharp.Serialization.Json;
 
     public abstract class Authenticator : IAuthenticator
     {
