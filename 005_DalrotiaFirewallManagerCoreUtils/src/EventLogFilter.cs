@@ -122,7 +122,7 @@ namespace Dalrotia.FirewallManager.Core.Utils
             return resultList;
         }
 
-        public List<EventLogObject> FilterEvents(int[] eventIds, int daysFromNow, string progName)
+        public List<EventLogObject> FilterEvents(int[] eventIds, int daysFromNow, string progName = null)
         {
             var resultList = new List<EventLogObject>();
 

@@ -1,3 +1,4 @@
+using Dalrotia.VPN.Core.Win;
 using Dalrotia.VPN.Core;
 using Newtonsoft.Json.Linq;
 

@@ -3,6 +3,8 @@ using Dalrotia.Messaging;
 using System.Threading;
 using Dalrotia.Core;
 using Dalrotia.VPN.Core;
+using Dalrotia.VPN.Core.Win;
+using Dalrotia.VPN.OeConnector;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
@@ -51,7 +53,7 @@ namespace Dalrotia.VpnService
                     }
                 }
 
-                var reportData = new AppInstance(currentInstance.About);
+                var reportData = new AppInstance(new JObject { ["Id"] = currentInstance.Id, ["AppAbout"] = currentInstance.About?.DeepClone() ?? new JObject() });
                 AddSpecificData(reportData.About);
                 return await api.Put($"restricted/users/self/devices/{currentInstance.Id}/subscriptions/YOUR_APP_ID", reportData);
             }
@@ -69,7 +71,7 @@ namespace Dalrotia.VpnService
             d["last_connect"] = _convToken(_serialize(ProductSettings.LastConnect));
             d["last_connect_local_tz"] = _convToken(_serialize(DateTime.Now));
 
-            d["known_wifi_count"] = _convToken(_persistentData?.KnownWiFis ?? 0);
+            d["known_wifi_count"] = _convToken(_persistentData?.KnownWiFis?.Count ?? 0);
             var knownWifiTimestamps = new JObject();
             knownWifiTimestamps.Add("daily", _convToken(_persistentData?.GetConnectedWifis((uint)KnownWifiTimeIndex.LastDay) ?? 0));
             knownWifiTimestamps.Add("weekly", _convToken(_persistentData?.GetConnectedWifis((uint)KnownWifiTimeIndex.LastWeek) ?? 0));

@@ -4,6 +4,7 @@ using System.Threading;
 using Dalrotia.Core;
 using Dalrotia.Core.Networking;
 using Dalrotia.VPN.Core;
+using Dalrotia.VPN.Core.Win;
 
 namespace Dalrotia.VpnService
 {
@@ -142,7 +143,7 @@ namespace Dalrotia.VpnService
                 if (IsTrustedWifi(e.Ssid))
                 {
                     Dalrotia.Core.Log.Information($"New wifi SSID = {this.lastWifiConnectionEventArgs?.Ssid}");
-                    VpnMixpanelEventTracker.Instance?.TrackEventAsync(VpnEventTrackingNames.ConnectedToTrustedWifiNetwork);
+                    VpnMixpanelEventTracker.Instance?.TrackAsync(VpnEventTrackingNames.ConnectedToTrustedWifiNetwork);
                     return;
                 }
 
@@ -208,14 +209,14 @@ namespace Dalrotia.VpnService
             // not trusted raises UnknownWifiNetworkConnected.
             if (this.lastWifiConnectionEventArgs.SecurityMode == WifiConnectionSecurityMode.Open)
             {
-                VpnMixpanelEventTracker.Instance?.TrackEventAsync(VpnEventTrackingNames.ConnectedToUnsecureNetwork);
+                VpnMixpanelEventTracker.Instance?.TrackAsync(VpnEventTrackingNames.ConnectedToUnsecureNetwork);
                 EventHandler<WifiConnectionEventArgs> handler = this.UnsecureWifiNetworkConnected;
                 if (handler != null)
                     handler(this, this.lastWifiConnectionEventArgs);
             }
             else
             {
-                VpnMixpanelEventTracker.Instance?.TrackEventAsync(VpnEventTrackingNames.ConnectedToUntrustedWifiNetwork);
+                VpnMixpanelEventTracker.Instance?.TrackAsync(VpnEventTrackingNames.ConnectedToUntrustedWifiNetwork);
                 EventHandler<WifiConnectionEventArgs> handler = this.UnknownWifiNetworkConnected;
                 if (handler != null)
                     handler(this, this.lastWifiConnectionEventArgs);
@@ -244,7 +245,7 @@ namespace Dalrotia.VpnService
         {
             // When the monitor already reports Online, the handler is called directly and no timer
             // or subscription is set up, because no status change would arrive to trigger it.
-            if (this.internetConnectionMonitor.LastKnownStatus == InternetConnectionStatus.Online)
+            if (this.internetConnectionMonitor.LastKnownStatus == InternetConnectionStatus.Connected)
             {
                 OnInternetStatusChangedHandler(null, EventArgs.Empty);
                 return;
@@ -262,7 +263,7 @@ namespace Dalrotia.VpnService
 
         private void OnInternetStatusChangedHandler(object sender, EventArgs e)
         {
-            if (this.internetConnectionMonitor.LastKnownStatus == InternetConnectionStatus.Online)
+            if (this.internetConnectionMonitor.LastKnownStatus == InternetConnectionStatus.Connected)
             {
                 System.Diagnostics.Trace.TraceInformation("Connected to internet");
                 LogConnectionWithConnectedInternetNoLock();

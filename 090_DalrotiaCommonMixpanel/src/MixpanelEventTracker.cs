@@ -12,7 +12,7 @@ namespace Dalrotia.Common.Mixpanel
     /// Each event is stamped with this tracker's token and distinct id, and counted per calendar
     /// day by the shared sampling strategy.
     /// </summary>
-    internal sealed class MixpanelEventTracker : MixpanelEventTrackerBase, IEventTracker
+    internal sealed partial class MixpanelEventTracker : MixpanelEventTrackerBase, IEventTracker
     {
         readonly string _trackingToken;
         readonly string _distinctId;

@@ -12,12 +12,12 @@ namespace Dalrotia.Common.Mixpanel
 {
     internal class MixpanelEventTrackerBuilder
     {
-        readonly IThread _thread;
-        readonly IMixpanelEventSender _mixpanelEventSender;
-        readonly IServerTimeProvider _serverTimeProvider;
-        readonly IMixpanelEventProcessor _eventProcessor;
-        readonly IPersistentStorage<MixpanelEvent> _eventStorage;
-        readonly ISamplingStrategy _samplingStrategy;
+        internal readonly IThread _thread;
+        internal readonly IMixpanelEventSender _mixpanelEventSender;
+        internal readonly IServerTimeProvider _serverTimeProvider;
+        internal readonly IMixpanelEventProcessor _eventProcessor;
+        internal readonly IPersistentStorage<MixpanelEvent> _eventStorage;
+        internal readonly ISamplingStrategy _samplingStrategy;
 
         public MixpanelEventTrackerBuilder(string storagePath, IMixpanelClientOptionsFactory optionsFactory, ILogger logger, IDelayAwaiter delayAwaiter, ISamplingStrategy samplingStrategy)
         {
