@@ -254,7 +254,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         private List<Game> GetSteamLibraryGames()
         {
             var games = new List<Game>();
-            string steamPath = SystemPaths.GetSteamPath(_registry);
+            string steamPath = CommonUtils.SystemPaths.GetSteamPath(_registry); // qualified like this file's CommonUtils.Log
             if (steamPath == null)
             {
                 return games;

@@ -358,7 +358,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 { GamesTableColumn.LastPlayed.ToString(), TableHelper.FromDateTime(game.LastPlayed) },
                 { GamesTableColumn.PathSaveGames.ToString(), game.PathSaveGames },
                 { GamesTableColumn.PathIcon.ToString(), game.PathIcon },
-                { GamesTableColumn.BackgroundPicture.ToString(), game.BackgroundPicture },
+                { GamesTableColumn.UiConfig.ToString(), game.BackgroundPicture }, // was BackgroundPicture, a column the table lacks; read back from UiConfig
                 { GamesTableColumn.PathRamDisk.ToString(), game.PathRamDisk },
                 { GamesTableColumn.UseRamDisk.ToString(), TableHelper.FromBool(game.UseRamDisk) },
                 { GamesTableColumn.IsFavorite.ToString(), TableHelper.FromBool(game.IsFavorite) },

@@ -2,7 +2,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
 {
   using Dalrotia.GameBooster.Core.CommonUtils;
   using Dalrotia.GameBooster.Core.Contracts;
-  using Dalrotia.GameBooster.Core.Contracts.RamDiskArgs;
+  using static Dalrotia.GameBooster.Core.Contracts.RamDiskArgs; // was "using": RamDiskArgs is a class holding the argument classes
   using System;
   using System.Diagnostics;
   using System.IO;

@@ -11,6 +11,16 @@ namespace Dalrotia.GameBooster.Core.Contracts
         Boosting,
         Restoring,
         CreatingNewRamDisk,
-        Starting
+        Starting,
+        // Added: the names the start service and view models use.
+        Initialized,
+        PreGameBoosting,
+        PreGameBoosted,
+        PreGameBoostFailure,
+        PostGameRestored,
+        Restored,
+        Stopped,
+        BOOSTED = Boosted,
+        STARTING = Starting
     }
 }

@@ -15,7 +15,10 @@ namespace Dalrotia.GameBooster.Core.Contracts
             Boosting,
             BoostFinished,
             Restoring,
-            RestoreFinished
+            RestoreFinished,
+            // Added: the names NetworkService uses.
+            Ready,
+            Boosted
         }
 
         #region Fields

@@ -17,6 +17,18 @@ namespace Dalrotia.GameBooster.Core.Contracts
         Busy,
         Invalid,
         ConnectionError,
-        Cancelling
+        Cancelling,
+        // Names the callers use: one value for success, one for failure.
+        Success = Ok,
+        Successful = Ok,
+        Yes = Ok,
+        Result = Ok,
+        Fail = 10,
+        Failed = Fail,
+        Failure = Fail,
+        AccessDenied = Denied,
+        InvalidInput = Invalid,
+        ImageDoesntExist,
+        InitilizeFailed
     }
 }

@@ -47,7 +47,20 @@ namespace Dalrotia.GameBooster.Core.Contracts
             Origin,
             UPlay,
             Uri,
-            BigFish
+            BigFish,
+            // Added: the names the detection, start and view-model code use.
+            Other,
+            Dynamic,
+            Standalone = Local,
+            Executable = Local,
+            Url = Uri,
+            WinStoreApp = Uri,
+            BigFishApp = BigFish,
+            Uplay = UPlay,
+            UplayApp = UPlay,
+            EAApp = Origin,
+            BlizzardApp = Battlenet,
+            Process = Other
         }
         public StartModes StartMode { get; set; }
 
@@ -84,7 +97,8 @@ namespace Dalrotia.GameBooster.Core.Contracts
                 OnPropertyChanged("IconImage");
             } }
 
-        private ImageSource _icon;
+        // object, not ImageSource: a WPF-typed field keeps Game from loading where WPF is absent (the host under Mono).
+        private object _icon;
 
         /// <summary>
         /// Builds a BitmapImage from an absolute URI, such as the pack URI of the default icon.
@@ -142,7 +156,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
                 {
                     var image = _icon as BitmapImage;
                     if (image == null || image.UriSource == null || !image.UriSource.ToString().Contains("pack://application"))
-                        return _icon;
+                        return (ImageSource)_icon;
                 }
         
                 // if not the default icon, then load icon from file
@@ -171,7 +185,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
                     if(PathIcon.IndexOf("pack://application", 0, StringComparison.InvariantCultureIgnoreCase) != -1)
                     {
                         _icon = GetIconFromUri(PathIcon);
-                        return _icon;
+                        return (ImageSource)_icon;
                     }
                     ico = GetIconFromIcoFile(PathIcon);
                 }
@@ -194,7 +208,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
                     }
                 }
 
-                return _icon;
+                return (ImageSource)_icon;
             }
             set
             {

@@ -126,7 +126,7 @@ namespace Dalrotia.GameBooster.UI.Common
                 return ProFeature != LicenseFeature.None && LicenseService.GetFeature(new LicenseFeatureArgs()
                 {
                     Feature = ProFeature
-                }).Available != LicenseFeatureAvailability.Available;
+                }).Available != LicenseFeatureAvailable.Enabled; // was LicenseFeatureAvailability.Available, a name declared nowhere
             }
         }
 

@@ -11,7 +11,7 @@ namespace IWshRuntimeLibrary
 	/// IWshShortcut definition.
 	/// </summary>
 	[ComImport]
-	[TypeIdentifier]
+	// [TypeIdentifier] removed: an embedded-interop marker hides the type from the other parts that use it.
 	[DefaultMember("FullName")]
 	[Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
 	public interface IWshShortcut
@@ -38,5 +38,9 @@ namespace IWshRuntimeLibrary
 			[param: In]
 			set;
 		}
+
+		// Added from 014's copy (GamesViewModel reads it).
+		[DispId(1007)]
+		string WorkingDirectory { [MethodImpl(MethodImplOptions.InternalCall)][return: MarshalAs(UnmanagedType.BStr)] [DispId(1007)] get; [MethodImpl(MethodImplOptions.InternalCall)][param: MarshalAs(UnmanagedType.BStr)][param: In] [DispId(1007)] set; }
 	}
 }

@@ -62,9 +62,9 @@ namespace Dalrotia.GameBooster.Core.ErrorReporter
 
         private bool LimitReached()
         {
-            // Strictly greater than, so with a limit of 3 a fourth upload on the same day is still
-            // allowed (Count goes 0..3 before blocking).
-            return IsSameDay(TimeStamp, DateTime.Now) && Count > _reportsPerDay;
+            // Blocks once today's count has reached the limit, so with a limit of 3 the fourth
+            // upload on the same day is refused (was "Count >", which let a fourth one through).
+            return IsSameDay(TimeStamp, DateTime.Now) && Count >= _reportsPerDay;
         }
 
         private void UpdateTimeStamp()

@@ -71,7 +71,7 @@ namespace Dalrotia.GameBooster.Core.ErrorReporter
             {
                 // Only sets the id when a "user" object already exists; no user object is created.
                 if (json["user"] is JObject user)
-                    user["id"] = SentryId.Get();
+                    user["id"] = DeviceId.Get(); // was SentryId.Get(): GameBooster names this id DeviceId
             }
             catch (Exception)
             { }

@@ -2,6 +2,7 @@ namespace Dalrotia.GameBooster.Infrastructure.Presentation
 {
     using Dalrotia.GameBooster.Core.CommonUtils;
     using Dalrotia.GameBooster.Infractructure.Presentation.ViewModel;
+    using Microsoft.Practices.Unity;
 
     /// <summary>
     /// Switches between pages resolved from the Unity container. It forwards show and hide to each

@@ -1,0 +1,164 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Dalrotia.GameBooster.Core.CommonUtils;
+using Dalrotia.GameBooster.Core.Contracts;
+using Dalrotia.GameBooster.Core.ErrorReporter;
+using Dalrotia.GameBooster.Infrastructure.Presentation;
+using Microsoft.Practices.Unity;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dalrotia.GameBooster.Tests
+{
+    // The tests share Mono's registry, so they run one after another.
+    [CollectionDefinition("registry", DisableParallelization = true)] public class RegistryCollection { }
+
+    [Collection("registry")]
+    public class GameBoosterTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "gbtests-" + Guid.NewGuid().ToString("N"));
+        private readonly IUnityContainer _host;
+
+        public GameBoosterTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _host = Core.Host.Program.CreateContainer(Path.Combine(_dir, "brain.sqlite"));
+        }
+
+        public void Dispose()
+        {
+            _host.Dispose();
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Valve\Steam", false);
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Dalrotia\GameBooster", false);
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        [Fact] // job 1: non-Steam games from userdata\<id>\config\shortcuts.vdf
+        public void DetectsSteamShortcutGames()
+        {
+            var config = Directory.CreateDirectory(Path.Combine(_dir, "userdata", "42", "config")).FullName;
+            File.WriteAllText(Path.Combine(config, "shortcuts.vdf"),
+                "\0shortcuts\0\00\0\u0001AppName\0My Game\0\u0001Exe\0\"C:\\Games\\my.exe\"\0\u0001StartDir\0\"C:\\Games\\\"\0\u0001icon\0\0\b\b");
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Valve\Steam", "SteamPath", _dir);
+
+            var games = _host.Resolve<IDetectGamesService>().DetectAllGames();
+
+            var game = games.Games.Single(g => g.Name == "My Game");
+            Assert.Equal(@"C:\Games\my.exe", game.ExecutablePath);
+            Assert.Equal(@"C:\Games", game.FolderPath);
+            Assert.Equal(Game.StartModes.Executable, game.StartMode);
+        }
+
+        [Fact] // job 2: the games table in the SQLite file keeps a game and its favourite flag
+        public void StoresGameWithSettings()
+        {
+            var games = _host.Resolve<IGameService>();
+            var exe = Path.Combine(_dir, "quake.exe");
+            File.WriteAllText(exe, "");
+            var game = new Game { Name = "Quake", ExecutablePath = exe, FolderPath = _dir, StartMode = Game.StartModes.Standalone };
+            Assert.Equal(EResponse.Ok, games.AddGame(game).Response);
+            games.SetFavorite(new GameSetFavoriteArgs { Id = games.GetGames(false).Games.Single().Id, Value = true });
+
+            var stored = games.GetGames(false, onlyFavorites: true).Games.Single();
+            Assert.Equal("Quake", stored.Name);
+            Assert.True(stored.IsFavorite);
+            Assert.True(File.Exists(Path.Combine(_dir, "brain.sqlite")));
+        }
+
+        [Fact] // job 3: a Steam game without Steam installed fails to start and the boost is restored at once
+        public void GameThatCannotStartIsRestored()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Valve\Steam", false);
+            var state = _host.Resolve<IBoostStateService>();
+            var game = new Game { Name = "TF2", ExecutablePath = "steam://rungameid/440", LauncherId = 440, StartMode = Game.StartModes.Steam };
+
+            Assert.Equal(EResponse.Failure, _host.Resolve<IStartGameService>().StartGame(game).Response);
+            Assert.True(SpinWait.SpinUntil(() => state.GetBoostState().BoostState == BoostState.PostGameRestored, 5000));
+        }
+
+        [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
+        public void ProcessStarterStartsProgram()
+        {
+            Assert.NotEqual(-1, ProcessLauncher.RunAsDesktopUser("/bin/true", ""));
+        }
+
+        [Fact] // job 6: the TCP settings are written for the boost and the saved values put back on restore
+        public void ImprovesAndRestoresPing()
+        {
+            const string tcp = @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces";
+            RegistryHelper.Write(Registry.LocalMachine, tcp, "TcpDelAckTicks", 2);
+            var network = _host.Resolve<INetworkService>();
+
+            network.ImprovePing();
+            Assert.Equal(1, RegistryHelper.Read(Registry.LocalMachine, tcp, "TCPNoDelay"));
+            Assert.Equal(0, RegistryHelper.Read(Registry.LocalMachine, tcp, "TcpDelAckTicks"));
+
+            network.RestorePingSettings();
+            Assert.Equal(2, RegistryHelper.Read(Registry.LocalMachine, tcp, "TcpDelAckTicks"));
+            Assert.False(_host.Resolve<ISettingsService>().IsSettingSet(SettingsSections.BoostState, "NetworkImproved", "0"));
+        }
+
+        [Fact] // job 9: three reports a day, then the limit holds
+        public void CrashReportDailyLimit()
+        {
+            var observer = new ErrorReportsObserver(3);
+            GC.SuppressFinalize(observer); // its finalizer would save the count to the registry
+            observer.Reset();
+            foreach (var crc in new[] { "A1", "A2", "A3" })
+            {
+                Assert.Equal(AllowedResult.NewReport, observer.Allowed(crc));
+                observer.Register(crc);
+            }
+            Assert.Equal(AllowedResult.LimitReached, observer.Allowed("A4"));
+        }
+
+        [Fact] // job 9: a report file is parsed, posted to the DSN's endpoint and deleted
+        public void UploadsCrashReport()
+        {
+            var port = new Random().Next(20000, 40000);
+            Registry.SetValue(GlobalDefinitions.ProductRegKey, "SentryDsn", "http://key@127.0.0.1:" + port + "/7");
+            var report = Path.Combine(_dir, "crash_1a2b3c4d.txt");
+            File.WriteAllText(report, "version: 1.2.3.4\nexception message: Boom\nat Foo()\nlog output:\nline\n");
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                var received = listener.GetContextAsync().ContinueWith(t =>
+                {
+                    var body = new StreamReader(t.Result.Request.InputStream).ReadToEnd();
+                    var path = t.Result.Request.Url.AbsolutePath;
+                    t.Result.Response.OutputStream.Write(Encoding.UTF8.GetBytes("{\"id\":\"abc\"}"), 0, 12);
+                    t.Result.Response.Close();
+                    return path + " " + body;
+                });
+
+                new ErrorReportsProcessor().ProcessDirectory(_dir);
+
+                Assert.StartsWith("/api/7/store/", received.Result);
+                Assert.Contains("Boom", received.Result);
+                Assert.Contains("1A2B3C4D", received.Result);
+                Assert.False(File.Exists(report));
+            }
+        }
+
+        private class PageViewModel : ViewModel { }
+
+        [Fact] // issue 3 job 2: a view model's command runs its action only when it may
+        public void ViewModelCommandRespectsCanExecute()
+        {
+            var runs = 0;
+            var allowed = false;
+            var command = new PageViewModel().GetCommand("Go", () => runs++, () => allowed);
+
+            Assert.False(command.CanExecute(null));
+            allowed = true;
+            Assert.True(command.CanExecute(null));
+            command.Execute(null);
+            Assert.Equal(1, runs);
+        }
+    }
+}
