@@ -343,6 +343,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Reliability = 1,
         Performance = 2,
         Custom = 3,
+        AtomicReplace = 4,
+        Invalid = -1,
     }
 
     [Serializable]
@@ -382,6 +384,19 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         ConnectionError,
         Cancelling,
         Cancelled,
+
+        // Further states the callers use.
+        Unknown, DataManipulated, ScanRequiersConfirmation, NotNeeded, Duplicate, Paused, Idle, Ready, None, NotStarted, Clean,
+
+        // Other names the callers use for the states above.
+        Success = Ok, OK = Ok, SUCCESS = Ok, Succeeded = Ok, Successful = Ok,
+        Done = Finished, Completed = Finished,
+        Failed = Error, Failure = Error, Fail = Error, FAIL = Error, RESPONSE_ERROR = Error, ERROR_INTERNAL = Error, InternalError = Error,
+        Running = InProgress, WORKING = InProgress, Processing = InProgress, ServiceInProgress = InProgress, ServiceWorking = InProgress,
+        Started = InProgress, Pending = InProgress, PENDING = InProgress,
+        AlreadyRunning = Busy, RequestSentOtherProcessRunning = Busy,
+        InvalidParameter = Invalid, InvalidArgument = Invalid, NotAllowed = Denied,
+        Canceling = Cancelling, Canceled = Cancelled, Cancel = Cancelled, CancelSuccess = Cancelled,
     }
 
     /// <summary>

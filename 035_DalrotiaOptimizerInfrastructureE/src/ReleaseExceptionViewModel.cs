@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Dalrotia.Optimizer.Infrastructure.Presentation;
 using Dalrotia.Optimizer.UI.Resources.Text;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using Microsoft.Practices.Unity;
 
 namespace Dalrotia.Optimizer.Infrastructure.Exception

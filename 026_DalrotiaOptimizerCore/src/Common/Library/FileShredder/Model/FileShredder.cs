@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 
 using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model.PseudoRandomGenerators;
 
 using System.IO;
 using System.Reflection;

@@ -1,0 +1,59 @@
+// Added: the pipe framing and message helpers the host pipe service calls (declared nowhere in the Optimizer;
+// PrivacyPal 053 holds its own copy). A packet is one line "<id>#<type>:<json>\r\n".
+using System;
+using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.Optimizer.Core.Services.Interface;
+
+namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
+{
+    public static class MessageCoordinator
+    {
+        public static string AssembleResponse(string message, string id) =>
+            id + '#' + message + (message.EndsWith("\r\n") ? string.Empty : "\r\n");
+
+        /// <summary>Splits "&lt;id&gt;#&lt;message&gt;"; empty message and id when the line has no id.</summary>
+        public static string ParseMessage(string message, out string id)
+        {
+            var i = string.IsNullOrEmpty(message) ? -1 : message.IndexOf('#');
+            id = i > 0 ? message.Substring(0, i) : string.Empty;
+            return i > 0 ? message.Substring(i + 1) : string.Empty;
+        }
+    }
+
+    public static class ContractExtensions
+    {
+        public static string CreateXml(this Message message)
+        {
+            try
+            {
+                return new MessageEnvelope { Message = message }.Serialize();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(LogModule.PipeClient, "CreateXml " + ex.Message);
+                return ex.ToString();
+            }
+        }
+
+        public static MessageEnvelope Wrap(this string xml) => MessageEnvelope.Deserialize(xml);
+
+        public static string AssembleResponse(this string message, string id) => MessageCoordinator.AssembleResponse(message, id);
+
+        /// <summary>"&lt;hash of the assembly's full name&gt;#&lt;full type name&gt;": the type key MessageEnvelope resolves.</summary>
+        public static string GetFriendlyName(this Type type) => type.Assembly.FullName.GetHashCode() + "#" + type.FullName;
+    }
+}
+
+namespace Dalrotia.Optimizer.Infrastructure.Communication.Interface
+{
+    /// <summary>Answer to a request whose method the service does not have (IsNull) or does not expose (IsPublic false).</summary>
+    [Serializable]
+    public class NotImplementedResponse : DefaultResponse
+    {
+        public NotImplementedResponse() { Response = EResponse.Invalid; }
+
+        public string MethodName { get; set; }
+        public bool IsNull { get; set; }
+        public bool IsPublic { get; set; }
+    }
+}
