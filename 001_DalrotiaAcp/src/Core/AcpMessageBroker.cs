@@ -45,9 +45,9 @@ namespace Dalrotia.Acp
             return id;
         }
 
-        public string RegisterResource<T>(ResourceLocation resourceLocation, RequestHandler requestHandler)
+        public string RegisterResource<T>(ResourceLocation resourceLocation, CollectionRequestHandler<T> requestHandler)
         {
-            return RegisterResource(resourceLocation, requestHandler);
+            return RegisterResource(resourceLocation, request => requestHandler(CollectionRequest<T>.ConvertFrom(request)));
         }
 
         public List<string> RegisterResource(IEnumerable<ResourceLocation> resourceLocations, RequestHandler requestHandler)
@@ -126,6 +126,11 @@ namespace Dalrotia.Acp
         public void DispatchRequest<T>(Request request, CollectionResponseHandler<T> responseHandler)
         {
             DispatchRequest(request, response => responseHandler(CollectionResponse<T>.ConvertFrom(response)));
+        }
+
+        public void DispatchRequest<T>(Request<T> request, ResponseHandler<T> responseHandler)
+        {
+            DispatchRequest((Request)request, new ResponseHandler(response => responseHandler(Response<T>.ConvertFrom(response))));
         }
 
         public void HandleRequest(Request request, ResponseHandler responseHandler)

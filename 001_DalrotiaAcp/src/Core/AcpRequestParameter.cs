@@ -13,7 +13,11 @@ namespace Dalrotia.Acp
         public enum OperatorType
         {
             Equal,
-            NotEqual
+            NotEqual,
+            GreaterThan,
+            GreaterThanOrEqual,
+            LessThan,
+            LessThanOrEqual
         }
 
         public enum ParameterType
@@ -33,18 +37,35 @@ namespace Dalrotia.Acp
             get { return Operator == OperatorType.Equal ? ParameterType.Equals : ParameterType.NotEquals; }
         }
 
+        /// <summary>Equality ignores case; an ordering compares numbers when both sides are numbers, else the texts.</summary>
         public bool Matches(string value)
         {
             var equal = string.Equals(value, Value, StringComparison.OrdinalIgnoreCase);
-            return Operator == OperatorType.Equal ? equal : !equal;
+            if (Operator == OperatorType.Equal || Operator == OperatorType.NotEqual)
+            {
+                return Operator == OperatorType.Equal ? equal : !equal;
+            }
+
+            double left, right;
+            var order = double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out left)
+                        && double.TryParse(Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out right)
+                ? left.CompareTo(right)
+                : string.CompareOrdinal(value, Value);
+            switch (Operator)
+            {
+                case OperatorType.GreaterThan: return value != null && order > 0;
+                case OperatorType.GreaterThanOrEqual: return value != null && order >= 0;
+                case OperatorType.LessThan: return value != null && order < 0;
+                default: return value != null && order <= 0;
+            }
         }
     }
 
     public static class AcpRequestParameterParser
     {
         /// <summary>
-        /// Splits a query on '&amp;'; a leading '?' is dropped, "filter[x]" names property x, and a
-        /// term without '=' gets an empty value. Null or empty gives an empty list.
+        /// Splits a query on '&amp;' into terms "name op value" (op one of = != &gt; &gt;= &lt; &lt;=); a leading '?' is dropped, "filter[x]" names property x, and a
+        /// term without an operator gets an empty value. Null or empty gives an empty list.
         /// </summary>
         public static List<AcpRequestParameter> Parse(string filter)
         {
@@ -57,19 +78,21 @@ namespace Dalrotia.Acp
             foreach (var term in filter.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var parameter = new AcpRequestParameter { Operator = AcpRequestParameter.OperatorType.Equal, Value = string.Empty };
-                var notEqual = term.IndexOf("!=", StringComparison.Ordinal);
-                var equal = term.IndexOf('=');
                 var property = term;
-                if (notEqual >= 0 && notEqual < equal)
+                var index = term.IndexOfAny(new[] { '!', '=', '>', '<' });
+                if (index >= 0)
                 {
-                    parameter.Operator = AcpRequestParameter.OperatorType.NotEqual;
-                    property = term.Substring(0, notEqual);
-                    parameter.Value = Uri.UnescapeDataString(term.Substring(notEqual + 2));
-                }
-                else if (equal >= 0)
-                {
-                    property = term.Substring(0, equal);
-                    parameter.Value = Uri.UnescapeDataString(term.Substring(equal + 1));
+                    var twoChars = index + 1 < term.Length && term[index + 1] == '=';
+                    switch (term[index])
+                    {
+                        case '!': parameter.Operator = AcpRequestParameter.OperatorType.NotEqual; break;
+                        case '>': parameter.Operator = twoChars ? AcpRequestParameter.OperatorType.GreaterThanOrEqual : AcpRequestParameter.OperatorType.GreaterThan; break;
+                        case '<': parameter.Operator = twoChars ? AcpRequestParameter.OperatorType.LessThanOrEqual : AcpRequestParameter.OperatorType.LessThan; break;
+                    }
+
+                    var length = term[index] == '=' ? 1 : term[index] == '!' || twoChars ? 2 : 1;
+                    property = term.Substring(0, index);
+                    parameter.Value = Uri.UnescapeDataString(term.Substring(Math.Min(term.Length, index + length)));
                 }
 
                 if (property.StartsWith("filter[", StringComparison.OrdinalIgnoreCase) && property.EndsWith("]"))

@@ -1,8 +1,11 @@
 using Dalrotia.Acp.Messages;
+using Dalrotia.Acp.Messages.JsonApi;
 
 namespace Dalrotia.Acp
 {
     public delegate void RequestHandler(Request request);
+
+    public delegate void CollectionRequestHandler<T>(CollectionRequest<T> request);
 
     public delegate void ResponseHandler(Response response);
 

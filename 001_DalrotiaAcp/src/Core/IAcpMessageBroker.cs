@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dalrotia.Acp.Messages;
+using Dalrotia.Acp.Messages.JsonApi;
 
 namespace Dalrotia.Acp
 {
@@ -16,7 +17,8 @@ namespace Dalrotia.Acp
 
         string RegisterResource(ResourceLocation resourceLocation, RequestHandler requestHandler);
 
-        string RegisterResource<T>(ResourceLocation resourceLocation, RequestHandler requestHandler);
+        /// <summary>Registers a handler that receives the requests as collection requests of T.</summary>
+        string RegisterResource<T>(ResourceLocation resourceLocation, CollectionRequestHandler<T> requestHandler);
 
         List<string> RegisterResource(IEnumerable<ResourceLocation> resourceLocations, RequestHandler requestHandler);
 
@@ -40,6 +42,8 @@ namespace Dalrotia.Acp
         void DispatchRequest(Request request, ResponseHandler responseHandler);
 
         void DispatchRequest<T>(Request request, CollectionResponseHandler<T> responseHandler);
+
+        void DispatchRequest<T>(Request<T> request, ResponseHandler<T> responseHandler);
 
         /// <summary>Routes a request that came from another endpoint, past the proxy.</summary>
         void HandleRequest(Request request, ResponseHandler responseHandler);

@@ -20,3 +20,18 @@ namespace Dalrotia.Acp.Common
         }
     }
 }
+
+namespace Dalrotia.Acp.Common.Serialization
+{
+    using ServiceStack.Text;
+
+    public static class JsonObjectWrapperSerialization
+    {
+        /// <summary>A wrapped JSON object is written and read as the object itself, not as a string.</summary>
+        public static void Register()
+        {
+            JsConfig<JsonObjectWrapper>.RawSerializeFn = wrapper => string.IsNullOrEmpty(wrapper.Data) ? "null" : wrapper.Data;
+            JsConfig<JsonObjectWrapper>.RawDeserializeFn = json => new JsonObjectWrapper(json);
+        }
+    }
+}

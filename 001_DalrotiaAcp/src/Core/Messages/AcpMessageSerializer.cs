@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Text;
+using Dalrotia.Acp.Messages.Enums;
+using Dalrotia.Acp.Serializer;
 using ServiceStack.Text;
 
 namespace Dalrotia.Acp.Messages
@@ -17,9 +19,7 @@ namespace Dalrotia.Acp.Messages
 
         private AcpMessageSerializer()
         {
-            // A wrapped JSON object is written and read as the object itself, not as a string.
-            JsConfig<Common.JsonObjectWrapper>.RawSerializeFn = wrapper => string.IsNullOrEmpty(wrapper.Data) ? "null" : wrapper.Data;
-            JsConfig<Common.JsonObjectWrapper>.RawDeserializeFn = json => new Common.JsonObjectWrapper(json);
+            Common.Serialization.JsonObjectWrapperSerialization.Register();
         }
 
         public static AcpMessageSerializer Instance
@@ -46,7 +46,7 @@ namespace Dalrotia.Acp.Messages
             }
             if (message.Payload != null)
             {
-                var payload = message.Payload as string ?? JsonSerializer.SerializeToString(message.Payload, message.Payload.GetType());
+                var payload = message.Payload as string ?? PayloadSerializer.ToJson(message.Payload);
                 json.Append(",\"payload\":").Append(payload);
             }
             return json.Append('}').ToString();

@@ -1,17 +1,11 @@
 using System;
 using System.Net;
+using Dalrotia.Acp.Messages.Enums;
 using Dalrotia.Acp.Messages.JsonApi;
-using ServiceStack.Text;
+using Dalrotia.Acp.Serializer;
 
 namespace Dalrotia.Acp.Messages
 {
-    public enum MessageType
-    {
-        Request,
-        Response,
-        Notification
-    }
-
     /// <summary>The verbs of ACP requests and notifications.</summary>
     public static class Method
     {
@@ -108,22 +102,28 @@ namespace Dalrotia.Acp.Messages
         /// </summary>
         public static TDocument ConvertPayload<TDocument>(object payload)
         {
-            if (payload == null) return default(TDocument);
-            if (payload is TDocument document) return document;
-            var json = payload as string ?? JsonSerializer.SerializeToString(payload, payload.GetType());
-            return JsonSerializer.DeserializeFromString<TDocument>(json);
+            return PayloadSerializer.Convert<TDocument>(payload);
         }
 
         /// <summary>A copy of a payload that shares nothing with it (its JSON text).</summary>
         internal static object ClonePayload(object payload)
         {
-            if (payload == null || payload is string) return payload;
-            return JsonSerializer.SerializeToString(payload, payload.GetType());
+            return payload == null || payload is string ? payload : PayloadSerializer.ToJson(payload);
         }
 
         internal static string NewId()
         {
             return Guid.NewGuid().ToString();
         }
+    }
+}
+
+namespace Dalrotia.Acp.Messages.Enums
+{
+    public enum MessageType
+    {
+        Request,
+        Response,
+        Notification
     }
 }

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using Dalrotia.Acp.Messages.JsonApi;
@@ -41,7 +42,10 @@ namespace Dalrotia.Acp.Messages
             return new Notification(notification) { Payload = ClonePayload(notification.Payload) };
         }
     }
+}
 
+namespace Dalrotia.Acp.Messages.JsonApi
+{
     public class Notification<T> : Notification
     {
         public Notification()
@@ -87,7 +91,10 @@ namespace Dalrotia.Acp.Messages
             return notification == null ? null : notification as CollectionNotification<T> ?? new CollectionNotification<T>(notification);
         }
     }
+}
 
+namespace Dalrotia.Acp.Messages
+{
     /// <summary>One resource of an ACP message (the older name of a JSON:API resource).</summary>
     [System.Runtime.Serialization.DataContract]
     public class AcpMessageData<T> : Resource<T>

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.Enums;
 using Dalrotia.Acp.Messages.JsonApi;
 
 namespace Dalrotia.Acp.Messages
@@ -32,6 +33,12 @@ namespace Dalrotia.Acp.Messages
             return request;
         }
 
+        /// <summary>A request whose payload is a document of the given type, e.g. a collection document.</summary>
+        public static Request Create<TPayload>(string httpMethod, string application, string path, TPayload payload)
+        {
+            return Create(httpMethod, application, path, (object)payload);
+        }
+
         public static Request<T> Create<T>(string httpMethod, string application, string path, Resource<T> data)
         {
             return Create(httpMethod, application, path, new SingleResourceDocument<T> { Data = data });
@@ -47,7 +54,10 @@ namespace Dalrotia.Acp.Messages
             return new Request(request) { Payload = ClonePayload(request.Payload) };
         }
     }
+}
 
+namespace Dalrotia.Acp.Messages.JsonApi
+{
     public class Request<T> : Request
     {
         public Request()
@@ -78,6 +88,30 @@ namespace Dalrotia.Acp.Messages
         public static Request<T> ConvertFrom(Request request)
         {
             return request as Request<T> ?? new Request<T>(request);
+        }
+    }
+
+    /// <summary>A request whose payload is a collection document of T.</summary>
+    public class CollectionRequest<T> : Request
+    {
+        public CollectionRequest()
+        {
+        }
+
+        public CollectionRequest(Message message) : base(message)
+        {
+            base.Payload = ConvertPayload<CollectionResourceDocument<T>>(message?.Payload);
+        }
+
+        public new CollectionResourceDocument<T> Payload
+        {
+            get { return base.Payload as CollectionResourceDocument<T>; }
+            set { base.Payload = value; }
+        }
+
+        public static CollectionRequest<T> ConvertFrom(Request request)
+        {
+            return request == null ? null : request as CollectionRequest<T> ?? new CollectionRequest<T>(request);
         }
     }
 }

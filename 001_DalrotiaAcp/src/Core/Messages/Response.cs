@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -69,7 +70,10 @@ namespace Dalrotia.Acp.Messages
             return new Response(response) { Payload = ClonePayload(response.Payload) };
         }
     }
+}
 
+namespace Dalrotia.Acp.Messages.JsonApi
+{
     public class Response<T> : Response
     {
         public Response()
@@ -115,7 +119,10 @@ namespace Dalrotia.Acp.Messages
             return response == null ? null : response as CollectionResponse<T> ?? new CollectionResponse<T>(response);
         }
     }
+}
 
+namespace Dalrotia.Acp.Messages
+{
     /// <summary>A document that carries only errors.</summary>
     [System.Runtime.Serialization.DataContract]
     public class ErrorDocument : Document
