@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.OptimizerHost.Client;
+using Dalrotia.Optimizer.Common.Tools.OptimizerHostClient; // the host client stand-in of 043
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes;
 using Dalrotia.PrivacyPal.Infrastructure.Exception;

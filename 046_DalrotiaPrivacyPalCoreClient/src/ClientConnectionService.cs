@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.OptimizerHost.Client;
+using Dalrotia.Optimizer.Common.Tools.OptimizerHostClient; // the host client stand-in of 043
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes;
@@ -139,7 +139,7 @@ namespace Dalrotia.PrivacyPal.Core.Client
 
             // Launch goes through OptimizerHost, which starts the executable from this assembly's
             // folder.
-            if (!optimizerHostCommandsClient.StartParentProcess("PrivacyPalHost", ServiceFullFileName()))
+            if (!optimizerHostCommandsClient.StartParentProcess("PrivacyPalHost", ServiceFullFileName(), string.Empty, System.Diagnostics.Process.GetCurrentProcess().SessionId))
             {
                 Log.Error(LogModule.ClientConnection, "Cannot start host application");
                 return false;

@@ -12,7 +12,15 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Checked = 1,
         DefaultValue,
         ItemsCount,
-        ItemsCheckedCount
+        ItemsCheckedCount,
+
+        // Added: members the code uses that the enum lacked
+        Category,
+        CheckedEx,
+        DiskSpaceToClean,
+        EntriesToClean,
+        ItemCheckedCount,
+        ItemCount
     };
 
     /// <summary>

@@ -17,7 +17,37 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Busy,
         Invalid,
         ConnectionError,
-        Cancelling
+        Cancelling,
+
+        // Members the callers use that the enum lacked: first the new states, then the other
+        // spellings, each the same value as the state it stands for.
+        None,
+        Empty,
+        Pending,
+        NotImplemented,
+        NotAcceptable,
+        PathOverride,
+        OK = Ok,
+        Success = Ok,
+        SUCCESS = Ok,
+        Successfull = Ok,
+        DoneSuccessfully = Ok,
+        Done = Ok,
+        Accepted = Ok,
+        IN_PROGRESS = InProgress,
+        Running = InProgress,
+        RUNNING = InProgress,
+        BUSY_TRY_LATER = Busy,
+        Fail = Error,
+        Failed = Error,
+        Failure = Error,
+        Faulted = Error,
+        InternalError = Error,
+        UnknownError = Error,
+        UNKNOWNERROR = Error,
+        INVALIDARGUMENTS = Invalid,
+        AccessDenied = Denied,
+        NotConnected = ConnectionError
     };
 
     /// <summary>

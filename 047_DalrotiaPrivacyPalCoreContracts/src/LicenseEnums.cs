@@ -34,5 +34,8 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Login,
         Dashboard,
         BuyUrl,
+
+        // Added: members the code uses that the enum lacked
+        MyAccount
     }
 }

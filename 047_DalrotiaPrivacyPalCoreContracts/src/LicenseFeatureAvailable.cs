@@ -10,6 +10,11 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
     {
         Yes,
         NoVisible,
-        HoHidden
+        HoHidden,
+
+        // Added: the names the code uses, the same values as above
+        Enabled = Yes,
+        Disabled = NoVisible,
+        Hidden = HoHidden
     }
 }

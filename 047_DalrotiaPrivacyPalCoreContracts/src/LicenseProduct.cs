@@ -8,7 +8,9 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
     [Serializable]
     public enum LicenseProduct
     {
+        None = 0, // added: used by the callers for "not known yet"
         Free = 1,
-        Pro = 2
+        Pro = 2,
+        Advanced // added: used by the host's licence checks
     }
 }

@@ -10,6 +10,9 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         BrowserHistory,
         BrowserSessionInput,
         ChatLogs,
-        ApplicationUsage
+        ApplicationUsage,
+
+        // Added: members the code uses that the enum lacked
+        Applications
     };
 }

@@ -10,6 +10,9 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Source,
         Target,
         Product,
-        Reason
+        Reason,
+
+        // Added: members the code uses that the enum lacked
+        Unknown
     }
 }

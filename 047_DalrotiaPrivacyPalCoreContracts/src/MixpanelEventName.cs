@@ -10,6 +10,10 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         AppOpened,
         ErrorReport,
         General,
-        ActiveProduct
+        ActiveProduct,
+        // Added: members the code uses that the enum lacked
+        ErrorReporting,
+        ScreenView,
+        Click = ButtonClick // the name the client uses
     }
 }

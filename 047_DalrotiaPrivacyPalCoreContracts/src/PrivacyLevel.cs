@@ -12,6 +12,15 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Standard = 2,
         Custom = 3,
         Initial = 4,
-        CurrentChanged = 5
+        CurrentChanged = 5,
+
+        // Added: members the code uses that the enum lacked
+        Advanced,
+        Factory,
+        High,
+        Manual,
+        Relaxed,
+        Suggested,
+        Unknown
     }
 }

@@ -15,6 +15,11 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         PAC_NET_PRIVACY,
         PAC_USER_PRIVACY,
         PAC_BROWSER_PRIVACY,
-        PAC_APPS_PRIVACY
+        PAC_APPS_PRIVACY,
+
+        // Added: members the code uses that the enum lacked (RuleLoader: the flattened lists of all categories)
+        Recommended,
+        Dettaglis,
+        Tuning
     }
 }

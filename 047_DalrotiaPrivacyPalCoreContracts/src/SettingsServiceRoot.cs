@@ -6,6 +6,10 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
     public enum SettingsServiceRoot
     {
         Hklm = 0,
-        Hkcu = 1
+        Hkcu = 1,
+
+        // Added: the names the code uses, the same values as above
+        CurrentMachine = Hklm,
+        CurrentUser = Hkcu
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 
 namespace Dalrotia.PrivacyPal.Core.Database
 {
@@ -9,8 +9,15 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		Id,
 		Checked,
 		DefaultValue,
-		Category
-	}
+		Category,
+
+        // Added: members the code uses that the enum lacked
+        ID,
+        colCATEGORY,
+        colCHECKED,
+        colDEFAULT,
+        colID
+    }
 
 	/// <summary>
 	/// Base for trace tables: every subclass gets Id, Checked, DefaultValue and Category first,

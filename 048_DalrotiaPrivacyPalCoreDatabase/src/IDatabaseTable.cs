@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 
 namespace Dalrotia.PrivacyPal.Core.Database
 {

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
 using Dalrotia.PrivacyPal.Infrastructure.Common;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
+using Dalrotia.Optimizer.Infrastructure.Database.SQLite;
 using Dalrotia.Optimizer.Common.Tools;
 using Microsoft.Practices.Unity;
 

@@ -8,8 +8,12 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		RuleId, 
 		SubHash,
 		Initial,
-		Custom
-	}
+		Custom,
+
+        // Added: members the code uses that the enum lacked
+        AutomaticOff,
+        CustomState
+    }
 
 	/// <summary>
 	/// Rule profile rows keyed by RuleId and SubHash, at version 2.

@@ -37,7 +37,7 @@ namespace Dalrotia.PrivacyPal.Core.Database
 			return result;
 		}
 
-		public static bool ToBool(string value)
+		public static bool ToBool(this string value)
 		{
 			// Only the exact string "1" is true; "true", "2" or null give false.
 			return value == "1";
@@ -46,7 +46,7 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		/// <summary>
 		/// Blank, non-numeric or out-of-range text yields defaultValue instead of throwing.
 		/// </summary>
-		public static int ToInt(string value, int defaultValue = 0)
+		public static int ToInt(this string value, int defaultValue = 0)
 		{
 			try
 			{
@@ -58,7 +58,7 @@ namespace Dalrotia.PrivacyPal.Core.Database
 			}
 		}
 
-		public static long ToLong(string value, long defaultValue = 0)
+		public static long ToLong(this string value, long defaultValue = 0)
 		{
 			try
 			{
@@ -73,7 +73,7 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		/// <summary>
 		/// Unparseable text returns DateTime.MinValue, untouched by local conversion.
 		/// </summary>
-		public static DateTime ToDateTime(string value)
+		public static DateTime ToDateTime(this string value)
 		{
 			DateTime result;
 			if (!DateTime.TryParse(value, out result))
@@ -92,7 +92,7 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		/// Written as UTC without a zone marker, so ToDateTime reads it back as local time before
 		/// converting.
 		/// </summary>
-		public static string FromDateTime(DateTime value)
+		public static string FromDateTime(this DateTime value)
 		{
 			return value.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
 		}

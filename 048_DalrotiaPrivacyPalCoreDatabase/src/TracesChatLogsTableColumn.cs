@@ -15,8 +15,15 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		FileName = 1,
 		DisplayName = 2,
 		Type = 3,
-		Query = 4
-	}
+		Query = 4,
+
+        // Added: members the code uses that the enum lacked
+        colDISPLAY_NAME,
+        colFILENAME,
+        colPATH,
+        colSTATS_NUM_MESSAGES,
+        colTYPE
+    }
 
 #endregion
 }

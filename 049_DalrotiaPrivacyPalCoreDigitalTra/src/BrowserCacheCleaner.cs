@@ -7,7 +7,7 @@ using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Contracts.Data;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using System.Collections.Generic;
 using System.IO;
 using Dalrotia.Optimizer.Common.Native.Internal;

@@ -12,7 +12,7 @@ using Dalrotia.PrivacyPal.Core.BackendInterfaces;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 using Dalrotia.PrivacyPal.Core.Contracts.Data;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Dalrotia.Optimizer.Common.Native.Internal;
 
 #endregion

@@ -6,7 +6,7 @@ using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Native;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 
 namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 {

@@ -5,7 +5,7 @@ using Dalrotia.Optimizer.Common.Native;
 using Dalrotia.PrivacyPal.Core.BackendInterfaces;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Microsoft.Practices.Unity;
 using TimestampHelper = Dalrotia.PrivacyPal.Core.CommonUtils.TimestampHelper;
 

@@ -58,7 +58,7 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
 			throw new Exception("Timeout: " + poll.Method.Name);
 		}
 
-		public static bool PipeExists(string pipeName, uint timeout)
+		public static bool PipeExists(string pipeName, uint timeout = 0)
 		{
 			// Calls Win32 WaitNamedPipe with the full "\\.\pipe\" path. The result is false if the
 			// pipe is absent or the timeout expires.

@@ -14,15 +14,15 @@ namespace Dalrotia.PrivacyPal.Core.BackendInterfaces
 
         bool DeleteKey(string rootKeyName, string subKeyName, bool wow64 = false);
 
-        List<string> GetSubKeyNames(string rootKeyName, string subKeyName, bool wow64 = false);
+        List<string> GetSubKeyNames(string rootKeyName, string subKeyName, bool tryWow64 = false);
 
-        object GetValue(string keyName, string valueName, object defaultValue, bool wow64 = false);
+        object GetValue(string keyName, string valueName, object defaultValue, bool tryWow64 = false);
 
-        RegistryValueKind GetValueKind(string keyName, string valueName, bool wow64 = false);
+        RegistryValueKind GetValueKind(string keyName, string valueName, bool tryWow64 = false);
 
-        bool SetValue(string keyName, string valueName, object value, RegistryValueKind valueKind, bool wow64 = false);
+        bool SetValue(string keyName, string valueName, object value, RegistryValueKind valueKind, bool tryWow64 = false);
 
-        bool DeleteValue(string keyName, string valueName, bool wow64 = false);
+        bool DeleteValue(string keyName, string valueName, bool tryWow64 = false);
 
         bool ValueExists(string keyName, string valueName, bool wow64 = false);
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 
 namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 {

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 
@@ -32,7 +33,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// Converts one result row into the key/value list sent to callers. Location joins PATH and
         /// PATH_EXT with Path.Combine, so if PATH_EXT is rooted it replaces PATH outright.
         /// </summary>
-        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {
@@ -66,7 +67,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                 {
                     string strQuery = "SELECT Category, COUNT(Category), SUM(Checked) FROM " + TableName + " GROUP BY Category";
 
-                    Infrastructure.Database.DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
+                    DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
 
                     // A null result leaves the cache null, which means the same to readers as a
                     // failure. An empty result gives an empty list.
@@ -74,7 +75,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                     {
                         _cacheCleanerCategories = new System.Collections.Generic.List<DictionaryResponse>();
 
-                        foreach (Infrastructure.Database.DatabaseBackendExecuteResultItem item in results)
+                        foreach (DatabaseBackendExecuteResultItem item in results)
                             _cacheCleanerCategories.Add(OnQueryCategoryItem(item));
                     }
                 }
@@ -96,7 +97,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// rows in a category and 2 checked, the output is Checked=true, DiskSpaceToClean=5 and
         /// EntriesToClean=2. DiskSpaceToClean carries a row count here, not a size.
         /// </summary>
-        protected override DictionaryResponse OnQueryCategoryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 
@@ -32,7 +33,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// FileName comes from PATH and Path comes from PATH_EXT. Unlike the cookies class, these
         /// are returned separately and not combined.
         /// </summary>
-        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {
@@ -67,13 +68,13 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                     // well.
                     string strQuery = "SELECT Category, COUNT(Category), SUM(Checked) FROM " + TableName + " GROUP BY Category";
 
-                    Infrastructure.Database.DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
+                    DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
 
                     if (results != null)
                     {
                         _cacheCleanerCategories = new System.Collections.Generic.List<DictionaryResponse>();
 
-                        foreach (Infrastructure.Database.DatabaseBackendExecuteResultItem item in results)
+                        foreach (DatabaseBackendExecuteResultItem item in results)
                             _cacheCleanerCategories.Add(OnQueryCategoryItem(item));
                     }
                 }
@@ -94,7 +95,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// DiskSpaceToClean holds the row count, and EntriesToClean holds the number of checked
         /// rows.
         /// </summary>
-        protected override DictionaryResponse OnQueryCategoryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 
@@ -32,7 +33,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// Path is built with a literal backslash, not Path.Combine, so a PATH that already ends in
         /// "\\" gives a doubled separator. The Query key carries the message count.
         /// </summary>
-        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {

@@ -1,5 +1,6 @@
 #region Using Directives
 
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using System;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
@@ -35,7 +36,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             return new DictionaryResponseItem { Key = key, Value = value };
         }
 
-        protected override DictionaryResponse OnQueryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryItem(DatabaseBackendExecuteResultItem item)
         {
             var items = new System.Collections.Generic.List<DictionaryResponseItem>
             {
@@ -125,13 +126,13 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                 {
                     string strQuery = "SELECT Category, COUNT(Category), SUM(Checked) FROM " + TableName + " GROUP BY Category";
 
-                    Infrastructure.Database.DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
+                    DatabaseBackendExecuteResults results = DatabaseService.CustomSelect(strQuery, null);
 
                     if (results != null)
                     {
                         _cacheCleanerCategories = new System.Collections.Generic.List<DictionaryResponse>();
 
-                        foreach (Infrastructure.Database.DatabaseBackendExecuteResultItem item in results)
+                        foreach (DatabaseBackendExecuteResultItem item in results)
                             _cacheCleanerCategories.Add(OnQueryCategoryItem(item));
                     }
                 }
@@ -151,7 +152,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         /// Same mapping as the other trace tables. It depends on the exact aliases COUNT(Category)
         /// and SUM(Checked) from the SELECT above.
         /// </summary>
-        protected override DictionaryResponse OnQueryCategoryItem(Infrastructure.Database.DatabaseBackendExecuteResultItem item)
+        protected override DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
         {
             return new DictionaryResponse
             {

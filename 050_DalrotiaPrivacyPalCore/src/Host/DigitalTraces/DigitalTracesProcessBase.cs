@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.Optimizer.Common.Tools; // AssemblyLoadVerifier: the one of 043
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 
 namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces

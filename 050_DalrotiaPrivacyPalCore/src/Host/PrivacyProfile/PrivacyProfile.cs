@@ -9,14 +9,14 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
         Category = 0,
         SubCategory,
         RuleId,
-        Location,
+        RuleType, // read as RuleType by RuleLoader (was Location)
         Path,
         Name,
         OffValue,
         OnValue,
         ValueType,
-        LightLevel,
-        StandardLevel,
+        Standard, // read as Standard and Advanced by RuleLoader (were LightLevel, StandardLevel)
+        Advanced,
         OsVersions,
         CommonOptionId
     };

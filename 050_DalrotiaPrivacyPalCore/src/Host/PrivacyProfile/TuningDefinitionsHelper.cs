@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
-using Dalrotia.PrivacyPal.Core.Host.Win32.Utils;
+// using Dalrotia.PrivacyPal.Core.Host.Win32.Utils; (no such namespace in the first commit; nothing of it is used)
 using Microsoft.Win32;
 
 namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile

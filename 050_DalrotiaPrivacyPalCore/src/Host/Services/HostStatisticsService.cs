@@ -4,7 +4,7 @@ using System.Linq;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using Microsoft.Practices.Unity;
 
 namespace Dalrotia.PrivacyPal.Core.Host.Services

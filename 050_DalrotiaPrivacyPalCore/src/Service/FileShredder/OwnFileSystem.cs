@@ -5,6 +5,7 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
     using System.Runtime.InteropServices;
     using System.Threading;
     using Dalrotia.PrivacyPal.Core.CommonUtils;
+    using Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model; // ShRecycleBin: the one of 026
 
     // ------------------------------------------------------------------
     public class OwnFileSystem
