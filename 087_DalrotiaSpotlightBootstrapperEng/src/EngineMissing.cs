@@ -17,6 +17,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry
 
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Configuration
 {
+    /// <summary>Data of one pre-install check; a verifier that supports it runs the check.</summary>
+    public interface IVerificationInfo { }
+
     public interface IInstallPackageInfoComparer : IComparer<PackageInfo> { }
 
     public interface IUninstallPackageInfoComparer : IComparer<PackageInfo> { }
@@ -33,9 +36,6 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Verification
         SecurityProtocolTlS12NotInstalled, NoInternetConnection, NetworkError, WebRequestFailed, RefusedByBackend,
         DotNetUpdatesRequired, NoProduct
     }
-
-    /// <summary>Data of one pre-install check; a verifier that supports it runs the check.</summary>
-    public interface IVerificationInfo { }
 
     public interface IVerificationInfoFactory
     {
@@ -102,11 +102,17 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
         }
     }
 
+    public class SecurityProductState
+    {
+        public WscSecurityProductState ProductState { get; set; }
+        public WscSecuritySignaturesState SignaturesState { get; set; }
+    }
+
     public class SecurityProductInfo
     {
         public string DisplayName { get; set; }
         public string ProductExe { get; set; }
-        public int ProductState { get; set; }
+        public SecurityProductState ProductState { get; set; }
     }
 
     /// <summary>Hides the signed-in user's name in texts sent off the machine (e.g. paths of installer logs).</summary>
@@ -211,5 +217,77 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution
             Dispose(true);
             GC.SuppressFinalize(this);
         }
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
+{
+    /// <summary>The key-bound registries of the Dalrotia keys (their interfaces name the keys).</summary>
+    public class RegistryFactory
+    {
+        private readonly WindowsRegistry.IRegistry _registry;
+
+        public RegistryFactory(WindowsRegistry.IRegistry registry) { _registry = registry; }
+
+        [DryIocAttributes.ExportEx(typeof(IDalrotiaSecurityRegistry))]
+        public IDalrotiaSecurityRegistry CreateDalrotiaSecurityRegistry() => new KeyBoundRegistry(_registry, @"HKEY_LOCAL_MACHINE\Software\Dalrotia\AntiVir Security");
+
+        [DryIocAttributes.ExportEx(typeof(IBootstrapperRegistry))]
+        public IBootstrapperRegistry CreateBootstrapperRegistry() => new KeyBoundRegistry(_registry, @"HKEY_LOCAL_MACHINE\Software\Dalrotia\Spotlight\Bootstrapper");
+
+        public ICommonDalrotiaRegistry CreateCommonDalrotiaRegistry() => new KeyBoundRegistry(_registry, @"HKEY_LOCAL_MACHINE\Software\Dalrotia\Common");
+    }
+
+    /// <summary>
+    /// Remembers that a run asked for a restart: a registry flag plus a marker file that Windows deletes
+    /// at the next boot, so a missing marker means the restart has happened.
+    /// </summary>
+    [DryIocAttributes.ExportEx(typeof(IRestartStateHelper))]
+    public class RestartStateHelper : IRestartStateHelper
+    {
+        private const string RestartRequiredValueName = "RestartRequired";
+        private readonly ICommonDalrotiaRegistry _registry;
+        private readonly IFileSystemUtils _fileSystemUtils;
+        private readonly Logging.ILogger _logger;
+
+        public RestartStateHelper(ICommonDalrotiaRegistry registry, IFileSystemUtils fileSystemUtils, Logging.ILogger<RestartStateHelper> logger)
+        {
+            _registry = registry;
+            _fileSystemUtils = fileSystemUtils;
+            _logger = logger;
+        }
+
+        private static string MarkerFile => Path.Combine(Path.GetTempPath(), "dalrotia_spotlight_restart_pending.marker");
+
+        public bool IsRebootRequiredByLastStart => _registry.Read(RestartRequiredValueName, 0) == 1;
+
+        public bool IsRebootPerformedSinceLastStart => IsRebootRequiredByLastStart && !_fileSystemUtils.FileExists(MarkerFile);
+
+        public void SetRestartRequiredState()
+        {
+            _fileSystemUtils.CreateFile(MarkerFile);
+            _fileSystemUtils.ScheduleDeleteAfterReboot(MarkerFile);
+            _registry.Write(RestartRequiredValueName, "1");
+            _logger.Info("Restart required state set");
+        }
+
+        public void ResetRestartRequiredState()
+        {
+            _registry.Delete(RestartRequiredValueName);
+            _fileSystemUtils.TryDeleteFile(MarkerFile);
+        }
+    }
+
+    /// <summary>Resume after the restart a previous run asked for; RequireRestart while it is still pending.</summary>
+    [DryIocAttributes.ExportEx(typeof(IRunModeProvider))]
+    public class RunModeProvider : IRunModeProvider
+    {
+        private readonly IRestartStateHelper _restartStateHelper;
+
+        public RunModeProvider(IRestartStateHelper restartStateHelper) { _restartStateHelper = restartStateHelper; }
+
+        public RunMode RunMode =>
+            !_restartStateHelper.IsRebootRequiredByLastStart ? RunMode.Default
+            : _restartStateHelper.IsRebootPerformedSinceLastStart ? RunMode.Resume : RunMode.RequireRestart;
     }
 }

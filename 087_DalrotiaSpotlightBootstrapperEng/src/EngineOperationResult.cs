@@ -49,7 +49,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		/// There was no response from the user.
 		/// </summary>
 		UserInputTimedOut,
-		Cancel,
+		Cancel = Cancelled,
 		Error,
 		FailWithNotify,
 		Failed,
@@ -60,9 +60,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		RestartRequired,
 		SilentReboot,
 		SuccessPendingComponent,
-		Successful,
-		UserCancel,
-		UserCancelled,
-		VerificationError,
+		Successful = Success,
+		UserCancel = Cancelled,
+		UserCancelled = Cancelled,
+		VerificationError = VerificationFailed,
 	}
 }

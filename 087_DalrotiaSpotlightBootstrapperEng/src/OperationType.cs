@@ -17,6 +17,10 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		Rollback,
 		Update,
 		MigrateToAvirast,
-		Unknown
+		Unknown,
+		ModuleDownload,
+		ModulePatch,
+		AvirastMigration = MigrateToAvirast,
+		DalrotiaMigrationCleanup
 	}
 }

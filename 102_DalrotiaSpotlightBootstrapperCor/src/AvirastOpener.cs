@@ -83,6 +83,6 @@ public class AvirastOpener : IAvirastOpener
         var avirastContext = new ApplicationContext(_avirastPath, arguments);
         var runner = _secureRunnerFactory.Create();
 
-        runner.Run(avirastContext);
+        runner.Run(avirastContext, delegate { });
     }
 }

@@ -32,11 +32,18 @@ public static class ProductDefinitions
         var label = AppDomain.CurrentDomain.Load(global::System.IO.Path.GetFileNameWithoutExtension(ProductLabelAssemblyName));
         // First throws if the label assembly has no concrete class implementing IProduct; if there
         // are several, the first in type order wins.
-        var product = label.GetTypes()
+        var product = LoadableTypes(label)
             .First(x => typeof(IProduct).IsAssignableFrom(x) && x.IsClass);
 
         // The product class needs a public parameterless constructor.
         return (IProduct)Activator.CreateInstance(product);
+    }
+
+    // The label's style class names WPF types; where WPF is missing (Mono) the other types still load.
+    private static Type[] LoadableTypes(System.Reflection.Assembly assembly)
+    {
+        try { return assembly.GetTypes(); }
+        catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); }
     }
 
     public static string CompanyName => Product.CompanyName;

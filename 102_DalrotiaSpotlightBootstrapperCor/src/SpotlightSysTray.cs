@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine;
 using System;
 using System.IO;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;

@@ -15,6 +15,12 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Configuration
 		Skip = 0,
 		Uninstall = 1,
 		Install = 2,
-		UninstallThenInstall = 3
+		UninstallThenInstall = 3,
+		None = Skip,
+		Available = Skip,
+		Modify = Install,
+		ConfigureAntivirus = Install,
+		Reinstall = UninstallThenInstall,
+		Full = UninstallThenInstall
 	}
 }

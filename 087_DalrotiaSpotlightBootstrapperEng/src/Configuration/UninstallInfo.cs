@@ -41,7 +41,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Configuration
 			/// <summary>
 			/// Ignores the argument given by the description and use the one provided via this class
 			/// </summary>
-			Overwrite
+			Overwrite,
+			Replace = Overwrite,
+			Prepend
 		}
 	}
 }

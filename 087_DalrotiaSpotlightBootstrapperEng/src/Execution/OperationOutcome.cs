@@ -13,6 +13,11 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution
 		Success = Succeeded,
 		Failed = 1,
 		UserCancelled = 2,
-		UserInputTimedOut = 3
+		UserInputTimedOut = 3,
+		Ok = Succeeded,
+		Fail = Failed,
+		Failure = Failed,
+		Meh = 4,
+		Retry = 5
 	}
 }

@@ -30,7 +30,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
 		SNOOZED,
 		REMOVED,
 		REGISTER,
-		EXPIRED
+		EXPIRED,
+		Enabled = ON
 	}
 
 	/// <summary>

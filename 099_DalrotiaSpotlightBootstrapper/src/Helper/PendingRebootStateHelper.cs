@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using DryIocAttributes;
 
@@ -8,9 +9,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Helper {
     [ExportEx(typeof(IPendingRebootStateHelper))]
     public class PendingRebootStateHelper : IPendingRebootStateHelper {
         private const string RebootPendingKeyName = "bootstrapperRebootPending";
-        private readonly ICommonDalrotiaRegistryHelper _commonDalrotiaRegistryHelper;
+        private readonly ICommonDalrotiaRegistry _commonDalrotiaRegistryHelper;
 
-        public PendingRebootStateHelper(ICommonDalrotiaRegistryHelper commonDalrotiaRegistryHelper) {
+        public PendingRebootStateHelper(ICommonDalrotiaRegistry commonDalrotiaRegistryHelper) {
             _commonDalrotiaRegistryHelper = commonDalrotiaRegistryHelper;
         }
 

@@ -1,3 +1,4 @@
+using IRetryPolicy = Dalrotia.Spotlight.Bootstrapper.Engine.Helper.Retry.IRetryPolicy;
 using System;
 using System.Globalization;
 using System.Net;

@@ -7,6 +7,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// <summary>
         /// Auto leaves the decision to the bootstrapper instead of the command line.
         /// </summary>
-        Auto
+        Auto,
+        Ignore
     }
 }

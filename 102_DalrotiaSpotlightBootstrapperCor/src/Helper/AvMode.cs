@@ -6,6 +6,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// Chooses which antivirus engine is set up.
         /// </summary>
         EndpointProtection,
-        LegacyAv
+        LegacyAv,
+        Spotlight
     }
 }

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using DryIocAttributes;
 using Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry;
 
@@ -36,7 +37,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// </summary>
         public void RenameValue(string valueName, string newValueName)
         {
-            var value = _registry.Read<string>(CommonDalrotiaRegKeyFullPath, valueName, null);
+            var value = _registry.Read(CommonDalrotiaRegKeyFullPath, valueName, (string)null);
             if(string.IsNullOrEmpty(value)) return;
 
             // The new name is written before the old one is deleted, so a failure in between

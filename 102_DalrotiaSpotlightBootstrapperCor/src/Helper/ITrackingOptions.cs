@@ -12,7 +12,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         [MixpanelTrackingToken("MIXPANEL_DEV_PROJECT_TOKEN")]
         DEV = 0,
         [MixpanelTrackingToken("MIXPANEL_PROD_PROJECT_TOKEN")]
-        PROD = 1
+        PROD = 1,
+        None = 2,
+        Test = 3
     }
 
     public interface ITrackingOptions
@@ -22,6 +24,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// <summary>
         /// Identifier sent with tracking events.
         /// </summary>
+        string TrackingToken { get; }
+
         string TelemetryId { get; }
 
 

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using DryIocAttributes;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
@@ -12,9 +13,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         private const string OperaInstallationFlagKeyName = "bootstrapperInstallOpera";
         private const string OperaInstalledFlagKeyName = "bootstrapperOperaInstalled";
 
-        private readonly ICommonDalrotiaRegistryHelper _commonDalrotiaRegistryHelper;
+        private readonly ICommonDalrotiaRegistry _commonDalrotiaRegistryHelper;
 
-        public OperaInstallationFlagHelper(ICommonDalrotiaRegistryHelper commonDalrotiaRegistryHelper)
+        public OperaInstallationFlagHelper(ICommonDalrotiaRegistry commonDalrotiaRegistryHelper)
         {
             _commonDalrotiaRegistryHelper = commonDalrotiaRegistryHelper;
         }

@@ -7,6 +7,12 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// <summary>
         /// Windows Store builds may skip some setup steps.
         /// </summary>
-        WindowsStore
+        WindowsStore,
+
+        Online = Regular,
+
+        WinStore = WindowsStore,
+
+        Basic = Regular
     }
 }

@@ -21,6 +21,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// </summary>
         public TrackingProject TrackingProject => _commonDalrotiaRegistry.Read("trackingProject", "PROD") == "DEV" ? TrackingProject.DEV : TrackingProject.PROD;
 
+        public string TrackingToken => ((MixpanelTrackingTokenAttribute)Attribute.GetCustomAttribute(
+            typeof(TrackingProject).GetField(TrackingProject.ToString()), typeof(MixpanelTrackingTokenAttribute)))?.TrackingToken;
+
         public string TelemetryId
         {
             get

@@ -4,7 +4,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 {
 	public class ExitCodeDescription
 	{
-		public ExitCodeDescription(Int32 exitCode, OperationOutcome outcome, Boolean restartRequired)
+		public ExitCodeDescription(Int32 exitCode, OperationOutcome outcome, Boolean restartRequired = false)
 		{
 			ExitCode = exitCode;
 			Outcome = outcome;
@@ -14,6 +14,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 		public Int32 ExitCode { get; }
 		public OperationOutcome Outcome { get; }
 		public Boolean RestartRequired { get; }
+
+		/// <summary>The installer's log is written to the bootstrapper log when this code comes back.</summary>
+		public Boolean Verbose { get; set; }
 
 		/// <summary>
 		/// Two descriptions are equal when exit code, outcome and restart flag all match.

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 {
-    public class ExitCodeDescriptionDictionary
+    public class ExitCodeDescriptionDictionary : IEnumerable<ExitCodeDescription>
     {
         private readonly ExitCodeDescription _defaultExitCodeDescription;
 
@@ -41,5 +41,12 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
             }
             return description;
         }
+    
+        // Collection initializers of the package creators add the specific codes one by one.
+        public void Add(ExitCodeDescription description) => SpecificExitCodes[description.ExitCode] = description;
+
+        public IEnumerator<ExitCodeDescription> GetEnumerator() => SpecificExitCodes.Values.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

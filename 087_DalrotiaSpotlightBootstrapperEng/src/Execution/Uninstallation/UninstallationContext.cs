@@ -19,7 +19,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Uninstallation
             // In Concatenate mode the configured arguments are appended to those from the
             // uninstall string, for example "/S" + " /quiet" gives "/S /quiet". Any other mode
             // drops the uninstall-string arguments entirely.
-            Arguments = uninstallInfo.ArgumentsMode == UninstallInfo.ArgumentsAppendMode.Append ? (arguments + " " + uninstallInfo.Arguments).Trim() : uninstallInfo.Arguments;
+            Arguments = uninstallInfo.ArgumentsMode == UninstallInfo.ArgumentsAppendMode.Append ? (arguments + " " + uninstallInfo.Arguments).Trim() : uninstallInfo.ArgumentsMode == UninstallInfo.ArgumentsAppendMode.Prepend ? (uninstallInfo.Arguments + " " + arguments).Trim() : uninstallInfo.Arguments;
             UninstallInfo = uninstallInfo;
         }
 

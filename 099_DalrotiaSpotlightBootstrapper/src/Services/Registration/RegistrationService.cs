@@ -48,5 +48,23 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Registration
         {
             get { return BootstrapperAction.Repair; }
         }
+
+        // Missing from the first commit: registers the uninstall (ARP) entries of the installed packages.
+        public void StartAsync()
+        {
+            var result = EngineOperationResult.Success;
+            try
+            {
+                _uninstallerRegistrar.SetGlobalUninstallerFlag();
+                _systemComponentHelper.RegisterSystemComponents(_packagesProvider.GetInstalled());
+                _startMenuCleaner.CleanLegacyDalrotiaEntries();
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e, "Registering the uninstall entries failed");
+                result = EngineOperationResult.Failed;
+            }
+            Finished?.Invoke(this, new EngineOperationFinishedEventArgs(result));
+        }
     }
 }

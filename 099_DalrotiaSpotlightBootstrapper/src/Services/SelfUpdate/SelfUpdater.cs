@@ -1,3 +1,4 @@
+using ProgressChangedEventArgs = System.ComponentModel.ProgressChangedEventArgs;
 using Dalrotia.FileDownloader;
 using Dalrotia.Spotlight.Bootstrapper.Core.UpdateBridge;
 using Dalrotia.Spotlight.Bootstrapper.Core.UpdateBridge.CommandParamsFactories;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DryIocAttributes;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageFilters;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageInfoCreators;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Verifiers;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;

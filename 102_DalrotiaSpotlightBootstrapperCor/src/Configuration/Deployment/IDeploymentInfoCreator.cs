@@ -21,11 +21,5 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
         DeploymentInfo CreateUnfiltered();
     }
 
-    /// <summary>
-    /// Each implementation describes one package for the given backend environment and run mode.
-    /// </summary>
-    public interface IPackageInfoCreator
-    {
-        PackageInfo Create(BackendEnvironment environment, RunMode runMode);
-    }
+    // IPackageInfoCreator: one copy, in PackageInfoCreators/IPackageInfoCreator.cs (the interface the newest creators implement).
 }

@@ -16,6 +16,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.FallbackUpdater
     public enum FallbackUpdaterResultCode
     {
         Ok,
+        Success = Ok,
         ServiceStopTimeoutExceeded,
         DestinationDirectoryNotCreated,
         PresetupProcessNotFound,

@@ -9,6 +9,10 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration
         Settings,
         EnableFeatures,
         HealthCheck,
-        ActionsLibrary
+        ActionsLibrary,
+        QuarantineMigrationTool = Quarantine,
+        SettingsMigrationTool = Settings,
+        HealthCheckTool = HealthCheck,
+        ProduceStatisticsTool
     }
 }

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using System;
 using System.Linq;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
@@ -118,7 +119,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Opera
                 RegistryView[] views = { RegistryView.Registry32, RegistryView.Registry64 };
 
                 return hives
-                    .SelectMany(hive => views.Select(view => _registry.Exists(hive, view, SoftwareOperaSubKey)))
+                    .SelectMany(hive => views.Select(view => _registry.Exists((hive == RegistryHive.LocalMachine ? @"HKEY_LOCAL_MACHINE\" : @"HKEY_CURRENT_USER\") + SoftwareOperaSubKey, view)))
                     .Any(x => x);
             }
         }

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using System.Collections.Generic;
 using System.Net;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration;

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine;
 using System.Collections.Generic;
 using System.Linq;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;

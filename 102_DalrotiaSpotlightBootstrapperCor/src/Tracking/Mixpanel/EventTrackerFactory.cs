@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using System.IO;
 using System.Linq;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;

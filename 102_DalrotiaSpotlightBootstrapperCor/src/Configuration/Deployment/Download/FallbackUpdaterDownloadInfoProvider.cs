@@ -34,7 +34,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.Download
             Uri downloadUri;
             // Only updates reuse the local presetup file; installs always download, even when a
             // path exists.
-            if (_programOptions.Action == SetupAction.Update && !string.IsNullOrEmpty(presetupProcessFilePath))
+            if (_programOptions.Action == BootstrapperAction.Update && !string.IsNullOrEmpty(presetupProcessFilePath))
             {
                 // it's an update from presetup
                 downloadUri = new Uri(presetupProcessFilePath);

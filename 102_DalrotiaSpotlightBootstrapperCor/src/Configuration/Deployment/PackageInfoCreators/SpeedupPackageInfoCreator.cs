@@ -110,7 +110,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageI
                     AverageDuration = TimeSpan.FromMinutes(1),
                     Arguments = GenerateUninstallArguments(),
                     ArgumentsMode = UninstallInfo.ArgumentsAppendMode.Replace,
-                    RetryPolicy = new AwaitRetryPolicy(_clock, retries: 1, timeout: TimeSpan.FromSeconds(10), maximumWaitTime: TimeSpan.FromMinutes(1))
+                    RetryPolicy = new AwaitRetryPolicy(_clock, 1, TimeSpan.FromSeconds(10), TimeSpan.FromMinutes(1))
                 },
                 IsSystemComponent = true
             };

@@ -97,7 +97,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageI
                 HasGlobalUninstaller = true,
                 UninstallInfo = new UninstallInfo
                 {
-                    RetryPolicy = new AwaitRetryPolicy(_clock, retryLimit: 1, initialDelay: TimeSpan.FromSeconds(10), retryDelay: TimeSpan.FromMinutes(1)),
+                    RetryPolicy = new AwaitRetryPolicy(_clock, 1, TimeSpan.FromSeconds(10), TimeSpan.FromMinutes(1)),
                     Arguments = GenerateUninstallArguments(),
                     ArgumentsMode = UninstallInfo.ArgumentsAppendMode.Append,
                     AverageDuration = TimeSpan.FromMinutes(1)

@@ -54,7 +54,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageI
                         new CertificateInfo(new System.Security.Cryptography.X509Certificates.X509Certificate2(Resources.Microsoft_Root_Certificate_Authority_2011), System.Security.Cryptography.X509Certificates.StoreName.Root)
                     },
                     InstallerType = InstallerType.Exe,
-                    LogFileLocation = new LogFileLocation(path: Path.GetTempPath(), fileName: "msedge_installer.log"),
+                    LogFileLocation = new LogFileLocation(Path.GetTempPath(), "msedge_installer.log"),
                 }
             };
 

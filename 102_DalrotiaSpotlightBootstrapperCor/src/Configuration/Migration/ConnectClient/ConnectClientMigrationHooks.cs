@@ -1,3 +1,4 @@
+using IConnectClientSettingsHelper = Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.ConnectClient.Utils.IConnectClientSettingsHelper;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Common;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.Legacy;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.ConnectClient.Utils;

@@ -1,3 +1,4 @@
+using IPackagesProvider = Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageProviders.IPackagesProvider;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.Legacy;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageDetectors;
@@ -184,7 +185,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.LegacyAV
         /// </summary>
         private ICollection<PackageInfo> GetProtectionSdkDeploymentInfo()
         {
-            var packages = _packagesProvider.GetForIds("protectionsdk");
+            var packages = _packagesProvider.GetForIds(new[] { "protectionsdk" });
 
             var firstPackage = packages.FirstOrDefault() as ApplicationPackageInfo;
 

@@ -1,3 +1,4 @@
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using System;
 using System.Linq;
 using System.Xml.Linq;

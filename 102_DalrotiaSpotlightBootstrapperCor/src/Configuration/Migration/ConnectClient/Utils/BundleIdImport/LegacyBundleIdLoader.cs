@@ -5,6 +5,9 @@ using System.Xml.Linq;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.ConnectClient.Utils.BundleIdImport
 {
+    // The Oe settings are read by the helper of Core.Helper (the Utils helper has no LoadOeSettings).
+    using IConnectClientSettingsHelper = Dalrotia.Spotlight.Bootstrapper.Core.Helper.IConnectClientSettingsHelper;
+
     [ExportEx(typeof(ILegacyBundleIdLoader))]
     public class LegacyBundleIdLoader : ILegacyBundleIdLoader
     {

@@ -1,0 +1,346 @@
+// Written for the build: the bootstrapper's start, its action-service contracts and the install, uninstall and
+// repair services over the engine; the first commit calls these but does not declare them.
+using System;
+using System.Collections.Generic;
+using ProgressChangedEventArgs = System.ComponentModel.ProgressChangedEventArgs;
+using System.IO;
+using System.Linq;
+using System.ServiceProcess;
+using System.Threading;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageProviders;
+using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
+using Dalrotia.Spotlight.Bootstrapper.Engine;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Tracking;
+using Dalrotia.Spotlight.Bootstrapper.Flows;
+using Dalrotia.Spotlight.Bootstrapper.Helper;
+using Dalrotia.Spotlight.Bootstrapper.Logging;
+using Dalrotia.Spotlight.Bootstrapper.Services;
+using Dalrotia.Spotlight.Bootstrapper.Services.Uninstallation;
+using DryIoc;
+using DryIocAttributes;
+using ExportEx = DryIocAttributes.ExportExAttribute;
+using IContainer = DryIoc.IContainer;
+using IPackagesProvider = Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageProviders.IPackagesProvider;
+
+namespace Dalrotia.Spotlight.Bootstrapper.Helper
+{
+    /// <summary>The process exit codes of the bootstrapper.</summary>
+    public enum ExitCode
+    {
+        Success = 0, Failure = 1, Cancel = 2, RestartRequired = 3, RestartInitiated = 4, RestartInitiatedNoResume = 5,
+        AlreadyInstalled = 6, SelfUpdateInitiated = 7, NotSupportedOs = 10, AnotherSecurityAppInstalled = 11, NotEnoughFreeSpace = 12,
+        NotSupportedCountry = 13, SecurityProtocolNotInstalled = 14, NoInternetConnection = 15, SignatureVerificationFailed = 16
+    }
+
+    public interface IStopwatch
+    {
+        TimeSpan Elapsed { get; }
+        bool IsRunning { get; }
+        void Start();
+        void Stop();
+        void Reset();
+        void Restart();
+    }
+
+    public interface IDefaultBrowserLauncher
+    {
+        bool Open(Uri uri);
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Flows
+{
+    public enum InstallationState { NotStarted, Running, Cancelled, Successful, Error }
+
+    public interface IActionValidator
+    {
+        ExitCode VerifyAction();
+    }
+
+    public interface IInstallationState
+    {
+        InstallationState State { get; }
+        bool IsFinished { get; }
+    }
+
+    public interface IInstallationFlow
+    {
+        void Start();
+        void Cancel();
+        void Resume();
+        void Retry();
+        void Complete();
+    }
+
+    public interface IInstallationFlowHooks
+    {
+        void OnStart();
+        void OnComplete(EngineOperationFinishedEventArgs args);
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services
+{
+    /// <summary>One bootstrapper action (install, uninstall, update, ...) run in the background.</summary>
+    public interface IActionService
+    {
+        event EventHandler<EngineOperationFinishedEventArgs> Finished;
+        event EventHandler<OverallProgressChangedEventArgs> ProgressChanged;
+        BootstrapperAction Action { get; }
+        void StartAsync();
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Installation
+{
+    public interface IInstallService : IActionService
+    {
+        void Cancel();
+        void RetryAsync();
+    }
+
+    /// <summary>Installs the deployment's packages with the engine (which verifies, downloads or takes bundled installers, checks signatures and runs them).</summary>
+    [ExportEx(typeof(IInstallService))]
+    [ExportEx(typeof(IActionService))]
+    internal sealed class InstallService : ActionServiceBase, IInstallService
+    {
+        private readonly IInstallationEngine _engine;
+        private readonly IDeploymentInfoCreator _deploymentInfoCreator;
+
+        public InstallService(IInstallationEngine engine, IDeploymentInfoCreator deploymentInfoCreator, IOperationContext operationContext,
+            ITaskRunner taskRunner, IEventTracker eventTracker)
+            : base(operationContext, taskRunner, eventTracker, BootstrapperAction.Install, OperationType.Install)
+        {
+            _engine = engine;
+            _deploymentInfoCreator = deploymentInfoCreator;
+        }
+
+        public void Cancel() => _engine.CancelDeploy();
+
+        public void RetryAsync() => StartAsync();
+
+        protected override void Start() =>
+            EngineRun.Run(_engine, e => OnProgressChanged(e), e => OnFinishedChanged(e), () => _engine.Deploy(_deploymentInfoCreator.CreateDeploymentInfo().PackageInfos));
+    }
+
+    internal static class EngineRun
+    {
+        /// <summary>Forwards the engine's progress and its one Finished event, then unsubscribes.</summary>
+        public static void Run(IEngine engine, Action<OverallProgressChangedEventArgs> progress, Action<EngineOperationFinishedEventArgs> finished, Action start)
+        {
+            EventHandler<OverallProgressChangedEventArgs> onProgress = (s, e) => progress(e);
+            EventHandler<EngineOperationFinishedEventArgs> onFinished = null;
+            onFinished = (s, e) =>
+            {
+                engine.OverallProgressChanged -= onProgress;
+                engine.Finished -= onFinished;
+                finished(e);
+            };
+            engine.OverallProgressChanged += onProgress;
+            engine.Finished += onFinished;
+            start();
+        }
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Uninstallation
+{
+    public interface IPostUninstallAction
+    {
+        void Execute(EngineOperationResult operationResult);
+    }
+
+    public interface IUninstallService : IActionService { }
+
+    /// <summary>Uninstalls the installed packages, then runs the post-uninstall cleanup actions.</summary>
+    [ExportEx(typeof(IUninstallService))]
+    [ExportEx(typeof(IActionService))]
+    internal sealed class UninstallService : ActionServiceBase, IUninstallService
+    {
+        private readonly IUninstallationEngine _engine;
+        private readonly IPackagesProvider _packagesProvider;
+        private readonly IList<IPostUninstallAction> _postUninstallActions;
+
+        public UninstallService(IUninstallationEngine engine, IPackagesProvider packagesProvider, IList<IPostUninstallAction> postUninstallActions,
+            IOperationContext operationContext, ITaskRunner taskRunner, IEventTracker eventTracker)
+            : base(operationContext, taskRunner, eventTracker, BootstrapperAction.Uninstall, OperationType.Uninstall)
+        {
+            _engine = engine;
+            _packagesProvider = packagesProvider;
+            _postUninstallActions = postUninstallActions;
+        }
+
+        protected override void Start() =>
+            Installation.EngineRun.Run(_engine, e => OnProgressChanged(e), e =>
+            {
+                foreach (var action in _postUninstallActions)
+                    action.Execute(e.EngineOperationResult);
+                OnFinishedChanged(e);
+            }, () => _engine.Uninstall(_packagesProvider.GetInstalled()));
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Repair
+{
+    public interface IRepairService : IActionService { }
+
+    public interface IRepairHooks
+    {
+        void OnRepairCompleted(EngineOperationFinishedEventArgs args);
+    }
+
+    /// <summary>Repairs the bundle: the engine uninstalls and reinstalls each package as its repair type says.</summary>
+    [ExportEx(typeof(IRepairService))]
+    internal sealed class RepairService : ActionServiceBase, IRepairService
+    {
+        private readonly IRepairEngine _engine;
+        private readonly IRepairPackagesProvider _packagesProvider;
+
+        public RepairService(IRepairEngine engine, IRepairPackagesProvider packagesProvider, IOperationContext operationContext, ITaskRunner taskRunner, IEventTracker eventTracker)
+            : base(operationContext, taskRunner, eventTracker, BootstrapperAction.Repair, OperationType.Repair)
+        {
+            _engine = engine;
+            _packagesProvider = packagesProvider;
+        }
+
+        protected override void Start() =>
+            Installation.EngineRun.Run(_engine, e => OnProgressChanged(e), e => OnFinishedChanged(e), () => _engine.Repair(_packagesProvider.GetPackagesToRepair()));
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Migration
+{
+    public interface IMigrationService : IActionService
+    {
+        bool ShouldPerformMigration();
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.AvirastMigration
+{
+    public interface IAvirastMigrationService : IActionService { }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Rollback
+{
+    internal interface IRollbackService
+    {
+        Bootstrapper.Reactive.IObservable<Progress> RollbackAsync();
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.Registration
+{
+    public interface IRegistrationService : IActionService { }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Services.SelfUpdate
+{
+    public enum SelfUpdateResult { NotSupported, UpToDate, UpdateAvailable, UpdateError }
+
+    public interface ISelfUpdateService
+    {
+        event EventHandler<SelfUpdateFinishedEventArgs> OnSelfUpdateFinished;
+        event EventHandler<SelfUpdateProgressChangedEventArgs> OnSelfUpdateProgressChanged;
+        void CheckForUpdatesAsync();
+    }
+
+    public interface ISelfUpdater
+    {
+        event EventHandler<ProgressChangedEventArgs> OnProgressChanged;
+        bool GetUpdate(FileInfo updateFile);
+    }
+
+    public interface ISelfUpdateSupportedProvider
+    {
+        bool IsSupported();
+    }
+
+    public interface IBootstrapperReadyIndicator
+    {
+        int SleepDelay { get; set; }
+        bool WaitReady(TimeSpan timeout);
+    }
+
+    public interface IApplicationStarter
+    {
+        bool Restart(FileInfo newApplication);
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper
+{
+    /// <summary>
+    /// The start: reads the command line (Key=Value, see ProgramOptionsFactory), loads the exports of the
+    /// bootstrapper's assemblies, checks the action and runs its service. "FallbackUpdater=true" runs as the
+    /// Windows service that the fallback updater registers. The wizard's windows are not in this build, so an
+    /// action runs as in silent mode.
+    /// </summary>
+    public static class Program
+    {
+        private static readonly ILogger Logger = LoggerFactory.GetLogger<object>();
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Any(a => a.Equals("FallbackUpdater=true", StringComparison.OrdinalIgnoreCase)))
+            {
+                ServiceBase.Run(new FallbackUpdaterService());
+                return 0;
+            }
+            return (int)Run(DiContainer.Initialize());
+        }
+
+        public static ExitCode Run(IContainer container)
+        {
+            Translation.LanguageProvider.Container = container;
+            var options = container.Resolve<IProgramOptions>();
+            Logger.Info($"Action {options.Action}, silent {options.Silent}");
+            var verdict = container.Resolve<IActionValidator>().VerifyAction();
+            if (verdict != ExitCode.Success)
+                return verdict;
+
+            var action = options.Action == BootstrapperAction.Default ? BootstrapperAction.Install : options.Action;
+            // The actions with a service of their own resolve only that one; the others are looked up among all action services.
+            var own = action == BootstrapperAction.Install ? typeof(Services.Installation.IInstallService)
+                : action == BootstrapperAction.Uninstall ? typeof(IUninstallService)
+                : action == BootstrapperAction.RegisterUninstaller ? typeof(Services.Registration.IRegistrationService) : null;
+            var service = own != null ? (IActionService)container.Resolve(own)
+                : container.Resolve<IEnumerable<IActionService>>().FirstOrDefault(s => s.Action == action);
+            if (service == null)
+            {
+                Logger.Error($"No service runs the action {action}");
+                return ExitCode.Failure;
+            }
+
+            EngineOperationFinishedEventArgs result = null;
+            using (var finished = new ManualResetEventSlim())
+            {
+                service.Finished += (s, e) => { result = e; finished.Set(); };
+                service.StartAsync();
+                finished.Wait();
+            }
+            Logger.Info($"Action {action} finished: {result.EngineOperationResult}, verification {result.VerificationResult}, restart {result.RestartRequired}");
+            return result.EngineOperationResult == EngineOperationResult.VerificationError ? ExitCodeMap.For(result.VerificationResult)
+                : result.EngineOperationResult == EngineOperationResult.Successful ? (result.RestartRequired ? ExitCode.RestartRequired : ExitCode.Success)
+                : result.EngineOperationResult == EngineOperationResult.UserCancelled ? ExitCode.Cancel : ExitCode.Failure;
+        }
+    }
+
+    /// <summary>"Fallback Updater": the service registered by Core FallbackUpdater; each start runs the update action once.</summary>
+    internal sealed class FallbackUpdaterService : ServiceBase
+    {
+        public FallbackUpdaterService() { ServiceName = "Fallback Updater"; }
+
+        protected override void OnStart(string[] args) =>
+            new Thread(() =>
+            {
+                var container = DiContainer.Initialize();
+                ((ProgramOptions)container.Resolve<IProgramOptions>()).Action = BootstrapperAction.Update;
+                ExitCode = (int)Program.Run(container);
+                Stop();
+            }) { IsBackground = true }.Start();
+    }
+}
