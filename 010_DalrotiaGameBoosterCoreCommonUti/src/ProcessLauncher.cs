@@ -20,6 +20,9 @@ namespace Dalrotia.GameBooster.Core.CommonUtils
                 return process.ExitCode;
             }
         }
+
+        /// <summary>Opens the address in the default browser (shell execute).</summary>
+        public static void ShowInBrowser(string url) => Process.Start(url);
     }
 
     public static class ProcessFunctions

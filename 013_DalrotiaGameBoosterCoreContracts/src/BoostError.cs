@@ -17,6 +17,14 @@ namespace Dalrotia.GameBooster.Core.Contracts
         CantGetMountPoint,
         CantCopyFilesToRamDisk,
         CantCreateDevice,
-        BoostingCancelled
+        BoostingCancelled,
+        // The names the UI's GameStarter reads the same errors under.
+        Success = NoError,
+        LoadDriverFailure = CantLoadRamDiskDriver,
+        GameAlreadyLoaded = GameIsAlreadyLoaded,
+        CantCreateImage = CantCreateNewImage,
+        NoMountPoint = CantGetMountPoint,
+        CopyFilesFailure = CantCopyFilesToRamDisk,
+        DeviceCreateFailure = CantCreateDevice
     }
 }

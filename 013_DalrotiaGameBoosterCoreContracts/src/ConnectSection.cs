@@ -10,6 +10,10 @@ namespace Dalrotia.GameBooster.Core.Contracts
         /// </summary>
         Login = 0,
         Dashboard,
-        BuyUrl
+        BuyUrl,
+        LaunchWeb,
+        Register,
+        Account,
+        Unlock
     }
 }

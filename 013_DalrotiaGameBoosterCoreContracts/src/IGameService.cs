@@ -5,7 +5,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
         /// <summary>
         /// onlyFavorites defaults to false. UpdateGameSize returns the size as a long.
         /// </summary>
-        GameListResponse GetGames(bool searchNewGames, bool onlyFavorites = false);
+        GameListResponse GetGames(bool searchNewGames = false, bool onlyFavorites = false);
        
         DefaultResponse AddGame(Game game);
 

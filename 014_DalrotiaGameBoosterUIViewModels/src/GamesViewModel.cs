@@ -601,7 +601,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
                 return true;
             }))
             {
-                BoostStateService.UpdateBoostState(BoostState.PreGameBoosted, inCancel: false);
+                BoostStateService.UpdateBoostState(BoostState.PreGameBoosted, appIsShuttingDown: false);
             }
 
             // _boostEntry is cleared after each attempt that passes the license and game-exists

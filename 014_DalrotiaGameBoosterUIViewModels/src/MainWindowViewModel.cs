@@ -5,7 +5,7 @@ using Dalrotia.GameBooster.Infrastructure.Common;
 using Dalrotia.GameBooster.Infrastructure.Presentation;
 using Dalrotia.GameBooster.UI.Common;
 using Dalrotia.GameBooster.UI.ViewModels.UpgradeNow;
-using Dalrotia.GameBooster.UI.ViewModels.Utilities.ProductUrl;
+using Dalrotia.GameBooster.UI.ViewModels.Utilities;
 using Microsoft.Practices.Unity;
 using System;
 using System.Collections.ObjectModel;
@@ -445,7 +445,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
 
             // The paid edition title is used only for a valid paid license; every other state gets
             // the standard title.
-            string windowTitle = ViewModels.Utilities.License.ValidPaid(_license) ? Resources.Text.Localization.WindowTitlePro : Resources.Text.Localization.WindowTitle;
+            string windowTitle = Utilities.License.ValidPaid(_license) ? Resources.Text.Localization.WindowTitlePro : Resources.Text.Localization.WindowTitle;
 
             //Show Sim Mode in Title
             if (Container.Resolve<ISettingsService>()
@@ -500,7 +500,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
         {
             // The link is hidden exactly when the license is valid and paid.
             BuyNowText = Resources.Text.Localization.GetPro;
-            ShowUpgradeLink = !ViewModels.Utilities.License.ValidPaid(_license);
+            ShowUpgradeLink = !Utilities.License.ValidPaid(_license);
         }
 
         private IViewModelEvents GetViewModelFromView(string viewKey)

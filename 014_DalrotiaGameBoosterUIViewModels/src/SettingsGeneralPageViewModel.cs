@@ -69,7 +69,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
             {
                 Title = Localization.SettingsLanguage,
                 Section = SettingsSections.General,
-                Key = SettingsGeneral.UILanguage
+                Key = GeneralKeys.UILanguage
             });
 
             // The expander itself has no title and shows its collapsed or expanded string as the

@@ -74,7 +74,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
         {
             if (this[_collection.SettingsInfos] != null)
             {
-                foreach(SettingsTabinfo settingsTabinfo in this[_collection.SettingsInfos])
+                foreach(SettingsTabinfo settingsTabinfo in (ObservableCollection<SettingsTabinfo>)this[_collection.SettingsInfos])
                 {
                     // For example "SettingsGeneralPage" becomes "SettingsGeneralPageViewModel".
                     string viewModelKey = settingsTabinfo.ViewKey + "ViewModel";
@@ -102,7 +102,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
         {
             if (this[_collection.SettingsInfos] != null)
             {
-                foreach (SettingsTabinfo settingsTabinfo in this[_collection.SettingsInfos])
+                foreach (SettingsTabinfo settingsTabinfo in (ObservableCollection<SettingsTabinfo>)this[_collection.SettingsInfos])
                 {
                     string viewModelKey = settingsTabinfo.ViewKey + "ViewModel";
 

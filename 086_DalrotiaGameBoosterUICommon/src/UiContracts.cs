@@ -20,6 +20,24 @@ namespace Dalrotia.GameBooster.UI.Common
         void Close();
     }
 
+    /// <summary>A file picker (WPF's OpenFileDialog members that the view models set and read).</summary>
+    public interface IOpenFileDialog : IShowDialog
+    {
+        bool Multiselect { get; set; }
+        string Filter { get; set; }
+        bool DereferenceLinks { get; set; }
+        string InitialDirectory { get; set; }
+        string CurrentDirectory { get; }
+        string[] FileNames { get; }
+    }
+
+    /// <summary>The buttons, icons and answers of the product's own message box (MessageBoxDialogViewModel).</summary>
+    public enum MessageBoxButton { Ok, OK = Ok, YesNo, YesNoCancel, CancelOk }
+
+    public enum MessageBoxImage { None, Error, Information, Warning, Question }
+
+    public enum MessageBoxResult { None, Ok, Cancel, Yes, No }
+
     public enum SettingsParameterStyle
     {
         Checkbox,
@@ -29,7 +47,8 @@ namespace Dalrotia.GameBooster.UI.Common
         Expander,
         Selector,
         DriveList,
-        Button
+        Button,
+        PageDescription
     }
 
     /// <summary>Which feature sent the user to the upgrade page.</summary>
@@ -37,6 +56,7 @@ namespace Dalrotia.GameBooster.UI.Common
     {
         None,
         Unknown,
+        LicenseExpiration,
         GameBoost,
         GameSettings,
         PredefinedApplications,

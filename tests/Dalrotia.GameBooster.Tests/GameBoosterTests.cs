@@ -8,6 +8,8 @@ using Dalrotia.GameBooster.Core.CommonUtils;
 using Dalrotia.GameBooster.Core.Contracts;
 using Dalrotia.GameBooster.Core.ErrorReporter;
 using Dalrotia.GameBooster.Infrastructure.Presentation;
+using Dalrotia.GameBooster.UI.Common;
+using Dalrotia.GameBooster.UI.ViewModels.ViewModels.Settings.Pages;
 using Microsoft.Practices.Unity;
 using Microsoft.Win32;
 using Xunit;
@@ -143,6 +145,22 @@ namespace Dalrotia.GameBooster.Tests
                 Assert.Contains("1A2B3C4D", received.Result);
                 Assert.False(File.Exists(report));
             }
+        }
+
+        [Fact] // jobs 7, 8: without a licence the restore page's Pro-only row keeps its free value and asks for the upgrade
+        public void ProSettingRefusedWithoutLicence()
+        {
+            _host.Resolve<UI.ViewModels.Module>().Initialize();
+            var page = (SettingsRestorePageViewModel)_host.Resolve<object>("SettingsRestorePageViewModel");
+            var row = page.Items.Single(i => i.ProFeature == LicenseFeature.PredefinedApplications);
+            ShowUpgradeNowMessageOrigin? origin = null;
+            Messenger.Default.Register<ShowUpgradeNowMessage>(this, m => origin = m.Origin);
+
+            row.Value = "2";
+
+            Assert.Equal("0", row.Value);
+            Assert.Equal(ShowUpgradeNowMessageOrigin.PredefinedApplications, origin);
+            Assert.Equal("", _host.Resolve<ISettingsService>().GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreApps", Default = "" }).Value);
         }
 
         private class PageViewModel : ViewModel { }

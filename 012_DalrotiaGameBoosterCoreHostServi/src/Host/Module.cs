@@ -1,8 +1,10 @@
 // Added: the host's module (the host process of 012's services is not in the first commit): registers the
 // backends and services in the Unity container, as the sibling products' host modules do.
 using Dalrotia.GameBooster.Core.BackendInterfaces;
+using Dalrotia.GameBooster.Core.CommonUtils.Launcher;
 using Dalrotia.GameBooster.Core.Contracts;
 using Dalrotia.GameBooster.Core.Host.Services;
+using Dalrotia.GameBooster.Core.Service.BackendInterfaces;
 using Dalrotia.GameBooster.Core.Service.Interface;
 using Dalrotia.GameBooster.Infrastructure.Common;
 using Dalrotia.GameBooster.Infrastructure.Exception;
@@ -24,6 +26,11 @@ namespace Dalrotia.GameBooster.Core.Host
             Container.RegisterType<IGameService, GameService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IStartGameService, StartGameService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IErrorReportService, ErrorReportService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISimpleNamedPipeClient, LauncherNamedPipeClient>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ILicenseStoreBackend, LicenseStoreBackend>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ILicenseProviderBackend, LicenseProviderBackend>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IExceptionReportService, ExceptionReportService>(new ContainerControlledLifetimeManager());
         }
     }

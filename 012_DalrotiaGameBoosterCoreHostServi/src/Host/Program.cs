@@ -25,6 +25,7 @@ namespace Dalrotia.GameBooster.Core.Host
             GlobalFunctions.SetEnglishCulture();
             using (var container = CreateContainer(args.Length > 0 ? args[0] : null))
             {
+                container.Resolve<ILicenseServiceHost>().StartPeriodicalValidation();
                 var games = container.Resolve<IGameService>().GetGames(true);
                 Log.Info(LogModule.ServiceHost, "Host started, games: " + (games.Games?.Count ?? 0));
                 Console.WriteLine("GameBooster host running, {0} games. Press Enter to stop.", games.Games?.Count ?? 0);

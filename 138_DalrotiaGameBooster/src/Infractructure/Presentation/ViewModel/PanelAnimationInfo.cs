@@ -15,7 +15,13 @@ namespace Dalrotia.GameBooster.Infractructure.Presentation.ViewModel
             Scale,
             HorizontalSplit,
             Scroll,
-            ScrollBack
+            ScrollBack,
+            Empty,
+            ZoomIn,
+            SmoothZoomIn,
+            Slide,
+            FlipInRight,
+            Fade
         }
 
         public enum Direction
