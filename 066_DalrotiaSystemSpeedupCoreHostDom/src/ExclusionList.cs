@@ -13,7 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
     /// <summary>
     /// Handle loading, saving and getting exclusions lists
     /// </summary>
-    public class ExclusionList : IExclusionListBackend
+    public class ExclusionList
     {
         public bool Processing { get; set; }
         /// <summary>

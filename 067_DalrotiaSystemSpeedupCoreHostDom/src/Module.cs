@@ -6,7 +6,7 @@ using System.Data.Entity;
 using System.IO;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
 
-namespace Dalrotia.SystemSpeedup.Core.Host.Domain {
+namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Data {
     /// <summary>
     /// This Module registers the database context for the Domain.Brain module.
     /// </summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Microsoft.Win32.TaskScheduler;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Library

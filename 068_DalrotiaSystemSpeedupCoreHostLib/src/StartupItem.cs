@@ -1,4 +1,5 @@
 using System;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Microsoft.Win32.TaskScheduler;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Library {

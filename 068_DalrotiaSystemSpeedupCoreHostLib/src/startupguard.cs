@@ -7,7 +7,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library
     using System.ServiceProcess;
     using Microsoft.Win32;
     using Dalrotia.SystemSpeedup.Core.Common.Library;
-    using SpeedupInterface = Dalrotia.SystemSpeedup.Core.Services.Interface;
     using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
     #region Public Classes
@@ -32,7 +31,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library
         /// </summary>
         private Dictionary<string, StartupItem> _startupListOld; //Changed items from last sesstion
         private bool _dbDataExists;
-        private readonly String _bootOptimizerRegKey = Path.Combine(GlobalDefinitions.SpeedupRegKey, SpeedupInterface.SettingsSections.BootOptimizer);
+        private readonly String _bootOptimizerRegKey = Path.Combine(GlobalDefinitions.SpeedupRegKey, SettingsSections.BootOptimizer);
         private UserModeHelper _umh;
 
         /// <summary>

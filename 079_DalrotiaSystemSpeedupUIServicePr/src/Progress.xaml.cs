@@ -6,6 +6,7 @@ using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Host.Library.WinServices;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
+using Localization = Dalrotia.SystemSpeedup.UI.Resources.Text.Localization;
 
 
 

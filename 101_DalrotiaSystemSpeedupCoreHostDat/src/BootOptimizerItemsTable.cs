@@ -16,7 +16,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         /// <returns>
         /// The name of the table.
         /// </returns>
-        public string Name()
+        public string GetName()
         {
             // Changing this name points the code at a different table, and rows stored under the
             // old name are not read.

@@ -6,7 +6,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
 {
     public class CleanerScoresTable : IDatabaseTable
     {
-        public string Name() { return "CleanerScores"; }
+        public string GetName() { return "CleanerScores"; }
 
         public Dictionary<object, DatabaseDataType> Layout()
         {

@@ -3,7 +3,6 @@ using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using System;
-using Dalrotia.Optimizer.Common.Dal;
 using System.Linq;
 using Dalrotia.SystemSpeedup.Core.Host.Library;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Dalrotia.SystemSpeedup.Core.Common.Library;
-using Dalrotia.SystemSpeedup.Infrastructure.Common.Logging;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Database

@@ -1,4 +1,3 @@
-using Dalrotia.SystemSpeedup.Core.Common.Library.Settings;
 
 namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 {

@@ -1,5 +1,4 @@
 using System;
-using Dalrotia.SystemSpeedup.Core.Common.Library.ProductUpdate;
 
 namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 {

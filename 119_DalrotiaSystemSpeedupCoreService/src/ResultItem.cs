@@ -1,5 +1,4 @@
 using System;
-using Dalrotia.SystemSpeedup.Core.Common.Library.CleanerProxy;
 
 namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 {

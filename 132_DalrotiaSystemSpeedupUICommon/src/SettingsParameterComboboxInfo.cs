@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Dalrotia.SystemSpeedup.UI.Resources.Translation;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Practices.Unity;
@@ -64,8 +63,8 @@ namespace Dalrotia.SystemSpeedup.UI.Common
                         {
                             // do not set any combobox value even if selected if value is restricted by ProBadge
                             // instead of this show Get Pro sceen to get user to upgrade
-                            if (ProBadgeCommand != null && ProBadgeCommand.CanExecute())
-                                ProBadgeCommand.Execute();
+                            if (ProBadgeCommand != null && ProBadgeCommand.CanExecute(null))
+                                ProBadgeCommand.Execute(null);
 
                             // use dispatcher to restore the orginal value so the change are not triggered twice (using combobox value binding)
                             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
@@ -86,9 +85,9 @@ namespace Dalrotia.SystemSpeedup.UI.Common
                         Update(nameof(Value));
                         // Other parameters in the same section are refreshed only when a section
                         // is set.
-                        if (!string.IsNullOrWhiteSpace(Section))
+                        if (!string.IsNullOrWhiteSpace((string)Section))
                         {
-                            Messenger.Default.Send(new RefreshSettingsMessage(Section));
+                            Messenger.Default.Send(new RefreshSettingsMessage((string)Section));
                         }
                     }
                 }

@@ -1,4 +1,3 @@
-using Dalrotia.SystemSpeedup.UI.Resources.Translation;
 using Microsoft.Practices.Unity;
 
 namespace Dalrotia.SystemSpeedup.UI.Common

@@ -1,4 +1,3 @@
-using Dalrotia.Optimizer.Common.Tools.Messenger;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Microsoft.Expression.Interactivity.Core;
@@ -7,6 +6,7 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
+using Localization = Dalrotia.SystemSpeedup.UI.Resources.Text.Localization;
 
 namespace Dalrotia.SystemSpeedup.UI.Common
 {

@@ -134,7 +134,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Data {
                     if (!m_pkPiTable.ContainsKey(tableType)) {
                         IEnumerable<PropertyInfo> pks = tableType
                             .GetProperties()
-                            .Where(p => p.GetCustomAttribute<KeyAttribute>(true) != null);
+                            .Where(p => Dalrotia.SystemSpeedup.Infrastructure.Common.ReflectionExtensions.GetCustomAttribute<KeyAttribute>(p, true) != null);
                         // Exactly one [Key] property is required; zero or several throw.
                         if (pks.Count() > 1) {
                             throw new NotImplementedException("Handling für Entitäten mit multiplen PKs ist nicht implementier.");

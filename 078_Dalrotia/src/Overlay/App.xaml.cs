@@ -8,7 +8,7 @@ namespace Overlay
     /// <summary>
     /// Application shell with no members of its own.
     /// </summary>
-    public class App : Application
+    public partial class App : Application
     {
     }
 }

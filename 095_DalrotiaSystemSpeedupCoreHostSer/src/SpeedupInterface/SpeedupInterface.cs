@@ -15,7 +15,6 @@ namespace SpeedupInterface
     /// With TypeIdentifier, type equivalence matches this enum to any other with the same scope and
     /// identifier, so the identifier strings must not change.
     /// </summary>
-    [TypeIdentifier("056add11-13fc-45fb-b149-6bdd925b083a", "SpeedupInterface.CleanerItemRoot")]
     [Guid("9F6BDBB7-0847-4F0D-92D1-3626BF525A84")]
     public enum CleanerItemRoot : int
     {
@@ -33,7 +32,6 @@ namespace SpeedupInterface
     }
     
     [Guid("36FA2D4A-AFC4-4D6A-B392-ED8F742FFFD7")]
-    [TypeIdentifier("056add11-13fc-45fb-b149-6bdd925b083a", "SpeedupInterface.License2Product")]
     public enum License2Product : int
     {
         /// <summary>
@@ -50,7 +48,6 @@ namespace SpeedupInterface
     /// </summary>
     [Guid("403F138A-E073-421A-86D8-031BB5AF0A28")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ICleanerScanCallback
     {
         
@@ -77,7 +74,6 @@ namespace SpeedupInterface
     
     [Guid("F4D9CFBE-B02E-4623-9660-6CD26156F232")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface IBootOptimizerAnalyzeCallback
     {
         
@@ -97,7 +93,6 @@ namespace SpeedupInterface
     
     [Guid("22216791-6067-4C55-9DAB-843385AFBA08")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ICleanerItem
     {
         
@@ -164,7 +159,6 @@ namespace SpeedupInterface
     
     [Guid("5D8092F2-300F-4115-80AA-4F1F44EDD1C8")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ICleanerFileItem : ICleanerItem
     {
         
@@ -303,7 +297,6 @@ namespace SpeedupInterface
     
     [Guid("A6B2DF88-1D57-437C-8DBE-872D2946E459")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ICleanerDatabaseItem : ICleanerItem
     {
         
@@ -403,7 +396,6 @@ namespace SpeedupInterface
     
     [Guid("33E3BEFE-44EA-45F6-9F4C-F58034975E26")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ICleanerRegistryItem : ICleanerItem
     {
         
@@ -518,7 +510,6 @@ namespace SpeedupInterface
     /// </summary>
     [Guid("50E33E19-ED20-4C5D-9CBD-7E092650617A")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface IBootOptimizerItem
     {
         
@@ -639,7 +630,6 @@ namespace SpeedupInterface
     
     [Guid("7492A677-C080-43D6-851C-D8CE9162FDFE")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface IFilterItemsList
     {
         
@@ -669,7 +659,6 @@ namespace SpeedupInterface
     /// </summary>
     [Guid("1C654B6B-4CB8-481C-94E9-8E26FB3790A5")]
     [ComImport()]
-    [TypeIdentifier()]
     public interface ILicense2
     {
         

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Win32;
-using Dalrotia.Connect.Plugin.Interface;
 
 namespace Dalrotia.SystemSpeedup.Analyzer
 {

@@ -20,7 +20,7 @@ using System.Runtime.CompilerServices;
 
 namespace Dalrotia.SystemSpeedup.Core.Common.Library
 {
-    public static class GlobalFunctions
+    public static partial class GlobalFunctions
     {
         #region P/Invoke Signatures
 
@@ -615,7 +615,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             }
             catch (Exception exception)
             {
-                Log.Error(Dalrotia.Optimizer.Common.Tools.LogModule.Core, "Unable to create error report: " + exception.Message);
+                Log.Error(LogModule.Core, "Unable to create error report: " + exception.Message);
             }
         }
 

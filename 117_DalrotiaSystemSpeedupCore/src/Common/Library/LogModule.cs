@@ -36,7 +36,32 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         Defrag = 1 << 17,
         Shredder = 1 << 18,
 
+        // used by the code, declared nowhere
+        Core = 1 << 20,
+        Common = 1 << 21,
+        Service = 1 << 22,
+        Session = 1 << 23,
+        HostTasks = 1 << 24,
+        SystemSpeedup = 1 << 25,
+        Database = 1 << 26,
+        // used by the UI parts (091, 112, 100, 079), declared nowhere
+        UI = Application,
+        View = Application,
+        GlassUI = Application,
+        ServiceProfiler = WinServices,
+        GlassSvcProfiler = WinServices,
+        All = 0xFFFFFFFF,
+
         // combined
+        ProfileLog = 1 << 10,
+        LogModuleServices = 1 << 27,
+        GeneralLog = 1 << 28,
+        Hostlibrary = 1 << 29,
+        Spw = 1 << 30,
+        ExclusionList = General,
+        Cleaner = General,
+        PlatformWrapper = General,
+        SystemCleaner = General,
         Any = 0xFFFFFFFF
     }
 }

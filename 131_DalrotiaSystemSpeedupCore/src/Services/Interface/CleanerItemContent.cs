@@ -9,6 +9,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         File,
         Registry,
         Database,
-        Startup
+        Startup,
+        // used by the code, declared nowhere
+        Files = File
     }
 }

@@ -889,6 +889,14 @@ namespace Dalrotia.Optimizer.Common.Tools
         DeviceOptimization = 8192u,
         Defrag = 16384u,
         Search = 32768u,
+        // used by the code, declared nowhere
+        Core = 65536u,
+        Unknown = 131072u,
+        Database = 262144u,
+        Optimizer = 524288u,
+        LogModuleServices = 1048576u,
+        ServiceStartupControl = 2097152u,
+        UI = Application,
         Any = 4294967295u
     }
 }

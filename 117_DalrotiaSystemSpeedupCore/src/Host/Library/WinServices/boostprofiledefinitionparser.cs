@@ -1,5 +1,7 @@
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -14,6 +14,7 @@ using System.Windows.Automation;
 using System.Reflection;
 using System.Diagnostics.Eventing.Reader;
 using Automation.Libs.Core;
+using Overlay;
 using Newtonsoft.Json;
 using System.IO;
 using Microsoft.Win32;

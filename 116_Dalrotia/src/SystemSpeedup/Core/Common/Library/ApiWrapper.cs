@@ -7,6 +7,10 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         public const string ProductName = "SystemSpeedup";
 
         public const string LegacyProductName = "Speedup";
+
+        // used by the code, declared nowhere: the product's registry root (the code names HKLM\Software\Dalrotia\Speedup)
+        public const string RegKey = @"HKEY_LOCAL_MACHINE\Software\Dalrotia\Speedup";
+        public const string SpeedupRegKey = RegKey;
     }
 
     /// <summary>

@@ -11,7 +11,10 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
         Unknown,
         Directory,
         AllFiles,
-        Desktop
+        Desktop,
+        // Names the desktop cleaner reads for the file and folder menus (set as AllFiles and Directory).
+        DesktopIcon = AllFiles,
+        FolderIcon = Directory
     }
 
     /// <summary>

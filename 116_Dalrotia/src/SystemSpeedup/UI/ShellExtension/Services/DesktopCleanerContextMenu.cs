@@ -73,7 +73,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
         {
             try
             {
-                var desktopCleaner = new Dalrotia.SystemSpeedup.DesktopCleaner.DesktopCleaner();
+                var desktopCleaner = new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner();
                 desktopCleaner.ConsolidateSelectedItems(selectedItems, GetTargetName());
             }
             catch (Exception)
@@ -85,7 +85,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
         {
             try
             {
-                var desktopCleaner = new Dalrotia.SystemSpeedup.DesktopCleaner.DesktopCleaner();
+                var desktopCleaner = new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner();
                 desktopCleaner.ConsolidateWhole(folderPath, GetTargetName());
             }
             catch (Exception)
@@ -103,7 +103,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
                     ? ProductSettings.GetValue("DesktopCleaner", "AccessedDaysOld", 14)
                     : 14);
 
-                var desktopCleaner = new Dalrotia.SystemSpeedup.DesktopCleaner.DesktopCleaner();
+                var desktopCleaner = new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner();
                 desktopCleaner.ConsolidateByTime(TimeCategory.OldAccessed, daysOld, folderPath, GetTargetName());
             }
             catch (Exception)
@@ -119,7 +119,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
                     ? ProductSettings.GetValue("DesktopCleaner", "CreatedDaysOld", 14)
                     : 14);
 
-                var desktopCleaner = new Dalrotia.SystemSpeedup.DesktopCleaner.DesktopCleaner();
+                var desktopCleaner = new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner();
                 desktopCleaner.ConsolidateByTime(TimeCategory.OldCreated, daysOld, folderPath, GetTargetName());
             }
             catch (Exception)
@@ -135,7 +135,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
                 // rather than the one seen when the menu was built.
                 DesktopCleanerFileTypes.SupportCustomTypes = ProductLicense.IsPaid();
 
-                var desktopCleaner = new Dalrotia.SystemSpeedup.DesktopCleaner.DesktopCleaner();
+                var desktopCleaner = new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner();
                 desktopCleaner.ConsolidateByExtension(type, folderPath, GetTargetName());
             }
             catch (Exception)

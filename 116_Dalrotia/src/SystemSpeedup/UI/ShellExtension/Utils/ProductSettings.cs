@@ -55,9 +55,10 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Utils
         /// <returns></returns>
         public static string GetValue(string sectionName, string valueName, string defaultValue)
         {
-            // Convert.ToString turns null into an empty string, and a non-string value such as a
-            // DWORD into its text form.
-            return Convert.ToString(ReadValue(sectionName, valueName, defaultValue));
+            // A non-string value such as a DWORD becomes its text form; a null default with no
+            // stored value stays null (Convert.ToString would give "", which HasAllMyAEntries misreads).
+            var value = ReadValue(sectionName, valueName, defaultValue);
+            return value == null ? null : Convert.ToString(value);
         }
 
         /// <summary>

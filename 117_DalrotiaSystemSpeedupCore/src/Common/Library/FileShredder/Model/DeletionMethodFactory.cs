@@ -1,5 +1,4 @@
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.Optimizer.Common.Tools.Preconditions;
 using System.Collections.Generic;
 
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model

@@ -4,7 +4,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
 {
     public class DeletionMethodPass
     {
-        public DeletionMethodPass(DeletionMethodPassFunc func, object passValue)
+        public DeletionMethodPass(DeletionMethodPassFunc func, object passValue = null)
         {
             this.Function = func;
             this.PassValue = passValue;

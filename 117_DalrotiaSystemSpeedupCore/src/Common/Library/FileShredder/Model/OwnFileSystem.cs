@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using Dalrotia.Optimizer.Common.Tools.Preconditions;
 using System.Threading;
-using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
 
 using Dalrotia.Optimizer.Common.Tools;
 

@@ -1,0 +1,752 @@
+// Contract types that the SystemSpeedup code uses and no file declares; enums and delegates that the
+// Optimizer's contracts (031) have start from those, enums plus the members the SystemSpeedup code uses.
+using System;
+using System.Collections.Generic;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    public enum CleanerName
+    {
+        Junk = 0, Registry = 1, Privacy = 2, Defrag = 3, Host = 4, Recycle = 5, FileSystem = 6, Internet = 7,
+        Cleaner = 8, CleanerBoot = 9, CleanerCommon = 10, CleanerDatabase = 11, FilesAndCaches = 12, SBR = 13, web_cheap = 14,
+        JUNK = Junk, RecycleBin = Recycle, RegistryCleaner = Registry,
+        // used by the SystemSpeedup code, not in the earlier version
+        BackupSystem = 15,
+        Base = 16,
+        CCLEANER = 17,
+        JunkCleaner = 18,
+        MSI = 19,
+        Malware = 20,
+        Msi = 21,
+        PRIVACYADVANCED = 22,
+        Performance = 23,
+        PrivacyCleaner = 24,
+        Privacysweeper = 25,
+        RecycleBinCleaner = 26,
+        Storage = 27,
+        TEMP = 28,
+    }
+
+    public enum FilesOrFolders
+    {
+        File,
+        Folder
+    }
+
+    [Serializable]
+    public enum LicenseFeature
+    {
+        None = 0,
+
+        OnWatchAutoOptimize,
+        PowerModes,
+        BootOptimizer,
+        BootOptimizerFilters,
+        UltraBootOptimizer,
+        JunkCleanerAnalyse,
+        RegistryCleanerAnalyse,
+        PrivacyCleanerAnalyse,
+        DefragCleanerAnalyse,
+        JunkCleanerAnalyseFull,
+        RegistryCleanerAnalyseFull,
+        PrivacyCleanerAnalyseFull,
+        DefragCleanerAnalyseFull,
+        JunkCleanerOptimizeFull,
+        RegistryCleanerOptimizeFull,
+        PrivacyCleanerOptimizeFull,
+        DefragCleanerOptimizeFull,
+        AdditionalTools,
+        ResultsToggleChecks,
+        ResultsExportList,
+        ResultsOpenLocation,
+        ResultsSearchInGoogle,
+        SilentMode,
+        RepairAfterScan,
+        ShutdownAfterRepair,
+        StartupGuardDetails,
+        StartupGuardProtectEntries,
+        FileShredder,
+        CleanerExpertMode,
+        DesktopCleanerSettings,
+        AdvancedCleanerOptimizeFull,
+        OneClickFixFull,
+        BootOptimizerFull,
+        // used by the SystemSpeedup code, not in the earlier version
+        AdvancedBootOptimizer = 1,
+        AdvancedCleaner = 2,
+        Antimalware = 3,
+        ApplicationUpdates = 4,
+        Autorun = 5,
+        BO_GROUP_POLICY = 6,
+        BootAnalyzer = 7,
+        BootGuard = 8,
+        BootOptimization = 9,
+        BootOptimizerProtectMyOptimizations = 10,
+        BootProtect = 11,
+        CleanerExcludedCategoryOptions = 12,
+        Cleaner_ApplicationJunk = 13,
+        ContextMenu = 14,
+        DEVICE_OPTIMIZATION = 15,
+        DEVICE_OPTIMIZATION_PRO = 16,
+        Defragmenter = 17,
+        DefragmenterDefragmentation = 18,
+        DesktopCleanerUnlimitedCleanAges = 19,
+        DeviceOptimizerRepairAfterScan = 20,
+        DeviceOptimizerShutdownAfterRepair = 21,
+        DisableSilentMode = 22,
+        ExpertMode = 23,
+        FeatureDynamicProfiles = 24,
+        FileSystemDefrag = 25,
+        FullOptimize = 26,
+        GamingMode = 27,
+        GamingOptimizer = 28,
+        HighBootOptimizer = 29,
+        JunkCleaner = 30,
+        LargeFileFinder = 31,
+        LargeFilesAndOld = 32,
+        MainJunkCleaner = 33,
+        MainPrivacyCleaner = 34,
+        MainRegistryCleaner = 35,
+        ModeSwitching = 36,
+        MonitoringTool = 37,
+        MultifileCleaner = 38,
+        MultifilePrivacy = 39,
+        NONE = 40,
+        OPTIMIZE_POWER_PROFILES = 41,
+        OneClickFixFullMode = 42,
+        OptimizeFeature = 43,
+        PRIVACY_OPTIMIZATION = 44,
+        PRIVACY_OPTIMIZATION_PRO = 45,
+        ProcessExplorer = 46,
+        Realtime = 47,
+        RecycleBinCleanerAnalyse = 48,
+        RecycleBinCleanerAnalyseFull = 49,
+        RepairJunk = 50,
+        RepairPrivacy = 51,
+        RepairRegistry = 52,
+        Repair_RepairOrQuarantine = 53,
+        ScannerFullMode = 54,
+        SecureDataClear = 55,
+        SelectivePrivacy = 56,
+        Services = 57,
+        ShredderToolsAccess = 58,
+        ShutdownAfterCleaning = 59,
+        SmartDeframenter = 60,
+        SpeedUpMalwarePrivacyJunkAnalysis = 61,
+        SpeedUpPerformanceAnalysis = 62,
+        SpeedUpStorageAnalysis = 63,
+        StartUpGuardForEveryone = 64,
+        Startup = 65,
+        StartupGuard = 66,
+        StartupGuardAdvanced = 67,
+        StartupItems = 68,
+        StartupManagementOptimizeSetting = 69,
+        SystemCare = 70,
+        SystemtoolsBoard = 71,
+        Tools = 72,
+        ToolsAccess = 73,
+        Tools_ToolsBoard = 74,
+        Ultra = 75,
+    }
+
+    [Serializable]
+    public enum LicenseFeatureAvailable
+    {
+        Yes,
+        NoVisible,
+        /// <summary>
+        /// Use the member names as they stand, because serialized values rely on them.
+        /// </summary>
+        HoHidden,
+        // used by the SystemSpeedup code, not in the earlier version
+        Available,
+        Disabled,
+        Enabled,
+        Full,
+        LicenseFeatureAvailable,
+        LicenseFeatureNotAvailable,
+        LicenseFeatureUndecided,
+        Limited,
+        No,
+        None,
+        NotTested,
+        True,
+    }
+
+    [Serializable]
+	public enum LicenseProduct
+	{
+		Free  = 0x1,
+        Pro   = 0x2,
+        // used by the SystemSpeedup code, not in the earlier version
+        Flex = 3,
+        LicenseTunerFree = 4,
+        LicenseTunerPro = 5,
+        MacDevice = 6,
+        None = 7,
+        Premium = 8,
+        StandardPaid = 9,
+        Trial = 10,
+    }
+
+    [Serializable]
+    public enum MasterScannerMode
+    {
+        OneClickFix = 0,
+        Advanced = 1,
+        // used by the SystemSpeedup code, not in the earlier version
+        Auto = 2,
+        Cleaner = 3,
+        ClickFix = 4,
+        Full = 5,
+        MODE_COMPLETECHECK = 6,
+        Manual = 7,
+        MasterScannerModeScan = 8,
+        OnAccess = 9,
+        OneClick = 10,
+        PreOptimization = 11,
+        QuickScan = 12,
+    }
+
+    [Serializable]
+    public enum MasterServiceScanner
+    {
+        PcIssues = 0,
+        JunkFiles = 1,
+        MoreSpace = 2,
+        BootOptimization = 3,
+        // used by the SystemSpeedup code, not in the earlier version
+        BackUp = 4,
+        BootSpeedup = 5,
+        Cleaner = 6,
+        PrivacyCleaner = 7,
+        Registry = 8,
+    }
+
+    public enum MixpanelEventKey
+    {
+        None = 0,
+        Section,
+        Source,
+        Target,
+        Product,
+        Reason,
+        Data,
+        // used by the SystemSpeedup code, not in the earlier version
+        Action = 1,
+        CalculateTimeValue = 2,
+        CleanupKind = 3,
+        Duration = 4,
+        Error_identifier = 5,
+        FeatureUsedKey = 6,
+        GamingBoosterType = 7,
+        Href = 8,
+        MouseEventTypeKey = 9,
+        Names = 10,
+        PopupKey = 11,
+        RTOAverageBoostValue = 12,
+        RTOMedianBoostValue = 13,
+        RTOboostValueAverage = 14,
+        RTOboostValueMedian = 15,
+        Type = 16,
+        Unknown = 17,
+        UpdateResult = 18,
+        UpdateType = 19,
+        checked_items_found = 20,
+        checked_space_found = 21,
+        junk_files_found = 22,
+        mode = 23,
+        privacy_traces_found = 24,
+        registry_items_found = 25,
+        startup_programs_found = 26,
+        total_items_found = 27,
+        total_space_found = 28,
+    }
+
+    public enum MixpanelEventName
+    {
+        ShowScreen,
+        ButtonClick,
+        AppOpened,
+        ErrorReport,
+        ShowAdvertisment,
+        AdvertismentClick,
+        General,
+        ActiveProduct,
+        // used by the SystemSpeedup code, not in the earlier version
+        AdvertismentShow,
+        AppOpen,
+        CalculateTime,
+        Error,
+        FeatureUsed,
+        LargeFileFinderAction,
+        Optimized,
+        Screen,
+        ScreenShow,
+        SpeedupStatistics,
+        SpotlightUpdateResult,
+        StatisticsNames,
+        SystemCare,
+        SystemSpeedupEvent,
+        UserClicked,
+        quick_optimizer_finished_scan,
+    }
+
+    public enum PowerMode 
+    {
+        Unknown,
+        Windows,
+        Eco,
+        Speed,
+        // used by the SystemSpeedup code, not in the earlier version
+        Balanced,
+        BatteryBoost,
+        Custom,
+        HighPerformance,
+        MAXIMUM_PERFORMANCE,
+        MaxPerformance,
+        NONE,
+        PowerSaver,
+    }
+
+    public enum PowerState
+    {
+        Balanced
+    }
+
+    public enum RealTimeOptimizerSettingsLists
+    {
+        AlwaysBoostList,
+        AlwaysThrottleList,
+        BoostNoThrottleList,
+        HardcodedExcludeList,
+        UserExcludeList
+    }
+
+    public enum RestoreType
+    {
+        Cleaner,
+        Optimizer,
+        Startup,
+        registry,
+        startup
+    }
+
+    [Serializable]
+    public enum ScannerStartPriority
+    {
+        Low = 0,
+        Default = 2,
+        High = 3,
+        // used by the SystemSpeedup code, not in the earlier version
+        Background = 4,
+        Highest = 5,
+        Lowest = 6,
+        Normal = 7,
+    }
+
+    public enum ScheduledTaskId
+    {
+        BootOptimizerTick,
+        DisableSilentMode,
+        MaintenanceTask,
+        MergeScan,
+        MigrateToMsconfigBootOptimizer,
+        PeriodicCheckForMaintenance,
+        PeriodicMaintenance,
+        PeriodicMergeScan,
+        SmartMaintenance
+    }
+
+    public enum ScheduledTaskType
+	{
+		OneTime   = 0,
+		Periodic  = 1,
+		Scheduled = 2,
+        // used by the SystemSpeedup code, not in the earlier version
+        Control = 3,
+        Manual = 4,
+        Repeat = 5,
+        RunOnce = 6,
+        Weekly = 7,
+    }
+
+    [Serializable]
+	public enum ScoresCommandResult {
+		Success = 0,
+		Error = 1,
+		Busy = 2,
+        // used by the SystemSpeedup code, not in the earlier version
+        Successful = 3,
+    }
+
+    public enum SearchOrder
+    {
+        DateAsc,
+        DateDesc,
+        FileDate,
+        FileDateDesc,
+        FileName,
+        FileNameAsc,
+        FileNameDesc,
+        FilePath,
+        FilePathDesc,
+        FileSize,
+        FileSizeDesc,
+        FolderAsc,
+        FolderDesc,
+        SizeAsc,
+        SizeDesc
+    }
+
+    public enum SmartStatus
+	{
+		Good = 0,
+		Average = 1,
+		Bad = 2,
+        Unknown = 3,
+        // used by the SystemSpeedup code, not in the earlier version
+        Critical = 4,
+        Degraded = 5,
+        Failed = 6,
+        Healthy = 7,
+        NoData = 8,
+        Normal = 9,
+        OK = 10,
+        SelfTestFailed = 11,
+        Undefined = 12,
+        Warning = 13,
+    }
+
+    public enum StartupState
+	{
+		None 	 = -1,
+		Enabled  =  0,
+		Disabled =  1,
+		Delayed  =  2,
+		Manual   =  3,
+		Removed  =  4
+	}
+
+    [Serializable]
+    public enum StatisticsFilter
+    {
+        All,
+        CheckedOnly,
+        // used by the SystemSpeedup code, not in the earlier version
+        Checked,
+        Cleaner,
+        Last,
+    }
+
+    public enum StatusTexts
+    {
+        LauncherStatusScanning = 0,
+        LauncherStatusOptimizing,
+        LauncherStatusOptimizedBootTimePlural,
+        LauncherStatusOptimizedBootTime,
+        LauncherStatusOptimized,
+        LauncherStatusJunkDetected,
+        LauncherStatusAnalyzing,
+        LauncherStatusNoJunkDetected,
+        LauncherStatusNothingOptimized,
+        LauncherStatusAnalyzingDone,
+        // used by the SystemSpeedup code, not in the earlier version
+        BootOptimizerAnalyseStarted = 1,
+        BootOptimizerAnalyze = 2,
+        BootOptimizerAnalyzeDone = 3,
+        BootOptimizerListChangedPlural = 4,
+        BootOptimizerListChangedSingle = 5,
+        BootOptimizerOptimizeStart_Count_Title_Description = 6,
+        BootOptimizerOptimizeStarted = 7,
+        BootOptimizerOptimizeStopMoreItems_Count_Title_Description = 8,
+        BootOptimizerOptimizeStopOneItem_Count_Title_Description = 9,
+        BootOptimizerOptimizeStopZeroItems_Title_Description = 10,
+        BootOptimizerOptimizeSuccess = 11,
+        BootOptimizerOptimizeSuccessSingle = 12,
+        PendingCleanup = 13,
+        PendingScanning = 14,
+        RepairFinishedNoJunk = 15,
+        RepairTaskFinished = 16,
+        STARTUP_OPTIMIZER_SCAN_END = 17,
+        STARTUP_OPTIMIZER_SCAN_START = 18,
+        ScanningFinishedJunkFoundNeedCleanup = 19,
+        ScanningFinishedSystemClean = 20,
+        SelectStartupDisabled = 21,
+        StartBootOptimize = 22,
+        StartBottActive = 23,
+        StopBootOptimize = 24,
+    }
+
+    [Serializable]
+    public enum SystemRestoreCreateStatus
+    {
+        Idle,
+        Starting,
+        Finishing,
+        // used by the SystemSpeedup code, not in the earlier version
+        Done,
+        Loading,
+        Processing,
+        Ready,
+        Restoring,
+        Undefined,
+    }
+
+    public enum SystemRestoreEventType
+    {
+        
+    }
+
+    public enum SystemRestorePointType
+    {
+        ApplicationInstall,
+        ApplicationUninstall,
+        DeviceDriverInstall,
+        Manual,
+        ModifySettings,
+        Undo
+    }
+
+    [Serializable]
+    public enum SystemRestoreResult
+    {
+        Success,
+        Failed,
+        // used by the SystemSpeedup code, not in the earlier version
+        Busy,
+        Fail,
+        OK,
+    }
+
+    public enum UserBenefit
+    {
+        SpaceFreed,
+        TimeSaved,
+        IssuesFixed,
+        // used by the SystemSpeedup code, not in the earlier version
+        DiskSpaceFreedUp,
+        SeconfOfBootTimeSaved,
+        Size,
+        Time,
+    }
+
+    [Serializable]
+	public enum UtilsDriveType
+	{
+		Hdd = 0,
+		Ssd = 1,
+        // used by the SystemSpeedup code, not in the earlier version
+        HDD = 2,
+        SSD = 3,
+        SolidState = 4,
+    }
+
+    [Serializable]
+    public enum UtilsGetDrivesFlags
+    {
+        None     = 0x00000000,
+        Ssd      = 0x00000002,
+        // used by the SystemSpeedup code, not in the earlier version
+        UTILS_GET_DRIVES_FLAG_COMPRESSED = 3,
+    }
+
+    [Serializable]
+    public enum UtilsGetDrivesType
+    {
+        Unknown      = 0,
+        NoRootDirectory,
+        Removable,
+        Fixed,
+        Network,
+        CDRom,
+        Ram,
+        // used by the SystemSpeedup code, not in the earlier version
+        Hd = 1,
+        UTILS_GET_DRIVES_TYPE_NORMAL = 2,
+        UTILS_GET_DRIVES_TYPE_REMOVEABLE_MEDIA = 3,
+    }
+
+    public delegate void LicenseValidatedEventHandler(object sender);
+
+    public delegate void OnGetListFinished(ExclusionListResponse response);
+
+    public delegate void OnGetRestorePointsListFinished(SystemRestorePointsResponse response);
+
+    public delegate void OnQueryPowerSchemesHandler(List<PowerScheme> result);
+
+    public delegate void OnSwitchCurrentModeHandler(NotificationResult result);
+
+    public delegate void ProgressEventHandler(object sender, DeletionProgressEventArgs e);
+
+    public delegate void ScannerFinishedEventHandler(object sender, ScannerProgressEventArgs e);
+
+    public delegate void ScannerNewStateEventHandler(object sender, EResponse e);
+
+    public delegate void ScannerProgressEventHandler(object sender, ScannerProgressEventArgs e);
+
+    public delegate void ScannerStartedEventHandler(object sender);
+
+    public delegate void SettingsValueChangedEventHandler(object sender, SettingsSetArgs e);
+
+    public delegate void StartedEventHandler(object sender);
+
+    public delegate void OnGetApplicationsListFinished(ApplicationsListResponse response);
+
+    public delegate void OnGetDriverListFinished(DriverListResponse response);
+
+    public delegate void OnQueryCurrentStateHandler(PowerState state);
+
+    public delegate void OnRestoreFinished(DefaultResponse response);
+
+    public delegate void OnUninstallationProgressChanged(UninstallationProgressResponse response);
+
+    public delegate void PartitionShredderDisksEventHandler(object sender, PartitionShredderQueryAllPhysicalDisksEventArgs e);
+
+    public delegate void PartitionShredderFinishedEventHandler(object sender, PartitionShredderFinishedEventArgs e);
+
+    public delegate void PartitionShredderProgressEventHandler(object sender, PartitionShredderProgressEventArgs e);
+
+    public delegate void PartitionShredderStartedEventHandler(object sender);
+
+    public delegate void RunningProcessListEventHandler(RealTimeOptimizerProcessListResponse response);
+
+    public delegate void ToggleOnOffEventHandler(DefaultResponse response);
+
+    public enum SettingsServiceRoot
+	{
+		Hklm,
+		Hkcu,
+        // used by the SystemSpeedup code, not in the earlier version
+        Current_User,
+        HKCU,
+        HKLM,
+        Local_Machine,
+    }
+
+    [Serializable]
+    public enum ManualProductUpdateResult
+    {
+        NoUpdatesAvailable = 0,
+        NewUpdatesAvailable,
+        NewUpdatesInstalled,
+        NewUpdatesDownloaded,
+        UnknownError,
+        // used by the SystemSpeedup code, not in the earlier version
+        ConnectFailed = 1,
+        DOWNLOAD_COMPLETED = 2,
+        DownloadCompleted = 3,
+        ERROR = 4,
+        Failed = 5,
+        INSTALL_COMPLETED = 6,
+        NoUpdate = 7,
+        NoUpdateAvailable = 8,
+        Outdated = 9,
+        Success = 10,
+        UPDATE_AVAILABLE = 11,
+        UPDATE_DOWNLOADED = 12,
+        UPDATE_ERROR = 13,
+        UpdateAvailable = 14,
+    }
+
+    public enum ResultItemType
+    {
+        File = 0,
+        Registry = 1,
+        Database = 2,
+        Startup = 3,
+        Mixed = 4,
+        // used by the SystemSpeedup code, not in the earlier version
+        DatabaseResult = 5,
+        DatabaseResultItem = 6,
+        FileResult = 7,
+        FileResultItem = 8,
+        MixedResult = 9,
+        MixedResultItem = 10,
+        RegistryResult = 11,
+        RegistryResultItem = 12,
+        StartupResult = 13,
+        StartupResultItem = 14,
+    }
+
+    public enum NotificationResult
+    {
+        NotDefined = 0,
+        OK,
+        TimedOut,
+        // used by the SystemSpeedup code, not in the earlier version
+        Completed = 1,
+        GpoOverrideError = 2,
+        RestartRequired = 3,
+        Success = 4,
+    }
+
+    public static class SettingsSections
+	{
+		public const string Scanner            = "Scanner";
+		public const string BootOptimizer      = "BootOptimizer";
+		public const string General            = "General";
+		public const string Telemetry          = "Telemetry";
+		public const string Scheduler          = "Scheduler";
+		public const string SystemCare         = "SystemCare";
+		public const string Defragmenter       = "Defragmenter";
+		public const string UserInterface      = "UserInterface";
+		public const string Tools              = "Tools";
+		public const string MyA                = "MyA";
+		public const string DesktopCleaner     = "DesktopCleaner";
+		/// <summary>
+		/// This value contains a space, unlike the other sections, and it must stay that way to
+		/// match stored data.
+		/// </summary>
+		public const string PowerProfiles      = "Power Profiles";
+		public const string DiskOptimizer      = "DiskOptimizer";
+		public const string DiskTools          = "DiskTools";
+	}
+
+    /// <summary>Kind of a startup entry; the boot optimizer backend reports it as a number.</summary>
+    public enum EntryType { Startup, Service, StartupAll, StartupCurrent, AutorunAll, AutorunCurrent }
+
+    /// <summary>The boot optimizer of Speedup.dll (a Windows host part), as the host calls it.</summary>
+    public interface IBootOptimizerBackend
+    {
+        int Analyze(SpeedupInterface.IBootOptimizerAnalyzeCallback callback, int sessionId);
+        int Optimize(SpeedupInterface.BootOptimizerItem item, int newstate);
+        int StartDelayed(int sessionId, int kind, bool async);
+        int StartOptimize(string backupfile);
+        int FinishOptimize();
+        int Migrate(int sessionId);
+    }
+}
+
+// The parts of the Speedup.dll COM interop (namespace SpeedupInterface) that its other members and the host
+// code use and no file declares: declarations only (Speedup.dll is a Windows host part).
+namespace SpeedupInterface
+{
+    public enum CleanerItemContent { File, Registry, Database, Startup }
+
+    public enum CleanerItemReason
+    {
+        reUndefined, reRegFileNotFound, reRegValueNotFound, reRegEmptyKey, reRegUnusedMRU, reRegUnusedRegItem,
+        reJunkTemporary, reJunkSizeTooBig, reJunkOrphaned, reRegPrivateData
+    }
+
+    /// <summary>Passed through as the component reports it.</summary>
+    public enum CleanerItemFormat { }
+
+    /// <summary>The coclass interface of a boot optimizer item.</summary>
+    public interface BootOptimizerItem : IBootOptimizerItem { }
+
+    public interface IPrivacyBrowserInfoGetCallback
+    {
+        void OnInitialize();
+        void OnNewItem(string id, string name, string process);
+        void OnDeinitialize();
+    }
+
+    /// <summary>Coclass interface of the cookie-removal list of Speedup.dll: the domains, comma-separated.</summary>
+    public interface CookieRemoveList
+    {
+        string GetList(int sessionId);
+    }
+}
