@@ -23,8 +23,12 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 	public enum LicenseProduct
 	{
 		Free  = 0x1,
-        Pro   = 0x2
-	}
+        Pro   = 0x2,
+		// Added: members the code uses.
+		Invalid,
+        // Further names the UI uses.
+        ProfessionalSpeedUp = 0x4,
+    }
 
     [Serializable]
     public enum LicenseFeatureAvailable
@@ -34,7 +38,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// <summary>
         /// Use the member names as they stand, because serialized values rely on them.
         /// </summary>
-        HoHidden
+        HoHidden,
+        // Added: members the code uses.
+        Available,
+        // Further names the UI uses.
+        Allowed = Yes, Unrestricted = Available, None,
     }
 
     /// <summary>
@@ -45,6 +53,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     public enum LicenseFeature
     {
         None = 0,
+        FreeFeature = None,
 
         OnWatchAutoOptimize,
         PowerModes,
@@ -78,8 +87,31 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         DesktopCleanerSettings,
         AdvancedCleanerOptimizeFull,
         OneClickFixFull,
-        BootOptimizerFull
-}
+        BootOptimizerFull,
+        // Added: members the code uses.
+        OPTIMIZER_BOOT,
+        OptimizerPopup,
+        HyperBoostAll,
+        HyperBoostMaxItems,
+        BootOptimizerOureth,
+        BootOptimizerProtection,
+        BootOptimizerCache,
+        OptimizerUsage,
+        Ipm,
+        Firewall,
+        BrowserProtection,
+        DuplicateFinder,
+        FileEncryption,
+        SecureDelete,
+        VaultTransfer,
+        ExploitProtection,
+        RemediateModule,
+        RemediateSafe,
+        RemediateNormal,
+        CleanCategoryGreyOut,
+        // Further names the UI uses.
+        AccessProTools, Always_On, CleanAdvanced, CleanerAutoRepairFeature, CleanerAutoShutdownFeature, DisableSilentModeOptions, HyperBoost, OptimizeFeature, OptimizerFeature, PowerModeSwitching = PowerModes, ScannerFullMode, Tools, ToolsToolbox,
+    }
 
     /// <summary>
     /// Flag values. Ssd is bit 1, so it can be combined with other flags.
@@ -88,7 +120,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     public enum UtilsGetDrivesFlags
     {
         None     = 0x00000000,
-        Ssd      = 0x00000002
+        Ssd      = 0x00000002,
+        // Further names the UI uses.
+        IsSsd = Ssd,
     }
 
     /// <summary>
@@ -103,7 +137,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Fixed,
         Network,
         CDRom,
-        Ram
+        Ram,
+        // The names the drive list uses for the two kinds it lists.
+        SecondHardDrive = Removable, FourthHardDrive = Fixed
     }
 
 	/// <summary>
@@ -112,8 +148,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 	public enum SettingsServiceRoot
 	{
 		Hklm,
-		Hkcu
-	}
+		Hkcu,
+		// Added: members the code uses.
+		LocalMachine,
+		CurrentUser
+    }
 
 	[Serializable]
 	public enum UtilsDriveType
@@ -127,8 +166,12 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 		Good = 0,
 		Average = 1,
 		Bad = 2,
-        Unknown = 3
-	}
+        Unknown = 3,
+		// Added: members the code uses.
+		Warning,
+        // Further names the UI uses.
+        SmartStatusBad = Bad, SmartStatusGood = Good, SmartStatusUnknown = Unknown, SmartStatusWarning = Warning,
+    }
 
 	/// <summary>
 	/// The explicit values go over the wire. Busy is 2.
@@ -155,7 +198,12 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     public enum StatisticsFilter
     {
         All,
-        CheckedOnly
+        CheckedOnly,
+        // Added: members the code uses.
+        FilterChecked,
+        Checked,
+        // Further names the UI uses.
+        LastAutoCleaner, RelevantFlag,
     }
 
     [Serializable]
@@ -163,14 +211,26 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         Idle,
         Starting,
-        Finishing
+        Finishing,
+        // Added: members the code uses.
+        None,
+        FinishingCreate,
+        StartingCreate
     }
 
     [Serializable]
     public enum MasterScannerMode
     {
         OneClickFix = 0,
-        Advanced = 1
+        Advanced = 1,
+        // Added: members the code uses.
+        Scan,
+        Full,
+        Clean,
+        Recommended,
+        ActionCenter,
+        // Further names the UI uses.
+        AnalyzeModeSimple, FixItNow, RepairModeSimple, ScanOnly,
     }
 
     [Serializable]
@@ -179,7 +239,14 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         PcIssues = 0,
         JunkFiles = 1,
         MoreSpace = 2,
-        BootOptimization = 3
+        BootOptimization = 3,
+        // Added: members the code uses.
+        Database,
+        Registry,
+        Files,
+        Boot,
+        // Further names the UI uses.
+        AdvancedCleaner, Cleaner,
     }
 
     [Serializable]
@@ -189,7 +256,15 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         NewUpdatesAvailable,
         NewUpdatesInstalled,
         NewUpdatesDownloaded,
-        UnknownError
+        UnknownError,
+        // Added: members the code uses.
+        Error,
+        Installed,
+        Downloaded,
+        NoUpdate,
+        UpdateAvailable,
+        // Further names the UI uses.
+        DOWNLOADED = Downloaded, ERROR = Error, NOUPDATEAVAILABLE = NoUpdate, UPDATEAVAILABLE = UpdateAvailable,
     }
 
     /// <summary>
@@ -207,7 +282,20 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         LauncherStatusAnalyzing,
         LauncherStatusNoJunkDetected,
         LauncherStatusNothingOptimized,
-        LauncherStatusAnalyzingDone
+        LauncherStatusAnalyzingDone,
+        // Added: members the code uses.
+        StartScanning,
+        JunkFilesFound,
+        ScanFinishedNoJunkFilesFound,
+        StartCleaning,
+        RepairFinished,
+        RepairFinishedNoFilesDeleted,
+        BootOptimizerOptimizeStart,
+        BootOptimizerOptimizeStopZeroItems,
+        BootOptimizerOptimizeStopOneItem,
+        BootOptimizerOptimizeStopItems,
+        BootOptimizerAnalyze,
+        BootOptimizerAnalyzeDone
     }
 
     /// <summary>
@@ -219,12 +307,19 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Low = 0,
         Default = 2,
         High = 3,
+        // Added: members the code uses.
+        Middle
     }
 
     public enum UserBenefit
     {
         SpaceFreed,
         TimeSaved,
-        IssuesFixed
+        IssuesFixed,
+        // Added: members the code uses.
+        BootOptimizerBenefit,
+        CleanerSizeBenefit,
+        // Further names the UI uses.
+        FreedupSpaceMb = SpaceFreed, BootTimeMs = BootOptimizerBenefit,
     }
 }

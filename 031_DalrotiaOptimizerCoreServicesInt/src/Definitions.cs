@@ -31,7 +31,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         Login,
         Dashboard,
-        BuyUrl
+        BuyUrl,
+        // Added: members the code uses.
+        Buy,
+        // Further names the UI uses.
+        NONE, UpdateCheck,
     }
 }
 
@@ -65,6 +69,12 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// High-Performance mode
         /// </summary>
         High = 1,
+        // Added: members the code uses.
+        Automatic,
+        Manual,
+        BootOptimize,
+        // Further names the UI uses.
+        Cleanup, HyperBoost,
     }
 
     /// <summary>
@@ -100,7 +110,13 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// The process is being stopped
         /// </summary>
         Cancelling = 6,
-
+        // Added: members the code uses.
+        RestorePointCreation,
+        ItemsOptimization,
+        Completed,
+        PreDefragmentationScript,
+        // Further names the UI uses.
+        CreateRestorePoint = CreatingRestorePoint, OptimizeStartupItems = StartupOptimization, PreDefragment = PreDefragmentScripts, Defragment = Defragmentation,
     }
 
     /// <summary>
@@ -116,7 +132,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// <summary>
         /// The Boot-Time system is running
         /// </summary>
-        Running = 1
+        Running = 1,
+        // Added: members the code uses.
+        Ready,
+        Unknown
     }
 
     /// <summary>
@@ -126,6 +145,20 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         Found,
         Optimized,
+        // Added: members the code uses.
+        NOTOPTIMIZED,
+        OPTIMIZED,
+        SystemStartup,
+        SystemOptimized,
+        Autostart,
+        Ignore,
+        App,
+        Main,
+        Optimizable,
+        System,
+        User,
+        All,
+        Local
     }
 
     /// <summary>
@@ -148,7 +181,21 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Disabled,
         Delayed,
         Manual,
-        Removed
+        Removed,
+        // Added: members the code uses.
+        Orig,
+        IgnoredByUser,
+        BootRestore,
+        Missing,
+        RunDelayed,
+        BOOT_ENABLED = Enabled,
+        BOOT_DISABLED = Disabled,
+        BOOT_DELAYED = Delayed,
+        BOOT_DELETED = Removed,
+        BOOT_MANUAL = Manual,
+        OnDemand,
+        Optimized,
+        Unchanged
     }
 
     public enum BootStoreItemKind
@@ -177,6 +224,21 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// Service item
         /// </summary>
         Service,
+        // Added: members the code uses.
+        FilePerUser,
+        File,
+        Registry,
+        RegistryPerUser,
+        CurrentUserRun,
+        LocalMachineRun,
+        Shortcut,
+        NormalExe,
+        RunKey,
+        Unknown,
+        AutorunsTask,
+        ActiveXMachine,
+        ShellExecute,
+        ShellExecuteMachine
     }
 
     /// <summary>
@@ -221,6 +283,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         DeviceOptimizer = 0,
         BootOptimizer = 1,
         DiskDefragmenter = 2,
+        MyDevice = DeviceOptimizer, Booster = BootOptimizer, Defragmenter = DiskDefragmenter,
+        // Added: members the code uses.
+        BootApply,
+        // Further names the UI uses.
+        OptimizeOSTab, User,
     }
 
     /// <summary>
@@ -233,6 +300,18 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         CookieKeep = 2,
         CookieRemove = 3,
         Boot = 4,
+        // Added: members the code uses.
+        Registry,
+        Cookies,
+        StartupItemGuid,
+        FileName,
+        RegistryEntryKey,
+        DatabaseKey,
+        DatabaseValue,
+        BootOptimizer,
+        FileSystem,
+        // Further names the UI uses.
+        FileOrFolder, FilesAndFolders, RemoveCookies = CookieRemove,
     }
 
     /// <summary>
@@ -319,6 +398,13 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         MyPictures = 3,
         MyVideos = 4,
         Downloads = 5,
+        // Added: members the code uses.
+        Documents,
+        Music,
+        Pictures,
+        Videos,
+        // Further names the UI uses.
+        Other_Disk,
     }
     [Serializable]
     public enum DiskOptimizerProfilePowerOption
@@ -326,6 +412,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         High = 0,
         Battery = 1,
         Balanced = 2,
+        // Added: members the code uses.
+        DoNothing,
+        TurnOffTheDisc,
+        // Further names the UI uses.
+        Custom,
     }
 
     [Serializable]
@@ -334,6 +425,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         SystemManaged = 0,
         NoneSystemManaged = 1,
         Custom = 2,
+        // Added: members the code uses.
+        NoPagingFile,
+        // Further names the UI uses.
+        Automatic = SystemManaged, Manual = Custom,
     }
 
     [Serializable]
@@ -353,6 +448,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         VirtualMemory = 0,
         SystemRestore = 1,
         PowerOption = 2,
+        // Other names the callers use.
+        VIRTUAL_MEMORY = VirtualMemory, RESTORE_POINT = SystemRestore, POWER_PLAN = PowerOption, PowerOptions = PowerOption,
     }
 
     /// <summary>
@@ -397,6 +494,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         AlreadyRunning = Busy, RequestSentOtherProcessRunning = Busy,
         InvalidParameter = Invalid, InvalidArgument = Invalid, NotAllowed = Denied,
         Canceling = Cancelling, Canceled = Cancelled, Cancel = Cancelled, CancelSuccess = Cancelled,
+        // Added: members the code uses.
+        LicenseDisabled
     }
 
     /// <summary>

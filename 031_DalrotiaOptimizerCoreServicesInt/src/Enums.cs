@@ -7,7 +7,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         NotDefined = 0,
         OK,
-        TimedOut
+        TimedOut,
+        Success = OK
     }
 
     /// <summary>
@@ -21,7 +22,15 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Target,
         Product,
         Reason,
-        Data
+        Data,
+        // Added: members the code uses.
+        Value,
+        Context,
+        Empty,
+        Group,
+        CustomerValue,
+        // Further names the UI uses.
+        EventData, EventValue, Href, Interaction, Page,
     }
 
     /// <summary>
@@ -36,6 +45,12 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         ShowAdvertisment,
         AdvertismentClick,
         General,
-        ActiveProduct
+        ActiveProduct,
+        // Added: members the code uses.
+        Statistics,
+        AdvertismentShow,
+        SendCustomerValue,
+        // Further names the UI uses.
+        Advertisement = ShowAdvertisment, AdvertisementClicked = AdvertismentClick, AppEvent, Interaction,
     }
 }

@@ -6,7 +6,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     public enum SystemRestoreResult
     {
         Success,
-        Failed
+        Failed,
+        // Added: members the code uses.
+        Complete,
+        InProgress
     }
 
     /// <summary>
@@ -18,7 +21,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Registry = 1,
         Database = 2,
         Startup = 3,
-        Mixed = 4
+        Mixed = 4,
+        All = 5,
+        // Added: members the code uses.
+        Multiple
     }
 
     /// <summary>
@@ -29,6 +35,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Unknown,
         Windows,
         Eco,
-        Speed
+        Speed,
+        // Further names the UI uses.
+        Custom, Performance = Speed,
     };
 }

@@ -100,6 +100,21 @@ namespace Dalrotia.Optimizer.Common.Native
             public uint Flags;
         }
 
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        public struct RegistryV1ScanItem
+        {
+            public uint Content;
+            public string RuleCategory;
+            public string RuleSubcategory;
+            public bool Checked;
+            public string Warning;
+            public string Key;
+            public string Item;
+        }
+
+        public delegate void RegistryV1ScanCallback(RegistryV1ScanItem item);
+        public delegate bool RegistryV1CleanCallback(ref RegistryV1ScanItem item);
+        public delegate void RegistryV1ResultCallback(RegistryV1ScanItem item, bool result);
         public delegate void JunkFileV1ScanCallback(JunkFileV1ScanItem item);
         public delegate bool JunkFileV1CleanCallback(ref JunkFileV1ScanItem item);
         public delegate void JunkFileV1ResultCallback(JunkFileV1ScanItem item, bool result);
@@ -119,6 +134,12 @@ namespace Dalrotia.Optimizer.Common.Native
         public static extern void PrivacyV1CancelScan();
         [DllImport(Lib.Name, EntryPoint = "PrivacyV1Clean", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int PrivacyV1Clean(PrivacyV1CleanCallback cleanCallback, PrivacyV1ResultCallback resultCallback);
+        [DllImport(Lib.Name, EntryPoint = "RegistryV1Scan", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        public static extern int RegistryV1Scan(RegistryV1ScanCallback callback, int sessionId);
+        [DllImport(Lib.Name, EntryPoint = "RegistryV1CancelScan", CallingConvention = CallingConvention.StdCall)]
+        public static extern void RegistryV1CancelScan();
+        [DllImport(Lib.Name, EntryPoint = "RegistryV1Clean", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        public static extern int RegistryV1Clean(RegistryV1CleanCallback cleanCallback, RegistryV1ResultCallback resultCallback);
     }
 
     /// <summary>Licence record of a product in the native library: the stand-in always refuses (no paid licence).</summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Dalrotia.Optimizer.Common.Native.ApiDeviceOptimization;
+using static Dalrotia.Optimizer.Common.Native.ApiDeviceOptimization;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Core.Common.Library;
 using Dalrotia.Optimizer.Core.Services.Interface;

@@ -1,5 +1,5 @@
 using System;
-using Dalrotia.Optimizer.Common.Native.ApiDeviceOptimization;
+using static Dalrotia.Optimizer.Common.Native.ApiDeviceOptimization;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Core.Common.Library;
 using Dalrotia.Optimizer.Core.Host.Database;

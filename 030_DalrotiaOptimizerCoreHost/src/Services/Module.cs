@@ -10,7 +10,6 @@ using Dalrotia.Optimizer.Core.Host.Services.Backends;
 using Dalrotia.Optimizer.Core.Host.Services.Startup;
 using Dalrotia.Optimizer.Core.Host.Services.Utilities;
 using Dalrotia.Optimizer.Core.Host.Services.Utilities.QuickScan;
-using Dalrotia.Optimizer.Core.Host.Services.VFS;
 using Dalrotia.Optimizer.Core.Services.Interface;
 using Dalrotia.Optimizer.Infrastructure.Common;
 using Dalrotia.Optimizer.Infrastructure.Communication.Pipes;
@@ -66,14 +65,17 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			// RegisterBackends.
 			Container.RegisterType<IDefragDll, DefragDll>(new TransientLifetimeManager());
 			// Unity passes the logger if it can resolve one, and null otherwise.
-			Container.RegisterType<IPowerModeServiceChanger, PowerModeServiceChanger>(new TransientLifetimeManager(),
-				new InjectionConstructor(new OptionalParameter<SwitchServicesLogger>("logger")));
+			// Left out until the Optimizer's WinServices profile library (ProfileManager, RestoreFile) exists: see the csproj.
+			// Container.RegisterType<IPowerModeServiceChanger, PowerModeServiceChanger>(new TransientLifetimeManager(),
+			//	new InjectionConstructor(new OptionalParameter<SwitchServicesLogger>("logger")));
 			
 			// If any registration in this block throws, the rest of the block is skipped and only
 			// the message is logged. Later resolves of those interfaces then fail.
 			try
 			{
-				Container.RegisterType<IScanner, LinqScanner>(new ContainerControlledLifetimeManager());
+				// The virtual file system junk engine (VFS rule scanner, file system loaders) is declared in no
+				// Optimizer file, so Junk runs on the native junk backend until it exists: see the csproj.
+				/* Container.RegisterType<IScanner, LinqScanner>(new ContainerControlledLifetimeManager());
 				Container.RegisterType<IRuleFactory, RuleFactory>(new ContainerControlledLifetimeManager());
 				Container.RegisterType<IRuleMapper, RuleMapper>(new ContainerControlledLifetimeManager());
 				Container.RegisterType<IFileSystem, FileSystem>(new TransientLifetimeManager());
@@ -82,11 +84,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 				Container.RegisterType<IFileSystemLoader, FileSystemNtfs>(FileSystemType.Mft.ToString(), new TransientLifetimeManager());
 				Container.RegisterType<IFileSystemLoader, FileSystemGeneric>(FileSystemType.Generic.ToString(), new TransientLifetimeManager());
 				Container.RegisterType<IFileSystemLoaderFactory, FileSystemLoaderFactory>(new ContainerControlledLifetimeManager());
-				Container.RegisterType<IFileSystemItemFactory, FileSystemItemFactory>(new ContainerControlledLifetimeManager());
+				Container.RegisterType<IFileSystemItemFactory, FileSystemItemFactory>(new ContainerControlledLifetimeManager()); */
 				
 				// Cleaner backends are keyed by CleanerName strings, the same keys the quick scans
 				// and scanner services use.
-				Container.RegisterType<ICleanerBackend, JunkVFSCleanerBackend>(CleanerName.Junk.ToString(), new SessionControlledLifetimeManager(Container));
+				Container.RegisterType<ICleanerBackend, JunkCleanerBackend>(CleanerName.Junk.ToString(), new SessionControlledLifetimeManager(Container));
 				Container.RegisterType<ICleanerBackend, RegistryCleanerBackend>(CleanerName.Registry.ToString(), new SessionControlledLifetimeManager(Container));
 				Container.RegisterType<ICleanerBackend, PrivacyCleanerBackend>(CleanerName.Privacy.ToString(), new SessionControlledLifetimeManager(Container));
 				Container.RegisterType<ICleanerBackend, DefragCleanerBackend>(CleanerName.Defrag.ToString(), new SessionControlledLifetimeManager(Container));

@@ -8,7 +8,7 @@ using Dalrotia.Optimizer.Core.Services.Interface;
 
 namespace Dalrotia.Optimizer.Core.Host.Services
 {
-    public class ServicesBackend : IServicesBackend
+    public partial class ServicesBackend : IServicesBackend
     {
         #region Constants
 

@@ -7,6 +7,9 @@ namespace Dalrotia.Optimizer.Core.Host.Interfaces
     {
         Enabled,
         Disabled,
-        Hidden
+        Hidden,
+        // Added: members the code uses.
+        Alwayshide,
+        Visible
     }
 }

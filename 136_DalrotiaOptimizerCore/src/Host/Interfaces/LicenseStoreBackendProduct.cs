@@ -7,5 +7,7 @@ namespace Dalrotia.Optimizer.Core.Host.Interfaces
     {
         Free,
         Pro,
+        // Added: members the code uses.
+        Optimizer
     }
 }

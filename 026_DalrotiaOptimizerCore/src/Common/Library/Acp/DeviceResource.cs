@@ -56,7 +56,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
             Log.Spam(LogModule.Acp, response.ToString());
 
             // Both 200 and 201 count as success here; GetDevice accepts only 200.
-            if (response.StatusCode != (int)HttpStatusCode.OK && response.StatusCode != (int)HttpStatusCode.Created)
+            if ((int)response.StatusCode != (int)HttpStatusCode.OK && (int)response.StatusCode != (int)HttpStatusCode.Created)
             {
                 Log.Error(LogModule.Acp, "POST Bad status: " + (HttpStatusCode)response.StatusCode);
                 return false; // Bad status
@@ -257,7 +257,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
             Log.Spam(LogModule.Acp, response.ToString());
 
             // Only 200 is accepted; 201 or anything else gives null.
-            if (response.StatusCode != (int)HttpStatusCode.OK)
+            if ((int)response.StatusCode != (int)HttpStatusCode.OK)
             {
                 Log.Error(LogModule.Acp, "GET Bad status: " + (HttpStatusCode)response.StatusCode);
                 return null; // Bad status

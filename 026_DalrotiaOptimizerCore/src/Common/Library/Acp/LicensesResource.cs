@@ -112,7 +112,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
             var ret = new List<LicensesResourceEntry>();
             // A non-200 status, including 404, gives an empty list, so a retry after 404 adds
             // nothing.
-            if (response.StatusCode != (int)HttpStatusCode.OK)
+            if ((int)response.StatusCode != (int)HttpStatusCode.OK)
             {
                 return ret;
             }
@@ -200,7 +200,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
                     return;
                 }
 
-                if (response.StatusCode == (int)HttpStatusCode.NotFound)
+                if ((int)response.StatusCode == (int)HttpStatusCode.NotFound)
                 {
                     Log.Verbose(LogModule.Acp, "ACP request resource not found");
                     dispatchResult = DispatchRequestResult.ResourceNotFound;

@@ -14,7 +14,9 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
         AFSSI_5020__3_Passes,
         US_DoD_522022_M_E__3_Passes,
         Russian_GOST_P50739_95__2_Passes,
-        None
+        None,
+        // Further names the UI uses.
+        Basic_Random = Basic_Random_1_Pass, Gutmann = Gutmann__35_Passes, Schneier = Schneier__7_Passes, US_DoD_522022_M_ECE = US_DoD_522022_M_ECE__7_Passes, German_VSITR = German_VSITR__7_Passes, NAVSO_P_5239_26_RLL = NAVSO_P_5239_26_RLL__3_Passes, NAVSO_P_5239_26_MFM = NAVSO_P_5239_26_MFM__3_Passes, KAFS_5020 = AFSSI_5020__3_Passes, US_DoD_522022_M_E = US_DoD_522022_M_E__3_Passes, Russian_GOST_P50739_95 = Russian_GOST_P50739_95__2_Passes, DoD_E_85504 = BeyondDoD_3_7_3__13_Passes,
     }
 
     public enum DeletionErrors

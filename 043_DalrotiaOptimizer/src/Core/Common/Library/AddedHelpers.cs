@@ -17,21 +17,25 @@ namespace Dalrotia.Optimizer.Core.Common.Library
     {
         public static string CultureCode { get; set; }
 
-        public static Thread Start(string name, Action action) => Start(name, ThreadPriority.Normal, action);
+        public static System.Threading.Tasks.Task Start(string name, Action action) => Start(name, action, CancellationToken.None);
+
+        /// <summary>Runs the action as a long-running task; onError gets its exception (else it is logged).</summary>
+        public static System.Threading.Tasks.Task Start(string name, Action action, Action<Exception> onError) =>
+            Start(name, action, CancellationToken.None, onError);
 
         /// <summary>Runs the action as a long-running task that the token can cancel before it starts.</summary>
-        public static System.Threading.Tasks.Task Start(string name, Action action, CancellationToken? cancel) =>
-            System.Threading.Tasks.Task.Factory.StartNew(() => Run(name, action), cancel ?? CancellationToken.None,
+        public static System.Threading.Tasks.Task Start(string name, Action action, CancellationToken cancel, Action<Exception> onError = null) =>
+            System.Threading.Tasks.Task.Factory.StartNew(() => Run(name, action, onError), cancel,
                 System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default);
 
-        public static Thread Start(string name, ThreadPriority priority, Action action)
+        public static Thread Start(string name, ThreadPriority priority, Action action, Action<Exception> onError = null)
         {
-            var thread = new Thread(() => Run(name, action)) { Name = name, IsBackground = true, Priority = priority };
+            var thread = new Thread(() => Run(name, action, onError)) { Name = name, IsBackground = true, Priority = priority };
             thread.Start();
             return thread;
         }
 
-        private static void Run(string name, Action action)
+        private static void Run(string name, Action action, Action<Exception> onError)
         {
             try
             {
@@ -42,7 +46,8 @@ namespace Dalrotia.Optimizer.Core.Common.Library
             }
             catch (Exception ex)
             {
-                Log.Error(LogModule.Thread, "Task " + name + " failed: " + ex.Message);
+                if (onError != null) onError(ex);
+                else Log.Error(LogModule.Thread, "Task " + name + " failed: " + ex.Message);
             }
             finally
             {
@@ -185,6 +190,21 @@ namespace Dalrotia.Optimizer.Core.Common.Library
     {
         public const uint HKEY_CLASSES_ROOT = 0x80000000, HKEY_CURRENT_USER = 0x80000001, HKEY_LOCAL_MACHINE = 0x80000002, HKEY_USERS = 0x80000003, HKEY_CURRENT_CONFIG = 0x80000005;
 
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern IntPtr FindWindow(string className, string windowName);
+
+        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "PostMessageW")]
+        private static extern bool PostMessageNative(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        /// <summary>The handle of the top window with this class and title; 0 when there is none or the lookup fails.</summary>
+        public static int FindWindowByClassAndTitleErrorHandled(string className, string title)
+        {
+            try { return FindWindow(className, title).ToInt32(); }
+            catch (Exception ex) { Log.Warning(LogModule.FrameworkSharedUi, "FindWindow failed: " + ex.Message); return 0; }
+        }
+
+        public static bool PostMessage(int hWnd, uint msg, IntPtr wParam, IntPtr lParam) => PostMessageNative((IntPtr)hWnd, msg, wParam, lParam);
+
         public static void SetEnglishCulture() => SetCulture("en-US");
 
         public static void SetCulture(string culture)
@@ -284,5 +304,30 @@ namespace Dalrotia.Optimizer.Core.Common.Library
             }
             return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = true });
         }
+    }
+}
+
+namespace Dalrotia.Optimizer.Core.Common.Library
+{
+    /// <summary>A cleaner the host runs a scanner for, by its CleanerName.</summary>
+    public class CleanerInfoItem
+    {
+        public string Name { get; set; }
+    }
+
+    public static partial class GlobalDefinitions
+    {
+        public const string OptimizerRegKey = @"HKEY_LOCAL_MACHINE\Software\Dalrotia\Optimizer";
+
+        /// <summary>The cleaners with a scanner service and a quick scan (CleanerName names).</summary>
+        public static readonly List<CleanerInfoItem> SupportedScanners = new List<CleanerInfoItem>
+        {
+            new CleanerInfoItem { Name = "Junk" }, new CleanerInfoItem { Name = "Registry" }, new CleanerInfoItem { Name = "Privacy" },
+        };
+    }
+
+    public static partial class GlobalFunctions
+    {
+        public static bool IsWin8OrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
     }
 }

@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 
 namespace Dalrotia.Optimizer.Core.Common.Library {
-    public static class GlobalDefinitions {
+    public static partial class GlobalDefinitions {
         public const string ProductName = "Optimizer";
         public const string LegacyProductName = "Optimizer";
     }

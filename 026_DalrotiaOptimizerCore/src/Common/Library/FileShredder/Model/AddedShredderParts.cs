@@ -74,5 +74,9 @@ namespace Dalrotia.Optimizer.Core.Common.Library
     public static class DiskInfo
     {
         public static bool IsSSD(char driveLetter) => false;
+
+        /// <summary>The distinct drive letters of the files that lie on an SSD.</summary>
+        public static System.Collections.Generic.IEnumerable<char> SelectUniqueSSDDrives(System.Collections.Generic.IEnumerable<string> fileNames) =>
+            System.Linq.Enumerable.Where(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(fileNames, f => char.ToUpperInvariant(System.IO.Path.GetFullPath(f)[0]))), IsSSD);
     }
 }
