@@ -37,7 +37,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         IN_PROGRESS = InProgress,
         Running = InProgress,
         RUNNING = InProgress,
-        BUSY_TRY_LATER = Busy,
+        BUSY_TRY_LATER = InProgress,
         Fail = Error,
         Failed = Error,
         Failure = Error,

@@ -36,6 +36,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         BuyUrl,
 
         // Added: members the code uses that the enum lacked
-        MyAccount
+        MyAccount,
+        Buy = BuyUrl
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using Dalrotia.OptimizerHost.Client;
+using Dalrotia.Optimizer.Common.Tools.OptimizerHostClient; // the host client stand-in of 043
 using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Core.CommonUtils;

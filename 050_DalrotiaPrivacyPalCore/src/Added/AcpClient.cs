@@ -1,7 +1,10 @@
 // Added: PrivacyPal's client of the ACP message bus (Core.CommonUtils.Acp is missing from the first commit), written
 // from AcpService's calls. The bus broker is the maker's Windows host (reached through its launcher); none runs here,
-// so this is a plain stand-in: Connect fails and nothing is registered or sent.
+// so this is a plain stand-in: Connect fails and nothing is registered or sent. The resource helpers ask the
+// backend only over a connected client, so here they always answer with nothing (no licence, no user).
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using Dalrotia.Acp;
 
@@ -16,6 +19,7 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils.Acp
         bool CheckConnection();
         CancellationTokenSource ConnectCancellationToken();
         ResourceHandler ResourceHandler();
+        CultureInfo LauncherCulture();
     }
 
     public class AppQuickAction
@@ -46,7 +50,7 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils.Acp
         public AppStatusRepository AppStatusRepository { get; } = new AppStatusRepository();
 
         /// <summary>No broker: a subscription can't be made.</summary>
-        public bool RegisterSubscription(string path, NotificationHandler handler) => false;
+        public bool RegisterSubscription(ResourceLocation path, NotificationHandler handler) => false;
     }
 
     public class AcpClient : IAcpClient
@@ -61,5 +65,41 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils.Acp
         public bool CheckConnection() => false;
         public CancellationTokenSource ConnectCancellationToken() => _cancel;
         public ResourceHandler ResourceHandler() => _resourceHandler;
+        public CultureInfo LauncherCulture() => CultureInfo.CurrentCulture;
+    }
+
+    public class LicensesResourceEntry
+    {
+        public string Id, AppId, Key, Type, RuntimeUnit, SubscriptionType;
+        public int DeviceLimit, Runtime, Subscription;
+        public DateTime ExpirationDate;
+        public bool IsBetaOtc, Expired;
+    }
+
+    public class MeResourceUserInfo
+    {
+        public string FirstName, LastName, Email, Language;
+    }
+
+    /// <summary>The app's licences (/v2/licenses); none without a connection.</summary>
+    public static class LicensesResource
+    {
+        public static List<LicensesResourceEntry> GetLicenses(IAcpClient acpClient, string appId) => new List<LicensesResourceEntry>();
+    }
+
+    /// <summary>The signed-in user (/v2/me); empty without a connection.</summary>
+    public static class MeResource
+    {
+        public static MeResourceUserInfo GetLoggedInUserInfo(IAcpClient acpClient) => new MeResourceUserInfo();
+    }
+
+    public static class ResourceAppInstances
+    {
+        public static bool UpdateAppInstances(IAcpClient acpClient, string appId, object payload) => acpClient.CheckConnection();
+    }
+
+    public static class DeviceResource
+    {
+        public static bool SendDeviceEvent(IAcpClient acpClient, string eventType, string payload) => acpClient.CheckConnection();
     }
 }

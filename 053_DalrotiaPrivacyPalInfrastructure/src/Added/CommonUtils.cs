@@ -69,6 +69,11 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils
         }
     }
 
+    public static class TimestampHelper
+    {
+        public static DateTime UnixTimestampToDateTime(long unixTimestamp) => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(unixTimestamp);
+    }
+
     public static class ApplicationCloser
     {
         /// <summary>Asks the process to close its main window; false when it has none or is still running after 5 s.</summary>

@@ -5,8 +5,32 @@ using System.IO;
 
 namespace Dalrotia.PrivacyPal.Core.CommonUtils
 {
-    public static class UserModeHelper
+    /// <summary>The session folder; an instance reads the environment of a user session from its session file
+    /// ("&lt;session&gt;.usp", "name=value" lines written by the tool's -umh run in that session).</summary>
+    public class UserModeHelper
     {
+        private readonly System.Collections.Generic.Dictionary<string, string> _vars = new System.Collections.Generic.Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public UserModeHelper(int sessionId)
+        {
+            var file = Path.Combine(FullSessionDir, sessionId + ".usp");
+            if (!File.Exists(file))
+                return;
+            foreach (var line in File.ReadAllLines(file))
+            {
+                var split = line.IndexOf('=');
+                if (split > 0)
+                    _vars[line.Substring(0, split)] = line.Substring(split + 1);
+            }
+        }
+
+        /// <summary>"%appdata%" gives that variable of the session; an unknown one gives "".</summary>
+        public string GetEnvironmentVar(string name)
+        {
+            string value;
+            return _vars.TryGetValue(name.Trim('%'), out value) ? value : string.Empty;
+        }
+
         public static string FullSessionDir
         {
             get

@@ -11,6 +11,10 @@ namespace Dalrotia.PrivacyPal.Core.Host.Utilities
         MediumDelay,
         LongDelay,
         Somewhen,
-        OneDay
+        OneDay,
+
+        // Added: members the host uses that the enum lacked, as the delay classes they take
+        AcpInitDelay = Immediate,
+        LicenseValidationDelay = ShortDelay
     };
 }

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dalrotia.PrivacyPal.Core.BackendInterfaces;
+using Dalrotia.PrivacyPal.Core.Contracts;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dalrotia.PrivacyPal.Tests
+{
+    // The host's container as 055's InitContainer builds it (host module, database module), with the database in a
+    // temp folder and the rule lines of the privacy profile given by the test.
+    public class HostTests : IDisposable
+    {
+        private sealed class Rules : IPrivacyProfileBackend
+        {
+            public List<string> Lines = new List<string>();
+            public List<string> LoadRules() => Lines;
+        }
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "pp-host-" + Guid.NewGuid().ToString("N"));
+        private readonly string _key = @"Software\PrivacyPalTest" + Guid.NewGuid().ToString("N");
+        private readonly UnityContainer _container = new UnityContainer();
+        private readonly Rules _rules = new Rules();
+
+        public HostTests()
+        {
+            Directory.CreateDirectory(_dir);
+            var db = _container.Resolve<Core.Database.Module>();
+            db.DatabaseName = Path.Combine(_dir, "ghost.sqlite");
+            db.Initialize();
+            _container.RegisterInstance<IModule>(typeof(Core.Database.Module).FullName, db);
+            _container.Resolve<Core.Host.Module>().Initialize();
+            _container.RegisterInstance<IPrivacyProfileBackend>(_rules);
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(_key, false);
+            _container.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private string Line(int id, string name, string standard, string os) =>
+            string.Join(";", "PAC_OS_PRIVACY", "Telemetry", id, "HKLM", _key, name, 0, 1, "REG_DWORD", standard, "Y", os, "");
+
+        private static void Wait(IPrivacyProfileServiceHost service)
+        {
+            while (service.GetStatus().Response == EResponse.BUSY_TRY_LATER)
+                Thread.Sleep(50);
+        }
+
+        // A rule part runs only on the Windows versions of its OS field: "6.2+" is 6.2 or later; a rule left without parts is dropped.
+        [Fact]
+        public void RulesKeepOnlyPartsForThisOs()
+        {
+            _rules.Lines.AddRange(new[] { Line(1, "A", "Y", "6.2+"), Line(2, "B", "N", "999.0+"), Line(3, "C", "N", "") });
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+
+            Assert.Equal(EResponse.Pending, service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName }).Response);
+            Wait(service);
+            var ids = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.All, Level = PrivacyLevel.Standard }).Rules.Select(r => r.Id).ToList();
+
+            var fits = Environment.OSVersion.Version >= new Version(6, 2);
+            Assert.Equal(fits ? new[] { 1, 3 } : new[] { 3 }, ids);
+        }
+
+        // -setprivacylevel L: Check, wait, Synchronize(L), Apply(Custom), wait; the level's rules are then on in the registry.
+        [Fact]
+        public void SetPrivacyLevelAppliesTheLevelsRules()
+        {
+            _rules.Lines.AddRange(new[] { Line(1, "A", "Y", ""), Line(2, "B", "N", "") });
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+
+            service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+            Wait(service);
+            service.Synchronize(new PrivacyProfileSynchArgs { Level = (PrivacyLevel)Enum.Parse(typeof(PrivacyLevel), "standard", true) });
+            service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Custom });
+            Wait(service);
+
+            using (var key = Registry.LocalMachine.OpenSubKey(_key))
+            {
+                Assert.Equal(1, key.GetValue("A"));
+                Assert.Null(key.GetValue("B"));
+            }
+            Assert.Equal(1, service.GetStatus().RulesApplied);
+        }
+
+        // -validatelicense: with no licence server (the ACP stand-in refuses) the product stays Free and paid features stay off.
+        [Fact]
+        public void LicenceValidationWithoutServerLeavesTheProductFree()
+        {
+            _container.Resolve<Core.Host.Acp.IAcpService>().Init("privacypalvalidatelicense", 0, false);
+            var licence = _container.Resolve<ILicenseServiceHost>();
+            licence.ValidateLicense(new ValidateLicenseArgs { OnlyUserData = false });
+
+            Assert.NotEqual(LicenseProduct.Advanced, licence.GetLicense().Product);
+            Assert.NotEqual(LicenseFeatureAvailable.Enabled, licence.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.FileShredder }).Available);
+        }
+    }
+}
