@@ -11,7 +11,6 @@ using Dalrotia.SystemSpeedup.Infrastructure.Exception;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {

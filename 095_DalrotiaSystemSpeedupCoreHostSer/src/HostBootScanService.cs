@@ -16,7 +16,6 @@ using Dalrotia.SystemSpeedup.Core.Host.Services.Utilities;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
 using Microsoft.Practices.Unity;
-using LogModule=Dalrotia.Optimizer.Common.Tools.LogModule;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {

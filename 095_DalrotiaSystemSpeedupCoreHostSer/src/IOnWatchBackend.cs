@@ -5,7 +5,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     public enum OnWatchScanMode
     {
         Full,
-        Safe
+        Safe,
+        // used by the host services (095), declared nowhere
+        Remove,
+        Scan
     }
 
     /// <summary>

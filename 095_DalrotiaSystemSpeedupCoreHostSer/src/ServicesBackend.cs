@@ -7,7 +7,6 @@ using System.ServiceProcess;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 using OnSessionReadyHandler = Dalrotia.SystemSpeedup.Core.Services.Interface.OnSessionReadyHandler;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services

@@ -9,6 +9,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Date,
         BootTime,
         Optimized,
-        Reason
+        Reason,
+        // used by the host services (095), declared nowhere
+        BootTimeReason,
+        Timestamp,
+        Value,
+        WasOptimizerDone
     }
 }

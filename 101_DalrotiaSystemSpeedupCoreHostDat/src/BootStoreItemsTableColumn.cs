@@ -29,5 +29,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         IsChecked,
         InitiallyValid,
         Description,
+        // used by the host services (095), declared nowhere
+        Location
     }
 }

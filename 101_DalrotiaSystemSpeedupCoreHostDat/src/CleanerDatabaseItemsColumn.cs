@@ -22,5 +22,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         FileSize,
         Warning,
         EntryKey,
+        // used by the host services (095), declared nowhere
+        Checked,
+        DatabaseInsecure,
+        ObjectName,
+        Path,
+        Size
     }
 }

@@ -18,6 +18,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Attributes,
         ItemsCount,
         Warning,
-        EntryKey
+        EntryKey,
+        // used by the host services (095), declared nowhere
+        Checked,
+        FileInsecure,
+        ObjectName,
+        Size,
+        RuleSubCategory = RuleSubcategory
     }
 }

@@ -14,6 +14,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         CheckedSize,
         DefaultChecked,
         Warning,
-        Backend
+        Backend,
+        // used by the host services (095), declared nowhere
+        CacheItemsWarning,
+        CategoryDefaultCheckState,
+        RuleChecked,
+        UserChecked
     }
 }

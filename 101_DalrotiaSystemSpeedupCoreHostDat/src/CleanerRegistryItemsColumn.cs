@@ -15,5 +15,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Item,
         Warning,
         EntryKey,
+        // used by the host services (095), declared nowhere
+        Checked,
+        ObjectName,
+        RegKey,
+        RegistryInsecure
     }
 }

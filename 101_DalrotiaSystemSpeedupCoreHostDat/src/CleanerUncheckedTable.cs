@@ -13,7 +13,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         ContentType,
         EntryKey,
         Source,
-        Checked
+        Checked,
+        // used by the host services (095), declared nowhere
+        IsChecked,
+        ScanType,
+        Setting,
+        SettingsValueType,
+        ValueBool
     }
 
     /// <summary>

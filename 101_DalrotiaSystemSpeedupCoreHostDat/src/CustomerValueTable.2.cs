@@ -18,6 +18,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
     public enum CustomerValueTableColumn
     {
         Key,
-        Value
+        Value,
+        // used by the host services (095), declared nowhere
+        Id
     }
 }

@@ -11,5 +11,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Item, 
         ValueKind,
         Value,
+        // used by the host services (095), declared nowhere
+        BackupFile
     }
 }

@@ -12,5 +12,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         UserName,
         RestoreType,
         Origin,
+        // used by the host services (095), declared nowhere
+        SnapshotId,
+        Type
     }
 }

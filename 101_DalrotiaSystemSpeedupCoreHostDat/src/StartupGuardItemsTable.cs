@@ -15,6 +15,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Location,
         Managed,
         User,
+        // used by the host services (095), declared nowhere
+        Path
     }
 
     public class StartupGuardItemsTable : IDatabaseTable

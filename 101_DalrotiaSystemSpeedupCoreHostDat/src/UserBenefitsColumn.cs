@@ -11,5 +11,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Type,
         Value,
         Date,
+        // used by the host services (095), declared nowhere
+        UserBenefit
     }
 }

@@ -19,6 +19,12 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         PreDefragmentScripts,
         Defragmentation,
         Finished,
-        Cancelling
+        Cancelling,
+        // used by the host services (095), declared nowhere
+        Canceling,
+        Defragmenting,
+        Done,
+        OptimizingStartupItems,
+        PreDefragmenting
     }
 }

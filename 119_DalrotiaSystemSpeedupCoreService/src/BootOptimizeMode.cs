@@ -6,6 +6,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     public enum BootOptimizeMode
     {
         Normal,
-        High
+        High,
+        // used by the host services (095), declared nowhere
+        Hyper,
+        Manual,
+        Safe
     }
 }

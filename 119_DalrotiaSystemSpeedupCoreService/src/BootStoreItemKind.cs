@@ -12,6 +12,35 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         StartupCurrent      = 3,
 
         Service             = 4,
-        Scheduler           = 5
+        Scheduler           = 5,
+        // used by the host services (095), declared nowhere
+        AutorunsTask,
+        File,
+        FileCommon,
+        FileUser,
+        Lnk,
+        POLICY_RUN,
+        RUN,
+        RUN_ONCE,
+        RegKeyValue32Bit,
+        RegKeyValue64Bit,
+        RegMachine,
+        RegUser,
+        RegistryRun,
+        RegistryRunOnce,
+        RunKey,
+        STARTUP,
+        SchedulerTask,
+        StartupCurrentUserFolder,
+        StartupCurrentUserRun,
+        StartupLocalMachineFolder,
+        StartupLocalMachineRun,
+        StartupServices,
+        Task,
+        Unknown,
+        LogonFile,
+        LogonRegistry,
+        RunOnceRegistry,
+        SchedTaskFile
     }
 }

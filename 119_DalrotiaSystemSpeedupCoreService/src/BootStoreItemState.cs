@@ -9,6 +9,23 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Disabled = 1,
         Delayed  = 2,
         Manual   = 3,
-        Removed  = 4
+        Removed  = 4,
+        // used by the host services (095), declared nowhere
+        Auto,
+        DISABLED_BY_APP,
+        DISABLED_BY_OPTIMIZER,
+        Default,
+        NOT_OPTIMIZED,
+        None,
+        OPTIMIZED,
+        Optimized,
+        ReOptimized,
+        RecommendedDisabled,
+        Unavailable,
+        undefined,
+        waiting,
+        DELAYED = Delayed,
+        ENABLED = Enabled,
+        removed = Removed
     }
 }

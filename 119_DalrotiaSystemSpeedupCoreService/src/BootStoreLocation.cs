@@ -6,6 +6,23 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     public enum BootStoreLocation
     {
         Found     = 0,
-        Optimized = 1
+        Optimized = 1,
+        // used by the host services (095), declared nowhere
+        Cache,
+        Cleaner,
+        Clear,
+        DefaultStore,
+        Delete,
+        LocalDevice,
+        Main,
+        Offline,
+        Online,
+        Original,
+        Storage,
+        Unoptimized,
+        UserInterface,
+        current,
+        Lower,
+        Upper
     }
 }

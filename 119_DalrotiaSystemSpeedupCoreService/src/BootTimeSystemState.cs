@@ -6,7 +6,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     public enum BootTimeSystemState
     {
         Booting = 0,
-        Running = 1
+        Running = 1,
+        // used by the host services (095), declared nowhere
+        Ready,
+        Wait
     }
 
     /// <summary>
@@ -18,5 +21,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         WindowsUpdate,
         HyperBoost,
         RegularOptimization,
+        // used by the host services (095), declared nowhere
+        Update
     }
 }

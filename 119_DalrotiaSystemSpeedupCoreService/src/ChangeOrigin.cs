@@ -7,6 +7,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         QuickOptimizer,
         AdvancedCleaner,
-        BootOptimizer
+        BootOptimizer,
+        // used by the host services (095), declared nowhere
+        Scan,
+        User
     }
 }

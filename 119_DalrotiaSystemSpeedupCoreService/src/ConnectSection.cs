@@ -10,6 +10,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         Login,
         Dashboard,
-        BuyUrl
+        BuyUrl,
+        // used by the host services (095), declared nowhere
+        Shop,
+        Product
     }
 }

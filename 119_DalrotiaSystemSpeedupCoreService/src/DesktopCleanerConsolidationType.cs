@@ -9,6 +9,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// Numbering starts at 1, so a zero value matches no consolidation type.
         /// </summary>
         Documents = 1,
-        Images    = 2
+        Images    = 2,
+        // used by the host services (095), declared nowhere
+        Cut,
+        None
     }
 }

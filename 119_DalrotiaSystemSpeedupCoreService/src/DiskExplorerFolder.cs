@@ -16,6 +16,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         MyMusic     = 2,
         MyPictures  = 3,
         MyVideos    = 4,
-        Downloads   = 5
+        Downloads   = 5,
+        // used by the host services (095), declared nowhere
+        Documents,
+        Music,
+        Pictures,
+        Videos
     }
 }

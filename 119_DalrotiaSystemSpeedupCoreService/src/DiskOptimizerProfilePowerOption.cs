@@ -18,6 +18,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         // Balanced - In this plan, the system attempts to save energy while minimizing any performance impacts to the user.
 
-        Balanced // Balanced
+        Balanced, // Balanced
+        // used by the host services (095), declared nowhere
+        Performance
     }
 }

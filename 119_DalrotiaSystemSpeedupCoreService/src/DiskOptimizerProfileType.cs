@@ -17,6 +17,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         Performance, // Operating system performance
 
-        Custom       // Overridden values
+        Custom,      // Overridden values
+        // used by the host services (095), declared nowhere
+        UserDefined
     }
 }

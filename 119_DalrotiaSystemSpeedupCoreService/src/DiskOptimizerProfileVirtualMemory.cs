@@ -17,6 +17,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         // User defined - Customized paging file
 
-        Custom         
+        Custom,
+        // used by the host services (095), declared nowhere
+        Manual,
+        Recommended         
     }
 }

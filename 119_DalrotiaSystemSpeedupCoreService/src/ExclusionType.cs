@@ -40,5 +40,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Startup = 31,
         Support = 32,
         SystemCleanFileSystem = 33,
+        // used by the host services (095), declared nowhere
+        BootOptimizer
     }
 }

@@ -42,7 +42,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         Success = 0,
 
-        Error = 1
+        Error = 1,
+        // used by the host services (095), declared nowhere
+        Completed
     }
 
     [Serializable]
@@ -61,6 +63,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         ApplicationUpdated = 4,
 
-        LicenseAboutToExpire = 5
+        LicenseAboutToExpire = 5,
+        // used by the host services (095), declared nowhere
+        DalrotiaUpdated
     }
 }

@@ -18,6 +18,18 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         DefaultCheckedOnly,
 
-        AllDefault
+        AllDefault,
+        // used by the host services (095), declared nowhere
+        Auto,
+        ExpertMode,
+        Manual,
+        Recommended,
+        Repair,
+        RepairDefault,
+        RepairDefaultUnsafe,
+        RepairItemsToRepair_Quarantine,
+        RepairItemsToRepair_Repair,
+        RepairSafe,
+        RepairUnsafe
     }
 }

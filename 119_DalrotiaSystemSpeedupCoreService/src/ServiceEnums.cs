@@ -46,6 +46,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Normal,
         Quick,
         Merge,
-        MergeOnly
+        MergeOnly,
+        // used by the host services (095), declared nowhere
+        Manual,
+        MergeScan,
+        PeriodicBackground,
+        SmartScan
     }
 }

@@ -11,6 +11,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
   {
     SeveralItems,
     SingleItem,
+    // used by the host services (095), declared nowhere
+    AllItems
   }
 
   public class Selection

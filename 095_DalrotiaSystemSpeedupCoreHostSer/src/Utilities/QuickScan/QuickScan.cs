@@ -6,6 +6,7 @@ using Microsoft.Practices.Unity;
 using System;
 using System.Globalization;
 using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities.QuickScan
 {

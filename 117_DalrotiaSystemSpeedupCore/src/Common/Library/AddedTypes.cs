@@ -134,6 +134,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
         Ok = 11,
         PartitionNotAllowed = 12,
         Success = 13,
+        // used by the host services (095), declared nowhere
+        FileFailed,
+        FolderFailed
     }
 
     public enum ShreddingFeature

@@ -7,6 +7,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Interfaces
     {
         Enabled,
         Disabled,
-        Hidden
+        Hidden,
+        // used by the host services (095), declared nowhere
+        FeatureAvailable,
+        FeatureNotAvailable,
+        FeatureNotTested,
+        NotSupported,
+        Supported,
+        LicenseFeatureStoreEntryAllow,
+        LicenseFeatureStoreEntryDeny,
+        LicenseFeatureStoreEntryUndecided
     }
 }

@@ -9,6 +9,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Interfaces
         /// Order matters: Free is value 0 and Pro is 1.
         /// </summary>
         Free,
-        Pro
+        Pro,
+        // used by the host services (095), declared nowhere
+        JustAntiSpyware,
+        None,
+        Premium,
+        SystemSpeedup,
+        LicenseProductOriginAvbs
     }
 }

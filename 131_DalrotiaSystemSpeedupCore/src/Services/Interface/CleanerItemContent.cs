@@ -11,6 +11,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Database,
         Startup,
         // used by the code, declared nowhere
-        Files = File
+        Files = File,
+        // used by the host services (095), declared nowhere
+        DbItem,
+        FileItem,
+        RegistryItem,
+        StartupItem
     }
 }
