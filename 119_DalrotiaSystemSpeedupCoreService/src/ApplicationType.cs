@@ -11,6 +11,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Application,
         WindowsUpdate,
         WindowsStoreApp,
+        STOREAPP = WindowsStoreApp, // the name the client proxy (127) uses
         TelemetryApp,
         SystemComponent,
         All

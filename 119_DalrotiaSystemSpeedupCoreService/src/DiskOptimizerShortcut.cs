@@ -12,6 +12,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         SystemRestore = 1,
 
-        PowerOption   = 2
+        PowerOption   = 2,
+        // the names the client proxy (127) uses
+        PageFile = VirtualMemory,
+        RestorePoint = SystemRestore,
+        PowerProfile = PowerOption
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Client.Services.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 namespace Dalrotia.SystemSpeedup.Core.Client.Services

@@ -41,16 +41,16 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
                 // Scanner, repair and cleaner-item proxies are registered by name ("Junk",
                 // "Registry", "Privacy"), so they must be resolved with the same name. Resolving
                 // without a name finds none of these.
-                Container.RegisterType<IScannerServiceClient, Services.JunkScannerService>("Junk", new ContainerControlledLifetimeManager());
-                Container.RegisterType<IScannerServiceClient, Services.RegistryScannerService>("Registry", new ContainerControlledLifetimeManager());
-                Container.RegisterType<IScannerServiceClient, Services.PrivacyScannerService>("Privacy", new ContainerControlledLifetimeManager());
+                Container.RegisterType<IScannerServiceClient, JunkScannerService>("Junk", new ContainerControlledLifetimeManager());
+                Container.RegisterType<IScannerServiceClient, RegistryScannerService>("Registry", new ContainerControlledLifetimeManager());
+                Container.RegisterType<IScannerServiceClient, PrivacyScannerService>("Privacy", new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRepairServiceClient, Services.JunkRepairService>("Junk", new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRepairServiceClient, Services.RegistryRepairService>("Registry", new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRepairServiceClient, Services.PrivacyRepairService>("Privacy", new ContainerControlledLifetimeManager());
-                Container.RegisterType<ISettingsServiceClient, Services.SettingsService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));
+                Container.RegisterType<ISettingsServiceClient, SettingsService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));
                 Container.RegisterType<IPowerModeServiceClient, PowerModeService>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IFileShredderServiceClient, FileShredderService>(new ContainerControlledLifetimeManager());
-                Container.RegisterType<ILicenseServiceClient, Services.LicenseService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));
+                Container.RegisterType<ILicenseServiceClient, LicenseService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));
                 Container.RegisterType<IUtilsServiceClient, Services.UtilsService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));
                 Container.RegisterType<IExclusionListServiceClient, ExclusionListService>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IStatisticsServiceClient, Services.StatisticsService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(""));

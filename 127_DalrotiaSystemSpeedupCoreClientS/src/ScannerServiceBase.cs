@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Client.Services.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 #pragma warning disable 1591

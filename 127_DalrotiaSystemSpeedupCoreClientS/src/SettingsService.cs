@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Client.Services.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 namespace Dalrotia.SystemSpeedup.Core.Client.Services

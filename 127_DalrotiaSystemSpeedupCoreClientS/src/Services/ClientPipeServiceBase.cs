@@ -4,7 +4,6 @@ using Dalrotia.SystemSpeedup.Infrastructure.Communication.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes;
 using Microsoft.Practices.Unity;
 using System.Diagnostics;
-using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
 
 namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 {

@@ -10,7 +10,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
     /// </summary>
     public class DefragRepairService : RepairServiceBase
     {
-        public override string ServiceRegistrationName
+        protected override string HostServiceRegistrationName
         {
             get
             {

@@ -14,7 +14,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
         /// The base class uses this name to find the service endpoint, so it has to match the name
         /// the service side registers.
         /// </summary>
-        public override string ServiceRegistrationName
+        protected override string HostServiceRegistrationName
         {
             get { return "Defrag"; }
         }

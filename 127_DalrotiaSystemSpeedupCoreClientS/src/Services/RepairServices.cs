@@ -4,7 +4,6 @@ using System;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 
 using Dalrotia.Optimizer.Common.Tools;
 

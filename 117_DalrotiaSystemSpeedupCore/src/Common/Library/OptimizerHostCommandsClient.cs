@@ -16,6 +16,8 @@ namespace Dalrotia.Optimizer.Common.Tools.OptimizerHostClient
 
         public bool StartProcess(string procId, string path, string arguments, int sessionId) => false;
 
+        public bool StartParentProcess(string procId, string path, string arguments, int sessionId) => false;
+
         public bool AddTask(string taskId, string executable, string arguments, TaskSchedule schedule, DateTime firstStart, bool catchUp, bool userSession) => false;
     }
 }

@@ -897,6 +897,27 @@ namespace Dalrotia.Optimizer.Common.Tools
         LogModuleServices = 1048576u,
         ServiceStartupControl = 2097152u,
         UI = Application,
+        // used by the real-time optimizer (128) and the starter (109), declared nowhere
+        RealTimeOptimizer = 4194304u,
+        RTO = RealTimeOptimizer,
+        Optimization = RealTimeOptimizer,
+        Sensors = RealTimeOptimizer,
+        ModuleId = RealTimeOptimizer,
+        Security = 8388608u,
+        COMMON_STARTER = Startup,
+        GENERAL_INIT = Startup,
+        GENERAL = General,
+        Default = General,
+        ALL = Any,
+        // used by the maintenance program (085), declared nowhere
+        Maintenance = 16777216u,
+        MNT = Maintenance,
+        GEN = General,
+        Speedup = Service,
+        Common = General,
+        CoreStarter = Startup,
+        CoreService = Service,
+        CoreExceptionModule = Startup,
         Any = 4294967295u
     }
 }

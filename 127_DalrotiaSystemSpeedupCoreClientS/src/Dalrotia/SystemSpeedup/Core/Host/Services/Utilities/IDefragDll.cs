@@ -4,6 +4,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
     using System.Runtime.InteropServices;
 
     using Dalrotia.SystemSpeedup.Core.Common.Library;
+    using Defragmenter = Dalrotia.SystemSpeedup.Core.Common.Library.Defragmenter;
 
     /// <summary>
     /// Cdecl must match the native engine's callback convention; a mismatch corrupts the stack when
