@@ -11,6 +11,10 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Id,
         [ColumnSpecs(DatabaseDataType.DateTime)] Date,
         [ColumnSpecs(DatabaseDataType.Long)] BootTime,
-        [ColumnSpecs(DatabaseDataType.Bool)] Optimized
+        [ColumnSpecs(DatabaseDataType.Bool)] Optimized,
+        // Added: members the code uses.
+        [ColumnSpecs(DatabaseDataType.DateTime)] StartTime,
+        [ColumnSpecs(DatabaseDataType.Long)] Duration,
+
     };
 }

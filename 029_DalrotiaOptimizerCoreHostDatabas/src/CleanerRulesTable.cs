@@ -33,6 +33,13 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
+        // Added: members the code uses.
+        [ColumnSpecs(DatabaseDataType.Bool)] Checked,
+        FilePath,
+        Reason,
+        [ColumnSpecs(DatabaseDataType.Long)] Size,
+        // Added: members the code uses.
+        Category, Enabled, FileSource, KeyLower, Subcategory, Target,
     };
 
     public enum CleanerRegistryItemsColumn
@@ -50,6 +57,11 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
+        // Added: members the code uses.
+        EntryValue,
+        Reason,
+        // Added: members the code uses.
+        Category, Checked, Enabled, KeyLower, Name, Path, Subcategory,
     };
 
     /// <summary>
@@ -75,5 +87,12 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
+        // Added: members the code uses.
+        DbKey,
+        DbValue,
+        Reason,
+        [ColumnSpecs(DatabaseDataType.Long)] ValueSize,
+        // Added: members the code uses.
+        Data, KeyLower,
     };
 }

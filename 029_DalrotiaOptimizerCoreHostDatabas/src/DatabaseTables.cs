@@ -15,7 +15,11 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         ContentType,
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
         Source,
-        [ColumnSpecs(DatabaseDataType.Bool)] Checked
+        [ColumnSpecs(DatabaseDataType.Bool)] Checked,
+        // Added: members the code uses.
+        ItemType,
+        Value,
+
     };
 
     /// <summary>
@@ -25,6 +29,9 @@ namespace Dalrotia.Optimizer.Core.Host.Database
     {
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Key,
         Value,
+        // Added: members the code uses.
+        Item,
+
     };
 
     public enum DefragmenterStatisticsTableColumn
@@ -101,6 +108,9 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.Bool)] IsChanged,
         [ColumnSpecs(DatabaseDataType.Bool)] IsChecked,
         [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
+        // Added: members the code uses.
+        Location,
+
     }
 
     public enum BootRestoreSnapshotsTableColumn
@@ -109,6 +119,10 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.DateTime)] CreationTime,
         [ColumnSpecs(DatabaseDataType.Bool)] Restorable,
         UserName,
+        // Added: members the code uses.
+        [ColumnSpecs(DatabaseDataType.DateTime)] Date,
+        User,
+
     }
 
     public enum BootRestoreItemsTableColumn
@@ -130,7 +144,14 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         SystemRestore,
         SystemAttributes,
         Title,
-        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid
+        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
+        // Added: members the code uses.
+        DisplayName,
+        OriginalState,
+        CurrentState,
+        BeforeState,
+        AfterState,
+
     }
 
     public enum CleanerFileExclusionsColumn
@@ -141,6 +162,10 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         /// ExcludedAt has no DateTime spec, unlike the date columns in the other tables.
         /// </summary>
         ExcludedAt,
+        // Added: members the code uses.
+        FilePath,
+        ExacFile,
+
     }
 
     public enum CleanerRegistryExclusionsColumn
@@ -148,6 +173,10 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Id,
         Location,
         ExcludedAt,
+        // Added: members the code uses.
+        RegistryKey,
+        RegFile,
+
     }
 
     /// <summary>
@@ -171,5 +200,10 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Type,
         [ColumnSpecs(DatabaseDataType.Long)] Value,
         [ColumnSpecs(DatabaseDataType.DateTime)] Date,
+        // Added: members the code uses.
+        subscription,
+        benefit,
+        date,
+
     } 
 }

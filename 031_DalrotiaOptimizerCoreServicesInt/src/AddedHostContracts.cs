@@ -16,7 +16,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     public interface IFileShredderServiceHost : IFileShredderServiceBase { }
     public interface IDiskOptimizerServiceHost : IDiskOptimizerServiceBase { }
     public interface IDiskExplorerServiceHost : IDiskExplorerServiceBase { }
-    public interface IDefragmenterServiceHost : IDefragmenterServiceBase { }
+    public interface IDefragmenterServiceHost : IDefragmenterServiceBase, IDefragmenterServiceEvents { }
     public interface IErrorReportServiceHost : IErrorReportServiceBase { }
     public interface IUtilsServiceHost : IUtilsServiceBase { }
     public interface IExclusionListServiceHost : IExclusionListServiceBase { }

@@ -27,7 +27,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 		// Added: members the code uses.
 		Invalid,
         // Further names the UI uses.
-        ProfessionalSpeedUp = 0x4,
+        ProfessionalSpeedUp = 0x4, QuaneTo = 0x8,
     }
 
     [Serializable]
@@ -111,6 +111,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         CleanCategoryGreyOut,
         // Further names the UI uses.
         AccessProTools, Always_On, CleanAdvanced, CleanerAutoRepairFeature, CleanerAutoShutdownFeature, DisableSilentModeOptions, HyperBoost, OptimizeFeature, OptimizerFeature, PowerModeSwitching = PowerModes, ScannerFullMode, Tools, ToolsToolbox,
+        // Added: members the code uses.
+        FeatureCleanRegistry, FeatureCleanRegistryQuick, FeatureDeleteHistory, FeatureDeleteHistoryQuick, FeatureDeleteTempFiles, FeatureDeleteTempFilesQuick,
     }
 
     /// <summary>
@@ -231,6 +233,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         ActionCenter,
         // Further names the UI uses.
         AnalyzeModeSimple, FixItNow, RepairModeSimple, ScanOnly,
+        // Added: members the code uses.
+        Complete, DEFAULT,
     }
 
     [Serializable]
@@ -308,7 +312,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Default = 2,
         High = 3,
         // Added: members the code uses.
-        Middle
+        Middle,
+        // Added: members the code uses.
+        Background = Low, Interactive = Default, ReadOnly = High,
     }
 
     public enum UserBenefit

@@ -287,7 +287,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         // Added: members the code uses.
         BootApply,
         // Further names the UI uses.
-        OptimizeOSTab, User,
+        OptimizeOSTab, User, Service,
     }
 
     /// <summary>
@@ -312,6 +312,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         FileSystem,
         // Further names the UI uses.
         FileOrFolder, FilesAndFolders, RemoveCookies = CookieRemove,
+        // Added: members the code uses.
+        FilesIs, PrivacyDatabaseValueIs, RegistryIs,
     }
 
     /// <summary>

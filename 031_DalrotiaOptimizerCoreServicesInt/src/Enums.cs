@@ -31,6 +31,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         CustomerValue,
         // Further names the UI uses.
         EventData, EventValue, Href, Interaction, Page,
+        // Further names the UI uses.
+        Action,
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.Optimizer.Core.Common.Library;
 using Dalrotia.Optimizer.Core.Host.Services;
 using Dalrotia.Optimizer.Infrastructure.Exception;
 using Microsoft.Practices.Prism.Logging;

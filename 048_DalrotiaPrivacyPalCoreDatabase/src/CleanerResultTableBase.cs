@@ -9,15 +9,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		Id,
 		Checked,
 		DefaultValue,
-		Category,
-
-        // Added: members the code uses that the enum lacked
-        ID,
-        colCATEGORY,
-        colCHECKED,
-        colDEFAULT,
-        colID
-    }
+		Category
+	}
 
 	/// <summary>
 	/// Base for trace tables: every subclass gets Id, Checked, DefaultValue and Category first,

@@ -11,11 +11,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		Format = 0,
 		Location = 1,
 		Value = 2,
-		Scanner = 3,
-
-        // Added: members the code uses that the enum lacked
-        ItemName
-    }
+		Scanner = 3
+	}
 
 #endregion
 }

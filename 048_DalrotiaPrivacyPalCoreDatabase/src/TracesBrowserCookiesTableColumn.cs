@@ -14,13 +14,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		Query = 3,
 		Size = 4,
 		TreatAsFile = 5,
-		Value = 6,
-
-        // Added: members the code uses that the enum lacked
-        colFILENAME,
-        colPATH,
-        colPATH_EXT
-    }
+		Value = 6
+	}
 
 #endregion
 }

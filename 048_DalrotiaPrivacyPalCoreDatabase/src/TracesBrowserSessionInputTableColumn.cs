@@ -13,16 +13,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		Attributes = 2,
 		Query = 3,
 		Value = 4,
-		Flag = 5,
-
-        // Added: members the code uses that the enum lacked
-        colFILENAME,
-        colINVALIDINIT,
-        colPATH,
-        colPATH_ROOT,
-        colREGISTRY_NAME,
-        colTYPE
-    }
+		Flag = 5
+	}
 
 #endregion
 }

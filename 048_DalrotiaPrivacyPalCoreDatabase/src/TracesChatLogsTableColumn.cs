@@ -15,15 +15,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		FileName = 1,
 		DisplayName = 2,
 		Type = 3,
-		Query = 4,
-
-        // Added: members the code uses that the enum lacked
-        colDISPLAY_NAME,
-        colFILENAME,
-        colPATH,
-        colSTATS_NUM_MESSAGES,
-        colTYPE
-    }
+		Query = 4
+	}
 
 #endregion
 }

@@ -93,8 +93,8 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                 // A missing or unparsable Content value becomes 0, and a type that matches no case
                 // below is skipped without error.
                 var contentType =
-                    (TracesApplicationUsageContentType) TableHelper.ToInt(dbItem[TracesApplicationUsageTableColumn.Content.ToString()], 0);
-                path = dbItem[TracesApplicationUsageTableColumn.Path.ToString()];
+                    (TracesApplicationUsageContentType) TableHelper.ToInt(dbItem[TracesApplicationUsageTableColumn.Format.ToString()], 0);
+                path = dbItem[TracesApplicationUsageTableColumn.Location.ToString()];
                 value = dbItem[TracesApplicationUsageTableColumn.Value.ToString()];
                 switch (contentType)
                 {

@@ -49,7 +49,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
             StatExclusions.Load(ExclusionType.File, sessionId);
             StatExclusions.Load(ExclusionType.RegKey, sessionId);
-            DynExclusions.Load(MasterScannerScanner.PcAppsScanner);
+            DynExclusions.Load(MasterScannerScanner.ApplicationUsage);
 
             _dbItems.Clear();
             // Rows from this scanner's previous run are removed before the scan, so a run with no
@@ -72,10 +72,10 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
             _dbItems.Add(new Dictionary<string, string>
             {
-                { CleanerResultTableBaseColumn.IsPopulated.ToString(), TableHelper.FromBool(true) },
-                { CleanerResultTableBaseColumn.IsSelected.ToString(), TableHelper.FromBool(true) },
+                { CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(true) },
+                { CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(true) },
                 { CleanerResultTableBaseColumn.Category.ToString(), category },
-                { TracesApplicationUsageTableColumn.Type.ToString(), ((int)format).ToString() },
+                { TracesApplicationUsageTableColumn.Format.ToString(), ((int)format).ToString() },
                 { TracesApplicationUsageTableColumn.Location.ToString(), location },
                 { TracesApplicationUsageTableColumn.Value.ToString(), value },
                 { TracesApplicationUsageTableColumn.Scanner.ToString(), ScannerId }

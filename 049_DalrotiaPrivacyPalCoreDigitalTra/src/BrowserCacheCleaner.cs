@@ -10,7 +10,6 @@ using Dalrotia.PrivacyPal.Core.Database;
 using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
 using System.Collections.Generic;
 using System.IO;
-using Dalrotia.Optimizer.Common.Native.Internal;
 
 #endregion
 
@@ -50,7 +49,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                         // Each row carries its own delete access mask, defaulting to 0 when absent
                         // or unparsable.
                         var deleteAccessMask =
-                            TableHelper.ToLong(dbItem[TracesBrowserCacheTableColumn.DeleteAccessMask.ToString()], 0);
+                            TableHelper.ToLong(dbItem[TracesBrowserCacheTableColumn.Attributes.ToString()], 0);
                         DeleteItem(file, deleteAccessMask);
                         UpdateProgress();
                         // Checked after the item is deleted, so a cancel still finishes the

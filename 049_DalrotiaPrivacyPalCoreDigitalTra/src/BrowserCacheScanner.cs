@@ -58,7 +58,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                     // Static exclusions are loaded for this session and always unloaded in the
                     // finally block below.
                     StatExclusions.Load(ExclusionType.File, sessionId);
-                    DynExclusions.Load(MasterScannerScanner.CachesPrivacyScanner);
+                    DynExclusions.Load(MasterScannerScanner.BrowserCache);
 
                     // The old results are cleared before the scan, so the table only holds rows
                     // from this run.
@@ -123,17 +123,17 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
             var row = new Dictionary<string, string>
                 {
-                    {CleanerResultTableBaseColumn.IsVisible.ToString(), TableHelper.FromBool(item.Checked)},
-                    {CleanerResultTableBaseColumn.IsChecked.ToString(), TableHelper.FromBool(item.Checked)},
+                    {CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(item.Checked)},
+                    {CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(item.Checked)},
                     {CleanerResultTableBaseColumn.Category.ToString(), "cat_" + item.Browser},
                     {TracesBrowserCacheTableColumn.FileName.ToString(), Path.GetFileName(item.FileName)},
-                    {TracesBrowserCacheTableColumn.FilePath.ToString(), Path.GetDirectoryName(item.FileName)},
-                    {TracesBrowserCacheTableColumn.FileAttributes.ToString(), item.FileAttributes.ToString()},
-                    {TracesBrowserCacheTableColumn.FileSize.ToString(), item.FileSize.ToString()},
-                    {TracesBrowserCacheTableColumn.FileCreated.ToString(), ToDateTime(item.FileCreated)},
-                    {TracesBrowserCacheTableColumn.FileModified.ToString(), ToDateTime(item.FileModified)},
-                    {TracesBrowserCacheTableColumn.FileAccessed.ToString(), ToDateTime(item.FileAccessed)},
-                    {TracesBrowserCacheTableColumn.FileKeepNotExisting.ToString(), TableHelper.FromBool(item.FileKeepNotExisting)},
+                    {TracesBrowserCacheTableColumn.Path.ToString(), Path.GetDirectoryName(item.FileName)},
+                    {TracesBrowserCacheTableColumn.Attributes.ToString(), item.FileAttributes.ToString()},
+                    {TracesBrowserCacheTableColumn.Size.ToString(), item.FileSize.ToString()},
+                    {TracesBrowserCacheTableColumn.Created.ToString(), ToDateTime(item.FileCreated)},
+                    {TracesBrowserCacheTableColumn.Modified.ToString(), ToDateTime(item.FileModified)},
+                    {TracesBrowserCacheTableColumn.Accessed.ToString(), ToDateTime(item.FileAccessed)},
+                    {TracesBrowserCacheTableColumn.KeepNotExisting.ToString(), TableHelper.FromBool(item.FileKeepNotExisting)},
                 };
             _newDbItems.Add(row);
 

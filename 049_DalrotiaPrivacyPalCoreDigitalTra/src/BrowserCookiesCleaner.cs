@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dalrotia.Optimizer.Common.Native;
-using Dalrotia.Optimizer.Common.Searchers;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.PrivacyPal.CommonUtils;
 using Dalrotia.PrivacyPal.Core.BackendInterfaces;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 using Dalrotia.PrivacyPal.Core.Contracts.Data;
 using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
-using Dalrotia.Optimizer.Common.Native.Internal;
 
 #endregion
 
@@ -103,7 +100,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             item.Checked = true;
             // Rows with an unknown or missing Content type still count toward progress, but only
             // Browser and Checked are filled in.
-            switch ((TracesBrowserCookiesContentType) TableHelper.ToInt(dbItem[TracesBrowserCookiesTableColumn.Content.ToString()], 0))
+            switch ((TracesBrowserCookiesContentType) TableHelper.ToInt(dbItem[TracesBrowserCookiesTableColumn.Format.ToString()], 0))
             {
                 case TracesBrowserCookiesContentType.Database:
                     // Database rows are passed to the clean call with their database name, query
@@ -115,10 +112,10 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                             dbItem[TracesBrowserCookiesTableColumn.FileName.ToString()]);
                     item.DatabaseQuery = dbItem[TracesBrowserCookiesTableColumn.Query.ToString()];
                     item.DatabaseSize =
-                        TableHelper.ToLong(dbItem[TracesBrowserCookiesTableColumn.DatabaseSize.ToString()], 0);
+                        TableHelper.ToLong(dbItem[TracesBrowserCookiesTableColumn.Size.ToString()], 0);
                     item.DatabaseTreatAsFile =
-                        TableHelper.ToBool(dbItem[TracesBrowserCookiesTableColumn.DatabaseTreatAsFile.ToString()]);
-                    item.DatabaseValue = dbItem[TracesBrowserCookiesTableColumn.DatabaseValue.ToString()];
+                        TableHelper.ToBool(dbItem[TracesBrowserCookiesTableColumn.TreatAsFile.ToString()]);
+                    item.DatabaseValue = dbItem[TracesBrowserCookiesTableColumn.Value.ToString()];
                     Log.Verbose(LogModule.Resources,
                         string.Format("Removing browser cookie db entry from {0}", item.DatabaseName));
                     break;

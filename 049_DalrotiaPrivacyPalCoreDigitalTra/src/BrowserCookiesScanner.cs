@@ -60,11 +60,11 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                     // Cookie exclusions match the cookie value of database rows; file exclusions
                     // match file paths.
                     StatExclusions.Load(ExclusionType.Cookies, sessionId);
-                    DynExclusions.Load(MasterScannerScanner.CookiesPrivacyScanner);
+                    DynExclusions.Load(MasterScannerScanner.BrowserCookies);
 
                     DatabaseService.Clear("TracesBrowserCookies");
                     ApiPrivacy.BrowserPrivacyV1Scan(
-                        (int) MasterScannerScanner.CookiesPrivacyScanner, ScanCallback);
+                        (int) MasterScannerScanner.BrowserCookies, ScanCallback);
                 }
                 finally
                 {
@@ -185,8 +185,8 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
             var row = new Dictionary<string, string>
                 {
-                    {CleanerResultTableBaseColumn.IsVisible.ToString(), TableHelper.FromBool(item.Checked)},
-                    {CleanerResultTableBaseColumn.IsChecked.ToString(), TableHelper.FromBool(item.Checked)},
+                    {CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(item.Checked)},
+                    {CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(item.Checked)},
                     {CleanerResultTableBaseColumn.Category.ToString(), "cat_" + item.Browser},
                 };
             switch (item.Content)
@@ -198,13 +198,13 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                     
                     // File-based cookies get the fixed rule id "99"; database rows take their
                     // DatabaseFormat.
-                    row.Add(TracesBrowserCookiesTableColumn.CookieRuleID.ToString(), "99");
+                    row.Add(TracesBrowserCookiesTableColumn.Format.ToString(), "99");
                     row.Add(TracesBrowserCookiesTableColumn.FileName.ToString(), Path.GetFileName(item.FileName));
-                    row.Add(TracesBrowserCookiesTableColumn.FilePath.ToString(), Path.GetDirectoryName(item.FileName));
-                    row.Add(TracesBrowserCookiesTableColumn.FileAttributes.ToString(), item.FileAttributes.ToString());
-                    row.Add(TracesBrowserCookiesTableColumn.FileSize.ToString(), item.FileSize.ToString());
-                    row.Add(TracesBrowserCookiesTableColumn.FileKeepNotExisting.ToString(), TableHelper.FromBool(true));
-                    row.Add(TracesBrowserCookiesTableColumn.FileValue.ToString(),
+                    row.Add(TracesBrowserCookiesTableColumn.Path.ToString(), Path.GetDirectoryName(item.FileName));
+                    row.Add(TracesBrowserCookiesTableColumn.Query.ToString(), item.FileAttributes.ToString());
+                    row.Add(TracesBrowserCookiesTableColumn.Size.ToString(), item.FileSize.ToString());
+                    row.Add(TracesBrowserCookiesTableColumn.TreatAsFile.ToString(), TableHelper.FromBool(true));
+                    row.Add(TracesBrowserCookiesTableColumn.Value.ToString(),
                             NormalizeDomain(GetValueFromFile(item.FileName)));
                     break;
                 case (int) MasterScannerItemContent.Database:
@@ -212,15 +212,15 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                                 "New found item for {0}: {1} ({2})",
                                 item.Browser, item.DatabaseName, item.DatabaseValue));
                     
-                    row.Add(TracesBrowserCookiesTableColumn.CookieRuleID.ToString(), item.DatabaseFormat.ToString());
+                    row.Add(TracesBrowserCookiesTableColumn.Format.ToString(), item.DatabaseFormat.ToString());
                     row.Add(TracesBrowserCookiesTableColumn.FileName.ToString(), Path.GetFileName(item.DatabaseName));
-                    row.Add(TracesBrowserCookiesTableColumn.FilePath.ToString(), Path.GetDirectoryName(item.DatabaseName));
+                    row.Add(TracesBrowserCookiesTableColumn.Path.ToString(), Path.GetDirectoryName(item.DatabaseName));
                     // For database rows the FileAttributes column holds the database query and not
                     // file attributes.
-                    row.Add(TracesBrowserCookiesTableColumn.FileAttributes.ToString(), item.DatabaseQuery);
-                    row.Add(TracesBrowserCookiesTableColumn.FileSize.ToString(), item.DatabaseSize.ToString());
-                    row.Add(TracesBrowserCookiesTableColumn.FileKeepNotExisting.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
-                    row.Add(TracesBrowserCookiesTableColumn.FileValue.ToString(), NormalizeDomain(item.DatabaseValue));
+                    row.Add(TracesBrowserCookiesTableColumn.Query.ToString(), item.DatabaseQuery);
+                    row.Add(TracesBrowserCookiesTableColumn.Size.ToString(), item.DatabaseSize.ToString());
+                    row.Add(TracesBrowserCookiesTableColumn.TreatAsFile.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
+                    row.Add(TracesBrowserCookiesTableColumn.Value.ToString(), NormalizeDomain(item.DatabaseValue));
                     break;
             }
             _newDbItems.Add(row);

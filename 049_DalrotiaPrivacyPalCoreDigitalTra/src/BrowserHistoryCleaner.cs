@@ -5,15 +5,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Dalrotia.Optimizer.Common.Native;
-using Dalrotia.Optimizer.Common.Searchers;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.PrivacyPal.CommonUtils;
 using Dalrotia.PrivacyPal.Core.BackendInterfaces;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Database;
 using Dalrotia.PrivacyPal.Core.Contracts.Data;
 using Dalrotia.Optimizer.Infrastructure.Database; // PrivacyPal's own copy of this library is missing: the Optimizer one (034) serves
-using Dalrotia.Optimizer.Common.Native.Internal;
 
 #endregion
 
@@ -103,7 +100,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             item.Checked = true;
             // An unknown Content type leaves only Browser and Checked set but still advances
             // progress.
-            switch ((TracesBrowserHistoryContentType) TableHelper.ToInt(dbItem[TracesBrowserHistoryTableColumn.Content.ToString()], 0))
+            switch ((TracesBrowserHistoryContentType) TableHelper.ToInt(dbItem[TracesBrowserHistoryTableColumn.Format.ToString()], 0))
             {
                 case TracesBrowserHistoryContentType.Database:
                     item.Content = 3;
@@ -113,10 +110,10 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                             dbItem[TracesBrowserHistoryTableColumn.FileName.ToString()]);
                     item.DatabaseQuery = dbItem[TracesBrowserHistoryTableColumn.Query.ToString()];
                     item.DatabaseSize =
-                        TableHelper.ToLong(dbItem[TracesBrowserHistoryTableColumn.DatabaseSize.ToString()], 0);
+                        TableHelper.ToLong(dbItem[TracesBrowserHistoryTableColumn.Size.ToString()], 0);
                     item.DatabaseTreatAsFile =
-                        TableHelper.ToBool(dbItem[TracesBrowserHistoryTableColumn.DatabaseTreatAsFile.ToString()]);
-                    item.DatabaseValue = dbItem[TracesBrowserHistoryTableColumn.DatabaseValue.ToString()];
+                        TableHelper.ToBool(dbItem[TracesBrowserHistoryTableColumn.TreatAsFile.ToString()]);
+                    item.DatabaseValue = dbItem[TracesBrowserHistoryTableColumn.Value.ToString()];
                     Log.Verbose(LogModule.Resources,
                         string.Format("Removing browser history db entry from {0}", item.DatabaseName));
                     break;

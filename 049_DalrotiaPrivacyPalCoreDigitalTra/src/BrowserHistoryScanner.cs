@@ -129,7 +129,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             var newItem = new Dictionary<string, string> 
             {
                 { CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(item.Checked) },
-                { CleanerResultTableBaseColumn.Selected.ToString(), TableHelper.FromBool(item.Checked) },
+                { CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(item.Checked) },
                 { CleanerResultTableBaseColumn.Category.ToString(), "cat_" + item.Browser }
             };
 
@@ -140,26 +140,26 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
                     // "99" marks whole-file items in ItemType. Database items store their own
                     // format number instead.
-                    newItem.Add(TracesBrowserHistoryTableColumn.ItemType.ToString(), "99");
-                    newItem.Add(TracesBrowserHistoryTableColumn.Name.ToString(), Path.GetFileName(item.FileName));
+                    newItem.Add(TracesBrowserHistoryTableColumn.Format.ToString(), "99");
+                    newItem.Add(TracesBrowserHistoryTableColumn.FileName.ToString(), Path.GetFileName(item.FileName));
                     newItem.Add(TracesBrowserHistoryTableColumn.Path.ToString(), Path.GetDirectoryName(item.FileName));
-                    newItem.Add(TracesBrowserHistoryTableColumn.Attributes.ToString(), item.FileAttributes.ToString());
+                    newItem.Add(TracesBrowserHistoryTableColumn.Query.ToString(), item.FileAttributes.ToString());
                     newItem.Add(TracesBrowserHistoryTableColumn.Size.ToString(), item.FileSize.ToString());
-                    newItem.Add(TracesBrowserHistoryTableColumn.IsFile.ToString(), TableHelper.FromBool(true));
+                    newItem.Add(TracesBrowserHistoryTableColumn.TreatAsFile.ToString(), TableHelper.FromBool(true));
                     newItem.Add(TracesBrowserHistoryTableColumn.Value.ToString(), string.Empty);
                     break;
 
                 case (uint)ApiPrivacy.Content.Database:
                     Log.Verbose(LogModule.MODULE_BROWSER, string.Format("New found item for {0}: {1} ({2})", item.Browser, item.DatabaseName, item.DatabaseValue));
 
-                    newItem.Add(TracesBrowserHistoryTableColumn.ItemType.ToString(), item.DatabaseFormat.ToString());
-                    newItem.Add(TracesBrowserHistoryTableColumn.Name.ToString(), Path.GetFileName(item.DatabaseName));
+                    newItem.Add(TracesBrowserHistoryTableColumn.Format.ToString(), item.DatabaseFormat.ToString());
+                    newItem.Add(TracesBrowserHistoryTableColumn.FileName.ToString(), Path.GetFileName(item.DatabaseName));
                     newItem.Add(TracesBrowserHistoryTableColumn.Path.ToString(), Path.GetDirectoryName(item.DatabaseName));
                     // The Attributes column holds the database query for database items, not file
                     // attributes.
-                    newItem.Add(TracesBrowserHistoryTableColumn.Attributes.ToString(), item.DatabaseQuery);
+                    newItem.Add(TracesBrowserHistoryTableColumn.Query.ToString(), item.DatabaseQuery);
                     newItem.Add(TracesBrowserHistoryTableColumn.Size.ToString(), item.DatabaseSize.ToString());
-                    newItem.Add(TracesBrowserHistoryTableColumn.IsFile.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
+                    newItem.Add(TracesBrowserHistoryTableColumn.TreatAsFile.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
                     newItem.Add(TracesBrowserHistoryTableColumn.Value.ToString(), item.DatabaseValue);
                     break;
             }

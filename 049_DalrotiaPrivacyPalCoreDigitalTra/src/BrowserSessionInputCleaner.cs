@@ -109,25 +109,25 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             DatabaseBackendExecuteResultItem dbItem = _dbItems[0];
             _dbItems.Remove(dbItem);
 
-            item.Browser = dbItem[CleanerResultTableBaseColumn.CleanerResultName.ToString()];
+            item.Browser = dbItem[CleanerResultTableBaseColumn.Category.ToString()];
             item.Checked = true;
 
             // The same columns mean different things per result type: DatabaseFormatVersion holds
             // a format, file attributes or a registry root, and DatabaseIoError holds a
             // treat-as-file or is-key flag. An unknown type leaves the item with only Browser and
             // Checked set.
-            switch ((CleanerResultType) TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.CleanerResultType.ToString()], 0))
+            switch ((CleanerResultType) TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Format.ToString()], 0))
             {
                 case CleanerResultType.Database:
                     item.Content = ApiPrivacy.CommonV1BrowserContent.Session;
                     item.DatabaseFormat =
                         (uint)
-                            TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.DatabaseFormatVersion.ToString()], 0);
-                    item.DatabaseName = dbItem[TracesBrowserSessionInputTableColumn.DatabaseName.ToString()];
-                    item.DatabaseQuery = dbItem[TracesBrowserSessionInputTableColumn.DatabaseQuery.ToString()];
+                            TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0);
+                    item.DatabaseName = dbItem[TracesBrowserSessionInputTableColumn.Location.ToString()];
+                    item.DatabaseQuery = dbItem[TracesBrowserSessionInputTableColumn.Query.ToString()];
                     item.DatabaseTreatAsFile =
-                        TableHelper.ToBool(dbItem[TracesBrowserSessionInputTableColumn.DatabaseIoError.ToString()]);
-                    item.DatabaseValue = dbItem[TracesBrowserSessionInputTableColumn.DatabaseValue.ToString()];
+                        TableHelper.ToBool(dbItem[TracesBrowserSessionInputTableColumn.Flag.ToString()]);
+                    item.DatabaseValue = dbItem[TracesBrowserSessionInputTableColumn.Value.ToString()];
                     Log.Verbose(LogModule.Cleaner, String.Format("Removing browser session/input db entry from {0}",  item.DatabaseName ));
                     break;
 
@@ -135,23 +135,23 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                 // back to the native side with Cache content.
                 case CleanerResultType.File:
                     item.Content = ApiPrivacy.CommonV1BrowserContent.Cache;
-                    String fileName = Path.Combine(dbItem[TracesBrowserSessionInputTableColumn.DatabaseName.ToString()],
-                        dbItem[TracesBrowserSessionInputTableColumn.DatabaseValue.ToString()]);
+                    String fileName = Path.Combine(dbItem[TracesBrowserSessionInputTableColumn.Location.ToString()],
+                        dbItem[TracesBrowserSessionInputTableColumn.Value.ToString()]);
                     // For files this column carries the Win32 attribute bits that DeleteItem
                     // checks for directory and reparse point.
-                    uint flags = (uint)TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.DatabaseFormatVersion.ToString()],0);
+                    uint flags = (uint)TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Attributes.ToString()],0);
                     DeleteItem(fileName, flags);
                     Log.Verbose(LogModule.Cleaner, String.Format("Deleting browser session/input file {0}", fileName));
                     break;
 
                 case CleanerResultType.Registry:
                     item.Content = ApiPrivacy.CommonV1BrowserContent.Storage;
-                    item.RegistryRoot = (long) TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.DatabaseFormatVersion.ToString()], 0);
-                    item.RegistryPath = dbItem[TracesBrowserSessionInputTableColumn.DatabaseName.ToString()];
-                    item.RegistryKey = dbItem[TracesBrowserSessionInputTableColumn.DatabaseQuery.ToString()];
-                    item.RegistryValue = dbItem[TracesBrowserSessionInputTableColumn.DatabaseValue.ToString()];
+                    item.RegistryRoot = (int) TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0);
+                    item.RegistryPath = dbItem[TracesBrowserSessionInputTableColumn.Location.ToString()];
+                    item.RegistryKey = dbItem[TracesBrowserSessionInputTableColumn.Query.ToString()];
+                    item.RegistryValue = dbItem[TracesBrowserSessionInputTableColumn.Value.ToString()];
                     item.RegistryIsKey =
-                        TableHelper.ToBool(dbItem[TracesBrowserSessionInputTableColumn.DatabaseIoError.ToString()]);
+                        TableHelper.ToBool(dbItem[TracesBrowserSessionInputTableColumn.Flag.ToString()]);
                     Log.Verbose(LogModule.Cleaner, String.Format("Deleting browser session/input registry value {0}\\{1}\\{2}: {3}", item.RegistryRoot, item.RegistryPath, item.RegistryKey, item.RegistryValue));
                     break;
             }

@@ -6,10 +6,8 @@ using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Database;
-using Dalrotia.PrivacyPal.Infrastructure.Database.Services;
 using System.IO;
 using Microsoft.Practices.Prism.Events;
-using Dalrotia.PrivacyPal.Infrastructure.Database.EventProvider;
 
 namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 {
@@ -141,9 +139,9 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             // ContainsData and Selected both take item.Checked, so a find starts selected exactly
             // when it is marked as containing data.
             var addObj = new Dictionary<string, string>{
-                { CleanerResultTableBaseColumn.ContainsData.ToString(), TableHelper.FromBool(item.Checked) },
-                { CleanerResultTableBaseColumn.Selected.ToString(), TableHelper.FromBool(item.Checked) },
-                { CleanerResultTableBaseColumn.CategoryName.ToString(), "cat_"+item.Browser },
+                { CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(item.Checked) },
+                { CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(item.Checked) },
+                { CleanerResultTableBaseColumn.Category.ToString(), "cat_"+item.Browser },
             };
 
             switch (item.Content)
@@ -152,35 +150,35 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                     Log.Verbose(LogModule.Cleaner, String.Format("New found item for {0}: {1}", item.Browser, item.FileName));
                     // The stored Type differs from item.Content: file is 1, database is 2,
                     // registry is 3.
-                    addObj.Add(TracesBrowserSessionInputTableColumn.Type.ToString(), "1");
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Format.ToString(), "1");
                     // The path is split so DataValueFilter keeps only the file name and FilePath
                     // keeps its directory.
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FilePath.ToString(), Path.GetDirectoryName(item.FileName));
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FileAttributes.ToString(), item.FileAttributes.ToString());
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataNameFilter.ToString(), String.Empty);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataValueFilter.ToString(), Path.GetFileName(item.FileName));
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataTreatAsFile.ToString(), TableHelper.FromBool(false));
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Location.ToString(), Path.GetDirectoryName(item.FileName));
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Attributes.ToString(), item.FileAttributes.ToString());
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Query.ToString(), String.Empty);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Value.ToString(), Path.GetFileName(item.FileName));
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Flag.ToString(), TableHelper.FromBool(false));
                     break;
                 case 3:
                     Log.Verbose(LogModule.Cleaner, String.Format("New found item for {0}: {1} ({2})", item.Browser, item.DatabaseName, item.DatabaseValue));
-                    addObj.Add(TracesBrowserSessionInputTableColumn.Type.ToString(), "2");
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FilePath.ToString(), item.DatabaseName);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Format.ToString(), "2");
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Location.ToString(), item.DatabaseName);
                     // For database rows FileAttributes holds the database format. For registry
                     // rows it holds the registry root.
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FileAttributes.ToString(), item.DatabaseFormat.ToString());
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataNameFilter.ToString(), item.DatabaseQuery);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataValueFilter.ToString(), item.DatabaseValue);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataTreatAsFile.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Attributes.ToString(), item.DatabaseFormat.ToString());
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Query.ToString(), item.DatabaseQuery);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Value.ToString(), item.DatabaseValue);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Flag.ToString(), TableHelper.FromBool(item.DatabaseTreatAsFile));
                     break;
                 // Registry items are never checked against any exclusion list.
                 case 2:
                     Log.Verbose(LogModule.Cleaner, String.Format("New found item for {0}: {1} ({2})", item.Browser, item.RegistryPath, item.RegistryValue));
-                    addObj.Add(TracesBrowserSessionInputTableColumn.Type.ToString(), "3");
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FilePath.ToString(), item.RegistryPath);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.FileAttributes.ToString(), item.RegistryRoot.ToString());
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataNameFilter.ToString(), item.RegistryKey);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataValueFilter.ToString(), item.RegistryValue);
-                    addObj.Add(TracesBrowserSessionInputTableColumn.DataTreatAsFile.ToString(), TableHelper.FromBool(item.RegistryIsKey));
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Format.ToString(), "3");
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Location.ToString(), item.RegistryPath);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Attributes.ToString(), item.RegistryRoot.ToString());
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Query.ToString(), item.RegistryKey);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Value.ToString(), item.RegistryValue);
+                    addObj.Add(TracesBrowserSessionInputTableColumn.Flag.ToString(), TableHelper.FromBool(item.RegistryIsKey));
                     break;
             }
             

@@ -198,13 +198,13 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                 entryList.Add(new Dictionary<string, string>
                     {
                         { CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(true) },
-                        { CleanerResultTableBaseColumn.Selected.ToString(), TableHelper.FromBool(true) },
+                        { CleanerResultTableBaseColumn.DefaultValue.ToString(), TableHelper.FromBool(true) },
                         { CleanerResultTableBaseColumn.Category.ToString(), "cat_Skype" },
-                        { TracesChatLogsTableColumn.StorePath.ToString(), new FileInfo(db).DirectoryName },
-                        { TracesChatLogsTableColumn.StoreName.ToString(), new FileInfo(db).Name },
+                        { TracesChatLogsTableColumn.Path.ToString(), new FileInfo(db).DirectoryName },
+                        { TracesChatLogsTableColumn.FileName.ToString(), new FileInfo(db).Name },
                         { TracesChatLogsTableColumn.DisplayName.ToString(), "cat_ChatLogs_" + table },
-                        { TracesChatLogsTableColumn.OriginalApplication.ToString(), "skype" },
-                        { TracesChatLogsTableColumn.DatabaseCallForRemoval.ToString(), @"DELETE FROM " + table }
+                        { TracesChatLogsTableColumn.Type.ToString(), "skype" },
+                        { TracesChatLogsTableColumn.Query.ToString(), @"DELETE FROM " + table }
                     });
             }
 

@@ -56,9 +56,9 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
             var rows = _fileExclusions.Select(fileExclusion => new Dictionary<String, String>
                                                                    {
-                                                                       {TracesFileExclusionsColumn.ExclusionPathId.ToString(), ((Int32)tracesType).ToString(CultureInfo.CurrentCulture)},
-                                                                       {TracesFileExclusionsColumn.DirectoryPath.ToString(), fileExclusion},
-                                                                       {TracesFileExclusionsColumn.CreatingTime.ToString(), TableHelper.FromDateTime(DateTime.Now)}
+                                                                       {TracesFileExclusionsColumn.TracesType.ToString(), ((Int32)tracesType).ToString(CultureInfo.CurrentCulture)},
+                                                                       {TracesFileExclusionsColumn.FileName.ToString(), fileExclusion},
+                                                                       {TracesFileExclusionsColumn.ExcludedAt.ToString(), TableHelper.FromDateTime(DateTime.Now)}
                                                                    }).ToList();
             if (!_databaseService.BulkInsert("TracesFileExclusions", rows))
                 Log.Error(LogModule.DigitalTraces, "Failed to add digital traces file exclusions");
@@ -78,8 +78,8 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             // the database service as a comparison.
             _databaseService.Delete("TracesFileExclusions", new Dictionary<string, string>()
             {
-                {TracesFileExclusionsColumn.ExclusionPathId.ToString(), ((Int32) tracesType).ToString(CultureInfo.CurrentCulture)},
-                {TracesFileExclusionsColumn.CreatingTime.ToString(), string.Format("! < '{0}'", TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_exclusionsExpPeriod)))}
+                {TracesFileExclusionsColumn.TracesType.ToString(), ((Int32) tracesType).ToString(CultureInfo.CurrentCulture)},
+                {TracesFileExclusionsColumn.ExcludedAt.ToString(), string.Format("! < '{0}'", TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_exclusionsExpPeriod)))}
             });
 
             // The reload has no filter, so it brings back rows of every traces type, not just this
@@ -87,7 +87,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             DatabaseBackendExecuteResults resultsDb = _databaseService.Select("TracesFileExclusions", 
                 new Dictionary<string, string>());
 
-            _fileExclusions = resultsDb.Select(item => item[TracesFileExclusionsColumn.DirectoryPath.ToString()]).ToList();
+            _fileExclusions = resultsDb.Select(item => item[TracesFileExclusionsColumn.FileName.ToString()]).ToList();
         }
     }
 }

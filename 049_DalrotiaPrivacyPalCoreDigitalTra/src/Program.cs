@@ -43,7 +43,9 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
       {
         // Substring(1) assumes a one-character switch prefix; an empty first argument makes it
         // throw, which the catch below turns into exit code -42 before the -2 check is reached.
-        Log.Init("PrivacyPal", "PrivacyPal", args.Length > 0 ? "Tool: " + args[0].Substring(1) : "");
+        string headerLine = args.Length > 0 ? "Tool: " + args[0].Substring(1) : "";
+        Log.Init("PrivacyPal", "PrivacyPal", true); // 043's Log.Init has no header-line form (116's copy has): the line is logged next
+        Log.Info(LogModule.DigitaltracesApp, headerLine, true);
         CommonFunctions.SetEnglishCulture();
         // Exit codes: -2 for no arguments, -1 for an unknown command, -42 for an exception, 0 and
         // 1 from the command itself.

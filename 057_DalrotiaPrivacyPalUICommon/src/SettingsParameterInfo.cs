@@ -8,6 +8,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.UI.Resources.Text;
+using Localization = Dalrotia.PrivacyPal.UI.Resources.Text.Localization; // not System.Windows.Localization
+using FeatureAvailable = Dalrotia.PrivacyPal.Core.Contracts.LicenseFeatureAvailable; // the contracts name it so
 using Microsoft.Expression.Interactivity.Core;
 using Microsoft.Practices.Unity;
 

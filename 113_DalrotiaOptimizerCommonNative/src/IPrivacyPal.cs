@@ -26,6 +26,10 @@ namespace Dalrotia.Optimizer.Common.Native
         public const int ContentDatabase = 3;
         public const int ContentUrlCache = 4;
 
+        // Added: the content kinds by name, as the digital-traces tool (049) uses them; values as the constants above.
+        public enum Content : uint { File = 1, Registry = 2, Database = 3, UrlCache = 4 }
+        public static class CommonV1BrowserContent { public const int Cache = 1, Storage = 2, Session = 3, UrlCache = 4; }
+
         /// <summary>
         /// Pack = 1 and the field order must match the native struct exactly; adding, removing or
         /// reordering a field shifts every later offset the library reads.
@@ -35,7 +39,7 @@ namespace Dalrotia.Optimizer.Common.Native
         {
             [MarshalAs(UnmanagedType.LPWStr)]
             public string Browser;
-            public int Content;
+            public uint Content; // uint: the digital-traces tool switches on it with (uint) ApiPrivacy.Content labels; same size
             /// <summary>
             /// Default struct marshaling turns bool into a 4-byte Win32 BOOL, so the native side
             /// must declare these flags as BOOL, not a 1-byte bool.

@@ -95,7 +95,7 @@ namespace Dalrotia.Optimizer.Common.Native
             public string Key;
             public string Item;
             public string Query;
-            public int Format;
+            public uint Format;
             public string Value;
             public uint Flags;
         }
@@ -140,6 +140,14 @@ namespace Dalrotia.Optimizer.Common.Native
         public static extern void RegistryV1CancelScan();
         [DllImport(Lib.Name, EntryPoint = "RegistryV1Clean", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int RegistryV1Clean(RegistryV1CleanCallback cleanCallback, RegistryV1ResultCallback resultCallback);
+    }
+
+    public static class ApiCookiesList
+    {
+        /// <summary>The cookies of an application's list ("a,b,..."), for the user of the session.</summary>
+        [DllImport(Lib.Name, EntryPoint = "CookiesListV1Get", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        public static extern string CookiesListV1Get(uint application, int sessionId);
     }
 
     /// <summary>Licence record of a product in the native library: the stand-in always refuses (no paid licence).</summary>

@@ -1,4 +1,5 @@
 using Dalrotia.Optimizer.Core.Common.Library;
+using Dalrotia.Optimizer.Core.Services.Interface;
 
 namespace Dalrotia.Optimizer.Core.DeviceOptimization.Command
 {

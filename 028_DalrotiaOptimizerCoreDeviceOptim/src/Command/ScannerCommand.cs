@@ -72,7 +72,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Command
             // file, not the console.
             if (startResponse.Response == EResponse.Pending || startResponse.Response == EResponse.Busy)
             {
-                Log.Info(LogModule.DeviceOptimization, "Scan cannot be started - scanner is busy", showOnConsole: false);
+                Log.Info(LogModule.DeviceOptimization, "Scan cannot be started - scanner is busy", false);
                 return false;
             }
 

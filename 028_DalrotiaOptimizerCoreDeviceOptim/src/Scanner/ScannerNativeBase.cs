@@ -370,7 +370,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
                     _skipCreatedWithinRange = ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30");
                     _scanRemoveDuplicates = ServiceHelper.ReadSetting(SettingsService, "Scanner", "RemoveDuplicates", "1") == 1;
 
-                    _scanThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, args.Priority, () =>
+                    _scanThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, (ThreadPriority)args.Priority, () =>
                     {
                         NotifyScanStart();
                         try
@@ -392,7 +392,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
                             Log.Verbose(LogModule.APP_SERVICE, "ScanThread scanning");
                             // Backends run on a second thread so this thread can flush batches to
                             // the database every 500 ms while they scan.
-                            var th = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, args.Priority, () =>
+                            var th = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, (ThreadPriority)args.Priority, () =>
                             {
                                 try
                                 {

@@ -224,7 +224,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities.QuickScan
         protected override void Run()
         {
             long issues = 0;
-            new Dalrotia.Optimizer.Analyzer.RegistryScanner { Log = WriteLog }.CalculateJunk(ref issues);
+            new Dalrotia.Optimizer.Analyzer.Scanners.RegistryScanner { Log = WriteLog }.CalculateJunk(ref issues);
             WriteLog($"Quick registry scanner found {issues} issues", false);
         }
     }

@@ -1,6 +1,7 @@
 // Added: the msconfig side of the startup manager (MsconfigStartup) and the services backend's unsupported
 // install/uninstall (as in the later version of this backend), which the host calls and no Optimizer file declares.
 using System;
+using System.Collections.Generic;
 using System.ServiceProcess;
 using Microsoft.Win32;
 
@@ -76,6 +77,31 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Startup
         {
             if (item.EntityType == MscEntityType.Service) SetService(item, false);
             else SetApproved(item, false);
+        }
+
+        /// <summary>Links of the startup folder and Run values that StartupApproved marks disabled (first byte 3), per user or machine.</summary>
+        public List<MsconfigItemInfo> GetDisabledItemsList(MscEntityType type, string userName)
+        {
+            var result = new List<MsconfigItemInfo>();
+            var probe = new MsconfigItemInfo { EntityType = type, UserName = userName };
+            var folder = Environment.GetFolderPath(string.IsNullOrEmpty(userName) ? Environment.SpecialFolder.CommonStartup : Environment.SpecialFolder.Startup);
+            foreach (var wow in type == MscEntityType.Link ? new[] { false } : new[] { false, true })
+            {
+                probe.IsWow64 = wow;
+                using (var key = Root(probe).OpenSubKey(ApprovedKey(probe)))
+                    foreach (var name in key?.GetValueNames() ?? new string[0])
+                    {
+                        if (!(key.GetValue(name) is byte[] value) || value.Length == 0 || value[0] != 3) continue;
+                        var item = new MsconfigItemInfo { EntityType = type, Name = name, UserName = userName, IsWow64 = wow };
+                        if (type == MscEntityType.Link)
+                            item.Command = item.Path = System.IO.Path.Combine(folder, name);
+                        else
+                            using (var run = Root(probe).OpenSubKey(@"Software\" + (wow ? @"Wow6432Node\" : "") + @"Microsoft\Windows\CurrentVersion\Run"))
+                                item.Command = run?.GetValue(name) as string;
+                        result.Add(item);
+                    }
+            }
+            return result;
         }
 
         public bool IsEntryDisabled(MsconfigItemInfo item)

@@ -9,6 +9,7 @@ using Dalrotia.Optimizer.Core.Common.Library.Acp;
 using Dalrotia.Optimizer.Core.Services.Interface;
 using Microsoft.Practices.Unity;
 using Dalrotia.Acp;
+using ResourceLocation = Dalrotia.Acp.ResourceLocation;
 using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages.JsonApi;
 using ServiceStack.Text;

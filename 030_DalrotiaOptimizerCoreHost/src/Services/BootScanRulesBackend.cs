@@ -150,7 +150,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                             default:
                                 // Rules apply in file order, and every match overwrites the last,
                                 // so the last matching rule wins.
-                                item.OptimizedState = rule.OptimizedState;
+                                item.OptimizedState = (BootStoreItemState)rule.OptimizedState;
                                 break;
                             }
                             // An empty system field in the rule leaves the item's IsSystem

@@ -28,7 +28,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             // included.
             foreach (var vfeature in Enum.GetValues(typeof(LicenseFeature)))
             {
-                free.Add(vfeature.ToString(), LicenseFeatureStoreEntry.Alwayshide);
+                free[vfeature.ToString()] = LicenseFeatureStoreEntry.Alwayshide;
             }
 
             // Ipm
@@ -59,7 +59,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             var trial = new Dictionary<string, LicenseFeatureStoreEntry>();
             foreach (var vfeature in Enum.GetValues(typeof(LicenseFeature)))
             {
-                trial.Add(vfeature.ToString(), LicenseFeatureStoreEntry.Visible);
+                trial[vfeature.ToString()] = LicenseFeatureStoreEntry.Visible;
             }
 
             // Product 1 is free and 2 is trial; any other id gets no entry and so falls to

@@ -96,7 +96,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         private void ResultCallback(ApiDO.PrivacyV1ScanItem item, bool result)
         {
-            Log.Verbose(LogModule.Privacy, "Cleaning Privacy item \"{0}\" result: {1}", Path.Combine(item.FilePath, item.FileName), result);
+            Log.Verbose(LogModule.Privacy, string.Format("Cleaning Privacy item \"{0}\" result: {1}", Path.Combine(item.FilePath, item.FileName), result));
             // Stores the native result for the item being cleaned; CleanItem reads it.
             this.CleanResult = result;
         }

@@ -59,7 +59,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             }
             catch (Exception ex)
             {
-                Log.Error((int)LogModule.Host, String.Format("Can't get smart status: {0}", ex.Message));
+                Log.Error(LogModule.Host, String.Format("Can't get smart status: {0}", ex.Message));
                 return new SmartStatusGetStatusResponse
                     {
                         Response = EResponse.Fail
@@ -100,7 +100,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         {
                             // A disk missing model or PNP ID is skipped, but the counter has
                             // already moved on, so placeholder numbers keep their place.
-                            Log.Error((int)LogModule.Host, "Not enough information about drive: " + ex.Message);
+                            Log.Error(LogModule.Host, "Not enough information about drive: " + ex.Message);
                             continue;
                         }
 
@@ -149,7 +149,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 {
                     // On failure the cache can stay null or partly filled, yet the response still
                     // reports Success, so callers must handle a null list.
-                    Log.Error((int)LogModule.SmartStatus, "Cannot get physical drives: " + e.Message);
+                    Log.Error(LogModule.SmartStatus, "Cannot get physical drives: " + e.Message);
                 }
             }
 
@@ -200,7 +200,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                             // Unknown, keep only the first; later ones are logged and dropped.
                             if (smartIndicators.ContainsKey(smartIndicatorType))
                             {
-                                Log.Warning((int)LogModule.Host, String.Format("More than one smart indicator {0} is found", smartIndicatorType));
+                                Log.Warning(LogModule.Host, String.Format("More than one smart indicator {0} is found", smartIndicatorType));
                                 continue;
                             }
             
@@ -228,7 +228,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             }
             catch (Exception e)
             {
-                Log.Error((int)LogModule.Host, String.Format("Can't get smart status details for deviceId {0}, error = {1}", deviceId, e.Message));
+                Log.Error(LogModule.Host, String.Format("Can't get smart status details for deviceId {0}, error = {1}", deviceId, e.Message));
                 return new List<SmartIndicator>();
             }
             return smartIndicators.Select(item => item.Value).ToList();
@@ -268,7 +268,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             }
             catch (Exception ex)
             {
-                Log.Error((int)LogModule.Undefined, "Cannot detect disks health status: " + ex.Message);
+                Log.Error(LogModule.Undefined, "Cannot detect disks health status: " + ex.Message);
             }
             return SmartStatus.Unknown;
         }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Practices.Unity;
 
 using Dalrotia.Optimizer.Core.Common.Library;
+using TaskFactory = Dalrotia.Optimizer.Core.Common.Library.TaskFactory;
 using Dalrotia.Optimizer.Core.Services.Interface;
 using Dalrotia.Optimizer.Common.Tools;
 

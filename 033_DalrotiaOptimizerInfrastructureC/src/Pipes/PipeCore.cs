@@ -41,6 +41,38 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
 
         /// <summary>"&lt;hash of the assembly's full name&gt;#&lt;full type name&gt;": the type key MessageEnvelope resolves.</summary>
         public static string GetFriendlyName(this Type type) => type.Assembly.FullName.GetHashCode() + "#" + type.FullName;
+
+        private static Type[] m_additionalTypes = new Type[0];
+
+        /// <summary>Makes the [Serializable] types of an assembly known to MessageEnvelope (client and host modules call it).</summary>
+        public static void RegisterAdditionalTypes(this System.Reflection.Assembly asm)
+        {
+            m_additionalTypes = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Union(m_additionalTypes,
+                System.Linq.Enumerable.Where(asm.GetTypes(), t => t.GetCustomAttributes(typeof(SerializableAttribute), true).Length > 0)));
+            MessageEnvelope.AdditionalTypes(m_additionalTypes);
+        }
+
+        /// <summary>The reply of a pipe request as T: ConnectionError when empty, Error when it can't be read.</summary>
+        public static T CreateResponse<T>(this string xml) where T : DefaultResponse, new()
+        {
+            if (string.IsNullOrEmpty(xml))
+            {
+                Log.Error(LogModule.PipeClient, "CreateResponse null/empty xml data <" + typeof(T).FullName + ">");
+                return new T { Response = EResponse.ConnectionError };
+            }
+            try
+            {
+                var message = MessageEnvelope.Deserialize(xml).Message;
+                if (!(message is T))
+                    Log.Error(LogModule.PipeClient, "Communication Error (Response type mismatch)! Client/Server version? " + xml);
+                return (T)message;
+            }
+            catch (Exception)
+            {
+                Log.Error(LogModule.PipeClient, "CreateResponse Deserialize error <" + typeof(T).FullName + ">: " + xml);
+                return new T { Response = EResponse.Error };
+            }
+        }
     }
 }
 

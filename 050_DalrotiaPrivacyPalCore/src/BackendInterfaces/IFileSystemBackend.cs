@@ -83,7 +83,7 @@ namespace Dalrotia.PrivacyPal.Core.BackendInterfaces
         /// <param name="searchPattern">The search pattern.</param>
         /// <param name="opt">The opt.</param>
         /// <returns></returns>
-        List<FileInfo> GetFiles(string directoryName, string searchPattern, SearchOption opt);
+        List<FileInfo> GetFiles(string directoryName, string searchPattern = "*", SearchOption searchOption = SearchOption.TopDirectoryOnly); // 049 calls it with only the directory and searchOption
 
         /// <summary>
         /// Gets the directories.

@@ -109,7 +109,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         /// An item counts as safe only if it is enabled now, its original state is unchanged, it is
         /// valid, it is not a system item and it is not of the ActiveXMachine kind.
         /// </summary>
-        public static bool IsSafeBootItem(BootStoreItem item)
+        public static bool IsSafeBootItem(this BootStoreItem item)
         {
             return item.OptimizedState == BootStoreItemState.Enabled
                    && item.OriginalState == BootStoreItemState.Unchanged
@@ -117,7 +117,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                    && !item.IsSystem;
         }
 
-        public static bool IsFreeBootItem(BootStoreItem item)
+        public static bool IsFreeBootItem(this BootStoreItem item)
         {
             return item.Kind == BootStoreItemKind.ShellExecute || item.Kind == BootStoreItemKind.ShellExecuteMachine;
         }

@@ -8,8 +8,10 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 			Down,
 			Left,
 			Right,
-			Center
-		};
+			Center,
+        // Further names the UI uses.
+        Top = Up, Bottom = Down, FromTop, None, Next, Forward, Backward,
+    };
 		public enum Animation
 		{
 			None,
@@ -17,8 +19,10 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 			Scale,
 			HorizontalSplit,
             Scroll,
-            ScrollBack
-		}
+            ScrollBack,
+        // Further names the UI uses.
+        Alpha, Fade, GoBack, Horizontal, Overwrite, Slide,
+    }
 
 		/// <summary>
 		/// The enum values are stored as names (via ToString), so renaming an enum member changes

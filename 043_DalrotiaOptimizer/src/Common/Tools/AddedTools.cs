@@ -75,6 +75,13 @@ namespace Dalrotia.Optimizer.Common.Tools
 
         public AssemblyLoadVerifier(AppDomain domain, string processName, string[] subjects) { _subjects = subjects; }
 
+        /// <summary>The form the Optimizer's programs use: the publisher is the product's maker.</summary>
+        public AssemblyLoadVerifier(AppDomain domain) : this(domain, null, new[] { "Dalrotia Operations GmbH & Co. KG", "Dalrotia Operations GmbH" }) { }
+
+        /// <summary>Locks and checks one file of the program's folder (lockFile is kept for the callers; the file is always held).</summary>
+        public bool VerifyAssembly(string fileName, bool lockFile) =>
+            LockAndVerifyAssemblies(new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName) });
+
         public bool LockAndVerifyAssemblies(IEnumerable<string> fileNames)
         {
             foreach (var file in fileNames)

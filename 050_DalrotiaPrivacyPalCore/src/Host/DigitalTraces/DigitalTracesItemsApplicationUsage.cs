@@ -26,7 +26,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         protected override string ColumnToFilter()
         {
-            return TracesApplicationUsageTableColumn.ItemName.ToString();
+            return TracesApplicationUsageTableColumn.Value.ToString();
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                                 new DictionaryResponseItem
                                     {
                                         Key = "Id",
-                                        Value = item[CleanerResultTableBaseColumn.ID.ToString()].ToLong()
+                                        Value = item[CleanerResultTableBaseColumn.Id.ToString()].ToLong()
                                     },
                                 new DictionaryResponseItem
                                     {
@@ -89,7 +89,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                                         Key = "ItemName",
                                         Value =
                                             item[
-                                                TracesApplicationUsageTableColumn.ItemName
+                                                TracesApplicationUsageTableColumn.Value
                                                 .ToString()]
                                     }
                             }

@@ -26,7 +26,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         protected override string ColumnToFilter()
         {
-            return TracesBrowserHistoryTableColumn.colPATH.ToString();
+            return TracesBrowserHistoryTableColumn.FileName.ToString();
         }
 
         /// <summary>
@@ -39,12 +39,12 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colCHECKED.ToString()]) },
-                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colDEFAULT.ToString()]) },
-                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.colID.ToString()], 0L) },
-                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
-                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesBrowserHistoryTableColumn.colPATH.ToString()] },
-                    new DictionaryResponseItem { Key = "Path", Value = item[TracesBrowserHistoryTableColumn.colPATH_EXT.ToString()] }
+                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.Checked.ToString()]) },
+                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.DefaultValue.ToString()]) },
+                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.Id.ToString()], 0L) },
+                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
+                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesBrowserHistoryTableColumn.FileName.ToString()] },
+                    new DictionaryResponseItem { Key = "Path", Value = item[TracesBrowserHistoryTableColumn.Path.ToString()] }
                 }
             };
         }
@@ -101,7 +101,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.Checked.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L) > 0 },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.DiskSpaceToClean.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.EntriesToClean.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}

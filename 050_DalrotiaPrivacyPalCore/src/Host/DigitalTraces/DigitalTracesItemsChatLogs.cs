@@ -26,7 +26,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         protected override string ColumnToFilter()
         {
-            return TracesChatLogsTableColumn.colDISPLAY_NAME.ToString();
+            return TracesChatLogsTableColumn.DisplayName.ToString();
         }
 
         /// <summary>
@@ -39,15 +39,15 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colCHECKED.ToString()]) },
-                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colDEFAULT.ToString()]) },
-                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.colID.ToString()], 0L) },
-                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
-                    new DictionaryResponseItem { Key = "Path", Value = item[TracesChatLogsTableColumn.colPATH.ToString()] + "\\" + item[TracesChatLogsTableColumn.colFILENAME.ToString()] },
-                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesChatLogsTableColumn.colFILENAME.ToString()] },
-                    new DictionaryResponseItem { Key = "DisplayName", Value = item[TracesChatLogsTableColumn.colDISPLAY_NAME.ToString()] },
-                    new DictionaryResponseItem { Key = "Type", Value = item[TracesChatLogsTableColumn.colTYPE.ToString()] },
-                    new DictionaryResponseItem { Key = "Query", Value = TableHelper.ToLong(item[TracesChatLogsTableColumn.colSTATS_NUM_MESSAGES.ToString()], 0L) }
+                    new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.Checked.ToString()]) },
+                    new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.DefaultValue.ToString()]) },
+                    new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.Id.ToString()], 0L) },
+                    new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
+                    new DictionaryResponseItem { Key = "Path", Value = item[TracesChatLogsTableColumn.Path.ToString()] + "\\" + item[TracesChatLogsTableColumn.FileName.ToString()] },
+                    new DictionaryResponseItem { Key = "FileName", Value = item[TracesChatLogsTableColumn.FileName.ToString()] },
+                    new DictionaryResponseItem { Key = "DisplayName", Value = item[TracesChatLogsTableColumn.DisplayName.ToString()] },
+                    new DictionaryResponseItem { Key = "Type", Value = item[TracesChatLogsTableColumn.Type.ToString()] },
+                    new DictionaryResponseItem { Key = "Query", Value = TableHelper.ToLong(item[TracesChatLogsTableColumn.Query.ToString()], 0L) }
                 }
             };
         }

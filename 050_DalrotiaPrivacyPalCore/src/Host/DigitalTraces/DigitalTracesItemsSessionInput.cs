@@ -28,7 +28,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         protected override string ColumnToFilter()
         {
-            return TracesBrowserSessionInputTableColumn.colFILENAME.ToString();
+            return TracesBrowserSessionInputTableColumn.Value.ToString();
         }
 
         private DictionaryResponseItem NewResponseItem(string key, string value)
@@ -40,29 +40,29 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
         {
             var items = new System.Collections.Generic.List<DictionaryResponseItem>
             {
-                new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colCHECKED.ToString()]) },
-                new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.colDEFAULT.ToString()]) },
-                new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.colID.ToString()], 0L) },
-                new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                new DictionaryResponseItem { Key = "Checked", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.Checked.ToString()]) },
+                new DictionaryResponseItem { Key = "DefaultValue", Value = TableHelper.ToBool(item[CleanerResultTableBaseColumn.DefaultValue.ToString()]) },
+                new DictionaryResponseItem { Key = "Id", Value = TableHelper.ToLong(item[CleanerResultTableBaseColumn.Id.ToString()], 0L) },
+                new DictionaryResponseItem { Key = "Category", Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
             };
 
             // A TYPE that is missing or cannot be parsed becomes 0 before the cast. Any value not
             // handled below falls to the default case, and the item is then returned with only the
             // four common keys.
-            switch ((TableSessionInputType)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.colTYPE.ToString()], 0))
+            switch ((TableSessionInputType)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.Format.ToString()], 0))
             {
                 case TableSessionInputType.FILE_SYSTEM:
-                    items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.colFILENAME.ToString()]));
-                    items.Add(NewResponseItem("Location", item[TracesBrowserSessionInputTableColumn.colPATH.ToString()]));
+                    items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.Value.ToString()]));
+                    items.Add(NewResponseItem("Location", item[TracesBrowserSessionInputTableColumn.Location.ToString()]));
                     break;
 
                 case TableSessionInputType.FILE_SYSTEM_LEGACY:
                     // With INVALIDINIT set, PATH holds the full file name, so the name and
                     // directory are split out of it. Otherwise FILENAME and PATH are already
                     // separate.
-                    if (TableHelper.ToBool(item[TracesBrowserSessionInputTableColumn.colINVALIDINIT.ToString()]))
+                    if (TableHelper.ToBool(item[TracesBrowserSessionInputTableColumn.Flag.ToString()]))
                     {
-                        var fullname = item[TracesBrowserSessionInputTableColumn.colPATH.ToString()];
+                        var fullname = item[TracesBrowserSessionInputTableColumn.Location.ToString()];
 
                         // If PATH is null, both GetFileName and GetDirectoryName return null
                         // rather than throwing.
@@ -71,8 +71,8 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                     }
                     else
                     {
-                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.colFILENAME.ToString()]));
-                        items.Add(NewResponseItem("Location", item[TracesBrowserSessionInputTableColumn.colPATH.ToString()]));
+                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.Value.ToString()]));
+                        items.Add(NewResponseItem("Location", item[TracesBrowserSessionInputTableColumn.Location.ToString()]));
                     }
                     break;
 
@@ -80,23 +80,23 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                     // With INVALIDINIT set, the registry value name is appended as a third
                     // segment, for example "root\\Software\\X\\ValueName". Otherwise the location
                     // stops at the key path, for example "root\\Software\\X".
-                    if (TableHelper.ToBool(item[TracesBrowserSessionInputTableColumn.colINVALIDINIT.ToString()]))
+                    if (TableHelper.ToBool(item[TracesBrowserSessionInputTableColumn.Flag.ToString()]))
                     {
                         var locationString = string.Format("{0}\\{1}\\{2}",
-                            GlobalFunctions.KeyRootToString((uint)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.colPATH_ROOT.ToString()], 0)),
-                            item[TracesBrowserSessionInputTableColumn.colPATH.ToString()],
-                            item[TracesBrowserSessionInputTableColumn.colREGISTRY_NAME.ToString()]);
+                            GlobalFunctions.KeyRootToString((uint)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0)),
+                            item[TracesBrowserSessionInputTableColumn.Location.ToString()],
+                            item[TracesBrowserSessionInputTableColumn.Query.ToString()]);
 
-                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.colFILENAME.ToString()]));
+                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.Value.ToString()]));
                         items.Add(NewResponseItem("Location", locationString));
                     }
                     else
                     {
                         var locationString = string.Format("{0}\\{1}",
-                            GlobalFunctions.KeyRootToString((uint)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.colPATH_ROOT.ToString()], 0)),
-                            item[TracesBrowserSessionInputTableColumn.colPATH.ToString()]);
+                            GlobalFunctions.KeyRootToString((uint)TableHelper.ToInt(item[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0)),
+                            item[TracesBrowserSessionInputTableColumn.Location.ToString()]);
 
-                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.colFILENAME.ToString()]));
+                        items.Add(NewResponseItem("ItemName", item[TracesBrowserSessionInputTableColumn.Value.ToString()]));
                         items.Add(NewResponseItem("Location", locationString));
                     }
                     break;
@@ -158,7 +158,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.colCATEGORY.ToString()] },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.Checked.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L) > 0 },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.DiskSpaceToClean.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.EntriesToClean.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}

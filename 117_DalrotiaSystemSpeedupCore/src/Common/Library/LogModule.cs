@@ -84,6 +84,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         Host = Service,
         HostDriverListService = Service,
         HostLicense = License,
+        LicenseService = License,
         HostService = Service,
         HostServices = Service,
         HostSettings = Settings,

@@ -6,7 +6,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     /// </summary>
     public interface IDefinitionFileLoaderBackend
     {
-        bool                        Load( ref string content, string filename, string section );
+        bool                        Load( ref string content, string filename, string section = null );
         /// <summary>
         /// Expansion depends on the session, so the same text can expand differently per user.
         /// </summary>

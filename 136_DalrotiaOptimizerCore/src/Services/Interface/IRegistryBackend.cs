@@ -20,7 +20,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 
         object GetValue(string keyName, string valueName, object defaultValue, bool wow64 = false);
         RegistryValueKind GetValueKind(string keyName, string valueName, bool wow64 = false);
-        bool SetValue(string keyName, string valueName, object value, RegistryValueKind valueKind, bool wow64 = false);
+        bool SetValue(string keyName, string valueName, object value, RegistryValueKind valueKind = RegistryValueKind.Unknown, bool wow64 = false);
         bool DeleteValue(string keyName, string valueName, bool wow64 = false);
         bool ValueExists(string keyName, string valueName, bool wow64 = false);
         /// <summary>

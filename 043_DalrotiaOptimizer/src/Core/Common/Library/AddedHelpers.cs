@@ -205,6 +205,34 @@ namespace Dalrotia.Optimizer.Core.Common.Library
 
         public static bool PostMessage(int hWnd, uint msg, IntPtr wParam, IntPtr lParam) => PostMessageNative((IntPtr)hWnd, msg, wParam, lParam);
 
+        [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "SendMessageW")]
+        private static extern IntPtr SendMessageNative(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+        public static IntPtr SendMessage(int hWnd, uint msg, IntPtr wParam, IntPtr lParam) => SendMessageNative((IntPtr)hWnd, msg, wParam, lParam);
+
+        /// <summary>The culture Windows is set to (not the UI language the app may have switched to).</summary>
+        public static CultureInfo GetSystemCulture() => CultureInfo.InstalledUICulture;
+
+        /// <summary>Writes each character above 127 as \uXXXX, for names passed to APIs that take ASCII only.</summary>
+        public static string EncodeNonAsciiCharacters(string value)
+        {
+            var sb = new System.Text.StringBuilder();
+            foreach (var c in value ?? string.Empty)
+                sb.Append(c > 127 ? "\\u" + ((int)c).ToString("x4") : c.ToString());
+            return sb.ToString();
+        }
+
+        public static string DecodeEncodedNonAsciiCharacters(string value) =>
+            System.Text.RegularExpressions.Regex.Replace(value ?? string.Empty, @"\\u(?<Value>[a-fA-F0-9]{4})",
+                m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
+
+        [System.Runtime.InteropServices.DllImport("user32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, EntryPoint = "MessageBoxW")]
+        private static extern int MessageBoxNative(IntPtr hWnd, string text, string caption, uint type);
+
+        /// <summary>The system message box, for use before any window exists; button and icon carry the Win32 MB_ flag values (as WPF's enums do).</summary>
+        public static int MessageBox<TButton, TIcon>(string text, string caption, TButton button, TIcon icon) where TButton : struct where TIcon : struct =>
+            MessageBoxNative(IntPtr.Zero, text, caption, Convert.ToUInt32(button) | Convert.ToUInt32(icon));
+
         public static void SetEnglishCulture() => SetCulture("en-US");
 
         public static void SetCulture(string culture)
@@ -240,7 +268,9 @@ namespace Dalrotia.Optimizer.Core.Common.Library
 
         public static string GetModuleDir() => Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location ?? typeof(GlobalFunctions).Assembly.Location);
 
-        public static string GetSystemDrive() => Path.GetPathRoot(Environment.SystemDirectory);
+        public static char GetSystemDrive() => (Path.GetPathRoot(Environment.SystemDirectory) + "C")[0];
+
+        public static bool IsWin10OrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 10;
 
         public static bool IsVistaOrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6;
 
@@ -261,6 +291,9 @@ namespace Dalrotia.Optimizer.Core.Common.Library
 
     public static class ProcessLauncher
     {
+        /// <summary>False when the process runs as the local system account, which the UI must not (it cannot take on a user here).</summary>
+        public static bool ImpersonateSelfToCurrentUser() => !System.Security.Principal.WindowsIdentity.GetCurrent().IsSystem;
+
         public static Process Start(string fileName, string arguments) => Process.Start(new ProcessStartInfo(fileName, arguments) { UseShellExecute = false });
 
         public static Process StartAs(string fileName, string arguments, string workingDir = null, ProcessWindowStyle windowStyle = ProcessWindowStyle.Normal) =>
@@ -329,5 +362,37 @@ namespace Dalrotia.Optimizer.Core.Common.Library
     public static partial class GlobalFunctions
     {
         public static bool IsWin8OrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
+    }
+}
+
+namespace Dalrotia.Optimizer.Core.Common.Library
+{
+    /// <summary>
+    /// A named mutex that tells whether this is the first instance of a program (the SystemSpeedup twin in 117);
+    /// global names are seen from every session.
+    /// </summary>
+    public class SingleInstance : IDisposable
+    {
+        private readonly Mutex _mutex;
+
+        public bool IsFirst;
+
+        public SingleInstance(string name, bool global)
+        {
+            if (global)
+            {
+                var rule = new System.Security.AccessControl.MutexAccessRule(new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.WorldSid, null),
+                    System.Security.AccessControl.MutexRights.FullControl, System.Security.AccessControl.AccessControlType.Allow);
+                var security = new System.Security.AccessControl.MutexSecurity();
+                security.AddAccessRule(rule);
+                _mutex = new Mutex(false, "Global\\" + name, out IsFirst, security);
+            }
+            else
+            {
+                _mutex = new Mutex(true, name, out IsFirst);
+            }
+        }
+
+        public void Dispose() => _mutex?.Dispose();
     }
 }

@@ -10,7 +10,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
     {
         Boot = 0, System = 1, Auto = 2, Manual = 3, Disabled = 4, Delayed = 0xC8, Dependand = 0x12C,
         // used by the service profiler (079)
-        Automatic = Auto, AutomaticTriggered = 0x190, ManualTriggered = 0x191
+        Automatic = Auto, AutomaticTriggered = 0x190, ManualTriggered = 0x191,
+        // used by the Optimizer's service profiler (042): a startup type that could not be read
+        Error = 0xFFFFFFFF
     }
 
     public struct ServiceInfo

@@ -1,0 +1,104 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using Dalrotia.Optimizer.Analyzer;
+using Dalrotia.Optimizer.Analyzer.Scanners;
+using Dalrotia.Optimizer.Core.Host.Interfaces;
+using Dalrotia.Optimizer.Core.Host.Services;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.Optimizer.Tests
+{
+    public class HostTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "opt-host-" + Guid.NewGuid().ToString("N"));
+
+        public HostTests() => Directory.CreateDirectory(_dir);
+
+        public void Dispose() { try { Directory.Delete(_dir, true); } catch (IOException) { } }
+
+        [Fact]
+        public void Junk_scan_counts_the_matching_files_of_a_folder()
+        {
+            File.WriteAllText(Path.Combine(_dir, "a.tmp"), "12345");
+            Directory.CreateDirectory(Path.Combine(_dir, "sub"));
+            File.WriteAllText(Path.Combine(_dir, "sub", "b.tmp"), "123");
+            File.WriteAllText(Path.Combine(_dir, "keep.txt"), "x");
+            var rule = (JunkSearchRule)Activator.CreateInstance(typeof(JunkSearchRule), BindingFlags.NonPublic | BindingFlags.Instance, null,
+                new object[] { _dir, "*.tmp", true, 0u, false }, null);
+            // Its constructor loads the built-in rules through the Windows shell (shell32), so it is made without it.
+            var scanner = (JunkScanner)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(JunkScanner));
+            scanner.Rules = new System.Collections.Generic.List<JunkSearchRule> { rule };
+            long count = 0, size = 0;
+            Assert.True(scanner.CalculateJunk(ref count, ref size));
+            Assert.Equal(2, count);
+            Assert.Equal(8, size);
+        }
+
+        private static IUnityContainer HostContainer()
+        {
+            var container = new UnityContainer();
+            container.Resolve<Dalrotia.Optimizer.Core.Host.Services.Module>().Initialize();
+            return container;
+        }
+
+        [Fact]
+        public void Host_module_serves_the_desktop_cleaner_extensions()
+        {
+            using (var container = HostContainer())
+            {
+                var response = container.Resolve<IDesktopCleanerServiceHost>().LoadExtensions(new DesktopCleanerLoadExtensionsArgs { ConsolidationType = DesktopCleanerConsolidationType.Images });
+                Assert.Equal(EResponse.Success, response.Response);
+                Assert.Contains(".png", response.Extensions);
+            }
+        }
+
+        [Fact]
+        public void Without_a_licence_paid_features_stay_locked()
+        {
+            using (var container = HostContainer())
+            {
+                var license = container.Resolve<ILicenseServiceHost>();
+                license.Init();
+                Assert.Equal(LicenseProduct.Free, license.GetLicense().Product);
+                Assert.NotEqual(LicenseFeatureAvailable.Available, license.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.PowerModes }).Available);
+            }
+        }
+
+        [Fact]
+        public void Expired_or_stale_licence_records_are_not_paid()
+        {
+            var record = new LicenseStoreBackendData { Id = "a-1", Serial = "S", LastCheckDate = DateTime.Now, ExpirationDate = DateTime.Now.AddDays(30) };
+            Assert.Equal(LicenseStoreBackendProduct.Optimizer, record.Product());
+            record.LastCheckDate = DateTime.Now.AddMonths(-4);
+            Assert.Equal(LicenseStoreBackendProduct.Free, record.Product());
+            record.ExpirationDate = DateTime.Now.AddDays(-1);
+            Assert.True(record.Available());
+            Assert.Equal(LicenseStoreBackendProduct.Free, record.Product());
+        }
+
+        private static int RunWorker(string args)
+        {
+            var exe = Path.Combine(Path.GetDirectoryName(typeof(HostTests).Assembly.Location), "Dalrotia.Optimizer.Core.DeviceOptimization.exe");
+            var mono = Type.GetType("Mono.Runtime") != null;
+            var info = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + args) { UseShellExecute = false, CreateNoWindow = true };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var p = Process.Start(info))
+            {
+                Assert.True(p.WaitForExit(60000));
+                return p.ExitCode;
+            }
+        }
+
+        [Fact]
+        public void Worker_rejects_missing_and_unknown_commands()
+        {
+            Assert.Equal(254, RunWorker("") & 0xFF);
+            Assert.Equal(255, RunWorker("Defragment 1") & 0xFF);
+            Assert.Equal(0, RunWorker("ValidShortcut \"" + Path.Combine(Path.GetTempPath(), "none.lnk") + "\""));
+        }
+    }
+}

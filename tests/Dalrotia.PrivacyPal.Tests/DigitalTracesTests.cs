@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Dalrotia.Optimizer.Infrastructure.Database;
+using Dalrotia.PrivacyPal.Core.CommonUtils;
+using Dalrotia.PrivacyPal.Core.Contracts;
+using Dalrotia.PrivacyPal.Core.DigitalTraces;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.PrivacyPal.Tests
+{
+    // The digital-traces tool's container as its Program builds it (InitializeServices: database module, backends,
+    // the 15 commands), the database in a temp folder; a throwaway session whose %appdata% is a temp folder.
+    public class DigitalTracesTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "pp-traces-" + Guid.NewGuid().ToString("N"));
+        private readonly int _session = new Random().Next(100000, 900000);
+        private readonly UnityContainer _container = new UnityContainer();
+
+        public DigitalTracesTests()
+        {
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(SessionFile, "appdata=" + Path.Combine(_dir, "Roaming") + "\n");
+            var db = _container.Resolve<Core.Database.Module>();
+            db.DatabaseName = Path.Combine(_dir, "ghost.sqlite");
+            db.Initialize();
+            _container.RegisterInstance<IModule>(typeof(Core.Database.Module).FullName, db);
+            _container.Resolve<Core.Host.Module>().Initialize();
+            typeof(IDigitalTracesCommand).Assembly.GetType("Dalrotia.PrivacyPal.Core.DigitalTraces.Program")
+                .GetMethod("InitializeServices", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { _container });
+        }
+
+        private string SessionFile => Path.Combine(UserModeHelper.FullSessionDir, _session + ".usp");
+
+        public void Dispose()
+        {
+            File.Delete(SessionFile);
+            _container.Dispose();
+            SQLiteConnection.ClearAllPools();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private static long Count(string db, string table)
+        {
+            using (var con = new SQLiteConnection("Data Source=" + db))
+            {
+                con.Open();
+                return (long)new SQLiteCommand("SELECT COUNT(*) FROM " + table, con).ExecuteScalar();
+            }
+        }
+
+        // Skype chat logs: the scanner lists each non-empty chat table of a profile's main.db, the host shows the rows,
+        // the cleaner empties those tables and leaves the others.
+        [Fact]
+        public void SkypeChatLogsAreScannedShownAndCleaned()
+        {
+            var profile = Path.Combine(_dir, "Roaming", "Skype", "someone");
+            Directory.CreateDirectory(profile);
+            var mainDb = Path.Combine(profile, "main.db");
+            using (var con = new SQLiteConnection("Data Source=" + mainDb))
+            {
+                con.Open();
+                new SQLiteCommand("CREATE TABLE Messages(x); INSERT INTO Messages VALUES(1); CREATE TABLE Chats(x); CREATE TABLE Accounts(x); INSERT INTO Accounts VALUES(1);", con).ExecuteNonQuery();
+            }
+
+            Assert.True(_container.Resolve<IDigitalTracesCommand>("chatlogsskypescanner").Execute(_session));
+
+            var items = _container.Resolve<ICleanerItemsServiceHost>();
+            items.QueryResultItems(new CleanerCategoryArgs { Cleaner = MasterScannerScanner.ChatLogs, Category = "cat_Skype" });
+            CleanerItemsResponse shown;
+            while ((shown = items.GetResultItems(new CleanerGetResultItemsArgs { Cleaner = MasterScannerScanner.ChatLogs })).Response == EResponse.Busy)
+                Thread.Sleep(50);
+            var row = shown.Items.Single().Dictionary.ToDictionary(i => i.Key, i => i.Value);
+            Assert.Equal("main.db", row["FileName"]);
+            Assert.Equal("cat_ChatLogs_Messages", row["DisplayName"]);
+            Assert.Equal(true, row["Checked"]);
+
+            Assert.True(_container.Resolve<IDigitalTracesCommand>("chatlogsskypecleaner").Execute(_session));
+            Assert.Equal(0, Count(mainDb, "Messages"));
+            Assert.Equal(1, Count(mainDb, "Accounts"));
+            Assert.Empty(_container.Resolve<IDatabaseService>().Select("TracesChatLogs", new Dictionary<string, string>()));
+        }
+    }
+}
