@@ -6,5 +6,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     public interface ISimpleNamedPipeClient
     {
         string SendMessage(string pipeNamem, string message);
+        string GetPipeName(string pipe);
+        bool IsPipeAvailable(string pipeName);
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using Dalrotia.SystemSpeedup.Core.Host.Services.Utilities;
 using SpeedupInterface;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services

@@ -11,6 +11,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     using Dalrotia.SystemSpeedup.Core.Host.Services.Utilities;
     using Dalrotia.SystemSpeedup.Core.Services.Interface;
     using Microsoft.Practices.Unity;
+    using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+    using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 
     public class LicenseService : HostBaseService, ILicenseServiceHost
     {

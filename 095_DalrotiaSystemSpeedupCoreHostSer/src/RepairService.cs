@@ -13,7 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     /// <summary>
     /// Defines the backend RepairService
     /// </summary>
-    public class RepairService : DeviceOptimizerServiceBase, IRepairServiceHost
+    public partial class RepairService : DeviceOptimizerServiceBase, IRepairServiceHost
     {
         /// <summary>
         /// Every listed feature must be enabled for the container before a repair may start; an

@@ -4,7 +4,7 @@ using System.IO.Pipes;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
-    public class SimpleNamedPipeClient : ISimpleNamedPipeClient
+    public partial class SimpleNamedPipeClient : ISimpleNamedPipeClient
     {
         /// <summary>
         /// Failures to connect or write come back as an error string rather than an exception, so a

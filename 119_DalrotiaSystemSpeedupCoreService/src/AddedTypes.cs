@@ -619,10 +619,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 		Hklm,
 		Hkcu,
         // used by the SystemSpeedup code, not in the earlier version
-        Current_User,
-        HKCU,
-        HKLM,
-        Local_Machine,
+        Current_User = Hkcu,
+        HKCU = Hkcu,
+        HKLM = Hklm,
+        Local_Machine = Hklm,
     }
 
     [Serializable]

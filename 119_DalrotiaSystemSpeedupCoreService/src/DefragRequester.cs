@@ -7,6 +7,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         DeviceOptimizer,
         BootOptimizer,
-        DiskDefragmenter
+        DiskDefragmenter,
+        Service
     }
 }

@@ -63,7 +63,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 {
-    public enum TaskDelayItem { Immediate, ShortDelay, MediumDelay, LongDelay, Somewhen, OneDay }
+    public enum TaskDelayItem { Immediate, ShortDelay, MediumDelay, LongDelay, Somewhen, OneDay, Acp = Immediate, LicenseActivate = ShortDelay }
 
     public enum ExclusionSource { Internal, User }
 

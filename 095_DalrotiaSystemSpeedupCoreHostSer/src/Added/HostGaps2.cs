@@ -85,7 +85,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
         event FileShredderFinishedHandler OnFinished;
         bool IsBusy();
         void Cancel();
-        bool Start(ShredderMethods method, List<string> paths, bool trimSSD, bool shredSSD, bool deleteHiddenSystem, int sessionId);
+        bool Start(ShredderMethods method, List<string> paths, bool trimSSD, bool shredSSD, bool deleteHiddenSystem, uint sessionId);
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
 
         public void Cancel() => _method?.Cancel();
 
-        public bool Start(ShredderMethods method, List<string> paths, bool trimSSD, bool shredSSD, bool deleteHiddenSystem, int sessionId)
+        public bool Start(ShredderMethods method, List<string> paths, bool trimSSD, bool shredSSD, bool deleteHiddenSystem, uint sessionId)
         {
             var deletion = MethodFor(method);
             if (_busy || deletion == null || paths == null)

@@ -10,15 +10,42 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
     public partial class Module
     {
+        /// <summary>
+        /// Initialize for a host that starts the database itself (120): the database module is registered and only
+        /// initialized here when <paramref name="initializeDatabase"/> is set.
+        /// </summary>
+        public void Initialize(bool initializeDatabase)
+        {
+            if (initializeDatabase)
+            {
+                Initialize();
+                return;
+            }
+            Log.Info(LogModule.CoreHostModule, "Host.Services Initialize without database start", false);
+            Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes.ContractExtensions.RegisterAdditionalTypes(typeof(DefaultResponse).Assembly);
+            var name = typeof(Dalrotia.SystemSpeedup.Core.Host.Database.Module).FullName;
+            if (!Container.IsRegistered<Microsoft.Practices.Prism.Modularity.IModule>(name))
+                Container.RegisterType<Microsoft.Practices.Prism.Modularity.IModule, Dalrotia.SystemSpeedup.Core.Host.Database.Module>(name, new ContainerControlledLifetimeManager());
+            RegisterMiscServices();
+            RegisterServices();
+            RegisterBackends();
+        }
+
         private void RegisterMiscServices()
         {
+            Container.RegisterType<IHostCommunicationService, HostCommunicationService>(new TransientLifetimeManager());
             Container.RegisterType<IServiceLifetimeSession, ServiceLifetimeSessionManager>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISimpleNamedPipeClient, SimpleNamedPipeClient>(new TransientLifetimeManager());
+            Container.RegisterType<ICleanerScores, CleanerScores>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<Dalrotia.SystemSpeedup.Core.Common.Library.Acp.IAcpClient, Dalrotia.SystemSpeedup.Core.Common.Library.Acp.AcpClient>(new ContainerControlledLifetimeManager());
         }
 
         private void RegisterServices()
         {
             Container.RegisterType<IConnectionServiceHost, HostConnectionService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ISettingsServiceHost, SettingsService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IFileShredderServiceHost, FileShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IStatisticsServiceHost, StatisticsService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IExclusionListServiceHost, ExclusionListService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IMixpanelServiceHost, MixpanelService>(new ContainerControlledLifetimeManager());
@@ -28,6 +55,20 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IBatteryServiceHost, HostBatteryService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IUninstallerServiceHost, HostUninstallerService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IAarrrEventServiceHost, HostAarrrEventService>(new ContainerControlledLifetimeManager());
+            try
+            {
+                // One scanner per cleaner (Internet has none), each running the device optimization worker.
+                foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
+                    if (cleanerName != CleanerName.Internet)
+                        Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
+                            new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
+                Container.RegisterType<IRepairServiceHost, RepairService>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IResultItemsServiceHost, HostResultItemsService>(new ContainerControlledLifetimeManager());
+            }
+            catch (Exception exception)
+            {
+                Log.Error(LogModule.CoreHostModule, "Host.Services Initialize scanners: " + exception.Message);
+            }
         }
 
         private void RegisterBackends()
@@ -35,8 +76,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             try
             {
                 Container.RegisterType<IMixpanelBackend, MixpanelBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IRegistryBackend, RegistryBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<ILicenseProviderBackend, LicenseProviderBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<ILicenseStoreBackend, LicenseStoreBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<ILicenseBackend, LicenseBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IDesktopCleanerBackend, DesktopCleanerBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<IOnWatchBackend, OnWatchBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IProductUpdateBackend, Backends.ProductUpdateBackend>(new ContainerControlledLifetimeManager());
@@ -46,6 +90,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             catch (Exception exception)
             {
                 Log.Error(LogModule.CoreHostModule, "Host.Services Initialize backends: " + exception.Message);
+            }
+            try
+            {
+                foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
+                    if (cleanerName != CleanerName.Internet)
+                        Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(cleanerName.ToString(), new ContainerControlledLifetimeManager());
+                Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(new ContainerControlledLifetimeManager());
+            }
+            catch (Exception exception)
+            {
+                Log.Error(LogModule.CoreHostModule, "Host.Services Initialize device optimization backends: " + exception.Message);
             }
         }
     }

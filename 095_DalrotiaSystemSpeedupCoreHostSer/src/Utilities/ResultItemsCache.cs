@@ -193,7 +193,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
           // The counts from the three tables are added up, so a category that shows up in more
           // than one table is summed over all of them.
           newCheckedItems += db.SelectCount(table, @where);
-          newCehckedSize += db.SelectSum(table, CleanerFileItemsTableColumn.FileSize.ToString(), @where);
+          newCehckedSize += db.SelectSum(table, CleanerFileItemsColumn.FileSize.ToString(), @where);
         }
 
         entry[CleanerItemsCacheTableColumn.CheckedItems.ToString()] = newCheckedItems.ToString();

@@ -140,7 +140,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                         Log.Error(LogModule.ACDModule, "Failed to update AME status: " + e.Message);
                         // Silent fail. We don't want AME to break any other functionality. We can handle it retrospectively.
                     }
-                });
+                }, null);
                 if (wait)
                 {
                     // Waits at most 10 seconds; if it times out, the task keeps running and the

@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities.QuickScan
         {
             // Placeholder value for cleaner names not listed below; every listed case maps to
             // ACDModule.
-            LogModule module = (LogModule)(-1);
+            LogModule module = unchecked((LogModule)(-1));
             switch (Name)
             {
                 case CleanerName.Junk:

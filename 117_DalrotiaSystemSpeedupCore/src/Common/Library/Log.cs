@@ -105,6 +105,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             LogHeadLine();
         }
 
+        // Init with settings from registry; the product name is part of the registry key already
+        public static void Init(string product, string process) => Init(process);
+
         // Init with settings from registry
         public static void Init(string process = "")
         {
