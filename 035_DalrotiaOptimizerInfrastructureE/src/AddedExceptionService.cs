@@ -55,15 +55,3 @@ namespace Dalrotia.Optimizer.Infrastructure.Exception
         }
     }
 }
-
-namespace Dalrotia.Optimizer.UI.Resources.Text
-{
-    /// <summary>The texts of the Optimizer UI resources (an assembly the first commit lacks) that this window uses.</summary>
-    internal static class Localization
-    {
-        public static string QuaneTo => "Dalrotia Optimizer 10";
-        public static string Close => "Close";
-        public static string Cancel => "Cancel";
-        public static string ExceptionMsgText => "An unexpected error occurred.";
-    }
-}

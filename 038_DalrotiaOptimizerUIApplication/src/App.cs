@@ -17,6 +17,9 @@ using Dalrotia.Optimizer.UI.Resources.Text;
 using Dalrotia.Optimizer.UI.Views;
 using Dalrotia.Optimizer.UI.ViewModels;
 using System.Windows.Interop;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
 using Dalrotia.Optimizer.Core.Client.Services;
 
 #endregion
@@ -173,7 +176,7 @@ namespace Dalrotia.Optimizer.UI.Application
                 {
                     if (e.Exception != null)
                     {
-                        _mAppContainer.Resolve<IExceptionService>().HandleException(e.Exception, showFatalDialog: false);
+                        _mAppContainer.Resolve<IExceptionService>().HandleException(e.Exception, silent: true);
                         e.Handled = true;
                     }
                 }

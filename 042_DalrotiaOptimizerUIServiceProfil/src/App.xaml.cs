@@ -1,9 +1,10 @@
+extern alias speedup;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using Dalrotia.Optimizer.Common.Tools;
-using Dalrotia.Optimizer.Core.Host.Library.WinServices;
+using speedup::Dalrotia.SystemSpeedup.Core.Host.Library.WinServices; // the Optimizer's ProfileManager is not in the first commit: its SystemSpeedup twin (117) is used
 using System.Linq;
 using Dalrotia.Optimizer.Core.Common.Library;
 using System.ServiceProcess;

@@ -1,3 +1,4 @@
+extern alias speedup;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,7 +9,7 @@ using System.Windows.Media;
 using System.ServiceProcess;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
-using Dalrotia.Optimizer.Core.Host.Library.WinServices;
+using speedup::Dalrotia.SystemSpeedup.Core.Host.Library.WinServices; // the Optimizer's ProfileManager is not in the first commit: its SystemSpeedup twin (117) is used
 using System.Windows.Controls.Primitives;
 using Dalrotia.Optimizer.Common.Tools;
 using System.Threading;

@@ -1,4 +1,5 @@
-using Dalrotia.Optimizer.Core.Host.Library.WinServices;
+extern alias speedup;
+using speedup::Dalrotia.SystemSpeedup.Core.Host.Library.WinServices; // the Optimizer's ProfileManager is not in the first commit: its SystemSpeedup twin (117) is used
 using Dalrotia.Optimizer.Common.Tools;
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Core.Common.Library;

@@ -1,6 +1,7 @@
 namespace Dalrotia.Optimizer.UI.ViewModels
 {
   using System.ComponentModel;
+  using Dalrotia.Optimizer.Core.Services.Interface;
 
   /// <summary>
   /// The boot optimizer mode info.

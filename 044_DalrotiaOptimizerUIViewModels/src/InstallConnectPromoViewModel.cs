@@ -7,6 +7,7 @@ using Microsoft.Practices.Unity;
 using System;
 using System.Globalization;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 
 namespace Dalrotia.Optimizer.UI.ViewModels

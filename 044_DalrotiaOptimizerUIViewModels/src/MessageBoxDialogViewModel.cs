@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 using MessageBoxButton = Dalrotia.Optimizer.UI.Common.MessageBoxButton;
 using MessageBoxImage = Dalrotia.Optimizer.UI.Common.MessageBoxImage;

@@ -1,6 +1,7 @@
 #region
 
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Media;
 using System.ComponentModel;
 using Dalrotia.Optimizer.UI.Resources.Text;

@@ -4,6 +4,7 @@ using System.Globalization;
 using Dalrotia.Optimizer.Core.Services.Interface;
 using Dalrotia.Optimizer.Infrastructure.Presentation;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 using Dalrotia.Optimizer.UI.Common;
 using Dalrotia.Optimizer.UI.Styles.Standard;

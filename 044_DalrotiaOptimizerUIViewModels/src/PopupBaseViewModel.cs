@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.OptimizerHostClient;

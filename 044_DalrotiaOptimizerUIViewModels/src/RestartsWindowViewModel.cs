@@ -2,6 +2,7 @@ using Dalrotia.Optimizer.UI.Common;
 using Dalrotia.Optimizer.UI.Resources.Text;
 using System.Collections.Generic;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 
 namespace Dalrotia.Optimizer.UI.ViewModels
 {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Dalrotia.Optimizer.Core.Common.Library;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;

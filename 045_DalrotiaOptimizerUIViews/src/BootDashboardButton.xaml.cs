@@ -1,4 +1,5 @@
 using System.Windows;
+using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Dalrotia.Optimizer.UI.Resources.Text;

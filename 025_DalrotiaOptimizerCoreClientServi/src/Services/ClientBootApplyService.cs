@@ -69,9 +69,9 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                         if (OnFinished != null)
                         {
                             // Finished-with-changes is true only when items were supplied and the
-                            // host reached the Storing stage or later; an empty item list always
+                            // host reached the items-optimization stage or later; an empty item list always
                             // reports false.
-                            OnFinished(args.Items.Any() && status.Stage >= BootOptimizerStage.Storing, _cancelled);
+                            OnFinished(args.Items.Any() && status.Stage >= BootOptimizationStage.StartupOptimization, _cancelled);
                         }
 
                         // Cleared last so a later Optimize can start a new poll loop.

@@ -1,0 +1,2 @@
+// Namespaces App imports; their types were never part of the first commit.
+namespace Dalrotia.Optimizer.UI.Common.AsyncMessageDialog { }

@@ -1,0 +1,23 @@
+// Added: the UI.ViewModels module the application loads (ModuleLoader), declared nowhere in the first commit.
+// The views and view models find each other by name ("<View>ViewModel", resolved as object), so every view
+// model class is registered under its name, one instance per container.
+using System.Linq;
+using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.Optimizer.Infrastructure.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+    public class Module : UnityModule
+    {
+        public override void Initialize()
+        {
+            Log.Info(LogModule.UIInfrastructure, "UI.ViewModels Initialize");
+            foreach (var t in typeof(Module).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && t.Name.EndsWith("ViewModel")))
+            {
+                if (!Container.IsRegistered<object>(t.Name))
+                    Container.RegisterType(typeof(object), t, t.Name, new ContainerControlledLifetimeManager());
+            }
+        }
+    }
+}

@@ -1,0 +1,238 @@
+// Added: the view models the others reach through the container and no first-commit file declares
+// (MainWindowViewModel, the boot optimizer's page host and the dialogs), written from their callers.
+using System;
+using System.Threading;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using Dalrotia.Optimizer.Infrastructure.Presentation;
+using Dalrotia.Optimizer.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.Optimizer.UI.Common
+{
+    /// <summary>The main window's tabs.</summary>
+    public enum MainPages { StartMenu, Settings, GameBooster }
+}
+
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+    /// <summary>The main window's shell: its tab, the page shown in its content area and whether the menu is blocked.</summary>
+    public class MainWindowViewModel : ProxyViewModel
+    {
+        private bool _blockMainMenu;
+
+        public MainWindowViewModel() { Name = "MainWindow"; }
+
+        public MainPages ActiveTab { get; private set; }
+
+        /// <summary>What closing the main window does instead of closing (set while an optimisation runs).</summary>
+        public Action<IUnityContainer> ConfirmCloseApp { get; set; }
+
+        public bool BlockMainMenu
+        {
+            get { return _blockMainMenu; }
+            set { _blockMainMenu = value; Update("BlockMainMenu"); }
+        }
+
+        public void SetActiveTab(MainPages page)
+        {
+            ActiveTab = page;
+            Update("ActiveTab");
+        }
+
+        public void SetContentView(string viewKey, bool disableMenu) =>
+            SetContentView(viewKey, PanelAnimationInfo.Animation.None, PanelAnimationInfo.Direction.None, disableMenu);
+
+        public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation, PanelAnimationInfo.Direction direction, bool disableMenu) =>
+            SetContentView(viewKey, animation, direction, 0.5, 0, 0.5, disableMenu);
+
+        /// <summary>Shows the page registered under viewKey with the given transition; disableMenu blocks the menu meanwhile.</summary>
+        public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation = PanelAnimationInfo.Animation.None,
+            PanelAnimationInfo.Direction direction = PanelAnimationInfo.Direction.None, double duration = 0.5, double easingAmplitude = 0,
+            double relativeSizeOfSplittingPanels = 0.5, bool disableMenu = false, bool keepBackground = false, bool keepHeader = false)
+        {
+            PanelAnimationInfo = new PanelAnimationInfo
+            {
+                AnimationType = animation.ToString(),
+                TransitionDirection = direction.ToString(),
+                Duration = duration,
+                EasingAmplitude = easingAmplitude,
+                RelativeSizeOfSplittingPanels = relativeSizeOfSplittingPanels
+            };
+            BlockMainMenu = disableMenu;
+            SetActivePage(viewKey);
+        }
+
+        protected override void InitializeView() { }
+
+        protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
+        {
+            direction = PanelAnimationInfo.Direction.None;
+            animation = PanelAnimationInfo.Animation.None;
+        }
+    }
+
+    /// <summary>The boot optimizer's page host (dashboard, scanning, progress, restarts).</summary>
+    public class BootOptimizerViewModel : ProxyViewModel
+    {
+        public BootOptimizerViewModel() { Name = "BootOptimizer"; }
+
+        protected override void InitializeView()
+        {
+            if (ActivePage == null) SetActivePage("BootOptimizerDashboard");
+        }
+
+        protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
+        {
+            direction = PanelAnimationInfo.Direction.Right;
+            animation = PanelAnimationInfo.Animation.Fade;
+        }
+    }
+
+    /// <summary>The one-click fix's clean step: the cleaner's progress page, entered from the fix's results.</summary>
+    public class OneClickFixOptimizingViewModel : CleanerOptimizingViewModel { }
+
+    /// <summary>The S.M.A.R.T. status of one disk, read from the host when the viewer opens.</summary>
+    public class SmartStatusViewerViewModel : ViewModel2
+    {
+        [Dependency]
+        public ISmartStatusServiceClient SmartStatusService { get; set; }
+
+        public SmartStatusGetStatusResponse Status { get; private set; }
+
+        public void Initialize(string serialNumber)
+        {
+            Status = SmartStatusService.GetStatus(new SmartStatusGetStatusArgs { DriveSerialNumber = serialNumber, DetailedInfo = true });
+            Update("Status");
+        }
+    }
+
+    /// <summary>The texts and the answer of the harmful-items confirmation dialog.</summary>
+    public class HarmfullItemsConfirmationDialogViewModel : ViewModel2
+    {
+        public string HeadLine { get; private set; }
+        public string WarningText { get; private set; }
+        public string BottomLine { get; private set; }
+        public MessageBoxResult Result { get; set; } = MessageBoxResult.No;
+
+        public void Init(string headLine, string warningText, string bottomLine)
+        {
+            HeadLine = headLine;
+            WarningText = warningText;
+            BottomLine = bottomLine;
+            Result = MessageBoxResult.No;
+            Update("HeadLine"); Update("WarningText"); Update("BottomLine");
+        }
+    }
+
+    /// <summary>The power-scheme settings page: which of its profiles (0 eco, 1 performance) is selected.</summary>
+    public class SettingsPowerSchemesPageViewModel : SettingsPagesBaseViewModel
+    {
+        public int SelectedProfile { get; private set; }
+
+        public void ChangeSelectedProfile(int index)
+        {
+            SelectedProfile = index;
+            Update("SelectedProfile");
+        }
+    }
+
+    /// <summary>Runs an action on a background thread after a delay in milliseconds.</summary>
+    public class ThreadSleepBusy
+    {
+        public ThreadSleepBusy(Action action, int delay)
+        {
+            Core.Common.Library.TaskFactory.Start("ThreadSleepBusy", () =>
+            {
+                Thread.Sleep(delay);
+                action();
+            });
+        }
+    }
+}
+
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
+    using System.Linq;
+    using Localization = Dalrotia.Optimizer.UI.Resources.Text.Localization;
+
+    public class StartupGuardDisplayItem
+    {
+        public string Caption { get; set; }
+        public bool IsItemStub { get; set; }
+    }
+
+    /// <summary>The startup guard popup: the new startup items (at most three shown) and their count (after the SystemSpeedup twin in 140).</summary>
+    public class StartupGuardWindowViewModel : PopupBaseViewModel
+    {
+        private const int MaxItems = 3;
+        private readonly List<PopupTextItem> _popupTextItems = new List<PopupTextItem> { CreateNormalTextItem("NormalText", "") };
+
+        protected override PopupDialogType GetPopupDialogType() => PopupDialogType.StartupGuard;
+
+        public List<PopupTextItem> PopupTextItems => _popupTextItems;
+
+        public ObservableCollection<StartupGuardDisplayItem> StartupItems { get; } = new ObservableCollection<StartupGuardDisplayItem>();
+
+        public int StartupItemsCount { get; private set; }
+
+        public void SetChanges(IEnumerable<BootWatchItem> items, bool showDetails)
+        {
+            StartupItems.Clear();
+            var list = (items ?? Enumerable.Empty<BootWatchItem>()).Where(i => i != null).ToList();
+            if (showDetails)
+                foreach (var item in list.Take(MaxItems))
+                    StartupItems.Add(new StartupGuardDisplayItem { Caption = item.Name });
+            while (StartupItems.Count < MaxItems)
+                StartupItems.Add(new StartupGuardDisplayItem { IsItemStub = true });
+            StartupItemsCount = list.Count;
+            _popupTextItems[0].Text = string.Format(Localization.StartupGuardDescription, StartupItemsCount).Replace("\\n", "\r\n");
+        }
+    }
+}
+
+namespace Dalrotia.Optimizer.UI.ViewModels
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows;
+    using System.Windows.Media;
+
+    /// <summary>
+    /// The boot optimizer's dashboard: the last boot times read from the host's boot-time service, newest first
+    /// (BootHistory), and as chart points oldest first (HistoryPoints, x = index, y = seconds) with the frame
+    /// every point is drawn in (HistoryScale).
+    /// </summary>
+    public class BootOptimizerDashboardViewModel : ViewModel2, IViewModelEvents
+    {
+        private const int HistoryLength = 8;
+
+        [Dependency]
+        public IBootTimeServiceClient BootTimeService { get; set; }
+
+        public PointCollection HistoryPoints { get; } = new PointCollection();
+
+        public PointCollection HistoryScale { get; } = new PointCollection();
+
+        public List<KeyValuePair<DateTime, uint>> BootHistory { get; } = new List<KeyValuePair<DateTime, uint>>();
+
+        public bool OnShowView()
+        {
+            var response = BootTimeService.GetHistory(new BootTimeGetHistoryArgs { NumOfLastItems = HistoryLength });
+            BootHistory.Clear();
+            BootHistory.AddRange((response.Items ?? new List<BootTimeGetHistoryItemResponse>())
+                .OrderByDescending(i => i.Date).Take(HistoryLength)
+                .Select(i => new KeyValuePair<DateTime, uint>(i.Date, (uint)(i.Duration / 1000))));
+            HistoryScale.Clear();
+            HistoryScale.Add(new Point(0, 0));
+            HistoryScale.Add(new Point(Math.Max(BootHistory.Count - 1, 1), BootHistory.Count == 0 ? 1 : BootHistory.Max(h => h.Value)));
+            HistoryPoints.Clear();
+            for (var i = BootHistory.Count - 1; i >= 0; i--)
+                HistoryPoints.Add(new Point(BootHistory.Count - 1 - i, BootHistory[i].Value));
+            return true;
+        }
+
+        public void OnHideView() { }
+    }
+}
