@@ -29,12 +29,15 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Verification
 {
     public enum VerificationResult
     {
-        Success = 0, Verified = Success, Unknown, GeneralVerificationError, OtherError, InvalidSignature, SignatureVerificationFailed,
-        NotSupportedOs, OsNotSupported, UnsupportedOs, NotSupportedOperatingSystemVersion, NotEnoughFreeSpace, UnsufficientDiskSpace,
-        NotSupportedCountry, CountryNotSupported, Embargo, AnotherSecurityAppInstalled, AnotherSecurityAppExists,
-        IncompatibleSecurityAppFound, OtherIncompatibleSecurityAppDetected, SecurityProtocolNotInstalled,
-        SecurityProtocolTlS12NotInstalled, NoInternetConnection, NetworkError, WebRequestFailed, RefusedByBackend,
-        DotNetUpdatesRequired, NoProduct
+        // The code names each result under the names of several generations (the tracking maps InvalidSignature to
+        // "SignatureVerificationFailed" and WebRequestFailed to "NoInternetConnection"): one value per result.
+        Success = 0, Verified = Success, Unknown, GeneralVerificationError, OtherError, InvalidSignature, SignatureVerificationFailed = InvalidSignature,
+        NotSupportedOs, OsNotSupported = NotSupportedOs, UnsupportedOs = NotSupportedOs, NotSupportedOperatingSystemVersion = NotSupportedOs,
+        NotEnoughFreeSpace, UnsufficientDiskSpace = NotEnoughFreeSpace,
+        NotSupportedCountry, CountryNotSupported = NotSupportedCountry, Embargo = NotSupportedCountry, RefusedByBackend = NotSupportedCountry,
+        AnotherSecurityAppInstalled, AnotherSecurityAppExists = AnotherSecurityAppInstalled, IncompatibleSecurityAppFound = AnotherSecurityAppInstalled,
+        OtherIncompatibleSecurityAppDetected = AnotherSecurityAppInstalled, SecurityProtocolNotInstalled, SecurityProtocolTlS12NotInstalled = SecurityProtocolNotInstalled,
+        NoInternetConnection, NetworkError = NoInternetConnection, WebRequestFailed = NoInternetConnection, DotNetUpdatesRequired, NoProduct
     }
 
     public interface IVerificationInfoFactory
@@ -61,10 +64,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Verification
 
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Download
 {
-    public interface IDownloadStatusFeed
-    {
-        IDisposable Subscribe(Reactive.IObserver<DownloadStatus> observer);
-    }
+    public interface IDownloadStatusFeed : Reactive.IObservable<DownloadStatus> { }
 }
 
 namespace Dalrotia.Spotlight.Bootstrapper.Engine.Monitoring
@@ -83,6 +83,42 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Monitoring
         public IEnumerator<TaskBase> GetEnumerator() => Collect().GetEnumerator();
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    [DryIocAttributes.ExportEx(typeof(IUpdateLoopFactory))]
+    internal sealed class UpdateLoopFactory : IUpdateLoopFactory
+    {
+        public IUpdateLoop Create(Func<bool> predicate, LoopAction action, TimeSpan interval) => new UpdateLoop(predicate, action, interval);
+    }
+
+    /// <summary>Runs the action every interval on a background thread while the predicate holds; EnsureRunning starts it again.</summary>
+    internal sealed class UpdateLoop : IUpdateLoop
+    {
+        private readonly Func<bool> _predicate;
+        private readonly LoopAction _action;
+        private readonly TimeSpan _interval;
+        private int _running;
+
+        public UpdateLoop(Func<bool> predicate, LoopAction action, TimeSpan interval) { _predicate = predicate; _action = action; _interval = interval; }
+
+        public void EnsureRunning()
+        {
+            if (Interlocked.CompareExchange(ref _running, 1, 0) != 0)
+                return;
+            new Thread(() =>
+            {
+                var watch = Stopwatch.StartNew();
+                while (true)
+                {
+                    Thread.Sleep(_interval);
+                    if (!_predicate()) break;
+                    var elapsed = watch.Elapsed;
+                    watch.Restart();
+                    _action(elapsed);
+                }
+                Interlocked.Exchange(ref _running, 0);
+            }) { IsBackground = true }.Start();
+        }
     }
 }
 

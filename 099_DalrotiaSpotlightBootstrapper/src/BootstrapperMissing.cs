@@ -63,6 +63,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Flows
     {
         InstallationState State { get; }
         bool IsFinished { get; }
+        void Resume();
+        void Retry();
+        void Complete();
     }
 
     public interface IInstallationFlow
@@ -140,7 +143,16 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Installation
             };
             engine.OverallProgressChanged += onProgress;
             engine.Finished += onFinished;
-            start();
+            try
+            {
+                start();
+            }
+            catch (Exception e)
+            {
+                // A failure before the engine runs (building the package list) ends the action as an error.
+                LoggerFactory.GetLogger<IEngine>().Error(e, "The action failed before the engine finished");
+                onFinished(engine, new EngineOperationFinishedEventArgs(EngineOperationResult.Error));
+            }
         }
     }
 }
@@ -274,9 +286,9 @@ namespace Dalrotia.Spotlight.Bootstrapper
 {
     /// <summary>
     /// The start: reads the command line (Key=Value, see ProgramOptionsFactory), loads the exports of the
-    /// bootstrapper's assemblies, checks the action and runs its service. "FallbackUpdater=true" runs as the
-    /// Windows service that the fallback updater registers. The wizard's windows are not in this build, so an
-    /// action runs as in silent mode.
+    /// bootstrapper's assemblies and runs the flow the options choose: the wizard (UiFlow) for the default,
+    /// install and repair actions when not silent, else Run here, which checks the action and runs its service
+    /// without a window. "FallbackUpdater=true" runs as the Windows service that the fallback updater registers.
     /// </summary>
     public static class Program
     {
@@ -290,7 +302,7 @@ namespace Dalrotia.Spotlight.Bootstrapper
                 ServiceBase.Run(new FallbackUpdaterService());
                 return 0;
             }
-            return (int)Run(DiContainer.Initialize());
+            return (int)DiContainer.Initialize().ResolveFlow().Run();
         }
 
         public static ExitCode Run(IContainer container)

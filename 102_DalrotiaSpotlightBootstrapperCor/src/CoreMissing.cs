@@ -210,7 +210,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
                     status = service.Status;
                 return true;
             }
-            catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
+            catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception || e is NotImplementedException) // Mono on Linux: no service manager
             {
                 return false;
             }
@@ -400,6 +400,17 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
                    (os.Version >= new Version(6, 1) && !string.IsNullOrEmpty(os.ServicePack));
         }
     }
+
+    /// <summary>The package named by "Package=" on the command line is the one repaired alone.</summary>
+    [ExportEx(typeof(ISingleRepairPackage))]
+    internal sealed class SingleRepairPackage : ISingleRepairPackage
+    {
+        private readonly Helper.IProgramOptions _options;
+
+        public SingleRepairPackage(Helper.IProgramOptions options) { _options = options; }
+
+        public string PackageId => _options.Package;
+    }
 }
 
 namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
@@ -416,5 +427,178 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
 
         public IEnumerable<string> GetInstalledAntivirusNames() =>
             _securityCenter.GetAvProducts().Select(p => p.DisplayName).Where(n => n != null && n.IndexOf("Dalrotia", StringComparison.OrdinalIgnoreCase) < 0).ToList();
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper.MigrationCleanup
+{
+    /// <summary>
+    /// The fallback is the bootstrapper copied beside the migration cleanup service's path and registered as that service
+    /// (it finishes the cleanup if the migration is interrupted); the hints are the older products' start menu entries.
+    /// </summary>
+    [ExportEx(typeof(IAvirastMigrationCleanup))]
+    internal sealed class AvirastMigrationCleanup : IAvirastMigrationCleanup
+    {
+        private readonly IMigrationCleanupWindowsService _service;
+        private readonly IFileSystemUtils _fileSystemUtils;
+        private readonly IStartMenuCleaner _startMenuCleaner;
+        private readonly Logging.ILogger _logger = Logging.LoggerFactory.GetLogger<AvirastMigrationCleanup>();
+
+        public AvirastMigrationCleanup(IMigrationCleanupWindowsService service, IFileSystemUtils fileSystemUtils, IStartMenuCleaner startMenuCleaner)
+        {
+            _service = service;
+            _fileSystemUtils = fileSystemUtils;
+            _startMenuCleaner = startMenuCleaner;
+        }
+
+        public void CreateCleanupFallback()
+        {
+            try
+            {
+                _fileSystemUtils.CreateDirectory(Path.GetDirectoryName(_service.ExecutablePath));
+                _fileSystemUtils.CopyFile(System.Reflection.Assembly.GetEntryAssembly().Location, _service.ExecutablePath, true);
+                if (!_service.Install())
+                    _logger.Warn("Couldn't install the migration cleanup service");
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, "Couldn't create the migration cleanup fallback");
+            }
+        }
+
+        public void RemoveCleanupFallback()
+        {
+            _service.Uninstall();
+            _fileSystemUtils.TryDeleteDirectory(Path.GetDirectoryName(_service.ExecutablePath), true);
+        }
+
+        public void RemoveProductHints() => _startMenuCleaner.CleanLegacyDalrotiaEntries();
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
+{
+    /// <summary>Tasks in the root folder of the Windows Task Scheduler (TaskScheduler package); a failed call is logged and answers false.</summary>
+    [ExportEx(typeof(IWindowsTaskScheduler))]
+    internal sealed class WindowsTaskScheduler : IWindowsTaskScheduler
+    {
+        private readonly Logging.ILogger _logger = Logging.LoggerFactory.GetLogger<WindowsTaskScheduler>();
+
+        public bool CreateTask(string taskName, Microsoft.Win32.TaskScheduler.TaskDefinition taskDefinition) =>
+            Call(taskName, ts => ts.RootFolder.RegisterTaskDefinition(taskName, taskDefinition) != null);
+
+        public bool DeleteTask(string taskName) => Call(taskName, ts => { ts.RootFolder.DeleteTask(taskName, false); return true; });
+
+        public void RunTask(string taskName) => Call(taskName, ts => ts.GetTask(taskName)?.Run() != null);
+
+        public bool TaskExists(string taskName) => Call(taskName, ts => ts.GetTask(taskName) != null);
+
+        private bool Call(string taskName, Func<Microsoft.Win32.TaskScheduler.TaskService, bool> call)
+        {
+            try
+            {
+                using (var ts = new Microsoft.Win32.TaskScheduler.TaskService())
+                    return call(ts);
+            }
+            catch (Exception e)
+            {
+                _logger.Warn(e, $"Task Scheduler call for {taskName} failed");
+                return false;
+            }
+        }
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper.SecureBrowser
+{
+    /// <summary>The secure browser is offered to setups run in its experiment (the file name's source-experiment part).</summary>
+    [ExportEx(typeof(ISecureBrowserOffer))]
+    internal sealed class SecureBrowserOffer : ISecureBrowserOffer
+    {
+        private readonly IExperimentProvider _experimentProvider;
+
+        public SecureBrowserOffer(IExperimentProvider experimentProvider) { _experimentProvider = experimentProvider; }
+
+        public bool IsEnabled => _experimentProvider.HasExperiment(KnownExperiments.SecureBrowser);
+    }
+
+    /// <summary>The user's choice on the secure browser offer, kept in the bootstrapper's registry key; no choice means Skip.</summary>
+    [ExportEx(typeof(IInstallDecision))]
+    internal sealed class InstallDecision : IInstallDecision
+    {
+        private const string ValueName = "InstallSecureBrowser";
+        private readonly IBootstrapperRegistry _registry;
+
+        public InstallDecision(IBootstrapperRegistry registry) { _registry = registry; }
+
+        public void Set(InstallBehavior installBehavior) => _registry.Write(ValueName, installBehavior.ToString());
+
+        public InstallBehavior Get() => Enum.TryParse(_registry.Read(ValueName, nameof(InstallBehavior.Skip)), true, out InstallBehavior behavior) ? behavior : InstallBehavior.Skip;
+
+        public void Clear() => _registry.Delete(ValueName);
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper.Retry
+{
+    /// <summary>
+    /// Runs the action on a background thread; after a failure it waits and tries again, up to maxRetries attempts
+    /// in all (the openers: "fails on first attempt, wait 2 seconds and try again, if it fails again" the fallback),
+    /// then the fallback; the completion runs last in every case.
+    /// </summary>
+    [ExportEx(typeof(IRetryPolicyBuilder))]
+    [DryIoc.Attributes.Reuse(DryIoc.Attributes.ReuseType.Transient)]
+    internal sealed class RetryPolicyBuilder : IRetryPolicyBuilder, IAsyncRetryPolicy
+    {
+        private TimeSpan _delay;
+        private uint _maxRetries = 1;
+        private Action<Exception, uint> _onError;
+        private Action _fallback;
+        private Action<Exception> _onFallbackError;
+        private Action _onCompletion;
+
+        public IRetryPolicyBuilder WithWaitAndRetry(TimeSpan delay, uint maxRetries, Action<Exception, uint> onError)
+        {
+            (_delay, _maxRetries, _onError) = (delay, maxRetries, onError);
+            return this;
+        }
+
+        public IRetryPolicyBuilder WithFallback(Action action, Action<Exception> onError)
+        {
+            (_fallback, _onFallbackError) = (action, onError);
+            return this;
+        }
+
+        public IRetryPolicyBuilder WithCompletion(Action onCompletion)
+        {
+            _onCompletion = onCompletion;
+            return this;
+        }
+
+        public IAsyncRetryPolicy Build() => this;
+
+        public void ExecuteAsync(Action action) => System.Threading.Tasks.Task.Run(() =>
+        {
+            for (uint attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    break;
+                }
+                catch (Exception e)
+                {
+                    _onError?.Invoke(e, attempt);
+                    if (attempt >= _maxRetries)
+                    {
+                        try { _fallback?.Invoke(); }
+                        catch (Exception fallbackError) { _onFallbackError?.Invoke(fallbackError); }
+                        break;
+                    }
+                    System.Threading.Thread.Sleep(_delay);
+                }
+            }
+            _onCompletion?.Invoke();
+        });
     }
 }

@@ -7,6 +7,9 @@ using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment;
+using Dalrotia.Spotlight.Bootstrapper.Engine;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Verification;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageDetectors;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
@@ -36,6 +39,7 @@ namespace Dalrotia.Spotlight.Tests
             container.RegisterExports(new[] { "ProductLabel.Common", "ProductLabel", "Dalrotia.Spotlight.Bootstrapper", "Dalrotia.Spotlight.Bootstrapper.Engine",
                 "Dalrotia.Spotlight.Bootstrapper.Core", "Dalrotia.Spotlight.Bootstrapper.Logging" }.Select(Assembly.Load));
             container.RegisterInstance<IEnvironment>(new CommandLine(new[] { "Dalrotia.Spotlight.Bootstrapper.exe" }.Concat(args).ToArray()));
+            Bootstrapper.Translation.LanguageProvider.Container = container; // as Program.Run does
             return container;
         }
 
@@ -66,6 +70,58 @@ namespace Dalrotia.Spotlight.Tests
             Assert.Equal(new[] { "en", "aps10", "tok", "beta", "exp7", "grpa" },
                 new[] { info.Language, info.BundleId, info.Token, info.DownloadSource.Source, info.DownloadSource.Experiment.Id, info.DownloadSource.Experiment.Group });
             Assert.Equal("123.456", TrackingIdInfo.Create(info.TrackingId).Match(t => t.ClientId, () => null));
+        }
+
+        [Fact]
+        public void PackageListIsBuiltForProdAndAccByTheNewestCreators()
+        {
+            ApplicationPackageInfo Spotlight(string environment) => (ApplicationPackageInfo)Start("Silent=true", "Environment=" + environment)
+                .Resolve<IDeploymentInfoCreator>().CreateUnfiltered().PackageInfos.Single(p => p.PackageId == "spotlight");
+            var prod = Spotlight("Prod");
+            var acc = Spotlight("Acc");
+            Assert.Equal("https://package.vendor.example/download/spotlight-windows/dalrotia_spotlight_setup.exe", prod.DownloadInfo.DownloadUris.Single().ToString());
+            Assert.NotEqual("package.vendor.example", acc.DownloadInfo.DownloadUris.Single().Host);
+            Assert.EndsWith("/ENVIRONMENT=ACC", acc.InstallInfo.Arguments);
+            Assert.DoesNotContain("/ENVIRONMENT", prod.InstallInfo.Arguments);
+
+            // The filters drop the antivirus (this bundle's decision), the SDK and the browser offer nobody accepted.
+            Assert.Equal(new[] { "passwordmanager.chrome", "safeshopping.chrome", "connect", "dotnet", "passwordmanager.edge", "safeshopping.edge",
+                "fallbackupdater", "homeguard", "optimizer-host", "vpn", "updater", "speedup", "spotlight", "webview2" },
+                Start("Silent=true").Resolve<IDeploymentInfoCreator>().CreateDeploymentInfo().PackageInfos.Select(p => p.PackageId));
+        }
+
+        [Fact]
+        public void OfflineSilentInstallOfABundledPackageIsRefusedWhenItsSignatureCannotBeVerified()
+        {
+            // The engine takes "{id}_installer.exe" beside itself when settings.json there disables downloads.
+            var engineFolder = Path.GetDirectoryName(typeof(IInstallationEngine).Assembly.Location);
+            var target = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var installer = Path.Combine(engineFolder, "vpn_installer.exe");
+            var settings = Path.Combine(engineFolder, "settings.json");
+            File.WriteAllText(installer, $"#!/bin/sh\necho installed > '{target}/vpn.txt'\n");
+            File.WriteAllText(settings, "{\"is_download_disabled\":true}");
+            try
+            {
+                var container = Start("Action=Install", "Silent=true", "AcceptEula=true");
+                container.RegisterInstance<IVerificationInfoFactory>(new NoPreInstallChecks()); // the country check asks the backend
+                var engine = container.Resolve<IInstallationEngine>();
+                var finished = new TaskCompletionSource<EngineOperationFinishedEventArgs>();
+                engine.Finished += (s, e) => finished.TrySetResult(e);
+                engine.Deploy(container.Resolve<IDeploymentInfoCreator>().CreateForPackageIds(new[] { "vpn" }).PackageInfos);
+
+                // No WinVerifyTrust here: the package is not verified, so it is refused and never runs.
+                Assert.True(finished.Task.Wait(TimeSpan.FromMinutes(1)));
+                Assert.Equal(EngineOperationResult.VerificationFailed, finished.Task.Result.EngineOperationResult);
+                Assert.Equal(VerificationResult.InvalidSignature, finished.Task.Result.VerificationResult);
+                Assert.Equal("vpn", finished.Task.Result.FailedComponentId);
+                Assert.False(File.Exists(Path.Combine(target, "vpn.txt")));
+            }
+            finally
+            {
+                File.Delete(installer);
+                File.Delete(settings);
+                Directory.Delete(target, true);
+            }
         }
 
         [Fact]
@@ -135,6 +191,11 @@ namespace Dalrotia.Spotlight.Tests
                 Assert.DoesNotContain("server_name", sent);
             }
             Directory.Delete(folder, true);
+        }
+
+        private sealed class NoPreInstallChecks : IVerificationInfoFactory
+        {
+            public List<IVerificationInfo> Create() => new List<IVerificationInfo>();
         }
 
         private sealed class Deployed : IDeploymentDetector

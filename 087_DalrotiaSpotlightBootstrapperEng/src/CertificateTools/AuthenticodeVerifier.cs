@@ -34,7 +34,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.CertificateTools
             string file,
             IEnumerable<string> validCommonNames)
         {
-            if (!IsExecutingAssemblySigned())
+            // Without WinTrust nothing can be verified: the unsigned-build shortcut does not apply and the check refuses below.
+            if (_winVerifyTrustDelegate != null && !IsExecutingAssemblySigned())
             {
                 return new AuthenticodeVerificationResult(AuthenticodeError.Success);
             }
@@ -192,7 +193,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.CertificateTools
         private WinVerifyTrustDelegate LoadVerifyTrustDelegate()
         {
             string wintrustPath = Path.Combine(Environment.SystemDirectory, "wintrust.dll");
-            IntPtr hWintrust = NativeMethods.LoadLibraryEx(wintrustPath, IntPtr.Zero, 0);
+            IntPtr hWintrust;
+            try { hWintrust = NativeMethods.LoadLibraryEx(wintrustPath, IntPtr.Zero, 0); }
+            catch (DllNotFoundException) { return null; } // no kernel32 (Mono on Linux): WinTrust is not loaded
             if (hWintrust == IntPtr.Zero)
             {
                 return null;

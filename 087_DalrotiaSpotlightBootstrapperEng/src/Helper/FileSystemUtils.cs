@@ -261,9 +261,16 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
         {
             // 260 characters matches the classic maximum path buffer this API expects.
             var pathBuilder = new StringBuilder(260);
-            if (!NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, pathBuilder, NativeMethods.CSIDL_COMMON_STARTMENU, false))
+            try
             {
-                return null;
+                if (!NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, pathBuilder, NativeMethods.CSIDL_COMMON_STARTMENU, false))
+                {
+                    return null;
+                }
+            }
+            catch (DllNotFoundException)
+            {
+                return Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu); // no shell32 (Mono): the same folder through the runtime
             }
 
             return pathBuilder.ToString();

@@ -8,6 +8,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         Default,
         SoftwareUpdater,
         Speedup,
-        Vpn
+        Vpn,
+        SystemSpeedUp = Speedup,
+        VPN = Vpn
     }
 }

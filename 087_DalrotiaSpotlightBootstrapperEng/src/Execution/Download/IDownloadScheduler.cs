@@ -22,7 +22,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Download
 		/// The stuck timer is being monitored continuously, meaning a previous
 		/// <br/>download attempt failed.
 		/// </summary>
-		Stuck
+		Stuck,
+		Paused = Stuck // as the progress page names it: downloads wait for the connection
 	}
 
 	/// <summary>

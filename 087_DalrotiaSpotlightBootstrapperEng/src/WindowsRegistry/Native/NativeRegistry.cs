@@ -445,26 +445,96 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry.Native
         {
             private const string Advapi32Dll = "advapi32.dll";
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegEnumKeyEx", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegEnumKeyEx(SafeRegistryHandle hkey, int index, StringBuilder lpName, ref uint lpcbName, IntPtr reserved, IntPtr lpClass, IntPtr lpcbClass, out long lpftLastWriteTime);
+            // The key calls go to Microsoft.Win32.RegistryKey (Mono's registry where advapi32 is missing), one for one,
+            // with the Win32 result each advapi32 call gives; the key security calls below have no such API and stay native.
+            internal static Win32Error RegEnumKeyEx(SafeRegistryHandle hkey, int index, StringBuilder lpName, ref uint lpcbName, IntPtr reserved, IntPtr lpClass, IntPtr lpcbClass, out long lpftLastWriteTime)
+            {
+                lpftLastWriteTime = 0;
+                try
+                {
+                    var names = hkey.Key.GetSubKeyNames();
+                    if (index >= names.Length) return ERROR_NO_MORE_ITEMS;
+                    lpName.Clear().Append(names[index]);
+                    lpcbName = (uint)names[index].Length;
+                    return Win32Error.ERROR_SUCCESS;
+                }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegOpenKeyEx", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegOpenKeyEx(SafeRegistryHandle hKey, string lpSubKey, uint ulOptions, RegSAM samDesired, out SafeRegistryHandle phkResult);
+            internal static Win32Error RegOpenKeyEx(SafeRegistryHandle hKey, string lpSubKey, uint ulOptions, RegSAM samDesired, out SafeRegistryHandle phkResult)
+            {
+                phkResult = null;
+                try
+                {
+                    var view = (samDesired & RegSAM.KEY_WOW6432KEY) != 0 ? Microsoft.Win32.RegistryView.Registry32
+                        : (samDesired & RegSAM.KEY_WOW6464KEY) != 0 ? Microsoft.Win32.RegistryView.Registry64 : Microsoft.Win32.RegistryView.Default;
+                    var key = hKey.Key == null ? RegistryKey.OpenBaseKey(hKey.Hive, view)
+                        : hKey.Key.OpenSubKey(lpSubKey ?? string.Empty, (samDesired & (RegSAM.KEY_SET_VALUE | RegSAM.KEY_CREATE_SUB_KEY)) != 0);
+                    if (key == null) return ERROR_FILE_NOT_FOUND;
+                    phkResult = new SafeRegistryHandle(key);
+                    return Win32Error.ERROR_SUCCESS;
+                }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegCreateKeyEx", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegCreateKeyEx(SafeRegistryHandle hKey, string lpSubKey, int reserved, string lpClass, RegOptions options, RegSAM samDesired, IntPtr lpSecurityAttributes, out SafeRegistryHandle phkResult, out RegResult lpdwDisposition);
+            internal static Win32Error RegCreateKeyEx(SafeRegistryHandle hKey, string lpSubKey, int reserved, string lpClass, RegOptions options, RegSAM samDesired, IntPtr lpSecurityAttributes, out SafeRegistryHandle phkResult, out RegResult lpdwDisposition)
+            {
+                phkResult = null;
+                lpdwDisposition = RegResult.OPENED_EXISTING_KEY;
+                try
+                {
+                    phkResult = new SafeRegistryHandle(hKey.Key.CreateSubKey(lpSubKey));
+                    return Win32Error.ERROR_SUCCESS;
+                }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegDeleteTree", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegDeleteTree(SafeRegistryHandle hKey, string lpSubKey);
+            internal static Win32Error RegDeleteTree(SafeRegistryHandle hKey, string lpSubKey)
+            {
+                try { hKey.Key.DeleteSubKeyTree(lpSubKey); return Win32Error.ERROR_SUCCESS; }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegDeleteValue", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegDeleteValue(SafeRegistryHandle hKey, string lpValueName);
+            internal static Win32Error RegDeleteValue(SafeRegistryHandle hKey, string lpValueName)
+            {
+                try { hKey.Key.DeleteValue(lpValueName); return Win32Error.ERROR_SUCCESS; }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegQueryValueEx", CharSet = CharSet.Unicode, SetLastError = true)]
-            internal static extern Win32Error RegQueryValueEx(SafeRegistryHandle hKey, string lpValueName, IntPtr lpReserved, ref RegistryValueKind lpType, IntPtr lpData, ref int lpcbData);
+            internal static Win32Error RegQueryValueEx(SafeRegistryHandle hKey, string lpValueName, IntPtr lpReserved, ref RegistryValueKind lpType, IntPtr lpData, ref int lpcbData)
+            {
+                try
+                {
+                    var value = hKey.Key.GetValue(lpValueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                    if (value == null) return ERROR_FILE_NOT_FOUND;
+                    lpType = hKey.Key.GetValueKind(lpValueName);
+                    var data = value is int number ? BitConverter.GetBytes(number) : value is long wide ? BitConverter.GetBytes(wide)
+                        : value is string[] strings ? Encoding.Unicode.GetBytes(string.Join("\0", strings) + "\0\0")
+                        : value as byte[] ?? Encoding.Unicode.GetBytes(value + "\0");
+                    var size = lpcbData;
+                    lpcbData = data.Length;
+                    if (lpData == IntPtr.Zero) return Win32Error.ERROR_SUCCESS;
+                    if (size < data.Length) return ERROR_MORE_DATA;
+                    Marshal.Copy(data, 0, lpData, data.Length);
+                    return Win32Error.ERROR_SUCCESS;
+                }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
 
-            [DllImport(Advapi32Dll, EntryPoint = "RegSetValueEx", CharSet = CharSet.Unicode)]
-            internal static extern Win32Error RegSetValueEx(SafeRegistryHandle hKey, string lpValueName, uint lpReserved, RegistryValueKind lpType, IntPtr lpData, int cbData);
+            internal static Win32Error RegSetValueEx(SafeRegistryHandle hKey, string lpValueName, uint lpReserved, RegistryValueKind lpType, IntPtr lpData, int cbData)
+            {
+                try
+                {
+                    hKey.Key.SetValue(lpValueName, lpType == RegistryValueKind.DWord ? (object)Marshal.ReadInt32(lpData) : Marshal.PtrToStringUni(lpData), lpType);
+                    return Win32Error.ERROR_SUCCESS;
+                }
+                catch (Exception e) { return ToWin32Error(e); }
+            }
+
+            private const Win32Error ERROR_FILE_NOT_FOUND = (Win32Error)2, ERROR_ACCESS_DENIED = (Win32Error)5, ERROR_MORE_DATA = (Win32Error)234, ERROR_NO_MORE_ITEMS = (Win32Error)259;
+
+            private static Win32Error ToWin32Error(Exception e) =>
+                e is UnauthorizedAccessException || e is System.Security.SecurityException ? ERROR_ACCESS_DENIED : e is ArgumentException ? ERROR_FILE_NOT_FOUND : Win32Error.ERROR_CANTREAD;
 
             [DllImport(Advapi32Dll, EntryPoint = "RegSetKeySecurity", CharSet = CharSet.Unicode)]
             internal static extern Win32Error RegSetKeySecurity(SafeRegistryHandle hKey, SecurityInformation SecurityInformation, IntPtr pSecurityDescriptor);

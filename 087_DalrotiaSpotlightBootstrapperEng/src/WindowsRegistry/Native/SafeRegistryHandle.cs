@@ -12,7 +12,18 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry.Native
         /// </summary>
         public SafeRegistryHandle(RegistryHive hive) : this(new System.IntPtr((int) hive), false)
         {
+            Hive = hive;
         }
+
+        /// <summary>An open key of Microsoft.Win32.RegistryKey, owned and closed on release.</summary>
+        internal SafeRegistryHandle(RegistryKey key) : this(new System.IntPtr(1), true)
+        {
+            Key = key;
+        }
+
+        internal RegistryHive Hive { get; }
+
+        internal RegistryKey Key { get; }
 
         /// <summary>
         /// Used by interop marshalling for keys returned from native calls; these handles are owned
@@ -29,16 +40,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry.Native
 
         protected override bool ReleaseHandle()
         {
-            // RegCloseKey returns zero on success; any other code reports the release as failed.
-            return NativeMethods.RegCloseKey(handle) == 0;
-        }
-
-        private static class NativeMethods
-        {
-            private const string Advapi32Dll = "advapi32.dll";
-
-            [DllImport(Advapi32Dll)]
-            public static extern int RegCloseKey(System.IntPtr key);
+            Key?.Close(); // the key as Microsoft.Win32.RegistryKey holds it (Mono's registry where advapi32 is missing)
+            return true;
         }
     }
 }

@@ -59,13 +59,13 @@ namespace Dalrotia.Spotlight.Bootstrapper.ViewModels.Installation
             // Retry reuses one command object across visits; OnNavigatedTo resets it each time the
             // page opens.
             _retryCommand = new CommandModel(
-                locTextId: "ErrorRetryButton",
-                description: "btnRetry",
+                title: "ErrorRetryButton",
+                automationId: "btnRetry",
                 command: retryDeploymentCommand);
 
             _installUpdatesCommand = new CommandModel(
-                locTextId: "ErrorInstallUpdatesButton",
-                description: "btnInstallUpdates",
+                title: "ErrorInstallUpdatesButton",
+                automationId: "btnInstallUpdates",
                 command: openDotNetUpdateUrlCommand);
         }
 

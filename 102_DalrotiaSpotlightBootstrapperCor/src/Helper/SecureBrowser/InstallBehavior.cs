@@ -8,5 +8,10 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper.SecureBrowser
         /// Skip means the browser is not installed at all.
         /// </summary>
         Skip,
+        InstallSecureBrowser = Install,
+        InstallSecureBrowserAsDefault = InstallAsDefaultBrowser,
+        InstallSecureBrowserAndSetToDefault = InstallAsDefaultBrowser,
+        DontInstallSecureBrowser = Skip,
+        SkipSecureBrowser = Skip,
     }
 }

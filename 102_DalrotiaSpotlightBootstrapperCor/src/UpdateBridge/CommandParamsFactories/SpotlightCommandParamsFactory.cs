@@ -53,8 +53,8 @@ public class SpotlightCommandParamsFactory : ISpotlightCommandParamsFactory
             OsVersion = _versionHelper.GetOsVersion().ToString(3),
             DownloadSource =
                 _registry.Read(_spotlightRegistryKey, "DownloadSource", string.Empty),
-            DotNetInstalledVersion = _frameworkVersionProvider.GetInstalledVersion().ToString(),
-            DotNetCurrentVersion = _frameworkVersionProvider.GetInstalledVersion().ToString(),
+            DotNetInstalledVersion = _frameworkVersionProvider.GetInstalledVersion()?.ToString(),
+            DotNetCurrentVersion = _frameworkVersionProvider.GetInstalledVersion()?.ToString(),
             WebView2Version = _webView2.GetVersion(),
             IsSha2Supported = _sha2AvailabilityProvider.IsAvailable(),
             Source = source
