@@ -36,7 +36,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
                 // Created lazily on first read and kept, so a test can assign a replacement before
                 // any use; assigning null makes the next read fall back to the shared instance
                 // again.
-                return this.defaultBrowserInfo ?? (this.defaultBrowserInfo = Dalrotia.OE.WinCore.Utility.DefaultBrowserInfo.Instance);
+                return this.defaultBrowserInfo ?? (this.defaultBrowserInfo = Dalrotia.OE.WinCore.Utility.DefaultBrowser.Instance);
             }
 
             set

@@ -8,6 +8,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
     using WinCore.Interface;
     using WinCore.Utility;
 
+    using ServiceStatus = Dalrotia.OE.WinCore.ServiceStatus;
     /// <summary>
     /// Abstract base that keeps one set of browser extension monitors per Windows user SID, created
     /// on log-on and stopped and dropped on log-off. Subclasses decide which browsers get a monitor
@@ -168,7 +169,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
             // installed. A missing browser key gives a null Value, and "== true" turns that into
             // false.
             return BrowserInfo.Instance
-                .GetBrowsersData(browser => browserInfoListCopy.FirstOrDefault(element => element.Key == browser).Value?.ExtensionIsInstalled == true).Select(
+                .GetBrowsersData(browser => browserInfoListCopy.FirstOrDefault(element => element.Key.ToAcpBrowser() == browser).Value?.ExtensionIsInstalled == true).Select(
                     browserData => new ExtensionData
                     {
                         Browser = browserData.Browser,

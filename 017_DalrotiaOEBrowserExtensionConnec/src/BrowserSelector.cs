@@ -45,7 +45,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
             }
 
             // Reached only when none of the three browsers is running for this user.
-            return DefaultBrowserInfo.Instance.GetExecutablePath(WindowsIdentity.GetCurrent());
+            return DefaultBrowser.Instance.GetExecutablePath(WindowsIdentity.GetCurrent());
         }
     }
 }

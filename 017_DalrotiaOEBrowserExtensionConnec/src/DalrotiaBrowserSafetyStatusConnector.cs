@@ -90,12 +90,12 @@ namespace Dalrotia.OE.BrowserExtensionConnector
         {
             foreach (var browserData in browsersData)
             {
-                var extensionIds = GetExtensionIds(browserData.Browser);
+                var extensionIds = GetExtensionIds(browserData.Browser.ToOeBrowser());
 
                 IAbsProductInfo absProductInfo;
                 if (absProductInfos.TryGetValue(userSid, out absProductInfo))
                 {
-                    browserData.RandomSerialNumber = absProductInfo.GetRandomSerialNumber(browserData.Browser, extensionIds);
+                    browserData.RandomSerialNumber = absProductInfo.GetRandomSerialNumber(browserData.Browser.ToOeBrowser(), extensionIds);
                 }
             }
         }

@@ -2,6 +2,7 @@ using System;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 
+using ITimer = Dalrotia.OE.WinCore.Interface.ITimer;
 namespace Dalrotia.OE.BrowserExtensionConnector
 {
     public class ExtensionStatusMonitor<T> where T : IBrowserProductInfo

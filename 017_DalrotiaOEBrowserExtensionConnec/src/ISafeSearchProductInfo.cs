@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore;
 
 namespace Dalrotia.OE.BrowserExtensionConnector

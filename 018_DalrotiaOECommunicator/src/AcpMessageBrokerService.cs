@@ -9,6 +9,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 
+using Message = Dalrotia.Acp.Messages.Message;
 namespace Dalrotia.OE.Communicator
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 using System.Runtime.Serialization;
 using Dalrotia.OE.Communicator.Interface;
 

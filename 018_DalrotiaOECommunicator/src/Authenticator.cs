@@ -8,6 +8,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
+using ITokenStorage = Dalrotia.OE.WinCore.Interface.ITokenStorage;
 using HttpRequestor = Dalrotia.OE.WinCore.HttpRequestor;
 
 namespace Dalrotia.OE.Communicator
@@ -41,8 +42,8 @@ namespace Dalrotia.OE.Communicator
             SecureConnection = secureConnection;
             // Two separate stores: the backend token comes back from every successful login, while
             // the custom-kit token is used once to register the device.
-            BackendTokenStorage = FileTokenStorage.CreateBackendTokenStorage();
-            CustomKitTokenStorage = FileTokenStorage.CreateCustomKitTokenStorage();
+            BackendTokenStorage = WinCore.FileTokenStorage.CreateBackendTokenStorage();
+            CustomKitTokenStorage = WinCore.FileTokenStorage.CreateCustomKitTokenStorage();
             this.manifestCheckUpdateMessagePayloadFactory = manifestCheckUpdateMessagePayloadFactory;
             // Message descriptors are registered before any request is sent, so responses can be
             // deserialized into the typed Message<T> that the handlers cast to.
@@ -123,15 +124,15 @@ namespace Dalrotia.OE.Communicator
             // The response object is changed in place, so the Success result also travels inside
             // the ProfileInfoData built from it.
             response.Result = AuthenticationResult.Success;
-            PermanentConnectionUrl = response.PermanentConnectionUrl;
+            PermanentConnectionUrl = response.PermanentConnectionURL;
             // Replaces the stored backend token with the one in the response; this is what makes
             // later LoginWithToken calls work.
             SetUserToken(response.Token);
             AuthenticatedUserSid = userSid;
             SessionId = response.SessionId;
-            ConnectionsServerUrl = response.ConnectionsServerUrl;
+            ConnectionsServerUrl = response.ConnectionsServerURL;
             this.OnAuthenticationSucceeded?.Invoke(userSid,
-                new ProfileInfoData(response));
+                new ProfileInfoData { FirstName = response.FirstName, LastName = response.LastName, PictureUrl = response.AvatarImageUrl });
             // SafeInvoke is used because the event may have no subscribers.
             CanUserAuthenticateChanged.SafeInvoke(this, new CanUserAuthenticateChangedEventArgs(true));
             return response.Result;

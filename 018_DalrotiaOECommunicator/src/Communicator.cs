@@ -9,6 +9,7 @@ using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
+using ServiceStack;
 using ServiceStack.Text;
 
 namespace Dalrotia.OE.Communicator

@@ -4,6 +4,7 @@ using System.Threading;
 using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
+using ServiceStack;
 using ServiceStack.Text;
 
 namespace Dalrotia.OE.Communicator

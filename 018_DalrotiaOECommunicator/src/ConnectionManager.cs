@@ -8,6 +8,7 @@ using Dalrotia.Acp.Endpoints.NamedPipe;
 using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
+using INamedPipeAuthenticationService = Dalrotia.Acp.Endpoints.NamedPipe.INamedPipeAuthenticationService;
 namespace Dalrotia.OE.Communicator
 {
     /// <summary>
@@ -364,7 +365,7 @@ namespace Dalrotia.OE.Communicator
         /// <summary>
         /// The logger singleton.
         /// </summary>
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         /// <summary>
         /// The WCF service host exposing the communicator service over a named pipe.

@@ -18,7 +18,7 @@ namespace Dalrotia.OE.Communicator
         /// path through the internal constructor.
         /// </summary>
         private FileTokenStorage(string propertyName, bool useApplicationStorageAsFallback)
-            : this(OEProductInfo.MakeFullPathInAppDataDirectory(DataStorage.DefaultSettingsFileName), propertyName, useApplicationStorageAsFallback)
+            : this(OeProductInfo.Instance.MakeFullPathInAppDataDirectory(DataStorage.DefaultSettingsFileName), propertyName, useApplicationStorageAsFallback)
         {
         }
 

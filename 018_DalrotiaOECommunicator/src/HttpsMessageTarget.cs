@@ -37,7 +37,7 @@ namespace Dalrotia.OE.Communicator
         /// <summary>
         /// The logger singleton.
         /// </summary>
-        readonly Lazy<ILogger> logger = new Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         /// <summary>
         /// Sends data to the given path at <see cref="httpsBackendUri"/>.

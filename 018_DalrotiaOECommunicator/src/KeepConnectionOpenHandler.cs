@@ -5,6 +5,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 
+using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
 namespace Dalrotia.OE.Communicator
 {
     [Export(typeof(IKeepConnectionOpenHandler))]

@@ -19,7 +19,7 @@ namespace Dalrotia.OE.Communicator {
       Dalrotia.OE.WinCore.Lazy<Dalrotia.OE.WinCore.Interface.ILogger>
       logger =
         new Dalrotia.OE.WinCore.Lazy<Dalrotia.OE.WinCore.Interface.ILogger>(
-          Dalrotia.OE.WinCore.Utility.LoggerFacade.GetCurrentClassLogger);
+          Dalrotia.OE.WinCore.LoggerFacade.GetCurrentClassLogger);
 
     private
       List<Dalrotia.OE.Communicator.Interface.MessageMap>

@@ -8,6 +8,8 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 
+using MessageReceivedEventArgs = WebSocket4Net.MessageReceivedEventArgs;
+using IEventTracker = Dalrotia.Mixpanel.IEventTracker;
 namespace Dalrotia.OE.Communicator
 {
     [Export(typeof(IPermanentConnectionManager))]
@@ -176,8 +178,12 @@ namespace Dalrotia.OE.Communicator
             return connectSuccess;
         }
 
+        // Declared by IPermanentConnectionManager ("callers receive incoming socket messages only through this event").
+        public event EventHandler<MessageReceivedEventArgs> MessageReceived;
+
         private void OnMessageReceived(object sender, MessageReceivedEventArgs e)
         {
+            MessageReceived?.Invoke(this, e);
             logger.Value.Debug("Permanent connection message received: " + e.Message);
             if (e.Message.Contains("INVALID_TOKEN"))
             {

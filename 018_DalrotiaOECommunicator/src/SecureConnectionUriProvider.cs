@@ -1,4 +1,5 @@
 using System;
+using Dalrotia.OE.WinCore;
 using System.ComponentModel.Composition;
 using Dalrotia.OE.Communicator.Properties;
 using Dalrotia.OE.WinCore.Extensions;

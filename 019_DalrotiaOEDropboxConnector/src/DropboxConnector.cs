@@ -8,6 +8,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Extensions;
 
+using ServiceStatus = Dalrotia.OE.WinCore.ServiceStatus;
 namespace Dalrotia.OE.DropboxConnector
 {
     /// <summary>
@@ -18,25 +19,27 @@ namespace Dalrotia.OE.DropboxConnector
     public class DropboxConnector : DesktopApplicationConnector, IServiceModule
     {
         [ImportingConstructor]
-        public DropboxConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "dropbox")
+        public DropboxConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "dropbox", sessionManager)
         { }
 
         public string Name { get { return "DropboxConnector"; } }
         
-        protected override Dalrotia.OE.WinCore.Interface.ServiceModel.Status GetDeviceState()
+        // Written against an older DesktopApplicationConnector: the state is a StatusData there now, and the
+        // status is given by GetServiceStatus.
+        protected override StatusData GetDeviceState()
         {
             // No logged-on user means the module reports DISABLED rather than the base class
             // state.
             var sid = SessionUtils.GetLoggedOnUserSid();
             if (string.IsNullOrEmpty(sid))
             {
-                return Dalrotia.OE.WinCore.Interface.ServiceModel.Status.DISABLED;
+                return new StatusData(Dalrotia.OE.WinCore.Interface.ServiceModel.Status.DISABLED);
             }
             return base.GetDeviceState();
         }
 
-        public override IServiceStatus GetDeviceInfo()
+        public override IServiceStatus GetServiceStatus()
         {
             var sid = SessionUtils.GetLoggedOnUserSid();
             if (string.IsNullOrEmpty(sid))

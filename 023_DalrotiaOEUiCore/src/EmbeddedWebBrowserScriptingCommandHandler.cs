@@ -11,6 +11,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
+using ResourceLocation = Dalrotia.Acp.ResourceLocation;
 namespace Dalrotia.OE.UiCore
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 namespace Dalrotia.OE.UiCore
 {

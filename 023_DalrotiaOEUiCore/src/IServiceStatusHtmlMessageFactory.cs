@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using Dalrotia.OE.WinCore;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 
 namespace Dalrotia.OE.UiCore
 {

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 using System.Windows.Forms;
 using Dalrotia.OE.UiCore.IcarusLayoutManager;
 

@@ -4,7 +4,7 @@ using System.Windows.Media;
 using Dalrotia.OE.UiCore.Properties;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.UiCore

@@ -7,7 +7,7 @@ namespace Dalrotia.OE.UiCore
     using Dalrotia.OE.Communicator.Interface;
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Interface;
-    using Dalrotia.OE.WinCore.Interface.ServiceModel;
+    using static Dalrotia.OE.WinCore.Interface.ServiceModel;
     using Dalrotia.OE.WinCore.Utility;
 
     using Status = Dalrotia.OE.WinCore.Interface.ServiceModel.Status;

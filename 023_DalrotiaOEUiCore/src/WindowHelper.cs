@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;

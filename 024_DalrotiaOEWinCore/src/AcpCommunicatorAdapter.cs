@@ -11,6 +11,7 @@ using Dalrotia.Acp.Messages.JsonApi;
 using System.Threading;
 using System.Net;
 
+using Message = Dalrotia.Acp.Messages.Message;
 namespace Dalrotia.OE.WinCore
 {
 	/// <summary>

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Messages;
+using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore.Interface;
 using Message = Dalrotia.Acp.Messages.Message;
 using Notification = Dalrotia.Acp.Messages.Notification;
@@ -111,7 +112,7 @@ namespace Dalrotia.OE.WinCore
             });
         }
 
-        private Request<HandshakeRequestData> ReadHandshakeRequest()
+        private Dalrotia.Acp.Messages.JsonApi.Request<HandshakeRequestData> ReadHandshakeRequest()
         {
             var jsonText = ReadFromStream();
             var message = AcpMessageSerializer.Instance.DeserializeFromJson(jsonText);
@@ -119,7 +120,7 @@ namespace Dalrotia.OE.WinCore
             if (message == null)
                 throw new Exception("Unable to deserialize handshake message: " + jsonText);
 
-            var handshakeRequest = new Request<HandshakeRequestData>(message);
+            var handshakeRequest = new Dalrotia.Acp.Messages.JsonApi.Request<HandshakeRequestData>(message);
 
             if (handshakeRequest.PayloadDataAttributes == null)
                 throw new Exception("Unable to deserialize handshake message payload: " + jsonText);
@@ -174,13 +175,13 @@ namespace Dalrotia.OE.WinCore
             requestResponseMap.Remove(acpMessage.Id);
         }
 
-        private void InterceptGetResourcesResponse(Response<List<ResourceLocation>> response)
+        private void InterceptGetResourcesResponse(Dalrotia.Acp.Messages.JsonApi.Response<List<ResourceLocation>> response)
         {
             RemoveOwnResourceLocations(response);
             SendResponse(response);
         }
 
-        private void RemoveOwnResourceLocations(Response<List<ResourceLocation>> response)
+        private void RemoveOwnResourceLocations(Dalrotia.Acp.Messages.JsonApi.Response<List<ResourceLocation>> response)
         {
             resourceLocations.ForEach(delegate(ResourceLocation resourceLocation)
             {

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 
+using Message = Dalrotia.Acp.Messages.Message;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>

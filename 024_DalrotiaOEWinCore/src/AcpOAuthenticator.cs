@@ -14,6 +14,7 @@ using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 using Dalrotia.OE.WinCore.Utility;
 using ServiceStack.Text;
 
+using Message = Dalrotia.Acp.Messages.Message;
 namespace Dalrotia.OE.WinCore
 {
 	/// <summary>
@@ -287,7 +288,7 @@ namespace Dalrotia.OE.WinCore
 		/// </summary>
 		private AcpOAuthToken GetTokenFromAcpMessage(Message message)
 		{
-			var acpOAuthToken = JsonSerializer.DeserializeFromString<AcpOAuthToken>(message.Payload);
+			var acpOAuthToken = JsonSerializer.DeserializeFromString<AcpOAuthToken>(message.Payload as string);
 
 			if (acpOAuthToken != null)
 			{
@@ -313,7 +314,7 @@ namespace Dalrotia.OE.WinCore
 		/// </summary>
 		private bool TryGetOauthError(Message message, out OauthError oauthError)
 		{
-			oauthError = JsonSerializer.DeserializeFromString<OauthError>(message.Payload);
+			oauthError = JsonSerializer.DeserializeFromString<OauthError>(message.Payload as string);
 			return string.IsNullOrEmpty(oauthError?.Error) == false;
 		}
 
@@ -378,7 +379,7 @@ namespace Dalrotia.OE.WinCore
 					Title = "Not able to authenticate with the backend",
 					Detail = detail
 				}
-			}, message?.Payload, message?.StatusCode));
+			}, message?.Payload as string, message?.StatusCode));
 		}
 
 		/// <summary>
@@ -392,7 +393,7 @@ namespace Dalrotia.OE.WinCore
 						Title = oauthError.Error,
 						Detail = oauthError.ErrorDescription
 					}
-				}, message.Payload, message.StatusCode));
+				}, message.Payload as string, message.StatusCode));
 		}
 	}
 }

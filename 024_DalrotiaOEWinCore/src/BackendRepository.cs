@@ -9,6 +9,7 @@ namespace Dalrotia.OE.WinCore
     using Utility;
     using Extensions;
 
+    using Message = Dalrotia.Acp.Messages.Message;
     [Export(typeof (IBackendRepository))]
     public class BackendRepository : IBackendRepository
     {

@@ -1,4 +1,4 @@
-namespace Dalrotia.OE.WinCore
+namespace Dalrotia.OE.WinCore.Interface
 {
     /// <summary>
     /// Browsers the product can detect; NoBrowser stands for the absence of any browser.
@@ -8,6 +8,15 @@ namespace Dalrotia.OE.WinCore
         NoBrowser,
         Chrome,
         Firefox,
-        InternetExplorer
+        InternetExplorer,
+        // The upper-case names AbsCompatibleBrowserChecker uses.
+        NONE = NoBrowser,
+        CHROME = Chrome,
+        FIREFOX = Firefox,
+        // The names of the older connectors (017).
+        GoogleChrome = Chrome,
+        GOOGLECHROME = Chrome,
+        MozillaFirefox = Firefox,
+        MOZILLAFIREFOX = Firefox
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
+using Dalrotia.Acp.Resources.ConnectServices;
 
 
 namespace Dalrotia.OE.WinCore
@@ -62,22 +63,22 @@ namespace Dalrotia.OE.WinCore
                 ServicePack = Environment.OSVersion.ServicePack,
                 MotherBoard = new MotherBoard
                     {
-                        Brand = HardwareDeviceInfo.Motherboard.Manufacturer,
-                        Model = HardwareDeviceInfo.Motherboard.Product
+                        Brand = Utility.HardwareDeviceInfo.Motherboard.Manufacturer,
+                        Model = Utility.HardwareDeviceInfo.Motherboard.Product
                     },
                 CPU = new CPU
                 {
-                    Frequency = ToInt32(HardwareDeviceInfo.Processor.MaxClockSpeed),
-                    Name = HardwareDeviceInfo.Processor.Name,
-                    Threads = ToInt32(HardwareDeviceInfo.Processor.NumberOfCores)
+                    Frequency = ToInt32(Utility.HardwareDeviceInfo.Processor.MaxClockSpeed),
+                    Name = Utility.HardwareDeviceInfo.Processor.Name,
+                    Threads = ToInt32(Utility.HardwareDeviceInfo.Processor.NumberOfCores)
                 },
                 Memory = new MemoryInfo
                 {
-                    TotalSize = ToKiloBytes(HardwareDeviceInfo.TotalMemory),
-                    Frequency = ToInt32(HardwareDeviceInfo.MemoryFrequency)
+                    TotalSize = ToKiloBytes(Utility.HardwareDeviceInfo.TotalMemory),
+                    Frequency = ToInt32(Utility.HardwareDeviceInfo.MemoryFrequency)
                 },
-                GraphicCards = HardwareDeviceInfo.GraphicCards,
-                Disks = HardwareDeviceInfo.HardDisksInfo,
+                GraphicCards = Utility.HardwareDeviceInfo.GraphicCards,
+                Disks = Utility.HardwareDeviceInfo.HardDisksInfo,
                 PartnerId = "dalrotia",
                 UserSid = userSid
             };
@@ -88,8 +89,8 @@ namespace Dalrotia.OE.WinCore
         private void UpdateDynamicData(DevUpdateDataCommand devUpdateData, string userSid)
         {
             devUpdateData.Browsers = BrowserInfo.Instance.GetInstalledBrowsersData(userSid);
-            devUpdateData.ScreenResolution = HardwareDeviceInfo.PrimaryScreenResolution;
-            devUpdateData.Partitions = HardwareDeviceInfo.Partitions;
+            devUpdateData.ScreenResolution = Utility.HardwareDeviceInfo.PrimaryScreenResolution;
+            devUpdateData.Partitions = Utility.HardwareDeviceInfo.Partitions;
             devUpdateData.UserSid = userSid;
             // A missing tracking id becomes an empty string rather than null.
             devUpdateData.TrackingId = dataStorage.GetApplicationProperty("TrackingId") ?? string.Empty;

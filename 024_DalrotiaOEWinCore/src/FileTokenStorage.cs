@@ -3,7 +3,7 @@ using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.WinCore
 {
-    public class FileTokenStorage : ITokenStorage
+    public class FileTokenStorage : Interface.ITokenStorage
     {
         private readonly string propertyName;
         private readonly DataStorage dataStorage;
@@ -23,24 +23,24 @@ namespace Dalrotia.OE.WinCore
             this.propertyName = propertyName;
         }
 
-        public static ITokenStorage CreateCustomKitTokenStorage()
+        public static Interface.ITokenStorage CreateCustomKitTokenStorage()
         {
             // These property names are the keys stored in the settings file; renaming one orphans
             // the tokens already saved under it.
             return new FileTokenStorage("customKitToken");
         }
 
-        public static ITokenStorage CreateBackendTokenStorage()
+        public static Interface.ITokenStorage CreateBackendTokenStorage()
         {
             return new FileTokenStorage("token");
         }
 
-        public static ITokenStorage CreateBackendAnonymousTokenStorage()
+        public static Interface.ITokenStorage CreateBackendAnonymousTokenStorage()
         {
             return new FileTokenStorage("anonymoustoken");
         }
 
-        public static ITokenStorage CreateOAuthTokenStorage()
+        public static Interface.ITokenStorage CreateOAuthTokenStorage()
         {
             return new FileTokenStorage("oAuthAccessToken");
         }

@@ -7,6 +7,7 @@ using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 using Microsoft.Win32;
 
+using RegistryView = Dalrotia.OE.WinCore.Interface.RegistryView;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>

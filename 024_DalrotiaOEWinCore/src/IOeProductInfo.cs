@@ -20,6 +20,9 @@ namespace Dalrotia.OE.WinCore
         Version PreviousVersion { get; set; }
         bool IsJustInstalled { get; }
         CultureInfo Culture { get; }
+        string PartnerId { get; }
+        Version CurrentVersion { get; }
+        bool IsMasterLauncher { get; }
 
         /// <summary>
         /// These build absolute paths by joining subPath onto the matching product directory.

@@ -22,7 +22,7 @@ namespace Dalrotia.OE.WinCore
         /// <param name="command">SQL command</param>
         /// <param name="ordinal">Index of the column to extract (Starting by 0)</param>
         /// <returns>List of values read by the command.</returns>
-        List<string> GetValues(SQLiteCommand command, int ordinal);
+        List<string> GetValues(SQLiteCommand command, int ordinal = 0);
 
         /// <summary>
         /// Closes the given Connection

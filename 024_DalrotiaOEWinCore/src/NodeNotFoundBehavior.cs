@@ -18,6 +18,11 @@ namespace Dalrotia.OE.WinCore
         /// <summary>
         /// Null is returned
         /// </summary>
-        ReturnNull = 2
+        ReturnNull = 2,
+
+        /// <summary>
+        /// Null is returned (the name the service host, 061, uses)
+        /// </summary>
+        StopExecution = ReturnNull
     }
 }

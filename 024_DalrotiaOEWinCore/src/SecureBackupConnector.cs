@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.ServiceProcess;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 using Dalrotia.OE.WinCore.Utility;
 using Microsoft.Win32;
 

@@ -60,7 +60,7 @@ namespace Dalrotia.OE.WinCore
         /// A 0 based index for the column in the query result.
         /// Column denotes the column names </param>
         /// <exception cref="SQLiteException">in case of database problems. </exception>
-        public List<string> GetValues(SQLiteCommand command, int ordinal)
+        public List<string> GetValues(SQLiteCommand command, int ordinal = 0)
         {
             // The command must already be bound to an open connection. Disposing the reader
             // releases the statement even if GetString throws partway through.

@@ -143,7 +143,13 @@ namespace Dalrotia.OE.WinCore
             });
         }
 
-        public string[] GetDirectories(string path, string searchPattern, SearchOption searchOption)
+        // Written for the build: the product infos (017) ask for a file's time stamp.
+        public DateTime GetLastWriteTime(string path)
+        {
+            return File.GetLastWriteTime(path);
+        }
+
+        public string[] GetDirectories(string path, string searchPattern, SearchOption searchOption = SearchOption.TopDirectoryOnly)
         {
             return Directory.GetDirectories(path, searchPattern, searchOption);
         }

@@ -105,7 +105,7 @@ namespace Dalrotia.OE.WinCore
                 {
                     // Clearing the expiry removes the stored value; expirationDateWasRead stays as
                     // it was.
-                    this.dataStorage.RemoveApplicationProperty("oAuthAccessTokenExpireDate");
+                    this.dataStorage.DeleteApplicationProperty("oAuthAccessTokenExpireDate");
                 }
             }
         }

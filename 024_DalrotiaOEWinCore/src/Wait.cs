@@ -9,7 +9,7 @@ namespace Dalrotia.OE.WinCore
     /// </summary>
     public static class Wait
     {
-        private static readonly Lazy<ILogger> Logger = new Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        private static readonly Lazy<ILogger> Logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         /// <summary>
         /// Waits for the condition to become true, until timeout.

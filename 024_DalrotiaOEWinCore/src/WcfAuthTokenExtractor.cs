@@ -10,6 +10,7 @@ namespace Dalrotia.OE.WinCore
     using Dalrotia.OE.WinCore.Extensions;
     using Dalrotia.OE.WinCore.Interface;
 
+    using NamedPipeAuthenticationToken = Dalrotia.Acp.Endpoints.NamedPipe.NamedPipeAuthenticationToken;
     /// <summary>
     /// Helper class for native named pipe processing.
     /// Code source here:
@@ -18,7 +19,7 @@ namespace Dalrotia.OE.WinCore
     [Export(typeof(IWcfAuthTokenExtractor))]
     public class WcfAuthTokenExtractor : IWcfAuthTokenExtractor
     {
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         /// <summary>
         /// Extracts the authorization token from a WCF message and operation channel.

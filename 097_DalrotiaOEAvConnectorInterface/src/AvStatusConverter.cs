@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using Dalrotia.Acp.Resources.Antivirus;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 using ServiceStack.Text;
 
 namespace Dalrotia.OE.AvConnector.Interface

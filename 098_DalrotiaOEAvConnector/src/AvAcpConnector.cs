@@ -8,7 +8,7 @@ using Dalrotia.Acp.Resources.Antivirus;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 using Dalrotia.OE.WinCore.Utility;
 using Dalrotia.OE.AvConnector.Interface;
 

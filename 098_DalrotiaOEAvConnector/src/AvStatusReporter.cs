@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using Dalrotia.OE.AvConnector.Extensions;
 using Dalrotia.OE.AvConnector.Interface;
 using Dalrotia.OE.WinCore;
-using Dalrotia.OE.WinCore.DiContainer;
+using static Dalrotia.OE.WinCore.DiContainer;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface.ComHelpers;
 

@@ -3,15 +3,7 @@ using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.Communicator.Interface
 {
-    /// <summary>
-    /// Connecting is a third state, neither connected nor disconnected.
-    /// </summary>
-    public enum ConnectionState
-    {
-        Connected,
-        Disconnected,
-        Connecting
-    }
+    // ConnectionState: built once, from 121 (Dalrotia.OE.WinCore.Interface.ConnectionState), which every user imports.
 
     public interface IBackendCommunicator : IMessageSender
     {

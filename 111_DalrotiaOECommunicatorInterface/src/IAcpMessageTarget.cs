@@ -1,6 +1,7 @@
 using System;
 using Dalrotia.Acp.Messages;
 using Dalrotia.OE.WinCore.Interface;
+using Message = Dalrotia.Acp.Messages.Message;
 
 namespace Dalrotia.OE.Communicator.Interface
 {

@@ -9,8 +9,8 @@ namespace Dalrotia.OE.Communicator.Interface
     /// </summary>
     public interface IMessageBroker
     {
-        void RegisterMessageHandler(IMessageHandler messageHandler, string messagePrefix, string targetUserSid);
-        void RegisterMessageHandler(Action<Message, Session, MessageAcl> handler, string messagePrefix, string targetUserSid);
+        void RegisterMessageHandler(IMessageHandler messageHandler, string messagePrefix, string targetUserSid = null);
+        void RegisterMessageHandler(Action<Message, Session, MessageAcl> handler, string messagePrefix, string targetUserSid = null);
         void UnregisterMessageHandler(IMessageHandler messageHandler, string messagePrefix);
         void DispatchResponseAsync(Message message, Session session);
         void DispatchResponseAsync(Message message, Session session, string targetUserSid);
@@ -22,8 +22,8 @@ namespace Dalrotia.OE.Communicator.Interface
         /// <summary>
         /// Synchronous form of DispatchMessageAsync with the same arguments.
         /// </summary>
-        void DispatchMessage(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl);
-        void DispatchMessageAsync(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl);
+        void DispatchMessage(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl = MessageAcl.User);
+        void DispatchMessageAsync(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl = MessageAcl.User);
     }
 
     /// <summary>
@@ -40,5 +40,7 @@ namespace Dalrotia.OE.Communicator.Interface
         /// Ignore the message id.
         /// </summary>
         Ignore,
+        // Members the code uses that the enum lacked.
+        AddItToTheMessage, NotifyAboutTheBehaviour
     }
 }

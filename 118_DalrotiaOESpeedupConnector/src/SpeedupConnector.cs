@@ -17,8 +17,8 @@ namespace Dalrotia.OE.SpeedupConnector
     public class SpeedupConnector : DesktopApplicationConnector, IServiceModule, ISpeedupConnector, IServiceStatusProvider
     {
         [ImportingConstructor]
-        public SpeedupConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "speedup") { }
+        public SpeedupConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "speedup", sessionManager) { }
 
         #region IServiceModule Members
 

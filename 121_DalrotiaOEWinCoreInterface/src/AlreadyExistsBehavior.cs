@@ -6,6 +6,7 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// Explicit zero makes Overwrite the default value of an uninitialized field.
         /// </summary>
-        DoNotOverwrite
+        DoNotOverwrite,
+        DontOverwrite = DoNotOverwrite
     }
 }

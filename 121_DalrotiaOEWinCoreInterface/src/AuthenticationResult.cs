@@ -24,5 +24,7 @@ namespace Dalrotia.OE.WinCore.Interface
         RequireCaptcha,
         AnonymousUserNotRegistered,
         Timeout,
+        // Members the code uses that the enum lacked.
+        AnonymousRegistrationError, AuthenticationLocked, CommunicationError, CustomKitTokenNeeded, DeviceAlreadyRegistered, Error, Failed, IncorrectToken, ServerError, Untried, UserNotLoggedIn
     }
 }

@@ -52,7 +52,7 @@ namespace Dalrotia.OE.WinCore.Interface
             {
                 // A new descriptor is built on every read; callers comparing descriptors by
                 // reference get a different instance each time.
-                return new MessageDescriptor(UpdateImageMessageDescriptorId, typeof(WinCore.Message<UpdateAvatarImageCommand>));
+                return new MessageDescriptor(UpdateImageMessageDescriptorId, typeof(Message<UpdateAvatarImageCommand>));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Dalrotia.OE.WinCore.Interface
             {
                 // Pairs the get-image id with the GetAvatarImageCommand payload type, so a
                 // GET_IMAGE message is read as that type.
-                return new MessageDescriptor(AvatarImageMessages.AvatarGetImage, typeof(WinCore.Message<GetAvatarImageCommand>));
+                return new MessageDescriptor(AvatarImageMessages.AvatarGetImage, typeof(Message<GetAvatarImageCommand>));
             }
         }
 
@@ -92,7 +92,7 @@ namespace Dalrotia.OE.WinCore.Interface
             {
                 // Binds the administrator update id to UpdateAdministratorAvatarInfoCommand;
                 // changing the type here changes how received messages are deserialized.
-                return new MessageDescriptor(UpdateAdministratorInfoMessageDescriptorId, typeof(WinCore.Message<UpdateAdministratorAvatarInfoCommand>));
+                return new MessageDescriptor(UpdateAdministratorInfoMessageDescriptorId, typeof(Message<UpdateAdministratorAvatarInfoCommand>));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Dalrotia.OE.WinCore.Interface
                 // The get-administrator-info request carries the same payload type as the
                 // administrator update, UpdateAdministratorAvatarInfoCommand, not a separate get
                 // command.
-                return new MessageDescriptor(AvatarGetAdministratorInfo, typeof(WinCore.Message<UpdateAdministratorAvatarInfoCommand>));
+                return new MessageDescriptor(AvatarGetAdministratorInfo, typeof(Message<UpdateAdministratorAvatarInfoCommand>));
             }
         }
     }

@@ -11,6 +11,8 @@ namespace Dalrotia.OE.WinCore.Interface
         NO_CONNECTION,
         TIMEOUT,
         SERVER_INTERNAL_ERROR,
-        SERVER_INVALID_REQUEST
+        SERVER_INVALID_REQUEST,
+        // Members the code uses that the enum lacked.
+        AcpError, AcpErrorServerError, AcpErrorUserDefined, AmsErrorInternal, AmsErrorNoNetwork, InvalidBackendRequest, None
     }
 }

@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using Dalrotia.Acp.Resources.ConnectServices;
 
 namespace Dalrotia.OE.WinCore.Interface
 {

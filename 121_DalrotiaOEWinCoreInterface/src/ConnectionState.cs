@@ -7,6 +7,7 @@ namespace Dalrotia.OE.WinCore.Interface
     {
         Connected,
         Disconnected,
-        Connecting
+        Connecting,
+        NotConnected = Disconnected
     }
 }

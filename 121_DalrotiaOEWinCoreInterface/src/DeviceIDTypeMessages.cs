@@ -14,7 +14,7 @@ namespace Dalrotia.OE.WinCore.Interface
             {
                 // Builds a new descriptor on each read, tying the get key to
                 // Message<DeviceIDTypeMessage>.
-                return new MessageDescriptor(GetDeviceIDType, typeof(WinCore.Message<DeviceIDTypeMessage>));
+                return new MessageDescriptor(GetDeviceIDType, typeof(Message<DeviceIDTypeMessage>));
             }
         }
     }

@@ -8,13 +8,13 @@ namespace Dalrotia.OE.WinCore.Interface
     /// </summary>
     public interface IBrowserInfo
     {
-        string GetNameOf(Browser browser);
+        string GetNameOf(Dalrotia.Acp.Resources.ConnectServices.Browser browser);
 
-        string GetVersionOf(Browser browser);
+        string GetVersionOf(Dalrotia.Acp.Resources.ConnectServices.Browser browser);
 
-        bool IsBrowserInstalled(Browser browser);
+        bool IsBrowserInstalled(Dalrotia.Acp.Resources.ConnectServices.Browser browser);
 
-        string GetExecutablePathOf(Browser browser);
+        string GetExecutablePathOf(Dalrotia.Acp.Resources.ConnectServices.Browser browser);
 
         List<BrowserData> GetInstalledBrowsersData(string userSid);
 
@@ -23,6 +23,6 @@ namespace Dalrotia.OE.WinCore.Interface
         /// </summary>
         List<BrowserData> GetBrowsersData(System.Func<Dalrotia.Acp.Resources.ConnectServices.Browser, bool> condition);
 
-        string GetMajorVersionOf(Browser internetExplorer);
+        string GetMajorVersionOf(Dalrotia.Acp.Resources.ConnectServices.Browser internetExplorer);
     }
 }

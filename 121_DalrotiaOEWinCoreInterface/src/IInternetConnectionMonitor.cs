@@ -7,7 +7,7 @@ namespace Dalrotia.OE.WinCore.Interface
     /// </summary>
     public interface IInternetConnectionMonitor
     {
-        event EventHandler StatusChanged;
+        event EventHandler<StatusChangedEventArgs<InternetConnectionStatus>> StatusChanged;
 
         InternetConnectionStatus LastKnownStatus { get; }
 

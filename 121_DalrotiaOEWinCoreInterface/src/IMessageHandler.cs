@@ -17,7 +17,10 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// only proper admin can query
         /// </summary>
-        Admin = 0x0002
+        Admin = 0x0002,
+        ALL_USERS = User | Admin,
+        // Members the code uses that the enum lacked.
+        BackendOnly, CheckDisabled, Disabled, Msi, UserOnly
     }
 
     /// <summary>

@@ -16,7 +16,8 @@ namespace Dalrotia.OE.WinCore.Interface
         /// </summary>
         NotRunning,
 
-        Running
+        Running,
+        Stopped
     }
 
     /// <summary>

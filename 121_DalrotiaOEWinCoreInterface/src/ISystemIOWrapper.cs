@@ -38,7 +38,9 @@ namespace Dalrotia.OE.WinCore.Interface
 
         bool IsDirectoryEmpty(string path);
 
-        string[] GetDirectories(string path, string searchPattern, SearchOption searchOption);
+        string[] GetDirectories(string path, string searchPattern, SearchOption searchOption = SearchOption.TopDirectoryOnly);
+
+        DateTime GetLastWriteTime(string path);
 
         string[] GetDirectories(string path);
 

@@ -7,6 +7,10 @@ namespace Dalrotia.OE.WinCore.Interface
         /// </summary>
         Unknown,
         Disconnected,
-        Connected
+        Connected,
+        Online = Connected,
+        Ok = Connected,
+        DisconnectedFromInternet,
+        SecureConnection
     }
 }

@@ -42,11 +42,16 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// The kind is never stored; MessageType works it out from which fields are set.
         /// </summary>
-        public enum Type { Request, Response, Notification }
+        public enum Type { Request, Response, Notification, RESPONSE = Response }
 
         protected Message(MessageCommand command)
         {
             CommandId = command;
+        }
+
+        protected Message(MessageResponse response)
+        {
+            ResponseId = response;
         }
 
         protected Message(string id, MessageCommand command)
@@ -183,6 +188,12 @@ namespace Dalrotia.OE.WinCore.Interface
 
         private string messageId;
 
+        // The form the connection messages (018) use: a message without parameters.
+        public MessageDescriptor(string messageId)
+            : this(messageId, typeof(Message))
+        {
+        }
+
         public MessageDescriptor(string messageId, Type parameterType)
         {
             this.messageId = messageId;
@@ -270,8 +281,15 @@ namespace Dalrotia.OE.WinCore.Interface
     [DataContract]
     public class Message<T> : Message where T : class
     {
-        private Message(MessageCommand command, T parameters)
+        public Message(MessageCommand command, T parameters)
             : base(command)
+        {
+            this.Parameters = parameters;
+        }
+
+        // Joined from the older copy of this class (Dalrotia/OE/WinCore/Message.cs, left out of the build).
+        public Message(MessageResponse response, T parameters)
+            : base(response)
         {
             this.Parameters = parameters;
         }

@@ -36,5 +36,6 @@ namespace Dalrotia.OE.WinCore.Interface
         /// WTSPP will decide.
         /// </summary>
         NoReturnCodeAction = 4,
+        None, PromptReboot, Reboot, RetryAfterReboot, RebootRetry, Retry, Ignore, Undefined,
     }
 }

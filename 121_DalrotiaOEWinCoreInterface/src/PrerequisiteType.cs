@@ -20,5 +20,9 @@ namespace Dalrotia.OE.WinCore.Interface
         Browser, // Implemented in WTS PP
         DefaultBrowser, // Implemented in Applink
         AppNotInstalled, // Implemented in Applink
+        Application,
+        BrowserDefault = DefaultBrowser,
+        BrowserInstalled,
+        AllServiceModelsOfType,
     }
 }

@@ -39,6 +39,9 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// Skip handler event.
         /// </summary>
-        Skip
+        Skip,
+
+        // Names the service host (061/021) uses for the same outcomes.
+        Aborted, Canceled, Cancelled, Fail, Failed, Failure, Skipped
     }
 }

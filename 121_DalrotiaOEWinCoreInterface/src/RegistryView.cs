@@ -8,6 +8,7 @@ namespace Dalrotia.OE.WinCore.Interface
     {
         Default,
         Registry32,
-        Registry64
+        Registry64,
+        Primary
     }
 }

@@ -28,5 +28,12 @@ namespace Dalrotia.OE.WinCore.Interface
         ErrorUnknownSignature,
         ErrorEmptySignature,
         ErrorNotTrustworthySignature,
+
+        // Names the service host's verifier (061, Dalrotia.OE.CertificateTools) uses.
+        NoError = Success,
+        SignatureProblem = ErrorNotValidSignature,
+        UnknownSignature = ErrorUnknownSignature,
+        UntrustedSignature = ErrorNotTrustworthySignature,
+        CertificateError
     }
 }

@@ -6,6 +6,7 @@ namespace Dalrotia.OE.BrowserExtension
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Interface;
 
+    using ServiceStatus = Dalrotia.OE.WinCore.ServiceStatus;
     /// <summary>
     /// Encapsulates mechanism that queries the system for the status of the browser extensions.
     /// </summary>

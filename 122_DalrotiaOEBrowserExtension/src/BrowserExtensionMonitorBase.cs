@@ -9,6 +9,7 @@ namespace Dalrotia.OE.BrowserExtension
     using Dalrotia.OE.WinCore.Interface;
     using Dalrotia.OE.WinCore.Utility;
 
+    using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
     public abstract class BrowserExtensionMonitorBase : IBrowserExtensionMonitor
     {
         /// <summary>

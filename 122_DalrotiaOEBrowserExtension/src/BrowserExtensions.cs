@@ -8,6 +8,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
     /// <summary>

@@ -6,6 +6,7 @@ using Dalrotia.OE.WinCore.Interface;
 using System.ComponentModel.Composition;
 using System.Linq;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
     public class BrowserExtensionsEventArgs : System.EventArgs

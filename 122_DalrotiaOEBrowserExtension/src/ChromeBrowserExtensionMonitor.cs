@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
     /// <summary>

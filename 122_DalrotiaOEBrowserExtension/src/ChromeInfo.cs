@@ -5,6 +5,7 @@ using Dalrotia.Acp.Resources.ConnectServices;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
 	/// <summary>
@@ -107,6 +108,13 @@ namespace Dalrotia.OE.BrowserExtension
 	    public string GetCookiePath()
 	    {
 	        return Path.Combine(GetDefaultUserDataPath(), CookiesFileName);
+	    }
+
+	    // Written for the build (IChromeInfo's callers need it): the SQLite file in which Chrome keeps an
+	    // extension's local storage.
+	    public string GetPathToDataBaseFile(string extensionId)
+	    {
+	        return Path.Combine(GetDefaultUserDataPath(), "Local Storage", "chrome-extension_" + extensionId + "_0.localstorage");
 	    }
 
 	    private string GetGoogleChromePrefrencesPath()

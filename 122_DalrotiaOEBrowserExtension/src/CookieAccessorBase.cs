@@ -1,12 +1,14 @@
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.Acp.Resources.ConnectClient;
 using Dalrotia.Acp.Resources.ConnectServices;
+using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.RemoteResources;
 using Dalrotia.OE.WinCore.Utility;
 using System;
 using System.Linq;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
     /// <summary>

@@ -5,6 +5,7 @@ using ServiceStack.Text;
 using System;
 using System.Linq;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.BrowserExtension
 {
     /// <summary>

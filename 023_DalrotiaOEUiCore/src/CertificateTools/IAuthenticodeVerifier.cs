@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 using System.Collections.Generic;
 using System.Diagnostics;
 

@@ -41,7 +41,7 @@ namespace Dalrotia.OE.WinCore.AcpResourceFactories
             if (userSid != null)
             {
                 device.Others.Browsers = BrowserInfo.Instance.GetInstalledBrowsersData(userSid);
-                device.Others.ScreenResolution = HardwareDeviceInfo.PrimaryScreenResolution;
+                device.Others.ScreenResolution = Utility.HardwareDeviceInfo.PrimaryScreenResolution;
                 device.Others.MacAddresses = MacAddressProvider.Instance.GetMacAddresses().Select(m => m.ToString()).ToList();
             }
             device.Others.Ucrt = UcrtDetector.IsUniversalCRuntimeInstalled();
@@ -90,8 +90,8 @@ namespace Dalrotia.OE.WinCore.AcpResourceFactories
             device.Country = DeviceInformation.Instance.Culture.GetShortLanguageWithDash();
             device.Type = DeviceInformation.Instance.DeviceType?.ToLower();
 
-            device.Brand = HardwareDeviceInfo.Motherboard.Manufacturer;
-            device.Model = HardwareDeviceInfo.Motherboard.Product;
+            device.Brand = Utility.HardwareDeviceInfo.Motherboard.Manufacturer;
+            device.Model = Utility.HardwareDeviceInfo.Motherboard.Product;
 
             device.Others = new Device.OthersData
             {
@@ -99,22 +99,22 @@ namespace Dalrotia.OE.WinCore.AcpResourceFactories
                 OsType = staticDeviceData.OsType,
                 MotherBoard = new MotherBoard
                 {
-                    Brand= HardwareDeviceInfo.Motherboard.Manufacturer,
-                    Model= HardwareDeviceInfo.Motherboard.Product,
+                    Brand= Utility.HardwareDeviceInfo.Motherboard.Manufacturer,
+                    Model= Utility.HardwareDeviceInfo.Motherboard.Product,
                 },
                 Cpu = new CPU
                 {
-                    Frequency = ToInt32(HardwareDeviceInfo.Processor.MaxClockSpeed),
-                    Name = HardwareDeviceInfo.Processor.Name,
-                    Threads = ToInt32(HardwareDeviceInfo.Processor.NumberOfCores),
+                    Frequency = ToInt32(Utility.HardwareDeviceInfo.Processor.MaxClockSpeed),
+                    Name = Utility.HardwareDeviceInfo.Processor.Name,
+                    Threads = ToInt32(Utility.HardwareDeviceInfo.Processor.NumberOfCores),
                 },
                 Memory = new MemoryInfo
                 {
-                    TotalSize = ToKiloBytes(HardwareDeviceInfo.TotalMemory),
-                    Frequency = ToInt32(HardwareDeviceInfo.MemoryFrequency),
+                    TotalSize = ToKiloBytes(Utility.HardwareDeviceInfo.TotalMemory),
+                    Frequency = ToInt32(Utility.HardwareDeviceInfo.MemoryFrequency),
                 },
-                GraphicCards = HardwareDeviceInfo.GraphicCards,
-                Disks = HardwareDeviceInfo.HardDisksInfo,
+                GraphicCards = Utility.HardwareDeviceInfo.GraphicCards,
+                Disks = Utility.HardwareDeviceInfo.HardDisksInfo,
             };
         }
 

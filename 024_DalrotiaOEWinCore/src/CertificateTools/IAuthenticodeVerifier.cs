@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.WinCore.CertificateTools
 {

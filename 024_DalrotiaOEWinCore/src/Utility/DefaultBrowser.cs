@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 
@@ -9,7 +10,7 @@ namespace Dalrotia.OE.WinCore.Utility
     /// Encapsulates the logic regarding the default browser.
     /// This class uses the Singleton pattern
     /// </summary>
-    public class DefaultBrowser : IDefaultBrowser
+    public class DefaultBrowser : IDefaultBrowser, IDefaultBrowserInfo
     {
         private static DefaultBrowser instance;
 
@@ -42,7 +43,7 @@ namespace Dalrotia.OE.WinCore.Utility
             {
                 // Created on first use. The setter lets another handler be supplied, and assigning
                 // null makes the next read create a new default handler.
-                return this.shellAssociationHandler ?? (this.shellAssociationHandler = new ShellAssociationHandler());
+                return this.shellAssociationHandler ?? (this.shellAssociationHandler = new ShellAssociationHandler(new RegistryAccess()));
             }
 
             set
@@ -81,6 +82,12 @@ namespace Dalrotia.OE.WinCore.Utility
 
             var commandline = this.ShellAssociationHandler.GetShellHttpOpenCommandForCurrentUser();
             return this.ExtractExecutablePathFromCommandline(commandline);
+        }
+
+        // The default browser of the given Windows user (joined for IDefaultBrowserInfo's callers).
+        public string GetExecutablePath(System.Security.Principal.WindowsIdentity identity)
+        {
+            return GetExecutablePath(identity.User?.Value);
         }
 
         public string GetExecutablePath(string userSid)

@@ -15,7 +15,7 @@ namespace Dalrotia.OE.WinCore.Utility
     [Export(typeof(IDeployRequestSender))]
     public class DeployRequestSender : IDeployRequestSender, IMessageHandler
     {
-        private readonly IEventTracker eventTracker;
+        private readonly Dalrotia.Mixpanel.IEventTracker eventTracker;
         private readonly IMessageBroker messageBroker;
         /// <summary>
         /// Only the most recent service id is kept; with overlapping requests, results are reported
@@ -32,7 +32,7 @@ namespace Dalrotia.OE.WinCore.Utility
         {
         }
 
-        public DeployRequestSender(IMessageBroker messageBroker, IEventTracker eventTracker)
+        public DeployRequestSender(IMessageBroker messageBroker, Dalrotia.Mixpanel.IEventTracker eventTracker)
         {
             this.messageBroker = messageBroker;
             this.eventTracker = eventTracker;

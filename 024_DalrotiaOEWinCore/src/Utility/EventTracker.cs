@@ -4,6 +4,7 @@ using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Utility;
 using Dalrotia.OE.WinCore.Utility;
+using ServiceStack;
 using ServiceStack.Text;
 using System.Threading;
 using ILogger = Dalrotia.OE.WinCore.Interface.ILogger;
@@ -27,10 +28,10 @@ namespace Dalrotia.OE.WinCore.Utility
         private readonly IOeProductInfo oeProductInfo;
         private readonly ISoftAuthenticationIdStorage softAuthenticationIdStorage;
         
-        private Mixpanel.NET.Events.IEventTracker mixPanelTracker;
+        private global::Mixpanel.NET.Events.IEventTracker mixPanelTracker;
 
         private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
-        private Mixpanel.NET.Engage.IEngage mixpanelEngage;
+        private global::Mixpanel.NET.Engage.IEngage mixpanelEngage;
         private string mixpanelTrackingToken;
 
         private readonly DefaultEventProperties defaultEventProperties = new DefaultEventProperties();
@@ -72,9 +73,9 @@ namespace Dalrotia.OE.WinCore.Utility
             set { mixpanelTrackingToken = value; }
         }
 
-        internal Mixpanel.NET.IMixpanelHttp MixpanelHttp { get; set; }
+        internal global::Mixpanel.NET.IMixpanelHttp MixpanelHttp { get; set; }
 
-        internal Mixpanel.NET.Events.IEventTracker MixPanelEventTracker
+        internal global::Mixpanel.NET.Events.IEventTracker MixPanelEventTracker
         {
             get
             {
@@ -88,7 +89,7 @@ namespace Dalrotia.OE.WinCore.Utility
             set { this.mixPanelTracker = value; }
         }
 
-        private Mixpanel.NET.Engage.IEngage MixpanelEngage
+        private global::Mixpanel.NET.Engage.IEngage MixpanelEngage
         {
             get
             {
@@ -96,7 +97,7 @@ namespace Dalrotia.OE.WinCore.Utility
                 // repeats on the next access.
                 if (this.mixpanelEngage == null && !string.IsNullOrEmpty(MixpanelTrackingToken))
                 {
-                    this.mixpanelEngage = new Mixpanel.NET.Engage.MixpanelEngage(MixpanelTrackingToken, MixpanelHttp, new Mixpanel.NET.Engage.EngageOptions
+                    this.mixpanelEngage = new global::Mixpanel.NET.Engage.MixpanelEngage(MixpanelTrackingToken, MixpanelHttp, new global::Mixpanel.NET.Engage.EngageOptions
                         {
                             UseGet = true,
                             UseIpFromRequest = true
@@ -190,7 +191,7 @@ namespace Dalrotia.OE.WinCore.Utility
             this.InitializeDefaultProperties();
         }
 
-        private Mixpanel.NET.Events.IEventTracker CreateMixPanelTracker()
+        private global::Mixpanel.NET.Events.IEventTracker CreateMixPanelTracker()
         {
             if (string.IsNullOrEmpty(MixpanelTrackingToken))
             {
@@ -199,8 +200,8 @@ namespace Dalrotia.OE.WinCore.Utility
 
             try
             {
-                return new Mixpanel.NET.Events.MixpanelTracker(MixpanelTrackingToken, MixpanelHttp,
-                    new Mixpanel.NET.Events.TrackerOptions
+                return new global::Mixpanel.NET.Events.MixpanelTracker(MixpanelTrackingToken, MixpanelHttp,
+                    new global::Mixpanel.NET.Events.TrackerOptions
                     {
                         UseGet = true, UseIpFromRequest = true
                     });
@@ -233,7 +234,7 @@ namespace Dalrotia.OE.WinCore.Utility
             this.defaultEventProperties["Os Language"] = DeviceInformation.Instance.Culture.Name;
             this.defaultEventProperties["Os Platform"] = WindowsInfo.OsPlatform;
 
-            this.defaultEventProperties[".NET Version"] = DotNetInfo.GetHighestVersionInstalled();
+            this.defaultEventProperties[".NET Version"] = new DotNetInfo().GetHighestVersionInstalled();
 
 
             this.defaultEventProperties["Launcher Language"] = this.oeProductInfo.Culture.GetLongLanguage();

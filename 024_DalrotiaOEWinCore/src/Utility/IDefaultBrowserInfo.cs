@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.WinCore.Utility

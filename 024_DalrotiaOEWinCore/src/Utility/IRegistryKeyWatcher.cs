@@ -12,6 +12,11 @@ namespace Dalrotia.OE.WinCore.Utility
         /// </summary>
         event EventHandler KeyChanged;
 
+        // The older form SecureBackupConnector uses: set the key, then get KeyDataChanged.
+        event EventHandler KeyDataChanged;
+
+        void Initialize(Microsoft.Win32.RegistryHive registryHive, string registryKey);
+
         /// <summary>
         /// Starts the watcher
         /// </summary>

@@ -94,5 +94,13 @@ namespace Dalrotia.OE.WinCore.Utility
             Log(message, args);
         }
 
+        // The session-id overloads of ILogger log the same way, without the session id.
+        public void Trace(int sessionId, string message, params object[] args) => Trace(message, args);
+        public void Debug(int sessionId, string message, params object[] args) => Debug(message, args);
+        public void Info(int sessionId, string message, params object[] args) => Info(message, args);
+        public void Warn(int sessionId, string message, params object[] args) => Warn(message, args);
+        public void Error(int sessionId, string message, params object[] args) => Error(message, args);
+        public void Error(int sessionId, Exception exception, string message, params object[] args) => Error(exception, message, args);
+        public void Fatal(int sessionId, string message, params object[] args) => Fatal(message, args);
     }
 }

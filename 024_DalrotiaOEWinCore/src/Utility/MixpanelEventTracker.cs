@@ -6,8 +6,9 @@ using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Utility;
 using Mixpanel.NET;
-using Mixpanel.NET.Engage;
-using Mixpanel.NET.Events;
+using global::Mixpanel.NET.Engage;
+using global::Mixpanel.NET.Events;
+using ServiceStack;
 using ServiceStack.Text;
 using IEventTracker = Dalrotia.OE.WinCore.Interface.Utility.IEventTracker;
 
@@ -38,7 +39,7 @@ namespace Dalrotia.OE.WinCore.Utility
         private readonly Dictionary<DateTime, MixpanelEvent> postponedEvents = new Dictionary<DateTime, MixpanelEvent>();
         private readonly object lockObject = new object();
 
-        private Mixpanel.NET.Events.IEventTracker eventTracker;
+        private global::Mixpanel.NET.Events.IEventTracker eventTracker;
         private IEngage mixpanelEngage;
         private string mixpanelTrackingToken;
         private InternetConnectionStatus internetConnectionStatus;
@@ -85,7 +86,7 @@ namespace Dalrotia.OE.WinCore.Utility
 
         internal IMixpanelHttp MixpanelHttp { get; set; }
 
-        internal Mixpanel.NET.Events.IEventTracker EventTracker
+        internal global::Mixpanel.NET.Events.IEventTracker EventTracker
         {
             get
             {
@@ -337,7 +338,7 @@ namespace Dalrotia.OE.WinCore.Utility
             InitializeDefaultProperties();
         }
 
-        private Mixpanel.NET.Events.IEventTracker CreateMixPanelTracker()
+        private global::Mixpanel.NET.Events.IEventTracker CreateMixPanelTracker()
         {
             if (string.IsNullOrEmpty(MixpanelTrackingToken))
             {

@@ -1,3 +1,5 @@
+using Dalrotia.Acp.Resources.ConnectServices;
+
 namespace Dalrotia.OE.WinCore.Utility
 {
     using System;

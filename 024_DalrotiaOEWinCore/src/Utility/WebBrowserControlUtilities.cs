@@ -1,5 +1,6 @@
 using Dalrotia.OE.WinCore.Interface;
 
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 namespace Dalrotia.OE.WinCore.Utility
 {
     public class WebBrowserControlUtilities

@@ -18,6 +18,8 @@ namespace Dalrotia.OE.WinCore.Interface.Utility
     public enum DeployErrorResult
     {
         BackendFailure = 1,
-        ConnectionFailure = 2
+        ConnectionFailure = 2,
+        TIMEOUT = 3,
+        NOT_APPROVED = 4
     }
 }

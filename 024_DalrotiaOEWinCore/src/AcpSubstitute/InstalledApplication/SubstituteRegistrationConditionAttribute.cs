@@ -2,7 +2,7 @@ using System;
 
 namespace Dalrotia.OE.WinCore.AcpSubstitute.InstalledApplication
 {
-    public class SubstituteRegistrationConditionAttribute : Attribute, Dalrotia.OE.ServiceHost.AcpSubstitute.IRegistrationCondition
+    public class SubstituteRegistrationConditionAttribute : Attribute, IRegistrationCondition
     {
         public string AppPrototype { get; set; }
 

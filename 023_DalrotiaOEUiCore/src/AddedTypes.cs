@@ -1,0 +1,103 @@
+// Written for the build: the UI core's window and AOE-call contracts (first commit lacks them); members are those
+// the UI classes call.
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using System.Windows.Forms;
+
+namespace Dalrotia.OE.UiCore
+{
+    /// <summary>The launcher's main web window.</summary>
+    public interface ILauncherMainWindow : ILauncherWindow
+    {
+        Uri LoadedUri { get; }
+        IUriHandler UriHandler { get; }
+        void Navigate(Uri uri, bool show, bool activate, bool addToHistory);
+        void NavigateHome();
+        void Reload();
+    }
+
+    /// <summary>Opens a URI: the product's own protocols in the launcher, others in the browser.</summary>
+    public interface IUriHandler
+    {
+        bool Handle(Uri uri);
+        bool Handle(Uri uri, ILauncherWindow targetWindow);
+        bool IsDalrotiaProtocol(Uri uri);
+    }
+
+    /// <summary>The commands of aoe:// calls.</summary>
+    public enum AoeCommand
+    {
+        Undefined,
+        Close,
+        Move,
+        Resize,
+        Minimize,
+        ShowGui,
+        OpenMiniGui,
+        OpenDashboardUrl,
+        LicenseChange,
+        AcceptRemote,
+        RequestServiceDeployment,
+        DeploySpotlight,
+        ExecuteSpecialAction
+    }
+
+    /// <summary>An AOE call as a page's script sends it: a method name and its parameters.</summary>
+    [DataContract]
+    public class AoeCallData
+    {
+        [DataMember(Name = "method")]
+        public string Method { get; set; }
+
+        [DataMember(Name = "params")]
+        public IDictionary<string, string> Params { get; set; }
+    }
+
+    public class IpmClosedEventArgs : EventArgs
+    {
+        public IpmClosedEventArgs(CloseReason closeReason, string ipmId)
+        {
+            CloseReson = closeReason;
+            IpmId = ipmId;
+        }
+
+        public CloseReason CloseReson { get; private set; }
+
+        public string IpmId { get; private set; }
+    }
+}
+
+namespace Dalrotia.OE.UiCore
+{
+    using System.Linq;
+    using Dalrotia.OE.WinCore.Interface;
+
+    public interface IEmbeddedWebBrowserWindowsManager
+    {
+        event EventHandler<EventArgs> EmbeddedBrowserWindowActivated;
+        void SetMainWindow(ILauncherMainWindow launcherMainWindow);
+        void Show(Uri uri, IUriHandler uriHandler, string windowId, WindowPosition windowPosition);
+    }
+
+    /// <summary>An aoe:// call that can't be read.</summary>
+    public class AoeCommandParseException : Exception
+    {
+        public AoeCommandParseException(string call, Exception innerException)
+            : base("Unable to parse the AOE call " + call, innerException)
+        {
+        }
+    }
+
+    public static class UriParameterExtensions
+    {
+        /// <summary>The query's parameters, unescaped; a name without value maps to an empty string.</summary>
+        public static IDictionary<string, string> GetParameters(this Uri uri)
+        {
+            return uri.Query.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(pair => pair.Split(new[] { '=' }, 2))
+                .GroupBy(pair => Uri.UnescapeDataString(pair[0]))
+                .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? Uri.UnescapeDataString(g.Last()[1].Replace('+', ' ')) : string.Empty);
+        }
+    }
+}

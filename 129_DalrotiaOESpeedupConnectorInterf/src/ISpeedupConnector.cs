@@ -1,0 +1,8 @@
+// Written for the build: the interface SpeedupConnector is exported as (first commit lacks it).
+namespace Dalrotia.OE.SpeedupConnector.Interface
+{
+    /// <summary>The Speedup product's status connector.</summary>
+    public interface ISpeedupConnector
+    {
+    }
+}

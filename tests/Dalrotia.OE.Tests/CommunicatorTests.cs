@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Dalrotia.Acp.Messages.JsonApi;
+using Dalrotia.OE.Communicator;
+using Dalrotia.OE.Communicator.Interface;
+using Dalrotia.OE.WinCore;
+using Dalrotia.OE.WinCore.Interface;
+using Xunit;
+using FileTokenStorage = Dalrotia.OE.WinCore.FileTokenStorage;
+
+namespace Dalrotia.OE.Tests
+{
+    public class CommunicatorTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "oe-comm-" + Guid.NewGuid().ToString("N"));
+
+        public CommunicatorTests()
+        {
+            Directory.CreateDirectory(dir);
+            OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = dir };
+        }
+
+        public void Dispose() => Directory.Delete(dir, true);
+
+        // Job 1: login with the stored token against a backend stand-in that answers on the wire format; a rejected
+        // token is deleted.
+        [Fact]
+        public void LoginWithTokenStoresTheSessionAndARejectedTokenIsDeleted()
+        {
+            var backend = new BackendStandIn();
+            var authenticator = new Authenticator(backend, new ManifestCheckUpdateMessagePayloadFactory(new ManifestStorage(new DataStorage(Path.Combine(dir, "m.xml")))));
+            var storage = Path.Combine(dir, "settings.xml");
+            authenticator.BackendTokenStorage = new FileTokenStorage(storage, "token");
+            authenticator.BackendTokenStorage.SaveToken("old-token");
+            string firstName = null;
+            authenticator.OnAuthenticationSucceeded = (sid, profile) => firstName = profile.FirstName;
+            var session = new Session("S-1-5-21-7", 1, true);
+
+            backend.Answer = "{\"r\":\"AUTH.LOGIN.SID_TOK.SUCCESS\",\"p\":{\"s\":\"session-1\",\"t\":\"new-token\",\"f\":\"Ann\",\"pu\":\"wss://127.0.0.1/pc\"}}";
+            Assert.Equal(AuthenticationResult.Success, authenticator.LoginWithToken(session));
+            Assert.Contains("old-token", backend.LastRequest);
+            Assert.Equal("session-1", authenticator.SessionId);
+            Assert.Equal("wss://127.0.0.1/pc", authenticator.PermanentConnectionUrl);
+            Assert.Equal("Ann", firstName);
+            Assert.Equal("new-token", new FileTokenStorage(storage, "token").LoadToken());
+
+            backend.Answer = "{\"r\":\"AUTH.LOGIN.SID_TOK.INVALID_TOK\"}";
+            Assert.Equal(AuthenticationResult.IncorrectToken, authenticator.LoginWithToken(session));
+            Assert.Null(new FileTokenStorage(storage, "token").LoadToken());
+            Assert.Equal(AuthenticationResult.UserNotLoggedIn, authenticator.LoginWithToken(session));
+        }
+
+        // Job 1: the device registration document is posted with the bearer token to the backend (a local HTTP server).
+        [Fact]
+        public void DeviceRegistrationIsPostedToTheBackend()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            using (var http = new HttpListener())
+            {
+                http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                http.Start();
+                string body = null, authorization = null, path = null;
+                var served = new Thread(() =>
+                {
+                    var context = http.GetContext();
+                    path = context.Request.Url.AbsolutePath;
+                    authorization = context.Request.Headers["Authorization"];
+                    body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    context.Response.StatusCode = 201;
+                    context.Response.Close();
+                });
+                served.Start();
+
+                var done = new ManualResetEventSlim();
+                var status = HttpStatusCode.InternalServerError;
+                new HttpsMessageTarget("http://127.0.0.1:" + port + "/").PostDataAsync("tok", "v2/devices",
+                    new SingleResourceDocument<string> { Data = new Resource<string> { Type = "devices", Attributes = "device-1" } },
+                    s => { status = s; done.Set(); });
+
+                Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+                Assert.Equal(HttpStatusCode.Created, status);
+                Assert.Equal("/v2/devices", path);
+                Assert.Equal("Bearer tok", authorization);
+                Assert.Contains("device-1", body);
+            }
+        }
+
+        // Job 7: the permanent connection's ws:// address is turned into wss://.
+        [Fact]
+        public void UriProtocolChangerMakesTheConnectionSecure()
+        {
+            Assert.Equal(new Uri("wss://127.0.0.1/pc"), UriProtocolChanger.WsToWss(new Uri("ws://127.0.0.1/pc")));
+        }
+
+        /// <summary>Answers every request with the configured wire message, as the backend's RPC channel does.</summary>
+        private sealed class BackendStandIn : IMessageTarget
+        {
+            public string Answer { get; set; }
+            public string LastRequest { get; private set; }
+
+            public Message ExecuteRequest(Message msg, Session session)
+            {
+                LastRequest = MessageSerializer.SerializeMessage(msg);
+                return MessageSerializer.DeSerializeMessage(Answer);
+            }
+
+            public SendMessageResult SendMessage(Message msg, Session session) => throw new NotSupportedException();
+            public SendMessageResult SendMessage(string serializedMessage, Session session) => throw new NotSupportedException();
+            public SendMessageResult SendAcpMessage(string serializedMessage, Session session) => throw new NotSupportedException();
+        }
+    }
+}
