@@ -37,6 +37,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
 
         // Added: members the code uses that the enum lacked
         MyAccount,
-        Buy = BuyUrl
+        Buy = BuyUrl,
+        ValueSelection // used by 059's ProductUrl
     }
 }

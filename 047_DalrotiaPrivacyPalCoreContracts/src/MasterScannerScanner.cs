@@ -13,6 +13,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         ApplicationUsage,
 
         // Added: members the code uses that the enum lacked
-        Applications
+        Applications,
+        SessionInput = BrowserSessionInput, ApplicationsUsage = ApplicationUsage // the names 059 uses
     };
 }

@@ -13,6 +13,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Reason,
 
         // Added: members the code uses that the enum lacked
-        Unknown
+        Unknown,
+        POPUP_TYPE
     }
 }

@@ -21,6 +21,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Manual,
         Relaxed,
         Suggested,
-        Unknown
+        Unknown,
+        Questionaire // used by 059's questionnaire
     }
 }

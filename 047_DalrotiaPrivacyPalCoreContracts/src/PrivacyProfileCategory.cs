@@ -20,6 +20,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         // Added: members the code uses that the enum lacked (RuleLoader: the flattened lists of all categories)
         Recommended,
         Dettaglis,
-        Tuning
+        Tuning,
+        Other, Statistics, EverySession // used by 059's profile view models
     }
 }

@@ -13,6 +13,8 @@ using Dalrotia.PrivacyPal.UI.Resources.Text;
 using Dalrotia.PrivacyPal.UI.Views;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
+using Localization = Dalrotia.PrivacyPal.UI.Resources.Text.Localization; // not System.Windows.Localization
+using SingleInstance = Dalrotia.Optimizer.Core.Common.Library.SingleInstance; // Optimizer's, in 043
 
 namespace Dalrotia.PrivacyPal.UI.Application
 {

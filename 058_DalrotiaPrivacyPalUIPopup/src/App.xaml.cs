@@ -13,6 +13,7 @@ using Dalrotia.PrivacyPal.UI.ViewModels;
 using Dalrotia.PrivacyPal.UI.Views.Windows;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
+using SingleInstance = Dalrotia.Optimizer.Core.Common.Library.SingleInstance; // Optimizer's, in 043
 
 namespace Dalrotia.PrivacyPal.UI.Popup
 {
@@ -34,7 +35,8 @@ namespace Dalrotia.PrivacyPal.UI.Popup
             // GetCommandLineArgs includes the executable path at index 0, so args[1] is the popup
             // type that e.Args[0] holds in OnStartup.
             var logSuffix = args.Length > 1 ? $"Popup type: {args[1]}" : "";
-            Log.Init("PrivacyPal", "PrivacyPal", logSuffix);
+            Log.Init("PrivacyPal", "PrivacyPal", true); // 043's Log.Init has no header-line form (116's copy has): the line is logged next
+            Log.Info(LogModule.POPUP, logSuffix, true);
 
             // session ending management
             if (Current != null)

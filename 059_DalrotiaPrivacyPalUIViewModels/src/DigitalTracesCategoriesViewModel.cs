@@ -13,6 +13,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
     using Dalrotia.PrivacyPal.Infrastructure.Presentation;
     using Dalrotia.PrivacyPal.UI.Common;
     using Dalrotia.PrivacyPal.UI.Resources.Text;
+    using Localization = Dalrotia.PrivacyPal.UI.Resources.Text.Localization; // not System.Windows.Localization
     using Dalrotia.PrivacyPal.UI.Styles;
 
     using Dalrotia.Optimizer.Common.Tools;

@@ -15,6 +15,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
     using Dalrotia.PrivacyPal.Infractructure.Presentation.ViewModel;
     using Dalrotia.PrivacyPal.UI.Common;
     using Dalrotia.PrivacyPal.UI.Resources.Text;
+    using Localization = Dalrotia.PrivacyPal.UI.Resources.Text.Localization; // not System.Windows.Localization
     using Dalrotia.PrivacyPal.UI.Styles;
 
     using Microsoft.Practices.Prism.Commands;

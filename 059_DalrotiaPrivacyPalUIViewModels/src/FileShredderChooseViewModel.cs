@@ -10,6 +10,7 @@ using Dalrotia.PrivacyPal.Core.Service.FileShredder;
 using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.PrivacyPal.UI.Resources.Text;
 using Microsoft.Practices.Unity;
+using DiskInfo = Dalrotia.Optimizer.Core.Common.Library.DiskInfo; // Optimizer's, in 026
 using System.Windows.Threading;
 
 namespace Dalrotia.PrivacyPal.UI.ViewModels

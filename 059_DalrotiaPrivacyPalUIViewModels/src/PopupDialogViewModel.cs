@@ -5,6 +5,7 @@ using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Microsoft.Practices.Unity;
+using ProcessLauncher = Dalrotia.Optimizer.Core.Common.Library.ProcessLauncher; // Optimizer's, in 043
 using System.IO;
 
 namespace Dalrotia.PrivacyPal.UI.ViewModels

@@ -8,6 +8,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
     using Dalrotia.PrivacyPal.UI.Resources.Text;
 
     using Microsoft.Practices.Unity;
+    using ProcessLauncher = Dalrotia.Optimizer.Core.Common.Library.ProcessLauncher; // Optimizer's, in 043
 
     /// <summary>
     /// Links for buying, feedback and support, taken from localized resources.

@@ -12,6 +12,7 @@ using Dalrotia.PrivacyPal.Infrastructure.Presentation;
 using System.Windows.Threading;
 using Dalrotia.PrivacyPal.Core.Host;
 using Dalrotia.PrivacyPal.UI.Resources.Text;
+using Text = Dalrotia.PrivacyPal.UI.Resources.Text; // the code names it Text.Localization
 
 namespace Dalrotia.PrivacyPal.UI.ViewModels
 {

@@ -10,6 +10,7 @@ using Dalrotia.PrivacyPal.Infrastructure.Presentation;
 using Dalrotia.PrivacyPal.Infrastructure.Presentation.Delegations;
 using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.PrivacyPal.UI.Resources.Text;
+using Text = Dalrotia.PrivacyPal.UI.Resources.Text; // the code names it Text.Localization
 using Microsoft.Practices.Unity;
 using System.Windows.Threading;
 

@@ -45,6 +45,13 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils
             using (var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, CreateNoWindow = hidden }))
                 return process?.Id ?? 0;
         }
+
+        /// <summary>True when this process runs as the local system account.</summary>
+        public static bool IsSystemContext() => System.Security.Principal.WindowsIdentity.GetCurrent().IsSystem;
+
+        /// <summary>Restarting this program in the active user's session takes that user's WTS token (a Windows host
+        /// part); here it can't be done, so false.</summary>
+        public static bool ImpersonateSelfToCurrentUser() => false;
     }
 }
 

@@ -15,7 +15,10 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils
         public static Task Start(string taskName, Action action) => Start(taskName, action, CancellationToken.None);
 
         /// <summary>A token cancelled before the task runs keeps the action from starting.</summary>
-        public static Task Start(string taskName, Action action, CancellationToken? token)
+        public static Task Start(string taskName, Action action, CancellationToken? token) => Start(taskName, action, token ?? CancellationToken.None, null);
+
+        /// <summary>As above; what the action throws goes to localExceptionHandler when one is given.</summary>
+        public static Task Start(string taskName, Action action, CancellationToken token, Action<Exception> localExceptionHandler)
         {
             return Task.Factory.StartNew(() =>
             {
@@ -29,12 +32,13 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils
                 catch (Exception ex)
                 {
                     Log.Error(LogModule.Thread, "Task " + taskName + " failed: " + ex.Message);
+                    localExceptionHandler?.Invoke(ex);
                 }
                 finally
                 {
                     Log.LogThreadEnd(taskName, taskName);
                 }
-            }, token ?? CancellationToken.None);
+            }, token);
         }
     }
 }

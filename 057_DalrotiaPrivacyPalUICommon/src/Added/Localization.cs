@@ -40,7 +40,7 @@ namespace Dalrotia.PrivacyPal.UI.Resources.Text
         public static string CustomLevelUppercase => "Custom level uppercase";
         public static string DalrotiaPrivacyOptimizer => "Dalrotia privacy optimizer";
         public static string DigitalTracesCategoriesSelected => "Digital traces categories selected {0}";
-        public static string DigitalTracesCategoriesSize => "Digital traces categories size {0} {1} {2} {3}";
+        public static string DigitalTracesCategoriesSize => "Digital traces categories size {0}";
         public static string DigitalTracesCategoriesTitle => "Digital traces categories title";
         public static string DigitalTracesEntry => "Digital traces entry";
         public static string DigitalTracesFileName => "Digital traces file name";
@@ -80,6 +80,7 @@ namespace Dalrotia.PrivacyPal.UI.Resources.Text
         public static string FileShredder_US_DoD_522022_M_ECE__7_Passes => "File shredder us do d 522022 m ece 7 passes";
         public static string FileShredder_US_DoD_522022_M_E__3_Passes => "File shredder us do d 522022 m e 3 passes";
         public static string FileShredder_VSITR => "File shredder vsitr";
+        public static string FixingPrivacySettings => "Fixing privacy settings";
         public static string General => "General";
         public static string HideAdvanced => "Hide advanced";
         public static string LightLevelUppercase => "Light level uppercase";
@@ -94,10 +95,19 @@ namespace Dalrotia.PrivacyPal.UI.Resources.Text
         public static string LoadingSalutationSubtitle => "Loading salutation subtitle";
         public static string LoadingStartupSubtitle => "Loading startup subtitle";
         public static string LoadingStartupTitle => "Loading startup title";
+        public static string LookingForDigitalTraces => "Looking for digital traces";
+        public static string LookingForIssues => "Looking for issues";
         public static string ProBadgeText => "Pro badge text";
         public static string RenewNow => "Renew now";
         public static string ResultCategorySeparator => "Result category separator";
+        public static string SelectDigitalTracesApplicationUsage => "Select digital traces application usage";
+        public static string SelectDigitalTracesBrowserCache => "Select digital traces browser cache";
+        public static string SelectDigitalTracesBrowserCookies => "Select digital traces browser cookies";
+        public static string SelectDigitalTracesBrowserHistory => "Select digital traces browser history";
+        public static string SelectDigitalTracesChatLogs => "Select digital traces chat logs";
         public static string SelectDigitalTracesDefaultToolTip => "Select digital traces default tool tip {0} {1}";
+        public static string SelectDigitalTracesSessionInput => "Select digital traces session input";
+        public static string SelectDigitalTracesTitle => "Select digital traces title {0}";
         public static string SettingsGeneralDescription => "Settings general description";
         public static string SettingsLanguage => "Settings language";
         public static string SettingsReset => "Settings reset";
@@ -107,6 +117,7 @@ namespace Dalrotia.PrivacyPal.UI.Resources.Text
         public static string ShowAdvanced => "Show advanced";
         public static string StandardLevelUppercase => "Standard level uppercase";
         public static string StartupShutdownInstanceByAnotherUser => "Startup shutdown instance by another user";
+        public static string StartupShutdownNoServiceFoundText => "Startup shutdown no service found text";
         public static string UrlConnectFallback => "Url connect fallback";
         public static string UrlOnGoingFeedback => "Url on going feedback";
         public static string UrlSupport => "Url support";

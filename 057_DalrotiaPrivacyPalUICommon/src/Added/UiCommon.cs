@@ -10,7 +10,7 @@ using Microsoft.Practices.Unity;
 
 namespace Dalrotia.PrivacyPal.UI.Common
 {
-    public enum SettingsParameterStyle { Checkbox, Combobox, CheckBoxEdit, Headline, Expander, Selector, DriveList, Button }
+    public enum SettingsParameterStyle { Checkbox, Combobox, CheckBoxEdit, Headline, Expander, Selector, DriveList, Button, PageDescription }
 
     /// <summary>Where an upgrade offer was opened from.</summary>
     public enum ShowUpgradeNowMessageOrigin { None, FileEncryptModulePro }
@@ -25,6 +25,8 @@ namespace Dalrotia.PrivacyPal.UI.Common
     public class RefreshSettingsMessage
     {
         public string Name;
+
+        public RefreshSettingsMessage() { }
 
         public RefreshSettingsMessage(string name)
         {

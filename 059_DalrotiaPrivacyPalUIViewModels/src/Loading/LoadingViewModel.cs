@@ -11,6 +11,7 @@ using Dalrotia.PrivacyPal.Infrastructure.Exception;
 using Dalrotia.PrivacyPal.Infrastructure.Presentation;
 using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.PrivacyPal.UI.Resources.Text;
+using Localization = Dalrotia.PrivacyPal.UI.Resources.Text.Localization; // not System.Windows.Localization
 using Microsoft.Practices.Unity;
 using Environment = System.Environment;
 

@@ -16,7 +16,8 @@ namespace Dalrotia.PrivacyPal.Infractructure.Presentation.ViewModel
             Scroll,
             ScrollBack,
             Explosion,
-            Fade
+            Fade,
+            Slide, FadeScale, Move, Transparency, ZoomIn // used by the view models
         }
 
         public enum Direction
@@ -25,7 +26,8 @@ namespace Dalrotia.PrivacyPal.Infractructure.Presentation.ViewModel
             Down,
             Left,
             Right,
-            Center
+            Center,
+            Top, Downwards, LeftRight, Backward // used by the view models
         }
         // ReSharper restore InconsistentNaming
 
