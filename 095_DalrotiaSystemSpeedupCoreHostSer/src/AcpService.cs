@@ -10,6 +10,7 @@ using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Common.Library.Acp;
+using Dalrotia.SystemSpeedup.Core.Host.Services.Acp;
 using Dalrotia.SystemSpeedup.Core.Common.Library.Extensions;
 using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
 using Dalrotia.SystemSpeedup.Core.Host.Interfaces.Extensions;
@@ -61,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 #pragma warning disable SA1313 // Parameter names must begin with lower-case letter
           // Verb and path are lower-cased before listeners get them, so handlers should compare
           // against lower-case strings.
-          if (!AcpClient.ResourceHandler().RegisterSubscription(new Acp.ResourceLocation { Host = "backend", Path = path }, notification => { SubscriptionNotification?.Invoke(this, notification.Verb.ToString().ToLower(), notification.Path.ToLower()); }))
+          if (!AcpClient.ResourceHandler().RegisterSubscription(new Dalrotia.Acp.ResourceLocation { Host = "backend", Path = path }, notification => { SubscriptionNotification?.Invoke(this, notification.Verb.ToString().ToLower(), notification.Path.ToLower()); }))
 #pragma warning restore SA1313 // Parameter names must begin with lower-case letter
           {
             Log.Warning(LogModule.UPTimeService, "Unable to subscribe to ACP notification: " + path);

@@ -20,6 +20,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         protected Thread _scanThread;
         private IDeviceOptimizationBackend _deviceOptimizationBackend;
         public string Name = "";
+        public string ScanResultsTableName = "";
         protected abstract void ProcessOnOutputDataReceived(object sender, DataReceivedEventArgs dataReceivedEventArgs);
 
         [Dependency]

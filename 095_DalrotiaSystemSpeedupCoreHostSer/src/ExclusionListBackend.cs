@@ -20,7 +20,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services {
         }
 
         public ExclusionListResponse Get(ExclusionType exclusionType, int sessionId) {
-            return _exclusionList.Get(exclusionType, sessionId);
+            return new ExclusionListResponse(_exclusionList.Processing, _exclusionList.Get(exclusionType, sessionId));
         }
 
         /// <summary>

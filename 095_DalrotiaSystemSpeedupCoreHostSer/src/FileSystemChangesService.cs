@@ -151,9 +151,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {
                         var type = (WatcherChangeTypes)Convert.ToUInt32(set[FileSystemChangesTableColumn.EchangeType.ToString()]);
 
-                        var longFullPath = GlobalFunctions.GetLongPathName(set[FileSystemChangesTableColumn.FileName.ToString()]);
+                        var longFullPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FileName.ToString()]);
 
-                        var longFullOldPath = GlobalFunctions.GetLongPathName(set[FileSystemChangesTableColumn.FileName2.ToString()]);
+                        var longFullOldPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FileName2.ToString()]);
 
                         // A rename records the old name as deleted and, falling through to the
                         // else branch, the new name as created.

@@ -5,6 +5,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 	using System.Threading;
 	using Dalrotia.Optimizer.Common.Tools;
 	using Dalrotia.SystemSpeedup.Core.Common.Library;
+	using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+	using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 	using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 	public class NetworkTrafficBackend : INetworkTrafficBackend

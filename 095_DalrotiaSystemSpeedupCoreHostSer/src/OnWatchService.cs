@@ -408,7 +408,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             try
             {
                 var session = (uint)GlobalFunctions.DetectCurrentUserSessionId();
-                var sid = Impersonate.GetIdentityFromSession(session);
+                var sid = Impersonate.GetIdentityFromSession((int)session);
                 if (sid != null)
                 {
                     Log.Verbose(LogModule.Cleaners, $"OnWatch notification session {session}:{sid?.Name}, {sid?.Owner}");

@@ -44,7 +44,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 FilePath = item.FilePath,
                 FileName = item.FileName,
                 Size = item.FileSize,
-                Attributes = (uint)(item.IsFolder ? FileAttributes.Directory : 0),
+                Attributes = (int)(item.IsFolder ? FileAttributes.Directory : 0),
                 Checked = 1,
                 EntryKey = item.FullFileName,
                 ItemsCount = item.ItemsCount

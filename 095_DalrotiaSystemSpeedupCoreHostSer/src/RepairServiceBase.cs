@@ -162,7 +162,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 string elementName = cleanerItem.Content.ToString();
 
                 if (cleanerItem is ICleanerFileItem)
-                    elementName = ((ICleanerFileItem)cleanerItem).Filename;
+                    elementName = ((ICleanerFileItem)cleanerItem).FileName;
 
                 Log.Verbose(LogModule.CleanerService, "Item repairing " + elementName + " " + cleanerItem.RuleCategory + " " +
                                                       cleanerItem.RuleSubcategory);
@@ -174,7 +174,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 {
                     Log.Verbose(LogModule.CleanerService, "Item repaired");
 
-                    this._logfile.LogItem(cleanerItem);
+                    this._logfile.LogItem(CleanerLogKind.Success, cleanerItem);
                 }
 
                 long size = this.OnGetItemSize(obj);

@@ -182,8 +182,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {BootRestoreItemsTableColumn.TargetArgs.ToString(), item.TargetArgs},
                     {BootRestoreItemsTableColumn.TargetIcon.ToString(), item.TargetIcon},
                     {BootRestoreItemsTableColumn.UserName.ToString(), item.UserName},
-                    {BootRestoreItemsTableColumn.OptimizedState.ToString(), ((int) item.OptimizedState).ToString("d")},
-                    {BootRestoreItemsTableColumn.OriginalState.ToString(), ((int) item.OriginalState).ToString("d")},
+                    {BootRestoreItemsTableColumn.NewState.ToString(), ((int) item.OptimizedState).ToString("d")},
+                    {BootRestoreItemsTableColumn.PreviousState.ToString(), ((int) item.OriginalState).ToString("d")},
                     {BootRestoreItemsTableColumn.SystemAttributes.ToString(), item.SystemAttributes.ToString()},
                     {BootRestoreItemsTableColumn.SystemEntry.ToString(), item.SystemEntry},
                     {BootRestoreItemsTableColumn.SystemPath.ToString(), item.SystemPath},
@@ -208,7 +208,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     { RestoreSnapshotsTableColumn.Restorable.ToString(), TableHelper.FromBool(true) }
                 }, new Dictionary<string, string>
                 {
-                    { RestoreSnapshotsTableColumn.SnapshotId.ToString(), args.SnapshotId.ToString() }
+                    { RestoreSnapshotsTableColumn.Id.ToString(), args.SnapshotId.ToString() }
                 }))
                 {
                     Log.Error(LogModule.Common_Service_HostServices, "could not update 'Restorable' property in 'RestoreSnapshotsTable'");
@@ -249,7 +249,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // export file, and the BackupFile column holds the file path.
             var isFolder = string.IsNullOrEmpty(args.Item.Item);
             var valueKind = isFolder ? RegistryValueKind.None : RegistryBackend.GetValueKind(args.Item.Key, args.Item.Item);
-            var value = isFolder ? string.Empty : RegistryBackend.GetValue(args.Item.Key, args.Item.Item);
+            var value = isFolder ? string.Empty : RegistryBackend.GetValue(args.Item.Key, args.Item.Item, null);
             // For a single value, the BackupFile column holds the value serialized as text, not a
             // file path. RestoreRegistryItems reads it back with StringToRegObject using the same
             // ValueKind.
@@ -263,7 +263,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 {RegistryRestoreItemsTableColumn.Key.ToString(), args.Item.Key},
                 {RegistryRestoreItemsTableColumn.Item.ToString(), args.Item.Item},
                 {RegistryRestoreItemsTableColumn.ValueKind.ToString(), ((int) valueKind).ToString("d")},
-                {RegistryRestoreItemsTableColumn.BackupFile.ToString(), backupFile}
+                {RegistryRestoreItemsTableColumn.Value.ToString(), backupFile}
             };
 
             return args.PrepareOnly ? new DefaultResponse { Response = EResponse.success } :
@@ -298,7 +298,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // File.Exists is false for such text, so only real export files are deleted.
             if (!args.Confirm)
             {
-                var file = _registryRestoreItem[RegistryRestoreItemsTableColumn.BackupFile.ToString()];
+                var file = _registryRestoreItem[RegistryRestoreItemsTableColumn.Value.ToString()];
                 if (File.Exists(file))
                 {
                     File.Delete(file);
@@ -324,7 +324,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     { RestoreSnapshotsTableColumn.Restorable.ToString(), TableHelper.FromBool(true) }
                 }, new Dictionary<string, string>
                 {
-                    { RestoreSnapshotsTableColumn.SnapshotId.ToString(), args.SnapshotId.ToString() }
+                    { RestoreSnapshotsTableColumn.Id.ToString(), args.SnapshotId.ToString() }
                 }))
                 {
                     Log.Error(LogModule.Common_Service_HostServices, "could not update 'Restorable' property in 'RestoreSnapshotsTable'");
@@ -343,7 +343,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var results = DatabaseService.Select("RestoreSnapshots",
                 new Dictionary<string, string>
                 {
-                    {RestoreSnapshotsTableColumn.Type.ToString(), ((int) args.RestoreType).ToString()}
+                    {RestoreSnapshotsTableColumn.RestoreType.ToString(), ((int) args.RestoreType).ToString()}
                 });
 
             if (results == null)
@@ -357,7 +357,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 snapshots.Add(new RestoreSnapshot
                 {
-                    SnapshotId = TableHelper.ToInt(row[RestoreSnapshotsTableColumn.SnapshotId.ToString()]),
+                    SnapshotId = TableHelper.ToInt(row[RestoreSnapshotsTableColumn.Id.ToString()]),
                     CreationTime = TableHelper.ToDateTime(row[RestoreSnapshotsTableColumn.CreationTime.ToString()]),
                     Restorable = TableHelper.ToBool(row[RestoreSnapshotsTableColumn.Restorable.ToString()]),
                     UserName = row[RestoreSnapshotsTableColumn.UserName.ToString()],
@@ -390,7 +390,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {RestoreSnapshotsTableColumn.CreationTime.ToString(), time},
                     {RestoreSnapshotsTableColumn.Restorable.ToString(), TableHelper.FromBool(false)},
                     {RestoreSnapshotsTableColumn.UserName.ToString(), userName},
-                    {RestoreSnapshotsTableColumn.Type.ToString(), ((int) args.RestoreType).ToString()},
+                    {RestoreSnapshotsTableColumn.RestoreType.ToString(), ((int) args.RestoreType).ToString()},
                     {RestoreSnapshotsTableColumn.Origin.ToString(), ((int) args.Origin).ToString()}
                 }))
             {
@@ -402,7 +402,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 new Dictionary<string, string>
                 {
                     {RestoreSnapshotsTableColumn.CreationTime.ToString(), time},
-                    {RestoreSnapshotsTableColumn.Type.ToString(), ((int) args.RestoreType).ToString()}
+                    {RestoreSnapshotsTableColumn.RestoreType.ToString(), ((int) args.RestoreType).ToString()}
                 });
 
             if (newSnapshotResults == null || newSnapshotResults.Count != 1)
@@ -410,7 +410,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Log.Error(LogModule.Common_Service_HostServices, "Could not get id of new generated snapshot from RestoreSnapshotsTable");
                 return new RestoreSnapshotResponse { Response = EResponse.failure};
             }
-            var snapshotId = TableHelper.ToInt(newSnapshotResults[0][RestoreSnapshotsTableColumn.SnapshotId.ToString()]);
+            var snapshotId = TableHelper.ToInt(newSnapshotResults[0][RestoreSnapshotsTableColumn.Id.ToString()]);
             _currentSnapshot = newSnapshotResults[0];
 
             // reset count of items in backup
@@ -450,7 +450,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var results = DatabaseService.Select("RestoreSnapshots",
                 new Dictionary<string, string>()
                 {
-                    {RestoreSnapshotsTableColumn.SnapshotId.ToString(), snapshotId.ToString()}
+                    {RestoreSnapshotsTableColumn.Id.ToString(), snapshotId.ToString()}
                 });
 
             if (results == null || results.Count == 0)
@@ -541,7 +541,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 case BootStoreItemKind.StartupServices:
                     // Moves the service key back from the backup location to
                     // SystemPath\SystemEntry, reversing BackupItem.
-                    if (RegistryBackend.MoveKey(item.SystemRestore, false, Path.Combine(item.SystemPath, item.SystemEntry)))
+                    if (RegistryBackend.MoveKey(item.SystemRestore, false, Path.Combine(item.SystemPath, item.SystemEntry), true, false))
                     {
                         return true;
                     }
@@ -653,7 +653,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 case BootStoreItemKind.StartupLocalMachineRun:
                 case BootStoreItemKind.StartupCurrentUserRun:
-                    if (!FileSystemBackend.FileExistsEnv(item.TargetFile))
+                    if (!FileSystemBackend.FileExistsEnv(item.TargetFile, true))
                     {
                         return false;
                     }
@@ -785,7 +785,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 var key = row[RegistryRestoreItemsTableColumn.Key.ToString()];
                 var itemName = row[RegistryRestoreItemsTableColumn.Item.ToString()];
                 var valueKind = (RegistryValueKind)TableHelper.ToInt(row[RegistryRestoreItemsTableColumn.ValueKind.ToString()]);
-                var value = RegistryHelper.StringToRegObject(row[RegistryRestoreItemsTableColumn.BackupFile.ToString()], valueKind);
+                var value = RegistryHelper.StringToRegObject(row[RegistryRestoreItemsTableColumn.Value.ToString()], valueKind);
                 // A value that cannot be parsed, or a hive that cannot be loaded, is skipped
                 // without marking the restore failed.
                 if (value == null)
@@ -870,7 +870,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Compared with >=, so the chosen snapshot itself is included. Other snapshots with
             // the same timestamp are included too.
             var snapshotTimestamp = TableHelper.ToDateTime(snapshot[RestoreSnapshotsTableColumn.CreationTime.ToString()]);
-            var restoreType = (RestoreType)TableHelper.ToInt(snapshot[RestoreSnapshotsTableColumn.Type.ToString()]);
+            var restoreType = (RestoreType)TableHelper.ToInt(snapshot[RestoreSnapshotsTableColumn.RestoreType.ToString()]);
             var snapshotsResponse = GetSnapshots(new RestoreGetSnapshotsArgs
                 {
                     RestoreType = restoreType
@@ -1063,7 +1063,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var success = DatabaseService.Delete("RestoreSnapshots",
                 new Dictionary<string, string>
                 {
-                    {RestoreSnapshotsTableColumn.SnapshotId.ToString(), snapshotId.ToString()},
+                    {RestoreSnapshotsTableColumn.Id.ToString(), snapshotId.ToString()},
                 });
             if (!success)
             {

@@ -16,7 +16,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     /// Keeps the startup item table in the database in step with the StartupGuard's in-memory list
     /// of startup items.
     /// </summary>
-    public class StartupGuardService : HostPipeService, IStartupGuardService
+    public partial class StartupGuardService : HostPipeService, IStartupGuardService
     {
         private const string TableName = "StartupGuardItems";
         private IBootOptimizerBackend _backend;

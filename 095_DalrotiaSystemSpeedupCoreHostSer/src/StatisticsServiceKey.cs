@@ -41,5 +41,27 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         public static string OnWatchNotificationTimestamp = "OnWatchNotificationTimestamp";
 
         public static string LastSafeBootItems = "LastSafeBootItems";
+
+        // used by the host code, not declared in the first commit
+        public static string ExpertModeFlag = "ExpertModeFlag";
+        public static string InitialScore = "InitialScore";
+        public static string LastScanFoundItemsChecked = "LastScanFoundItemsChecked";
+        public static string LastScanFoundItemsDefault = "LastScanFoundItemsDefault";
+        public static string LastScanFoundItemsDefaultChecked = "LastScanFoundItemsDefaultChecked";
+        public static string LastScanFoundItemsSafe = "LastScanFoundItemsSafe";
+        public static string LastScanFoundItemsSafeChecked = "LastScanFoundItemsSafeChecked";
+        public static string LastScanFoundSizeChecked = "LastScanFoundSizeChecked";
+        public static string LastScanFoundSizeDefault = "LastScanFoundSizeDefault";
+        public static string LastScanFoundSizeDefaultChecked = "LastScanFoundSizeDefaultChecked";
+        public static string LastScanFoundSizeSafe = "LastScanFoundSizeSafe";
+        public static string LastScanFoundSizeSafeChecked = "LastScanFoundSizeSafeChecked";
+        public static string LastScanMode = "LastScanMode";
+        public static string LastScanTotalItems = "LastScanTotalItems";
+        public static string LastScanTotalSize = "LastScanTotalSize";
+        public static string LastScore = "LastScore";
+        public static string NextScheduledNormalScan = "NextScheduledNormalScan";
+        public static string TotalJunkPrivacyDataRemoved = "TotalJunkPrivacyDataRemoved";
+        public static string TotalJunkPrivacyIssuesRemoved = "TotalJunkPrivacyIssuesRemoved";
+        public static string TotalRegistryIssuesSolved = "TotalRegistryIssuesSolved";
     }
 }

@@ -6,6 +6,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     using System.Reflection;
     using System.Threading.Tasks;
     using Dalrotia.SystemSpeedup.Core.Common.Library;
+    using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+    using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
     using Dalrotia.SystemSpeedup.Core.Services.Interface;
     using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 

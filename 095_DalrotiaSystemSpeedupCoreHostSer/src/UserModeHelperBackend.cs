@@ -59,7 +59,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Blocks until the SessionId setter finishes. The event raised carries _sessionId, not
             // the sessionId argument.
             _umhReadyEvent.WaitOne();
-            Log.Spam(Optimizer.Common.Tools.LogModule.UserMode, "UserModeHelperBackend OnSessionReadyCallback: " + _sessionId);
+            Log.Spam(LogModule.UserMode, "UserModeHelperBackend OnSessionReadyCallback: " + _sessionId);
 
             var onSessionReady = OnSessionReady;
             if (onSessionReady != null)

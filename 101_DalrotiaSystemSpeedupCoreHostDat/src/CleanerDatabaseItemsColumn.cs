@@ -27,6 +27,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         DatabaseInsecure,
         ObjectName,
         Path,
-        Size
+        Size,
+        // used by the device optimization worker's scanners (123), declared nowhere
+        HiveBaseSize,
+        Hive,
+        QueryFlags,
+        SearchKey
     }
 }

@@ -24,6 +24,18 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         FileInsecure,
         ObjectName,
         Size,
-        RuleSubCategory = RuleSubcategory
+        // its own member: as an alias of RuleSubcategory its name became the table's column name
+        RuleSubCategory,
+        // used by the device optimization worker's scanners (123), declared nowhere
+        IsChecked,
+        IsVisible,
+        SearchKey,
+        CleanerName,
+        Category,
+        Subcategory,
+        Selectable,
+        File,
+        Name,
+        CleanerBackend
     }
 }

@@ -19,6 +19,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Checked,
         ObjectName,
         RegKey,
-        RegistryInsecure
+        RegistryInsecure,
+        // used by the device optimization worker's scanners (123), declared nowhere
+        Category,
+        Subcategory,
+        Selectable,
+        SearchKey
     }
 }

@@ -12,6 +12,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Value,
         Date,
         // used by the host services (095), declared nowhere
-        UserBenefit
+        UserBenefit,
+        // used by the device optimization worker (123), declared nowhere
+        Score,
+        QuantityInt,
+        TodayTimestamp
     }
 }

@@ -10,6 +10,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         // used by the host services (095), declared nowhere
         Hyper,
         Manual,
-        Safe
+        Safe,
+        // used by the device optimization worker (123), declared nowhere
+        Backup
     }
 }

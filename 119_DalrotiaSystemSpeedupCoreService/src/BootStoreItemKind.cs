@@ -41,6 +41,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         LogonFile,
         LogonRegistry,
         RunOnceRegistry,
-        SchedTaskFile
+        SchedTaskFile,
+        // used by the starter (109), declared nowhere
+        Reboot,
+        Delayed,
+        Logon,
+        Scheduled
     }
 }

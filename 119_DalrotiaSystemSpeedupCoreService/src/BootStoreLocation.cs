@@ -23,6 +23,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         UserInterface,
         current,
         Lower,
-        Upper
+        Upper,
+        // used by the device optimization worker (123), declared nowhere
+        Proactive,
+        // used by the starter (109), declared nowhere
+        HKLM
     }
 }

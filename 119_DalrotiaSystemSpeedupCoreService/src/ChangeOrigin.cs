@@ -10,6 +10,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         BootOptimizer,
         // used by the host services (095), declared nowhere
         Scan,
-        User
+        User,
+        // used by the device optimization worker (123), declared nowhere
+        ConsoleCleaner
     }
 }

@@ -13,6 +13,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         BuyUrl,
         // used by the host services (095), declared nowhere
         Shop,
-        Product
+        Product,
+        // used by the SystemSpeedup view models (140), declared nowhere
+        BuyLicense,
+        License
     }
 }

@@ -147,6 +147,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         public int SnapshotId { get; set; }
 
+        public RepairItemsToRepair ItemsToRepair { get; set; }
+
         /// <summary>
         /// Delegate field with no property wrapper. Whether it survives being sent across the
         /// interface depends on the serializer in use.

@@ -47,6 +47,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public const string AdditionalLocations = ""; // Regedit only
         public const string BootGuardOptimizedEntries = "1";
         public const string JunkMergeScan = "1";
+        public const string MergeScan = "1"; // used by the host (095), declared nowhere; as JunkMergeScan
         public const string ShowHarmfulCheckConfirmation = "1";
         public const string ShowBootTime = "0";
         public const string StartupGuardNotifications = "1";

@@ -403,7 +403,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer
                 new ContainerControlledLifetimeManager());
 
             // Optimization
-            _container.RegisterType<IDecisionMaker, DecisionMaker>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<IDecisionMaker, Core.DecisionMaker.DecisionMaker>(new ContainerControlledLifetimeManager());
             _container.RegisterType<IKnowledgeBase, KnowledgeBase>(new ContainerControlledLifetimeManager());
             _container.RegisterType<ComputerInfoWrapper, ComputerInfoWrapper>(new ContainerControlledLifetimeManager());
 

@@ -73,5 +73,85 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.False(File.Exists(file));
             Assert.Contains(file, status.FinishedArgs.DeletedFilesAndFolders);
         }
+
+        private class JunkRepair : Dalrotia.SystemSpeedup.Core.Host.Services.RepairServiceBase
+        {
+            public JunkRepair() { Name = "Junk"; RepairFeature = LicenseFeature.JunkCleaner; }
+            protected override void RegisterBackends(Dictionary<string, ICleanerBackend> backends) { }
+        }
+
+        [Fact] // the repair services (RepairServiceBase) start no repair without the licence feature
+        public void Repair_is_refused_without_the_licence_feature()
+        {
+            var repair = new JunkRepair { Container = _container, LicenseService = _container.Resolve<ILicenseServiceHost>() };
+            Assert.Equal(EResponse.Unlicensed, repair.StartRepair(new RepairStartRepairArgs()).Response);
+            Assert.Equal(EResponse.Done, repair.GetStatus().Response);
+        }
+
+        [Fact] // undo: a registry value backed up into a restore snapshot comes back when the snapshot is restored
+        public void Restore_service_brings_back_a_removed_registry_value()
+        {
+            var sub = @"SOFTWARE\SsTest" + Guid.NewGuid().ToString("N");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(sub)) key.SetValue("Entry", "data");
+            try
+            {
+                var restore = _container.Resolve<IRestoreServiceHost>();
+                var snapshot = restore.NewSnapshot(new RestoreNewSnapshotArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId, RestoreType = RestoreType.registry });
+                Assert.Equal(EResponse.success, snapshot.Response);
+                var item = new RegistryRestoreItem { Key = @"HKEY_LOCAL_MACHINE\" + sub, Item = "Entry" };
+                Assert.Equal(EResponse.success, restore.AddItem(new RegistryRestoreAddArgs { SnapshotId = snapshot.SnapshotId, Item = item }).Response);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sub, true)) key.DeleteValue("Entry"); // as the registry cleaner does
+
+                Assert.NotEqual(EResponse.failure, restore.Restore(new RestoreSnapshotArgs { SnapshotId = snapshot.SnapshotId }).Response);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sub)) Assert.Equal("data", key.GetValue("Entry"));
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(sub, false);
+            }
+        }
+
+        [Fact] // network traffic: the host samples the adapters' byte counters over one second
+        public void Network_traffic_is_sampled_through_the_host_service()
+        {
+            var traffic = _container.Resolve<INetworkTrafficServiceHost>();
+            Assert.Equal(EResponse.PROCESSED, traffic.StartGetNetworkTraffic().Response);
+            NetworkTrafficResponse status;
+            var until = DateTime.Now.AddSeconds(20);
+            while ((status = traffic.GetStatusNetworkTraffic()).Response == EResponse.BUSY && DateTime.Now < until)
+                Thread.Sleep(100);
+            Assert.Equal(EResponse.SUCCESS, status.Response);
+            Assert.NotNull(status.Traffic);
+            Assert.True(status.Traffic.BytesReceived >= 0 && status.Traffic.BytesSend >= 0);
+        }
+
+        [Fact] // startup optimizer analysis: the machine's Run values become registry startup items; the product's own are left out
+        public void Startup_analysis_finds_the_registry_run_entries()
+        {
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            var name = "SsTest" + Guid.NewGuid().ToString("N");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run))
+            {
+                key.SetValue(name, "/bin/sh -c true");
+                key.SetValue(name + "Own", @"C:\Program Files\Dalrotia\Speedup.exe");
+            }
+            try
+            {
+                var items = _container.Resolve<IBootScanBackend>().GetRegistryStartup(System.Diagnostics.Process.GetCurrentProcess().SessionId);
+                var item = Assert.Single(items, i => i.Title == name && !i.IsWow64); // Mono has one registry view: the 64-bit pass finds it again
+                Assert.Equal(BootStoreItemState.Enabled, item.CurrentState);
+                Assert.Equal(BootStoreItemState.RecommendedDisabled, item.RecommendedState);
+                Assert.Equal("/bin/sh -c true", item.Value);
+                Assert.DoesNotContain(items, i => i.Title == name + "Own");
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true))
+                {
+                    key.DeleteValue(name, false);
+                    key.DeleteValue(name + "Own", false);
+                }
+            }
+        }
     }
 }

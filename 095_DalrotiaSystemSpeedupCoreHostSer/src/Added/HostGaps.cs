@@ -44,9 +44,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         int Validate();
     }
 
-    /// <summary>Features whose first use is reported to the ACP service.</summary>
-    public enum FeatureUsedFeature { SysRestore, StartupSchedulerEntryExecuted }
-
     /// <summary>The two ATA S.M.A.R.T. tables read per disk: attribute values and thresholds.</summary>
     public enum SmartDataType { CurrentSmartAttributes, ATAPISmartData }
 

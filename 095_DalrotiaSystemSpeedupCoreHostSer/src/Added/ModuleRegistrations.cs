@@ -55,6 +55,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IBatteryServiceHost, HostBatteryService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IUninstallerServiceHost, HostUninstallerService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IAarrrEventServiceHost, HostAarrrEventService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IRestoreServiceHost, RestoreService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IAcpService, AcpService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IStartupGuardService, StartupGuardService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IOnWatchService, OnWatchService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ICpuUsageServiceHost, CpuUsageService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IDiskExplorerServiceHost, DiskExplorerService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISmartStatusServiceHost, SmartStatusService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IDriverListServiceHost, HostDriverListService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IManualProductUpdateServiceHost, ManualProductUpdateService>(new SessionControlledLifetimeManager(Container));
             try
             {
                 // One scanner per cleaner (Internet has none), each running the device optimization worker.
@@ -86,6 +95,19 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Container.RegisterType<IProductUpdateBackend, Backends.ProductUpdateBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<ITaskSchedulerBackend, TaskSchedulerBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IWindowsUpdateBackend, WindowsUpdateBackend>(new ContainerControlledLifetimeManager());
+                // The startup optimizer: the OS check runs once, at registration (as in the Optimizer host, 030).
+                Container.RegisterType<IUserModeHelperBackend, UserModeHelperBackend>(new TransientLifetimeManager());
+                Container.RegisterType<IFileSystemBackend, FileSystemBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IServicesBackend, ServicesBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IScheduledStartupBackend, ScheduledStartupBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IBootScanBackend, BootScanBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IBootOptimizerBackend, BootOptimizerBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IExclusionListBackend, ExclusionListBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<INetworkTrafficBackend, NetworkTrafficBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<Startup.StartupSearchHelper>(new ContainerControlledLifetimeManager(),
+                    new InjectionConstructor(Dalrotia.SystemSpeedup.Core.Common.Library.GlobalFunctions.IsWin8OrHigher()));
+                Container.RegisterType<Startup.StartupChangeHelper>(new ContainerControlledLifetimeManager(),
+                    new InjectionConstructor(Dalrotia.SystemSpeedup.Core.Common.Library.GlobalFunctions.IsWin8OrHigher()));
             }
             catch (Exception exception)
             {

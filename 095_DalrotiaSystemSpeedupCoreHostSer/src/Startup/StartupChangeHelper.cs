@@ -8,6 +8,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Startup
     using System.Xml;
     using Dalrotia.Optimizer.Common.Tools;
     using Dalrotia.SystemSpeedup.Core.Common.Library;
+    using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+    using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
     using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
     using Dalrotia.SystemSpeedup.Core.Services.Interface;
     using Microsoft.Practices.Unity;

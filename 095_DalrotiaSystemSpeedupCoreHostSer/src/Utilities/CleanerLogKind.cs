@@ -9,6 +9,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
     public enum CleanerLogKind
     {
         Success,
-        Failure
+        Failure,
+        // used by the device optimization worker's cleaner (123), declared nowhere
+        Repaired = Success,
+        NotRepaired = Failure
     }
 }

@@ -49,7 +49,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     // The checked key is the category and subcategory strings joined with no
                     // separator.
                     bool isCategoryChecked =
-                        CleanerCheckedStore.IsCategoryChecked(repairService.Name,
+                        CleanerCheckedStore.IsCategoryChecked(
                             category["RuleCategory"] + subCategory["RuleSubcategory"], repairService.DatabaseService);
 
                     if (!isCategoryChecked)

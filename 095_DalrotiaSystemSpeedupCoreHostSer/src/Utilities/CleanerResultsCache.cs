@@ -51,10 +51,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             Init(repair.Name, repair.ScanResultsTableName, repair.DatabaseService, repair.SettingsService);
         }
 
+#if CLEANER_ITEMS_SERVICE_BASE // CleanerItemsServiceBase is left out of the build (older checked-store calls)
         public void Init(CleanerItemsServiceBase items)
         {
             Init(items.Name, items.ScanResultsTableName, items.DatabaseService, items.SettingsService);
         }
+#endif
 
         /// <summary>
         /// Rebuilds the whole cache for this cleaner. Nothing happens while a rebuild is already in
@@ -118,7 +120,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
                                 // The category key is the category and subcategory joined with no
                                 // separator, so "ab"+"c" and "a"+"bc" map to the same key.
-                                bool categoryChecked = CleanerCheckedStore.IsCategoryChecked(_scannerName, category["RuleCategory"] + subcategory["RuleSubcategory"], _databaseService);
+                                bool categoryChecked = CleanerCheckedStore.IsCategoryChecked(category["RuleCategory"] + subcategory["RuleSubcategory"], _databaseService);
 
                                 // This is added last, so only the SafeRule count is narrowed; the
                                 // figures above are already computed.

@@ -17,6 +17,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
     using Microsoft.Practices.Unity;
 
     using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
+    using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
+    using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
 
     public class Cleaner : IRepairServiceHost
     {
@@ -109,7 +111,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
                 _cleanerResults.Clear();
                 foreach (CleanerItemContent itemContent in Enum.GetValues(typeof(CleanerItemContent)))
                 {
-                    _cleanerResults.Add(itemContent, new CleanerResults { ItemContent = itemContent });
+                    _cleanerResults[itemContent] = new CleanerResults { ItemContent = itemContent };
                 }
             }
         }
@@ -242,7 +244,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
             {
                 // Each CleanerName value must have a named ICleanerBackend registration, or
                 // Resolve fails here.
-                backends.Add(cleanerName.ToString(), Container.Resolve<ICleanerBackend>(cleanerName.ToString()));
+                backends[cleanerName.ToString()] = Container.Resolve<ICleanerBackend>(cleanerName.ToString());
             }
         }
 
@@ -470,7 +472,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
         public RepairStatusResponse GetStatus()
         {
             RepairStatusResponse response = new RepairStatusResponse();
-            foreach (CleanerItemContent itemContent in Enum.GetValues(typeof(CleanerItemContent)))
+            // Distinct: the enum holds aliases (Files = File) that would count a content twice.
+            foreach (CleanerItemContent itemContent in Enum.GetValues(typeof(CleanerItemContent)).Cast<CleanerItemContent>().Distinct())
             {
                 RepairStatusResponse statusItem = GetCleanerItemStatus(itemContent);
                 response.TotalRepairedItems += statusItem.TotalRepairedItems;

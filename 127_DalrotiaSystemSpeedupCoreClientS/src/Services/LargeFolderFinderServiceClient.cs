@@ -2,6 +2,8 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 {
     using Dalrotia.Optimizer.Common.Tools;
     using Dalrotia.SystemSpeedup.Core.Common.Library;
+    using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+    using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
     using Dalrotia.SystemSpeedup.Core.Services.Interface;
     using System;
     using System.IO;

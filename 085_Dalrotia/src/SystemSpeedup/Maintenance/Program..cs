@@ -375,6 +375,7 @@ namespace Dalrotia.SystemSpeedup.Maintenance
                 {
                     DisableSilentModeTask.MinutelyTrigger(container);
                     BootWatchTask.MinutelyTrigger(container);
+                    UpdateSecondsSinceLastScanTask.MinutelyTrigger(container);
                 }
             }
         }

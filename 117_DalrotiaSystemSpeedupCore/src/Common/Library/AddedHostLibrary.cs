@@ -24,6 +24,13 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             }
             catch (CryptographicException) { return string.Empty; }
         }
+
+        /// <summary>The serial as stored, or "" when it is not one (empty, or other than letters, digits and dashes).</summary>
+        public static string ValidateSerial(string serial)
+        {
+            serial = (serial ?? "").Trim();
+            return serial.Length > 0 && System.Linq.Enumerable.All(serial, c => char.IsLetterOrDigit(c) || c == '-') ? serial : string.Empty;
+        }
     }
 }
 

@@ -23,7 +23,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     {
         public static string CultureCode { get; set; }
 
-        public static Thread Start(string name, Action action) => Start(name, ThreadPriority.Normal, action);
+        /// <summary>Runs the action as a task (the callers keep it as a Task: Wait, IsCompleted); a failure is logged.</summary>
+        public static System.Threading.Tasks.Task Start(string name, Action action) => Start(name, action, null);
 
         /// <summary>Runs the action as a long-running task that the token can cancel before it starts; a failure goes to onError.</summary>
         public static System.Threading.Tasks.Task Start(string name, Action action, CancellationToken? cancel, Action<Exception> onError = null) =>
@@ -37,7 +38,25 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                 }
             }, cancel ?? CancellationToken.None, System.Threading.Tasks.TaskCreationOptions.LongRunning, System.Threading.Tasks.TaskScheduler.Default);
 
+        public static System.Threading.Tasks.Task Start(string name, Action action, Action<Exception> onError) => Start(name, action, null, onError);
+
+        /// <summary>As Start(name, action) with the task's cancellation, options and scheduler given (the host's uptime counter).</summary>
+        public static System.Threading.Tasks.Task Start(string name, Action action, CancellationToken cancel, System.Threading.Tasks.TaskCreationOptions options, System.Threading.Tasks.TaskScheduler scheduler) =>
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
+            {
+                try { action(); }
+                catch (Exception ex) { Log.Error(LogModule.Thread, $"Task {name} failed: {ex.Message}"); }
+            }, cancel, options, scheduler);
+
+        /// <summary>As Start(name, priority, action); a failure also goes to onError.</summary>
+        public static Thread Start(string name, ThreadPriority priority, Action action, Action<Exception> onError) =>
+            Start(name, priority, () => { try { action(); } catch (Exception ex) { onError?.Invoke(ex); throw; } });
+
         public static Thread StartLowPrio(string name, Action action) => Start(name, ThreadPriority.Lowest, action);
+
+        /// <summary>A thread at the priority of the same name (e.g. a scanner's Lowest/Highest); other names run at Normal.</summary>
+        public static Thread Start<TPriority>(string name, TPriority priority, Action action) where TPriority : struct, Enum =>
+            Start(name, Enum.TryParse(priority.ToString(), out ThreadPriority p) ? p : ThreadPriority.Normal, action);
 
         public static Thread Start(string name, ThreadPriority priority, Action action)
         {
@@ -190,6 +209,24 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
 
         public string GetUserName() => GetEnvironmentVar("username");
 
+        /// <summary>%name% replaced by the session user's variable of that name (unknown names stay).</summary>
+        public string ExpandEnvironmentVariables(string path)
+        {
+            var vars = ReadVars(GetUserVarsFileName());
+            return System.Text.RegularExpressions.Regex.Replace(path ?? "", "%([^%]+)%", m => vars.TryGetValue(m.Groups[1].Value, out var v) ? v : m.Value);
+        }
+
+        /// <summary>The session user's shell folder.</summary>
+        public string GetShlVar(Environment.SpecialFolder folder) => RedirectPathToUserProfile(Environment.GetFolderPath(folder));
+
+        /// <summary>A path under this process's user profile moved to the same place under the session user's profile.</summary>
+        public string RedirectPathToUserProfile(string path)
+        {
+            var own = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            var user = GetEnvironmentVar("userprofile");
+            return user != "" && own != "" && path.StartsWith(own, StringComparison.OrdinalIgnoreCase) ? user + path.Substring(own.Length) : path;
+        }
+
         public static List<int> GetAvailableSessionIds() =>
             Directory.Exists(FullSessionDir)
                 ? Directory.GetFiles(FullSessionDir, "*.usp").Select(Path.GetFileNameWithoutExtension)
@@ -232,6 +269,17 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         }
 
         public static string GetExplorerName() => "explorer.exe";
+
+        /// <summary>Restarting this program in the active user's session is the Windows host's part: it succeeds
+        /// only when nothing needs restarting (not the LocalSystem account).</summary>
+        public static bool ImpersonateSelfToCurrentUser() => !IsSystemContext();
+
+        /// <summary>Whether this process runs as the LocalSystem account.</summary>
+        public static bool IsSystemContext()
+        {
+            try { using (var identity = WindowsIdentity.GetCurrent()) return identity.IsSystem; }
+            catch (Exception) { return false; }
+        }
 
         public static int GetProcessIdForSessionId(string processName, uint sessionId) =>
             Process.GetProcessesByName(Path.GetFileNameWithoutExtension(processName))

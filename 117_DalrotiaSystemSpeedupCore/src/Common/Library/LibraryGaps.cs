@@ -5,6 +5,9 @@ using Microsoft.Win32.SafeHandles;
 
 namespace Dalrotia.SystemSpeedup.Core.Common.Library
 {
+    /// <summary>Whether a log line is also sent as a Mixpanel event (Log.Info overload).</summary>
+    public enum EmitMixpanelEvent { False, True }
+
     public enum ComLibraryState { Unknown, NotFound, NotRegistered, Registered }
 
     public enum WinVersion { XP, Vista, Win7, Win8, Win81, Win10, Unknown = 100 }
@@ -27,6 +30,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         /// <summary>Opens the file for reading; others may read but not write or delete it.</summary>
         public static FileLockHandle CreateWithReadAccess(string path) =>
             new FileLockHandle(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read));
+
+        public static FileLockHandle CreateFileAndSetWithReadAccess(string path) => CreateWithReadAccess(path);
 
         /// <summary>Opens the file so that it can be deleted or renamed while the lock is held.</summary>
         public static FileLockHandle SetDeleteAccess(string path) =>

@@ -107,6 +107,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
 
         // Init with settings from registry; the product name is part of the registry key already
         public static void Init(string product, string process) => Init(process);
+        public static void Init(string product, string process, string additionalInfo) => Init(process);
 
         // Init with settings from registry
         public static void Init(string process = "")
@@ -158,6 +159,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         public static void Error(LogModule module, string msg) { Dbg(LogLevel.Error, module, msg); }
         public static void Warning(LogModule module, string msg) { Dbg(LogLevel.Warning, module, msg); }
         public static void Info(LogModule module, string msg, bool force = false) { Dbg(LogLevel.Info, module, msg, null, force); }
+        public static void Info(LogModule module, string msg, EmitMixpanelEvent emit) { Info(module, msg); }
         public static void Verbose(LogModule module, string msg) { Dbg(LogLevel.Verbose, module, msg); }
         public static void Spam(LogModule module, string msg) { Dbg(LogLevel.Spam, module, msg); }
         public static void Any(LogModule module, string msg) { Dbg(LogLevel.Any, module, msg); }

@@ -151,6 +151,14 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         Repairer = DeviceOptimization,
         GeneralCommon = Common,
         Connectivity = Communication,
-        Utils = General
+        Utils = General,
+        // used by the recycle bin backend (095), declared nowhere
+        CleaningService = JunkCleaner,
+        RecycleBin = JunkCleaner,
+        // used by the startup optimizer (095), declared nowhere
+        BackgroundServices = WinServices,
+        // used by the ACP service (095), declared nowhere
+        UPTimeService = Communication,
+        SystemSpeedupHost = Service
     }
 }

@@ -8,6 +8,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command
   using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
   using Dalrotia.SystemSpeedup.Core.Services.Interface;
   using Microsoft.Practices.Unity;
+  using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+  using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 
   /// <summary>
   /// Implements IDeviceOptimizationCommand interface to provide support for cleaning items identified by the cleaners.

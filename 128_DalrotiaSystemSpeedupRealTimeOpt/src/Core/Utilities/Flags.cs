@@ -10,6 +10,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
     [Flags]
     public enum Flags
     {
+        None = 0,
         StartBoost = 0,
         Exclude = 1,
         AlwaysBoost = 2,

@@ -16,6 +16,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         DbItem,
         FileItem,
         RegistryItem,
-        StartupItem
+        StartupItem,
+        // used by the device optimization worker (123), declared nowhere
+        DatabaseItem
     }
 }

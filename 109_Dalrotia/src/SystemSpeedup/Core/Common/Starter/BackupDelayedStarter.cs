@@ -1,5 +1,6 @@
 using System;
 using Dalrotia.Optimizer.Common.Tools;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Host.Services;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
 using Microsoft.Practices.Unity;

@@ -11,6 +11,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         // used by the code, declared nowhere: the product's registry root (the code names HKLM\Software\Dalrotia\Speedup)
         public const string RegKey = @"HKEY_LOCAL_MACHINE\Software\Dalrotia\Speedup";
         public const string SpeedupRegKey = RegKey;
+        // used by the popup (094), declared nowhere: the per-user settings
+        public const string UserRegKey = @"HKEY_CURRENT_USER\Software\Dalrotia\Speedup";
     }
 
     /// <summary>

@@ -1,0 +1,131 @@
+extern alias maintenance;
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command;
+using Dalrotia.SystemSpeedup.Core.Host.Database;
+using Dalrotia.SystemSpeedup.Core.Host.Services;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Infrastructure.Database;
+using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
+using Module = Dalrotia.SystemSpeedup.Core.Host.Database.Module;
+using MaintenanceUtils = maintenance::Dalrotia.SystemSpeedup.Maintenance.Utils;
+using SecondsSinceLastScanTask = maintenance::Dalrotia.SystemSpeedup.Maintenance.Tasks.UpdateSecondsSinceLastScanTask;
+
+/// <summary>
+/// The jobs behind the programs' switches (each program stops at its signature self-check under Mono), joined as
+/// the programs join them: the host modules in a Unity container, brain.sqlite in a temp folder.
+/// </summary>
+public class WorkerJobsTests : IDisposable
+{
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssw-" + Guid.NewGuid().ToString("N"));
+    private readonly UnityContainer _container = new UnityContainer();
+
+    public WorkerJobsTests()
+    {
+        Directory.CreateDirectory(_dir);
+        _container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
+        var db = (Module)_container.Resolve<IModule>(typeof(Module).FullName);
+        db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
+        db.Initialize();
+    }
+
+    public void Dispose()
+    {
+        _container.Dispose();
+        try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>Stands in for the cleaner backends of Speedup.dll (a Windows COM part): deletes the item's file.</summary>
+    private class FileDeletingBackend : ICleanerBackend
+    {
+        public int Delay; public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
+        public int RepairItem(ICleanerItem item)
+        {
+            Started.Set();
+            Thread.Sleep(Delay);
+            File.Delete(((ICleanerFileItem)item).FullFileName);
+            return 0;
+        }
+        public int ScanForItems(ICleanerScanCallback callback, int sessionId, MasterScannerMode mode) => 0;
+        public int CancelScan() => 0;
+        public int StartRepair(string backupfile) => 0;
+        public int FinishRepair() => 0;
+    }
+
+    // 123 /cleaner as Program registers it, over scan results (checked files of a temp folder) in brain.sqlite.
+    private IDeviceOptimizationCommand Cleaner(FileDeletingBackend backend, int files)
+    {
+        _container.Resolve<HostModule>().Initialize();
+        foreach (var name in Enum.GetNames(typeof(CleanerName))) _container.RegisterInstance<ICleanerBackend>(name, backend);
+        var folder = Directory.CreateDirectory(Path.Combine(_dir, "junk")).FullName;
+        _container.Resolve<IDatabaseService>().BulkInsert("CleanerFileItems", Enumerable.Range(0, files).Select(i =>
+        {
+            File.WriteAllText(Path.Combine(folder, i + ".tmp"), new string('x', 100));
+            return new System.Collections.Generic.Dictionary<string, string> { { "Backend", "Junk" }, { "RuleCategory", "STR_CAT_TEMP" },
+                { "RuleSubcategory", "Temp" }, { "RuleChecked", "1" }, { "UserChecked", "1" }, { "Path", folder }, { "FileName", i + ".tmp" },
+                { "FileSize", "100" }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", i.ToString() } };
+        }).ToList());
+        return _container.RegisterType<IDeviceOptimizationCommand, CleanerCommand>("cleaner", new ContainerControlledLifetimeManager())
+            .Resolve<IDeviceOptimizationCommand>("cleaner");
+    }
+
+    // Progress goes to stdout as "checked items,checked size,repaired items,repaired size" lines.
+    [Fact]
+    public void Worker_cleaner_removes_checked_temp_files_and_writes_csv_progress_to_stdout()
+    {
+        var command = Cleaner(new FileDeletingBackend(), 3);
+        var stdout = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(stdout);
+        try { Assert.True(command.Execute(new[] { "/cleaner" })); }
+        finally { Console.SetOut(console); }
+
+        Assert.Empty(Directory.GetFiles(Path.Combine(_dir, "junk")));
+        var last = stdout.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Last();
+        Assert.Equal("3,300,3,300", last);
+    }
+
+    // 123: a line on stdin cancels the running command (Program calls Cancel); files after it stay.
+    [Fact]
+    public void Worker_cleaner_stops_when_cancelled()
+    {
+        var backend = new FileDeletingBackend { Delay = 100 };
+        var command = Cleaner(backend, 30);
+        var run = Task.Run(() => command.Execute(new[] { "/cleaner" }));
+        Assert.True(backend.Started.Wait(20000));
+        command.Cancel();
+        Assert.True(run.Wait(20000));
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(_dir, "junk")));
+    }
+
+    // 085 -minutelytasktrigger: the maintenance container (Utils.InitContainer) counts the minutes since the last scan.
+    [Fact]
+    public void Maintenance_minutely_trigger_adds_a_minute_since_the_last_scan()
+    {
+        MaintenanceUtils.InitContainer(_container);
+        SecondsSinceLastScanTask.MinutelyTrigger(_container);
+        SecondsSinceLastScanTask.MinutelyTrigger(_container);
+        Assert.True(DbAccessHelper.ReadLongValue(_container.Resolve<IDatabaseService>(), "CleanerStatistics", StatisticsServiceKey.SecondsSinceLastScan, out var seconds));
+        Assert.Equal(120, seconds);
+    }
+
+    // 128: the affinity follows the CPU load: a light load keeps a few cores, a full load allows them all.
+    [Fact]
+    public void Real_time_optimizer_affinity_widens_with_cpu_load()
+    {
+        var all = (1L << Environment.ProcessorCount) - 1;
+        Processors.UpdateCpuUsage(1f);
+        var light = Processors.GetAffinity().ToInt64();
+        Processors.UpdateCpuUsage(100f);
+        Assert.Equal(all, Processors.GetAffinity().ToInt64());
+        Assert.True(light != 0 && (light & ~all) == 0 && (Environment.ProcessorCount == 1 || light != all));
+    }
+}
