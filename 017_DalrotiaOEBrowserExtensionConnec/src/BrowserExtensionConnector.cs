@@ -14,7 +14,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
     /// on log-on and stopped and dropped on log-off. Subclasses decide which browsers get a monitor
     /// and how per-user extension info is cleared.
     /// </summary>
-    public abstract class BrowserExtensionConnector : IDisposable
+    public abstract partial class BrowserExtensionConnector : IDisposable
     {
         private readonly IDesktopApplications desktopApplications;
         private readonly TimeSpan monitoringInterval = TimeSpan.FromSeconds(10);

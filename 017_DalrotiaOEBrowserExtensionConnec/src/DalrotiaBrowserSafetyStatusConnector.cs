@@ -11,7 +11,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
     /// </summary>
     [Export(typeof(IServiceStatusProvider))]
     [Export(typeof(DalrotiaBrowserSafetyStatusConnector))]
-    public class DalrotiaBrowserSafetyStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
+    public partial class DalrotiaBrowserSafetyStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
     {
         [ImportingConstructor]
         public DalrotiaBrowserSafetyStatusConnector(

@@ -10,7 +10,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
     /// </summary>
     [Export(typeof(IServiceStatusProvider))]
     [Export(typeof(DalrotiaPasswordManagerStatusConnector))]
-    public class DalrotiaPasswordManagerStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
+    public partial class DalrotiaPasswordManagerStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
     {
         [ImportingConstructor]
         public DalrotiaPasswordManagerStatusConnector(

@@ -6,7 +6,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
 {
     [Export(typeof(IServiceStatusProvider))]
     [Export(typeof(DalrotiaSafeSearchStatusConnector))]
-    public class DalrotiaSafeSearchStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
+    public partial class DalrotiaSafeSearchStatusConnector : BrowserExtensionConnector, IServiceStatusProvider
     {
         /// <summary>
         /// Same structure as the other connectors, with "safesearch" as the service key and no

@@ -148,7 +148,7 @@ namespace Dalrotia.OE.Communicator
             // that the caller can correlate it.
             var error = new Error { Detail = detail, Title = title, Code = "UnableToDeliverMessage" };
             var errorDocument = new CollectionResourceDocument<Error> { Errors = new List<Error> { error } };
-            var acpMessage = new Message { Acp = "1.0", Id = messageId, StatusCode = statusCode, Payload = JsonSerializer.SerializeToString(errorDocument) };
+            var acpMessage = new Message { Acp = "1.0", Type = Dalrotia.Acp.Messages.Enums.MessageType.Response, Id = messageId, StatusCode = statusCode, Payload = JsonSerializer.SerializeToString(errorDocument) };
             Received.SafeInvoke(this, new MessageReceivedEventArgs<Message>(acpMessage));
         }
 

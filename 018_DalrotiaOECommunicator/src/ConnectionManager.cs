@@ -159,7 +159,7 @@ namespace Dalrotia.OE.Communicator
             }
             catch (Exception ex)
             {
-                Utility.LoggerFacade.GetCurrentClassLogger().Error(ex,
+                LoggerFacade.GetCurrentClassLogger().Error(ex,
                     "Failed to setup WcfServiceAuthBehavior when creating named pipe service host {0}. Outer Stack Trace: {1}",
                     pipeName, Environment.StackTrace);
                 // Abort releases the partly built host before the exception is rethrown to the

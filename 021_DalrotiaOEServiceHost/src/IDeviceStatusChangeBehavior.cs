@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.Interface;
 namespace Dalrotia.OE.ServiceHost
 {
     /// <summary>
@@ -10,6 +11,6 @@ namespace Dalrotia.OE.ServiceHost
         /// </summary>
         /// <param name="deviceStatus">New device status</param>
         /// <returns>True if behavior should be removed.</returns>
-        bool HandleDeviceStatusChange(DeviceStatus deviceStatus);
+        bool HandleDeviceStatusChange(string messageId, DeviceStatus deviceStatus, Session session);
     }
 }

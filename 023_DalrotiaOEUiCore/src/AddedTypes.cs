@@ -13,8 +13,14 @@ namespace Dalrotia.OE.UiCore
         Uri LoadedUri { get; }
         IUriHandler UriHandler { get; }
         void Navigate(Uri uri, bool show, bool activate, bool addToHistory);
-        void NavigateHome();
+        void NavigateHome(bool checkUriIsLoaded);
         void Reload();
+    }
+
+    /// <summary>Asks the launcher to open an app's own view (POST /views); the tray and the AOE handler call it.</summary>
+    public interface IViewsRequester
+    {
+        void OpenView(string appId, string userSid, Dictionary<string, string> additionalParameters = null, string path = null);
     }
 
     /// <summary>Opens a URI: the product's own protocols in the launcher, others in the browser.</summary>

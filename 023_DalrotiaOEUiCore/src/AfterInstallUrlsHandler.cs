@@ -5,7 +5,6 @@ using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.Enums;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.Acp.Actions;
 
 namespace Dalrotia.OE.UiCore
 {

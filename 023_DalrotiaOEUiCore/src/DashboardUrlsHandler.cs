@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.Acp.Actions;
 
 namespace Dalrotia.OE.UiCore
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using ServiceStack.Text;
+using ServiceStack;
 
 namespace Dalrotia.OE.UiCore
 {

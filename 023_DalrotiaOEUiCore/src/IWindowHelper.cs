@@ -1,6 +1,5 @@
 using Dalrotia.OE.WinCore.Interface;
 using System.Windows.Forms;
-using Dalrotia.OE.UiCore.IcarusLayoutManager;
 
 namespace Dalrotia.OE.UiCore
 {

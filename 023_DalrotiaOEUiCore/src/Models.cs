@@ -6,7 +6,10 @@ namespace Dalrotia.OE.UiCore
         /// Where an icon is shown: the notification area or the taskbar.
         /// </summary>
         SystemTray,
-        Taskbar
+        Taskbar,
+        // Icon sizes ResourceHelper and the tray (081) use that the enum lacked.
+        Large,
+        Small
 	}
 
     public enum ProtectionStatus

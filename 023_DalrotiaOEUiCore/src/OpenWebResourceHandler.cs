@@ -19,10 +19,10 @@ namespace Dalrotia.OE.UiCore
 
         private void RegisterMessageHandler()
         {
-            messageBroker.RegisterMessageHandler((msg, session, acl) => HandleOpenWebResource(msg), "SVC.EXTERNAL.OPENWEBRESOURCE");
+            messageBroker.RegisterMessageHandler((msg, session, acl) => HandleOpenWebResource(msg, session), "SVC.EXTERNAL.OPENWEBRESOURCE");
         }
 
-        private void HandleOpenWebResource(Message msg)
+        private void HandleOpenWebResource(Message msg, Session session)
         {
             var openWebResourceMessage = msg as Message<OpenWebResourcePayload>;
             if (openWebResourceMessage?.Parameters != null)
@@ -37,7 +37,7 @@ namespace Dalrotia.OE.UiCore
                     var responseMsg = (uriResult == ConnectWebOpenResult.Success)
                         ? Message.CreateResponse(msg.Id, "SVC.EXTERNAL.OPENWEBRESOURCE.SUCCESS")
                         : Message.CreateResponse(msg.Id, "SVC.EXTERNAL.OPENWEBRESOURCE.ERROR");
-                    messageBroker.DispatchResponseAsync(responseMsg);
+                    messageBroker.DispatchResponseAsync(responseMsg, session);
                 });
             }
         }

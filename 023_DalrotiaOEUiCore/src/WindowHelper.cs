@@ -3,7 +3,6 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Dalrotia.OE.UiCore.IcarusLayoutManager;
 
 namespace Dalrotia.OE.UiCore
 {

@@ -8,6 +8,8 @@ using Dalrotia.Acp;
 using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore.Interface;
+using Dalrotia.Acp.Endpoints.NamedPipe;
+using INamedPipeAuthenticationService = Dalrotia.Acp.Endpoints.NamedPipe.INamedPipeAuthenticationService;
 using Message = Dalrotia.Acp.Messages.Message;
 using Notification = Dalrotia.Acp.Messages.Notification;
 using Request = Dalrotia.Acp.Messages.Request;
@@ -138,7 +140,7 @@ namespace Dalrotia.OE.WinCore
                 // own resources removed, so it is not shown its own entries.
                 if (acpMessage.Path == "/resources" && acpMessage.Verb == "GET")
                 {
-                    messageBroker.HandleRequest<List<ResourceLocation>>(new Request(acpMessage), InterceptGetResourcesResponse);
+                    messageBroker.HandleRequest(new Request(acpMessage), InterceptGetResourcesResponse);
                 }
                 else
                 {
@@ -175,19 +177,21 @@ namespace Dalrotia.OE.WinCore
             requestResponseMap.Remove(acpMessage.Id);
         }
 
-        private void InterceptGetResourcesResponse(Dalrotia.Acp.Messages.JsonApi.Response<List<ResourceLocation>> response)
+        // The broker answers /resources as a collection (as RegisterRemoteResources reads it), so it is read as one here.
+        private void InterceptGetResourcesResponse(Response brokerResponse)
         {
+            var response = CollectionResponse<ResourceLocation>.ConvertFrom(brokerResponse);
             RemoveOwnResourceLocations(response);
             SendResponse(response);
         }
 
-        private void RemoveOwnResourceLocations(Dalrotia.Acp.Messages.JsonApi.Response<List<ResourceLocation>> response)
+        private void RemoveOwnResourceLocations(CollectionResponse<ResourceLocation> response)
         {
             resourceLocations.ForEach(delegate(ResourceLocation resourceLocation)
             {
                 // Removal uses the equality of ResourceLocation. It removes one matching entry per
                 // stored location.
-                response.Payload.Data.Attributes.Remove(resourceLocation);
+                response.Payload.Data.Remove(response.Payload.Data.Find(r => resourceLocation.Equals(r.Attributes)));
             });
         }
 
@@ -212,12 +216,14 @@ namespace Dalrotia.OE.WinCore
         private void WriteToStream(string message)
         {
             Logger.Value.Debug("Send: " + message);
-            namedPipeClient.WriteText(message, MaxBufferSize);
+            // The ACP pipe frames each message (pipes on Linux are byte streams), as the ACP endpoint of the peer does.
+            PipeStreamExtensions.WriteText(namedPipeClient, message, MaxBufferSize);
         }
 
         private string ReadFromStream()
         {
-            var jsonMessage  = PipeServerStream.ReadText(MaxBufferSize);
+            // A closed pipe reads as null here (Mono), where Windows throws: ends the loop the same way.
+            var jsonMessage  = PipeStreamExtensions.ReadText(PipeServerStream, MaxBufferSize) ?? throw new IOException("Pipe closed");
             Logger.Value.Debug("Receive: " + jsonMessage);
             return jsonMessage;
         }

@@ -1,5 +1,6 @@
 using Dalrotia.Acp.Endpoints;
 using Dalrotia.Acp.Messages;
+using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 using System;
@@ -131,7 +132,7 @@ namespace Dalrotia.OE.WinCore
             // against this request's id.
             this.lastRequestId = request.Id;
 
-            ((IChannel)this.communicatorChannel).Send(AcpMessageSerializer.Instance.SerializeToJson(request));
+            ((IChannel)this.communicatorChannel).Send(request);
         }
     }
 }

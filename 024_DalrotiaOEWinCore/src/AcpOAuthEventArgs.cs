@@ -19,6 +19,10 @@ namespace Dalrotia.OE.WinCore
             Errors = new List<Error>();
         }
 
+        public AcpOAuthEventArgs(List<Error> errors) : this(errors, null, null)
+        {
+        }
+
         public AcpOAuthEventArgs(List<Error> errors, string payload, HttpStatusCode? statusCode)
         {
             IsAuthenticated = false;

@@ -8,6 +8,7 @@ namespace Dalrotia.OE.WinCore
     using Dalrotia.Acp.Messages;
     using Utility;
     using Extensions;
+    using Dalrotia.Acp.Extensions;
 
     using Message = Dalrotia.Acp.Messages.Message;
     [Export(typeof (IBackendRepository))]

@@ -26,6 +26,10 @@ namespace Dalrotia.OE.WinCore
         /// <summary>
         /// All changes
         /// </summary>
-        All = 15
+        All = 15,
+        // Members the service host (061) uses that the enum lacked.
+        FileName = Create | Delete, LastWrite = Change, Security = Change,
+        // Members the AV connector (098) uses that the enum lacked; Renamed is the bit All already holds.
+        Created = Create, Changed = Change, Deleted = Delete, Renamed = 8
     }
 }

@@ -15,6 +15,11 @@ namespace Dalrotia.OE.WinCore
         private readonly TimeSpan responseTime;
         private readonly List<INamedPipeListener> listeners = new List<INamedPipeListener>();
 
+        /// <summary>No delay before topping the pool up after a connect.</summary>
+        public NamedPipeServer(INamedPipeListenerFactory listenerFactory) : this(listenerFactory, TimeSpan.Zero)
+        {
+        }
+
         public NamedPipeServer(INamedPipeListenerFactory listenerFactory, TimeSpan responseTime)
         {
             this.responseTime = responseTime;

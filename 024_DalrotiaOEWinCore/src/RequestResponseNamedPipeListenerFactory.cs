@@ -5,6 +5,7 @@ namespace Dalrotia.OE.WinCore
     using System.Security.AccessControl;
     using Dalrotia.Acp.Endpoints.NamedPipe;
     using Dalrotia.OE.WinCore.Interface;
+    using INamedPipeAuthenticationService = Dalrotia.Acp.Endpoints.NamedPipe.INamedPipeAuthenticationService;
 
     public class RequestResponseNamedPipeListenerFactory : INamedPipeListenerFactory
     {
@@ -23,7 +24,7 @@ namespace Dalrotia.OE.WinCore
         private readonly PipeSecurity pipeSecurity;
         private readonly bool adminOnly;
 
-        public RequestResponseNamedPipeListenerFactory(string pipeName, INamedPipeAuthenticationService authenticationService, INamedPipeAuthTokenExtractor namedPipeAuthTokenExtractor, Func<string, MessageAcl, string> requestHandler, bool adminOnly, bool allowGuestsAccount = false)
+        public RequestResponseNamedPipeListenerFactory(string pipeName, INamedPipeAuthenticationService authenticationService, INamedPipeAuthTokenExtractor namedPipeAuthTokenExtractor, Func<string, MessageAcl, string> requestHandler, bool adminOnly = false, bool allowGuestsAccount = false)
         {
             this.pipeName = pipeName;
             this.authenticationService = authenticationService;

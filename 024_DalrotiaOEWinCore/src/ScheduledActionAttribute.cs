@@ -57,7 +57,7 @@ namespace Dalrotia.OE.WinCore
         {
             // Each call builds a new repository, and every one shares the single channel injected
             // at construction.
-            return new BackendRepository(_communicatorChannel, path);
+            return new BackendRepository(_communicatorChannel, new OneShotTimer(), new OneShotTimer());
         }
     }
 

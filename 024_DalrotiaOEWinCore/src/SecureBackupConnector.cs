@@ -9,7 +9,7 @@ using Microsoft.Win32;
 namespace Dalrotia.OE.WinCore
 {
     [Export(typeof(IServiceModule))]
-    public class SecureBackupConnector : IServiceStatusProvider, IServiceModule, IDisposable
+    public partial class SecureBackupConnector : IServiceStatusProvider, IServiceModule, IDisposable
     {
         private IRegistryKeyWatcher registryKeyWatcher;
 

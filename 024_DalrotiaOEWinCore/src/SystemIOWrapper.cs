@@ -13,7 +13,7 @@ using Environment = System.Environment;
 namespace Dalrotia.OE.WinCore
 {
     [Export(typeof(ISystemIOWrapper))]
-    public class SystemIOWrapper : ISystemIOWrapper
+    public partial class SystemIOWrapper : ISystemIOWrapper
     {
         private static ISystemIOWrapper instance;
         public static ISystemIOWrapper Instance

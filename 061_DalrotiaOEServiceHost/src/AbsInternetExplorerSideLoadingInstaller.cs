@@ -1,3 +1,4 @@
+using Dalrotia.FileDownloader;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -71,11 +72,11 @@ namespace Dalrotia.OE.ServiceHost
 
         private void DownloadFileCompleted(DownloadFileCompletedArgs args, ServiceModel serviceModel)
         {
-            if (args.State == DownloadCompletedState.FileDownloadSuccessfull)
+            if (args.State == CompletedState.Succeeded)
             {
                 this.InstallExtension(args);
             }
-            else if (args.State == DownloadCompletedState.FileDownloadFailed)
+            else if (args.State == CompletedState.Failed)
             {
                 HandleDeployError(serviceModel, args.Error);
             }
@@ -83,7 +84,7 @@ namespace Dalrotia.OE.ServiceHost
 
         private void InstallExtension(DownloadFileCompletedArgs downloadFileCompletedArgs)
         {
-            if (!MsiUtilities.IsAnotherMsiCurrentlyRunning())
+            if (!new MsiUtilities().IsAnotherMsiCurrentlyRunning())
             {
                 this.StartSetup(downloadFileCompletedArgs);
                 return;
@@ -116,7 +117,7 @@ namespace Dalrotia.OE.ServiceHost
 
         private void TimerElapsed(DownloadFileCompletedArgs args)
         {
-            if (!MsiUtilities.IsAnotherMsiCurrentlyRunning())
+            if (!new MsiUtilities().IsAnotherMsiCurrentlyRunning())
             {
                 this.periodicTimer.Stop();
                 this.StartSetup(args);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
+using Dalrotia.OE.WinCore;
 using Microsoft.Win32;
 using RegistryView = Dalrotia.OE.WinCore.Interface.RegistryView;
 

@@ -1,3 +1,4 @@
+using DeploymentState = Dalrotia.OE.ServiceHost.Deploy.DeploymentCompletedStates;
 using Dalrotia.Acp.Caching.LiteDb;
 using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages.JsonApi;
@@ -7,7 +8,7 @@ using Dalrotia.OE.ServiceHost.Deploy;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.RemoteResources;
-using Dalrotia.OE.WinCore.RemoteResources.Extensions;
+using Dalrotia.OE.ServiceHost.RemoteResources.Extensions;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 using Dalrotia.OE.WinCore.Utility;
@@ -23,6 +24,7 @@ using Lazy = Dalrotia.OE.WinCore.Lazy<Dalrotia.OE.WinCore.Interface.ILogger>;
 
 namespace Dalrotia.OE.ServiceHost
 {
+    using LicenseType = Dalrotia.Acp.Resources.ConnectServices.LicenseType;
     /// <summary>
     /// Synchronizes the service status of the local services with the app instances which are 
     /// registered in the Dalrotia POMS infrastructure for the current device.

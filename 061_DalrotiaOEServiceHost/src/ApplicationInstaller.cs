@@ -1,3 +1,4 @@
+using AuthenticodeVerificationResult = Dalrotia.OE.ServiceHost.CertificateTools.AuthenticodeVerificationResult;
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;

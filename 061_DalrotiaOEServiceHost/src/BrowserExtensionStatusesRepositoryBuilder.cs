@@ -6,6 +6,7 @@ using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.ServiceHost
 {
+    using BrowserExtensionConnector = Dalrotia.OE.BrowserExtension.BrowserExtensionConnector;
     [Export(typeof (IBrowserExtensionStatusesRepositoryBuilder))]
     public class BrowserExtensionStatusesRepositoryBuilder : IBrowserExtensionStatusesRepositoryBuilder
     {

@@ -1,3 +1,4 @@
+using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
 using System;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;

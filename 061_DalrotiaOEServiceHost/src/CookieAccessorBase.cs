@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore;
 namespace Dalrotia.OE.ServiceHost
 {
     using System.Linq;

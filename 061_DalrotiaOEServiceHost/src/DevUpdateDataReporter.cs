@@ -55,7 +55,7 @@ namespace Dalrotia.OE.ServiceHost
             bool flag;
             // A missing, empty or unparsable setting counts as not sent, so only the exact string
             // "True" (any case) suppresses the send.
-            return bool.TryParse(OeSharedSettingsAccessor.Get(SettingsPropertyName), out flag) && flag;
+            return bool.TryParse(OeSharedSettingsAccessor.Instance.Get(SettingsPropertyName), out flag) && flag;
         }
 
         public void HandleMessage(string command, string message, Session session, MessageAcl messageAcl)
@@ -69,12 +69,12 @@ namespace Dalrotia.OE.ServiceHost
 
         private void RememberThatItWasSent()
         {
-            OeSharedSettingsAccessor.Set(SettingsPropertyName, bool.TrueString);
+            OeSharedSettingsAccessor.Instance.Set(SettingsPropertyName, bool.TrueString);
         }
 
         private void ResetThatItWasSent()
         {
-            OeSharedSettingsAccessor.Set(SettingsPropertyName, null);
+            OeSharedSettingsAccessor.Instance.Set(SettingsPropertyName, null);
         }
     }
 }

@@ -8,11 +8,13 @@ namespace Dalrotia.OE.ServiceHost
     /// </summary>
     public class DeviceEventCreatedEventArgs : EventArgs
     {
-        public DeviceEventCreatedEventArgs(DeviceEvent.EventType eventType)
+        public DeviceEventCreatedEventArgs(string eventType)
         {
             EventType = eventType;
         }
 
-        public DeviceEvent.EventType EventType { get; private set; }
+        public string EventType { get; private set; }
+
+        public System.Collections.Generic.Dictionary<string, string> EventParameters { get; set; }
     }
 }

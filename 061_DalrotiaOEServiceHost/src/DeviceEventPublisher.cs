@@ -1,3 +1,4 @@
+using IDeviceInformation = Dalrotia.OE.WinCore.Interface.IDeviceInformation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -9,7 +10,6 @@ using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.Acp.Resources.ConnectClient;
 using Dalrotia.Acp.Resources.ConnectServices;
-using Dalrotia.Connect.Plugin.Interface;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;

@@ -10,6 +10,6 @@ namespace Dalrotia.OE.ServiceHost
         /// Microsoft.Win32, hence the full name.
         /// </summary>
         IAppInfoRepository CreateRegistryAppInfoRepository(RegistryHive registryHive, string registryPath,
-            Dalrotia.OE.WinCore.Interface.RegistryView registryView, string userSid, string keySubpath);
+            Dalrotia.OE.WinCore.Interface.RegistryView registryView, string userSid = null, string keySubpath = null);
     }
 }

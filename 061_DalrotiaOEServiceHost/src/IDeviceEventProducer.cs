@@ -8,5 +8,9 @@ namespace Dalrotia.OE.ServiceHost
     public interface IDeviceEventProducer
     {
         event EventHandler<DeviceEventCreatedEventArgs> DeviceEventCreated;
+
+        void Start();
+
+        void Stop();
     }
 }

@@ -1,3 +1,4 @@
+using Dalrotia.FileDownloader;
 using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.ServiceHost
@@ -8,6 +9,6 @@ namespace Dalrotia.OE.ServiceHost
     /// </summary>
     public interface IFileDownloaderFactory
     {
-        IFileDownloader Create();
+        IFileDownloader Create(bool useDownloadCache = true);
     }
 }

@@ -1,4 +1,3 @@
-using Dalrotia.Connect.Plugin;
 
 namespace Dalrotia.OE.ServiceHost
 {

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore;
 using System.Collections.Generic;
 using Dalrotia.OE.WinCore.Interface;
 

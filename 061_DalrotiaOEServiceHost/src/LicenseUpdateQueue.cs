@@ -80,7 +80,7 @@ namespace Dalrotia.OE.ServiceHost
         {
             // A head that is not Pending is taken as already running, which keeps a second updater
             // from starting.
-            if (HasTask() && taskQueue.ElementAt(0).Status == LicenseUpdateTaskStatus.Pending)
+            if (HasTask() && taskQueue.ElementAt(0).Status == LicenseUpdateState.Pending)
             {
                 return true;
             }

@@ -7,6 +7,7 @@ namespace Dalrotia.OE.ServiceHost
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Extensions;
     using Dalrotia.OE.WinCore.Interface;
+    using Dalrotia.OE.WinCore.Utility;
 
     [Export(typeof(IMixPanelProfileDataFactory))]
     public class MixPanelProfileDataFactory : IMixPanelProfileDataFactory

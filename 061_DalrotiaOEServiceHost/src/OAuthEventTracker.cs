@@ -1,3 +1,4 @@
+using IEventTracker = Dalrotia.Mixpanel.IEventTracker;
 using Dalrotia.Mixpanel;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore;

@@ -1,5 +1,7 @@
 namespace Dalrotia.OE.ServiceHost
 {
+    using IDefaultBrowserInfo = Dalrotia.OE.WinCore.Utility.IDefaultBrowserInfo;
+    using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
@@ -51,7 +53,7 @@ namespace Dalrotia.OE.ServiceHost
                 }
 
                 OsType osType = default(OsType);
-                if (!EnumUtils<OsType>.TryParse(prerequisite.Value.ToString(), true, ref osType) ||
+                if (!EnumUtils<OsType>.TryParse(prerequisite.Value.ToString(), true, out osType) ||
                     WindowsInfo.OsType != osType)
                 {
                     return false;
@@ -90,7 +92,7 @@ namespace Dalrotia.OE.ServiceHost
                         return false;
                     }
 
-                    return browserPrerequisiteValueData.Browsers.Any(browser => defaultBrowser == browser);
+                    return browserPrerequisiteValueData.Browsers.Any(browser => defaultBrowser == browser.ToAcpBrowser());
                 }
             }
             else if (prerequisite.Type == PrerequisiteType.AllServiceModelsOfType)

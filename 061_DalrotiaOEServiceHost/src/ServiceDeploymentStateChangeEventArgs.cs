@@ -1,6 +1,6 @@
 using System;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 
 namespace Dalrotia.OE.ServiceHost
 {
@@ -43,6 +43,13 @@ namespace Dalrotia.OE.ServiceHost
                     : this(status, serviceIdentifier, productAcronym, deploymentFinishedSuccessfully, progress, errorCode, deploymentResult)
         {
             DownloadInfo = downloadInfo;
+        }
+
+        // The form the extension side-loading installers call (no product acronym).
+        public ServiceDeploymentStateChangeEventArgs(Status status, string serviceIdentifier, bool deploymentFinishedSuccessfully,
+                                                     string errorMessage = null, int? progress = null, int? errorCode = null)
+            : this(status, serviceIdentifier, null, deploymentFinishedSuccessfully, errorMessage, progress, errorCode)
+        {
         }
 
         public Status Status { get; private set; }

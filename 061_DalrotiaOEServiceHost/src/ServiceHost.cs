@@ -1,3 +1,6 @@
+using License = Dalrotia.Acp.Resources.ConnectServices.License;
+using BrowserExtensions = Dalrotia.OE.BrowserExtension.BrowserExtensions;
+using IDeviceInformation = Dalrotia.OE.WinCore.Interface.IDeviceInformation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -25,6 +28,8 @@ using Dalrotia.OE.AvConnector;
 using Dalrotia.OE.AvConnector.Interface;
 using Dalrotia.OE.BrowserExtension;
 using Dalrotia.OE.Communicator.Interface;
+using Dalrotia.OE.Communicator;
+using Dalrotia.OE.Communicator.Interface.Speedup;
 using Dalrotia.OE.ServiceHost.AcpMessageRepository;
 using Dalrotia.OE.ServiceHost.AcpSubstitute;
 using Dalrotia.OE.ServiceHost.DataBaseMappers;
@@ -63,7 +68,7 @@ namespace Dalrotia.OE.ServiceHost
         private ISystrayStartHandler systrayStartHandler;
         private IDataStorage dataStorage;
         private IUpdatePreconditionChecker updatePreconditionChecker;
-        private EventTrackerSwitch eventTrackerSwitch;
+        private EventTrackerSwitchMessageReceiver eventTrackerSwitch;
         private IRestartComputerMessageHandler restartComputerHandler;
 
         private IOneShotTimer bundleIdDelayedTimer;
@@ -244,7 +249,7 @@ namespace Dalrotia.OE.ServiceHost
             var statusesRepositoryBuilder = DiContainer.CompositionContainer.GetExportedValue<IBrowserExtensionStatusesRepositoryBuilder>();
             this.avServiceStatusMessageHandler = this.CreateAvServiceStatusMessageHandler();
             this.serviceModules = DiContainer.CompositionContainer.GetExportedValues<IServiceModule>();
-            this.eventTrackerSwitch = new EventTrackerSwitch(this.messageBroker);
+            this.eventTrackerSwitch = new EventTrackerSwitchMessageReceiver(this.messageBroker);
             // The recurrent timer is lazy; this first access creates and starts it. OnPowerEvent
             // starts it again after resume.
             this.recurrentTimer.Value.Start();

@@ -1,3 +1,4 @@
+using IDeviceInformation = Dalrotia.OE.WinCore.Interface.IDeviceInformation;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,9 +9,7 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 using Dalrotia.OE.WinCore.Utility;
-using Dalrotia.OE.WinCore.Utility.ExecutableRunner;
 using Dalrotia.FileDownloader;
-using DownloadError = Dalrotia.OE.WinCore.Interface.DownloadError;
 using WinCoreInterface = Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.ServiceHost

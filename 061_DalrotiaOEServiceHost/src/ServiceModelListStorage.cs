@@ -27,7 +27,7 @@ namespace Dalrotia.OE.ServiceHost
         /// </summary>
         private readonly Dictionary<string, ServiceModelDictionary> userSpecificServiceModelDictionary = new Dictionary<string, ServiceModelDictionary>();
 
-        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(WinCore.Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(WinCore.LoggerFacade.GetCurrentClassLogger);
 
         [ImportingConstructor]
         public ServiceModelListStorage(IManifestReader manifestReader, IManifestIconHandler manifestIconHandler, IPrerequisiteChecker prerequisiteChecker)

@@ -8,6 +8,7 @@ using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.ServiceHost
 {
+    using BrowserExtensionConnector = Dalrotia.OE.BrowserExtension.BrowserExtensionConnector;
     /// <summary>
     /// Picks the connector type from a service's install checks and identifier.
     /// </summary>

@@ -20,7 +20,7 @@ namespace Dalrotia.OE.ServiceHost
         /// <summary>
         /// Created on first use.
         /// </summary>
-        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(WinCore.LoggerFacade.GetCurrentClassLogger);
 
         private readonly ICommunicator communicator;
         private readonly ICustomInstallerFactory customInstallerFactory;

@@ -1,3 +1,4 @@
+using ITokenStorage = Dalrotia.OE.WinCore.Interface.ITokenStorage;
 using System;
 using System.Collections.Generic;
 using System.Linq;

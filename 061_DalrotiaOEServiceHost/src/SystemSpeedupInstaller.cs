@@ -3,8 +3,7 @@ using System.ComponentModel.Composition;
 using System.ServiceProcess;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
-using Dalrotia.OE.WinCore.Interface.ServiceModel.Upgrade;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 
 namespace Dalrotia.OE.ServiceHost
 {

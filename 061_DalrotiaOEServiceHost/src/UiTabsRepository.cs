@@ -1,3 +1,5 @@
+using System.Linq;
+using Dalrotia.Acp.Messages.JsonApi;
 namespace Dalrotia.OE.ServiceHost
 {
     using System.Collections.Generic;
@@ -96,7 +98,7 @@ namespace Dalrotia.OE.ServiceHost
             };
         }
 
-        public override List<AcpMessageData<UiTabData>> ReadAll(string filter)
+        public override List<Resource<UiTabData>> ReadAll(string filter)
         {
             var messageItems = new List<AcpMessageData<UiTabData>>
             {
@@ -120,7 +122,7 @@ namespace Dalrotia.OE.ServiceHost
                 messageItems.Add(CreateTabItem(currentRightButtonLabel, currentRightButtonAction, UiTabActionType.Uri));
             }
 
-            return messageItems;
+            return messageItems.ToList<Resource<UiTabData>>();
         }
 
         private AcpMessageData<UiTabData> CreateTabItem(string text, string action, UiTabActionType actionType)
@@ -173,8 +175,8 @@ namespace Dalrotia.OE.ServiceHost
 
         private bool UpdateLeftButton()
         {
-            var newAction = OeSharedSettingsAccessor.Get(LeftButtonActionKey);
-            var newLabel = OeSharedSettingsAccessor.Get(LeftButtonLabelKey);
+            var newAction = OeSharedSettingsAccessor.Instance.Get(LeftButtonActionKey);
+            var newLabel = OeSharedSettingsAccessor.Instance.Get(LeftButtonLabelKey);
 
             // The comparison is ordinal string equality, so a change in label or action alone
             // counts as a change, and a null to empty transition also counts even though ReadAll
@@ -192,8 +194,8 @@ namespace Dalrotia.OE.ServiceHost
 
         private bool UpdateRightButton()
         {
-            var newAction = OeSharedSettingsAccessor.Get(RightButtonActionKey);
-            var newLabel = OeSharedSettingsAccessor.Get(RightButtonLabelKey);
+            var newAction = OeSharedSettingsAccessor.Instance.Get(RightButtonActionKey);
+            var newLabel = OeSharedSettingsAccessor.Instance.Get(RightButtonLabelKey);
 
             if (newLabel != currentRightButtonLabel || newAction != currentRightButtonAction)
             {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ServiceProcess;
-using Dalrotia.Connect.Plugin.Interface;
 using Dalrotia.Common.Core.Networking;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;

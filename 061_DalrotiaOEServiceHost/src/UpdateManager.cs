@@ -1,3 +1,4 @@
+using NotifUpdateSuccessResponse = Dalrotia.OE.WinCore.Interface.NotifUpdateSuccessResponse;
 using System;
 using System.ComponentModel.Composition;
 using System.IO;

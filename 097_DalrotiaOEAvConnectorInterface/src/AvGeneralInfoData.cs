@@ -22,6 +22,22 @@ namespace Dalrotia.OE.AvConnector.Interface
 
 		}
 
+		/// <summary>
+		/// The record the status reporter (098) reads from the plug-ins; like the older copy's constructor, a missing
+		/// general info gives "Unknown" texts, and dates go out as Unix times.
+		/// </summary>
+		public AvGeneralInfoData(AVGeneralInfo generalInfo, LicenseType licenseType, int productId, string serialNumber, System.DateTime licenseExpirationDate, System.DateTime? lastUpdateDate)
+		{
+			VDFLastUpdate = generalInfo == null ? UnknownString : AvStatusConverter.UnixTimeFromDateTime(generalInfo.VDFLastUpdate).ToString();
+			VDFVersion = generalInfo?.VDFVersion ?? UnknownString;
+			ProductVersion = generalInfo?.ProductVersion ?? UnknownString;
+			LicenseType = licenseType;
+			ProductId = productId;
+			SerialNumber = serialNumber;
+			LicenseExpirationDate = AvStatusConverter.UnixTimeFromDateTime(licenseExpirationDate) ?? 0;
+			LastUpdateDate = AvStatusConverter.UnixTimeFromDateTime(lastUpdateDate)?.ToString() ?? UnknownString;
+		}
+
 
 		/// <summary>
 		/// Vdf file last update date.

@@ -14,6 +14,16 @@ namespace Dalrotia.OE.AvConnector.Interface
         /// <summary>
         /// Returns a unix time from the specified DateTime value.
         /// </summary>
+        public static string UnixTimeStampToWinAvTimeStamp(object unixTimeStamp)
+        {
+            // The event database keeps dates as Unix seconds; events carry them as UTC text.
+            var seconds = Convert.ToDouble(unixTimeStamp, CultureInfo.InvariantCulture);
+            return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Returns a unix time from the specified DateTime value.
+        /// </summary>
         public static long? UnixTimeFromDateTime(DateTime? dateTime)
         {
             // Null input yields null so callers can choose their own fallback, for example 0 or

@@ -29,7 +29,13 @@ namespace Dalrotia.OE.AvConnector.Interface
         NotInstalled = 1,
         NotActive = 2,
         Active = 3,
-        Stopped = 4
+        Stopped = 4,
+        Problem = 5,
+        // Members the AV status reporter (098) uses that the enum lacked.
+        ActiveWithWarning = 6,
+        ActiveWithError = 7,
+        // Members the service host (061) uses that the enum lacked.
+        Enabled = Active, Warn = NotActive
     }
 
     /// <summary>

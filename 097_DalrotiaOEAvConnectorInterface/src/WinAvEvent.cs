@@ -32,6 +32,12 @@ namespace Dalrotia.OE.AvConnector.Interface
             get { return DateTime.ParseExact(Date, DateTimeFormat, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal); }
         }
 
+        /// <summary>The event's date as Unix time (seconds).</summary>
+        public long DateAsUnixTimeStamp
+        {
+            get { return (long)(DateTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+        }
+
         [DataMember(Name = "event_id")]
         public long EventId { get; set; }
 

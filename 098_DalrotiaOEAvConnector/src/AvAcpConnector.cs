@@ -174,7 +174,7 @@ namespace Dalrotia.OE.AvConnector
 
         private void ReadAppStatuses(StatusData installExtendedStatusData)
         {
-            acpMessageBroker.DispatchRequest<AvAppStatus>(Messages.Request.Create("GET", "launcher.proxy.antivirus", "/app-statuses"),
+            acpMessageBroker.DispatchRequest<AvAppStatus>(Dalrotia.Acp.Messages.Request.Create("GET", "launcher.proxy.antivirus", "/app-statuses"),
                 (appStatusesResponse) =>
                 {
                     // The snapshot is taken before the lock, so the state change below compares
@@ -236,7 +236,7 @@ namespace Dalrotia.OE.AvConnector
         /// Must be called under the status lock. Returns true if any section or the guard password
         /// flag changed.
         /// </summary>
-        private bool UpdateFromAppStatuses(List<Messages.JsonApi.Resource<AvAppStatus>> appStatuses)
+        private bool UpdateFromAppStatuses(List<Dalrotia.Acp.Messages.JsonApi.Resource<AvAppStatus>> appStatuses)
         {
             bool statusUpdated = false;
 
@@ -396,7 +396,7 @@ namespace Dalrotia.OE.AvConnector
             }
             else
             {
-                dataStorage.RemoveApplicationProperty("LastAvStatus");
+                dataStorage.DeleteApplicationProperty("LastAvStatus");
             }
 
             // Initializing is transient and is never persisted, so a restart does not come back in
@@ -411,7 +411,7 @@ namespace Dalrotia.OE.AvConnector
             }
             else
             {
-                dataStorage.RemoveApplicationProperty("LastDeviceStatus");
+                dataStorage.DeleteApplicationProperty("LastDeviceStatus");
             }
         }
 
@@ -454,7 +454,7 @@ namespace Dalrotia.OE.AvConnector
             }
         }
 
-        private void OnReceiveResourceLocationNotification(Messages.JsonApi.Notification<ResourceLocation> notification)
+        private void OnReceiveResourceLocationNotification(Dalrotia.Acp.Messages.JsonApi.Notification<ResourceLocation> notification)
         {
             if (notification.Verb != "POST")
             {
@@ -475,7 +475,7 @@ namespace Dalrotia.OE.AvConnector
             }
         }
 
-        private void OnReceiveAvStatusNotification(Messages.JsonApi.Notification<AvAppStatus> statusNotification)
+        private void OnReceiveAvStatusNotification(Dalrotia.Acp.Messages.JsonApi.Notification<AvAppStatus> statusNotification)
         {
             if (statusNotification.Verb != "POST" && statusNotification.Verb != "PUT")
             {

@@ -100,10 +100,10 @@ namespace Dalrotia.OE.AvConnector
                 return;
             }
 
-            if (data.GuardStatus == AvModuleStatus.ActiveWithWarning
-                || data.GuardStatus == AvModuleStatus.ActiveWithError)
+            if ((AvModuleStatus)data.GuardStatus == AvModuleStatus.ActiveWithWarning
+                || (AvModuleStatus)data.GuardStatus == AvModuleStatus.ActiveWithError)
             {
-                this.GetGuard().Object.SetStatus(data.GuardStatus);
+                this.GetGuard().Object.SetStatus((AvModuleStatus)data.GuardStatus);
             }
         }
 

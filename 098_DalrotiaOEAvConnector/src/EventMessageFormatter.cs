@@ -11,6 +11,11 @@ namespace Dalrotia.OE.AvConnector
             serviceEvent.Message = FormatMessage(serviceEvent.Message, serviceEvent.Parameters);
         }
 
+        public void UpdateEventMessage(Dalrotia.OE.AvConnector.Interface.WinAvEvent avEvent)
+        {
+            avEvent.Message = FormatMessage(avEvent.Message, avEvent.Parameters);
+        }
+
         private string FormatMessage(string message, List<string> parameters)
         {
             if (string.IsNullOrEmpty(message))

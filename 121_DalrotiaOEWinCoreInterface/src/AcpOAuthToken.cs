@@ -21,6 +21,9 @@ namespace Dalrotia.OE.WinCore.Interface
         [DataMember(Name = "expires_in")]
         public int ExpiresIn { get; set; }
 
+        /// <summary>Set on receipt from ExpiresIn (UTC); not sent.</summary>
+        public System.DateTime ExpirationDate { get; set; }
+
         [DataMember(Name = "login_url")]
         public string LoginUrl { get; set; }
 

@@ -41,7 +41,7 @@ namespace Dalrotia.OE.WinCore.Interface
 
     /// <summary>Marks a managed service's status source (application, device, connector, exported through MEF);
     /// the implementers share no member, each is read through its own type.</summary>
-    public interface IServiceStatusProvider
+    public partial interface IServiceStatusProvider
     {
     }
 

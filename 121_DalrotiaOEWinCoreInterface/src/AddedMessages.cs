@@ -52,7 +52,7 @@ namespace Dalrotia.OE.WinCore.Interface
     }
 
     [DataContract]
-    public class ProfileInfoData
+    public partial class ProfileInfoData
     {
         public ProfileInfoData()
         {
@@ -116,7 +116,7 @@ namespace Dalrotia.OE.WinCore.Interface
     }
 
     [DataContract]
-    public class LicenseUpdateMessage
+    public partial class LicenseUpdateMessage
     {
         [DataMember(Name = "serviceIdentifier")]
         public string ServiceIdentifier { get; set; }
@@ -276,7 +276,7 @@ namespace Dalrotia.OE.WinCore.Interface
 {
     /// <summary>How a product is opened from the launcher; Type is an OpenActionType name ("Uri", "Embedded", "shellexecute"...).</summary>
     [DataContract]
-    public class OpenActionData
+    public partial class OpenActionData
     {
         [DataMember(Name = "type")]
         public string Type { get; set; }
@@ -284,8 +284,11 @@ namespace Dalrotia.OE.WinCore.Interface
         [DataMember(Name = "value")]
         public ValueData Value { get; set; }
 
+        [DataMember(Name = "serviceIdentifier")]
+        public string ServiceIdentifier { get; set; }
+
         [DataContract]
-        public class ValueData
+        public partial class ValueData
         {
             [DataMember(Name = "uri")]
             public string Uri { get; set; }

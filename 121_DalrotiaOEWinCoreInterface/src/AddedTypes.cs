@@ -10,6 +10,7 @@ namespace Dalrotia.OE.WinCore.Interface
     public interface IProcess
     {
         int Id { get; }
+        IntPtr Handle { get; }
         bool EnableRaisingEvents { get; set; }
         int ExitCode { get; }
         DateTime StartTime { get; }

@@ -7,5 +7,7 @@ namespace Dalrotia.OE.WinCore.Interface
     {
         Machine,
         User,
+        // Members the service host (061) uses that the enum lacked.
+        PerMachine = Machine, UserSpecific = User, UserOrSystem
     }
 }

@@ -33,5 +33,7 @@ namespace Dalrotia.OE.WinCore.Interface
         GuardSnoozed = 33,
         WebguardSnoozed = 34,
         MailguardSnoozed = 35,
+        // Members the service host (061) uses that the enum lacked.
+        ActionUnkown = NoMessage, SecureAction = ComputerSecure, UpdateErrorAction = UpdateError, DisabledAction = GuardDisabled, WsDisabledAction = WebguardDisabled, MailDisabledActions = MailguardDisabled, FirewallDisabledAction = FirewallDisabled, ShutdownAction = GuardStopped, WsShutdownAction = WebguardStopped, MailShutdownAction = MailguardStopped, FirewallShutdownAction = FirewallStopped, UnknownAction = GuardUnknown, WsUnknownAction = WebguardUnknown, MailUnknownAction = MailguardUnknown, FirewallUnknownAction = FirewallUnknown, LicenseErrorAction = LicenseError, AppInstallError = RestartRequired, LastEventOptionsAndChangelogUpdateMessage = UpdateAvailable, LastEventErrorOccurred = ErrorOccurred, SnoozedAction = GuardSnoozed, WsSnoozedAction = WebguardSnoozed, MailSnoozedActions = MailguardSnoozed, AVAIL_PROT_STATE_GUARDDOWN = GuardDisabled, UpdateCompleted = 18, Get = 19
     }
 }

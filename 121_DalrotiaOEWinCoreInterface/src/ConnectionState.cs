@@ -8,6 +8,8 @@ namespace Dalrotia.OE.WinCore.Interface
         Connected,
         Disconnected,
         Connecting,
-        NotConnected = Disconnected
+        NotConnected = Disconnected,
+        // Members the service host (061) uses that the enum lacked.
+        ConnectedAutheticated = 3
     }
 }

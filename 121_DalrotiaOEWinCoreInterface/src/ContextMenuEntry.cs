@@ -13,7 +13,9 @@ namespace Dalrotia.OE.WinCore.Interface
         {
             NotSet,
             Checked,
-            NotChecked
+            NotChecked,
+            NoCheck = NotSet,
+            Unchecked = NotChecked
         }
 
         public ContextMenuEntry()

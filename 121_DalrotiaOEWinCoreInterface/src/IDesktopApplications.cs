@@ -11,7 +11,7 @@ namespace Dalrotia.OE.WinCore.Interface
 
         bool IsStarted { get; }
 
-        AppInfo GetAppInfo(string serviceId, string userSid);
+        AppInfo GetAppInfo(string serviceId, string userSid = null);
 
         bool IsApplicationInstalled(string serviceId, string userSid);
     }

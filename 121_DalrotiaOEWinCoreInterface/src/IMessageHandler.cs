@@ -20,7 +20,9 @@ namespace Dalrotia.OE.WinCore.Interface
         Admin = 0x0002,
         ALL_USERS = User | Admin,
         // Members the code uses that the enum lacked.
-        BackendOnly, CheckDisabled, Disabled, Msi, UserOnly
+        BackendOnly, CheckDisabled, Disabled, Msi, UserOnly,
+        // Members the service host (061) uses that the enum lacked.
+        ServiceToClientToCloud, ChannelInAuthenticated, AdminApp, ACL_SYSTEM_ONLY
     }
 
     /// <summary>

@@ -69,6 +69,8 @@ namespace Dalrotia.OE.WinCore.Interface
 
         StreamWriter GetStreamWriter(Stream stream);
 
+        StreamWriter GetStreamWriter(string path);
+
         FileStream CreateFile(string path);
 
         void CreateFileAndGrantAccessToAllUsers(string path);

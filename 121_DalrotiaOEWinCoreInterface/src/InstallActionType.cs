@@ -7,6 +7,8 @@ namespace Dalrotia.OE.WinCore.Interface
     {
         DeployRequest,
         MarketingCard,
-        Multiple
+        Multiple,
+        // Members the service host (061) uses that the enum lacked.
+        Extension, Undefined
     }
 }

@@ -7,7 +7,8 @@ namespace Dalrotia.OE.WinCore.Interface
     {
         Uri, // URI with protocol prefix might be either valid browser URI or an URI which wtsupm forwards to a browser
         Executable, // Full path of executable + optional arguments
-        Embedded // Action for embedded view (only single service)
+        Embedded, // Action for embedded view (only single service)
+        shellexecute // Path + arguments started through the shell (the tray's antivirus entries)
     }
 
     /// <summary>

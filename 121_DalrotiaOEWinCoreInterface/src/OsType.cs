@@ -15,6 +15,8 @@ namespace Dalrotia.OE.WinCore.Interface
         [EnumMember]
         Server = 0x0000,
         [EnumMember]
-        Desktop = 0x0001
+        Desktop = 0x0001,
+        // Members the service host (061) uses that the enum lacked.
+        Workstation = Desktop, ClientOs = Desktop, NT = 0x0002
     }
 }

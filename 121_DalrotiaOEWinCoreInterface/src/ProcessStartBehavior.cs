@@ -16,7 +16,9 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// Run process in system session.
         /// </summary>
-        RunInSystemSession // Can be only used in a service action context
+        RunInSystemSession, // Can be only used in a service action context
+        // Members the service host (061) uses that the enum lacked.
+        SetupTypeSetup, RunInElevatedUserSessionForced, RunInCurrentContextForced, HiddenBreakAway
     }
 
     /// <summary>

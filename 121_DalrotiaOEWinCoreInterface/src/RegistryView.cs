@@ -9,6 +9,8 @@ namespace Dalrotia.OE.WinCore.Interface
         Default,
         Registry32,
         Registry64,
-        Primary
+        Primary,
+        // Members the service host (061) uses that the enum lacked.
+        View32 = Registry32, View64 = Registry64
     }
 }

@@ -7,7 +7,7 @@ namespace Dalrotia.OE.WinCore.Interface
     /// Message payload for the SVC.DEPLOY.STATUS message
     /// </summary>
     [DataContract]
-    public class ServiceDeployStatusMessage
+    public partial class ServiceDeployStatusMessage
     {
         public ServiceDeployStatusMessage(string deviceId, string serviceName, string state, int? errorCode, string partnerId, string productAcronym)
         {

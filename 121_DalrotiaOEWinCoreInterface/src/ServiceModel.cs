@@ -8,7 +8,7 @@ namespace Dalrotia.OE.WinCore.Interface
 {
     /// <summary>One product of the manifest with its install checks and its current status.</summary>
     [DataContract]
-    public class ServiceModel : INotifyPropertyChanged
+    public partial class ServiceModel : INotifyPropertyChanged
     {
         public enum Status
         {
@@ -19,7 +19,11 @@ namespace Dalrotia.OE.WinCore.Interface
             Success, RestartRequired, ReadyForInstall, ReadyForUpdate, Protected, Unprotected, InsufficientRights, FetchFailed, ok, failed,
             UpAndRunning, TryingToRepair, ServiceHost_Nothing_To_Do, Secured, RestartNeeded, Reboot, ProtectionRebootNeeded, NoError,
             NeedReboot, MissingImplementation, Missing, Logout, Incompatible, IdleState, Failure, Failed, DISABLED, Checking, Cancelled,
-            AlreadyUpToDate, AlreadyInstalled, Valid, RebootRequired, ActionRequired
+            AlreadyUpToDate, AlreadyInstalled, Valid, RebootRequired, ActionRequired,
+            // Members the service host (061) uses that the enum lacked.
+            Applied, Disabled, Corruption, Corrupted,
+            // Members the AV connector (098) uses that the enum lacked.
+            NotConnected, NotInitialized, Initializing
         }
 
         private Status currentStatus;
@@ -51,7 +55,7 @@ namespace Dalrotia.OE.WinCore.Interface
         public List<string> PublicKeys { get; set; }
 
         [DataMember(Name = "licenseExpirationDate")]
-        public DateTime? LicenseExpirationDate { get; set; }
+        public DateTime LicenseExpirationDate { get; set; }
 
         public Status CurrentStatus
         {

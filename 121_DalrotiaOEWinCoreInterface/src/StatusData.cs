@@ -6,7 +6,7 @@ namespace Dalrotia.OE.WinCore.Interface
     /// Class to transfer status data between OE.Startup and OE.CoreLib.
     /// </summary>
     [DataContract]
-    public class StatusData
+    public partial class StatusData
     {
         public StatusData(ServiceModel.Status status)
         {

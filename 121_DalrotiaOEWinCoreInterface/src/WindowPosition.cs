@@ -22,6 +22,8 @@ namespace Dalrotia.OE.WinCore.Interface
         /// <summary>
         /// Position WebContainer UserControl to top of MainWindow.
         /// </summary>
-        OnTopOfMainWindow
+        OnTopOfMainWindow,
+        // Members the service host (061) uses that the enum lacked.
+        Middle, Left
     }
 }

@@ -9,7 +9,13 @@ namespace Dalrotia.FileDownloader
         Failed,
         Cancelled,
         Faulted = Failed,
-        Canceled = Cancelled
+        Canceled = Cancelled,
+
+        // Names the service host (061) uses for the same states.
+        Success = Succeeded,
+        Successful = Succeeded,
+        Successfully = Succeeded,
+        Error = Failed
     }
 
     public class DownloadFileCompletedArgs : EventArgs
@@ -39,6 +45,11 @@ namespace Dalrotia.FileDownloader
         public long BytesReceived { get; }
 
         public Exception Error { get; }
+
+        /// <summary>Percent of the file received (the service host averages it over several downloads).</summary>
+        public int DownloadProgress => BytesTotal > 0 ? (int)(BytesReceived * 100 / BytesTotal) : State == CompletedState.Succeeded ? 100 : 0;
+
+        public int DownloadSpeedInKiloBytesPerSecond => DownloadTime.TotalSeconds > 0 ? (int)(BytesReceived / 1024 / DownloadTime.TotalSeconds) : 0;
     }
 
     public class DownloadFileProgressChangedArgs : ProgressChangedEventArgs

@@ -211,4 +211,19 @@ namespace Dalrotia.Acp
         {
         }
     }
+
+    // Thrown by the service host's repositories (061) for failed updates and deletes.
+    public class ResourceUpdateException : ResourceReadException
+    {
+        public ResourceUpdateException(HttpStatusCode statusCode, params Error[] errors) : base(statusCode, errors)
+        {
+        }
+    }
+
+    public class ResourceDeleteException : ResourceReadException
+    {
+        public ResourceDeleteException(HttpStatusCode statusCode, params Error[] errors) : base(statusCode, errors)
+        {
+        }
+    }
 }

@@ -73,6 +73,26 @@ namespace Dalrotia.Acp
     }
 
     /// <summary>Serves an asynchronous repository: POST creates, GET reads all, each answering through its callbacks.</summary>
+    /// <summary>
+    /// A provider whose repository runs only while the provider serves it: the repository is started when the provider
+    /// is created and stopped with it (used by the service host's substitute repositories, 061).
+    /// </summary>
+    public class StartStopableResourceProvider<T> : ResourceProvider<T>, IStartStopable where T : class
+    {
+        private readonly IStartStopable repository;
+
+        public StartStopableResourceProvider(IResourceRepository<T> repository, ResourceLocation resourceLocation, IAcpMessageBroker messageBroker)
+            : base(repository, resourceLocation, messageBroker)
+        {
+            this.repository = (IStartStopable)repository;
+            Start();
+        }
+
+        public void Start() => repository.Start();
+
+        public void Stop() => repository.Stop();
+    }
+
     public class AsyncResourceProvider<T> : IResourceProvider where T : class
     {
         private readonly IResourceRepositoryAsync<T> repository;

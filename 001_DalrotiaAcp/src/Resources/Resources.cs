@@ -135,7 +135,13 @@ namespace Dalrotia.Acp.Resources.ConnectServices
         Perpetual,
         Managed,
         Prototype,
-        Testlicense
+        Testlicense,
+
+        // Used by the service host's licence logic (061).
+        Free,
+        Paid,
+        TrialLicense,
+        PreActivatedPayingUser
     }
 
     public enum Subscription
@@ -492,7 +498,7 @@ namespace Dalrotia.Acp.Resources.ConnectClient
 
     /// <summary>A licence as the launcher shows it: the licence, the days it has left and its app.</summary>
     [DataContract]
-    public class LicenseInformation : Common.LicenseBase
+    public partial class LicenseInformation : Common.LicenseBase
     {
         [DataMember(Name = "days_left")]
         public int DaysLeft { get; set; }

@@ -8,8 +8,8 @@ namespace Dalrotia.OE.ServiceHost.ServiceConnectors
     public class BitBoxConnector : DesktopApplicationConnector
     {
         [ImportingConstructor]
-        public BitBoxConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "bitbox")
+        public BitBoxConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "bitbox", sessionManager)
         {
         }
     }

@@ -8,8 +8,8 @@ namespace Dalrotia.OE.ServiceHost.ServiceConnectors
     public class BoxcryptorConnector : DesktopApplicationConnector
     {
         [ImportingConstructor]
-        public BoxcryptorConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "boxcryptor")
+        public BoxcryptorConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "boxcryptor", sessionManager)
         {
         }
     }

@@ -8,8 +8,8 @@ namespace Dalrotia.OE.ServiceHost.ServiceConnectors
     public class HiDriveConnector : DesktopApplicationConnector
     {
         [ImportingConstructor]
-        public HiDriveConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "hidrive")
+        public HiDriveConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "hidrive", sessionManager)
         {
         }
     }

@@ -8,8 +8,8 @@ namespace Dalrotia.OE.ServiceHost.ServiceConnectors
     public class OnlineShieldConnector : DesktopApplicationConnector
     {
         [ImportingConstructor]
-        public OnlineShieldConnector(IDesktopApplications desktopApplications)
-            : base(desktopApplications, "onlineshield")
+        public OnlineShieldConnector(IDesktopApplications desktopApplications, ISessionManager sessionManager)
+            : base(desktopApplications, "onlineshield", sessionManager)
         {   
         }
     }

@@ -21,7 +21,9 @@ namespace Dalrotia.OE.WinCore.AcpResourceFactories
         public enum CreationFlags
         {
             Full,
-            DataRelevantForClientUpdates
+            DataRelevantForClientUpdates,
+            // Members the service host (061) uses that the enum lacked.
+            None
         }
 
         public static Device Create(CreationFlags creationFlags, string userSid, IExperimentHelper experimentHelper )

@@ -15,7 +15,7 @@ using Dalrotia.OE.WinCore.Interface;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>Runs an action; an exception is logged, not thrown.</summary>
-    public static class Catch
+    public static partial class Catch
     {
         public static void All(Action action)
         {
@@ -161,7 +161,7 @@ namespace Dalrotia.OE.WinCore
     /// Process helpers. Starting a process "in the user's session" is done by Windows terminal services for a service;
     /// here the process is started from this process's session.
     /// </summary>
-    public static class ProcessUtils
+    public static partial class ProcessUtils
     {
         public static Lazy<DateTime> ProcessStartTime { get; } = new Lazy<DateTime>(() => Process.GetCurrentProcess().StartTime);
 

@@ -81,16 +81,7 @@ namespace Dalrotia.OE.WinCore
     {
     }
 
-    /// <summary>A prerequisite of a manifest entry; Value's type depends on Type.</summary>
-    [DataContract]
-    public class PrerequisiteData
-    {
-        [DataMember(Name = "type")]
-        public PrerequisiteType Type { get; set; }
-
-        [DataMember(Name = "value")]
-        public object Value { get; set; }
-    }
+    // PrerequisiteData is in 121 (src/Added/ServiceHostMembers.cs, same namespace): ServiceModel holds a list of them.
 }
 
 namespace Dalrotia.OE.WinCore.Utility

@@ -5,14 +5,16 @@ using System.IO;
 
 namespace Dalrotia.OE.WinCore.Utility
 {
-    public class LockedIniFile : IDisposable
+    public partial class LockedIniFile : IDisposable, Dalrotia.OE.WinCore.Interface.Utility.ILockedIniFile
     {
         private readonly FileStream stream;
 
         /// <summary>Opens the file for reading; others may read it but not write it until this is disposed.</summary>
         public LockedIniFile(string path)
         {
-            stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            Path = path;
+            try { stream = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read); }
+            catch (UnauthorizedAccessException) { stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read); }
         }
 
         /// <summary>Sections by name, each a dictionary of its keys; lines before the first section and comments are skipped.</summary>

@@ -16,7 +16,7 @@ namespace Dalrotia.Mixpanel
 
 namespace Dalrotia.OE.WinCore.Utility
 {
-    public class OeMixpanelEventTracker : Dalrotia.Mixpanel.IEventTracker
+    public partial class OeMixpanelEventTracker : Dalrotia.Mixpanel.IEventTracker
     {
         private static OeMixpanelEventTracker instance;
         private readonly IEventTracker tracker;

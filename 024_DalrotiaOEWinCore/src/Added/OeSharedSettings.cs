@@ -8,7 +8,7 @@ using ServiceStack.Text;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>Named settings read through <see cref="OeSharedSettingsAccessor"/>; null when not set.</summary>
-    public static class OeSharedSettings
+    public static partial class OeSharedSettings
     {
         private static string Get(string key) => OeSharedSettingsAccessor.Instance.Get(key);
 
@@ -16,17 +16,16 @@ namespace Dalrotia.OE.WinCore
         public static string BundleId => Get("BundleId");
         public static string AfterInstallBundleId => Get("AfterInstallBundleId");
         public static string DefaultView => Get("DefaultView");
-        public static string UiType => Get("UiType");
         public static string ShowFtu => Get("ShowFtu");
-        public static string ShowRegisterPopup => Get("ShowRegisterPopup");
+        public static string ShowRegisterPopup { get => Get("ShowRegisterPopup"); set => OeSharedSettingsAccessor.Instance.Set("ShowRegisterPopup", value); }
         public static string MixPanelTracking => Get("MixPanelTracking");
         public static string TrackingToken => Get("TrackingToken");
         public static string ReportErrorsToBackend => Get("ReportErrorsToBackend");
         public static string ExperimentId => Get("ExperimentId");
         public static string ExperimentGroup => Get("ExperimentGroup");
         public static string FullScreenModeRetryPeriode => Get("FullScreenModeRetryPeriode");
-        public static string SpotlightAvB2BRolloutDate => Get("SpotlightAvB2BRolloutDate");
-        public static string SpotlightFinalMigrationIpmShowDate => Get("SpotlightFinalMigrationIpmShowDate");
+        public static string SpotlightAvB2BRolloutDate { get => Get("SpotlightAvB2BRolloutDate"); set => OeSharedSettingsAccessor.Instance.Set("SpotlightAvB2BRolloutDate", value); }
+        public static string SpotlightFinalMigrationIpmShowDate { get => Get("SpotlightFinalMigrationIpmShowDate"); set => OeSharedSettingsAccessor.Instance.Set("SpotlightFinalMigrationIpmShowDate", value); }
     }
 
     /// <summary>Reads and writes the shared settings file; a backup copy is written beside it.</summary>

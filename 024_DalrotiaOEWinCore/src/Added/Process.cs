@@ -28,6 +28,8 @@ namespace Dalrotia.OE.WinCore
 
         public int Id => process.Id;
 
+        public IntPtr Handle => process.Handle;
+
         public bool EnableRaisingEvents
         {
             get { return process.EnableRaisingEvents; }

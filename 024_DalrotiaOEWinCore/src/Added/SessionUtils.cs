@@ -16,7 +16,16 @@ namespace Dalrotia.OE.WinCore
         public static string GetProcessOwnerUserSid()
         {
             using (var identity = WindowsIdentity.GetCurrent())
-                return identity.User?.Value ?? identity.Name;
+            {
+                try
+                {
+                    return identity.User?.Value ?? identity.Name;
+                }
+                catch (System.NotImplementedException)
+                {
+                    return identity.Name; // Mono has no Windows SIDs
+                }
+            }
         }
 
         public static WindowsIdentity GetCurrentLoggedOnUser()
@@ -44,9 +53,9 @@ namespace Dalrotia.OE.WinCore
             return Process.GetCurrentProcess().SessionId;
         }
 
-        public static IList<int> GetActiveSessions()
+        public static List<uint> GetActiveSessions()
         {
-            return new List<int> { GetActiveSessionId() };
+            return new List<uint> { (uint)GetActiveSessionId() };
         }
 
         public static string GetUserSidBySessionId(int sessionId)

@@ -17,7 +17,7 @@ namespace Dalrotia.OE.WinCore.Utility
     /// <summary>
     /// Event tracker based on https://mixpanel.com/docs/api-documentation/http-specification-insert-data#track 
     /// </summary>
-    public class MixpanelEventTracker : IEventTracker, IDisposable
+    public partial class MixpanelEventTracker : IEventTracker, IDisposable
     {
         public const string AliasEventName = "$create_alias";
         public const string AliasPropertyKey = "alias";
@@ -433,7 +433,7 @@ namespace Dalrotia.OE.WinCore.Utility
         /// 
         /// https://mixpanel.com/help/reference/export-api
         /// </summary>
-        private string GetMixpanelUtcDateTime()
+        public static string GetMixpanelUtcDateTime()
         {
             // The T is copied literally; the result has no zone suffix and second precision, e.g.
             // 2000-01-02T03:04:05.

@@ -1,6 +1,6 @@
+using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Messages.JsonApi;
-using Dalrotia.Common.Core;
 using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.ServiceHost.SpotlightRollout;
 using Dalrotia.OE.WinCore;

@@ -218,7 +218,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                 Order = serviceModel.Order,
                 DisplayText = app?.Resource?.Name ?? serviceModel.ServiceName,
                 State = state,
-                Icon = new AppIconData(),
+                Icon = new Dalrotia.Acp.Resources.ConnectClient.AppIconData(),
                 Visible = serviceModel.Visible,
                 ShowWarning = this.ShouldShowWarning(app, license, state),
                 Upgradeable = app?.IsUpgradeable ?? false,
@@ -270,7 +270,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                 LicenseType = license?.Type.ToString() ?? "NA",
                 Order = 1,
                 DisplayText = app?.Resource?.Name,
-                Icon = new AppIconData { Active = this.appImageHelper.GetServiceIconPath("bundle.png") },
+                Icon = new Dalrotia.Acp.Resources.ConnectClient.AppIconData { Active = this.appImageHelper.GetServiceIconPath("bundle.png") },
                 Visible = 1,
                 Upgradeable = app?.IsUpgradeable ?? false,
                 UpgradeText = app?.Resource?.UpgradeText
@@ -371,7 +371,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             };
         }
 
-        private void SetIconData(ServiceModel serviceModel, AppInformation appInformation)
+        private void SetIconData(ServiceModel serviceModel, Dalrotia.Acp.Resources.ConnectClient.AppInformation appInformation)
         {
             if (serviceModel.Icon != null)
             {

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectClient;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -69,7 +70,8 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         private List<Resource<AppInformation>> GetResourceList(string userSid, string filter)
         {
             var data = serviceModelListStorage.GetServiceModelDictionary(userSid)
-                .Select(keyValue => appInformationCreator.GetAppInfoResource(keyValue.Value));
+                .Select(keyValue => appInformationCreator.GetAppInfoResource(keyValue.Value))
+                .Select(r => new Resource<AppInformation> { Id = r.Id, Type = r.Type, Attributes = r.Attributes });
 
             return ApplyFilter(data, filter).ToList();
         }

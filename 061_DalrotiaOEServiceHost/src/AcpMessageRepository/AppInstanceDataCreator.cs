@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;

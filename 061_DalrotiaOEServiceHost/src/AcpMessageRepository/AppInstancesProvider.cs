@@ -1,3 +1,5 @@
+using Dalrotia.Acp.Resources.Common;
+using Dalrotia.Acp.Resources.ConnectServices;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore;

@@ -74,7 +74,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             UpdateServiceModel(args.UserSid, args.ServiceModel);
         }
 
-        private void UpdateServiceModel(string userSid, ServiceModel serviceModel)
+        public void UpdateServiceModel(string userSid, ServiceModel serviceModel)
         {
             // A null service model sends nothing.
             if (serviceModel != null)

@@ -1,3 +1,4 @@
+using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

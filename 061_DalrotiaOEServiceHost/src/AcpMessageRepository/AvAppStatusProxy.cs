@@ -1,3 +1,5 @@
+using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
+using Dalrotia.Acp.Resources;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {
     using System.Collections.Generic;
@@ -8,9 +9,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     using Dalrotia.Acp.Messages;
     using Dalrotia.Acp.Messages.JsonApi;
     using Dalrotia.OE.WinCore;
-    using Dalrotia.OE.WinCore.Acp.ResourceProviding;
     using Dalrotia.OE.WinCore.AcpMessageProvider;
-    using Dalrotia.OE.WinCore.AcpMessageProvider.ResourceRepositories;
     using Dalrotia.OE.WinCore.Interface;
     using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
     using Dalrotia.OE.WinCore.Utility;

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectClient;
 using System.Linq;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources;
 using System.Collections.Generic;
 using System.Linq;
 using Dalrotia.Acp;
@@ -10,6 +11,7 @@ using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {
+    using BrowserExtensionConnector = Dalrotia.OE.BrowserExtension.BrowserExtensionConnector;
     /// <summary>
     /// Provides one app-status resource that lists the browsers with the protection extension
     /// enabled and raises an update whenever the device state changes.

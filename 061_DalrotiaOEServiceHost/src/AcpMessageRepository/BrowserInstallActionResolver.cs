@@ -4,6 +4,7 @@ using System.Linq;
 using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.BrowserExtension;
 using Dalrotia.OE.WinCore.Interface;
+using Dalrotia.OE.WinCore;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {
@@ -43,11 +44,11 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                     {
                         // The active session is fetched again for every option, and only installed
                         // browsers are checked for the extension.
-                        if (browserInfo.IsBrowserInstalled(option.Browser)
+                        if (browserInfo.IsBrowserInstalled(option.Browser.ToAcpBrowser())
                             &&
                             !browserExtensions.IsExtensionEnabled(
                                 serviceIdentifier,
-                                option.Browser,
+                                option.Browser.ToAcpBrowser(),
                                 sessionManager.GetActiveSession().UserSid))
                         {
                             var extensionInstallOption = new ExtensionInstallOption

@@ -1,3 +1,5 @@
+using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
+using Dalrotia.Acp.Messages.JsonApi;
 using System;
 using System.Collections.Generic;
 using System.Threading;

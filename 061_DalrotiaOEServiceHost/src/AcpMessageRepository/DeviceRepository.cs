@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Extensions;
 using System;
 using System.ComponentModel.Composition;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectClient;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -25,12 +26,12 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             return
                 response.Payload.Data.Where(data => data.Attributes != null &&
                                                     data.Attributes.GetExpirationDateAsUtc() > DateTime.UtcNow &&
-                                                    (data.Attributes.Type == Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.LicenseType.Purchased ||
+                                                    (data.Attributes.Type == Dalrotia.Acp.Resources.ConnectServices.LicenseType.Purchased ||
                                                      data.Attributes.Type ==
-                                                     Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.LicenseType.PreActivatedPayingUser) &&
-                                                    data.Attributes.Subscription ==
-                                                    Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.SubscriptionType.PrimarySubscription)
-                    .OrderByDescending(data => data.Attributes.Type == Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.LicenseType.Purchased)
+                                                     Dalrotia.Acp.Resources.ConnectServices.LicenseType.PreActivatedPayingUser) &&
+                                                    data.Attributes.SubscriptionType ==
+                                                    Dalrotia.Acp.Resources.ConnectServices.SubscriptionType.PrimarySubscription)
+                    .OrderByDescending(data => data.Attributes.Type == Dalrotia.Acp.Resources.ConnectServices.LicenseType.Purchased)
                     .ThenBy(data => data.Attributes.GetExpirationDateAsUtc())
                     .FirstOrDefault();
         }

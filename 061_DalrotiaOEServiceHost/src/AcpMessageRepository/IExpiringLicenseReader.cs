@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectClient;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.Service;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using Dalrotia.OE.ServiceHost.Properties;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.Service;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {

@@ -6,7 +6,6 @@ using Dalrotia.OE.ServiceHost.AcpMessageRepository;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
-using Dalrotia.OE.WinCore.Interface.Service;
 using Dalrotia.OE.WinCore.RemoteResources;
 using Dalrotia.OE.WinCore.Utility;
 

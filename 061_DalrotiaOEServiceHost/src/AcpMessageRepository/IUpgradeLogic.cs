@@ -1,9 +1,7 @@
 using System.ComponentModel.Composition;
-using Dalrotia.OE.ServiceHost.Models;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
-using Dalrotia.OE.WinCore.Interface.Service;
 using Dalrotia.OE.WinCore.RemoteResources;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository

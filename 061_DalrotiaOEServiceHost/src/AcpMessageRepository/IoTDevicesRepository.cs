@@ -108,7 +108,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 
             request.PayloadData.AddRelationship("user", relationship);
 
-            var response = synchronizedAcpRequester.Request<IoTDeviceData>(request);
+            var response = synchronizedAcpRequester.Request<IoTDeviceData>((Request)request);
 
             // A missing response and a response without attributes are both treated as a failed
             // post.

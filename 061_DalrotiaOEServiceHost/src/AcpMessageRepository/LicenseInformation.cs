@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.Common;
 using System.Runtime.Serialization;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 

@@ -20,7 +20,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     using Dalrotia.OE.WinCore.RemoteResources;
     using Dalrotia.OE.WinCore.Utility;
 
-    using EventArgs = Dalrotia.OE.WinCore.Interface.EventArgs;
+    using EventArgs = System.EventArgs;
 
     /// <summary>
     /// Serves the launcher's /licenses resource. Each entry pairs one licence with one app, and
@@ -182,7 +182,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// Returns null when app is null. DispatchNotification and the list query both drop null
         /// results.
         /// </summary>
-        private Resource<LicenseInformation> CreateLicenseInformationResource(LicenseBase license, string licenseId, AppInformation app)
+        private Resource<LicenseInformation> CreateLicenseInformationResource(LicenseBase license, string licenseId, Dalrotia.Acp.Resources.ConnectClient.AppInformation app)
         {
             if (app == null)
             {
@@ -193,7 +193,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             // DaysLeft always comes from the UTC expiration date. The ExpirationDate attribute
             // passes through unchanged.
             DateTime expirationDate = license.GetExpirationDateAsUtc();
-            this.LogLicenseInformation(licenseId, license.Type, license.Subscription, app?.Id, app?.DisplayText);
+            this.LogLicenseInformation(licenseId, license.Type, (int)license.Subscription, app?.Id, app?.DisplayText);
             return new Resource<LicenseInformation>
                        {
                            Id = licenseId + app?.Id,

@@ -11,7 +11,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     using Dalrotia.OE.WinCore.AcpMessageProvider;
     using Dalrotia.OE.WinCore.Interface;
 
-    using EventArgs = Dalrotia.OE.WinCore.Interface.EventArgs;
+    using EventArgs = System.EventArgs;
 
     /// <summary>
     /// Serves the launcher's /oesettings resource, backed by shared settings, and announces every

@@ -1,3 +1,5 @@
+using Dalrotia.Acp.Resources.ConnectClient;
+using Dalrotia.Acp.Resources.ConnectServices;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -9,7 +11,6 @@ using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.OE.Communicator.Interface;
 using Dalrotia.OE.ServiceHost.AcpMessageRepository.Extensions;
-using Dalrotia.OE.ServiceHost.AcpMessageRepository.Mappers;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
@@ -27,7 +28,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     [Export(typeof(IRenewalNotifier))]
     public class RenewalNotifier : IRenewalNotifier
     {
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
         private readonly IMessageBroker messageBroker;
         private readonly IAcpMessageBroker acpMessageBroker;
         private readonly IServiceModelListStorage serviceModelListStorage;
@@ -190,8 +191,8 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             var request = Request.Create("GET", "backend",
                     $"/v2/apps/{licenseInformation.ServiceId}");
 
-            this.acpMessageBroker.DispatchRequest(request, (ResponseHandler<App>)(response => ThreadPool.QueueUserWorkItem(Catch.All(o =>
-                HandleAcpBundledAppsResponse(response, expirationDate, licenseInformation.ServiceName, licenseInformation.ServiceId)))));
+            this.acpMessageBroker.DispatchRequest(request, (ResponseHandler)(response => ThreadPool.QueueUserWorkItem(Catch.All(o =>
+                HandleAcpBundledAppsResponse(Response<App>.ConvertFrom(response), expirationDate, licenseInformation.ServiceName, licenseInformation.ServiceId)))));
         }
 
         private void ClearOldRenewalInformation(string acronymFromExpiringLicense, DateTime soonestExpirationDate)
@@ -364,7 +365,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                     Type = "licenses",
                     Attributes = new LicenseInformation
                     {
-                        DaysLeft = this.renewalLogic.GetDaysLeft(serviceModel.LicenseExpirationDate).ToString(),
+                        DaysLeft = this.renewalLogic.GetDaysLeft(serviceModel.LicenseExpirationDate),
                         Icon = serviceModel.Icon == null ? AppImageHelper.IconPlaceHolderPath : this.appImageHelper.GetServiceIconPath(serviceModel.Icon.Name),
                         ServiceName = string.IsNullOrEmpty(serviceModel.ExpiringBundleName) ? serviceModel.ServiceName : serviceModel.ExpiringBundleName,
                         BundleId = serviceModel.ExpiringBundleId

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

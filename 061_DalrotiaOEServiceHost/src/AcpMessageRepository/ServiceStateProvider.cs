@@ -1,4 +1,4 @@
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 using Dalrotia.OE.WinCore;
-using Dalrotia.OE.WinCore.DiContainer;
+using static Dalrotia.OE.WinCore.DiContainer;
 using Dalrotia.Acp;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository

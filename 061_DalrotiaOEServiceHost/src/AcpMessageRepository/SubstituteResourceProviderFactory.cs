@@ -1,3 +1,4 @@
+using ResourceLocation = Dalrotia.Acp.ResourceLocation;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
 using Dalrotia.OE.WinCore.Extensions;
 using System;

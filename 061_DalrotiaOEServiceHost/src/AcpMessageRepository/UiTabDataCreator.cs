@@ -67,18 +67,18 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 
         private AcpMessageData<UiTabData> CreateTabItem(string id, int order, string labelKey, string actionKey, string iconKey, string styleKey, UiTabActionType actionType)
         {
-            var action = OeSharedSettingsAccessor.Get(actionKey);
-            var label = OeSharedSettingsAccessor.Get(labelKey);
+            var action = OeSharedSettingsAccessor.Instance.Get(actionKey);
+            var label = OeSharedSettingsAccessor.Instance.Get(labelKey);
             // The style is not required. A missing style still produces a tab, with a null or
             // empty DisplayStyle.
-            var style = OeSharedSettingsAccessor.Get(styleKey);
+            var style = OeSharedSettingsAccessor.Instance.Get(styleKey);
             // Without both an action and a label there is no tab, and callers get null.
             if (string.IsNullOrEmpty(action) || string.IsNullOrEmpty(label))
             {
                 return null;
             }
 
-            var iconName = OeSharedSettingsAccessor.Get(iconKey);
+            var iconName = OeSharedSettingsAccessor.Instance.Get(iconKey);
             iconName = string.IsNullOrEmpty(iconName) ? GetIconFromAction(action) : iconName;
             
             return new AcpMessageData<UiTabData>
@@ -130,9 +130,9 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// </summary>
         public AcpMessageData<UiTabData> CreateMyDevicesTab()
         {
-            var action = OeSharedSettingsAccessor.Get(MyDevicesButtonActionKey);
-            var label = OeSharedSettingsAccessor.Get(MyDevicesButtonLabelKey);
-            var iconName = OeSharedSettingsAccessor.Get(MyDevicesButtonIconKey);
+            var action = OeSharedSettingsAccessor.Instance.Get(MyDevicesButtonActionKey);
+            var label = OeSharedSettingsAccessor.Instance.Get(MyDevicesButtonLabelKey);
+            var iconName = OeSharedSettingsAccessor.Instance.Get(MyDevicesButtonIconKey);
 
             if (string.IsNullOrEmpty(label) || label.Equals("My Devices"))
             {

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.JsonApi;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -66,12 +67,12 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 
         private bool MessageContainsValidLeftTabKey(string message)
         {
-            Message<Dictionary<string, string>> configurationUpdateMessage = MessageSerializer.DeSerializeMessage<Message<Dictionary<string, string>>>("CONFIG.UPDATED", message);
+            Message<Dictionary<string, string>> configurationUpdateMessage = MessageSerializer.DeSerializeMessage("CONFIG.UPDATED", message) as Message<Dictionary<string, string>>;
             // A match on any one of the three keys is enough; their values are not checked.
             return configurationUpdateMessage.Parameters.Keys.Any(key => key == "ui.buttons.bottomLeft.action" || key == "ui.buttons.bottomLeft.icon" || key == "ui.buttons.bottomLeft.label");
         }
 
-        private void SendNotification(string id, AcpMessageData<UiTabData> uiTabData, string userSid)
+        private void SendNotification(string id, Resource<UiTabData> uiTabData, string userSid)
         {
             // A null tab is announced as a DELETE carrying only its id and the "tabs" type;
             // otherwise the whole tab is POSTed.

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.JsonApi;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -66,12 +67,12 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 
         private bool MessageContainsValidLeftTabKey(string message)
         {
-            Message<Dictionary<string, string>> updateConfigMessage = MessageSerializer.DeSerializeMessage<Message<Dictionary<string, string>>>("CONFIG.UPDATED", message);
+            Message<Dictionary<string, string>> updateConfigMessage = MessageSerializer.DeSerializeMessage("CONFIG.UPDATED", message) as Message<Dictionary<string, string>>;
             // Any one matching key is enough; the values are not inspected.
             return updateConfigMessage.Parameters.Keys.Any(key => key == UiTabDataCreator.LeftButtonActionKey || key == UiTabDataCreator.LeftButtonIconKey || key == UiTabDataCreator.LeftButtonLabelKey);
         }
 
-        private void SendNotification(string id, AcpMessageData<UiTabData> uiTabData, string userSid)
+        private void SendNotification(string id, Resource<UiTabData> uiTabData, string userSid)
         {
             // A null tab becomes a DELETE carrying only the id and type. Otherwise the whole tab
             // is posted to "launcher", scoped to the user SID in the query.

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Messages.JsonApi;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -46,14 +47,14 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// <summary>
         /// The filter must contain "usersid", or a 400 error is thrown. "isbigui" is optional.
         /// </summary>
-        public override List<AcpMessageData<UiTabData>> ReadAll(string filter)
+        public override List<Resource<UiTabData>> ReadAll(string filter)
         {
             List<AcpRequestParameter> filterParameters = AcpRequestParameterParser.Parse(filter);
             this.CheckFilter(filterParameters);
 
             var tabs = this.AssembleTabs(filterParameters);
 
-            return tabs;
+            return tabs.ToList<Resource<UiTabData>>();
         }
 
         /// <summary>

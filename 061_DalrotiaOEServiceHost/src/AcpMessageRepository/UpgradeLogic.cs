@@ -1,3 +1,5 @@
+using Dalrotia.Acp.Resources.ConnectServices;
+using Dalrotia.Acp.Resources.ConnectClient;
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -15,7 +17,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     public class UpgradeLogic : IUpgradeLogic
     {
         private readonly ISynchronizedAcpRequester synchronizedAcpRequester;
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         [ImportingConstructor]
         public UpgradeLogic(ISynchronizedAcpRequester synchronizedAcpRequester)

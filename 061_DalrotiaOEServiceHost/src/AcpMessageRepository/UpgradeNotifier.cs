@@ -1,3 +1,6 @@
+using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
+using Dalrotia.Acp.Resources.Common;
+using Dalrotia.Acp.Resources.ConnectServices;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -1,3 +1,6 @@
+using Dalrotia.OE.WinCore;
+using IDefaultBrowserInfo = Dalrotia.OE.WinCore.Utility.IDefaultBrowserInfo;
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.AcpSubstitute;
 using System;
 
 namespace Dalrotia.OE.ServiceHost.AcpSubstitute

@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.AcpSubstitute;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
 
 namespace Dalrotia.OE.ServiceHost.AcpSubstitute

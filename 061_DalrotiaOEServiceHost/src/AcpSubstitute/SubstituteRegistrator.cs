@@ -1,3 +1,4 @@
+using Dalrotia.OE.WinCore.AcpSubstitute;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -15,7 +16,7 @@ namespace Dalrotia.OE.ServiceHost.AcpSubstitute
     private readonly IAcpMessageBroker acpMessageBroker;
     private readonly List<IConditionEvaluator> evaluators;
     private readonly SubstituteResourceProviderFactory substituteResourceProviderFactory;
-    private readonly WinCore.Lazy<WinCore.Interface.ILogger> logger = new WinCore.Lazy<WinCore.Interface.ILogger>(WinCore.Utility.LoggerFacade.GetCurrentClassLogger);
+    private readonly WinCore.Lazy<WinCore.Interface.ILogger> logger = new WinCore.Lazy<WinCore.Interface.ILogger>(WinCore.LoggerFacade.GetCurrentClassLogger);
 
     private readonly List<SubstituteRegistrationData> conditionalSubstituteRegistrationDatas = new List<SubstituteRegistrationData>();
 

@@ -1,3 +1,4 @@
+using ResourceLocation = Dalrotia.Acp.ResourceLocation;
 using System;
 using System.Linq;
 using System.Reflection;

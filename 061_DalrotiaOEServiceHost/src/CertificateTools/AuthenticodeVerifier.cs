@@ -1,3 +1,4 @@
+using Dalrotia.OE.CertificateTools;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,3 +1,5 @@
+using Dalrotia.OE.WinCore.Extensions;
+using IEventTracker = Dalrotia.Mixpanel.IEventTracker;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

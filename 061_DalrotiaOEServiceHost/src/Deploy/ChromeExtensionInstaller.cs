@@ -10,7 +10,6 @@ namespace Dalrotia.OE.ServiceHost.Deploy
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Interface;
     using Dalrotia.OE.WinCore.Utility;
-    using Dalrotia.OE.WinCore.Utility.Extensions;
 
     /// <summary>
     /// This installs a chrome extension by registering its update url in the registry

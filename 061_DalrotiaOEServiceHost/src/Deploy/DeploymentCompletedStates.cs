@@ -8,6 +8,8 @@ namespace Dalrotia.OE.ServiceHost.Deploy
         Successfull,
         Failed,
         Canceled,
-        InvalidDeployMessage
+        InvalidDeployMessage,
+        Success = Successfull,
+        Updated
     }
 }

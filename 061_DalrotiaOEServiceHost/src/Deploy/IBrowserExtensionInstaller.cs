@@ -1,3 +1,4 @@
+using Browser = Dalrotia.Acp.Resources.ConnectServices.Browser;
 using System;
 using System.Collections.Generic;
 using Dalrotia.Acp.Resources.ConnectServices;

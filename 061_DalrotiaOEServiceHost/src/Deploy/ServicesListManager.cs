@@ -5,7 +5,6 @@ namespace Dalrotia.OE.ServiceHost.Deploy
     using System.ComponentModel.Composition;
     using System.Linq;
     using Dalrotia.OE.Communicator.Interface;
-    using Dalrotia.OE.ServiceHost.Deploy.ErrorCodes;
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Interface;
     using Dalrotia.OE.WinCore.Utility;

@@ -5,7 +5,7 @@ namespace Dalrotia.OE.ServiceHost.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class ResourcesEvreBexServiceHost {
+    public partial class ResourcesEvreBexServiceHost {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
@@ -10,6 +11,7 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
     /// the constructor subscribes to notifications for this path.
     /// </summary>
     [Export(typeof (IRemoteResource<AppInstance>))]
+    [Export(typeof(global::Dalrotia.OE.WinCore.RemoteResources.IRemoteResource<AppInstance>))]
     public class AppInstanceRemoteResource : RemoteResource<AppInstance>
     {
         [ImportingConstructor]

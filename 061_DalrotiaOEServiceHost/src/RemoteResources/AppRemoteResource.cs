@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
@@ -10,6 +11,7 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
     /// for the apps path at composition time.
     /// </summary>
     [Export(typeof(IRemoteResource<App>))]
+    [Export(typeof(global::Dalrotia.OE.WinCore.RemoteResources.IRemoteResource<App>))]
     public class AppRemoteResource : RemoteResource<App>
     {
         [ImportingConstructor]

@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
@@ -10,6 +11,7 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
     /// instance is imported.
     /// </summary>
     [Export(typeof (IRemoteResource<License>))]
+    [Export(typeof(global::Dalrotia.OE.WinCore.RemoteResources.IRemoteResource<License>))]
     public class LicenseRemoteResource : RemoteResource<License>
     {
         [ImportingConstructor]

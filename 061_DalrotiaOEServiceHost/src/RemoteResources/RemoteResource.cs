@@ -1,3 +1,4 @@
+using Dalrotia.Acp.Resources.ConnectServices;
 using System;
 using System.Linq;
 using System.Net;
@@ -34,7 +35,7 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
         Resource<T> Get(string id);
     }
 
-    public abstract class RemoteResource<T> : IRemoteResource<T>
+    public abstract class RemoteResource<T> : IRemoteResource<T>, global::Dalrotia.OE.WinCore.RemoteResources.IRemoteResource<T>
     {
         private readonly IAcpMessageBroker acpMessageBroker;
         private readonly ResourceLocation resourceLocation;
@@ -180,7 +181,7 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
         {
             var request = Request.Create("GET", resourceLocation.Host, $"{resourceLocation.Path}?{AdditionalGetRequestParameters}");
 
-            this.acpMessageBroker.DispatchRequest(request, response =>
+            this.acpMessageBroker.DispatchRequest<T>(request, response =>
             {
                 // Failed responses leave the cached list untouched but are still passed to the
                 // handler.

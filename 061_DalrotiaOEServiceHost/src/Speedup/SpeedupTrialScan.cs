@@ -1,3 +1,4 @@
+using IDeviceInformation = Dalrotia.OE.WinCore.Interface.IDeviceInformation;
 using System;
 using System.ComponentModel.Composition;
 using System.Diagnostics;

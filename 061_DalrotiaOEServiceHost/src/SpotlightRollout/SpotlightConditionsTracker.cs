@@ -1,3 +1,4 @@
+using IEventTracker = Dalrotia.Mixpanel.IEventTracker;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using Dalrotia.Mixpanel;

@@ -12,6 +12,7 @@ using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.ServiceHost.SpotlightRollout
 {
+    using DeploymentResult = Dalrotia.OE.ServiceHost.Deploy.DeploymentResult;
     [Export(typeof(ISynchronizedDeployRequestSender))]
     [Export(typeof(IServiceDeployNotifier))]
     [Export(typeof(IOauthFlowInterceptor))]

@@ -20,6 +20,8 @@ namespace Dalrotia.OE.WinCore.Interface.Utility
         BackendFailure = 1,
         ConnectionFailure = 2,
         TIMEOUT = 3,
-        NOT_APPROVED = 4
+        NOT_APPROVED = 4,
+        // Members the service host (061) uses that the enum lacked.
+        GeneralError = 5
     }
 }

@@ -5,6 +5,19 @@ using System.Net;
 using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.JsonApi;
 
+namespace Dalrotia.Acp.Endpoints
+{
+    public interface IRemoteMessageProcessor
+    {
+        void Initialize(string remoteHost, IMessageSender sender);
+
+        void ProcessMessage(Message message, IMessageSender sender);
+
+        /// <summary>As above, for a peer that answers only through a response handler (an adapter's Send).</summary>
+        void ProcessMessage(Message message, ResponseHandler sendResponse);
+    }
+}
+
 namespace Dalrotia.Acp.Endpoints.NamedPipe
 {
     public interface IRemoteResourceRegistrator
@@ -28,13 +41,6 @@ namespace Dalrotia.Acp.Endpoints.NamedPipe
             var remote = resourceLocations.Where(l => l != null && l.IsValid() && !string.Equals(l.Host, messageBroker.HostName, StringComparison.OrdinalIgnoreCase));
             return messageBroker.RegisterResource(remote, sender.Send);
         }
-    }
-
-    public interface IRemoteMessageProcessor
-    {
-        void Initialize(string remoteHost, IMessageSender sender);
-
-        void ProcessMessage(Message message, IMessageSender sender);
     }
 
     /// <summary>
@@ -78,6 +84,11 @@ namespace Dalrotia.Acp.Endpoints.NamedPipe
 
         public void ProcessMessage(Message message, IMessageSender sender)
         {
+            ProcessMessage(message, sender.Send);
+        }
+
+        public void ProcessMessage(Message message, ResponseHandler sendResponse)
+        {
             if (message == null)
             {
                 return;
@@ -85,7 +96,7 @@ namespace Dalrotia.Acp.Endpoints.NamedPipe
 
             if (message.IsRequest())
             {
-                messageBroker.HandleRequest(new Request(message), sender.Send);
+                messageBroker.HandleRequest(new Request(message), sendResponse);
             }
             else if (message.IsResponse())
             {

@@ -30,6 +30,7 @@ namespace Dalrotia.Acp.Messages
         public string SerializeToJson(Message message)
         {
             var json = new StringBuilder("{");
+            Append(json, "acp", message.Acp);
             Append(json, "id", message.Id);
             Append(json, "type", message.Type.ToString().ToLowerInvariant());
             Append(json, "verb", message.Verb);
@@ -65,6 +66,7 @@ namespace Dalrotia.Acp.Messages
                 }
 
                 var message = type == MessageType.Request ? new Request() : type == MessageType.Response ? (Message)new Response() : new Notification();
+                message.Acp = envelope.Get("acp");
                 message.Id = envelope.Get("id");
                 message.Verb = envelope.Get("verb");
                 message.Host = envelope.Get("host");

@@ -35,6 +35,7 @@ namespace Dalrotia.Acp.Messages
         public Message(Message message) : this()
         {
             if (message == null) return;
+            Acp = message.Acp;
             Id = message.Id;
             Type = message.Type;
             Verb = message.Verb;
@@ -45,6 +46,9 @@ namespace Dalrotia.Acp.Messages
             Headers = new Headers(message.Headers);
             Payload = message.Payload;
         }
+
+        /// <summary>The protocol version a message names, e.g. "1.0" (null when it names none).</summary>
+        public string Acp { get; set; }
 
         public string Id { get; set; }
 

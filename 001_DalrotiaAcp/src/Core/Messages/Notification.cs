@@ -106,4 +106,10 @@ namespace Dalrotia.Acp.Messages
     public class AcpMessagePayload<T> : SingleResourceDocument<T>
     {
     }
+
+    /// <summary>A collection payload (the older name of a JSON:API collection document; used by the service host, 061).</summary>
+    [System.Runtime.Serialization.DataContract]
+    public class AcpCollectionMessagePayload<T> : CollectionResourceDocument<T>
+    {
+    }
 }

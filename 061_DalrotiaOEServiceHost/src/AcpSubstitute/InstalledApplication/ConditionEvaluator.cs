@@ -1,3 +1,5 @@
+using Dalrotia.OE.WinCore;
+using Dalrotia.OE.WinCore.AcpSubstitute;
 using System;
 using System.ComponentModel.Composition;
 using Dalrotia.OE.WinCore.AcpSubstitute.InstalledApplication;

@@ -14,12 +14,16 @@ namespace Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes
         {
             Html,
             Balloontip,
+            // Members the service host (061) uses that the enum lacked.
+            Native
         }
 
         public enum DisplayPosition
         {
             NotificationArea,
             Center,
+            // Members the service host (061) uses that the enum lacked.
+            FullScreen
         }
 
         public enum DisplayPriority

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Dalrotia.Acp.Messages.JsonApi {
-    public abstract class Document {
+    public abstract partial class Document {
         [DataMember(Name = "meta")]
         public Dalrotia.Acp.Common.JsonObjectWrapper Meta { get; set; }
 
