@@ -1,5 +1,4 @@
 using Dalrotia.SystemSpeedup.Infrastructure.Common.Logger;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Microsoft.Practices.Unity;
 using System.Windows.Controls;

@@ -1,5 +1,4 @@
 using Dalrotia.SystemSpeedup.Infrastructure.Common.Logger;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Common.Helpers;
 using Dalrotia.SystemSpeedup.UI.ViewModels;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using Dalrotia.SystemSpeedup.Infrastructure.Common.Logger;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Microsoft.Practices.Unity;
 

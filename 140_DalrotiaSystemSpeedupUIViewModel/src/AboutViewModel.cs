@@ -3,7 +3,6 @@
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.ViewModels.Utilities;

@@ -18,7 +18,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Timer = System.Timers.Timer;
 using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {

@@ -4,7 +4,6 @@ using Dalrotia.SystemSpeedup.UI.Resources;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Microsoft.Practices.Unity;
 using Dalrotia.SystemSpeedup.UI.Common;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 

@@ -13,7 +13,6 @@ using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.Styles.Standard.Controls;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Unity;
-using Localization = Dalrotia.SystemSpeedup.UI.Resources.Text.Localization;
 using MessageBoxResult = Dalrotia.SystemSpeedup.UI.Common.MessageBoxResult;
 using MessageBoxButton = Dalrotia.SystemSpeedup.UI.Common.MessageBoxButton;
 using MessageBoxImage = Dalrotia.SystemSpeedup.UI.Common.MessageBoxImage;

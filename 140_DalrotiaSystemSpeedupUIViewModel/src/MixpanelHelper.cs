@@ -127,7 +127,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     escapedValue = Regex.Replace(escapedValue, @"(\\+)$", @"$1$1");
                     var arguments = string.Format(@"-sendmixpanelevent {0} {1} ""{2}""", eventName, eventKey, escapedValue);
 
-                    optimizerHostCommandsClient.StartProcess(optimizerHostCommandsClient.CreateUniqueProcId("SystemSpeedupSendMixpanelEvent"), maintenanceExeFullPath, arguments);
+                    optimizerHostCommandsClient.StartProcess(optimizerHostCommandsClient.CreateUniqueProcId("SystemSpeedupSendMixpanelEvent"), maintenanceExeFullPath, arguments, 0);
                     optimizerHostCommandsClient.Disconnect();
                 }
             }

@@ -15,7 +15,6 @@ using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.ViewModels.Utilities;
 using Microsoft.Practices.Unity;
 using FeatureUsedFeature = Dalrotia.SystemSpeedup.Core.Common.Library.FeatureUsedFeature;
-using LogModule = Dalrotia.Optimizer.Common.Tools.LogModule;
 using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Promos;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.Styles.Standard;
@@ -77,7 +78,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 				CreateNormalTextItem("NormalText", ""),
 			});
 
-		public void SetChanges(IEnumerable<StartupGuardItem> items, bool showDetails)
+		public void SetChanges(IEnumerable<BootWatchItem> items, bool showDetails)
 		{
 			if(StartupItems == null)
 			{

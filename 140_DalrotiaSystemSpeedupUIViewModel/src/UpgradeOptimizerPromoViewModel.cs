@@ -6,7 +6,6 @@ using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Microsoft.Practices.Unity;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using System;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using System.IO;
 

@@ -27,7 +27,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             try
             {
                 new Dalrotia.SystemSpeedup.UI.ShellExtension.DesktopCleaner().ConsolidateByExtension(DesktopCleanerFileTypeCategory.Images, desk, "");
-                var moved = Directory.GetFiles(Path.Combine(desk, "Dalrotia_Optimizer_Backups"), "*", SearchOption.AllDirectories);
+                var moved = Directory.GetFiles(Path.Combine(desk, "Dalrotia_Optimizer_Backups"), "*", System.IO.SearchOption.AllDirectories);
                 Assert.Equal("photo.JPG", Path.GetFileName(moved.Single()));
                 Assert.EndsWith("_Image", Path.GetFileName(Path.GetDirectoryName(moved[0])));
                 Assert.True(File.Exists(Path.Combine(desk, "notes.txt")));

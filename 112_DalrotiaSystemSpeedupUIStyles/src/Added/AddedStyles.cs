@@ -42,3 +42,12 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Windows
         public IntPtr LParam { get; }
     }
 }
+
+namespace Dalrotia.SystemSpeedup.UI.StandardStyles.Controls
+{
+    /// <summary>The settings pages' small check box (its look comes from the style resources).</summary>
+    public class CompactCheckBox : System.Windows.Controls.CheckBox { }
+
+    /// <summary>A button drawn as a link.</summary>
+    public class ButtonLink : System.Windows.Controls.Button { }
+}

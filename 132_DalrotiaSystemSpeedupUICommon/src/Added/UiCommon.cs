@@ -47,6 +47,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
     public class ShowUpgradeNowMessage
     {
         public ShowUpgradeNowMessageOrigin Origin { get; set; }
+        public ShowUpgradeNowMessageOriginDetail OriginDetail { get; set; }
     }
 
     public delegate string SettingsParameterStringListAddEvent(SettingsParameterStringListInfo sender);

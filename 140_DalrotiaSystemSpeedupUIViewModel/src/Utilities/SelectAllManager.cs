@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
 {

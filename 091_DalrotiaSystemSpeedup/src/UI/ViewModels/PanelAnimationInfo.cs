@@ -19,7 +19,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             Scale,
             HorizontalSplit,
             Scroll,
-            ScrollBack
+            ScrollBack,
+            // used by the SystemSpeedup view models (140), declared nowhere
+            Curtain, Dissolve, Fade, FadeAndMove, FadeOut, MoveFrom, MoveIn, Slide, SlideAndFade, SlideIn, Wipe
         };
 
         public enum Direction
@@ -28,7 +30,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             Down,
             Left,
             Right,
-            Center
+            Center,
+            // used by the SystemSpeedup view models (140), declared nowhere
+            Down_to_Up, Right_to_Left, FromLeft, FromRight, Horizontal, Vertical
         };
     }
 }

@@ -3,7 +3,6 @@ using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Dalrotia.SystemSpeedup.UI.Common;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Resources.Infrastructure;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.Styles.Standard;
@@ -12,7 +11,7 @@ using Microsoft.Practices.Prism.Events;
 using Dalrotia.SystemSpeedup.UI.Common.Library.Controls.ModalDialog;
 using Dalrotia.SystemSpeedup.Infrastructure.Common.Library;
 using System.Windows.Threading;
-using PanelAnimationInfo = Dalrotia.SystemSpeedup.UI.Styles.Standard.PanelAnimationHelper.PanelAnimationInfo;
+using PanelAnimationInfo = Dalrotia.SystemSpeedup.UI.ViewModels.PanelAnimationInfo;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 {

@@ -14,7 +14,6 @@ using Microsoft.Practices.Unity;
 using Dalrotia.SystemSpeedup.Infrastructure.Common.Library;
 using Message = Dalrotia.SystemSpeedup.Infrastructure.Common.Library.Message;
 using MessageBoxButton = Dalrotia.SystemSpeedup.UI.Common.MessageBoxButton;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 {

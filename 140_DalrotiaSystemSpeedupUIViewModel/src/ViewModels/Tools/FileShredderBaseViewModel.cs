@@ -5,8 +5,7 @@ using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Resources.Infrastructure;
 using Microsoft.Practices.Unity;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
-using PanelAnimationInfo = Dalrotia.SystemSpeedup.UI.Styles.Standard.PanelAnimationHelper.PanelAnimationInfo;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
+using PanelAnimationInfo = Dalrotia.SystemSpeedup.UI.ViewModels.PanelAnimationInfo;
 using Dalrotia.SystemSpeedup.UI.Common.Events;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools

@@ -3,7 +3,6 @@ using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
-using Dalrotia.SystemSpeedup.Infrastructure.Presentation.ViewModel;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
 using Dalrotia.SystemSpeedup.Infrastructure.Common.ApplicationShutdown;

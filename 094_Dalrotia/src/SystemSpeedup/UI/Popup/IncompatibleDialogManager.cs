@@ -6,6 +6,8 @@ using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.Views;
 using Microsoft.Practices.Unity;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
 
 namespace Dalrotia.SystemSpeedup.UI.Popup
 {

@@ -13,7 +13,6 @@ using Dalrotia.SystemSpeedup.UI.ViewModels;
 using Dalrotia.SystemSpeedup.UI.Views;
 using Microsoft.Practices.Unity;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
-using Log = Dalrotia.Optimizer.Common.Tools.Log;
 
 namespace Dalrotia.SystemSpeedup.UI.Popup
 {

@@ -12,6 +12,8 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
     using Dalrotia.SystemSpeedup.UI.Views;
 
     using Microsoft.Practices.Unity;
+    using Log = Dalrotia.Optimizer.Common.Tools.Log;
+    using LogModule = Dalrotia.Optimizer.Common.Tools.LogModule;
 
     public class StartupGuardDialogManager : DialogManager
     {
@@ -42,7 +44,7 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
                     return null;
                 }
 
-                var items = StartupGuardChangesCache.Get(_sessionId);
+                var items = StartupGuardChangesCache.Get();
                 if (items.Any() == false)
                 {
                     Log.Info(LogModule.TRAY, "StartupGuard dialog is skipped, since changed items have been already shown");
@@ -53,9 +55,9 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
 
                 // Container-controlled lifetime makes each registered name resolve to one shared
                 // instance for this container.
-                Container.RegisterType(
-                    typeof(StartupGuardWindowViewModel).Name,
+                Container.RegisterType(typeof(object),
                     typeof(StartupGuardWindowViewModel),
+                    typeof(StartupGuardWindowViewModel).Name,
                     new ContainerControlledLifetimeManager());
 
                 // PopupType is passed as the PopupDialog constructor argument.
@@ -84,11 +86,11 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
                     // the action button, marks them as shown.
                     if (vmStartupGuard.CloseButtonIsPressed)
                     {
-                        StartupGuardChangesCache.Ignore(_sessionId, items);
+                        StartupGuardChangesCache.Ignore(items);
                     }
                     else
                     {
-                        StartupGuardChangesCache.MarkAsShown(_sessionId, items);
+                        StartupGuardChangesCache.MarkAsShown(items);
                     }
 
                     ReleaseDialog();

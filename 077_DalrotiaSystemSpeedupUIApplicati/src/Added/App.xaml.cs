@@ -1,0 +1,65 @@
+// Added: the main app's start, missing from the first commit (077 holds only InfrastructureService and
+// ExceptionRulesService): the shortest start the code implies, after the Optimizer's 038 app. The container gets the
+// exception module, the app's own services and the modules (ModuleLoader); the shell is AppMainWindow showing
+// MainWindowViewModel's active page.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Infrastructure.Exception;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Dalrotia.SystemSpeedup.UI.Styles.Windows;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Localization = Dalrotia.SystemSpeedup.UI.Resources.Text.Localization;
+
+namespace Dalrotia.SystemSpeedup.UI.Application
+{
+    public partial class App : System.Windows.Application
+    {
+        private UnityContainer _container;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            Log.Info(LogModule.UI, "OnStartup...");
+            base.OnStartup(e);
+            TaskFactory.CultureCode = Language.GetSelectedLanguage().CultureCode;
+            GlobalFunctions.SetCulture(TaskFactory.CultureCode);
+
+            // Another copy is running: hand it the start page named on the command line and leave.
+            if (Utilities.IsRunningInstanceByCurrentUser() && Utilities.SwitchToRunningInstance(
+                    e.Args.Length == 1 ? GlobalFunctions.ParamToAppStartPage(e.Args[0]) : AppStartPage.None))
+            {
+                Shutdown(2);
+                return;
+            }
+
+            _container = new UnityContainer();
+            _container.RegisterType<IModule, Infrastructure.Exception.Module>(typeof(Infrastructure.Exception.Module).FullName, new ContainerControlledLifetimeManager());
+            _container.Resolve<IModule>(typeof(Infrastructure.Exception.Module).FullName).Initialize();
+            _container.RegisterType<IExceptionRulesService, ExceptionRulesService>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<ISystemSpeedupInfrastructureService, InfrastructureService>(new ContainerControlledLifetimeManager());
+            _container.RegisterInstance(Dispatcher);
+            DispatcherUnhandledException += (sender, args) =>
+            {
+                _container.Resolve<IExceptionService>().HandleException(args.Exception, silent: true);
+                args.Handled = true;
+            };
+
+            new ModuleLoader().LoadModules(_container);
+
+            if (_container.Resolve<ISystemSpeedupInfrastructureService>().RunGlobalCheck() != GlobalCheckFailure.None)
+                Log.Error(LogModule.UI, "The SpeedupService Windows service is not running");
+
+            var shell = new AppMainWindow { Title = Localization.QuaneTo, DataContext = _container.Resolve<object>("MainWindowViewModel") };
+            var content = new ContentControl();
+            content.SetBinding(ContentControl.ContentProperty, new Binding("ActivePage"));
+            shell.Content = content;
+            _container.RegisterInstance<Window>("MainWindow", shell);
+            ((Infrastructure.Presentation.IViewModelEvents)shell.DataContext).OnShowView();
+            shell.ShowDialog();
+            Shutdown(0);
+        }
+    }
+}

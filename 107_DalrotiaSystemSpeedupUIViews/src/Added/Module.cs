@@ -1,0 +1,24 @@
+// Added: the views' module, which the main app loads after the view models' (the first commit has none):
+// every view is registered under its type name, as the view models and views resolve them.
+using System.Windows;
+using Dalrotia.SystemSpeedup.Infrastructure.Common;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.UI.Views
+{
+    public class Module : UnityModule
+    {
+        public override void Initialize()
+        {
+            Container.RegisterType<IMessageBox, MessageBoxService>(new ContainerControlledLifetimeManager());
+            Register<object, FrameworkElement>(true);
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.Views
+{
+    /// <summary>What the boot optimizer's popup window shows (the tray's BootOptimizerPopupManager picks it).</summary>
+    public enum BootOptimizerPopupType { BootTime, BootTimeWindow, StartupGuard, StartupGuardWindow }
+}

@@ -1,0 +1,113 @@
+// Added: the main window's view model (the shell), which the pages reach through the container as
+// "MainWindowViewModel" and no first-commit file declares; written from its callers.
+using System.Windows.Input;
+using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
+using Microsoft.Practices.Prism.Commands;
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    /// <summary>The main window's tabs.</summary>
+    public enum MainPages { Optimize, MenuStartupBoost, MenuFileSearch, Settings }
+
+    /// <summary>The main window's shell: its tab, the page shown in its content area and whether the menu is blocked.</summary>
+    public class MainWindowViewModel : ProxyViewModel
+    {
+        private bool _blockMainMenu;
+
+        public MainWindowViewModel() { Name = "MainWindow"; }
+
+        public MainPages ActiveTab { get; private set; }
+
+        public bool ShowMenu { get; private set; } = true;
+
+        public bool BlurBackground { get; private set; }
+
+        public bool BlockMainMenu
+        {
+            get { return _blockMainMenu; }
+            set { _blockMainMenu = value; Update("BlockMainMenu"); }
+        }
+
+        /// <summary>Closes the activation dialog: back to the page shown before it.</summary>
+        public ICommand CloseActivationDialogCommand => GetCommand("CloseActivationDialog", () => SetContentView("OneClickFixOverview"));
+
+        public void SetActiveTab(MainPages page, bool animate = true)
+        {
+            ActiveTab = page;
+            Update("ActiveTab");
+        }
+
+        public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation, PanelAnimationInfo.Direction direction, bool blurBackground,
+            bool disableMenu = false, bool showMenu = true) =>
+            SetContentView(viewKey, animation, direction, 0.5, 0, 0.5, blurBackground, disableMenu, showMenu);
+
+        /// <summary>Shows the page registered under viewKey with the given transition; disableMenu blocks the menu meanwhile.</summary>
+        public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation = PanelAnimationInfo.Animation.None,
+            PanelAnimationInfo.Direction direction = PanelAnimationInfo.Direction.Right, double duration = 0.5, double blurDelay = 0,
+            double blurDuration = 0.5, bool blurBackground = false, bool disableMenu = false, bool showMenu = true, bool notifyParent = true,
+            float openAnimationStartPoint = 0, float closeAnimationStartPoint = 0, float openAnimationToValue = 1, bool canBackTo = false)
+        {
+            PanelAnimationInfo = new PanelAnimationInfo
+            {
+                AnimationType = animation.ToString(),
+                TransitionDirection = direction.ToString(),
+                Duration = duration
+            };
+            BlurBackground = blurBackground;
+            ShowMenu = showMenu;
+            BlockMainMenu = disableMenu;
+            SetActivePage(viewKey);
+            Update("ShowMenu");
+            Update("BlurBackground");
+        }
+
+        protected override void InitializeView()
+        {
+            if (ActivePage == null) SetActivePage("OneClickFixOverview");
+        }
+
+        protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
+        {
+            direction = PanelAnimationInfo.Direction.Right;
+            animation = PanelAnimationInfo.Animation.Fade;
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    using System.Collections.Generic;
+    using Dalrotia.SystemSpeedup.UI.Common;
+
+    /// <summary>The boot-time popup (the popup exe's BootTime, the tray's boot-time dialog): the last boot's
+    /// time in seconds against the last optimized one and the range seen so far.</summary>
+    public class BootTimeWindowViewModel : PopupBaseViewModel
+    {
+        private readonly List<PopupTextItem> _popupTextItems = new List<PopupTextItem> { CreateGlaringTextItem(), CreateNormalTextItem() };
+
+        protected override PopupDialogType GetPopupDialogType() => PopupDialogType.BootTime;
+
+        public string Name => "BootTimePopup";
+
+        public uint CurrentTime { get; set; }
+        public uint LastOptimizedTime { get; set; }
+        public uint LastNotOptimizedTime { get; set; }
+        public uint MinTime { get; set; }
+        public uint MaxTime { get; set; }
+        public bool Optimized { get; set; }
+        public bool IsImproved { get; set; }
+
+        /// <summary>Seconds saved against the last boot before optimizing (0 when not improved).</summary>
+        public uint SavedTime => IsImproved && LastNotOptimizedTime > CurrentTime ? LastNotOptimizedTime - CurrentTime : 0;
+
+        public List<PopupTextItem> PopupTextItems
+        {
+            get
+            {
+                _popupTextItems[0].Text = CurrentTime + " " + Localization.BootTimeUnits;
+                _popupTextItems[1].Text = IsImproved ? Localization.BenefitsBootTimeSaved + " " + SavedTime + " " + Localization.BootTimeUnits : Localization.BootCurrentTime;
+                return _popupTextItems;
+            }
+        }
+    }
+}

@@ -1,0 +1,380 @@
+// Added: the view-model side types the view models use and no first-commit file declares (written from their callers).
+using System;
+using System.Collections.Generic;
+using System.Windows.Input;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.UI.Common;
+
+namespace Dalrotia.SystemSpeedup.Core.Common.Library
+{
+    /// <summary>A file's shell icon as PNG bytes (the popups show the icons of new startup entries).</summary>
+    public static class ShellIcon
+    {
+        public static byte[] GetIconBitmapBits(string path, int size)
+        {
+            try
+            {
+                using (var icon = System.Drawing.Icon.ExtractAssociatedIcon(path))
+                using (var bitmap = new System.Drawing.Bitmap(icon.ToBitmap(), size, size))
+                using (var stream = new System.IO.MemoryStream())
+                {
+                    bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                    return stream.ToArray();
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.Common
+{
+    public interface IOpenFileDialog
+    {
+        bool Multiselect { get; set; }
+        string[] FileNames { get; }
+        bool? ShowDialog();
+    }
+
+    public interface ISaveFileDialog
+    {
+        string FileName { get; set; }
+        string Filter { get; set; }
+        string InitialDir { get; set; }
+        bool? ShowDialog();
+    }
+
+    public interface IFolderBrowserDialog
+    {
+        string SelectedPath { get; set; }
+        bool? ShowDialog();
+    }
+
+    public interface IInputBoxDialog
+    {
+        string Input { get; set; }
+        bool? ShowDialog();
+    }
+
+    public class CloseDialogMessage { public MessageBoxResult Result { get; set; } }
+
+    public class SynchLanguageMessage { public string CultureCode { get; set; } }
+
+    public class UpgradeNowContentMessage
+    {
+        public bool Show { get; set; }
+        public ShowUpgradeNowMessageOrigin Content { get; set; }
+        public ShowUpgradeNowMessageOriginDetail ContentDetail { get; set; }
+    }
+
+    public class DeviceInGoodShapeMessage { }
+
+    public class UpdateRemoveCookieMessage { public List<string> KeepCookieList { get; set; } }
+
+    public class QueryOptimizationMessage
+    {
+        public string Name { get; set; }
+        public bool InProgress { get; set; }
+        public bool ScanIsCanceled { get; set; }
+        public object ScannerInfo { get; set; }
+    }
+
+    public class StartOptimizeMessage { public string Name { get; set; } }
+
+    public class UpdateUIScoresMessage { public string Name { get; set; } }
+
+    public class ScannerResultsCleanMessage { }
+
+    public class ScannerResultsResetScrollPositionMessage { }
+
+    public class ScannerResultsUpdateSelectedMessage
+    {
+        public string Category;
+        public string Subcategory;
+        public long ChangedItems;
+        public long ChangedSize;
+        public bool IsPowerCleaner;
+    }
+
+    public enum OptimizedEventMessageSource { AdvancedCleaner, FromOneClickFix }
+
+    public class ScannerResultsSendOptimizedEventMessage { public OptimizedEventMessageSource Source { get; set; } }
+
+    public class ExpertModeChangedMessage { public bool Enabled { get; set; } }
+
+    public class BootOptimizerOptimizationFinishedMessage
+    {
+        public bool Optimized { get; set; }
+        public bool Cancelled { get; set; }
+    }
+
+    public class BootOptimizerFoundProItemsMessage
+    {
+        public bool Cancelled { get; set; }
+        public int ProStartupItems { get; set; }
+    }
+
+    public class BootOptimizerOptimizationResumeMessage { }
+
+    public class BootOptimizerOptimizationUpdateItemsMessage { }
+
+    public class DiskOptimizerPreselectProfileMessage { public DiskOptimizerProfileType Profile { get; set; } }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    public enum FeedbackType { OnGoing, Triggered }
+
+    public enum SettingsPages { General, PowerSchemes, BootOptimizer, DeviceOptimizer }
+
+    public enum DiskOptimizerProfilePropertyKind { CheckBox, Button }
+
+    public enum OneClickFixDoneMode { Default, Upsell, ApplicationJunkAnalysed }
+
+    public class OneClickFixDoneModeMessage
+    {
+        public OneClickFixDoneMode Mode { get; set; }
+        public long PotentialCleaningSize { get; set; }
+    }
+
+    public enum SearchOptions { NameOrPath, Folder, Other }
+
+    public enum GridPattern { TwoTexts_TwoNumbers, TwoTexts_ThreeNumbers, TwoTexts_ThreeNumbers_PlusDots }
+
+    public enum DataShredderPage { Parent, Editor, Progress, Result }
+
+    /// <summary>The page a file-tool screen (large files, duplicates...) switches to by name.</summary>
+    public interface IFeatureMainViewModel
+    {
+        void SetActivePage(string pageName);
+    }
+
+    /// <summary>Runs an action on a background thread after a delay in milliseconds.</summary>
+    public class ThreadSleepBusy
+    {
+        public ThreadSleepBusy(Action action, int delay)
+        {
+            Core.Common.Library.TaskFactory.Start("ThreadSleepBusy", () =>
+            {
+                System.Threading.Thread.Sleep(delay);
+                action();
+            });
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
+{
+    public delegate void DefragmenterDriveItemCheckedChangedHandler(object sender);
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
+{
+    public enum Free2PaidGroup { BannerShopPages, NoBannerShopPages, BannerUpsellPages, NoBannerUpsellPages, BannerBuyNowPages }
+
+    /// <summary>The product's plug-in tools (run from the Tools board).</summary>
+    public enum OptimizerPlugins { GameBooster }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.Common
+{
+    /// <summary>Raises PropertyChanged for the data classes below.</summary>
+    public abstract class NotifyingItem : System.ComponentModel.INotifyPropertyChanged
+    {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        public void Update(string propertyName) =>
+            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+    }
+
+    public delegate void ListItemCheckedHandler(ListItem item);
+
+    /// <summary>One row of a results list; a change of Checked is told to every list (OnChecked).</summary>
+    public class ListItem : NotifyingItem
+    {
+        private bool _checked;
+
+        public static event ListItemCheckedHandler OnChecked;
+
+        public bool IsHeadline { get; set; }
+        public bool IsItem { get; set; }
+        public bool IsSelected { get; set; }
+        public bool HasIcon { get; set; }
+        public string Caption { get; set; }
+        public long Size { get; set; }
+        public string Details { get; set; }
+        public ICommand CheckCommand { get; set; }
+
+        public bool Checked
+        {
+            get { return _checked; }
+            set
+            {
+                if (_checked == value) return;
+                _checked = value;
+                OnChecked?.Invoke(this);
+                Update(nameof(Checked));
+            }
+        }
+    }
+
+    /// <summary>A settings page tab; its content is made on first use.</summary>
+    public class SettingsTabinfo
+    {
+        private object _content;
+
+        public string ViewKey { get; set; }
+        public object Header { get; set; }
+        public Func<object> GetContentFunc { private get; set; }
+        public object Content => _content ?? (_content = GetContentFunc?.Invoke());
+    }
+
+    public class SettingsSubTabInfo : NotifyingItem
+    {
+        private object _content;
+        private object _selected;
+
+        public object Header { get; set; }
+        public Func<object> GetContentFunc { private get; set; }
+        public object Content => _content ?? (_content = GetContentFunc?.Invoke());
+
+        public object Selected
+        {
+            get { return _selected; }
+            set { _selected = value; Update(nameof(Selected)); }
+        }
+    }
+
+    public class ShowDefragmenterDetailsMessage
+    {
+        public string Drive { get; set; }
+        public List<DefragmenterDriveInformation> Drives { get; set; }
+    }
+
+    public class DefragmenterAnalyzeResultsMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
+
+    public class DefragmenterOptimizeResultsMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
+
+    /// <summary>A drive as the defragmenter pages pass it between each other.</summary>
+    public class DefragmenterDriveInformation
+    {
+        public bool Checked { get; set; }
+        public double Fragmentation { get; set; }
+        public object Icon { get; set; }
+        public DateTime LastDefragmentation { get; set; }
+        public string Letter { get; set; }
+        public string Name { get; set; }
+        public int Type { get; set; }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    public class DiskOptimizerInfo : NotifyingItem
+    {
+        public int Id { get; set; }
+        public bool IsSeparator { get; set; }
+        public string Icon { get; set; }
+        public string Caption { get; set; }
+        public ICommand Command { get; set; }
+        public DiskOptimizerProfileType ProfileType { get; set; }
+    }
+
+    public class DiskExplorerInfo : NotifyingItem
+    {
+        public int Id { get; set; }
+        public bool IsSeparator { get; set; }
+        public bool IsVisible { get; set; }
+        public ICommand Command { get; set; }
+        public IDiskExplorerServiceClient DiskExplorerService { get; set; }
+        public DiskExplorerFolder Folder { get; set; }
+    }
+
+    public class DiskOverviewInfo : NotifyingItem
+    {
+        public string DiskName { get; set; }
+        public long DiskSize { get; set; }
+        public long FreeSize { get; set; }
+        public bool FirstItem { get; set; }
+        public object Texts { get; set; }
+    }
+
+    public class BootOptimizerModeInfo : NotifyingItem
+    {
+        private bool _isChecked;
+
+        public BootOptimizerMode Mode { get; set; }
+        public string BootTime { get; set; }
+        public string Caption { get; set; }
+        public string Description { get; set; }
+        public string[] DescriptionListing { get; set; }
+        public bool Enabled { get; set; }
+        public string ProBadgeText { get; set; }
+        public ICommand ProBadgeCommand { get; set; }
+
+        public bool IsChecked
+        {
+            get { return _isChecked; }
+            set { _isChecked = value; Update(nameof(IsChecked)); }
+        }
+    }
+
+    public class AdvancedCleanerCategory : NotifyingItem
+    {
+        private bool? _isChecked;
+
+        public string CategoryId { get; set; }
+        public string SubcategoryId { get; set; }
+        public string Title { get; set; }
+        public string Subtitle { get; set; }
+        public string Description { get; set; }
+        public string Icon { get; set; }
+        public bool HasSize { get; set; }
+        public virtual long Size { get; set; }
+        public virtual long SelectedSize { get; set; }
+        public virtual long ItemsCount { get; set; }
+        public virtual long ItemsSelected { get; set; }
+        public virtual bool AllSelected => ItemsCount == ItemsSelected;
+        public bool ShowProBadge { get; set; }
+
+        public virtual bool? IsChecked
+        {
+            get { return _isChecked; }
+            set { _isChecked = value; Update(nameof(IsChecked)); }
+        }
+    }
+
+    public class ScannerDisplayOverviewInfo
+    {
+        public string Category { get; set; }
+        public string Subcategory { get; set; }
+    }
+
+    /// <summary>A row of the details lists (files, registry, startup...); the filter box matches StringForFilter.</summary>
+    public abstract class DetailedResultsListItem : NotifyingItem
+    {
+        private bool _isChecked;
+
+        public abstract string StringForFilter { get; }
+
+        public long Id { get; set; }
+
+        public bool IsChecked
+        {
+            get { return _isChecked; }
+            set { _isChecked = value; Update(nameof(IsChecked)); }
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.Common.Messaging
+{
+    /// <summary>Tells the main window that a modal dialog opened (blocks other input) or closed.</summary>
+    public class DialogMessage
+    {
+        public bool DialogIsOpen { get; set; }
+    }
+}
