@@ -24,6 +24,8 @@ namespace Dalrotia.OE.WinCore.Interface
         /// </summary>
         OnTopOfMainWindow,
         // Members the service host (061) uses that the enum lacked.
-        Middle, Left
+        Middle, Left,
+        // Members the IPM presenter (023) uses that the enum lacked.
+        TopLeft, BottomRight
     }
 }

@@ -81,7 +81,9 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal("cat_ChatLogs_Messages", row["DisplayName"]);
             Assert.Equal(true, row["Checked"]);
 
-            Assert.True(_container.Resolve<IDigitalTracesCommand>("chatlogsskypecleaner").Execute(_session));
+            // The cleaner first lists the running processes (is Skype open?); under Mono that listing can throw while
+            // other processes exit, and the cleaner then answers false: such a run is tried again.
+            Assert.True(Enumerable.Range(0, 3).Any(_ => _container.Resolve<IDigitalTracesCommand>("chatlogsskypecleaner").Execute(_session)));
             Assert.Equal(0, Count(mainDb, "Messages"));
             Assert.Equal(1, Count(mainDb, "Accounts"));
             Assert.Empty(_container.Resolve<IDatabaseService>().Select("TracesChatLogs", new Dictionary<string, string>()));

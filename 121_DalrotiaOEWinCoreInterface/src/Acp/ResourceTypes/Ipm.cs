@@ -15,7 +15,9 @@ namespace Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes
             Html,
             Balloontip,
             // Members the service host (061) uses that the enum lacked.
-            Native
+            Native,
+            // Member the IPM handler (023) uses that the enum lacked.
+            Advanced
         }
 
         public enum DisplayPosition
@@ -23,7 +25,9 @@ namespace Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes
             NotificationArea,
             Center,
             // Members the service host (061) uses that the enum lacked.
-            FullScreen
+            FullScreen,
+            // Member the IPM presenter (023) uses that the enum lacked.
+            topLeft
         }
 
         public enum DisplayPriority
