@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.ServiceProcess;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.OE.WinCore;
 using Dalrotia.SystemSpeedup.SpeedupService.Services;
 
 namespace Dalrotia.SystemSpeedup.SpeedupService

@@ -17,7 +17,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
   /// <summary>
   /// Puts optimised startup entries back after their state has been changed again.
   /// </summary>
-  public class BootProtectService : HostBaseService, IBootProtectServiceHost, IBootProtectServiceBase
+  public partial class BootProtectService : HostBaseService, IBootProtectServiceHost, IBootProtectServiceBase
   {
     [Dependency]
     public IUnityContainer Container { get; set; }

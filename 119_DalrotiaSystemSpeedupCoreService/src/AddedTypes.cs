@@ -774,3 +774,15 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public const string TotalSystemUpSeconds = "TotalSystemUpSeconds";
     }
 }
+
+namespace Dalrotia.SystemSpeedup.Core.Services.Interface
+{
+    /// <summary>Key names within the SystemCare section (used by 080 and the maintenance task; the stored names the host's OnWatchService reads).</summary>
+    public static class SystemCareKeys
+    {
+        public const string MinNumberOfIssues = "MinNumberOfIssues";
+        public const string MinSizeOfJunk = "MinSizeOfJunk";
+        public const string MaintenanceMode = "OnWatchMode";
+        public const string ShowCleanupResults = "ShowCleanupResults";
+    }
+}

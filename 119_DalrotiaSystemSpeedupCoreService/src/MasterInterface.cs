@@ -149,6 +149,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         public RepairItemsToRepair ItemsToRepair { get; set; }
 
+        // used by the maintenance task (095), declared nowhere: show the results popup after the repair
+        public bool PopupRepairResults { get; set; }
+
         /// <summary>
         /// Delegate field with no property wrapper. Whether it survives being sent across the
         /// interface depends on the serializer in use.
@@ -165,6 +168,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     public class RepairedEventArgs : EventArgs
     {
         public CleanerName Cleaner { get; set; }
+
+        // read under this name by the maintenance task (095)
+        public string CleanerName => Cleaner.ToString();
 
         public RepairedEventArgs()
             : base()

@@ -8,6 +8,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public int SessionId;
         public ScannerStartPriority Priority;
         public MasterScannerMode Mode;
+        // used by the scheduled tasks (095), declared nowhere
+        public ScannerStartType Type;
+        public bool Force;
 
         /// <summary>
         /// Same Advanced default as MasterServiceStartCleanArgs, so both start paths scan the same

@@ -58,6 +58,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public const string OnWatchPeriod = "24";
 
         public const string MaintenanceMode = "0";
+        public const string MaintenancePeriod = "24"; // hours, used by the maintenance task (095), declared nowhere; as OnWatchPeriod
         public const string ShowCleanupResults = "1";
         public const string LicenseCheckPeriod = "8";
         public const string SilentMode = "0";

@@ -18,5 +18,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public long LastRepairRepairedSize { get; set; }
         public LicenseProduct LastScanProduct { get; set; }
         public long LastScanCheckedItems { get; set; }
+        // set by the statistics service, read by the initial scan task; -1 = never scored
+        public int LastScore { get; set; } = -1;
     }
 }

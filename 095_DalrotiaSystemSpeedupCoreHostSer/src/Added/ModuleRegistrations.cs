@@ -44,6 +44,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             Container.RegisterType<IConnectionServiceHost, HostConnectionService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ISettingsServiceHost, SettingsService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISchedulerService, SchedulerService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ICleanOptimizedStartupEntries, BootProtectService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFileShredderServiceHost, FileShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IStatisticsServiceHost, StatisticsService>(new SessionControlledLifetimeManager(Container));

@@ -54,7 +54,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                         new StatisticsGetCleanerArgs
                             {
                                 Name = scanner.Name,
-                                Filter = RepairItemsToRepair.Manual | RepairItemsToRepair.Auto
+                                Filter = (StatisticsFilter)(RepairItemsToRepair.Manual | RepairItemsToRepair.Auto)
                             });
                     // A score of -1 or a timestamp at epoch zero means this scanner has no
                     // recorded scan, so it stays in the list.

@@ -193,7 +193,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
         private void GetIssuesStatistics(RepairItemsToRepair filter, bool repaired, out long issuesCount, out long issuesSize)
         {
             var statisticsService = Container.Resolve<IStatisticsService>();
-            var statusResponse = statisticsService.GetJunkStatus(new StatisticsGetJunkStatusArgs {Cleaned = repaired, Filter = filter});
+            var statusResponse = statisticsService.GetJunkStatus(new StatisticsGetJunkStatusArgs {Cleaned = repaired, Filter = (StatisticsFilter)filter});
             issuesCount = statusResponse.Issues;
             issuesSize = statusResponse.Size;
         }

@@ -1,4 +1,5 @@
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
 using System;
 using System.Diagnostics;

@@ -13,6 +13,13 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         public const string SpeedupRegKey = RegKey;
         // used by the popup (094), declared nowhere: the per-user settings
         public const string UserRegKey = @"HKEY_CURRENT_USER\Software\Dalrotia\Speedup";
+        // used by the scheduled tasks (095) and the UI (140), declared nowhere: the cleaners with a scanner service (CleanerName names)
+        public static readonly CleanerInfoItem[] SupportedScanners =
+        {
+            new CleanerInfoItem { Name = "Junk", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
+            new CleanerInfoItem { Name = "Registry", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
+            new CleanerInfoItem { Name = "Privacy", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
+        };
     }
 
     /// <summary>
