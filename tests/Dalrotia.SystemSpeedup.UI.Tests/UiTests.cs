@@ -46,6 +46,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             try
             {
+                hklm.DeleteSubKeyTree(root + @"\MyA", false); // the host's licence store may have left its values in Mono's registry
                 using (var general = hklm.CreateSubKey(root + @"\General"))
                 {
                     general.SetValue("LicenseState", "Paid");
