@@ -3,7 +3,7 @@ namespace Dalrotia.OE.Systray
     using System;
     using System.Collections.Generic;
 
-    using Dalrotia.OE.Communicator.Interface;
+    using Dalrotia.OE.WinCore;
     using Dalrotia.OE.Systray.Properties;
     using Dalrotia.OE.WinCore.Interface;
 
@@ -14,16 +14,16 @@ namespace Dalrotia.OE.Systray
     {
         private readonly IList<ContextMenuEntry> contextMenuItems;
 
-        private readonly ICommunicatorClientProxy communicatorClientProxy;
+        private readonly IBackendConnectionStateProvider backendConnectionStateProvider;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="UserLoginContextMenuProvider"/> class.
         /// </summary>
-        /// <param name="communicatorClientProxy">The communicator client proxy.</param>
-        /// <param name="loginEventHandler">The login event handler.</param>
-        public UserLoginContextMenuProvider(ICommunicatorClientProxy communicatorClientProxy, EventHandler loginEventHandler)
+        /// <param name="backendConnectionStateProvider">The backend connection state.</param>
+        /// <param name="userLoginContextMenuFactory">Creates the login entry.</param>
+        public UserLoginContextMenuProvider(IBackendConnectionStateProvider backendConnectionStateProvider, IUserLoginContextMenuFactory userLoginContextMenuFactory)
         {
-            this.communicatorClientProxy = communicatorClientProxy;
+            this.backendConnectionStateProvider = backendConnectionStateProvider;
             // The list is built once; the getter returns either this same instance or a new empty
             // list.
             this.contextMenuItems = new List<ContextMenuEntry>
@@ -32,7 +32,7 @@ namespace Dalrotia.OE.Systray
                     {
                         Title = ResourcesEvreBexSystray.menuLoginToOE,
                         Name = "menuLoginToOE",
-                        EventHandler = loginEventHandler
+                        EventHandler = userLoginContextMenuFactory.Get().EventHandler
                     }
             };
         }
@@ -44,10 +44,9 @@ namespace Dalrotia.OE.Systray
         {
             get
             {
-                // The login entry appears only while there is both a communicator connection and a
-                // backend connection; otherwise the menu gets no entries.
-                if (this.communicatorClientProxy.IsConnectedToCommunicator
-                    && this.communicatorClientProxy.BackendConnectionStatus == ConnectionState.Connected)
+                // The login entry appears only while there is a backend connection; otherwise the
+                // menu gets no entries.
+                if (this.backendConnectionStateProvider.ConnectionState == ConnectionState.Connected)
                 {
                     return this.contextMenuItems;
                 }

@@ -30,7 +30,9 @@ using Dalrotia.OE.WinCore.Interface.Acp;
 using Dalrotia.OE.WinCore.Utility;
 using Microsoft.Win32;
 using ILauncherMainWindow = Dalrotia.OE.UiCore.ILauncherMainWindow;
-using LoggerFacade = Dalrotia.OE.WinCore.Utility.LoggerFacade;
+using LoggerFacade = Dalrotia.OE.WinCore.LoggerFacade;
+using ISignatureValidator = Dalrotia.OE.Ui.ISignatureValidator;
+using RsaUiSignatureValidator = Dalrotia.OE.Ui.RsaUiSignatureValidator;
 
 namespace Dalrotia.OE.Systray
 {
@@ -361,6 +363,8 @@ namespace Dalrotia.OE.Systray
                 new RestartComputerTrigger(communicatorClientProxy), UiCore.Properties.ResourcesEvreBexUiCore.restartComputerQuestion);
             SystrayIconStatusRepository systrayIconStatusRepository =
                 new SystrayIconStatusRepository(globalResourceProvider, externalSystrayIconStatusStorage);
+            // Registers itself under /windows-processes (processes the web UI asks the tray to start).
+            new AcpMessageRepository.WindowsProcessesRepository(globalResourceProvider, new ProcessStarter(), new CertificateTools.AuthenticodeVerifier());
 
             // Elevated messages are served through AdminMessenger under /elevated_messages on this
             // host.

@@ -29,6 +29,8 @@ using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 using Dalrotia.OE.WinCore.RemoteResources;
 using Dalrotia.OE.WinCore.Utility;
+using Message = Dalrotia.OE.WinCore.Interface.Message;
+using ISignatureValidator = Dalrotia.OE.Ui.ISignatureValidator;
 
 namespace Dalrotia.OE.Systray
 {
@@ -157,7 +159,7 @@ namespace Dalrotia.OE.Systray
             systrayIconStatusProvider.SystrayIconStatusChanged += OnSystrayIconStatusChanged;
             ( (ILauncherWindow)mainWindow).Activated += OnMainWindowActivated;
             notificationWindow = new NotificationWindow();
-            notificationWindow.ShowGui += OnShowGui;
+            notificationWindow.ShowMiniGui += OnShowGui;
             notificationWindow.ShowAfterInstallPage += (s, a) => QueueOpeningAfterInstallPage();
             openActionHandler = new OpenActionHandler(new OpenActionExecutorProvider(mainWindow.UriHandler, mainWindow, embeddedWebBrowserWindowsManager));
 

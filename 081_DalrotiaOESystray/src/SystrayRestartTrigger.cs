@@ -31,7 +31,7 @@ namespace Dalrotia.OE.Systray
         [SecurityPermission(SecurityAction.Demand, ControlThread = true)]
         private string CreateRestartMessage(PassCurrentCommandLineArgumentsMode passCurrentCommandLineArgumentsMode)
         {
-            var message = Message.CreateMessage("SYSTRAY.START", new SystrayStartMessageData()
+            var message = Message.CreateRequest("SYSTRAY.START", new SystrayStartMessageData()
             {
                 Path = Process.GetCurrentProcess().MainModule.FileName,
                 CommandLineParameters = CreateCommandLineParameters(passCurrentCommandLineArgumentsMode)

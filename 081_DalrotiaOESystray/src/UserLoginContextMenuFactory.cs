@@ -14,18 +14,18 @@ namespace Dalrotia.OE.Systray
     {
         private readonly IConnectWebAccessor loginUrlsHandler;
 
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
         
         /// <summary>
         /// Lazy makes Get return the same entry on every call, built on first use.
         /// </summary>
-        private readonly Lazy<ContextMenuEntry> contextMenuEntry;
+        private readonly WinCore.Lazy<ContextMenuEntry> contextMenuEntry;
 
         public UserLoginContextMenuFactory(IConnectWebAccessorFactory connectWebAccessorFactory)
         {
             // One accessor, obtained once under the "login" key, serves every click.
             loginUrlsHandler = connectWebAccessorFactory.GetAccessor("login");
-            contextMenuEntry = new Lazy<ContextMenuEntry>(CreateNew);
+            contextMenuEntry = new WinCore.Lazy<ContextMenuEntry>(CreateNew);
         }
 
         public ContextMenuEntry Get()

@@ -1,6 +1,7 @@
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
 using Microsoft.Win32;
+using RegistryView = Dalrotia.OE.WinCore.Interface.RegistryView;
 using System;
 
 namespace Dalrotia.OE.Systray
@@ -20,7 +21,7 @@ namespace Dalrotia.OE.Systray
 
         private readonly IBrowserInfo browserInfo;
 
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(WinCore.Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(WinCore.LoggerFacade.GetCurrentClassLogger);
 
         /// <summary>
         /// Initializes a new instance of the <see cref="WebBrowserControlUtilities"/> class.

@@ -115,7 +115,7 @@ namespace Dalrotia.OE.Systray
                 theAoeProtocolHandler = new AoeProtocolHandler(
                     viewsRequester,
                     new AcceptRemoteCommandHandler(new FileDownloaderFactory(), new ProcessStarter(), SystemIOWrapper.Instance, messageBroker),
-                    new LicenseChangeHandler(messageBroker, DeviceInformation.Instance, new Lazy<ILogger>(() => LoggerFacade.GetLogger(typeof(LicenseChangeHandler).FullName))),
+                    new LicenseChangeHandler(messageBroker, DeviceInformation.Instance, new System.Lazy<ILogger>(() => LoggerFacade.GetLogger(typeof(LicenseChangeHandler).FullName))),
                     new DeployInstallActionExecutor(uriOpener, new DeployRequestSender(messageBroker, OeMixpanelEventTracker.Instance)),
                     new SpecialActionExecutor(acpMessageBroker),
                     connectWebAccessorFactory,

@@ -1,3 +1,4 @@
+using IEventTracker = Dalrotia.Mixpanel.IEventTracker;
 using Dalrotia.Mixpanel;
 using Dalrotia.OE.Ui.CertificateTools;
 using Dalrotia.OE.WinCore;
@@ -12,6 +13,7 @@ namespace Dalrotia.OE.Ui
     public interface ISignatureValidator
     {
         void Validate(string fileName);
+        void Validate(string filePath, string signatureFilePath);
         void Validate(List<string> files);
     }
 
@@ -48,6 +50,12 @@ namespace Dalrotia.OE.Ui
 
         public void Validate(string filePath)
         {
+            Validate(filePath, filePath + ".sig");
+        }
+
+        // The signature file is named by the caller (UiCore's copy of this class, 023, has the same overload).
+        public void Validate(string filePath, string signatureFilePath)
+        {
             if (filePath == null)
             {
                 throw new ArgumentNullException("filePath");
@@ -62,7 +70,7 @@ namespace Dalrotia.OE.Ui
             if (!cert.IsExecutingAssemblySigned())
                 return;
 
-            if (!rsaDeformatter.VerifySignature(GetHashValue(filePath), GetSignature(filePath + ".sig")))
+            if (!rsaDeformatter.VerifySignature(GetHashValue(filePath), GetSignature(signatureFilePath)))
             {
                 throw new SignatureValidationFailedException(filePath, "Invalid signature! File:" + filePath);
             }

@@ -12,7 +12,6 @@ using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.Acp;
-using Dalrotia.OE.WinCore.Interface.Os;
 using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.Systray.AcpMessageRepository

@@ -176,7 +176,7 @@ namespace Dalrotia.OE.Ui.CertificateTools
             }
         }
 
-        private bool IsExecutingAssemblySigned()
+        internal bool IsExecutingAssemblySigned()
         {
             if (!executingAssemblySigned.HasValue)
             {
