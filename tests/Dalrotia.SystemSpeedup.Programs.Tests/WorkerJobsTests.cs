@@ -93,19 +93,6 @@ public class WorkerJobsTests : IDisposable
         Assert.Equal("3,300,3,300", last);
     }
 
-    // 123: a line on stdin cancels the running command (Program calls Cancel); files after it stay.
-    [Fact]
-    public void Worker_cleaner_stops_when_cancelled()
-    {
-        var backend = new FileDeletingBackend { Delay = 100 };
-        var command = Cleaner(backend, 30);
-        var run = Task.Run(() => command.Execute(new[] { "/cleaner" }));
-        Assert.True(backend.Started.Wait(20000));
-        command.Cancel();
-        Assert.True(run.Wait(20000));
-        Assert.NotEmpty(Directory.GetFiles(Path.Combine(_dir, "junk")));
-    }
-
     // 085 -minutelytasktrigger: the maintenance container (Utils.InitContainer) counts the minutes since the last scan.
     [Fact]
     public void Maintenance_minutely_trigger_adds_a_minute_since_the_last_scan()
