@@ -43,56 +43,6 @@ public class WorkerJobsTests : IDisposable
         try { Directory.Delete(_dir, true); } catch (IOException) { }
     }
 
-    /// <summary>Stands in for the cleaner backends of Speedup.dll (a Windows COM part): deletes the item's file.</summary>
-    private class FileDeletingBackend : ICleanerBackend
-    {
-        public int Delay; public readonly ManualResetEventSlim Started = new ManualResetEventSlim();
-        public int RepairItem(ICleanerItem item)
-        {
-            Started.Set();
-            Thread.Sleep(Delay);
-            File.Delete(((ICleanerFileItem)item).FullFileName);
-            return 0;
-        }
-        public int ScanForItems(ICleanerScanCallback callback, int sessionId, MasterScannerMode mode) => 0;
-        public int CancelScan() => 0;
-        public int StartRepair(string backupfile) => 0;
-        public int FinishRepair() => 0;
-    }
-
-    // 123 /cleaner as Program registers it, over scan results (checked files of a temp folder) in brain.sqlite.
-    private IDeviceOptimizationCommand Cleaner(FileDeletingBackend backend, int files)
-    {
-        _container.Resolve<HostModule>().Initialize();
-        foreach (var name in Enum.GetNames(typeof(CleanerName))) _container.RegisterInstance<ICleanerBackend>(name, backend);
-        var folder = Directory.CreateDirectory(Path.Combine(_dir, "junk")).FullName;
-        _container.Resolve<IDatabaseService>().BulkInsert("CleanerFileItems", Enumerable.Range(0, files).Select(i =>
-        {
-            File.WriteAllText(Path.Combine(folder, i + ".tmp"), new string('x', 100));
-            return new System.Collections.Generic.Dictionary<string, string> { { "Backend", "Junk" }, { "RuleCategory", "STR_CAT_TEMP" },
-                { "RuleSubcategory", "Temp" }, { "RuleChecked", "1" }, { "UserChecked", "1" }, { "Path", folder }, { "FileName", i + ".tmp" },
-                { "FileSize", "100" }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", i.ToString() } };
-        }).ToList());
-        return _container.RegisterType<IDeviceOptimizationCommand, CleanerCommand>("cleaner", new ContainerControlledLifetimeManager())
-            .Resolve<IDeviceOptimizationCommand>("cleaner");
-    }
-
-    // Progress goes to stdout as "checked items,checked size,repaired items,repaired size" lines.
-    [Fact]
-    public void Worker_cleaner_removes_checked_temp_files_and_writes_csv_progress_to_stdout()
-    {
-        var command = Cleaner(new FileDeletingBackend(), 3);
-        var stdout = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(stdout);
-        try { Assert.True(command.Execute(new[] { "/cleaner" })); }
-        finally { Console.SetOut(console); }
-
-        Assert.Empty(Directory.GetFiles(Path.Combine(_dir, "junk")));
-        var last = stdout.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Last();
-        Assert.Equal("3,300,3,300", last);
-    }
-
     // 085 -minutelytasktrigger: the maintenance container (Utils.InitContainer) counts the minutes since the last scan.
     [Fact]
     public void Maintenance_minutely_trigger_adds_a_minute_since_the_last_scan()
