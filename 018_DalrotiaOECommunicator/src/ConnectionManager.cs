@@ -11,6 +11,7 @@ using Dalrotia.OE.WinCore.Interface;
 using INamedPipeAuthenticationService = Dalrotia.Acp.Endpoints.NamedPipe.INamedPipeAuthenticationService;
 namespace Dalrotia.OE.Communicator
 {
+    using ServiceHost = System.ServiceModel.ServiceHost; // (build) WinCore also holds the Dalrotia.OE.ServiceHost namespace (RemoteResource<T>)
     /// <summary>
     /// Main class of the Communicator library which is responsible for registering a named pipe for WCF communication, and integrating (by registering in the MessageBroker) all messages sent over this named pipe into the Dalrotia.OE environment. This implies all the messages need to be JSON compatible, as the communicator service serializes them to send it over to the other processes.
     /// </summary>

@@ -6,7 +6,7 @@ using System.Windows.Media;
 using Dalrotia.OE.MiniGui.Properties;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 using Dalrotia.OE.WinCore.Utility;
 
 using FlowDirection = System.Windows.FlowDirection;

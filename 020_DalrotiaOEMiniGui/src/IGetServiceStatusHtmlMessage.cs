@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Dalrotia.OE.WinCore.Interface.ServiceModel;
+using static Dalrotia.OE.WinCore.Interface.ServiceModel;
 
 namespace Dalrotia.OE.MiniGui
 {

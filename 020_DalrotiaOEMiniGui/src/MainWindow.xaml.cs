@@ -13,11 +13,12 @@ namespace Dalrotia.OE.MiniGui
     using Dalrotia.OE.UiCore;
     using Dalrotia.OE.WinCore;
     using Dalrotia.OE.WinCore.Utility;
+    using Dalrotia.OE.WinCore.Interface.GUIHelpers;
 
     /// <summary>
     /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class MainWindow : ILauncherMainWindow
+    public partial class MainWindow : IMiniGuiWindow
     {
         private static readonly object RearangeWindowPositionLockObject = new object();
         private readonly MiniGuiArrowHelper miniGuiArrow;
@@ -106,7 +107,7 @@ namespace Dalrotia.OE.MiniGui
             get { return new WindowInteropHelper(this).Handle; }
         }
 
-        public IServicesStatus ServicesStatus
+        public ServicesStatus ServicesStatus
         {
             get { return this.ViewModelHost.ServicesStatus; }
         }
@@ -245,7 +246,7 @@ namespace Dalrotia.OE.MiniGui
 
         public void Minimize()
         {
-            this.Hide(HideMode.Fade);
+            this.Hide(HideMode.Animate);
         }
 
         public void Restore()
@@ -261,7 +262,7 @@ namespace Dalrotia.OE.MiniGui
             throw new NotSupportedException();
         }
 
-        public void SetWindowPlacement(int width, int height)
+        public void Resize(int width, int height)
         {
             throw new NotSupportedException();
         }
@@ -297,7 +298,7 @@ namespace Dalrotia.OE.MiniGui
         private void SetWindowPosition()
         {
             this.SetArrowVisibility();
-            this.windowHelper.MoveToNotificationArea(this);
+            this.windowHelper.MoveToNotificationArea(this, 0);
             this.MoveToTrayIcon();
         }
 
@@ -334,7 +335,7 @@ namespace Dalrotia.OE.MiniGui
             // finished.
             this.Hidden.SafeInvoke(this, new EventArgs());
 
-            if (hideMode == HideMode.Instant)
+            if (hideMode == HideMode.ChangeVisibility)
             {
                 base.Hide();
                 return;
@@ -366,7 +367,7 @@ namespace Dalrotia.OE.MiniGui
 
         public new void Hide()
         {
-            this.Hide(HideMode.Fade);
+            this.Hide(HideMode.Animate);
         }
 
         private void HideArrowAndAdjustSize()

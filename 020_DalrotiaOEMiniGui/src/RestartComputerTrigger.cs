@@ -19,7 +19,7 @@ public class RestartComputerTrigger : IRestartComputerTrigger
         this.messageBroker = messageBroker;
     }
 
-    public void InitiateRestart()
+    public void InitiateRestart(string restartComputerQuestion)
     {
         if (AskUserToRestartComputer() == UserAnswer.DoRestart)
         {
@@ -50,7 +50,7 @@ public class RestartComputerTrigger : IRestartComputerTrigger
         var message = Message.CreateNotification("SVC.RESTART_REQUEST");
         // The returned task is not awaited, so this returns before delivery and any failure to
         // dispatch is not observed here.
-        messageBroker.DispatchNotificationAsync(message);
+        messageBroker.DispatchNotificationAsync(message, null);
     }
 
     private enum UserAnswer

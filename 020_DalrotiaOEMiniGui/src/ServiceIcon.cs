@@ -14,7 +14,7 @@ namespace Dalrotia.OE.MiniGui
         private readonly IOeProductInfo oeProductInfo;
         private readonly string iconName;
         private ImageSource imageSource;
-        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(Utility.LoggerFacade.GetCurrentClassLogger);
+        private readonly Lazy<ILogger> logger = new Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
 
         public ServiceIcon(string iconName, IImageSourceLoader imageSourceLoader, IOeProductInfo oeProductInfo)
         {

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Dalrotia.OE.AvConnector.Interface;
-using Dalrotia.OE.Communicator.Interface;
+using Dalrotia.Acp;
+using Dalrotia.Acp.Messages.JsonApi;
+using Dalrotia.Acp.Resources.Antivirus;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
-using Dalrotia.OE.MiniGui;
-using Dalrotia.OE.MiniGui.Properties;
+using Dalrotia.OE.UiCore;
 using ServiceStack.Text;
+using ResourcesEvreBexMiniGui = Dalrotia.OE.Systray.Properties.ResourcesEvreBexSystray; // the tray's resources hold MiniGui's tooltip texts
 
 namespace Dalrotia.OE.Systray
 {
@@ -16,30 +17,18 @@ namespace Dalrotia.OE.Systray
     /// </summary>
     public class AvTooltipEntryProvider : IToolTipEntryProvider, IDisposable
     {
-        private readonly ICommunicatorClientProxy communicatorClientProxy;
-        private readonly IServicesStatus servicesStatus;
         private readonly IOneShotTimer tooltipUpdateTimer;
         private ProtectionStatus currentProtectionStatus;
         private DateTime? currentLastUpdate;
         private bool disposed;
 
-        public AvTooltipEntryProvider(ICommunicatorClientProxy communicatorClientProxy, IServicesStatus servicesStatus)
+        // The tray (081) gives the ACP broker: the antivirus's app status (launcher.proxy.antivirus /app-statuses) is the source.
+        public AvTooltipEntryProvider(IAcpMessageBroker acpMessageBroker, IOneShotTimer tooltipUpdateTimer)
         {
-            this.communicatorClientProxy = communicatorClientProxy;
-            this.servicesStatus = servicesStatus;
-            currentProtectionStatus = servicesStatus.ProtectionStatus;
-
-            servicesStatus.ProtectionStatusChanged += OnProtectionStatusChanged;
-            communicatorClientProxy.MessageReceived += OnMessageReceived;
-            communicatorClientProxy.ConnectedToCommunicator += OnConnectedToCommunicator;
-
-            if (communicatorClientProxy.IsConnectedToCommunicator)
-            {
-                RequestAvStatus();
-            }
+            acpMessageBroker.CreateSubscription<AvAppStatus>(new ResourceLocation { Host = "launcher.proxy.antivirus", Path = "/app-statuses" }, OnMessageReceived);
 
             // The timer is started only after subscriptions and the first status request.
-            tooltipUpdateTimer = new OneShotTimer();
+            this.tooltipUpdateTimer = tooltipUpdateTimer;
             tooltipUpdateTimer.Elapsed += (sender, args) => UpdateTooltipOnDateChanged();
             tooltipUpdateTimer.Start(TimeSpanUntilMidnight);
         }
@@ -100,55 +89,26 @@ namespace Dalrotia.OE.Systray
                 : ResourcesEvreBexMiniGui.statusWarning);
         }
 
-        private void OnConnectedToCommunicator(object sender, EventArgs e)
-        {
-            RequestAvStatus();
-        }
-
-        private void OnProtectionStatusChanged(object sender, EventArgs eventArgs)
-        {
-            UpdateTooltipOnProtectionStatusChanged();
-        }
-
         private void FireTooltipTextChanged()
         {
             TooltipTextChanged.SafeInvoke(this, EventArgs.Empty);
         }
 
-        private void RequestAvStatus()
+        // The app state's tray state "ok" means protected (the ACP app status carries no last-update date).
+        private void OnMessageReceived(Notification<AvAppStatus> notification)
         {
-            if (communicatorClientProxy.IsConnectedToCommunicator)
+            var status = notification.Payload?.Data?.Attributes;
+            if (status?.SectionValue is AppStateModel appState)
             {
-                communicatorClientProxy.SubscribeForMessage("AV.SERVICE.GETSTATUS.SUCCESS");
-
-                var message = new Message(new Message.MessageCommand("AV.SERVICE.GETSTATUS.GET"));
-                communicatorClientProxy.DispatchMessage(message);
+                UpdateTooltipOnProtectionStatusChanged(appState.SystrayState == "ok" ? ProtectionStatus.Protected : ProtectionStatus.NotProtected);
             }
         }
 
-        private void OnMessageReceived(object sender, MessageReceivedEventArgs<Message> eventArgs)
+        private void UpdateTooltipOnProtectionStatusChanged(ProtectionStatus protectionStatus)
         {
-            if (eventArgs.Message.Command == "AV.SERVICE.GETSTATUS.SUCCESS")
+            if (currentProtectionStatus != protectionStatus)
             {
-                var message = eventArgs.Message as Message<AvStatusData>;
-                // Replies lacking general info are ignored, leaving both the date and status
-                // unchanged.
-                if (message?.Parameters?.GeneralInfoData == null)
-                {
-                    return;
-                }
-
-                UpdateTooltipOnAvUpdateChanged(message.Parameters.GeneralInfoData.LastUpdateDate);
-
-                UpdateTooltipOnProtectionStatusChanged();
-            }
-        }
-
-        private void UpdateTooltipOnProtectionStatusChanged()
-        {
-            if (currentProtectionStatus != servicesStatus.ProtectionStatus)
-            {
-                currentProtectionStatus = servicesStatus.ProtectionStatus;
+                currentProtectionStatus = protectionStatus;
                 FireTooltipTextChanged();
             }
         }

@@ -97,6 +97,20 @@ namespace Dalrotia.OE.UiCore
 
     public static class UriParameterExtensions
     {
+        /// <summary>The product's own aoe:// links.</summary>
+        public static bool IsAoeProtocol(this Uri uri) => string.Equals(uri.Scheme, "aoe", StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>http and https pages.</summary>
+        public static bool IsWebPage(this Uri uri) => uri.IsAbsoluteUri && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+
+        /// <summary>True when uri is address or a page under it (same scheme, host and a path that starts with its path).</summary>
+        public static bool StartsWith(this Uri address, Uri uri) => address != null && uri != null
+            && address.AbsoluteUri.StartsWith(uri.AbsoluteUri, StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>A request sent without waiting for its reply.</summary>
+        public static void DispatchRequestAsync(this Dalrotia.OE.Communicator.Interface.IMessageBroker messageBroker, Dalrotia.OE.WinCore.Interface.Message message)
+            => messageBroker.DispatchRequestAsync(message, null, null);
+
         /// <summary>The query's parameters, unescaped; a name without value maps to an empty string.</summary>
         public static IDictionary<string, string> GetParameters(this Uri uri)
         {
@@ -105,5 +119,18 @@ namespace Dalrotia.OE.UiCore
                 .GroupBy(pair => Uri.UnescapeDataString(pair[0]))
                 .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? Uri.UnescapeDataString(g.Last()[1].Replace('+', ' ')) : string.Empty);
         }
+    }
+}
+
+namespace Dalrotia.OE.UiCore
+{
+    using System.Collections.Generic;
+
+    /// <summary>Runs a service's install action (the deploy executor: a deploy request for the service).</summary>
+    public interface IInstallActionExecutor
+    {
+        void Execute(string serviceIdentifier, string deploySource);
+
+        void Execute(string serviceIdentifier, string deploySource, IDictionary<string, string> customProperties);
     }
 }

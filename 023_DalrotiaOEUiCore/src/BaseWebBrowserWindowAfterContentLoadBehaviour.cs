@@ -13,6 +13,9 @@ namespace Dalrotia.OE.UiCore
     /// <summary>
     /// Hide window after content completed
     /// </summary>
-    HideWindow
+    HideWindow,
+
+    // The member 106's WebGuiHost uses that the enum lacked: the window stays as it is.
+    None
   }
 }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
+using ILauncherReadyInidicator = Dalrotia.OE.WinCore.ILauncherReadyInidicator; // the indicator WinCore's LauncherReadyInidicator implements (121 repeats the interface)
 
 namespace Dalrotia.OE.UiCore
 {

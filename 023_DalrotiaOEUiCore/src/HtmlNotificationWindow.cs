@@ -6,6 +6,7 @@ using System.Windows.Interop;
 using Dalrotia.Mixpanel;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
+using ILauncherReadyInidicator = Dalrotia.OE.WinCore.ILauncherReadyInidicator; // the indicator WinCore's LauncherReadyInidicator implements (121 repeats the interface)
 using Dalrotia.OE.WinCore.Utility;
 using Dalrotia.OE.WinCore.Extensions;
 

@@ -1,4 +1,5 @@
 using Dalrotia.OE.WinCore.Interface;
+using ILauncherReadyInidicator = Dalrotia.OE.WinCore.ILauncherReadyInidicator; // the indicator WinCore's LauncherReadyInidicator implements (121 repeats the interface)
 using Dalrotia.OE.WinCore.Utility;
 using System;
 using System.Collections.Generic;

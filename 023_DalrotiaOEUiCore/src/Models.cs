@@ -19,6 +19,8 @@ namespace Dalrotia.OE.UiCore
         /// </summary>
         NotSet = 0,
         NotProtected = 1,
-        Protected = 2
+        Protected = 2,
+        // The member the tray's tooltip (022's AvTooltipEntryProvider) uses that the enum lacked: no status to show.
+        Invalid = NotSet
     }
 }

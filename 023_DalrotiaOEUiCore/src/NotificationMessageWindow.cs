@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.Interface;
+using ILauncherReadyInidicator = Dalrotia.OE.WinCore.ILauncherReadyInidicator; // the indicator WinCore's LauncherReadyInidicator implements (121 repeats the interface)
 using Dalrotia.OE.WinCore.Utility;
 
 namespace Dalrotia.OE.UiCore

@@ -6,7 +6,7 @@ using Dalrotia.OE.ServiceHost.AcpMessageRepository;
 
 namespace Dalrotia.OE.ServiceHost
 {
-    [Export(typeof(IIpmStorage))]
+    // Not exported (build): the host's IIpmStorage is PersistentIpmStorage, which keeps the last IPM across restarts.
     public class InMemoryIpmStorage : IIpmStorage
     {
         public void Save(Resource<WinCore.Interface.Acp.ResourceTypes.Ipm> ipm)

@@ -12,6 +12,7 @@ namespace Dalrotia.OE.ServiceHost
     /// Starts an installer process in the user session or the system context, depending on the
     /// requested behaviour.
     /// </summary>
+    [System.ComponentModel.Composition.Export] // (build) ApplicationInstaller imports this class itself.
     public class InstallerExecutor
     {
         private readonly IMessageBroker messageBroker;
@@ -21,6 +22,7 @@ namespace Dalrotia.OE.ServiceHost
         private readonly IProcessStarter processStarter;
         private readonly IWindowsInstallerServiceHelper windowsInstallerServiceHelper;
 
+        [System.ComponentModel.Composition.ImportingConstructor]
         public InstallerExecutor(IMessageBroker messageBroker, ISessionManager sessionManager, IProcessStarter processStarter, IWindowsInstallerServiceHelper windowsInstallerServiceHelper)
         {
             this.messageBroker = messageBroker;

@@ -16,7 +16,7 @@ namespace Dalrotia.OE.ServiceHost
     /// Exported through MEF, so the importing constructor runs when the container composes it, and
     /// all setup happens there.
     /// </summary>
-    [Export(typeof (IResourceRepository<UiTabData>))]
+    // Not exported (build): older "/ui_tabs" repository; the host's IResourceRepository<UiTabData> is AcpMessageRepository.UiTabsRepository.
     public class UiTabsRepository : BaseResourceRepository<UiTabData>, IMessageHandler
     {
         internal const string UiTabsResourcePath = "/ui_tabs";

@@ -284,10 +284,8 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
         private uint GetLastBootTime()
         {
-            var bootOptSvc = _container.Resolve<IBootOptimizerService>();
             // Only the latest boot entry is requested, and it is the one displayed.
-            var resp = bootOptSvc.GetBootHistory(new BootOptimizerGetHisotryArgs { NumOfLastItems = 1 });
-            bootOptSvc.Disconnect();
+            var resp = _container.Resolve<ServiceCommunicator>().GetBootHistory(1);
 
             if (resp.HistoryVals.Count > 0)
             {
@@ -348,7 +346,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
                 // The changes were stored by the guard loop just before ShowDialog was called.
                 _container.Resolve<StartupGuardWindowViewModel>(typeof (StartupGuardWindowViewModel).Name)
-                          .SetChanges(_startupGuardChanges);
+                          .SetChanges(Utils.ToBootWatchItems(_startupGuardChanges), true);
             }
             catch (Exception ex)
             {

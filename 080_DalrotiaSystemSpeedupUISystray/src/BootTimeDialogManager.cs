@@ -77,7 +77,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 new InjectionConstructor(PopupDialogType.BootTime));
                 var window = _container.Resolve<PopupDialog>(PopupDialogType.BootTime.ToString());
                 var vmBootTime = _container.Resolve<BootTimeWindowViewModel>(typeof(BootTimeWindowViewModel).Name);
-                vmBootTime.InitDontShow(SettingSectionName, SettingName, SettingDefault);
+                // (The popup view model (140) keeps "do not show again" itself: no InitDontShow.)
 
                 window.Container = _container;
                 // Opens the main app at the boot optimizer page when the action button was
@@ -86,7 +86,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                                      {
                                          if (vmBootTime.ActionButtonIsPressed)
                                          {
-                                             ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.BootOptimizer));
+                                             ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.BootOptimizer));
                                          }
 
                                          ReleaseDialog();
@@ -153,7 +153,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
         {
             const int BootTimeCount = 10;
             Core.Services.Interface.BootOptimizerHistoryResponse historyResponse = _container.Resolve<ServiceCommunicator>().GetBootHistory(BootTimeCount);
-            if (historyResponse.Response == Infrastructure.Communication.Interface.EResponse.E_CommunicationFailed || historyResponse.Response == Infrastructure.Communication.Interface.EResponse.E_NotImplementedFunctionality)
+            if (historyResponse.Response == Core.Services.Interface.EResponse.E_CommunicationFailed || historyResponse.Response == Core.Services.Interface.EResponse.E_NotImplementedFunctionality)
             {
                 return;
             }

@@ -60,7 +60,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 PopupDialog dialog = _container.Resolve<PopupDialog>(Type.ToString());
                 
                 var vmIssues =  _container.Resolve<IssuesWindowViewModel>(typeof(IssuesWindowViewModel).Name);
-                vmIssues.InitDontShow(SettingSectionName, SettingName, SettingDefault);
+                // (The popup view model (140) keeps "do not show again" itself: no InitDontShow.)
                 // The flag is copied when the dialog is built; the Closed handler reads the field
                 // again, which a later file may have changed by then.
                 vmIssues.IsResultPopup = _isResultPopup;
@@ -71,7 +71,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     if (_isResultPopup)
                     {
                         if (vmIssues.ActionButtonIsPressed) 
-                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.Cleanup));
+                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.Cleanup));
                     }
                     else
                     {
@@ -80,12 +80,12 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                             // Opening maintenance from the popup also removes the scheduled
                             // SmartMaintenance task, stopping it first.
                             DisableMaintenanceTask();
-                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.PcMaintenance));                        
+                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.PcMaintenance));                        
                         }
                     
                         if (vmIssues.GoToSettingIsClicked) 
                         {
-                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.Settings));
+                            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.Settings));
                         }
                     }
                     // special case! Start timer to release delayed popup after current shows popup is closed

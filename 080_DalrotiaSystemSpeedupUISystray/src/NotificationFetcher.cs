@@ -73,7 +73,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     }
                     var m = _notificationService.GetMessages(new NotificationGetMessagesArgs { SessionId = Process.GetCurrentProcess().SessionId });
                     // A reported service error is treated like a failed call.
-                    if (!string.IsNullOrEmpty(m.ExceptionMessage))
+                    if (m.Response != EResponse.Success)
                     {
                         return false;
                     }

@@ -59,7 +59,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                                               try
                                               {
                                                   var checkResponse = _productUpdateService.Check();
-                                                  if (checkResponse.Result == ProductUpdateCheckResult.UpdateAvailable)
+                                                  if (checkResponse.Result == ProductUpdateCheckResult.NewUpdatesAvailable)
                                                   {
                                                       // Do not update while the UI is opened
                                                       while (Utils.SpeedupUIProcessRunning() &&
@@ -78,13 +78,9 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                                                       // VerySilent install runs without user interaction;
                                                       // RunFromService is false, so it runs from this
                                                       // process.
+                                                      // (119's contract takes no install arguments.)
                                                       bool successfullyUpdated = 
-                                                          _productUpdateService.Install(
-                                                              new ProductUpdateInstallArgs()
-                                                              {
-                                                                  RunFromService = false,
-                                                                  VerySilent = true
-                                                              }).Result == ProductUpdateResult.Success;
+                                                          _productUpdateService.Install().Result == ProductUpdateResult.Success;
 
                                                       if (successfullyUpdated)
                                                       {

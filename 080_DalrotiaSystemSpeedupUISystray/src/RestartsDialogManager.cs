@@ -131,8 +131,8 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 						{
 							_container.RegisterType(typeof(IMessageBox), typeof(MessageBoxService));
 							IMessageBox messageBox = _container.Resolve<IMessageBox>();
-							bool? result = messageBox.Show(Localization.StopBootOptimizationQuery.Replace("\\n", "\r\n"), Localization.QuaneTo,
-								MessageBoxButton.YesNo, MessageBoxImage.Question);
+							bool? result = messageBox.Show(Localization.StopBootOptimizationQuery.Replace("\\n", "\r\n"),
+								MessageBoxButton.YesNo, MessageBoxImage.Question, false);
 
 							// Write registry
 							if (result.HasValue && result.Value == true)

@@ -21,25 +21,27 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
         [Dependency]
         public IUnityContainer Container { get; set; }
 
+        // The built licence, settings, utils and boot time proxies (127's Module) hold their own connection: no Disconnect.
         [Dependency]
-        public ILicenseService LicenseService { get; set; }
+        public ILicenseServiceClient LicenseService { get; set; }
 
         [Dependency]
-        public ISettingsService SettingsService { get; set; }
+        public ISettingsServiceClient SettingsService { get; set; }
 
-        [Dependency]
+        // No built proxy serves the older scheduler and statistics contracts; the calls below skip a missing one.
+        [OptionalDependency]
         public ISchedulerService SchedulerService { get; set; }
 
         [Dependency]
-        public IBootOptimizerService BootOptimizerService { get; set; }
+        public IBootTimeServiceClient BootOptimizerService { get; set; }
 
         [Dependency]
         public IStartupGuardService StartupGuardService { get; set; }
 
         [Dependency]
-        public IUtilsService UtilsService { get; set; }
+        public IUtilsServiceClient UtilsService { get; set; }
 
-        [Dependency]
+        [OptionalDependency]
         public IStatisticsService StatisticsService { get; set; }
 
         /// <summary>
@@ -56,7 +58,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     if (ServiceRunning() &&  LicenseService != null)
                     {
                         var response = LicenseService.GetFeature(new LicenseFeatureArgs() { Feature = feature });
-                        LicenseService.Disconnect();
 
                         // A non-Success reply falls through to the same warning as an unreachable
                         // service.
@@ -92,7 +93,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                         // IgnoreCache asks for the stored value rather than a cached copy, so a
                         // change written by another process is seen.
                         var response = SettingsService.GetValue(new SettingsGetArgs() { Section = section, Key = key, Default = defaultValue, IgnoreCache = true });
-                        SettingsService.Disconnect();
 
                         if (response.Response == EResponse.Success)
                         {
@@ -123,7 +123,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     if (SettingsService != null)
                     {
                         SettingsService.SetValue(new SettingsSetArgs() { Section = section, Key = key, Value = value });
-                        SettingsService.Disconnect();
 
                         return;
                     }
@@ -150,7 +149,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     if (LicenseService != null)
                     {
                         var response = LicenseService.GetLicense();
-                        LicenseService.Disconnect();
 
                         if (response.Response == EResponse.Success)
                         {
@@ -249,11 +247,13 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 {
                     if (BootOptimizerService != null)
                     {
-                        var response = BootOptimizerService.GetBootHistory(new BootOptimizerGetHistoryArgs() { NumOfLastItems = nrLastItems });
-                        BootOptimizerService.Disconnect();
+                        var history = BootOptimizerService.GetHistory(new BootTimeGetHistoryArgs() { NumOfLastItems = nrLastItems });
 
-                        if (response.Response == EResponse.Success)
+                        if (history.Response == EResponse.Success)
                         {
+                            // The boot time service lists the boots (newest first) with their durations.
+                            var response = new BootOptimizerHistoryResponse { Response = history.Response, LastOptimizedIndex = history.LastOptimizationIndex };
+                            history.Items.ForEach(item => { response.HistoryKeys.Add(item.Date); response.HistoryVals.Add((uint)item.Duration); });
                             return response;
                         }
                     }
@@ -366,7 +366,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                         var response = StatisticsService.GetJunkStatus(new StatisticsGetJunkStatusArgs()
                                                                           {
                                                                               Cleaned = cleaned, 
-                                                                              Filter = RepairItemsToRepair.RegisterySystemDisk
+                                                                              Filter = StatisticsFilter.All // the RegisterySystemDisk filter is declared nowhere (119 StatisticsFilter)
                                                                           });
 
                         StatisticsService.Disconnect();
@@ -403,11 +403,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 lock (_lock)
                 {
                     ProductUrl.OpenBuyUrl(Container);
-
-                    if (LicenseService != null)
-                    {
-                        LicenseService.Disconnect();
-                    }
                 }
             }
             catch (Exception ex)
@@ -446,9 +441,9 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                         // registers them under.
                         IModule module = Container.Resolve<IModule>(type.FullName);
 
-                        if (module is ModuleTray)
+                        if (module is TrayModule)
                         {
-                            (module as IClientServicesModule).ConnectClientConnectionService("TrayConnectionServicePipe");
+                            (module as TrayModule).ConnectClientConnectionService("TrayConnectionServicePipe");
                         }
                     }
                 }
@@ -475,7 +470,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                     {
                         IModule module = Container.Resolve<IModule>(type.FullName);
 
-                        if (module is ModuleTray)
+                        if (module is TrayModule)
                         {
                             (module as IClientServicesModule).ShutDown();
                         }

@@ -74,8 +74,8 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 				StartupGuardWindowViewModel vmStartupGuard = _container.Resolve<StartupGuardWindowViewModel>(typeof (StartupGuardWindowViewModel).Name);
 				// The view model is a container singleton, so its state is reset on every
 				// creation.
-				vmStartupGuard.InitDontShow(SettingSectionName, SettingName, SettingDefault);
-				vmStartupGuard.SetChanges(_startupGuardChanges, _featureEnabled);
+				// (The popup view model (140) keeps "do not show again" itself: no InitDontShow.)
+				vmStartupGuard.SetChanges(Utils.ToBootWatchItems(_startupGuardChanges), _featureEnabled);
 				startupGuardWindow.Container = _container;
 
 				startupGuardWindow.Closed +=
@@ -93,7 +93,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 							// start speed up application
 							ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", 
 								// depending on whether the application is activated, either open the feature page or the License/Information/Support page
-								GlobalFunctions.AppStartPageToParam(_featureEnabled ? AppStartPage.BootOptimizer : AppStartPage.License_Information_Support));
+								Utils.AppStartPageToParam(_featureEnabled ? AppStartPage.BootOptimizer : AppStartPage.License_Information_Support));
 						}
 
 						// don't show popup again for at least 2 seconds, so it's re-activated
@@ -157,7 +157,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 		{
 			try
 			{
-				string checkPeriodStr = Utils.ReadSetting(_container, SettingSectionName, BootOptimizerKeys.StartupGuardCheckPeriod, Defaults.StartupGuardCheckPeriod);
+				string checkPeriodStr = Utils.ReadSetting(_container, SettingSectionName, Utils.StartupGuardCheckPeriodKey, Utils.StartupGuardCheckPeriodDefault);
 				int checkPeriod = Convert.ToInt32(checkPeriodStr);
 				// Polling is limited to at least 5 seconds. For example, a setting of 2 becomes
 				// 5000 ms.
@@ -171,7 +171,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 			catch (Exception ex)
 			{
 				Log.Error(LogModule.ComponentUISystray, "Can't read setting StartupGuardCheckPeriod, " + ex.Message);
-				return Convert.ToInt32(Defaults.StartupGuardCheckPeriod) * 1000;
+				return Convert.ToInt32(Utils.StartupGuardCheckPeriodDefault) * 1000;
 			}
 		}
 

@@ -42,6 +42,13 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
       private readonly PopupDispatcher _popupDispatcher;
 
+      // Added: the balloon notifications, the automatic product update and the boot optimizer popups.
+      private readonly NotificationFetcher _notificationFetcher;
+
+      private readonly ProductUpdater _productUpdater;
+
+      private BootOptimizerPopupManager _bootOptimizerPopupManager;
+
       #endregion
 
       public TrayIconContext(IUnityContainer unity)
@@ -58,12 +65,14 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
          _customWindow.ExitMessage += delegate(object sender, EventArgs args) { ExitThreadCore(); };
 
          _popupDispatcher = new PopupDispatcher(unity);
+         _notificationFetcher = new NotificationFetcher(_notifyIcon, unity.Resolve<INotificationService>());
+         _productUpdater = new ProductUpdater(unity);
 
          _licenseWatcher = new LicenseWatcher(unity);
          _licenseWatcher.LicenseNotification += delegate
          {
             // show license notification popup everytime when license information is changed
-            _popupDispatcher.ShowDialog(PopupDialogType.License, true, false);
+            _popupDispatcher.ShowDialog(PopupDialogType.LicenseExpired, true, false);
          };
       }
 
@@ -85,6 +94,14 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
             Log.Verbose(LogModule.SpeedupTray, "Starting watchers");
             _popupDispatcher.Start();
             _licenseWatcher.Start();
+            _notificationFetcher.Start();
+            // No built proxy serves the older product update contract (IProductUpdateService) yet.
+            if (_container.IsRegistered<IProductUpdateService>())
+            {
+               _productUpdater.Start();
+            }
+            // Created on the UI thread: its popups are shown through this thread's dispatcher.
+            _bootOptimizerPopupManager = new BootOptimizerPopupManager(_container);
 
             Log.Verbose(LogModule.SpeedupTray, "Starting background tasks");
             MigrateBootOptimizer();
@@ -136,7 +153,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                else if (trial2Free == 2)
                {
                   // trial2free 2 = update to free without stopping, open speedup ui
-                  ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.Default));
+                  ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.Default));
                }
             }
             catch (Exception e)
@@ -162,6 +179,12 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
             Log.Verbose(LogModule.SpeedupTray, "Stopping watchers");
             _licenseWatcher.Stop();
+            _notificationFetcher.Stop();
+            _productUpdater.Stop();
+            if (_bootOptimizerPopupManager != null)
+            {
+               _bootOptimizerPopupManager.Stop();
+            }
 
             Log.Verbose(LogModule.SpeedupTray, "Stopping and closing popup dialogs");
             _popupDispatcher.Stop();
@@ -280,7 +303,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
       /// </summary>
       private void CreateUserSession()
       {
-         UserModeHelper userHelper = new UserModeHelper();
+         UserModeHelper userHelper = new UserModeHelper(Process.GetCurrentProcess().SessionId);
          if (!File.Exists(userHelper.GetUserVarsFileName()))
          {
             userHelper.WriteEnvVarList();
@@ -317,7 +340,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
          // start app to show the silent mode upsell notice
          if (!_container.Resolve<ServiceCommunicator>().IsFeatureEnabled(LicenseFeature.SilentMode))
          {
-            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", GlobalFunctions.AppStartPageToParam(AppStartPage.SilentMode));
+            ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe", Utils.AppStartPageToParam(AppStartPage.SilentMode));
          }
          else
          {
@@ -382,7 +405,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
       {
          // The number selects which license popup variant is shown.
          Utils.WriteRegistryValue(_container, SettingsSections.General, "PopupTest", number.ToString());
-         _popupDispatcher.ShowDialog(PopupDialogType.License, false, true);
+         _popupDispatcher.ShowDialog(PopupDialogType.LicenseExpired, false, true);
       }
 
       #endregion

@@ -42,7 +42,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                         {
                             // open GUI application
                             ProcessLauncher.StartFromAssemblyLocation("Dalrotia.SystemSpeedup.UI.Application.exe",
-                                                                      GlobalFunctions.AppStartPageToParam(AppStartPage.Dashboard));
+                                                                      Utils.AppStartPageToParam(AppStartPage.Dashboard));
                         }
                     };
             }

@@ -12,7 +12,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
     /// </summary>
     public static class UnityHelper
     {
-        public static readonly Type[] Modules = { typeof(ModuleTray) };
+        public static readonly Type[] Modules = { typeof(TrayModule) };
 
         private static void LoadModules(UnityContainer container)
         {

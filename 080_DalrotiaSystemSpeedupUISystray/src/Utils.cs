@@ -8,7 +8,7 @@ using Microsoft.Practices.Unity;
 
 namespace Dalrotia.SystemSpeedup.UI.Systray
 {
-   public static class Utils
+   public static partial class Utils
    {
       /// <summary>
       /// Empty until SetupLanguage runs; NotifyIconMouseMove compares against it to detect a

@@ -53,7 +53,9 @@ namespace Dalrotia.OE.Systray
             /// </summary>
             Success,
             NoMainWindow,
-            NativeCallFailed
+            NativeCallFailed,
+            // The member SystrayIcon checks for that the enum lacked: no failure.
+            None = Success
         }
     }
 }

@@ -31,6 +31,7 @@ using Dalrotia.OE.WinCore.RemoteResources;
 using Dalrotia.OE.WinCore.Utility;
 using Message = Dalrotia.OE.WinCore.Interface.Message;
 using ISignatureValidator = Dalrotia.OE.Ui.ISignatureValidator;
+using ResourceLocation = Dalrotia.Acp.ResourceLocation;
 
 namespace Dalrotia.OE.Systray
 {
@@ -733,16 +734,16 @@ namespace Dalrotia.OE.Systray
             DialogResult result = MessageBox.Show(
                 messageBoxMessage.Parameters.MessageText,
                 messageBoxMessage.Parameters.MessageTitle,
-                messageBoxMessage.Parameters.Buttons,
-                messageBoxMessage.Parameters.Icon,
-                messageBoxMessage.Parameters.DefaultButton);
+                (MessageBoxButtons)messageBoxMessage.Parameters.Buttons,
+                (MessageBoxIcon)messageBoxMessage.Parameters.Icon,
+                (MessageBoxDefaultButton)messageBoxMessage.Parameters.DefaultButton);
 
             Message<MessageBoxResultMessage> replyMessage =
                 Message.CreateResponse(message.Id, "INSTALLSERVICE.SHOWMESSAGE.RESULT",
                     new MessageBoxResultMessage
                     {
                         MessageId = messageBoxMessage.Parameters.MessageId,
-                        UserChoice = result
+                        UserChoice = (MessageBoxMessage.DialogResult)result
                     });
             messageBroker.DispatchResponseAsync(replyMessage, null);
         }

@@ -45,7 +45,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var result = new DatabaseBackendExecuteResultItem
             {
                 {BootStoreItemsTableColumn.Kind.ToString(), ((int) item.Kind).ToString()},
-                {BootStoreItemsTableColumn.Location.ToString(), ((int) location).ToString()},
+                {BootStoreItemsTableColumn.Store.ToString(), ((int) location).ToString()},
                 {BootStoreItemsTableColumn.Title.ToString(), item.Title},
                 {BootStoreItemsTableColumn.Publisher.ToString(), item.Publisher},
                 {BootStoreItemsTableColumn.IsNew.ToString(), TableHelper.FromBool(item.IsNew)},
@@ -115,7 +115,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // and carries no item data.
                 var dbResults = DatabaseService.Select("BootStoreItems", new Dictionary<string, string>
                 {
-                    { BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString() }
+                    { BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString() }
                 });
 
                 // An empty result is still Success with an empty Id list. Fail is returned only
@@ -160,7 +160,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 var dbResults = DatabaseService.Select("BootStoreItems", new Dictionary<string, string>
                 {
                     { BootStoreItemsTableColumn.Id.ToString(),  args.ItemId.ToString() },
-                    { BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString() }
+                    { BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString() }
                 });
 
                 if (dbResults != null && dbResults.Any())
@@ -299,7 +299,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     new Dictionary<string, string>
                     {
                         {BootStoreItemsTableColumn.Id.ToString(), args.Item.Id.ToString()},
-                        {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                        {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                     });
 
                 if (success)
@@ -325,7 +325,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 var success = DatabaseService.Delete("BootStoreItems", new Dictionary<string, string>
                     {
                         {BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString()},
-                        {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                        {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                     });
 
                 if (success)
@@ -353,7 +353,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 DatabaseService.Delete("BootStoreItems", new Dictionary<string, string>
                 {
                     {
-                        BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()
+                        BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()
                     }
                 });
                 Log.Verbose(LogModule.CoreHost, "BootStore clearing items success");
@@ -376,7 +376,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 var dbResults = DatabaseService.Select("BootStoreItems", new Dictionary<string, string>
                 {
                     {BootStoreItemsTableColumn.Key.ToString(), args.ItemKey},
-                    {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                    {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                 });
 
                 if (dbResults != null && dbResults.Any())

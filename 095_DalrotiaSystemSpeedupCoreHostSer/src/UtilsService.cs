@@ -51,7 +51,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                     _localDrivesList.Add(new UtilsGetDrivesResponseItem
                     {
-                        Type = driveInfo.DriveType,
+                        Type = (UtilsGetDrivesType)driveInfo.DriveType, // same members and values as DriveType
                         Name = driveInfo.Name,
                         Label = driveInfo.VolumeLabel,
                         Flags = isSsd ? UtilsGetDrivesFlags.Ssd : UtilsGetDrivesFlags.None

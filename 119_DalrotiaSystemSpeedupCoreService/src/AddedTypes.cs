@@ -10,7 +10,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         Junk = 0, Registry = 1, Privacy = 2, Defrag = 3, Host = 4, Recycle = 5, FileSystem = 6, Internet = 7,
         Cleaner = 8, CleanerBoot = 9, CleanerCommon = 10, CleanerDatabase = 11, FilesAndCaches = 12, SBR = 13, web_cheap = 14,
-        JUNK = Junk, RecycleBin = Recycle, RegistryCleaner = Registry,
+        RecycleBin = Recycle, RegistryCleaner = Registry,
         // used by the SystemSpeedup code, not in the earlier version
         BackupSystem = 15,
         Base = 16,
@@ -159,19 +159,20 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// Use the member names as they stand, because serialized values rely on them.
         /// </summary>
         HoHidden,
-        // used by the SystemSpeedup code, not in the earlier version
-        Available,
-        Disabled,
-        Enabled,
-        Full,
-        LicenseFeatureAvailable,
-        LicenseFeatureNotAvailable,
-        LicenseFeatureUndecided,
-        Limited,
-        No,
-        None,
-        NotTested,
-        True,
+        // used by the SystemSpeedup code, not in the earlier version: other names for the same answers
+        // (available / not available / not decided), so a value set under one name reads the same under another
+        Available = Yes,
+        Disabled = NoVisible,
+        Enabled = Yes,
+        Full = Yes,
+        LicenseFeatureAvailable = Yes,
+        LicenseFeatureNotAvailable = NoVisible,
+        LicenseFeatureUndecided = 3,
+        Limited = NoVisible,
+        No = NoVisible,
+        None = NoVisible,
+        NotTested = LicenseFeatureUndecided,
+        True = Yes,
     }
 
     [Serializable]
@@ -181,8 +182,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Pro   = 0x2,
         // used by the SystemSpeedup code, not in the earlier version
         Flex = 3,
-        LicenseTunerFree = 4,
-        LicenseTunerPro = 5,
+        // the host's free and paid tiers: the feature store keys its tables by the Free (1) and Pro (2) ids
+        LicenseTunerFree = Free,
+        LicenseTunerPro = Pro,
         MacDevice = 6,
         None = 7,
         Premium = 8,
@@ -502,12 +504,13 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
     public enum SystemRestorePointType
     {
-        ApplicationInstall,
-        ApplicationUninstall,
-        DeviceDriverInstall,
-        Manual,
-        ModifySettings,
-        Undo
+        // Windows' RESTORETYPE numbers (CANCELLED_OPERATION for Undo; Manual: CHECKPOINT)
+        ApplicationInstall = 0,
+        ApplicationUninstall = 1,
+        DeviceDriverInstall = 10,
+        Manual = 7,
+        ModifySettings = 12,
+        Undo = 13
     }
 
     [Serializable]
@@ -523,14 +526,12 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
     public enum UserBenefit
     {
-        SpaceFreed,
-        TimeSaved,
-        IssuesFixed,
-        // used by the SystemSpeedup code, not in the earlier version
-        DiskSpaceFreedUp,
-        SeconfOfBootTimeSaved,
-        Size,
-        Time,
+        // the benefits chart (140) reads 0, 1, 2; the host (095) asks with Size and Time
+        DiskSpaceFreedUp = 0,
+        SeconfOfBootTimeSaved = 1,
+        IssuesFixed = 2,
+        Size = DiskSpaceFreedUp,
+        Time = SeconfOfBootTimeSaved,
     }
 
     [Serializable]

@@ -25,6 +25,13 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Defragmenting,
         Done,
         OptimizingStartupItems,
-        PreDefragmenting
+        PreDefragmenting,
+        // used by the view models (140): the host's stage names under the UI's spelling, and the UI's own stages
+        OptimizingItems = OptimizingStartupItems,
+        Pre_Defragmenting = PreDefragmenting,
+        Initializing,
+        Running,
+        CalculatingResult,
+        RestartRequired
     }
 }

@@ -9,7 +9,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Running = 1,
         // used by the host services (095), declared nowhere
         Ready,
-        Wait
+        Wait,
+        // the view models' (140) name for Booting
+        StartingUp = Booting
     }
 
     /// <summary>

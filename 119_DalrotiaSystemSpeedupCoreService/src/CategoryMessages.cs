@@ -224,5 +224,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// Delay before activation; zero means none.
         /// </summary>
         public int Delay { get; set; }
+
+        // the e-mail and code the activation window (140) sends
+        public string Email { get; set; }
+        public string Code { get; set; }
     }
 }

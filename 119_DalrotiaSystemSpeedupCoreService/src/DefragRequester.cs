@@ -8,6 +8,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         DeviceOptimizer,
         BootOptimizer,
         DiskDefragmenter,
-        Service
+        Service,
+        // the defragmenter pages' (140) names for the disk tools' own requests
+        Defragmenter = DiskDefragmenter,
+        DEFRAG_REQUESTER_OPTIMIZER = DiskDefragmenter
     }
 }

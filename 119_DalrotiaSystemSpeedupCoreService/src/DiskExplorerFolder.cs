@@ -18,9 +18,12 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         MyVideos    = 4,
         Downloads   = 5,
         // used by the host services (095), declared nowhere
-        Documents,
-        Music,
-        Pictures,
-        Videos
+        Documents = MyDocuments,
+        Music = MyMusic,
+        Pictures = MyPictures,
+        Videos = MyVideos,
+        // used by the view models (140)
+        My_Videos = MyVideos,
+        LocalDisk = 6
     }
 }

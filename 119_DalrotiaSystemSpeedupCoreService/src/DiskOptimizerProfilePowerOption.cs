@@ -20,6 +20,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         Balanced, // Balanced
         // used by the host services (095), declared nowhere
-        Performance
+        Performance,
+        // used by the view models (140): the Windows default plan, and "leave the plan as it is"
+        Default = Balanced,
+        NoAction
     }
 }

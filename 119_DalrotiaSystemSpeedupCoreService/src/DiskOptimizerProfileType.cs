@@ -19,6 +19,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         Custom,      // Overridden values
         // used by the host services (095), declared nowhere
-        UserDefined
+        UserDefined,
+        // the view models' (140) names of the presets
+        MoreSpace = Capacity,
+        MoreReliability = Reliability,
+        MorePerformance = Performance
     }
 }

@@ -20,6 +20,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Custom,
         // used by the host services (095), declared nowhere
         Manual,
-        Recommended         
+        Recommended,
+        // used by the view models (140): Windows-managed paging file, which they show as enabled
+        Default = SystemManaged,
+        Enabled = SystemManaged
     }
 }

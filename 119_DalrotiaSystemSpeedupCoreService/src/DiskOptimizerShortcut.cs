@@ -16,6 +16,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         // the names the client proxy (127) uses
         PageFile = VirtualMemory,
         RestorePoint = SystemRestore,
-        PowerProfile = PowerOption
+        PowerProfile = PowerOption,
+        // the view models' (140) name
+        PowerOptions = PowerOption
     }
 }

@@ -89,7 +89,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Repair_Busy = Busy,
         Repair_Cancel_Pending = Cancelling,
         Repair_Failed = Error,
-        Repair_Running = InProgress,
+        Repair_Running = Busy,
         Repairing = InProgress,
         Response_Cancelled = Cancelled,
         Response_Cancelling = Cancelling,

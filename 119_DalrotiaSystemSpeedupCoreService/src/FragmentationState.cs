@@ -7,6 +7,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         Low,
         Med,
-        High
+        High,
+        // the names the view models (140) use
+        FRAGMENTED_LOW = Low,
+        FRAGMENTED_MIDDLE = Med
     }
 }

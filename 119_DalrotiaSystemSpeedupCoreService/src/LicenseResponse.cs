@@ -19,6 +19,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
             IsBeta = false;
             Username = string.Empty;
             Email = string.Empty;
+            Code = string.Empty;
         }
         
         public LicenseProduct Product { get; set; }
@@ -33,6 +34,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
         public string Username { get; set; }
         public string Email { get; set; }
+        // the activation code the activation window (140) shows
+        public string Code { get; set; }
     }
 
     /// <summary>

@@ -34,6 +34,13 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public List<MixpanelEventKey> Keys { get; set; }
         public List<string> Values { get; set; }
 
+        /// <summary>The view models (140) name a click's section: kept as a Section key/value pair.</summary>
+        public string Section
+        {
+            get { var i = Keys == null ? -1 : Keys.IndexOf(MixpanelEventKey.Section); return i < 0 ? null : Values[i]; }
+            set { (Keys = Keys ?? new List<MixpanelEventKey>()).Add(MixpanelEventKey.Section); (Values = Values ?? new List<string>()).Add(value); }
+        }
+
         public MixpanelSendEventArgs()
             : base()
         {

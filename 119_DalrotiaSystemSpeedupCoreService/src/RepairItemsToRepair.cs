@@ -30,6 +30,13 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         RepairItemsToRepair_Quarantine,
         RepairItemsToRepair_Repair,
         RepairSafe,
-        RepairUnsafe
+        RepairUnsafe,
+        // flags the scanner statistics filters (140) combine
+        None = 0x100,
+        NormalFixOnly = 0x200,
+        FixOnlyWithAlert = 0x400,
+        // the cleaner items' (140) names
+        Selected = CheckedOnly,
+        Safe = CheckedSafeOnly
     }
 }

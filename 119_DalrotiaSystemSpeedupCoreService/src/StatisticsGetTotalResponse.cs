@@ -10,5 +10,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     {
         public long TotalCleanerRepairedSize { get; set; }
         public long TotalCleanerIssuesSolved { get; set; }
+        // the totals the licence-expired dialog (140) shows
+        public long JunkPrivacyDataRemoved { get; set; }
+        public long RegistryIssuesSolved { get; set; }
+        public long JunkPrivacyIssuesRemoved { get; set; }
     }
 }

@@ -57,6 +57,7 @@ namespace Dalrotia.OE.WinCore.Interface
         [DataMember(Name = "licenseExpirationDate")]
         public DateTime LicenseExpirationDate { get; set; }
 
+        [DataMember(Name = "currentStatus")]
         public Status CurrentStatus
         {
             get { return currentStatus; }

@@ -26,6 +26,8 @@ namespace Dalrotia.OE.WinCore.Interface
         // Members the service host (061) uses that the enum lacked.
         Middle, Left,
         // Members the IPM presenter (023) uses that the enum lacked.
-        TopLeft, BottomRight
+        TopLeft, BottomRight,
+        // Members the UI core's web windows (023, 106) use that the enum lacked.
+        FullScreen, Bottom, NotificationAreaWithAnimation
     }
 }

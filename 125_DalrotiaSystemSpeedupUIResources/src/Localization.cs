@@ -1841,5 +1841,18 @@ namespace Dalrotia.SystemSpeedup.UI.Resources.Text {
                 return ResourceManager.GetString("STR_CAT_REPORT_LOGS_SUBTITLE", resourceCulture);
             }
         }
+
+        // Texts the view models (140) use that no resource file held; each text is its key.
+        public static string ToolsFile { get { return ResourceManager.GetString("ToolsFile", resourceCulture); } }
+        public static string ToolsDisk { get { return ResourceManager.GetString("ToolsDisk", resourceCulture); } }
+        public static string ToolsSystem { get { return ResourceManager.GetString("ToolsSystem", resourceCulture); } }
+        public static string ToolsNetwork { get { return ResourceManager.GetString("ToolsNetwork", resourceCulture); } }
+        public static string ToolsBackup { get { return ResourceManager.GetString("ToolsBackup", resourceCulture); } }
+        public static string ToolsSoftware { get { return ResourceManager.GetString("ToolsSoftware", resourceCulture); } }
+        public static string ToolsRecovery { get { return ResourceManager.GetString("ToolsRecovery", resourceCulture); } }
+        public static string SwitchToOptimizerPromoSubTitle { get { return ResourceManager.GetString("SwitchToOptimizerPromoSubTitle", resourceCulture); } }
+        public static string SwitchToOptimizerPromoAdvantage1 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage1", resourceCulture); } }
+        public static string SwitchToOptimizerPromoAdvantage2 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage2", resourceCulture); } }
+        public static string SwitchToOptimizerPromoAdvantage3 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage3", resourceCulture); } }
     }
 }

@@ -48,7 +48,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
           // The true argument is passed straight to the plugin helper together with the plugin to
           // start.
-          Utilities.PluginsHelper.Execute (Utilities.SpeedupPlugins.GameBooster, true);
+          Utilities.PluginsHelper.Execute (Utilities.OptimizerPlugins.GameBooster, true);
         });
       }
     }

@@ -327,7 +327,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         var feature = LicenseService.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.LargeFileFinder });
         // Any state other than Available, including a limited state, counts as unlicensed. The
         // license service is queried on every read of this property.
-        return feature.Available != LicenseFeatureAvailability.Available;
+        return feature.Available != LicenseFeatureAvailable.Available;
       }
     }
 

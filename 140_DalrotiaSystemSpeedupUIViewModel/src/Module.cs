@@ -13,6 +13,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             // Single instances so every resolve shares one license cache and one helper.
             Container.RegisterType<LicenseCache>(new ContainerControlledLifetimeManager());
             Container.RegisterType<Free2PaidHelper>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ViewModels.Tools.DataShredderModel>(new ContainerControlledLifetimeManager());
 
             // Registers view models so they can be resolved as object by name, as done with
             // "MainWindowViewModel".

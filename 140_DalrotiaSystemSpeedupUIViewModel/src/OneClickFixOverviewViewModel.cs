@@ -109,7 +109,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 {
                     UserBenefit.DiskSpaceFreedUp, new BenefitsItem
                     {
-                        BenefitType = UserBenefit.DiskSpaceFreedUp,
+                        BenefitType = (int)UserBenefit.DiskSpaceFreedUp,
                         NoDataTitle = Localization.BenefitsNoSpaceFreedup,
                         Title = Localization.BenefitsFreedupSpace,
                         Subtitle = Localization.BenefitsPeriodOfTime,
@@ -121,7 +121,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 {
                     UserBenefit.SeconfOfBootTimeSaved, new BenefitsItem
                     {
-                        BenefitType = UserBenefit.SeconfOfBootTimeSaved,
+                        BenefitType = (int)UserBenefit.SeconfOfBootTimeSaved,
                         NoDataTitle = Localization.BenefitsNoBootTimeSaved,
                         Title = Localization.BenefitsBootTimeSaved,
                         Subtitle = Localization.BenefitsPeriodOfTime,
@@ -134,7 +134,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 {
                     UserBenefit.IssuesFixed, new BenefitsItem
                     {
-                        BenefitType = UserBenefit.IssuesFixed,
+                        BenefitType = (int)UserBenefit.IssuesFixed,
                         NoDataTitle = Localization.BenefitsNoIssuesFixed,
                         Title = Localization.BenefitsIssuesFixed,
                         Subtitle = Localization.BenefitsPeriodOfTime,

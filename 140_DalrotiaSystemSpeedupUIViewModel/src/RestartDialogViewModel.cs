@@ -1,5 +1,6 @@
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
+using Dalrotia.SystemSpeedup.UI.Common;
 using System.Windows.Input;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Unity;

@@ -36,24 +36,27 @@ namespace Microsoft.Practices.Unity
 
         public IUnityContainer RegisterType(Type from, Type to, string name, LifetimeManager lifetimeManager, params InjectionMember[] injectionMembers)
         {
-            _inner.RegisterType(from ?? to, to ?? from, name, (U.Lifetime.ITypeLifetimeManager)lifetimeManager?.Inner,
+            _inner.RegisterType(from ?? to, to ?? from, Key(name), (U.Lifetime.ITypeLifetimeManager)lifetimeManager?.Inner,
                 (injectionMembers ?? new InjectionMember[0]).Select(m => m.Inner).ToArray());
             return this;
         }
 
         public IUnityContainer RegisterInstance(Type t, string name, object instance, LifetimeManager lifetime)
         {
-            _inner.RegisterInstance(t, name, instance, (U.Lifetime.IInstanceLifetimeManager)(lifetime ?? new ContainerControlledLifetimeManager()).Inner);
+            _inner.RegisterInstance(t, Key(name), instance, (U.Lifetime.IInstanceLifetimeManager)(lifetime ?? new ContainerControlledLifetimeManager()).Inner);
             return this;
         }
 
         public object Resolve(Type t, string name, params ResolverOverride[] resolverOverrides)
-            => _inner.Resolve(t, name, Inner(resolverOverrides));
+            => _inner.Resolve(t, Key(name), Inner(resolverOverrides));
 
         public IEnumerable<object> ResolveAll(Type t, params ResolverOverride[] resolverOverrides)
             => U.UnityContainerExtensions.ResolveAll(_inner, t, Inner(resolverOverrides));
 
-        public bool IsRegistered(Type t, string name) => _inner.IsRegistered(t, name);
+        public bool IsRegistered(Type t, string name) => _inner.IsRegistered(t, Key(name));
+
+        /// <summary>As Unity 2/3's build keys: an empty name is the default (unnamed) registration.</summary>
+        private static string Key(string name) => string.IsNullOrEmpty(name) ? null : name;
 
         public IEnumerable<ContainerRegistration> Registrations
             => _inner.Registrations.Select(r => new ContainerRegistration(r.RegisteredType, r.MappedToType ?? r.RegisteredType, r.Name)).ToList();

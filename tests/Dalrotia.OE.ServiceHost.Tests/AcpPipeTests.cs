@@ -15,6 +15,7 @@ using Xunit;
 
 namespace Dalrotia.OE.ServiceHost.Tests
 {
+    [Collection("Host statics")]
     public class AcpPipeTests
     {
         private static DuplexNamedPipeChannel Start(AcpMessageBroker broker, string pipeName, out NamedPipeAdapter adapter)

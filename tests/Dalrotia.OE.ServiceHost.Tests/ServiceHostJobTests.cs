@@ -25,21 +25,22 @@ namespace Dalrotia.OE.ServiceHost.Tests
                 Prefix = "http://127.0.0.1:" + new Random().Next(20000, 40000) + "/";
                 listener.Prefixes.Add(Prefix);
                 listener.Start();
-                new Thread(() =>
+                listener.BeginGetContext(OnContext, body);
+            }
+
+            private void OnContext(IAsyncResult result)
+            {
+                try
                 {
-                    while (listener.IsListening)
-                    {
-                        try
-                        {
-                            var context = listener.GetContext();
-                            Interlocked.Increment(ref Requests);
-                            context.Response.ContentLength64 = body.Length;
-                            context.Response.OutputStream.Write(body, 0, body.Length);
-                            context.Response.Close();
-                        }
-                        catch (Exception) { }
-                    }
-                }) { IsBackground = true }.Start();
+                    var context = listener.EndGetContext(result);
+                    listener.BeginGetContext(OnContext, result.AsyncState);
+                    var body = (byte[])result.AsyncState;
+                    Interlocked.Increment(ref Requests);
+                    context.Response.ContentLength64 = body.Length;
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+                catch (Exception) { }
             }
 
             public void Dispose() => listener.Close();

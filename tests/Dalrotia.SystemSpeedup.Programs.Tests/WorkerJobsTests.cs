@@ -2,11 +2,15 @@ extern alias maintenance;
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Dalrotia.SystemSpeedup.Core.Client.Services.Services;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.DeviceOptimization;
 using Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command;
 using Dalrotia.SystemSpeedup.Core.Host.Database;
+using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
 using Dalrotia.SystemSpeedup.Core.Host.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
@@ -15,6 +19,7 @@ using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using Xunit;
 using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
+using ClientModule = Dalrotia.SystemSpeedup.Core.Client.Services.Module;
 using Module = Dalrotia.SystemSpeedup.Core.Host.Database.Module;
 using MaintenanceUtils = maintenance::Dalrotia.SystemSpeedup.Maintenance.Utils;
 using SecondsSinceLastScanTask = maintenance::Dalrotia.SystemSpeedup.Maintenance.Tasks.UpdateSecondsSinceLastScanTask;
@@ -41,6 +46,116 @@ public class WorkerJobsTests : IDisposable
     {
         _container.Dispose();
         try { Directory.Delete(_dir, true); } catch (IOException) { }
+    }
+
+    /// <summary>Stands in for the cleaner backends of Speedup.dll (a Windows COM part): deletes the item's file once Gate is open.</summary>
+    private class FileDeletingBackend : ICleanerBackend
+    {
+        public readonly ManualResetEventSlim Started = new ManualResetEventSlim(), Gate = new ManualResetEventSlim(true);
+        public int RepairItem(ICleanerItem item)
+        {
+            Started.Set();
+            Gate.Wait(20000);
+            File.Delete(((ICleanerFileItem)item).FullFileName);
+            return 0;
+        }
+        public int ScanForItems(ICleanerScanCallback callback, int sessionId, MasterScannerMode mode) => 0;
+        public int CancelScan() => 0;
+        public int StartRepair(string backupfile) => 0;
+        public int FinishRepair() => 0;
+    }
+
+    /// <summary>The ACP licence source without an ACP service here: no licences, at once (the real one first waits 20 s for ACP
+    /// whenever the machine-wide licence store in the registry is empty, e.g. on a fresh machine or after another test cleared it).</summary>
+    private class NoLicenses : ILicenseProviderBackend
+    {
+        public int GetLicenseData(ref LicenseStoreBackendData licenseData) => (int)LicenseStoreBackendFetchResult.FetchResultNoLicenses;
+        public int GetUserData(ref LicenseStoreBackendData licenseData) => (int)LicenseStoreBackendFetchResult.FetchResultNoLicenses;
+    }
+
+    private Cleaner _cleaner;
+    private string Junk => Path.Combine(_dir, "junk");
+
+    // 123 /cleaner as Program registers it, over scan results (checked files of a temp folder) in brain.sqlite.
+    // The worker's Cleaner is kept as one instance here only so the test can wait until its repair thread is done.
+    private IDeviceOptimizationCommand Cleaner(FileDeletingBackend backend, int files)
+    {
+        _container.Resolve<HostModule>().Initialize();
+        _container.RegisterInstance<ILicenseProviderBackend>(new NoLicenses());
+        foreach (var name in Enum.GetNames(typeof(CleanerName))) _container.RegisterInstance<ICleanerBackend>(name, backend);
+        Directory.CreateDirectory(Junk);
+        _container.Resolve<IDatabaseService>().BulkInsert("CleanerFileItems", Enumerable.Range(0, files).Select(i =>
+        {
+            File.WriteAllText(Path.Combine(Junk, i + ".tmp"), new string('x', 100));
+            return new System.Collections.Generic.Dictionary<string, string> { { "Backend", "Junk" }, { "RuleCategory", "STR_CAT_TEMP" },
+                { "RuleSubcategory", "Temp" }, { "RuleChecked", "1" }, { "UserChecked", "1" }, { "Path", Junk }, { "FileName", i + ".tmp" },
+                { "FileSize", "100" }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", i.ToString() } };
+        }).ToList());
+        _cleaner = _container.RegisterType<Cleaner>(new ContainerControlledLifetimeManager()).Resolve<Cleaner>();
+        return _container.RegisterType<IDeviceOptimizationCommand, CleanerCommand>("cleaner", new ContainerControlledLifetimeManager())
+            .Resolve<IDeviceOptimizationCommand>("cleaner");
+    }
+
+    private bool RepairIs(bool running)
+    {
+        for (var i = 0; i < 400 && (_cleaner.GetStatus().Response != EResponse.Repair_Idle) != running; i++) Thread.Sleep(50);
+        return (_cleaner.GetStatus().Response != EResponse.Repair_Idle) == running;
+    }
+
+    // Progress goes to stdout as "checked items,checked size,repaired items,repaired size" lines; the command polls while the
+    // status reads Busy (the worker's Repair_Running), so the repair is over when Execute returns.
+    [Fact]
+    public void Worker_cleaner_removes_checked_temp_files_and_writes_csv_progress_to_stdout()
+    {
+        var command = Cleaner(new FileDeletingBackend(), 3);
+        var stdout = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(stdout);
+        try { Assert.True(command.Execute(new[] { "/cleaner" })); }
+        finally { Console.SetOut(console); }
+
+        Assert.Equal(EResponse.Repair_Idle, _cleaner.GetStatus().Response);
+        Assert.Empty(Directory.GetFiles(Junk));
+        Assert.Matches(@"^\d+,\d+,\d+,\d+$", stdout.ToString().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Last());
+        var status = _cleaner.GetStatus();
+        Assert.Equal("3,300,3,300", string.Join(",", status.CheckedRepairItems, status.CheckedRepairSize, status.TotalRepairedItems, status.TotalRepairedSize));
+    }
+
+    // 123: a line on stdin makes Program call Cancel on the running command; the item being repaired finishes, the rest stay.
+    [Fact]
+    public void Worker_cleaner_stops_when_cancelled()
+    {
+        var backend = new FileDeletingBackend();
+        backend.Gate.Reset();
+        var command = Cleaner(backend, 3);
+        var run = Task.Run(() => command.Execute(new[] { "/cleaner" }));
+        Assert.True(backend.Started.Wait(20000) && RepairIs(running: true));
+        command.Cancel();
+        backend.Gate.Set();
+        Assert.True(run.Wait(20000) && RepairIs(running: false));
+        Assert.Equal(2, Directory.GetFiles(Junk).Length);
+    }
+
+    // 127's Module as the UI loads it: every proxy it registers resolves, and the host (095's Module in this container) holds
+    // a registration under the service type and name that the proxy asks for in CreateService (HostConnectionService resolves it).
+    [Fact]
+    public void Client_module_proxies_resolve_and_reach_their_host_services()
+    {
+        _container.Resolve<HostModule>().Initialize();
+        using (var ui = new UnityContainer())
+        {
+            ui.RegisterType<IModule, ClientModule>(typeof(ClientModule).FullName, new ContainerControlledLifetimeManager());
+            ui.Resolve<IModule>(typeof(ClientModule).FullName).Initialize();
+            object Get(object proxy, string name) => typeof(ClientBaseService).GetProperty(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy);
+            var proxies = ui.Registrations.Where(r => r.RegisteredType.Name.EndsWith("ServiceClient") && r.RegisteredType != typeof(IConnectionServiceClient))
+                .Select(r => ui.Resolve(r.RegisteredType, r.Name)).Cast<ClientBaseService>()
+                .Select(p => new { Proxy = p.GetType().Name, Type = (Type)Get(p, "HostServiceType"), Name = (string)Get(p, "HostServiceRegistrationName") }).ToList();
+            // Still open on the host side: the host registers one unnamed RepairService while the repair proxies ask for their cleaner's name.
+            var open = new[] { "JunkRepairService", "RegistryRepairService", "PrivacyRepairService" };
+            Assert.True(proxies.Count > 40);
+            Assert.Empty(proxies.Where(p => _container.Registrations.Any(r => r.RegisteredType == p.Type) && !_container.IsRegistered(p.Type, p.Name))
+                .Select(p => p.Proxy).Except(open));
+        }
     }
 
     // 085 -minutelytasktrigger: the maintenance container (Utils.InitContainer) counts the minutes since the last scan.

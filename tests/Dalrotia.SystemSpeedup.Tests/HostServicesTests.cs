@@ -88,6 +88,44 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Done, repair.GetStatus().Response);
         }
 
+        [Fact] // licence features: the free tier's store entry decides; an allowed feature reads Available, a denied one does not
+        public void Licence_feature_answer_follows_the_feature_store()
+        {
+            var licence = _container.Resolve<ILicenseServiceHost>();
+            Assert.Equal(LicenseFeatureAvailable.Available, licence.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.GamingOptimizer }).Available);
+            Assert.NotEqual(LicenseFeatureAvailable.Available, licence.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.JunkCleaner }).Available);
+        }
+
+        [Fact] // error reports: the host saves a created report under the product's report folder
+        public void Error_report_service_saves_a_report()
+        {
+            var id = "SsTest" + Guid.NewGuid().ToString("N");
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrotia", "SystemSpeedup", "ErrorReports", id + ".txt");
+            try
+            {
+                var reports = _container.Resolve<IErrorReportServiceHost>();
+                Assert.Equal(EResponse.Success, reports.CreateReport(new ErrorReportCreateArgs { Identifier = id, Details = "stack" }).Response);
+                Assert.Equal("stack", File.ReadAllText(file));
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact] // startup optimizer store: an item added to a location comes back by its id and is gone once deleted
+        public void Boot_store_round_trip()
+        {
+            var store = _container.Resolve<IBootStoreServiceHost>();
+            var item = new BootStoreItem { Title = "SsTest", TargetFile = "/bin/true", OptimizedState = BootStoreItemState.Disabled }; // the other texts as a scan leaves them
+            item.Publisher = item.UserName = item.TargetIcon = item.TargetArgs = item.SystemEntry = item.SystemPath = item.SystemRestore = item.Description = "";
+            Assert.Equal(EResponse.Success, store.AddItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Optimized, Item = item }).Response);
+            var id = Assert.Single(store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimized }).ItemIds);
+            var back = store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimized, ItemId = id }).Item;
+            Assert.Equal("SsTest", back.Title);
+            Assert.Equal("/bin/true", back.TargetFile);
+            Assert.Equal(BootStoreItemState.Disabled, back.OptimizedState);
+            Assert.Equal(EResponse.Success, store.DeleteItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimized, ItemId = id }).Response);
+            Assert.Empty(store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimized }).ItemIds);
+        }
+
         [Fact] // undo: a registry value backed up into a restore snapshot comes back when the snapshot is restored
         public void Restore_service_brings_back_a_removed_registry_value()
         {

@@ -1,14 +1,20 @@
 // Written for the build: the pipe check of the launcher's communicator pipe (ConnectionManager); first commit lacks it.
+// It is also the WCF check ConnectionManager imports as IWcfAuthService: the caller's process must be Authenticode-signed.
+using System.ComponentModel.Composition;
+using System.ServiceModel;
+using Dalrotia.Acp.Endpoints.NamedPipe;
 using Dalrotia.OE.WinCore;
 
 namespace Dalrotia.OE.Communicator
 {
-    /// <summary>Accepts a pipe client whose process passes the composed Authenticode check (the service host's).</summary>
-    public class AuthenticodeAuthorizationService : CombinedNamedPipeAuthenticationService
+    [Export(typeof(IWcfAuthService))]
+    public class AuthenticodeAuthorizationService : CombinedNamedPipeAuthenticationService, IWcfAuthService
     {
         public AuthenticodeAuthorizationService()
             : base(DiContainer.CompositionContainer.GetExportedValue<IAuthenticodeProcessAuthorizationService>())
         {
         }
+
+        public NamedPipeAuthenticationResult Authenticate(NamedPipeAuthenticationToken token, ICommunicationObject channel) => Authenticate(token);
     }
 }

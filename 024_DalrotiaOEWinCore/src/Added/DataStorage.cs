@@ -10,6 +10,7 @@ namespace Dalrotia.OE.WinCore
     /// Keeps properties in an XML file: &lt;settings&gt;&lt;application&gt;&lt;property name=".."&gt;value&lt;/property&gt;...
     /// &lt;user id=".."&gt;&lt;property name=".."&gt;value or &lt;entry name=".." value=".."/&gt; items&lt;/property&gt;.
     /// </summary>
+    [System.ComponentModel.Composition.Export(typeof(IDataStorage))]
     public class DataStorage : IDataStorage
     {
         public const string DefaultSettingsFileName = "settings.xml";

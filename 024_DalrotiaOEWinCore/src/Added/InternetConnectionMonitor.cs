@@ -7,6 +7,7 @@ using Dalrotia.OE.WinCore.Interface;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>Connected while the machine has a working network interface; tells its subscribers when that changes.</summary>
+    [System.ComponentModel.Composition.Export(typeof(IInternetConnectionMonitor))]
     public class InternetConnectionMonitor : IInternetConnectionMonitor
     {
         private int status = (int)InternetConnectionStatus.Unknown;

@@ -28,6 +28,9 @@ namespace Dalrotia.OE.WinCore.Utility
 
         public static OeMixpanelEventTracker Instance => instance ?? (instance = new OeMixpanelEventTracker(MixpanelEventTracker.Instance));
 
+        /// <summary>Properties added to every event this tracker sends (the tray keeps the experiment id and group here).</summary>
+        public IEnumerable<KeyValuePair<string, object>> CommonProperties { get; } = new Dictionary<string, object>();
+
         public static bool EventTrackerEnabled
         {
             get { return (Instance.tracker as MixpanelEventTracker)?.EventTrackerEnabled ?? false; }
@@ -48,9 +51,10 @@ namespace Dalrotia.OE.WinCore.Utility
             tracker.TrackEventDeferredAsync(eventName, defereTimeSpan, ToStrings(additionalEventProperties));
         }
 
-        private static Dictionary<string, string> ToStrings(Dictionary<string, object> properties)
+        private Dictionary<string, string> ToStrings(Dictionary<string, object> properties)
         {
-            return properties?.ToDictionary(p => p.Key, p => System.Convert.ToString(p.Value, CultureInfo.InvariantCulture));
+            var all = CommonProperties.Concat(properties ?? Enumerable.Empty<KeyValuePair<string, object>>()).ToList();
+            return all.Count == 0 ? null : all.GroupBy(p => p.Key).ToDictionary(g => g.Key, g => System.Convert.ToString(g.Last().Value, CultureInfo.InvariantCulture));
         }
     }
 }

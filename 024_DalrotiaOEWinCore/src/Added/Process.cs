@@ -9,6 +9,7 @@ using Microsoft.Win32;
 namespace Dalrotia.OE.WinCore
 {
     /// <summary>An <see cref="IProcess"/> over a System.Diagnostics.Process.</summary>
+    [System.ComponentModel.Composition.Export(typeof(IProcess)), System.ComponentModel.Composition.PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.NonShared)]
     public class ProcessWrapper : IProcess
     {
         private readonly Process process;

@@ -8,6 +8,7 @@ using RegistryView = Dalrotia.OE.WinCore.Interface.RegistryView;
 
 namespace Dalrotia.OE.WinCore
 {
+    [System.ComponentModel.Composition.Export(typeof(IRegistryAccess))]
     public class RegistryAccess : IRegistryAccess
     {
         private static readonly Dictionary<string, RegistryHive> Hives = new Dictionary<string, RegistryHive>(StringComparer.OrdinalIgnoreCase)

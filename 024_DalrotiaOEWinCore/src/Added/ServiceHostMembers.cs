@@ -53,6 +53,7 @@ namespace Dalrotia.OE.WinCore
 namespace Dalrotia.OE.WinCore
 {
     using System;
+    using System.Globalization;
 
     public enum UiType
     {
@@ -86,6 +87,13 @@ namespace Dalrotia.OE.WinCore
                 public static bool Enabled => Flag("Ipm.PeriodicRequest.Enabled");
                 public static bool Bypass48HourAmeCheck => Flag("Ipm.PeriodicRequest.Bypass48HourAmeCheck");
             }
+
+            /// <summary>Whether the tray starts handling in-product messages only after a delay (a TimeSpan string; unset means none).</summary>
+            public static class Handling
+            {
+                public static bool Delayed => Flag("Ipm.Handling.Delayed");
+                public static TimeSpan Delay => TimeSpan.TryParse(Get("Ipm.Handling.Delay"), CultureInfo.InvariantCulture, out var delay) ? delay : TimeSpan.Zero;
+            }
         }
     }
 }
@@ -117,6 +125,24 @@ namespace Dalrotia.OE.WinCore
     {
         private const int ExitProcessDebugEvent = 5;
         private const uint DbgContinue = 0x00010002;
+
+        /// <summary>The id of the process that started this one.</summary>
+        public static int GetOwnParentProcessId() => GetParentProcessId(Process.GetCurrentProcess().Id);
+
+        /// <summary>The main window of a started process, waiting up to the timeout for it to show one; zero if none.</summary>
+        public static IntPtr GetMainWindow(IProcess process, TimeSpan timeout)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (true)
+            {
+                using (var running = Process.GetProcessById(process.Id))
+                {
+                    if (running.MainWindowHandle != IntPtr.Zero || stopwatch.Elapsed >= timeout)
+                        return running.MainWindowHandle;
+                }
+                Thread.Sleep(100);
+            }
+        }
 
         /// <summary>The id of the process that started the given one; 0 when unknown.</summary>
         public static int GetParentProcessId(int processId)
@@ -475,5 +501,11 @@ namespace Dalrotia.OE.WinCore
     {
         [Export(typeof(IOeProductInfo))]
         public IOeProductInfo OeProductInfo => WinCore.OeProductInfo.Instance;
+
+        [Export(typeof(Interface.IBrowserInfo))]
+        public Interface.IBrowserInfo BrowserInfo => WinCore.BrowserInfo.Instance;
+
+        [Export(typeof(Utility.IDefaultBrowserInfo))]
+        public Utility.IDefaultBrowserInfo DefaultBrowserInfo => Utility.DefaultBrowser.Instance;
     }
 }

@@ -20,11 +20,13 @@ namespace Dalrotia.OE.WinCore.AcpMessageProvider
     }
 
     /// <summary>Sends a request through the broker and waits for its answer; no answer in time raises ResourceReadException (408).</summary>
+    [System.ComponentModel.Composition.Export(typeof(ISynchronizedAcpRequester))]
     public class SynchronizedAcpRequester : ISynchronizedAcpRequester
     {
         private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
         private readonly IAcpMessageBroker messageBroker;
 
+        [System.ComponentModel.Composition.ImportingConstructor]
         public SynchronizedAcpRequester(IAcpMessageBroker messageBroker)
         {
             this.messageBroker = messageBroker;

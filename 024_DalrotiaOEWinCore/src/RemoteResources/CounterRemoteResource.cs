@@ -1,6 +1,7 @@
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
+using Dalrotia.OE.ServiceHost.RemoteResources; // (build) the base RemoteResource<T> stands in the service host
 using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
 
 namespace Dalrotia.OE.WinCore.RemoteResources

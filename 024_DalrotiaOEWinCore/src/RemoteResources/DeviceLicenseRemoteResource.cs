@@ -2,6 +2,7 @@ using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Resources.ConnectServices;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
+using Dalrotia.OE.ServiceHost.RemoteResources; // (build) the base RemoteResource<T> stands in the service host
 
 namespace Dalrotia.OE.WinCore.RemoteResources
 {

@@ -1,7 +1,9 @@
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Resources.ConnectClient;
+using Dalrotia.OE.WinCore.Interface; // (build) ProfileInfoData stands there
 using Dalrotia.OE.WinCore.AcpMessageProvider;
+using Dalrotia.OE.ServiceHost.RemoteResources; // (build) the base RemoteResource<T> stands in the service host
 
 namespace Dalrotia.OE.WinCore.RemoteResources
 {

@@ -8,7 +8,7 @@ using Dalrotia.OE.WinCore.AcpMessageProvider;
 
 namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 {
-    [Export(typeof (IResourceRepository<UiTabData>))]
+    // Not exported (build): older "/ui-tabs" repository (user_sid filter); the fuller UiTabsRepository (usersid, isbigui, renewal) is.
     public class UiTabRepository : BaseResourceRepository<UiTabData>
     {
         private readonly IGlobalResourceProvider globalResourceProvider;

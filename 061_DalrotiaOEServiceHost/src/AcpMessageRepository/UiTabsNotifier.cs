@@ -14,7 +14,8 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     /// Sends an update for tab data, whenever the config is updated.
     /// </summary>
     [Export(typeof(IUiTabsNotifier))]
-    public class UiTabsNotifier : IMessageHandler, IUiTabsNotifier
+    [Export(typeof(IUiTabRepository))] // (build) Refresh resends the user's tabs, rebuilt by the /ui-tabs repository.
+    public class UiTabsNotifier : IMessageHandler, IUiTabsNotifier, IUiTabRepository
     {
         internal const string UiTabInfoResourcePath = "/ui-tabs";
 
@@ -56,6 +57,8 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                 SendTabs(session.UserSid);                
             }
         }
+
+        public void Refresh(string userSid) => SendTabs(userSid);
 
         public void SendTabs(string userSid)
         {

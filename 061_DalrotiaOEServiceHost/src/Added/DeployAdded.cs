@@ -183,3 +183,47 @@ namespace Dalrotia.OE.ServiceHost.Deploy
         }
     }
 }
+
+namespace Dalrotia.OE.ServiceHost.Deploy
+{
+    using ServiceStack.Text;
+
+    /// <summary>Keeps the pending deploy messages (one per service) in the settings file, so they outlive a restart.</summary>
+    [Export(typeof(IServiceDeployMessageStorage))]
+    public class ServiceDeployMessageStorage : IServiceDeployMessageStorage
+    {
+        private const string PropertyName = "PendingServiceDeployMessages";
+        private readonly object storageLock = new object();
+        private readonly IDataStorage dataStorage;
+
+        [ImportingConstructor]
+        public ServiceDeployMessageStorage(IDataStorage dataStorage)
+        {
+            this.dataStorage = dataStorage;
+        }
+
+        public List<ServiceDeployMessage> Get()
+        {
+            lock (storageLock)
+                return JsonSerializer.DeserializeFromString<List<ServiceDeployMessage>>(dataStorage.GetApplicationProperty(PropertyName)) ?? new List<ServiceDeployMessage>();
+        }
+
+        public void Remove(string serviceIdentifier) => Change(list => list.RemoveAll(m => m.ServiceIdentifier == serviceIdentifier));
+
+        public void Add(ServiceDeployMessage deployMessage) => Change(list =>
+        {
+            list.RemoveAll(m => m.ServiceIdentifier == deployMessage.ServiceIdentifier);
+            list.Add(deployMessage);
+        });
+
+        private void Change(Action<List<ServiceDeployMessage>> change)
+        {
+            lock (storageLock)
+            {
+                var list = Get();
+                change(list);
+                dataStorage.SetApplicationProperty(PropertyName, JsonSerializer.SerializeToString(list));
+            }
+        }
+    }
+}

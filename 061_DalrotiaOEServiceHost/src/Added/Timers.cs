@@ -60,11 +60,19 @@ namespace Dalrotia.OE.WinCore
     }
 
     /// <summary>Raises Elapsed once after a delay, then every interval until stopped.</summary>
-    public class DelayedTimer : IDisposable
+    [Export(typeof(IDelayedTimer))]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public class DelayedTimer : IDelayedTimer
     {
         private readonly IPeriodicTimer periodicTimer;
         private readonly IOneShotTimer delayTimer;
         private TimeSpan interval;
+
+        [ImportingConstructor]
+        public DelayedTimer()
+            : this(new PeriodicTimer(), new OneShotTimer())
+        {
+        }
 
         public DelayedTimer(IPeriodicTimer periodicTimer, IOneShotTimer delayTimer)
         {
@@ -85,6 +93,9 @@ namespace Dalrotia.OE.WinCore
             this.interval = interval;
             delayTimer.Start(delay);
         }
+
+        /// <summary>IDelayedTimer names the interval first (OnlineRecurrentTimer).</summary>
+        void IDelayedTimer.Start(TimeSpan interval, TimeSpan delay) => Start(delay, interval);
 
         public void Stop()
         {

@@ -43,6 +43,18 @@ namespace Dalrotia.OE.ServiceHost.RemoteResources
 
         private CollectionResourceDocument<T> cachedResponse;
 
+        /// <summary>(build) What the WinCore remote resources clear when invalidated: the last collection read.</summary>
+        protected ResourceCacheAccess ResourceCache => new ResourceCacheAccess(this);
+
+        protected sealed class ResourceCacheAccess
+        {
+            private readonly RemoteResource<T> owner;
+
+            internal ResourceCacheAccess(RemoteResource<T> owner) => this.owner = owner;
+
+            public void Clear() => owner.cachedResponse = null;
+        }
+
         protected RemoteResource(IAcpMessageBroker acpMessageBroker, ISynchronizedAcpRequester synchronizedAcpRequester, ResourceLocation resourceLocation)
         {
             this.acpMessageBroker = acpMessageBroker;

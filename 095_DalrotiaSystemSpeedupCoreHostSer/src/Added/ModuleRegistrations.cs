@@ -36,6 +36,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IHostCommunicationService, HostCommunicationService>(new TransientLifetimeManager());
             Container.RegisterType<IServiceLifetimeSession, ServiceLifetimeSessionManager>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ISimpleNamedPipeClient, SimpleNamedPipeClient>(new TransientLifetimeManager());
+            Container.RegisterType<Utilities.IDefragDll, Utilities.DefragDll>(new TransientLifetimeManager());
             Container.RegisterType<ICleanerScores, CleanerScores>(new ContainerControlledLifetimeManager());
             Container.RegisterType<Dalrotia.SystemSpeedup.Core.Common.Library.Acp.IAcpClient, Dalrotia.SystemSpeedup.Core.Common.Library.Acp.AcpClient>(new ContainerControlledLifetimeManager());
         }
@@ -54,6 +55,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IDesktopCleanerServiceHost, DesktopCleanerService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<INetworkTrafficServiceHost, NetworkTrafficService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IBootStoreServiceHost, HostBootStoreService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IBootRestoreServiceHost, BootRestoreService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IBatteryServiceHost, HostBatteryService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IUninstallerServiceHost, HostUninstallerService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IAarrrEventServiceHost, HostAarrrEventService>(new ContainerControlledLifetimeManager());
@@ -66,6 +68,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<ISmartStatusServiceHost, SmartStatusService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDriverListServiceHost, HostDriverListService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IManualProductUpdateServiceHost, ManualProductUpdateService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IErrorReportServiceHost, ErrorReportService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IDefragmenterServiceHost, DefragmenterService>(new SessionControlledLifetimeManager(Container));
             try
             {
                 // One scanner per cleaner (Internet has none), each running the device optimization worker.

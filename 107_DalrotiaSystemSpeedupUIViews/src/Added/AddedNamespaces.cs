@@ -10,3 +10,4 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.Popup.LicenseExpired { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.Popup.RestartCounter { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.Popup.StartupGuard { }
 namespace Dalrotia.Speedup.UI.ViewModels.Popup.Issues { }
+namespace Dalrotia.SystemSpeedup.UI.ViewModels.Behavior { }

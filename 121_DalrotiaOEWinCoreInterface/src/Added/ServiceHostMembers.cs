@@ -62,6 +62,15 @@ namespace Dalrotia.OE.WinCore.Interface
         public bool HasRestartRequiredState => CurrentStatus == Status.RestartRequired || CurrentStatus == Status.SuccessRebootRequired
                                                || CurrentStatus == Status.RebootRequired || CurrentStatus == Status.needsRestart;
 
+        public bool IsInDownloadFailedState => CurrentStatus == Status.DownloadError || CurrentStatus == Status.DownloadingFailed;
+
+        public bool IsInInstallFailedState => CurrentStatus == Status.InstallationError || CurrentStatus == Status.InstallationFailed || CurrentStatus == Status.InstallingFailed
+                                              || CurrentStatus == Status.InstallFailed || CurrentStatus == Status.InstallError || CurrentStatus == Status.Install_Failed;
+
+        /// <summary>A state that waits for the computer to restart (clicking the service restarts it).</summary>
+        public bool IsInRestartingState => HasRestartRequiredState || CurrentStatus == Status.RestartNeeded || CurrentStatus == Status.Reboot
+                                           || CurrentStatus == Status.ProtectionRebootNeeded || CurrentStatus == Status.NeedReboot;
+
         /// <summary>Per-user install checks (a user's uninstall entry or a browser extension) make the status differ per user.</summary>
         public bool HasUserSpecificInstallCheck => InstallChecks != null
             && (InstallChecks.Any(c => c.Type == "userUninstallInfo") || KnownServices.IsBrowserExtension(InstallChecks));
@@ -91,6 +100,14 @@ namespace Dalrotia.OE.WinCore.Interface
         public void SetDownloadCompleted() => SetDownloadProgress(100, TotalBytesToReceive, TotalBytesToReceive);
 
         public void ResetDownloadProgress() => SetDownloadProgress(0, 0, 0);
+
+        /// <summary>Takes the manifest data, the notification text and the status of a newer copy of this model.</summary>
+        public void UpdateStatus(ServiceModel source)
+        {
+            UpdateManifestData(source);
+            Notification = source.Notification;
+            UpdateCurrentStatus(source.CurrentStatus);
+        }
 
         /// <summary>Takes the manifest data of a newer copy of this model; true when something changed.</summary>
         public bool UpdateManifestData(ServiceModel source)
@@ -360,9 +377,9 @@ namespace Dalrotia.OE.WinCore.Interface
     /// <summary>The service list messages and their payload types, for the message serializer.</summary>
     public static class ServicesInfoMessages
     {
-        public static readonly MessageDescriptor ServiceDeployDescriptor = new MessageDescriptor("SVC.DEPLOY", typeof(ServiceDeployMessage));
+        public static readonly MessageDescriptor ServiceDeployDescriptor = new MessageDescriptor("SVC.DEPLOY", typeof(Message<ServiceDeployMessage>));
 
-        public static readonly MessageDescriptor ServiceModelListDescriptor = new MessageDescriptor("SVC.GET_SERVICEMODEL_LIST.SUCCESS", typeof(ServiceModelDictionary));
+        public static readonly MessageDescriptor ServiceModelListDescriptor = new MessageDescriptor("SVC.GET_SERVICEMODEL_LIST.SUCCESS", typeof(Message<ServiceModelDictionary>));
 
         public static readonly MessageDescriptor[] MessageDescriptors = { ServiceDeployDescriptor, ServiceModelListDescriptor };
     }

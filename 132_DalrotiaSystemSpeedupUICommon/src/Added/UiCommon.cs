@@ -42,6 +42,8 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         {
             Name = name;
         }
+
+        public RefreshSettingsMessage() { }
     }
 
     public class ShowUpgradeNowMessage
@@ -110,5 +112,12 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         bool? Show(object owner, string messageBoxText, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options, object customContent = null, bool useSeparateWindow = false);
 
         int Show(string messageBoxText, string[] buttonTitles, MessageBoxImage icon, uint highlightedInfo);
+    }
+
+    public static class MessageBoxExtensions
+    {
+        /// <summary>The box in the main window (no separate window).</summary>
+        public static bool? Show(this IMessageBox messageBox, string messageBoxText, MessageBoxButton button, MessageBoxImage icon) =>
+            messageBox.Show(messageBoxText, button, icon, false);
     }
 }

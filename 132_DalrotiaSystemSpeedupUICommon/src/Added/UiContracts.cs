@@ -39,6 +39,13 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         System.Windows.Window Owner { get; set; }
     }
 
+    /// <summary>The main window's "new feature" overlay, which the promotions close.</summary>
+    public interface INewFeatureOverlay
+    {
+        void ShowNewFeature(string viewName);
+        void HideNewFeature();
+    }
+
     public interface ICanShow
     {
         bool CanShow();
@@ -115,6 +122,10 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         public string CultureCode { get; set; }
 
         public override string ToString() => Name;
+
+        /// <summary>The language's English name in letters only ("german"), as the installer's /LANG switch takes it.</summary>
+        public string OldLanguageName =>
+            new string(new System.Globalization.CultureInfo(CultureCode).Parent.EnglishName.Where(char.IsLetter).ToArray()).ToLowerInvariant();
 
         private static readonly string[] Codes = { "en-US", "de-DE", "fr-FR", "es-ES", "it-IT", "nl-NL", "pl-PL", "pt-BR", "ru-RU", "tr-TR", "ja-JP", "id-ID", "zh-CN", "zh-TW" };
 

@@ -20,9 +20,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.Threads { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.CustomControls { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.Repositories { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.FileShredderPane { }
-namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.MessageBox { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.ProgressPane { }
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.DuplicateFinder { }
 namespace Dalrotia.Optimizer.Common.Tools.Files { }
 namespace Dalrotia.SystemSpeedup.UI.Styles.Standard.Commands.Microsoft.Windows.Controls.Standard { }
 namespace Microsoft.WindowsAPICodePack.Dialogs { }
+namespace Dalrotia.SystemSpeedup.Infrastructure.Common.Library.Message { }
+namespace Dalrotia.SystemSpeedup.UI.Common.Library.Controls.ModalDialog { }
+namespace Dalrotia.SystemSpeedup.UI.Common.Services.Events { }
+namespace Dalrotia.Optimizer.Common.Tools.Files.DuplicateFileFinder.Enums { }
+namespace Dalrotia.SystemSpeedup.UI.Common.Cleaners { public static class Enums { } }

@@ -45,7 +45,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation = PanelAnimationInfo.Animation.None,
             PanelAnimationInfo.Direction direction = PanelAnimationInfo.Direction.Right, double duration = 0.5, double blurDelay = 0,
             double blurDuration = 0.5, bool blurBackground = false, bool disableMenu = false, bool showMenu = true, bool notifyParent = true,
-            float openAnimationStartPoint = 0, float closeAnimationStartPoint = 0, float openAnimationToValue = 1, bool canBackTo = false)
+            float openAnimationStartPoint = 0, float closeAnimationStartPoint = 0, float openAnimationToValue = 1, bool canBackTo = false, bool dismissCurrent = true)
         {
             PanelAnimationInfo = new PanelAnimationInfo
             {
@@ -109,5 +109,66 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 return _popupTextItems;
             }
         }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    /// <summary>The boot optimizer screen: hosts its pages (dashboard, start, results, done, restarts), starting on the dashboard.</summary>
+    public class BootOptimizerViewModel : ProxyViewModel
+    {
+        public BootOptimizerViewModel() { Name = "BootOptimizer"; }
+
+        protected override void InitializeView()
+        {
+            if (ActivePage == null) SetActivePage("BootOptimizerDashboard");
+        }
+
+        protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
+        {
+            direction = PanelAnimationInfo.Direction.Right;
+            animation = PanelAnimationInfo.Animation.Fade;
+        }
+    }
+}
+
+namespace Dalrotia.SystemSpeedup.UI.ViewModels
+{
+    using Dalrotia.SystemSpeedup.UI.Common;
+
+    /// <summary>The texts and the answer of the harmful-items confirmation dialog.</summary>
+    public class HarmfullItemsConfirmationDialogViewModel : ViewModel2
+    {
+        public string HeadLine { get; private set; }
+        public string WarningText { get; private set; }
+        public string BottomLine { get; private set; }
+        public MessageBoxResult Result { get; set; } = MessageBoxResult.No;
+
+        public void Init(string headLine, string warningText, string bottomLine)
+        {
+            HeadLine = headLine;
+            WarningText = warningText;
+            BottomLine = bottomLine;
+            Result = MessageBoxResult.No;
+            Update("HeadLine"); Update("WarningText"); Update("BottomLine");
+        }
+    }
+
+    /// <summary>The expert-mode confirmation: how much more expert mode would clean; Yes switches it on.</summary>
+    public class ExpertModeViewModel : ViewModel2
+    {
+        public long ExtraTotalSize { get; private set; }
+
+        public void Init(long extraTotalSize)
+        {
+            ExtraTotalSize = extraTotalSize;
+            Update("ExtraTotalSize");
+        }
+
+        public ICommand YesCommand => GetCommand("YesCommand", () =>
+            Messenger.Default.Send(new ExpertModeChangedMessage { Enabled = true, FromExpertModeDlg = true }));
+
+        public ICommand NoCommand => GetCommand("NoCommand", () =>
+            Messenger.Default.Send(new ExpertModeChangedMessage { Enabled = false, FromExpertModeDlg = true }));
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Common;
+using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools;
 
 namespace Dalrotia.SystemSpeedup.Core.Common.Library
 {
@@ -57,6 +58,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
     {
         string Input { get; set; }
         bool? ShowDialog();
+        bool? ShowDialog(string title, string text);
     }
 
     public class CloseDialogMessage { public MessageBoxResult Result { get; set; } }
@@ -103,7 +105,44 @@ namespace Dalrotia.SystemSpeedup.UI.Common
 
     public class ScannerResultsSendOptimizedEventMessage { public OptimizedEventMessageSource Source { get; set; } }
 
-    public class ExpertModeChangedMessage { public bool Enabled { get; set; } }
+    public class ExpertModeChangedMessage
+    {
+        public bool Enabled { get; set; }
+        public bool FromExpertModeDlg { get; set; }
+    }
+
+    /// <summary>Asks the results of one scanner (Name) to show, with its expert-mode state.</summary>
+    public class SelectedScannerMessage
+    {
+        public string Name { get; set; }
+        public bool ExpertMode { get; set; }
+        public long ExpertModeExtraSize { get; set; }
+    }
+
+    /// <summary>The results of a category (all when Category is empty) changed; CheckAll checks all its lines.</summary>
+    public class UpdateScannerResultsMessage
+    {
+        public string Category { get; set; }
+        public string Subcategory { get; set; }
+        public bool CheckAll { get; set; }
+    }
+
+    /// <summary>The selection of one result line changed.</summary>
+    public class UpdatedSelectedIssuesMessage
+    {
+        public string Cleaner { get; set; }
+        public string Category { get; set; }
+        public string SubCategory { get; set; }
+        public long CheckedCount { get; set; }
+        public long CheckedSize { get; set; }
+    }
+
+    /// <summary>Asks the caller's results page to confirm switching expert mode on (ExtraTotalSize more to clean).</summary>
+    public class ShowExpertModeConfirmationMessage
+    {
+        public long ExtraTotalSize { get; set; }
+        public object CallerViewModel { get; set; }
+    }
 
     public class BootOptimizerOptimizationFinishedMessage
     {
@@ -146,10 +185,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
     public enum DataShredderPage { Parent, Editor, Progress, Result }
 
-    /// <summary>The page a file-tool screen (large files, duplicates...) switches to by name.</summary>
+    /// <summary>The restore point types of Windows' System Restore (SRSetRestorePoint).</summary>
+    public enum RestorePointType { APPLICATION_INSTALL = 0, APPLICATION_UNINSTALL = 1, DEVICE_DRIVER_INSTALL = 10, MODIFY_SETTINGS = 12, CANCELLED_OPERATION = 13 }
+
+    /// <summary>The wizard a data shredder's model switches between its pages.</summary>
     public interface IFeatureMainViewModel
     {
-        void SetActivePage(string pageName);
+        void SetActivePage(DataShredderPage page);
     }
 
     /// <summary>Runs an action on a background thread after a delay in milliseconds.</summary>
@@ -168,7 +210,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 {
-    public delegate void DefragmenterDriveItemCheckedChangedHandler(object sender);
+    public delegate void DefragmenterDriveItemCheckedChangedHandler(DefragmenterDriveItem sender);
 }
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
@@ -250,7 +292,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
 
     public class ShowDefragmenterDetailsMessage
     {
-        public string Drive { get; set; }
+        public char Drive { get; set; }
         public List<DefragmenterDriveInformation> Drives { get; set; }
     }
 
@@ -258,16 +300,20 @@ namespace Dalrotia.SystemSpeedup.UI.Common
 
     public class DefragmenterOptimizeResultsMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
 
+    public class StartDefragmenterAnalyzeMessage { public List<char> Drives { get; set; } }
+
+    public class StartDefragmenterOptimizeMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
+
     /// <summary>A drive as the defragmenter pages pass it between each other.</summary>
     public class DefragmenterDriveInformation
     {
         public bool Checked { get; set; }
-        public double Fragmentation { get; set; }
-        public object Icon { get; set; }
+        public Fragmentation Fragmentation { get; set; }
+        public string Icon { get; set; }
         public DateTime LastDefragmentation { get; set; }
-        public string Letter { get; set; }
+        public char Letter { get; set; }
         public string Name { get; set; }
-        public int Type { get; set; }
+        public DefragmenterDriveItemType Type { get; set; }
     }
 }
 
@@ -281,6 +327,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public string Caption { get; set; }
         public ICommand Command { get; set; }
         public DiskOptimizerProfileType ProfileType { get; set; }
+        public bool IsSelected { get; set; }
     }
 
     public class DiskExplorerInfo : NotifyingItem
@@ -322,16 +369,31 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         }
     }
 
+    public delegate void AdvancedCleanerCategoryCheckedHandler(AdvancedCleanerCategory sender);
+
+    /// <summary>A result category row; a change of IsChecked is told to IsCheckedChanged unless a parent
+    /// is setting its children (NotifyUpdateCount above 0).</summary>
     public class AdvancedCleanerCategory : NotifyingItem
     {
         private bool? _isChecked;
+
+        public event AdvancedCleanerCategoryCheckedHandler IsCheckedChanged;
+
+        public int NotifyUpdateCount { get; set; }
+
+        public bool ShowSubcategoriesSize { get; set; }
+
+        protected void NotifyIsCheckedChanged()
+        {
+            if (NotifyUpdateCount == 0) IsCheckedChanged?.Invoke(this);
+        }
 
         public string CategoryId { get; set; }
         public string SubcategoryId { get; set; }
         public string Title { get; set; }
         public string Subtitle { get; set; }
         public string Description { get; set; }
-        public string Icon { get; set; }
+        public char Icon { get; set; }
         public bool HasSize { get; set; }
         public virtual long Size { get; set; }
         public virtual long SelectedSize { get; set; }
@@ -343,7 +405,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public virtual bool? IsChecked
         {
             get { return _isChecked; }
-            set { _isChecked = value; Update(nameof(IsChecked)); }
+            set { _isChecked = value; Update(nameof(IsChecked)); NotifyIsCheckedChanged(); }
         }
     }
 

@@ -5,7 +5,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
 {
     public static class License
     {
-        public static bool ValidPaid(LicenseResponse license)
+        public static bool ValidPaid(this LicenseResponse license)
         {
             return license.Available && license.Product != LicenseProduct.Free && license.Expiration > DateTime.Now;
         }

@@ -5,6 +5,7 @@ using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Microsoft.Practices.Unity;
 using System.Linq;
+using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels
 {

@@ -256,8 +256,11 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     {
         public static void RunImpersonated(uint sessionId, Action action) => action();
 
+        /// <summary>Starting in a user's session takes that user's token (Windows host part): the LocalSystem account
+        /// has none here (ERROR_NO_TOKEN), so only a user-context caller starts the process.</summary>
         public static int StartInSession(string file, string arguments, uint sessionId = 0, bool hidden = false) =>
-            Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }).Id;
+            IsSystemContext() ? throw new System.ComponentModel.Win32Exception(1008)
+                : Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false }).Id;
 
         public static int StartAndWaitInSession(string file, string arguments, uint sessionId, bool hidden)
         {
@@ -314,6 +317,16 @@ namespace Dalrotia.Optimizer.Common.Tools
         {
             Directory.CreateDirectory(_folder);
             File.WriteAllText(Path.Combine(_folder, identifier + ".txt"), details);
+        }
+
+        /// <summary>Starts the product's error reporter next to this program on the saved reports; false without a DSN or reporter.</summary>
+        public bool SendAll(string dsn)
+        {
+            var reporter = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Dalrotia.SystemSpeedup.Core.Common.ErrorReporter.exe");
+            if (string.IsNullOrEmpty(dsn) || !File.Exists(reporter))
+                return false;
+            Process.Start(reporter, "/name:SystemSpeedup /reports:\"" + _folder + "\" /sentrydsn:" + dsn);
+            return true;
         }
     }
 

@@ -14,8 +14,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Interfaces
         FeatureNotTested,
         NotSupported,
         Supported,
-        LicenseFeatureStoreEntryAllow,
-        LicenseFeatureStoreEntryDeny,
-        LicenseFeatureStoreEntryUndecided
+        // the licence service reads the store's Supported/NotSupported entries under these names
+        LicenseFeatureStoreEntryAllow = Supported,
+        LicenseFeatureStoreEntryDeny = NotSupported,
+        LicenseFeatureStoreEntryUndecided = FeatureNotTested
     }
 }

@@ -22,5 +22,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
         /// Removable SSD
         /// </summary>
         RemovableSsd,
+        // the names DefragmenterDriveItem uses
+        Local_HDD = LocalHdd,
+        Local_SSD = LocalSsd,
+        Removable_HDD = RemovableHdd,
+        Removable_SSD = RemovableSsd,
     }
 }

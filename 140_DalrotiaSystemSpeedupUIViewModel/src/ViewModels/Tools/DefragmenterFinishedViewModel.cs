@@ -105,7 +105,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             {
                 var item = NewDriveItem(driveResGetDrivesResponseItem);
                 // Fragmentation is forced to 0 because these drives have just been optimized.
-                item.Fragmentation = 0;
+                item.Fragmentation = new Fragmentation();
                 Drives.Add(item);
             }
 

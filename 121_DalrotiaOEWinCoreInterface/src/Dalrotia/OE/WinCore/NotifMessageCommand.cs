@@ -9,5 +9,12 @@ namespace Dalrotia.OE.WinCore {
 		/// </summary>
 		public NotifMessageCommand(string htmlMessage) : base(htmlMessage, 0, "overwrite") {
 		}
+
+		// Members the UI core's HTML notifications (023's HtmlNotificationParameterFactory) read that the class lacked.
+		[DataMember] public int DelayInSeconds { get; set; }
+		[DataMember] public string TemplateUri { get; set; }
+		[DataMember] public System.Collections.Generic.Dictionary<string, string> Parameters { get; set; }
+		[DataMember] public string Icon { get; set; }
+		[DataMember] public string Action { get; set; }
 	}
 }

@@ -166,7 +166,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Settings.Pages
             // The stored list is one newline-joined string; the defaults are joined the same way
             // so a missing setting reads back as the default folder list.
             var defaultResponseString = string.Join("\n", GetExcludedPaths());
-            var settingsValue = Settings.GetValue(new SettingsGetArgs { Key = item.Key, Section = item.Section, Default = defaultResponseString });
+            var settingsValue = Settings.GetValue(new SettingsGetArgs { Key = (string)item.Key, Section = (string)item.Section, Default = defaultResponseString });
             // A failed or blank response gives an empty list rather than the defaults;
             // RemoveEmptyEntries drops blank lines such as a trailing newline.
             var respondedValues = settingsValue != null && settingsValue.Response == EResponse.Success && !string.IsNullOrWhiteSpace(settingsValue.Value) ?
@@ -183,7 +183,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Settings.Pages
             // twice stores it once.
             var value = string.Join("\n", item.GetItems().OrderBy(s => s).Distinct());
 
-            Settings.SetValue(new SettingsSetArgs { Key = item.Key, Section = item.Section, Value = value });
+            Settings.SetValue(new SettingsSetArgs { Key = (string)item.Key, Section = (string)item.Section, Value = value });
         }
     }
 }

@@ -122,7 +122,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools.Features
                         {
                             Name = restorePoint.Title,
                             Created = restorePoint.CreationTime.ToString(CultureInfo.InvariantCulture),
-                            Type = this.RestorePointTypeToStr(restorePoint.PointType),
+                            Type = this.RestorePointTypeToStr((int)restorePoint.PointType),
                             Sequence = restorePoint.Sequence
                         });
                     }

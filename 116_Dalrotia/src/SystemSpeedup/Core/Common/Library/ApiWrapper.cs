@@ -13,6 +13,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         public const string SpeedupRegKey = RegKey;
         // used by the popup (094), declared nowhere: the per-user settings
         public const string UserRegKey = @"HKEY_CURRENT_USER\Software\Dalrotia\Speedup";
+        // used by the error report services (095, 127), declared nowhere: where reports go, the "SentryDsn" value under the product key; none (no upload) when unset
+        public static string SentryDsn => Microsoft.Win32.Registry.GetValue(RegKey, "SentryDsn", null) as string ?? string.Empty;
         // used by the scheduled tasks (095) and the UI (140), declared nowhere: the cleaners with a scanner service (CleanerName names)
         public static readonly CleanerInfoItem[] SupportedScanners =
         {
