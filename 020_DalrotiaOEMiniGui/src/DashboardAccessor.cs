@@ -8,6 +8,7 @@ using Dalrotia.OE.WinCore.Extensions;
 using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Interface.GUIHelpers;
 using Dalrotia.OE.WinCore.Utility;
+using ILauncherReadyInidicator = Dalrotia.OE.WinCore.ILauncherReadyInidicator; // (build) 121 holds a second copy
 
 namespace Dalrotia.OE.MiniGui
 {
@@ -15,7 +16,7 @@ namespace Dalrotia.OE.MiniGui
     /// Routes dashboard requests to the background service and opens the returned login link,
     /// either in an embedded window or through the URI launcher.
     /// </summary>
-    public class DashboardAccessor : IDashboardAccessor
+    public partial class DashboardAccessor : IDashboardAccessor
     {
         /// <summary>
         /// A shared instance is created lazily on first read of Instance; tests or hosts can swap

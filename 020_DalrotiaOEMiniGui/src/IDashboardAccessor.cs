@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Dalrotia.OE.Communicator.Interface;
+using Dalrotia.OE.WinCore.Interface; // (build) OpenDashboardParameters: the fuller WinCore copy (the MiniGui copy is left out)
 
 namespace Dalrotia.OE.MiniGui
 {

@@ -34,7 +34,7 @@ namespace Dalrotia.OE.MiniGui
                 return;
             }
 
-            var message = CommonMessages.GetServiceDeployRequestMessage(serviceIdentifier);
+            var message = CommonMessages.GetServiceDeployRequestMessage(serviceIdentifier, null, null);
 
             var isRequestSent = false;
             try
@@ -42,8 +42,8 @@ namespace Dalrotia.OE.MiniGui
                 // Authenticated send is preferred when the user can authenticate; an exception
                 // from either send leaves isRequestSent false.
                 isRequestSent = ViewModelHost.Instance.CommunicatorProxy.CanUserAuthenticate()
-                                    ? ViewModelHost.Instance.CommunicatorProxy.SendMessageWithAuthentication(message)
-                                    : ViewModelHost.Instance.CommunicatorProxy.SendMessageWithoutAuthentication(message);
+                                    ? ViewModelHost.Instance.CommunicatorProxy.SendMessageWithAuthentication(message, null).Success
+                                    : ViewModelHost.Instance.CommunicatorProxy.SendMessageWithoutAuthentication(message, null).Success;
             }
             catch (Exception e)
             {
@@ -70,8 +70,7 @@ namespace Dalrotia.OE.MiniGui
             }
 
             LoggerFacade.GetCurrentClassLogger().Debug("RequestRestartComputer sent");
-            var message = new Message(
-                new Message.MessageCommand("SVC.RESTART_REQUEST"));
+            var message = Message.CreateNotification("SVC.RESTART_REQUEST"); // the same id-less message; its constructor is protected now
 
             // Sent on the calling thread, unlike the install request.
             ViewModelHost.Instance.CommunicatorProxy.DispatchMessage(message, null);

@@ -33,6 +33,8 @@ using ILauncherMainWindow = Dalrotia.OE.UiCore.ILauncherMainWindow;
 using LoggerFacade = Dalrotia.OE.WinCore.LoggerFacade;
 using ISignatureValidator = Dalrotia.OE.Ui.ISignatureValidator;
 using RsaUiSignatureValidator = Dalrotia.OE.Ui.RsaUiSignatureValidator;
+using DashboardAccessor = Dalrotia.OE.MiniGui.DashboardAccessor; // (build) the MiniGui (020) holds it, with UriLauncherFactory
+using UriLauncherFactory = Dalrotia.OE.MiniGui.UriLauncherFactory;
 
 namespace Dalrotia.OE.Systray
 {

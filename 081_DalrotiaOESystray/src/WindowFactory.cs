@@ -7,6 +7,7 @@ using Dalrotia.OE.WinCore.Utility;
 using System;
 using Dalrotia.Acp;
 using Dalrotia.OE.Ui;
+using UriLauncherFactory = Dalrotia.OE.MiniGui.UriLauncherFactory; // (build) the MiniGui (020) holds it
 
 namespace Dalrotia.OE.Systray
 {

@@ -8,11 +8,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 	using Microsoft.Win32;
 	using System;
 	using System.IO;
+	using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log; // both usings above hold a Log: the host's one
+	using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 
 	/// <summary>
 	/// Boot time and the first-run flag are static, so every instance shares one measured value.
 	/// </summary>
-	public class BootTimeBackend : HostBaseService
+	public partial class BootTimeBackend : HostBaseService
 	{
         static BootTimeBackend()
         {

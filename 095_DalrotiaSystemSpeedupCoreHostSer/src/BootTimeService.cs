@@ -196,10 +196,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                     var newBootTime = new Dictionary<string, string>
                     {
-                        { BootOptimizerHistoryTableColumn.Timestamp.ToString(), TableHelper.FromDateTime(rebootTime) },
-                        { BootOptimizerHistoryTableColumn.Value.ToString(), ((uint)(bootTime)).ToString() },
-                        { BootOptimizerHistoryTableColumn.WasOptimizerDone.ToString(), TableHelper.FromBool(isGamingOptimizerDone) },
-                        { BootOptimizerHistoryTableColumn.BootTimeReason.ToString(), ((int)reason).ToString("d") }
+                        { BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(rebootTime) },
+                        { BootOptimizerHistoryTableColumn.BootTime.ToString(), ((uint)(bootTime)).ToString() },
+                        { BootOptimizerHistoryTableColumn.Optimized.ToString(), TableHelper.FromBool(isGamingOptimizerDone) },
+                        { BootOptimizerHistoryTableColumn.Reason.ToString(), ((int)reason).ToString("d") }
                     };
 
 					if (!DatabaseService.Insert("BootOptimizerHistory", newBootTime))
@@ -296,13 +296,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         //update the latest boot time in db 
                         var rowCondition = new Dictionary<string, string>
                         {
-                            { BootOptimizerHistoryTableColumn.Timestamp.ToString(), TableHelper.FromDateTime(timeOfLastBoot) }                           
+                            { BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(timeOfLastBoot) }                           
                         };
 
                         DatabaseService.Update("BootOptimizerHistory",
                             new Dictionary<string, string>
                             {
-                                { BootOptimizerHistoryTableColumn.BootTimeReason.ToString(), ((int) BootTimeReason.Update).ToString("d") }
+                                { BootOptimizerHistoryTableColumn.Reason.ToString(), ((int) BootTimeReason.Update).ToString("d") }
                             },
                             rowCondition);
 
@@ -427,7 +427,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             var condition = new Dictionary<string, string>
             {
-                { BootOptimizerHistoryTableColumn.WasOptimizerDone.ToString(), "1" }
+                { BootOptimizerHistoryTableColumn.Optimized.ToString(), "1" }
             };
 
             DatabaseBackendExecuteResults result = DatabaseService.Select("BootOptimizerHistory", condition);
@@ -508,10 +508,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {
                         var newData = new Dictionary<string, string>
                         {
-                            { BootOptimizerHistoryTableColumn.Timestamp.ToString(), TableHelper.FromDateTime(historyItem.Key) },
-                            { BootOptimizerHistoryTableColumn.Value.ToString(), historyItem.Value.Item1.ToString() },
-                            { BootOptimizerHistoryTableColumn.WasOptimizerDone.ToString(), TableHelper.FromBool(historyItem.Value.Item2) },
-                            { BootOptimizerHistoryTableColumn.BootTimeReason.ToString(), ((int)historyItem.Value.Item3).ToString("d")}
+                            { BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(historyItem.Key) },
+                            { BootOptimizerHistoryTableColumn.BootTime.ToString(), historyItem.Value.Item1.ToString() },
+                            { BootOptimizerHistoryTableColumn.Optimized.ToString(), TableHelper.FromBool(historyItem.Value.Item2) },
+                            { BootOptimizerHistoryTableColumn.Reason.ToString(), ((int)historyItem.Value.Item3).ToString("d")}
                         };
 
                         // Written as new rows, so later reads take these values from the database
@@ -534,7 +534,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             //query all entries, index of optimization is index on db-based enumeration 
             var condition = new Dictionary<string, string>
             {
-                {BootOptimizerHistoryTableColumn.Value.ToString(), "? < " + 900u } //bigger than timeout value will be ignored
+                {BootOptimizerHistoryTableColumn.BootTime.ToString(), "? < " + 900u } //bigger than timeout value will be ignored
             };
 
             //get data from bootoptimizerhistory-table
@@ -547,12 +547,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             int index = 0;
             foreach (var resultItem in result)
             {
-                var time = TableHelper.ToDateTime(resultItem[BootOptimizerHistoryTableColumn.Timestamp.ToString()]);
+                var time = TableHelper.ToDateTime(resultItem[BootOptimizerHistoryTableColumn.Date.ToString()]);
                 try
                 {
-                    var value = Convert.ToUInt32(TableHelper.ToLong(resultItem[BootOptimizerHistoryTableColumn.Value.ToString()]));
-                    var wasOptimized = TableHelper.ToBool(resultItem[BootOptimizerHistoryTableColumn.WasOptimizerDone.ToString()]);
-                    var reason = (BootTimeReason)TableHelper.ToInt(resultItem[BootOptimizerHistoryTableColumn.BootTimeReason.ToString()]);
+                    var value = Convert.ToUInt32(TableHelper.ToLong(resultItem[BootOptimizerHistoryTableColumn.BootTime.ToString()]));
+                    var wasOptimized = TableHelper.ToBool(resultItem[BootOptimizerHistoryTableColumn.Optimized.ToString()]);
+                    var reason = (BootTimeReason)TableHelper.ToInt(resultItem[BootOptimizerHistoryTableColumn.Reason.ToString()]);
 
                     sortedResult.Add(time, new Tuple<uint, bool, BootTimeReason>(value, wasOptimized, reason));
                     if (wasOptimized)

@@ -27,7 +27,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private bool _cancelled;
         private System.Threading.Tasks.Task _task;
         private List<DuplicateFile> _duplicateFiles;
-        private List<string> _excludedPaths = GetExcludedPaths();
+        private List<string> _excludedPaths = GetExcludedPaths().FindAll(p => p.Length > 0); // a folder this system lacks (empty path) would match every path
 
         [Dependency]
         public IRegistryBackend RegistryBackend { get; set; }

@@ -15,6 +15,7 @@ using System.Linq;
 using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
+using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
@@ -39,7 +40,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// Built once per instance, so a scan never reports files under Windows, either Program
         /// Files folder or shared application data.
         /// </summary>
-        private readonly List<string> _excludedPaths = GetExcludedPaths();
+        private readonly List<string> _excludedPaths = GetExcludedPaths().FindAll(p => p.Length > 0); // a folder this system lacks (empty path) would match every path
 
         [Dependency]
         public IRegistryBackend RegistryBackend { get; set; }

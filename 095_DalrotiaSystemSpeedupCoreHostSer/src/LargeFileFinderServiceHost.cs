@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
@@ -54,7 +55,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// System folders are never offered for deletion. They are matched by substring in
         /// DetectLargeFiles.
         /// </summary>
-        private List<string> _excludedPaths = GetExcludedPaths();
+        private List<string> _excludedPaths = GetExcludedPaths().FindAll(p => p.Length > 0); // a folder this system lacks (empty path) would match every path
 
         private static List<string> GetExcludedPaths()
         {

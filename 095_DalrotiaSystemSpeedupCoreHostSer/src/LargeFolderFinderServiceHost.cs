@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Threading.Tasks;
+using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;

@@ -15,8 +15,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
     internal partial class PowerModeService : HostBaseService 
     {
+        [Dependency]
         public ISettingsServiceHost Settings { get; set; }
+        [Dependency]
         public ILicenseServiceHost License { get; set; }
+        [Dependency]
         public IUnityContainer Container { get; set; }
 
         private void OnSystemIsReady(object sender, EventArgs eventArgs)

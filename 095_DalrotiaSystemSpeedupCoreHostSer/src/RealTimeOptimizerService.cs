@@ -19,6 +19,9 @@ using Microsoft.Win32.TaskScheduler;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
+    using Action = System.Action; // not the Task Scheduler's
+    using Log = Dalrotia.Optimizer.Common.Tools.Log; // the calls below log with this Log's modules
+    using ExclusionList = Dalrotia.SystemSpeedup.Core.Host.Services.RealTimeOptimizerExclusionList; // the call below names the exclusion list, which lacks it
     /// <summary>
     /// Keeps in-memory copies of the registry-backed process lists and an icon cache keyed by
     /// process name. It also reads the boost value that the optimizer process writes to shared

@@ -14,6 +14,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private int position = 0;
         private int percentage = 0;
 
+        /// <summary>Called by the power mode service (PowerModeService) when a switch is over: the lines are dropped and reads report it completed.</summary>
+        public void Clear()
+        {
+            log.Clear();
+            position = 0;
+            percentage = 100;
+        }
+
         public void Add(string logString, int percentage)
         {
             log.Add(logString);

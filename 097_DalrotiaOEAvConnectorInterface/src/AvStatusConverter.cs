@@ -9,7 +9,7 @@ namespace Dalrotia.OE.AvConnector.Interface
     /// <summary>
     /// A collection of methods used to convert various Dalrotia data types to one another.
     /// </summary>
-    public static class AvStatusConverter
+    public static partial class AvStatusConverter
     {
         /// <summary>
         /// Returns a unix time from the specified DateTime value.

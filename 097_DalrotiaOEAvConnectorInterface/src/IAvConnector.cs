@@ -35,7 +35,9 @@ namespace Dalrotia.OE.AvConnector.Interface
         ActiveWithWarning = 6,
         ActiveWithError = 7,
         // Members the service host (061) uses that the enum lacked.
-        Enabled = Active, Warn = NotActive
+        Enabled = Active, Warn = NotActive,
+        // Members the AV app-statuses repository (098) uses that the enum lacked.
+        Installed = Active, Disabled = NotActive
     }
 
     /// <summary>

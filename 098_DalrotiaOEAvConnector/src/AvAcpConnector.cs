@@ -20,7 +20,8 @@ namespace Dalrotia.OE.AvConnector
     /// </summary>
     [Export(typeof(IServiceStatusProvider))]
     [Export(typeof(IAvConnector))]
-    public class AvAcpConnector : DesktopApplicationConnector, IAvConnector, IDisposable
+    [Export(typeof(IAvInstallLocationProvider))] // the install folder the AV app-statuses repository (Acp/AvAppStatusesRepository) reads; nothing else exports it
+    public class AvAcpConnector : DesktopApplicationConnector, IAvConnector, IDisposable, IAvInstallLocationProvider
     {
         /// <summary>
         /// Production entry point; the first retry delay after a failed status read is ten seconds.

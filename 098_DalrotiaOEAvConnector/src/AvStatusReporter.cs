@@ -217,7 +217,7 @@ namespace Dalrotia.OE.AvConnector
         /// </summary>
         private AvEventReader GetAvEventReader()
         {
-            return this.databaseReader ?? (this.databaseReader = new AvEventReader(CompositionContainer.GetExportedValue<Acp.IAcpMessageBroker>()));
+            return this.databaseReader ?? (this.databaseReader = new AvEventReader(CompositionContainer.GetExportedValue<Dalrotia.Acp.IAcpMessageBroker>()));
         }
 
         public void Dispose()

@@ -4,7 +4,7 @@ using Dalrotia.OE.WinCore.Interface;
 
 namespace Dalrotia.OE.Communicator.Interface
 {
-    public interface ICommunicatorClientProxy : IClientProxy, IDisposable
+    public partial interface ICommunicatorClientProxy : IClientProxy, IDisposable
     {
         event EventHandler<MessageReceivedEventArgs<Message>> MessageReceived;
         

@@ -63,6 +63,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
     public class LargeFolderInfo : DefaultResponse
     {
         public bool HasAccess { get; set; }
+        public bool IsRootDirectory { get; set; } // set by the host's large folder finder (095), declared nowhere
         public string Name { get; set; }
         public string FullPath { get; set; }
         /// <summary>

@@ -21,6 +21,17 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public string Name { get; set; }
         public string Type { get; set; }
         public string Location { get; set; }
+
+        // used by the host's boot watch (095), declared nowhere: the entry's target and its line in the watch list (name, tab, path)
+        public string Path { get; set; }
+
+        public override string ToString() => Name + "\t" + Path;
+
+        public static StartupGuardItem FromString(string line)
+        {
+            var parts = (line ?? string.Empty).Split('\t');
+            return new StartupGuardItem { Name = parts[0], Path = parts.Length > 1 ? parts[1] : null };
+        }
     }
 
     [Serializable]

@@ -17,7 +17,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
     public interface ICpuUsageServiceHost : ICpuUsageServiceBase { }
 
-    public interface IDefragmenterServiceHost : IDefragmenterServiceBase { }
+    public interface IDefragmenterServiceHost : IDefragmenterServiceBase, IDefragmenterServiceEvents { } // the boot optimizer (095 HostBootApplyService) follows OnProgress
 
     public interface IDesktopCleanerServiceHost : IDesktopCleanerServiceBase { }
 

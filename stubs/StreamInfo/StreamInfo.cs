@@ -9,5 +9,7 @@ namespace System.IO
         public string FullName { get; }
 
         public FileStream Open(FileMode mode, FileAccess access) => new FileStream(FullName, mode, access, FileShare.None);
+
+        public FileStream Open() => Open(FileMode.OpenOrCreate, FileAccess.ReadWrite);
     }
 }

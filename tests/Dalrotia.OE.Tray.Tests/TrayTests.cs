@@ -165,6 +165,40 @@ namespace Dalrotia.OE.Tray.Tests
             }
         }
 
+        [Fact]
+        public void ServiceListFromTheHostKeepsEachStatusAndAFailedInstallIsReportedFirst()
+        {
+            MessageSerializer.RegisterMessages(ServicesInfoMessages.MessageDescriptors);
+            var models = new ServiceModelDictionary();
+            foreach (var (id, status) in new[] { ("speedup", ServiceModel.Status.RebootRequired), ("antivirus", ServiceModel.Status.InstallFailed) })
+                models[id] = new ServiceModel { ServiceIdentifier = id, CurrentStatus = status };
+            var wire = MessageSerializer.SerializeMessage(Message.CreateResponse("7", "SVC.GET_SERVICEMODEL_LIST.SUCCESS", models));
+            var received = (Message<ServiceModelDictionary>)MessageSerializer.DeSerializeMessage(wire);
+
+            var list = new ServiceList();
+            var reported = new List<string>();
+            new ServicesStatus(list).ServiceStatusChangedExtended += (s, e) => reported.Add(e.ServiceIdentifier + ":" + e.ServiceStatus);
+            list.UpdateServiceList(received.Parameters);
+            Assert.Equal(ServiceModel.Status.RebootRequired, list.ServiceModels[0].CurrentStatus);
+
+            // Once the install failure is gone the restart is reported; then the last install failure again.
+            var fixedAv = new ServiceModel { ServiceIdentifier = "antivirus", CurrentStatus = ServiceModel.Status.Installed };
+            list.UpdateServiceModelList(new List<ServiceModel> { fixedAv });
+            list.UpdateServiceModelList(new List<ServiceModel> { new ServiceModel { ServiceIdentifier = "speedup", CurrentStatus = ServiceModel.Status.Installed } });
+            Assert.Equal(new[] { "antivirus:InstallFailed", "speedup:RebootRequired", "antivirus:Installed" }, reported);
+        }
+
+        [Fact]
+        public void ShownIpmIsCountedAtTheBackendsCounters()
+        {
+            var broker = new AcpMessageBroker("launcher");
+            Request counted = null;
+            broker.RegisterResource(new ResourceLocation("backend", "/v2/counters"), request => counted = request);
+            new IpmCounter(new Dalrotia.OE.WinCore.RemoteResources.CounterRemoteResource(broker, new SynchronizedAcpRequester(broker))).CountIpmShown("spring");
+            Assert.Equal("POST", counted?.Verb);
+            Assert.StartsWith("ipm_shown.spring.", ((SingleResourceDocument<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.Counter>)counted.Payload).Data.Attributes.Increment);
+        }
+
         private sealed class LoginAccessor : IConnectWebAccessorFactory, IConnectWebAccessor
         {
             public string Section;

@@ -150,8 +150,8 @@ public class WorkerJobsTests : IDisposable
             var proxies = ui.Registrations.Where(r => r.RegisteredType.Name.EndsWith("ServiceClient") && r.RegisteredType != typeof(IConnectionServiceClient))
                 .Select(r => ui.Resolve(r.RegisteredType, r.Name)).Cast<ClientBaseService>()
                 .Select(p => new { Proxy = p.GetType().Name, Type = (Type)Get(p, "HostServiceType"), Name = (string)Get(p, "HostServiceRegistrationName") }).ToList();
-            // Still open on the host side: the host registers one unnamed RepairService while the repair proxies ask for their cleaner's name.
-            var open = new[] { "JunkRepairService", "RegistryRepairService", "PrivacyRepairService" };
+            // Proxies whose host service is still open on the host side (none: the repair proxies reach the repair registered under their cleaner's name).
+            var open = new string[0];
             Assert.True(proxies.Count > 40);
             Assert.Empty(proxies.Where(p => _container.Registrations.Any(r => r.RegisteredType == p.Type) && !_container.IsRegistered(p.Type, p.Name))
                 .Select(p => p.Proxy).Except(open));

@@ -36,6 +36,12 @@ namespace Dalrotia.OE.UiCore
                 }
             }
 
+            /// <summary>An auto-hiding taskbar leaves every screen's working area whole.</summary>
+            public static bool IsAutoHideEnabled()
+            {
+                return Screen.AllScreens.All(s => s.Bounds == s.WorkingArea);
+            }
+
             public TaskBarEdge GetTaskBarEdge()
             {
                 return GetTaskBarEdge(TaskBarScreen());

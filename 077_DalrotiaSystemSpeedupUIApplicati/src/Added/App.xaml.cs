@@ -59,6 +59,8 @@ namespace Dalrotia.SystemSpeedup.UI.Application
             _container.RegisterInstance<Window>("MainWindow", shell);
             ((Infrastructure.Presentation.IViewModelEvents)shell.DataContext).OnShowView();
             shell.ShowDialog();
+            // clean up the service proxy on exit (as the Optimizer's 038 App does)
+            ((Core.Client.Services.IClientServicesModule)_container.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName)).ShutDown();
             Shutdown(0);
         }
     }

@@ -19,6 +19,8 @@ namespace Dalrotia.OE.Systray
         private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(LoggerFacade.GetCurrentClassLogger);
         private DuplexChannelFactory<ICommunicatorService> factory;
         private ICommunicatorService channel;
+        private BackendConnectionStateProvider connectionState;
+        private System.Threading.Timer registrationPoll;
 
         public CommunicatorClientProxy(ICommunicatorCallbacks callbacks)
         {
@@ -32,10 +34,48 @@ namespace Dalrotia.OE.Systray
 
         public event EventHandler<EventArgs> Disconnected;
 
+        public event EventHandler<EventArgs> ConnectedToCommunicator;
+
         public CommunicationState ChannelCommunicationState =>
             (channel as ICommunicationObject)?.State ?? CommunicationState.Closed;
 
         public bool IsConnected => ChannelCommunicationState == CommunicationState.Opened;
+
+        public bool IsConnectedToCommunicator => IsConnected;
+
+        public void DispatchMessage(Message message, IMessageHandler responseMessageHandler)
+        {
+            Send(message, responseMessageHandler, null, false);
+        }
+
+        /// <summary>As the host's communicator last reported it (asked on connecting, then told on every change).</summary>
+        public bool CanUserAuthenticate() => connectionState?.CanUserAuthenticate ?? false;
+
+        /// <summary>The host's communicator decides how to authenticate a message; false when the host is not connected.</summary>
+        public SendMessageResult SendMessageWithAuthentication(Message message, IMessageHandler responseMessageHandler)
+        {
+            if (channel == null)
+                return new SendMessageResult(false, "Not connected to the service host");
+            Send(message, responseMessageHandler, null, true);
+            return new SendMessageResult(true);
+        }
+
+        public SendMessageResult SendMessageWithoutAuthentication(Message message, IMessageHandler responseMessageHandler) =>
+            SendMessageWithAuthentication(message, responseMessageHandler);
+
+        /// <summary>Asks the host every poll interval whether the user can authenticate, until it can or the timeout passed.</summary>
+        public void PeriodicallyCheckAnonymousUserRegistration(string token, TimeSpan pollInterval, TimeSpan pollTimeout)
+        {
+            var end = DateTime.UtcNow + pollTimeout;
+            registrationPoll?.Dispose();
+            registrationPoll = new System.Threading.Timer(state =>
+            {
+                if (CanUserAuthenticate() || DateTime.UtcNow >= end)
+                    registrationPoll?.Dispose();
+                else if (connectionState != null)
+                    DispatchRequestAsync(Message.CreateRequest(CommunicatorMessages.CanUserAuthenticate), null, connectionState);
+            }, null, pollInterval, pollInterval);
+        }
 
         public bool Connect()
         {
@@ -49,7 +89,9 @@ namespace Dalrotia.OE.Systray
                 ((ICommunicationObject)channel).Faulted += (sender, args) => Disconnected.SafeInvoke(this, EventArgs.Empty);
                 ((ICommunicationObject)channel).Closed += (sender, args) => Disconnected.SafeInvoke(this, EventArgs.Empty);
                 channel.IsAlive();
+                connectionState = new BackendConnectionStateProvider(this);
                 Connected.SafeInvoke(this, EventArgs.Empty);
+                ConnectedToCommunicator.SafeInvoke(this, EventArgs.Empty);
                 return true;
             }
             catch (Exception ex)

@@ -15,6 +15,7 @@ using Dalrotia.OE.WinCore.Interface;
 using Dalrotia.OE.WinCore.Utility;
 using ServiceStack.Text;
 using Message = Dalrotia.OE.WinCore.Interface.Message;
+using IUriLauncher = Dalrotia.OE.MiniGui.IUriLauncher;
 
 namespace Dalrotia.OE.UiCore
 {
@@ -117,47 +118,6 @@ namespace Dalrotia.OE.UiCore
         public void Execute(OpenActionData openActionData)
         {
             processStarter.Start(new ProcessStartInfo(openActionData.Value.Path, openActionData.Value.Arguments ?? string.Empty) { UseShellExecute = true });
-        }
-    }
-
-    /// <summary>Opens web pages in the user's browser.</summary>
-    public interface IUriLauncher
-    {
-        void OpenSecureWebPage(Uri uriToOpen);
-
-        void OpenLocalWebPage(Uri uriToOpen);
-    }
-
-    public static class UriLauncherFactory
-    {
-        public static IUriLauncher Create()
-        {
-            return new ShellUriLauncher(new ProcessStarter());
-        }
-
-        private sealed class ShellUriLauncher : IUriLauncher
-        {
-            private readonly IProcessStarter processStarter;
-
-            public ShellUriLauncher(IProcessStarter processStarter)
-            {
-                this.processStarter = processStarter;
-            }
-
-            public void OpenSecureWebPage(Uri uriToOpen)
-            {
-                if (uriToOpen.Scheme != Uri.UriSchemeHttps)
-                {
-                    throw new ArgumentException("Only https pages are opened: " + uriToOpen, "uriToOpen");
-                }
-
-                processStarter.Start(new ProcessStartInfo(uriToOpen.AbsoluteUri) { UseShellExecute = true });
-            }
-
-            public void OpenLocalWebPage(Uri uriToOpen)
-            {
-                processStarter.Start(new ProcessStartInfo(uriToOpen.AbsoluteUri) { UseShellExecute = true });
-            }
         }
     }
 
@@ -475,60 +435,6 @@ namespace Dalrotia.OE.UiCore
             {
                 launcherReadyIndicator.SetReady();
             }
-        }
-    }
-
-    /// <summary>Opens dashboard pages with a one-time login URL that the backend generates ("AUTH.LOGIN.GENERATE_OTLU").</summary>
-    public class DashboardAccessor : IDashboardAccessor
-    {
-        private readonly IMessageBroker messageBroker;
-        private readonly IUriOpener uriOpener;
-
-        public DashboardAccessor(ICommunicatorClientProxy communicatorClientProxy, IUriOpener uriOpener)
-        {
-            messageBroker = (IMessageBroker)communicatorClientProxy;
-            this.uriOpener = uriOpener;
-            MessageSerializer.RegisterMessages(OneTimeLoginUrlMessages.MessageDescriptors);
-            messageBroker.RegisterMessageHandler((message, session, acl) => OnOtlu(message as Message<OneTimeLoginResponse>), OneTimeLoginUrlMessages.GenerateOtluSuccess);
-            messageBroker.RegisterMessageHandler((message, session, acl) => uriOpener.OpenConnectionErrorPage(), OneTimeLoginUrlMessages.GenerateOtluError);
-        }
-
-        public void OpenDashboard(WinCore.Interface.OpenDashboardParameters parameters)
-        {
-            messageBroker.DispatchRequestAsync(Message.CreateRequest(OneTimeLoginUrlMessages.GenerateOtlu, new OneTimeLoginUrlData
-            {
-                Section = parameters.Section,
-                Service = parameters.Service,
-                Slider = parameters.Slider,
-                Lightbox = parameters.Lightbox,
-                ExtraParameters = parameters.ExtraParams,
-                Target = parameters.Target,
-                WindowId = parameters.WindowId,
-                ProductAcronym = parameters.ProductAcronym,
-                WindowPosition = parameters.WindowPosition,
-                Source = parameters.Source
-            }), null, null);
-        }
-
-        public void OpenAfterInstallPage(Dictionary<string, string> extraParams)
-        {
-            OpenDashboard(new WinCore.Interface.OpenDashboardParameters { Section = "afterinstall", ExtraParams = extraParams });
-        }
-
-        public void OpenDashboardLoginPage()
-        {
-            OpenDashboard(new WinCore.Interface.OpenDashboardParameters { Section = "login" });
-        }
-
-        private void OnOtlu(Message<OneTimeLoginResponse> response)
-        {
-            if (response?.Parameters?.OTLU == null)
-            {
-                return;
-            }
-
-            uriOpener.SetLauncherReady(response.Parameters.Target, response.Parameters.OTLU);
-            uriOpener.OpenUri(response.Parameters.OTLU, response.Parameters.Target, response.Parameters.WindowId, default(WindowPosition));
         }
     }
 

@@ -70,6 +70,25 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IManualProductUpdateServiceHost, ManualProductUpdateService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IErrorReportServiceHost, ErrorReportService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDefragmenterServiceHost, DefragmenterService>(new SessionControlledLifetimeManager(Container));
+            // Boot time, power modes, utils, restore points and the real-time optimizer (lifetimes as in the Optimizer host, 030).
+            Container.RegisterType<IBootTimeServiceHost, BootTimeService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IPowerModeServiceHost, PowerModeService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IUtilsServiceHost, UtilsService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<ISystemRestoreServiceHost, SystemRestoreService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IRealTimeOptimizerServiceHost, RealTimeOptimizerService>(new ContainerControlledLifetimeManager());
+            // The startup optimizer's scan, apply, protect and watch services, the master scan and clean over them.
+            Container.RegisterType<IBootProtectServiceHost, BootProtectService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IBootScanServiceHost, HostBootScanService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IBootApplyServiceHost, HostBootApplyService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IBootWatchServiceHost, BootWatchService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IMasterScannerServiceHost, HostMasterScannerService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IMasterCleanerServiceHost, HostMasterCleanerService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IDiskOptimizerServiceHost, DiskOptimizerService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IDuplicateFileFinderServiceHost, DuplicateFileFinderService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<ILargeFileFinderServiceHost, LargeFileFinderServiceHost>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IEmptyFileFinderServiceHost, EmptyFileFinderServiceHost>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<ILargeFolderFinderServiceHost, LargeFolderFinderServiceHost>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IFileSearchServiceHost, FileSearchServiceHost>(new SessionControlledLifetimeManager(Container));
             try
             {
                 // One scanner per cleaner (Internet has none), each running the device optimization worker.
@@ -77,7 +96,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     if (cleanerName != CleanerName.Internet)
                         Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
                             new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
-                Container.RegisterType<IRepairServiceHost, RepairService>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IRepairServiceHost, RepairService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(RepairService.FeaturesOf(null)));
+                foreach (var cleanerName in new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy })
+                    Container.RegisterType<IRepairServiceHost, RepairService>(cleanerName.ToString(), new ContainerControlledLifetimeManager(),
+                        new InjectionConstructor(RepairService.FeaturesOf(cleanerName)));
                 Container.RegisterType<IResultItemsServiceHost, HostResultItemsService>(new ContainerControlledLifetimeManager());
             }
             catch (Exception exception)
@@ -110,6 +132,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Container.RegisterType<IBootOptimizerBackend, BootOptimizerBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IExclusionListBackend, ExclusionListBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<INetworkTrafficBackend, NetworkTrafficBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IBootTimeBackend, BootTimeBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IPowerSchemeManagerBackend, PowerSchemeManagerBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IBootScanRulesBackend, BootScanRulesBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IBootApplyBackend, BootApplyBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IDiskOptimizerBackend, DiskOptimizerBackend>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<IUninstallerBackend, UninstallerBackend>(new SessionControlledLifetimeManager(Container));
+                // The file finders' virtual file system (117), as the Optimizer host (030) registered its own.
+                Container.RegisterType<Common.Library.VirtualFileSystem.IFileSystemLoaderFactory, Common.Library.VirtualFileSystem.FileSystemLoaderFactory>(new ContainerControlledLifetimeManager());
+                Container.RegisterType<Common.Library.VirtualFileSystem.IFileSystemItemFactory, Common.Library.VirtualFileSystem.FileSystemItemFactory>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<Startup.StartupSearchHelper>(new ContainerControlledLifetimeManager(),
                     new InjectionConstructor(Dalrotia.SystemSpeedup.Core.Common.Library.GlobalFunctions.IsWin8OrHigher()));
                 Container.RegisterType<Startup.StartupChangeHelper>(new ContainerControlledLifetimeManager(),

@@ -304,12 +304,12 @@ namespace Dalrotia.OE.AvConnector.Acp
                                           InstallDir = this.avInstallLocationProvider.GetInstallLocation(),
                                           IsServerOs = WindowsInfo.OsType == OsType.Server,
                                           LastUpdate = AvStatusConverter.DateTimeFromUnixTime(avGeneralInfoData.LastUpdateDate),
-                                          LicenseExpirationDate = AvStatusConverter.DateTimeFromUnixTime(avGeneralInfoData.AvLicenseExpirationDate),
-                                          LicenseSerial = avGeneralInfoData.AVSerialNumber,
+                                          LicenseExpirationDate = AvStatusConverter.DateTimeFromUnixTime(avGeneralInfoData.LicenseExpirationDate),
+                                          LicenseSerial = avGeneralInfoData.SerialNumber,
                                           LicenseType = AvStatusConverter.GetLicenseTypeString(avGeneralInfoData.LicenseType),
-                                          ProductId = avGeneralInfoData.AvProductID,
+                                          ProductId = avGeneralInfoData.ProductId,
                                           VdfDate = AvStatusConverter.DateTimeFromUnixTime(avGeneralInfoData.VDFLastUpdate),
-                                          Version = avGeneralInfoData.AVProductVersion
+                                          Version = avGeneralInfoData.ProductVersion
                                       }
                    };
         }

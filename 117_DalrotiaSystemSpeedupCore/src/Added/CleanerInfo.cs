@@ -1,5 +1,5 @@
 // Added: the cleaner descriptions the scheduled tasks (095) and the UI (140) read from GlobalDefinitions.SupportedScanners,
-// and the power status the periodic merge scan checks, declared nowhere; written from their callers.
+// and the power calls the periodic merge scan, the power scheme backend and the utils service (095) make, declared nowhere; written from their callers.
 using System;
 using System.Runtime.InteropServices;
 
@@ -24,16 +24,27 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     public static class PowerApi
     {
         [StructLayout(LayoutKind.Sequential)]
-        private struct SYSTEM_POWER_STATUS
+        public struct SystemPowerStatus
         {
-            public byte ACLineStatus, BatteryFlag, BatteryLifePercent, SystemStatusFlag;
+            public byte flgACLineStatus, flgBattery, BatteryLifePercent, SystemStatusFlag;
             public int BatteryLifeTime, BatteryFullLifeTime;
         }
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        private static extern bool GetSystemPowerStatus(out SYSTEM_POWER_STATUS status);
+        public static extern bool GetSystemPowerStatus(out SystemPowerStatus status);
+
+        // The active power overlay (the battery slider's scheme), powrprof's own exports.
+        [DllImport("powrprof.dll")]
+        public static extern uint PowerGetActualOverlayScheme(ref Guid overlayScheme);
+
+        [DllImport("powrprof.dll")]
+        public static extern uint PowerSetActiveOverlayScheme(ref Guid overlayScheme);
 
         /// <summary>True when the machine runs on battery (AC line offline).</summary>
-        public static bool OnBattery() => GetSystemPowerStatus(out var status) && status.ACLineStatus == 0;
+        public static bool OnBattery() => GetSystemPowerStatus(out var status) && status.flgACLineStatus == 0;
+
+        public static void Reboot() => SystemShutdown.Start(ShutdownMode.Restart);
+
+        public static void Shutdown() => SystemShutdown.Start(ShutdownMode.Shutdown);
     }
 }

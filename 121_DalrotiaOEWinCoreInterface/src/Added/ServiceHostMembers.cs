@@ -288,6 +288,8 @@ namespace Dalrotia.OE.WinCore.Interface
         [DataMember(Name = "productAcronym")] public string ProductAcronym { get; set; }
         [DataMember(Name = "windowPosition")] public string WindowPosition { get; set; }
         [DataMember(Name = "source")] public string Source { get; set; }
+        /// <summary>Set when the dashboard of an administrator's profile is asked for.</summary>
+        [DataMember(Name = "administratorId")] public ulong? AdministratorId { get; set; }
     }
 
     /// <summary>The backend's answer: the one-time login URL and where to open it.</summary>

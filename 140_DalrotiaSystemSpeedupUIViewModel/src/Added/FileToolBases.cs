@@ -29,6 +29,20 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                     System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(side, side));
             }
         }
+
+        /// <summary>The file's associated icon, read off the UI thread (null when the file is gone).</summary>
+        public static System.Drawing.Icon LoadIcon(string path) => File.Exists(path) ? System.Drawing.Icon.ExtractAssociatedIcon(path) : null;
+
+        /// <summary>Turns a loaded icon into an image on the UI thread and frees the icon.</summary>
+        public static ImageSource ConvertAndClosecon(System.Drawing.Icon icon)
+        {
+            if (icon == null) return null;
+            using (icon)
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty,
+                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+        }
     }
 
     /// <summary>Maps paths on network drives to their UNC form and back (mpr.dll); other paths stay as they are.</summary>

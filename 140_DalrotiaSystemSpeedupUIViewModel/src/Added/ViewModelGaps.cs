@@ -181,6 +181,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
     public enum SearchOptions { NameOrPath, Folder, Other }
 
+    /// <summary>A boot service row of a BootOptimizerServicesGroupInfo: found by its id, badged with the group.</summary>
+    public class BootOptimizerServicesItemInfo { public int Id { get; set; } public bool ShowProBadge { get; set; } }
+
     public enum GridPattern { TwoTexts_TwoNumbers, TwoTexts_ThreeNumbers, TwoTexts_ThreeNumbers_PlusDots }
 
     public enum DataShredderPage { Parent, Editor, Progress, Result }
@@ -338,6 +341,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public ICommand Command { get; set; }
         public IDiskExplorerServiceClient DiskExplorerService { get; set; }
         public DiskExplorerFolder Folder { get; set; }
+        /// <summary>The folder's path as the host resolves it for this session (empty when it can't).</summary>
+        public string FolderPath => DiskExplorerService?.GetFolderInfo(new DiskExplorerFolderInfoArgs
+            { Folder = Folder, SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId })?.Path;
     }
 
     public class DiskOverviewInfo : NotifyingItem
@@ -347,6 +353,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public long FreeSize { get; set; }
         public bool FirstItem { get; set; }
         public object Texts { get; set; }
+        public ICommand SmartDetailsCommand { get; set; }
+        private int _smartStatus;
+        /// <summary>The drive's SMART status as a SmartStatus number (the view's triggers read 1-3).</summary>
+        public int SmartStatus { get { return _smartStatus; } set { _smartStatus = value; Update("SmartStatus"); } }
     }
 
     public class BootOptimizerModeInfo : NotifyingItem

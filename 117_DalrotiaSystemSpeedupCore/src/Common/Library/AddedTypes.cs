@@ -2,25 +2,7 @@
 // Optimizer has (031/043) start from its members, plus the ones the SystemSpeedup code uses.
 using System;
 
-namespace Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem
-{
-    /// <summary>A file or folder entry of the virtual file system.</summary>
-    [Serializable]
-    public class BasicInfo
-    {
-    }
-
-    public enum KnownFileTypes
-    {
-        Archive,
-        Audio,
-        Document,
-        Graphics,
-        Image,
-        Other,
-        Video
-    }
-}
+// The VirtualFileSystem types (BasicInfo, KnownFileTypes ...) are in src/Added/VirtualFileSystem/.
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.Defragmenter
 {
     public enum DefragmenterMode

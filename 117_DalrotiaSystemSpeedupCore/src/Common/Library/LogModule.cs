@@ -159,6 +159,17 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         BackgroundServices = WinServices,
         // used by the ACP service (095), declared nowhere
         UPTimeService = Communication,
-        SystemSpeedupHost = Service
+        SystemSpeedupHost = Service,
+        // used by the host's defrag scanner and repair (095), declared nowhere
+        DefragmenterEngine = Defrag,
+        RepairBackend_Defrag = Defrag,
+        // used by the file finders, file search and cleanup rules (095), declared nowhere
+        DuplicateFinder = General,
+        FileFinder = General,
+        SSLargeFolderFinder = General,
+        FileSearchServiceHost = General,
+        LargeFiles = General,
+        SUS = General,
+        Optimexe = JunkCleaner
     }
 }

@@ -969,6 +969,10 @@ namespace Dalrotia.Optimizer.Common.Tools
         TRAY = Tray,
         TrayLogic = Tray,
         Acp = Communication, // the ACP resources (117)
+        // used by the host's real-time optimizer service (095), declared nowhere
+        SpotLight = Service,
+        Registry = Service,
+        RealTimeOptimizerService = RealTimeOptimizer,
         Any = 4294967295u
     }
 }

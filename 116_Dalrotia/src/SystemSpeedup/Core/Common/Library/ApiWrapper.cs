@@ -15,6 +15,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         public const string UserRegKey = @"HKEY_CURRENT_USER\Software\Dalrotia\Speedup";
         // used by the error report services (095, 127), declared nowhere: where reports go, the "SentryDsn" value under the product key; none (no upload) when unset
         public static string SentryDsn => Microsoft.Win32.Registry.GetValue(RegKey, "SentryDsn", null) as string ?? string.Empty;
+        // used by the boot services and the real-time optimizer service (095), declared nowhere: the Spotlight companion mode, General\SpotlightMode as the maintenance task (085) reads it
+        public static bool SpotlightMode => RegistryHelper.ReadInteger(System.IO.Path.Combine(RegKey, "General"), "SpotlightMode", 0) != 0;
         // used by the scheduled tasks (095) and the UI (140), declared nowhere: the cleaners with a scanner service (CleanerName names)
         public static readonly CleanerInfoItem[] SupportedScanners =
         {

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Infrastructure.Database;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+using DatabaseModule = Dalrotia.SystemSpeedup.Core.Host.Database.Module;
+using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
+
+namespace Dalrotia.SystemSpeedup.Tests
+{
+    /// <summary>The host's file finders (095) on a temp tree, resolved from the host Module as the host program joins them.</summary>
+    public class FinderTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssf-" + Guid.NewGuid().ToString("N"));
+        private readonly UnityContainer _container = new UnityContainer();
+        private readonly int _session = Process.GetCurrentProcess().SessionId;
+
+        public FinderTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _container.RegisterType<IModule, DatabaseModule>(typeof(DatabaseModule).FullName, new ContainerControlledLifetimeManager());
+            var db = (DatabaseModule)_container.Resolve<IModule>(typeof(DatabaseModule).FullName);
+            db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
+            db.Initialize();
+            _container.Resolve<HostModule>().Initialize();
+        }
+
+        public void Dispose()
+        {
+            _container.Resolve<IDatabaseService>().Dispose();
+            _container.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private string Write(string name, byte[] content)
+        {
+            var path = Path.Combine(_dir, "tree", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, content);
+            return path;
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            var until = DateTime.Now.AddSeconds(60);
+            while (!done() && DateTime.Now < until)
+                Thread.Sleep(50);
+        }
+
+        [Fact] // duplicate finder: files of one size and type are compared by content; small files are left out when asked
+        public void Duplicate_finder_finds_copies_in_a_temp_tree()
+        {
+            var content = Enumerable.Range(0, 20000).Select(i => (byte)(i * 7)).ToArray();
+            var original = Write("a/report.txt", content);
+            var copy = Write("b/c/report copy.txt", content);
+            content[15000] ^= 1; // same size, other content
+            Write("b/other.txt", content);
+            Write("small1.txt", new byte[] { 1, 2, 3 });
+            Write("small2.txt", new byte[] { 1, 2, 3 });
+
+            var finder = _container.Resolve<IDuplicateFileFinderServiceHost>();
+            Assert.Equal(EResponse.Response_OK, finder.StartScan(new DuplicateFileFinderStartScanArgs
+            {
+                SessionId = _session, SearchPaths = new List<string> { Path.Combine(_dir, "tree") },
+                FileTypes = new List<KnownFileTypes> { KnownFileTypes.Document }, IgnoreSmallFiles = true
+            }).Response);
+            WaitFor(() => finder.QueryProgress().Response == EResponse.Response_Completed);
+
+            var result = finder.QueryScanResult();
+            Assert.Equal(EResponse.Response_OK, result.Response);
+            var duplicate = Assert.Single(result.DuplicateFiles);
+            Assert.Equal(content.Length, duplicate.Size);
+            Assert.Equal(new[] { original, copy }, duplicate.Files2.Select(f => f.Path).OrderBy(p => p.Length));
+        }
+
+        [Fact] // large file finder: files of 10 MiB and more of the asked types, largest first
+        public void Large_file_finder_lists_files_over_ten_megabytes()
+        {
+            Write("small.dat", new byte[1024]);
+            var big = Write("x/big.dat", new byte[0]);
+            using (var stream = File.OpenWrite(big))
+                stream.SetLength(11 << 20);
+            using (var stream = File.OpenWrite(Write("x/big.mp3", new byte[0]))) // audio: a type not asked for
+                stream.SetLength(12 << 20);
+
+            var finder = _container.Resolve<ILargeFileFinderServiceHost>();
+            Assert.Equal(EResponse.Ok, finder.StartScan(new LargeFileFinderStartScanArgs
+            {
+                SessionId = _session, SearchPaths = new List<string> { Path.Combine(_dir, "tree") },
+                FileTypes = new List<KnownFileTypes> { KnownFileTypes.Other }
+            }).Response);
+            WaitFor(() => finder.QueryProgress().Response == EResponse.Finished);
+
+            var result = finder.QueryScanResult();
+            Assert.Equal(EResponse.Ok, result.Response);
+            var file = Assert.Single(result.LargeFiles);
+            Assert.Equal(big, file.Path);
+            Assert.Equal(11 << 20, file.Size);
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Xunit;
+
+namespace Dalrotia.SystemSpeedup.UI.Tests
+{
+    // The launcher (100 QuaneTo.exe) run as its own process. It starts the UI exe that sits beside the core library, so
+    // the exe and that library are copied to a temp folder with a script standing for the UI. A running UI or tray keeps
+    // its ui.ssn / tray.ssn undeletable; Linux deletes open files, so the test makes the file immutable (chattr, as root).
+    // The popup's (094) and the service profiler's (079) argv parsing sit in WPF App and dialog-manager classes, which
+    // Mono cannot load (no PresentationFramework): not tested.
+    public class ProgramArgsTests
+    {
+        private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+
+        private static string Launcher()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "quaneto" + Guid.NewGuid().ToString("N"))).FullName;
+            foreach (var f in new[] { "QuaneTo.exe", "Dalrotia.SystemSpeedup.Core.dll" })
+                File.Copy(Path.Combine(Bin, f), Path.Combine(dir, f));
+            var ui = Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe");
+            File.WriteAllText(ui, "#!/bin/sh\necho \"$@\" > \"$0.args\"\n");
+            Run("chmod", "+x " + ui);
+            return dir;
+        }
+
+        private static void Run(string file, string args, string monoPath = null)
+        {
+            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false };
+            if (monoPath != null) psi.EnvironmentVariables["MONO_PATH"] = monoPath;
+            using (var p = Process.Start(psi))
+            {
+                Assert.True(p.WaitForExit(60000));
+                Assert.Equal(0, p.ExitCode);
+            }
+        }
+
+        private static void Launch(string dir) => Run("mono", Path.Combine(dir, "QuaneTo.exe") + " -FileSearch", Bin);
+
+        [Fact]
+        public void StartsTheUiWithItsArgumentsWhenNoneRuns()
+        {
+            var dir = Launcher();
+            try
+            {
+                Launch(dir);
+                var args = Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe.args");
+                for (int i = 0; i < 300 && !File.Exists(args); i++) Thread.Sleep(100);
+                Thread.Sleep(200);
+                // The launcher passes the text after the switch character (the UI's ParamToAppStartPage trims it anyway).
+                Assert.Equal("FileSearch", File.ReadAllText(args).Trim());
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void HandsItsCommandLineToTheRunningUiOrElseTheTray()
+        {
+            var dir = Launcher();
+            var session = Directory.CreateDirectory(UserModeHelper.FullSessionDir).FullName;
+            Func<string, string> at = name => Path.Combine(session, name);
+            try
+            {
+                foreach (var running in new[] { "ui", "tray" })
+                {
+                    File.WriteAllText(at(running + ".ssn"), "");
+                    Run("chattr", "+i " + at(running + ".ssn"));
+                    Launch(dir);
+                    Assert.Equal("FileSearch", File.ReadAllText(at(running + ".inf")));
+                }
+                Assert.False(File.Exists(Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe.args")));
+            }
+            finally
+            {
+                foreach (var name in new[] { "ui", "tray" })
+                {
+                    if (File.Exists(at(name + ".ssn"))) Run("chattr", "-i " + at(name + ".ssn"));
+                    File.Delete(at(name + ".ssn"));
+                    File.Delete(at(name + ".inf"));
+                }
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
