@@ -88,10 +88,10 @@ namespace Dalrotia.OE.ServiceHost.Tests
         }
 
         [Fact]
-        public void Deployment_DownloadsPackageFromLocalServer()
+        public void Deployment_DownloadsPackageFromLocalServerAndRunsItsInstaller()
         {
-            var payload = new byte[100000];
-            new Random(1).NextBytes(payload);
+            // The package's installer is the test's own command: a shell script that writes down its arguments.
+            var payload = System.Text.Encoding.ASCII.GetBytes("#!/bin/sh\necho \"$@\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.ran\"\n" + new string('#', 100000));
             using (var server = new LocalServer(payload))
             {
                 var dir = TempDir();
@@ -107,6 +107,13 @@ namespace Dalrotia.OE.ServiceHost.Tests
                 var result = completed.Downloads[package.InstallId];
                 Assert.Equal(Dalrotia.FileDownloader.CompletedState.Succeeded, result.State);
                 Assert.Equal(payload, File.ReadAllBytes(result.FileName));
+
+                // The installer run ApplicationInstaller makes once the file's Authenticode signature is verified (a script has none), in the service's context.
+                System.Diagnostics.Process.Start("chmod", "+x " + result.FileName).WaitForExit();
+                new InstallerExecutor(null, null, new Dalrotia.OE.WinCore.Utility.ProcessStarter(), new Dalrotia.OE.WinCore.Utility.WindowsInstallerServiceHelper())
+                    .StartInstance(result.FileName, "/silent /lang=en", ProcessStartBehavior.RunInCurrentContextForced);
+                for (var i = 0; i < 400 && !File.Exists(result.FileName + ".ran"); i++) Thread.Sleep(50);
+                Assert.Equal("/silent /lang=en", File.ReadAllText(result.FileName + ".ran").Trim());
             }
         }
     }

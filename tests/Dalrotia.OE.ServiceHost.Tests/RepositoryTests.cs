@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.Linq;
+using System.Reflection;
+using Dalrotia.Acp;
+using Dalrotia.Acp.Extensions;
+using Dalrotia.Acp.Messages;
+using Dalrotia.Acp.Messages.JsonApi;
+using Dalrotia.Acp.Resources.ConnectClient;
+using Dalrotia.Acp.Resources.ConnectServices;
+using Dalrotia.OE.ServiceHost.AcpMessageRepository;
+using Dalrotia.OE.WinCore;
+using Dalrotia.OE.WinCore.AcpMessageProvider;
+using Dalrotia.OE.WinCore.Interface;
+using Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes;
+using Xunit;
+using BackendApp = Dalrotia.Acp.Resources.ConnectServices.App;
+
+namespace Dalrotia.OE.ServiceHost.Tests
+{
+    [Collection("Host statics")]
+    public class RepositoryTests
+    {
+        private const string User = "S-1-5-21-7";
+
+        /// <summary>The host's own composition (ServiceHost.Initialize up to CreateRepositories) with the signed backend manifest
+        /// replaced by a reader of the given apps; returns a requester on the launcher broker the repositories register on.</summary>
+        private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps)
+        {
+            OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
+            OeSharedSettingsAccessor.Instance.Set("Acp.Launcher.Caching.Disabled", "true");
+            var host = new ServiceHost(null);
+            Func<object, string, object> call = (target, name) => (target as Type ?? target.GetType()).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target is Type ? null : target, null);
+            call(typeof(ServiceHost), "InitializeSerializer");
+            var manifestContract = AttributedModelServices.GetContractName(typeof(IManifestReader));
+            var catalog = ((CompositionContainer)call(typeof(ServiceHost), "CreateCompositionContainer")).Catalog;
+            var container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
+            container.ComposeExportedValue<IManifestReader>(new Manifest { Apps = apps });
+            typeof(ServiceHost).GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, container.GetExportedValue<ISessionManager>());
+            call(host, "ComposeExportedValues");
+            container.GetExportedValue<IResourceRepository<AppDetailInformation>>();
+            container.GetExportedValue<IResourceRepository<ExpiredLicenseInformation>>();
+            container.GetExportedValue<IResourceRepository<LicenseInformation>>();
+            container.GetExportedValue<IResourceRepository<BannerInformation>>();
+            // The backend's /v2 resources the host's remote resources read (in the host they come over the Communicator's connection).
+            var backend = container.GetExportedValue<IGlobalResourceProvider>();
+            Func<string, double, Resource<License>> license = (app, days) => Linked(new Resource<License> { Id = "l-" + app, Attributes = new License
+                { Type = LicenseType.Purchased, ExpirationDate = DateTime.UtcNow.AddDays(days).ToString("o") } }, "app", "apps", app);
+            backend.RegisterResourceRepository(new Backend<License>(apps.Select(a => license(a.ServiceIdentifier, (a.LicenseExpirationDate - DateTime.UtcNow).TotalDays))), new Acp.ResourceLocation("backend", "/v2/licenses"));
+            backend.RegisterResourceRepository(new Backend<BackendApp>(apps.Select(a => new Resource<BackendApp>
+                { Id = a.ServiceIdentifier, Attributes = new BackendApp { Prototype = a.ServiceIdentifier, Type = AppType.Usage } })), new Acp.ResourceLocation("backend", "/v2/apps"));
+            backend.RegisterResourceRepository(new Backend<AppInstance>(apps.Select(a => Linked(Linked(new Resource<AppInstance> { Id = "i-" + a.ServiceIdentifier, Attributes = new AppInstance() },
+                "app", "apps", a.ServiceIdentifier), "license", "licenses", "l-" + a.ServiceIdentifier))), new Acp.ResourceLocation("backend", "/v2/app-instances"));
+            return new SynchronizedAcpRequester(container.GetExportedValue<IAcpMessageBroker>());
+        }
+
+        private static ServiceModel App(string id, double daysLeft) => new ServiceModel
+            { ServiceIdentifier = id, ServiceName = id + " app", LicenseExpirationDate = DateTime.UtcNow.AddDays(daysLeft), Prerequisites = new List<PrerequisiteData>() };
+
+        private static List<Resource<T>> Get<T>(SynchronizedAcpRequester requester, string path) where T : class =>
+            requester.RequestCollection<T>(Request.Create("GET", "launcher", path), TimeSpan.FromSeconds(30)).Payload.Data;
+
+        [Fact]
+        public void AppsLicencesAndExpiringLicences_ServedWithThe30And7DayRules()
+        {
+            var requester = StartHost(App("antivirus", 20.5), App("safesearch", 5.5), App("speedup", 40.5));
+
+            var apps = Get<AppDetailInformation>(requester, "/apps?filter[usersid]=" + User).Select(r => r.Attributes).ToList();
+            Assert.Equal(new[] { "antivirus", "safesearch", "speedup" }, apps.Select(a => a.Prototype).OrderBy(p => p));
+            Assert.Equal("speedup app", apps.Single(a => a.Prototype == "speedup").DisplayText);
+
+            // /expiring-licenses with the launcher's 30-day window: the 40-day licence is not listed.
+            var expiring = Get<ExpiredLicenseInformation>(requester, "/expiring-licenses?filter[usersid]=" + User + "&filter[days_left]=30").Select(r => r.Attributes);
+            Assert.Equal(new[] { "antivirus:21", "safesearch:6" }, expiring.Select(l => l.ServiceId + ":" + l.DaysLeft).OrderBy(l => l));
+
+            // /licenses: days left only inside the 30-day window (a Purchased licence), the app marked "attention" at 7 days or fewer.
+            var licences = Get<LicenseInformation>(requester, "/licenses?filter[usersid]=" + User).ToDictionary(l => l.Attributes.App.Prototype, l => l.Attributes);
+            Assert.Equal(new[] { 21, 6, 0 }, new[] { "antivirus", "safesearch", "speedup" }.Select(a => licences[a].DaysLeft));
+            var warnings = new[] { "antivirus", "safesearch", "speedup" }.Select(a => (licences[a].App as AppDetailInformation)?.AppWarningInfo).ToList();
+            Assert.Equal(new[] { "warning", "attention", null }, warnings.Select(w => w?.Style));
+            Assert.Equal("Your license expires in 21 days", warnings[0].TooltipText);
+        }
+
+        [Fact]
+        public void Banners_BuyPrimeThenTrialPrimeAfterFiveGuiOpeningsOfAnAnonymousUser()
+        {
+            // BannerLogic's counts live in the host's shared settings (a temp folder); no backend token: the user is anonymous.
+            var requester = StartHost();
+            Func<string, string> banner = source => Get<BannerInformation>(requester, "/banners?filter[source]=" + source).Select(r => r.Id).SingleOrDefault();
+            Assert.Equal("buyPrime", banner("dashboard"));
+            Assert.Equal(new[] { "buyPrime", "buyPrime", "buyPrime", "buyPrime", "trialPrime" }, Enumerable.Range(0, 5).Select(i => banner("guiOpened")));
+            Assert.Equal("trialPrime", banner("dashboard"));
+        }
+
+        private static Resource<T> Linked<T>(Resource<T> resource, string name, string type, string id)
+        {
+            resource.AddRelationship(name, new Relationship { Type = type, Id = id });
+            return resource;
+        }
+
+        private sealed class Backend<T> : BaseResourceRepository<T> where T : class
+        {
+            private readonly List<Resource<T>> items;
+            public Backend(IEnumerable<Resource<T>> items) => this.items = items.ToList();
+            public override List<Resource<T>> ReadAll(string filter) => items;
+            public override Resource<T> Read(string id) => items.Single(i => i.Id == id);
+        }
+
+        private sealed class Manifest : IManifestReader
+        {
+            public ServiceModel[] Apps;
+            public event EventHandler<ManifestUpdatedEventArgs> ManifestUpdated;
+            public event EventHandler ManifestValidationError;
+            public ServiceModelDictionary GetServiceModelDictionary()
+            {
+                var dictionary = new ServiceModelDictionary();
+                foreach (var app in Apps) dictionary.Add(app.ServiceIdentifier, app);
+                return dictionary;
+            }
+        }
+    }
+}
