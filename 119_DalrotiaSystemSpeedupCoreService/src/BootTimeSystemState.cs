@@ -24,6 +24,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         HyperBoost,
         RegularOptimization,
         // used by the host services (095), declared nowhere
-        Update
+        Update,
+        // read by the boot optimizer dashboard's tooltips (107), declared nowhere
+        HibernationResume,
+        FreshInstall,
+        Regular
     }
 }

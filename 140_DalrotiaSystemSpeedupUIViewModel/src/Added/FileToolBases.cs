@@ -18,7 +18,11 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     /// <summary>The shell's icon of a file or drive; null where there is none.</summary>
     public static class ShellIcon2
     {
-        public enum IconSize { small, large }
+        public enum IconSize { small, large, Large = large }
+
+        public enum ItemState { Undefined }
+
+        public static ImageSource GetIcon(string path, IconSize size, ItemState state) => GetIcon(path, size);
 
         public static ImageSource GetIcon(string path, IconSize size = IconSize.small)
         {

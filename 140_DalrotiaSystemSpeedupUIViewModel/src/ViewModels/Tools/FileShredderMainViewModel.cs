@@ -10,7 +10,7 @@ using Dalrotia.SystemSpeedup.UI.Common.Schedulers;
 using Dalrotia.SystemSpeedup.UI.Common.Services.Events;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.FileShredderPane;
-using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.MessageBox;
+// using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.MessageBox; (a namespace declared nowhere; declaring it would hide System.Windows.MessageBox from the sibling Features pages)
 using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.ProgressPane;
 using Microsoft.Practices.ObjectBuilder2;
 using Microsoft.Practices.Unity;
@@ -119,8 +119,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
         {
             get
             {
-                // Only OneTime counts as basic; every other safety level is shown as military.
-                if (Mode == SafetyMode.OneTime)
+                // Only Basic counts as basic; every other safety level is shown as military.
+                if (Mode == SafetyMode.Basic)
                 {
                     return Localization.FileShredderBasic;
                 }
@@ -167,7 +167,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
                 SetActivePage(FileShredderViewKeyNames.FileShredderChoose.ToString());
 
             }
-            Update(PropertyToString(x => x.ActivePage));
+            Update(nameof(ActivePage));
         }
 
         protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
