@@ -318,6 +318,19 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Balanced
     }
 
+    /// <summary>The Windows power scheme of a mode (the system tools board's switch); the other modes take Balanced.</summary>
+    public static class PowerModeConsts
+    {
+        public const string GuidPowerSaver = "{A1841308-3541-4FAB-BC81-F71556F20B4A}";
+        public const string GuidHighPerformance = "{8C5E7FDA-E8BF-4A96-9A85-A6E23A8C635C}";
+        public const string GuidBalanced = "{381B4222-F694-41F0-9685-FF5BB260DF2E}";
+
+        public static string PowerModeToGuid(PowerMode powerMode) =>
+            powerMode == PowerMode.PowerSaver || powerMode == PowerMode.Eco ? GuidPowerSaver
+            : powerMode == PowerMode.HighPerformance || powerMode == PowerMode.Speed ? GuidHighPerformance
+            : GuidBalanced;
+    }
+
     public enum RealTimeOptimizerSettingsLists
     {
         AlwaysBoostList,

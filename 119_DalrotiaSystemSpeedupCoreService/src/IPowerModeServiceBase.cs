@@ -21,6 +21,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         CurrentStateResponse GetQueryCurrentState();
 
         BatterySaverResponse IsBatterySaverEnabled();
+
+        DefaultResponse QueryCurrentMode();
+
+        DefaultResponse SwitchCurrentMode(SwitchModeRequest request);
     }
 
     public interface IPowerModeServiceEvents
@@ -32,5 +36,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         event OnQueryPowerSchemesHandler OnQueryPowerSchemes;
 
         event OnQueryCurrentStateHandler OnQueryCurrentState;
+
+        event OnQueryCurrentModeHandler OnQueryCurrentMode;
+
+        event OnSwitchCurrentModeHandler OnSwitchCurrentMode;
     }
 }

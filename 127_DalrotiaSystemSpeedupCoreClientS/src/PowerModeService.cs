@@ -40,6 +40,10 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
         /// When the query current state command is resolved
         /// </summary>
         public event OnQueryCurrentStateHandler OnQueryCurrentState;
+
+        public event OnQueryCurrentModeHandler OnQueryCurrentMode;
+
+        public event OnSwitchCurrentModeHandler OnSwitchCurrentMode;
         #endregion
 
         #region IPowerModeServiceClient Members
@@ -121,7 +125,51 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
             return reply;
         }
 
+        /// <summary>
+        /// Reads the host's current mode once; OnQueryCurrentMode fires only when it is Finished.
+        /// </summary>
+        public DefaultResponse QueryCurrentMode()
+        {
+            var result = GetQueryCurrentModeStatus();
+
+            if (result.Response == EResponse.Finished)
+            {
+                OnQueryCurrentMode?.Invoke(result.PowerMode, result.SchemeGuid);
+            }
+
+            return new DefaultResponse { Response = EResponse.NoError };
+        }
+
+        /// <summary>
+        /// Switches to a power mode; progress polling as for SwitchCurrentState, OnSwitchCurrentMode on success.
+        /// </summary>
+        public DefaultResponse SwitchCurrentMode(SwitchModeRequest request)
+        {
+            var reply = SendRequest<DefaultResponse>(request, MethodBase.GetCurrentMethod());
+
+            TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
+            {
+                var result = (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
+                    progress => { OnProgress?.Invoke((SwitchServicesProgress) progress); }
+                );
+
+                if (result.Response == EResponse.Finished)
+                {
+                    OnSwitchCurrentMode?.Invoke(NotificationResult.Success);
+                }
+            });
+            return reply;
+        }
+
         #endregion
+
+        /// <summary>
+        /// The current mode and Windows scheme of the host.
+        /// </summary>
+        public CurrentModeResponse GetQueryCurrentModeStatus()
+        {
+            return SendRequest<CurrentModeResponse>(MethodBase.GetCurrentMethod());
+        }
 
         /// <summary>
         /// Get progress during the product swtiching

@@ -209,7 +209,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                             DescriptionListing = new string[]
                                 {
                                     Localization.BootOptimizerNormalModeDesc1,
-                                    Localization.BootOptimizerNormalModeDesc2
+                                    Localization.BootOptimizerNormalModeDesc1Line2
                                 },
                             IsChecked = true,
                             Enabled = true,

@@ -19,6 +19,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
     using Dalrotia.SystemSpeedup.UI.Common;
     using Dalrotia.SystemSpeedup.UI.Resources.Text;
     using Microsoft.Practices.Unity;
+    // Both Log/LogModule and Localization are imported twice (the project's global aliases lose to the usings here).
+    using Log = Dalrotia.Optimizer.Common.Tools.Log;
+    using LogModule = Dalrotia.Optimizer.Common.Tools.LogModule;
+    using Localization = Dalrotia.SystemSpeedup.UI.Resources.Text.Localization;
 
     /// <summary>
     /// Represents a view model for boot optimizer start page.

@@ -204,8 +204,20 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             _filterOption = FilterOptions[0];
             ItemsListView = new ListCollectionView(ItemsList) { Filter = o => _filterOption?.Kind == null || ((BootOptimizerResultItem)o).Item.Kind == _filterOption.Kind };
             Update();
+            SendItemsToOptimize();
             return true;
         }
+
+        public BootOptimizerResultsViewModel()
+        {
+            Common.Messenger.Default.Register<Common.BootOptimizerResultsResetFilterMessage>(this, m => { if (FilterOptions.Count > 0) FilterOption = FilterOptions[0]; });
+        }
+
+        /// <summary>The modes page optimizes the found entries that are not whitelisted, to the state the analysis chose.</summary>
+        private void SendItemsToOptimize() => Common.Messenger.Default.Send(new Common.BootOptimizerOptimizationUpdateItemsMessage
+        {
+            Items = ItemsList.Where(i => !i.IsWhiteListed).Select(i => new BootApplyOptimizeItem { Id = i.Item.Id, NewState = i.Item.OptimizedState }).ToList()
+        });
 
         public void OnHideView() { }
 
@@ -217,6 +229,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             if (whiteListed) list.Add(item.Item.Title);
             ExclusionListService.SetList(new SetExclusionListRequest(ExclusionType.Boot, list));
             Update("OptimizationPossible");
+            SendItemsToOptimize();
         }
     }
 

@@ -156,9 +156,9 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         public int ProStartupItems { get; set; }
     }
 
-    public class BootOptimizerOptimizationResumeMessage { }
+    public class BootOptimizerOptimizationResumeMessage { public BootOptimizationStage Stage { get; set; } }
 
-    public class BootOptimizerOptimizationUpdateItemsMessage { }
+    public class BootOptimizerOptimizationUpdateItemsMessage { public List<BootApplyOptimizeItem> Items { get; set; } }
 
     public class DiskOptimizerPreselectProfileMessage { public DiskOptimizerProfileType Profile { get; set; } }
 }
