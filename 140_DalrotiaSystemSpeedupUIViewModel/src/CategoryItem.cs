@@ -2,7 +2,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {
     using Dalrotia.SystemSpeedup.UI.Common;
 
-    public class CategoryItem : ListItem
+    public partial class CategoryItem : ListItem
     {
         /// <summary>
         /// Size total for this category's findings; nothing in this class computes or bounds it, so

@@ -12,6 +12,12 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         Optimizing,
         AllCleaned,
         PartlyCleaned,
-        Skipped
+        Skipped,
+        // used by the repair rows (CleanerItem) and the optimize page, missing here
+        Fail,
+        Success,
+        Red,
+        Green,
+        White
     }
 }

@@ -238,7 +238,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             bool showHarmfulItemsConfirmation = value && 
                 !_selectAllWarningRequested[this._scannerName] &&
                 harmfulItemsCount > 0 &&                
-                !HarmfulItemsConfirmation.ShowConfirmation(Container, GetCheckAllHarmfulConfirmationText());
+                !HarmfulItemsConfirmation.ShowConfirmation(Container, GetCheckAllHarmfulConfirmationText(), HarmfulItemsConfirmationKind.Plural);
             if (value && !showHarmfulItemsConfirmation)
             {
                 // The flag is set only after the modal confirmation has returned, so the

@@ -3,7 +3,7 @@ using Microsoft.Practices.Unity;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {
-    internal class ScoreControlInfo : INotifyPropertyChanged
+    internal partial class ScoreControlInfo : INotifyPropertyChanged
     {
         /// <summary>
         /// Plain auto-properties raise no change event, so later writes to them are not pushed to

@@ -18,6 +18,11 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
 
         public CleanerInfoSupportedModes Modes { get; set; }
 
+        // used by the UI's scanner rows (140): the statistics text format ({0} checked size, {1} total size, {2} checked count, {3} total count) and the tick a cleaner starts with
+        public string IssuesFormat { get; set; }
+
+        public bool DefaultChecked { get; set; }
+
         public bool SupportsMode(CleanerInfoSupportedModes mode) => (Modes & mode) == mode;
     }
 

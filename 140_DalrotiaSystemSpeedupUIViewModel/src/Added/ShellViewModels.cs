@@ -61,6 +61,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             Update("BlurBackground");
         }
 
+        /// <summary>The feedback asked for after a one-click fix: the triggered feedback page.</summary>
+        public void ShowFeedbackPopup() => ProductUrl.OpenFeedbackUrl(Container, FeedbackType.Triggered);
+
         protected override void InitializeView()
         {
             if (ActivePage == null) SetActivePage("OneClickFixOverview");

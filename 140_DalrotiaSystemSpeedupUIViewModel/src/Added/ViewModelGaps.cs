@@ -84,7 +84,23 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         public object ScannerInfo { get; set; }
     }
 
-    public class StartOptimizeMessage { public string Name { get; set; } }
+    public class StartOptimizeMessage
+    {
+        public string Name { get; set; }
+        public List<StartOptimizeMessageScannerInfoItem> ScannerInfo { get; set; }
+        public bool ScanIsCanceled { get; set; }
+    }
+
+    /// <summary>One scanner's selection as the scan page hands it to the optimize page.</summary>
+    public class StartOptimizeMessageScannerInfoItem
+    {
+        public string Name { get; set; }
+        public bool IsChecked { get; set; }
+        public bool IsVisible { get; set; }
+        public long CheckedCount { get; set; }
+        public long CheckedSize { get; set; }
+        public bool ExpertMode { get; set; }
+    }
 
     public class UpdateUIScoresMessage { public string Name { get; set; } }
 
@@ -125,6 +141,26 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         public string Category { get; set; }
         public string Subcategory { get; set; }
         public bool CheckAll { get; set; }
+    }
+
+    /// <summary>Starts a scan for the user session (the scan page runs it); forceScan rescans even with fresh results.</summary>
+    public class StartScanMessage
+    {
+        public StartScanMessage(int sessionId, bool forceScan) { SessionId = sessionId; ForceScan = forceScan; }
+
+        public int SessionId { get; private set; }
+        public bool ForceScan { get; private set; }
+    }
+
+    /// <summary>Asks the scan page for the results of the last scan of the user session.</summary>
+    public class GetScanResultsMessage { public int SessionId { get; set; } }
+
+    /// <summary>Opens the details of one result category (the category results page).</summary>
+    public class SelectedSubcategoryMessage
+    {
+        public string ScannerName { get; set; }
+        public string Category { get; set; }
+        public string Subcategory { get; set; }
     }
 
     /// <summary>The selection of one result line changed.</summary>
@@ -252,6 +288,15 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         public long Size { get; set; }
         public string Details { get; set; }
         public ICommand CheckCommand { get; set; }
+        // Only result categories can be unticked by default (risky); any other row counts as checked by default.
+        public bool DefaultChecked { get; set; } = true;
+
+        /// <summary>Ticks the row without telling the lists (OnChecked), so nothing is written back.</summary>
+        public void Check_NoDBUpdate(bool value)
+        {
+            _checked = value;
+            Update(nameof(Checked));
+        }
 
         public bool Checked
         {

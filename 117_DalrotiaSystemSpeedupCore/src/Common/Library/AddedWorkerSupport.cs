@@ -70,6 +70,12 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     /// </summary>
     public class RecycleBin
     {
+        [System.Runtime.InteropServices.DllImport("shell32.dll")]
+        private static extern void SHUpdateRecycleBinIcon();
+
+        // used by the optimize page (140): redraws the desktop's recycle bin icon after a clean (a shell32 call)
+        public static void UpdateRecycleBinIcon() => SHUpdateRecycleBinIcon();
+
         public List<RecycledItem> GetRecycledItems()
         {
             var items = new List<RecycledItem>();

@@ -23,6 +23,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             new CleanerInfoItem { Name = "Junk", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
             new CleanerInfoItem { Name = "Registry", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
             new CleanerInfoItem { Name = "Privacy", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Cleaner | CleanerInfoSupportedModes.Clean | CleanerInfoSupportedModes.Optimize },
+            // the optimize page puts its headline before the "Defrag" row and treats that row apart (127's "Defrag" repair proxy)
+            new CleanerInfoItem { Name = "Defrag", Modes = CleanerInfoSupportedModes.Scanner | CleanerInfoSupportedModes.Optimize },
         };
     }
 
