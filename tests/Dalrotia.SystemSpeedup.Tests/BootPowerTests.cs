@@ -14,27 +14,10 @@ using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
 namespace Dalrotia.SystemSpeedup.Tests
 {
     /// <summary>The boot time, power mode, real-time optimizer and repair services of the host Module (095), brain.sqlite in a temp folder.</summary>
-    public class BootPowerTests : IDisposable
+    public class BootPowerTests : HostModuleTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssb-" + Guid.NewGuid().ToString("N"));
-        private readonly UnityContainer _container = new UnityContainer();
 
-        public BootPowerTests()
-        {
-            Directory.CreateDirectory(_dir);
-            _container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
-            var db = (Module)_container.Resolve<IModule>(typeof(Module).FullName);
-            db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
-            db.Initialize();
-            _container.Resolve<HostModule>().Initialize();
-        }
 
-        public void Dispose()
-        {
-            _container.Resolve<IDatabaseService>().Dispose();
-            _container.Dispose();
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
-        }
 
         /// <summary>Stands in for the Windows power schemes (powrprof).</summary>
         private class FakePowerSchemes : IPowerSchemeManagerBackend

@@ -16,28 +16,11 @@ using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
 namespace Dalrotia.SystemSpeedup.Tests
 {
     /// <summary>The host's file finders (095) on a temp tree, resolved from the host Module as the host program joins them.</summary>
-    public class FinderTests : IDisposable
+    public class FinderTests : HostModuleTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssf-" + Guid.NewGuid().ToString("N"));
-        private readonly UnityContainer _container = new UnityContainer();
         private readonly int _session = Process.GetCurrentProcess().SessionId;
 
-        public FinderTests()
-        {
-            Directory.CreateDirectory(_dir);
-            _container.RegisterType<IModule, DatabaseModule>(typeof(DatabaseModule).FullName, new ContainerControlledLifetimeManager());
-            var db = (DatabaseModule)_container.Resolve<IModule>(typeof(DatabaseModule).FullName);
-            db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
-            db.Initialize();
-            _container.Resolve<HostModule>().Initialize();
-        }
 
-        public void Dispose()
-        {
-            _container.Resolve<IDatabaseService>().Dispose();
-            _container.Dispose();
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
-        }
 
         private string Write(string name, byte[] content)
         {

@@ -14,28 +14,10 @@ using HostModule = Dalrotia.SystemSpeedup.Core.Host.Services.Module;
 namespace Dalrotia.SystemSpeedup.Tests
 {
     /// <summary>The host services (095) as the host program (120) joins them: the host Module resolved from Unity.</summary>
-    public class HostServicesTests : IDisposable
+    public class HostServicesTests : HostModuleTests
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssh-" + Guid.NewGuid().ToString("N"));
-        private readonly UnityContainer _container = new UnityContainer();
 
-        public HostServicesTests()
-        {
-            Directory.CreateDirectory(_dir);
-            // The database module first (the host's RegisterDatabase then keeps it), its file in the temp folder.
-            _container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
-            var db = (Module)_container.Resolve<IModule>(typeof(Module).FullName);
-            db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
-            db.Initialize();
-            _container.Resolve<HostModule>().Initialize();
-        }
 
-        public void Dispose()
-        {
-            _container.Resolve<IDatabaseService>().Dispose();
-            _container.Dispose();
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
-        }
 
         [Fact] // settings and statistics: values set through the settings service come back; repair totals come from brain.sqlite
         public void Settings_and_statistics_round_trip_through_the_host_module()

@@ -21,33 +21,3 @@ namespace Dalrotia.SystemSpeedup.Service
         }
     }
 }
-
-namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
-{
-    /// <summary>Locks the given files against replacement and checks that each carries a signature of one of the given organisations.</summary>
-    internal sealed class AssemblyLoadVerifier : IDisposable
-    {
-        private readonly string[] _subjects;
-        private readonly List<FileStream> _locks = new List<FileStream>();
-
-        public AssemblyLoadVerifier(AppDomain domain, string processName, string[] subjects) { _subjects = subjects; }
-
-        public bool LockAndVerifyAssemblies(IEnumerable<string> fileNames)
-        {
-            foreach (var file in fileNames)
-            {
-                try
-                {
-                    _locks.Add(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read));
-                    var subject = new X509Certificate2(X509Certificate.CreateFromSignedFile(file)).Subject;
-                    if (!_subjects.Any(s => subject.IndexOf("O=" + s, StringComparison.OrdinalIgnoreCase) >= 0 || subject.IndexOf("O=\"" + s, StringComparison.OrdinalIgnoreCase) >= 0))
-                        return false;
-                }
-                catch (Exception) { return false; }
-            }
-            return true;
-        }
-
-        public void Dispose() => _locks.ForEach(l => l.Dispose());
-    }
-}
