@@ -12,6 +12,21 @@ namespace Dalrotia.FirewallManager.FirewallSdk
         object GetInstance(string typeName);
     }
 
+    /// <summary>
+    /// Creates the firewall objects by ProgID from the classes of the firewall library (NetFwTypeLib) that carry
+    /// that ProgID, as COM would; under Mono there is no COM activation for InstanceFactory to use.
+    /// </summary>
+    public class ProgIdInstanceFactory : IInstanceFactory
+    {
+        public object GetInstance(string typeName)
+        {
+            var type = typeof(INetFwPolicy2).Assembly.GetTypes().FirstOrDefault(t =>
+                t.GetCustomAttributes(typeof(System.Runtime.InteropServices.ProgIdAttribute), false)
+                    .Cast<System.Runtime.InteropServices.ProgIdAttribute>().Any(a => a.Value == typeName));
+            return type == null ? null : Activator.CreateInstance(type);
+        }
+    }
+
     public static class SdkFactory
     {
         public static IFirewallSdk GetFirewallSdk() => new MsFirewallFacade();
@@ -30,7 +45,7 @@ namespace Dalrotia.FirewallManager.FirewallSdk
         private INetFwPolicy2 _policy;
         private IList<FwRule> _rules;
 
-        public MsFirewallFacade() : this(new InstanceFactory())
+        public MsFirewallFacade() : this(new ProgIdInstanceFactory())
         {
         }
 

@@ -94,16 +94,20 @@ namespace NetFwTypeLib
         public IEnumerator GetEnumerator() => _rules.ToList().GetEnumerator();
     }
 
-    /// <summary>Per-profile settings of the three profiles; an ALL query or update covers all three.</summary>
+    /// <summary>
+    /// Per-profile settings of the three profiles; an ALL query or update covers all three. Like the machine's
+    /// firewall, there is one policy per process: every instance shares its settings and rules.
+    /// </summary>
     [ProgId("HNetCfg.FwPolicy2")]
     public class NetFwPolicy2Class : INetFwPolicy2
     {
         private static readonly NET_FW_PROFILE_TYPE2_[] Profiles = { NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_DOMAIN, NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE, NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PUBLIC };
-        private readonly Dictionary<string, bool> _flags = new Dictionary<string, bool>();
+        private static readonly Dictionary<string, bool> _flags = new Dictionary<string, bool>();
+        private static readonly INetFwRules SharedRules = new NetFwRulesClass();
 
         public int CurrentProfileTypes { get; set; } = (int)NET_FW_PROFILE_TYPE2_.NET_FW_PROFILE2_PRIVATE;
         public NET_FW_MODIFY_STATE_ LocalPolicyModifyState { get; set; }
-        public INetFwRules Rules { get; } = new NetFwRulesClass();
+        public INetFwRules Rules => SharedRules;
 
         public bool get_FirewallEnabled(NET_FW_PROFILE_TYPE2_ p) => Get("on", p, true);
         public void set_FirewallEnabled(NET_FW_PROFILE_TYPE2_ p, bool v) => Set("on", p, v);

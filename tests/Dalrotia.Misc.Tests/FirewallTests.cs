@@ -4,30 +4,60 @@ using System.Linq;
 using System.Xml.Linq;
 using Dalrotia.FirewallManager.Core.DataTypes.Entities;
 using Dalrotia.FirewallManager.Core.FirewallProduct;
+using Dalrotia.FirewallManager.CodeBehind;
+using Dalrotia.FirewallManager.Core.DataTypes.Interfaces;
 using Dalrotia.FirewallManager.FirewallSdk;
 using Dalrotia.FirewallManager.NotificationManager;
 using Dalrotia.FirewallManager.Updater;
-using NetFwTypeLib;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Dalrotia.Misc.Tests
 {
     public class FirewallTests
     {
-        /// <summary>Hands out the in-memory firewall of the NetFwTypeLib stand-in instead of the COM objects.</summary>
-        sealed class StandInFactory : IInstanceFactory
+        /// <summary>The page and window as the host form hands them to the script object.</summary>
+        sealed class Page : IBrowserControl, IMainApplication
         {
-            public readonly NetFwPolicy2Class Policy = new NetFwPolicy2Class();
-            public object GetInstance(string typeName) => typeName == "HNetCfg.FwPolicy2" ? (object)Policy : new NetFwRuleClass();
+            public void InvokeIfNecessary(MethodInvoker action) => action();
+            public object ExecuteScript(string functionName, params object[] args) => null;
+            public object ExecuteCallback(object callback, object[] args) => null;
+            public void MoveMe() { }
+            public void CloseMe() { }
+            public void MinimizeMe() { }
         }
 
         static FwRule Rule(string app, FwRuleDirection dir) =>
             new FwRule { Name = Path.GetFileName(app), ApplicationName = app, Direction = dir, ExeInfo = new ExecutableInfo(app), Classification = RuleClassification.Application };
 
         [Fact]
+        public void RulesAndProfileSwitchesMadeOnThePageReadBackThroughTheNextCall()
+        {
+            var page = new Page();
+            var facade = new JavascriptFacade(page, page);
+            var json = new JavaScriptSerializer();
+            FwRule[] List() => json.Deserialize<FwRule[]>(facade.GetAndPersistAllRules("rules", false, null));
+            Assert.Equal("", facade.AddNewRule(json.Serialize(new FwRule { Name = "ssh in", LocalPorts = "22", Protocol = 6,
+                Direction = FwRuleDirection.Inbound, Action = FwAction.Allow, Enabled = true, Classification = RuleClassification.Unknown })));
+
+            var listed = List().Single(r => r.Name == "ssh in");
+            Assert.Equal(("22", true), (listed.LocalPorts, listed.Enabled));
+            Assert.True(facade.ModifyRuleState("rules", json.Serialize(listed), false));
+            Assert.False(List().Single(r => r.Name == "ssh in").Enabled);
+            Assert.Equal(0, facade.RemoveRule("rules", json.Serialize(List().Single(r => r.Name == "ssh in"))));
+            Assert.DoesNotContain(List(), r => r.Name == "ssh in");
+
+            Assert.True(facade.SetFirewallStatus((int)FwProfileType.Public, false));
+            Assert.False(facade.GetFirewallStatus((int)FwProfileType.Public));
+            Assert.True(facade.SetFirewallStatus((int)FwProfileType.Public, true));
+            Assert.True(facade.GetFirewallStatus((int)FwProfileType.All));
+        }
+
+        [Fact]
         public void RulesAreGroupedPerProgramWithDirectionCounts()
         {
-            var facade = new MsFirewallFacade(new StandInFactory());
+            var facade = new MsFirewallFacade();
             var rules = new[] { Rule("/opt/a.exe", FwRuleDirection.Inbound), Rule("/opt/a.exe", FwRuleDirection.Inbound | FwRuleDirection.Outbound),
                 Rule("/opt/b.exe", FwRuleDirection.Outbound), new FwRule { ApplicationName = "SYSTEM", Classification = RuleClassification.System } };
             var programs = new ApplicationRules(facade).GroupingRulesByApplication(rules);
@@ -41,12 +71,12 @@ namespace Dalrotia.Misc.Tests
         [Fact]
         public void AuditFindsDisabledProfileAndBlockedInboundAndRepairsThem()
         {
-            var factory = new StandInFactory();
-            var facade = new MsFirewallFacade(factory);
+            var facade = new MsFirewallFacade();
+            var rules = facade.GetAllRules().Count;
             facade.DisableFirewallForProfile(FwProfileType.Public);
             facade.SetInboudConnectionStatus(FwProfileType.Domain, FwInboundConnectionOption.BLOCK);
             facade.AddProgramException("tool", "/opt/tool.exe", (int)FwProfileType.All);
-            Assert.Equal(2, facade.GetAllRules().Count);
+            Assert.Equal(rules + 2, SdkFactory.GetFirewallSdk().GetAllRules().Count);
 
             var issues = new FirewallAuditor(facade).AuditFirewall();
             Assert.Equal(new[] { AuditResultIdentifier.FWSTATUS_DISABLE_PUBLIC, AuditResultIdentifier.INBOUND_BLOCK_PRIVATE },
