@@ -97,3 +97,63 @@ namespace Dalrotia.Misc.Tests
         }
     }
 }
+
+namespace Dalrotia.Misc.Tests
+{
+    using System.Linq;
+    using Dalrotia.Acp;
+    using Dalrotia.Acp.Messages;
+    using Dalrotia.Acp.Messages.JsonApi;
+    using Dalrotia.Acp.Resources;
+    using Dalrotia.Core;
+    using Dalrotia.Messaging;
+    using Dalrotia.VPN.Core;
+    using Dalrotia.VpnService;
+
+    public class VpnLauncherTests
+    {
+        /// <summary>Stands in for the VPN tunnel: counts the connects the quick action asks for.</summary>
+        sealed class Tunnel : IVpnProvider
+        {
+            public int Connects;
+            public event EventHandler<EventArgs<Status>> StatusChanged;
+            public Region ConnectedRegion => new Region { Name = "Vienna" };
+            public void ConnectToLastSelectedRegion(bool userTriggered) => Connects++;
+            public void Disconnect() { }
+            public void Change(ConnectionState state) => StatusChanged?.Invoke(this, new EventArgs<Status>(new Status { NewState = state }));
+        }
+
+        [Fact]
+        public void QuickActionIsPublishedOverAcpAndTheLaunchersClickRunsIt()
+        {
+            var tunnel = new Tunnel();
+            using (var handler = new ResourceHandler())
+            {
+                var controller = new LauncherGuiController(tunnel, handler);
+                controller.Initialize();
+                QuickAction Action()
+                {
+                    CollectionResponse<QuickAction> actions = null;
+                    handler.MessageBroker.DispatchRequest<QuickAction>(Request.Create("GET", "vpn", "/quickactions"), r => actions = r);
+                    return actions.Payload.Data.Single().Attributes;
+                }
+
+                var action = Action();
+                Assert.Equal(("Turn on VPN", "POST", "acp://vpn/vpnactions"), (action.Text, action.ActionVerb, action.ActionUri));
+                Response clicked = null;
+                handler.MessageBroker.DispatchRequest(new Request(AcpMessageSerializer.Instance.DeserializeFromJson(
+                    Request.Create("POST", "vpn", "/vpnactions", action.ActionPayload).ToJson())), r => clicked = r);
+                Assert.Equal((System.Net.HttpStatusCode.Created, 1), (clicked.StatusCode, tunnel.Connects));
+
+                tunnel.Change(ConnectionState.Connected);
+                Assert.Equal("Turn off VPN", Action().Text);
+                CollectionResponse<AppStatus> status = null;
+                handler.MessageBroker.DispatchRequest<AppStatus>(Request.Create("GET", "vpn", "/app-statuses"), r => status = r);
+                Assert.Equal("Connected to Vienna", status.Payload.Data.Single().Attributes.Value["text"]);
+
+                controller.Stop();
+                Assert.Empty(handler.QuickActionRepository.ReadAll(null));
+            }
+        }
+    }
+}

@@ -23,6 +23,7 @@ namespace Dalrotia.VpnService
         private OeStatusReporter _statusReporter;
         private UnsecureWifiNetworkMonitor _wifiMonitor;
         private LauncherGuiController _launcherGuiController;
+        private ResourceHandler _resourceHandler;
 
         public VpnService()
         {
@@ -44,13 +45,16 @@ namespace Dalrotia.VpnService
             var persistentData = new ServicePersistentData(Path.Combine(DataFolder, "wifis.json"));
             _statusReporter = new OeStatusReporter(persistentData, 60000);
             _wifiMonitor = new UnsecureWifiNetworkMonitor(new WifiNetworkMonitor(), new InternetConnectionMonitor(), persistentData);
-            _launcherGuiController = new LauncherGuiController(new VpnProvider(), new ResourceHandler(null));
+            _resourceHandler = new ResourceHandler();
+            _resourceHandler.ConnectToLauncher();
+            _launcherGuiController = new LauncherGuiController(new VpnProvider(), _resourceHandler);
             _launcherGuiController.Initialize();
         }
 
         protected override void OnStop()
         {
             _launcherGuiController?.Stop();
+            _resourceHandler?.Dispose();
             _wifiMonitor?.Dispose();
             _statusReporter?.Dispose();
         }
