@@ -1,6 +1,6 @@
 // Stand-in for the vendor ST engine's core library (ST.Core, ST.Core.IO, ST.Core.Net): the
 // argument checks, the scan-target descriptions the patch scanner accepts (carried as given),
-// and a COM IStream over a .NET stream.
+// a COM IStream over a .NET stream, and the pinning of data handed to the engine.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -34,6 +34,30 @@ namespace ST.Engines
     public sealed class ActiveDirectoryOrganizationalUnit { }
     public sealed class HostedOfflineImage { }
     public sealed class OfflineWorkstationImage { }
+}
+
+namespace ST.Engines.Interop
+{
+    /// <summary>Pins managed data handed to the engine until disposed.</summary>
+    public sealed class GCHandleHolder : IDisposable
+    {
+        private readonly System.Collections.Generic.List<GCHandle> _handles = new System.Collections.Generic.List<GCHandle>();
+
+        /// <summary>The address of the pinned string's characters or array's elements; zero for null.</summary>
+        public IntPtr Pin(object value)
+        {
+            if (value == null) return IntPtr.Zero;
+            var handle = GCHandle.Alloc(value, GCHandleType.Pinned);
+            _handles.Add(handle);
+            return handle.AddrOfPinnedObject();
+        }
+
+        public void Dispose()
+        {
+            _handles.ForEach(h => h.Free());
+            _handles.Clear();
+        }
+    }
 }
 
 namespace ST.Core.Net

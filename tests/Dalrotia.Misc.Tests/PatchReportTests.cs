@@ -39,3 +39,19 @@ namespace Dalrotia.Misc.Tests
         }
     }
 }
+
+namespace Dalrotia.Misc.Tests
+{
+    using System.Runtime.InteropServices;
+
+    public class PatchScannerTests
+    {
+        [Fact]
+        public void ScanStartReachesTheEnginesExportAndReportsItsAbsenceAsAScannerError()
+        {
+            var error = Assert.Throws<ScannerException>(() => PatchScannerNativeWrapper.CreatePatchScannerNativeWrapper(new ScanInitParameters { STPatchCatalogPath = "/tmp/catalog.cab" }));
+            Assert.Equal("Could not create the native scan engine", error.Message);
+            Assert.Equal(Marshal.GetHRForException(new DllNotFoundException()), error.ResultCode);
+        }
+    }
+}
