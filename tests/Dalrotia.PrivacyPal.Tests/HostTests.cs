@@ -90,6 +90,25 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(1, service.GetStatus().RulesApplied);
         }
 
+        // The Basic choice (one random pass, the Optimizer's method in 026) overwrites and deletes the file through the host's shredder.
+        [Fact]
+        public void ShredderServiceDeletesAFileWithTheRandomPass()
+        {
+            var file = Path.Combine(_dir, "secret.txt");
+            File.WriteAllText(file, new string('A', 5000));
+            var service = _container.Resolve<IFileShredderServiceHost>();
+
+            Assert.Equal(EResponse.InProgress, service.Shred(new FileShredderArgs { DeletionMethod = ShredderMethods.Basic_Random_1_Pass, FileNames = new List<string> { file } }).Response);
+            ShredderResponse status;
+            while ((status = service.GetStatus()).Response == EResponse.InProgress)
+                Thread.Sleep(50);
+
+            Assert.Equal(EResponse.Finished, status.Response);
+            Assert.Equal(new[] { file }, status.FinishedArgs.DeletedFilesAndFolders);
+            Assert.Equal(1, status.ProgressArgs.TotalPasses);
+            Assert.False(File.Exists(file));
+        }
+
         // -validatelicense: with no licence server (the ACP stand-in refuses) the product stays Free and paid features stay off.
         [Fact]
         public void LicenceValidationWithoutServerLeavesTheProductFree()

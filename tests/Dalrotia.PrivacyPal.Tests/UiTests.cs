@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
+using Dalrotia.PrivacyPal.Core.Service.FileShredder;
 using Dalrotia.PrivacyPal.UI.Common;
 using Dalrotia.PrivacyPal.UI.ViewModels;
 using Microsoft.Practices.Unity;
@@ -82,6 +84,18 @@ namespace Dalrotia.PrivacyPal.Tests
 
             Assert.Empty(_host.Saved);
             Assert.Equal(ShowUpgradeNowMessageOrigin.FileEncryptModulePro, Assert.IsType<ShowUpgradeNowMessage>(Assert.Single(_messages)).Origin);
+        }
+
+        // The shredder's choose page offers each method once (the enum's short names are aliases), each with its name and mode.
+        [Fact]
+        public void ChoosePageOffersEachShredderMethodOnce()
+        {
+            var methods = DeletionMethodFactory.Methods.Select(m => m.ShredderMethod).ToList();
+
+            Assert.Equal(11, methods.Distinct().Count());
+            Assert.Equal(methods.Distinct(), methods);
+            Assert.All(methods, m => Assert.NotEmpty(new DeletionMethodEntry(m).Name));
+            Assert.Equal(ShredderMethods.Basic_Random_1_Pass, Assert.Single(methods, m => new DeletionMethodEntry(m).Mode == SafetyMode.Basic));
         }
 
         // The dashboard records the app start; the re-engagement popup (FUR) stays away until 21 days after it.

@@ -21,13 +21,20 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
         public event FileShredderFileFailedHandler OnFailed;
         public event FileShredderFinishedHandler OnFinished;
 
-        /// <summary>The method of this assembly that implements the choice; null when none does.</summary>
+        /// <summary>The method that implements the choice: this assembly's, else the Optimizer's (026: the random pass,
+        /// AFSSI 5020), a new instance each time; null when neither has one.</summary>
         public static DeletionMethod MethodFor(ShredderMethods method)
         {
-            return typeof(DeletionMethod).Assembly.GetTypes()
+            var own = typeof(DeletionMethod).Assembly.GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(DeletionMethod)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => (DeletionMethod)Activator.CreateInstance(t))
                 .FirstOrDefault(m => m.ShredderMethod == method);
+            if (own != null)
+                return own;
+            // Both enums list the methods in the same order.
+            var optimizers = Optimizer.Core.Common.Library.FileShredder.Model.DeletionMethodFactory.GetSelectedDeletionMethod(
+                (Optimizer.Core.Common.Library.FileShredder.Model.ShredderMethods)(int)method);
+            return optimizers == null ? null : new OptimizerDeletionMethod((Optimizer.Core.Common.Library.FileShredder.Model.DeletionMethod)Activator.CreateInstance(optimizers.GetType()));
         }
 
         public bool IsBusy() => _busy;
@@ -119,5 +126,28 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
                 deletion.Progress -= progress;
             }
         }
+    }
+
+    /// <summary>One of the Optimizer's shredder methods (026) run by this shredder: its passes fill the buffer, the
+    /// random ones from the Optimizer's selected generator.</summary>
+    internal class OptimizerDeletionMethod : DeletionMethod
+    {
+        private readonly Optimizer.Core.Common.Library.FileShredder.Model.DeletionMethod _method;
+
+        public OptimizerDeletionMethod(Optimizer.Core.Common.Library.FileShredder.Model.DeletionMethod method)
+        {
+            _method = method;
+        }
+
+        public override ShredderMethods ShredderMethod => (ShredderMethods)(int)_method.ShredderMethod;
+        public override int MethodPasses => _method.MethodPasses;
+
+        public override DeletionMethodPass[] AllPasses => _method.AllPasses.Select(pass => new DeletionMethodPass((buffer, value) =>
+        {
+            var generators = Optimizer.Core.Common.Library.FileShredder.Model.PseudoRandomGenerators.PseudoRNDMGenManager.Instance;
+            if (generators.GetSelectedRNDMGen() == null)
+                generators.RegisterPseudoRNDMGenerators(new Optimizer.Core.Common.Library.FileShredder.Model.PseudoRandomGenerators.RNGCryptoNumberGen(), true);
+            pass.Execute(buffer, generators.GetSelectedRNDMGen());
+        })).ToArray();
     }
 }

@@ -69,11 +69,13 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
     using System.Linq;
     using Dalrotia.PrivacyPal.Core.Contracts;
 
-    /// <summary>The deletion methods the shredder offers, one per ShredderMethods value this part implements.</summary>
+    /// <summary>The deletion methods the shredder offers: one per distinct ShredderMethods value (the short names are
+    /// aliases) that the shredder implements, None (no pass) aside.</summary>
     public static class DeletionMethodFactory
     {
         public static List<DeletionMethod> Methods =>
-            Enum.GetValues(typeof(ShredderMethods)).Cast<ShredderMethods>().Select(FileShredder.MethodFor).Where(m => m != null).ToList();
+            Enum.GetValues(typeof(ShredderMethods)).Cast<ShredderMethods>().Distinct().Where(m => m != ShredderMethods.None)
+                .Select(FileShredder.MethodFor).Where(m => m != null).ToList();
 
         public static DeletionMethod GetSelectedDeletionMethod(ShredderMethods method) => FileShredder.MethodFor(method);
     }
