@@ -109,6 +109,41 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.False(File.Exists(file));
         }
 
+        private static EResponse WaitFor(IEncryptionToolServiceHost service)
+        {
+            EResponse status;
+            while ((status = service.GetStatus().Response) == EResponse.InProgress)
+                Thread.Sleep(50);
+            return status;
+        }
+
+        // A password zip (ZipCrypto) with its hint and salt behind it: it decrypts back with the password, not without it;
+        // the AES-256 choice (a 7z archive, no engine here) ends Failed through ZipEncryption's own error path.
+        [Fact]
+        public void EncryptionServiceEncryptsAndDecryptsWithPasswordAndHint()
+        {
+            var input = Path.Combine(_dir, "letter.txt");
+            File.WriteAllText(input, "dear diary");
+            var output = Directory.CreateDirectory(Path.Combine(_dir, "out")).FullName;
+            var service = _container.Resolve<IEncryptionToolServiceHost>();
+            var archive = Path.Combine(_dir, "letter.aef3");
+
+            service.EncryptItems(new EncryptionToolEncryptionArgs { InputItems = new List<string> { input }, OutputFileName = "letter", OutputDestination = _dir, Password = "s3cret", Hint = "pet name", EncryptionType = EncryptionMethod.ZipCrypto, CheckIntegrity = true });
+            Assert.Equal(EResponse.Finished, WaitFor(service));
+            Assert.DoesNotContain("dear diary", File.ReadAllText(archive));
+            Assert.Equal("pet name", service.GetPasswordHint(new EncryptionToolHintArgs { InputItem = archive }).Hint);
+
+            service.DecryptItems(new EncryptionToolDecryptionArgs { InputItems = new List<string> { archive }, OutputDestination = output, Password = "wrong" });
+            Assert.Equal(EResponse.Failed, WaitFor(service));
+            service.DecryptItems(new EncryptionToolDecryptionArgs { InputItems = new List<string> { archive }, OutputDestination = output, Password = "s3cret" });
+            Assert.Equal(EResponse.Finished, WaitFor(service));
+            Assert.Equal("dear diary", File.ReadAllText(Path.Combine(output, "letter.txt")));
+            Assert.Equal("pet name", service.GetPasswordHint(new EncryptionToolHintArgs { InputItem = archive }).Hint);
+
+            service.EncryptItems(new EncryptionToolEncryptionArgs { InputItems = new List<string> { input }, OutputFileName = "aes", OutputDestination = _dir, Password = "s3cret", EncryptionType = EncryptionMethod.Aes256 });
+            Assert.Equal(EResponse.Failed, WaitFor(service));
+        }
+
         // -validatelicense: with no licence server (the ACP stand-in refuses) the product stays Free and paid features stay off.
         [Fact]
         public void LicenceValidationWithoutServerLeavesTheProductFree()

@@ -138,18 +138,108 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
         }
     }
 
-    /// <summary>The password archives are made by ZipEncryption on the 7-Zip engine (SevenZipSharp), which is not in
-    /// this build: every request is answered NotImplemented.</summary>
+    /// <summary>Encrypts and decrypts through ZipEncryption, one job at a time in the background: GetStatus answers
+    /// InProgress with its percentage, then Finished, or Failed when no archive came out (ZipEncryption logs the
+    /// engine's error and goes on) or the password does not open the archive.</summary>
     public class HostEncryptionToolService : HostBaseService, IEncryptionToolServiceHost
     {
-        private static DefaultResponse NotAvailable() => new DefaultResponse { Response = EResponse.NotImplemented };
-        public DefaultResponse EncryptItems(EncryptionToolEncryptionArgs args) => NotAvailable();
-        public DefaultResponse DecryptItems(EncryptionToolDecryptionArgs args) => NotAvailable();
-        public EncryptionIntegrityResponse CheckIntegrity(EncryptionToolIntegrityArgs args) => new EncryptionIntegrityResponse { Response = EResponse.NotImplemented };
-        public EncryptionHintResponse GetPasswordHint(EncryptionToolHintArgs args) => new EncryptionHintResponse { Response = EResponse.NotImplemented };
-        public DefaultResponse Cancel() => NotAvailable();
-        public EncryptionStatusResponse GetStatus() => new EncryptionStatusResponse { Response = EResponse.NotImplemented };
-        public EncryptionIntegrityResponse GetIntegrityStatus() => new EncryptionIntegrityResponse { Response = EResponse.NotImplemented };
+        private readonly object _lock = new object();
+        private volatile ZipEncryption.Encryption _job;
+        private volatile EResponse _status = EResponse.None;
+        private volatile EResponse _integrityStatus = EResponse.None;
+        private volatile bool _integrity;
+
+        private DefaultResponse Run(string name, ZipEncryption.Encryption job, Func<bool> work)
+        {
+            lock (_lock)
+            {
+                if (_status == EResponse.InProgress)
+                    return new DefaultResponse { Response = EResponse.Busy };
+                _job = job;
+                _status = EResponse.InProgress;
+            }
+            TaskFactory.Start(name, () =>
+            {
+                var done = false;
+                try
+                {
+                    done = work();
+                }
+                catch (Exception e)
+                {
+                    Log.Error(LogModule.PrivacyPal, name + " failed: " + e.Message);
+                }
+                _status = done ? EResponse.Finished : EResponse.Failed;
+            });
+            return new DefaultResponse { Response = EResponse.InProgress };
+        }
+
+        public DefaultResponse EncryptItems(EncryptionToolEncryptionArgs args)
+        {
+            var job = new ZipEncryption.Encryption { EncryptionMethod = (SevenZip.ZipEncryptionMethod)(int)args.EncryptionType, DeleteSource = args.DeleteSource };
+            return Run("EncryptItems", job, () =>
+            {
+                job.CompressFiles(args.InputItems.ToList(), args.OutputFileName ?? string.Empty, args.OutputDestination, args.Hint ?? string.Empty, args.Password ?? string.Empty);
+                var archive = job.OutputDirectory + job.OutputName;
+                return File.Exists(archive) && new FileInfo(archive).Length > 0 && (!args.CheckIntegrity || job.CheckIntegrity(archive, args.Password ?? string.Empty));
+            });
+        }
+
+        public DefaultResponse DecryptItems(EncryptionToolDecryptionArgs args)
+        {
+            var job = new ZipEncryption.Encryption();
+            return Run("DecryptItems", job, () =>
+            {
+                if (!job.CheckIntegrity(args.InputItems[0], args.Password ?? string.Empty))
+                    return false;
+                job.DecompressFiles(args.InputItems.ToList(), args.OutputDestination, args.Password ?? string.Empty);
+                return true;
+            });
+        }
+
+        public EncryptionIntegrityResponse CheckIntegrity(EncryptionToolIntegrityArgs args)
+        {
+            _integrityStatus = EResponse.InProgress;
+            TaskFactory.Start("CheckIntegrity", () =>
+            {
+                try
+                {
+                    _integrity = new ZipEncryption.Encryption().CheckIntegrity(args.InputItem, args.Password ?? string.Empty);
+                    _integrityStatus = EResponse.Finished;
+                }
+                catch (Exception e)
+                {
+                    Log.Error(LogModule.PrivacyPal, "CheckIntegrity failed: " + e.Message);
+                    _integrityStatus = EResponse.Failed;
+                }
+            });
+            return new EncryptionIntegrityResponse { Response = EResponse.InProgress };
+        }
+
+        public EncryptionHintResponse GetPasswordHint(EncryptionToolHintArgs args)
+        {
+            try
+            {
+                return new EncryptionHintResponse { Hint = new ZipEncryption.Encryption().GetHint(args.InputItem), Response = EResponse.Ok };
+            }
+            catch (Exception e)
+            {
+                Log.Error(LogModule.PrivacyPal, "GetPasswordHint failed: " + e.Message);
+                return new EncryptionHintResponse { Response = EResponse.Failed };
+            }
+        }
+
+        public DefaultResponse Cancel()
+        {
+            if (_status != EResponse.InProgress)
+                return new DefaultResponse { Response = EResponse.Failed };
+            _job.Cancel();
+            return new DefaultResponse { Response = EResponse.Ok };
+        }
+
+        public EncryptionStatusResponse GetStatus() => new EncryptionStatusResponse { Response = _status, Progress = (byte)(_job?.PercentDone ?? 0) };
+
+        public EncryptionIntegrityResponse GetIntegrityStatus() => new EncryptionIntegrityResponse { Response = _integrityStatus, Integrity = _integrity };
     }
 
     /// <summary>After the Optimizer's FileShredderService: one run at a time, polled through GetStatus.</summary>
