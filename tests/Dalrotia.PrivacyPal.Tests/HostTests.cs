@@ -144,6 +144,18 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(EResponse.Failed, WaitFor(service));
         }
 
+        // Dashboard: never cleaned is the worst traces score (0.5); a clean recorded in the Statistics table brings it to about 0.
+        [Fact]
+        public void TracesScoreFollowsTheLastClean()
+        {
+            var statistics = _container.Resolve<IStatisticsServiceHost>();
+            Assert.Equal(0.5, statistics.GetWaveScores(new WaveScoresArgs { UserName = Environment.UserName }).DigitalTracesScore);
+
+            Assert.Equal(EResponse.Accepted, statistics.SetLastDigitalTracesClean().Response);
+
+            Assert.InRange(statistics.GetWaveScores(new WaveScoresArgs { UserName = Environment.UserName }).DigitalTracesScore, 0, 0.001);
+        }
+
         // -validatelicense: with no licence server (the ACP stand-in refuses) the product stays Free and paid features stay off.
         [Fact]
         public void LicenceValidationWithoutServerLeavesTheProductFree()
