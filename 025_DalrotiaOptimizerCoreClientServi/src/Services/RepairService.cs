@@ -16,7 +16,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
         {
             get
             {
-                return CleanerName.JUNK.ToString();
+                return CleanerName.Junk.ToString();
             }
         }
     }

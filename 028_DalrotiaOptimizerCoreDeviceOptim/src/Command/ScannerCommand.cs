@@ -170,7 +170,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Command
                         _scanner = Container.Resolve<PrivacyScanner>();
                         break;
 
-                    case CleanerName.SBR:
+                    case CleanerName.Recycle:
                         _scanner = Container.Resolve<RecycleBinScanner>();
                         break;
 

@@ -21,7 +21,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
       : base()
     {
       // Store cleaner name specific values
-      CleanerName = CleanerName.RecycleBin;
+      CleanerName = CleanerName.Recycle;
       AddItemContent(CleanerItemContent.File, "CleanerFileItems");
 
       // License features

@@ -17,7 +17,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
       : base()
     {
       // Store cleaner name specific values
-      CleanerName = CleanerName.RegistryCleaner;
+      CleanerName = CleanerName.Registry;
       AddItemContent(CleanerItemContent.Registry, "CleanerRegistryItems");
 
       // License features
