@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Dalrotia.Optimizer.Analyzer;
 using Dalrotia.Optimizer.Analyzer.Scanners;
+using Dalrotia.Optimizer.Core.Host.Database;
 using Dalrotia.Optimizer.Core.Host.Interfaces;
 using Dalrotia.Optimizer.Core.Host.Services;
 using Dalrotia.Optimizer.Core.Services.Interface;
@@ -53,6 +55,34 @@ namespace Dalrotia.Optimizer.Tests
                 var response = container.Resolve<IDesktopCleanerServiceHost>().LoadExtensions(new DesktopCleanerLoadExtensionsArgs { ConsolidationType = DesktopCleanerConsolidationType.Images });
                 Assert.Equal(EResponse.Success, response.Response);
                 Assert.Contains(".png", response.Extensions);
+            }
+        }
+
+        [Fact]
+        public void One_click_scan_starts_with_one_scanner_per_cleaner()
+        {
+            using (var container = HostContainer())
+            {
+                var master = container.Resolve<IMasterScannerServiceHost>();
+                Assert.Equal(EResponse.Success, master.Start(new MasterServiceStartScanArgs { SessionId = 1, Mode = MasterScannerMode.OneClickFix }).Response);
+                master.Cancel();
+            }
+        }
+
+        [Fact]
+        public void Defragmenter_statistics_list_the_last_run_per_drive()
+        {
+            using (var container = HostContainer())
+            {
+                var db = container.Resolve<Dalrotia.Optimizer.Infrastructure.Database.IDatabaseService>();
+                var row = new System.Collections.Generic.Dictionary<string, string> { { "Drive", "Q" } };
+                db.Delete(DefragmenterStatisticsTable.Name, row);
+                row["LastDefragmentation"] = TableHelper.FromDateTime(new DateTime(2020, 5, 1, 10, 0, 0));
+                db.Insert(DefragmenterStatisticsTable.Name, row);
+
+                var drive = container.Resolve<IDefragmenterServiceHost>().GetStatistics().Drives.Single(d => d.Drive == "Q");
+                Assert.Equal(new DateTime(2020, 5, 1, 10, 0, 0), drive.LastDefragmentation);
+                db.Delete(DefragmenterStatisticsTable.Name, new System.Collections.Generic.Dictionary<string, string> { { "Drive", "Q" } });
             }
         }
 

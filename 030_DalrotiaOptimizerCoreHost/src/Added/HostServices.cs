@@ -290,7 +290,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         public DefragmenterGetStatisticsResponse GetStatistics() => new DefragmenterGetStatisticsResponse
         {
             Response = EResponse.Success,
-            Drives = DatabaseService.Select(DefragmenterStatisticsTable.Name, null).Select(r => new DefragmenterGetStatisticsResponseItem
+            Drives = DatabaseService.Select(DefragmenterStatisticsTable.Name, new Dictionary<string, string>()).Select(r => new DefragmenterGetStatisticsResponseItem
             {
                 Id = TableHelper.ToLong(r[DefragmenterStatisticsTableColumn.Id.ToString()]),
                 Drive = r[DefragmenterStatisticsTableColumn.Drive.ToString()],
