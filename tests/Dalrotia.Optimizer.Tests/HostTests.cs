@@ -47,6 +47,28 @@ namespace Dalrotia.Optimizer.Tests
             return container;
         }
 
+        // HostServiceContext's constructor first opens a hidden window (an X display under Mono), so its
+        // start and stop steps are run on a context made without it.
+        [Fact]
+        public void Host_start_up_and_stop_run_to_their_end()
+        {
+            Dalrotia.Optimizer.Common.Tools.Log.Init("Optimizer", "Optimizer", false);
+            using (var container = HostContainer())
+            {
+                var type = typeof(Dalrotia.Optimizer.Service.HostServiceContext);
+                var context = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+                type.GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context, container);
+                type.GetMethod("StartServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+                type.GetMethod("StopServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+
+                var log = string.Join("\n", Dalrotia.Optimizer.Common.Tools.Log.GetLogLogHistory());
+                Assert.DoesNotContain("StartServices error", log);
+                Assert.Contains("Host service started", log);
+                Assert.DoesNotContain("StopServices error", log);
+                Assert.Contains("Host service stopped", log);
+            }
+        }
+
         [Fact]
         public void Host_module_serves_the_desktop_cleaner_extensions()
         {

@@ -60,7 +60,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
 {
     public enum CleanerLogKind { Success, Failure }
 
-    public enum TaskDelayItem { Immediate, ShortDelay, MediumDelay, LongDelay, Somewhen, OneDay, BackgroundThreadSleep, ServiceStart }
+    /// <summary>TaskDelay's delay classes; the host's start takes the ACP connection after an immediate delay and the licence activation after a short one.</summary>
+    public enum TaskDelayItem { Immediate, ShortDelay, MediumDelay, LongDelay, Somewhen, OneDay, BackgroundThreadSleep = Immediate, ServiceStart = ShortDelay }
 
     public enum ExclusionListAction { Load, Unload }
 
