@@ -151,9 +151,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 	{
 		Hklm,
 		Hkcu,
-		// Added: members the code uses.
-		LocalMachine,
-		CurrentUser
+		// Added: the names the code uses for the two hives.
+		LocalMachine = Hklm,
+		CurrentUser = Hkcu
     }
 
 	[Serializable]

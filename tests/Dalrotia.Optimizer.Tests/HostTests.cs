@@ -81,6 +81,26 @@ namespace Dalrotia.Optimizer.Tests
         }
 
         [Fact]
+        public void Settings_read_back_what_was_set()
+        {
+            using (var container = HostContainer())
+            {
+                var settings = container.Resolve<ISettingsServiceHost>();
+                var key = "Test" + Guid.NewGuid().ToString("N");
+                Assert.Equal(EResponse.Success, settings.SetValue(new SettingsSetArgs { Section = "General", Key = key, Value = "bar" }).Response);
+                Assert.Equal(EResponse.Success, settings.SetValue(new SettingsSetArgs { Section = "General", Key = key + "N", Value = "42" }).Response);
+                Assert.Equal("bar", settings.GetValue(new SettingsGetArgs { Section = "General", Key = key, Default = "x" }).Value);
+                Assert.Equal("42", settings.GetValue(new SettingsGetArgs { Section = "General", Key = key + "N", Default = "0" }).Value);
+                using (var general = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Optimizer\General", true))
+                {
+                    Assert.Equal(42, general.GetValue(key + "N"));
+                    general.DeleteValue(key);
+                    general.DeleteValue(key + "N");
+                }
+            }
+        }
+
+        [Fact]
         public void One_click_scan_starts_with_one_scanner_per_cleaner()
         {
             using (var container = HostContainer())

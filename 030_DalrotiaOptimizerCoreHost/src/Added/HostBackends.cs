@@ -242,6 +242,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         private static RegistryKey Open(string keyName, bool wow64, bool write = false, bool create = false)
         {
+            // Callers join key paths with Path.Combine, whose separator is '/' under Mono.
+            keyName = keyName.Replace('/', '\\');
             var i = keyName.IndexOf('\\');
             var hive = (i < 0 ? keyName : keyName.Substring(0, i)).ToUpperInvariant();
             var sub = i < 0 ? string.Empty : keyName.Substring(i + 1);
@@ -286,7 +288,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             Try(() => { using (var k = Open(keyName, wow64)) return k?.GetValueKind(valueName) ?? RegistryValueKind.Unknown; }, RegistryValueKind.Unknown);
 
         public bool SetValue(string keyName, string valueName, object value, RegistryValueKind valueKind = RegistryValueKind.Unknown, bool wow64 = false) =>
-            Try(() => { using (var k = Open(keyName, wow64, true, true)) k.SetValue(valueName, value, valueKind); return true; }, false);
+            Try(() =>
+            {
+                // Unknown lets the value's type choose the kind (Windows' own rule, which Mono's registry does not take as a kind).
+                using (var k = Open(keyName, wow64, true, true))
+                    if (valueKind == RegistryValueKind.Unknown) k.SetValue(valueName, value); else k.SetValue(valueName, value, valueKind);
+                return true;
+            }, false);
 
         public bool DeleteValue(string keyName, string valueName, bool wow64 = false) =>
             Try(() => { using (var k = Open(keyName, wow64, true)) k?.DeleteValue(valueName, false); return true; }, false);
