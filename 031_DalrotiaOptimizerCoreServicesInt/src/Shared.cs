@@ -38,5 +38,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Speed,
         // Further names the UI uses.
         Custom, Performance = Speed,
+        // The names the service profile changer gives the battery (Eco) and turbo (Speed) modes.
+        Battery = Eco, Turbo = Speed,
     };
 }

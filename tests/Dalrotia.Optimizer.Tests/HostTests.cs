@@ -137,6 +137,8 @@ namespace Dalrotia.Optimizer.Tests
                 license.Init();
                 Assert.Equal(LicenseProduct.Free, license.GetLicense().Product);
                 Assert.NotEqual(LicenseFeatureAvailable.Available, license.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.PowerModes }).Available);
+                // A paid power-mode switch applies the mode's service profile through the registered changer.
+                Assert.True(container.IsRegistered<IPowerModeServiceChanger>());
             }
         }
 

@@ -65,9 +65,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			// RegisterBackends.
 			Container.RegisterType<IDefragDll, DefragDll>(new TransientLifetimeManager());
 			// Unity passes the logger if it can resolve one, and null otherwise.
-			// Left out until the Optimizer's WinServices profile library (ProfileManager, RestoreFile) exists: see the csproj.
-			// Container.RegisterType<IPowerModeServiceChanger, PowerModeServiceChanger>(new TransientLifetimeManager(),
-			//	new InjectionConstructor(new OptionalParameter<SwitchServicesLogger>("logger")));
+			Container.RegisterType<IPowerModeServiceChanger, PowerModeServiceChanger>(new TransientLifetimeManager(),
+				new InjectionConstructor(new OptionalParameter<SwitchServicesLogger>("logger")));
 			
 			// If any registration in this block throws, the rest of the block is skipped and only
 			// the message is logged. Later resolves of those interfaces then fail.

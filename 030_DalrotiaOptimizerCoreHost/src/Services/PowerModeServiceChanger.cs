@@ -1,5 +1,6 @@
+extern alias SystemSpeedupCore;
 using System;
-using Dalrotia.Optimizer.Core.Host.Library.WinServices;
+using SystemSpeedupCore::Dalrotia.SystemSpeedup.Core.Host.Library.WinServices;
 using System.Collections.Generic;
 using System.Reflection;
 using Dalrotia.Optimizer.Core.Common.Library;
