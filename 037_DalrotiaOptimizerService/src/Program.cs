@@ -1,3 +1,4 @@
+extern alias SystemSpeedupCore;
 using System;
 using System.Reflection;
 using Dalrotia.Optimizer.Common.Tools;
@@ -7,6 +8,8 @@ using Dalrotia.Optimizer.Core.Host.Services;
 using Dalrotia.Optimizer.Infrastructure.Exception;
 using Microsoft.Practices.Prism.Logging;
 using Microsoft.Practices.Unity;
+// The start-up check is the first commit's verifier in 117 (locks, Authenticode integrity and publisher).
+using AssemblyLoadVerifier = SystemSpeedupCore::Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication.AssemblyLoadVerifier;
 
 namespace Dalrotia.Optimizer.Service
 {

@@ -172,6 +172,8 @@ namespace Dalrotia.Optimizer.Tests
         {
             Assert.Equal(254, RunWorker("") & 0xFF);
             Assert.Equal(255, RunWorker("Defragment 1") & 0xFF);
+            // Each scanner command is a cleaner's name plus "Scanner"; past the command line the scan needs the native library.
+            Assert.NotEqual(255, RunWorker("RecycleScanner 1") & 0xFF);
             Assert.Equal(0, RunWorker("ValidShortcut \"" + Path.Combine(Path.GetTempPath(), "none.lnk") + "\""));
         }
     }

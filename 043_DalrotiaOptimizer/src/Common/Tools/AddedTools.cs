@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using Dalrotia.Optimizer.Core.Common.Library;
 using Microsoft.Win32;
 
@@ -65,18 +64,17 @@ namespace Dalrotia.Optimizer.Common.Tools
     }
 
     /// <summary>
-    /// Keeps the given files open (so they can't be swapped) and checks that each carries an
-    /// Authenticode certificate of one of the given publishers.
+    /// Keeps the given files open (so they can't be swapped) and checks each with the first commit's start-up
+    /// verifier (124: certificate chain for code signing, and the maker's name and organisation). The host (037)
+    /// uses 117's fuller AssemblyLoadVerifier; this form stays for the callers that pass publishers and file lists.
     /// </summary>
     public sealed class AssemblyLoadVerifier : IDisposable
     {
-        private readonly string[] _subjects;
         private readonly List<FileStream> _locks = new List<FileStream>();
 
-        public AssemblyLoadVerifier(AppDomain domain, string processName, string[] subjects) { _subjects = subjects; }
+        public AssemblyLoadVerifier(AppDomain domain, string processName, string[] subjects) { }
 
-        /// <summary>The form the Optimizer's programs use: the publisher is the product's maker.</summary>
-        public AssemblyLoadVerifier(AppDomain domain) : this(domain, null, new[] { "Dalrotia Operations GmbH & Co. KG", "Dalrotia Operations GmbH" }) { }
+        public AssemblyLoadVerifier(AppDomain domain) { }
 
         /// <summary>Locks and checks one file of the program's folder (lockFile is kept for the callers; the file is always held).</summary>
         public bool VerifyAssembly(string fileName, bool lockFile) =>
@@ -89,14 +87,13 @@ namespace Dalrotia.Optimizer.Common.Tools
                 try
                 {
                     _locks.Add(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read));
-                    var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(file));
-                    if (!_subjects.Any(s => cert.Subject.IndexOf("O=" + s, StringComparison.OrdinalIgnoreCase) >= 0 || cert.Subject.IndexOf("O=\"" + s, StringComparison.OrdinalIgnoreCase) >= 0))
-                        return false;
                 }
                 catch (Exception)
                 {
                     return false;
                 }
+                if (!Dalrotia.Optimizer.Common.Tools.FileAuthentication.StartupAssemblyLoadVerifier.VerifyAssembly(file))
+                    return false;
             }
             return true;
         }
