@@ -4,8 +4,11 @@ using System.Windows.Forms;
 
 namespace Dalrotia.Optimizer.Service
 {
-    /// <summary>A hidden top-level window found by its caption: a WM_CLOSE sent to it raises ExitMessage.</summary>
-    public sealed class CustomWindow : NativeWindow, IDisposable
+    /// <summary>
+    /// A hidden top-level window found by its caption: a WM_CLOSE sent to it raises ExitMessage. A never-shown form,
+    /// since Mono's window driver destroys only windows that belong to a control.
+    /// </summary>
+    public sealed class CustomWindow : Form
     {
         private const int WM_CLOSE = 0x0010;
 
@@ -13,7 +16,12 @@ namespace Dalrotia.Optimizer.Service
 
         public IntPtr WindowHandle => Handle;
 
-        public CustomWindow(string className, string windowName) => CreateHandle(new CreateParams { Caption = windowName });
+        public CustomWindow(string className, string windowName)
+        {
+            Text = windowName;
+            ShowInTaskbar = false;
+            CreateHandle();
+        }
 
         protected override void WndProc(ref Message m)
         {
@@ -24,7 +32,5 @@ namespace Dalrotia.Optimizer.Service
             }
             base.WndProc(ref m);
         }
-
-        public void Dispose() => DestroyHandle();
     }
 }
