@@ -107,7 +107,11 @@ namespace Dalrotia.Optimizer.Tests
             {
                 var master = container.Resolve<IMasterScannerServiceHost>();
                 Assert.Equal(EResponse.Success, master.Start(new MasterServiceStartScanArgs { SessionId = 1, Mode = MasterScannerMode.OneClickFix }).Response);
-                master.Cancel();
+                // Without a licence or the native scanner library each scanner ends at once; the scan then finishes.
+                var status = master.GetStatus();
+                for (var i = 0; i < 300 && status.Response != EResponse.Finished; i++, status = master.GetStatus()) System.Threading.Thread.Sleep(100);
+                Assert.Equal(EResponse.Finished, status.Response);
+                Assert.Equal(100, status.Statistics.Progress);
             }
         }
 

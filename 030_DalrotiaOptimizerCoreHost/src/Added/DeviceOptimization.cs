@@ -109,11 +109,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         protected override void OnContainerSet() => DeviceOptimizationBackend = Container.Resolve<IDeviceOptimizationBackend>(_cleanerName.ToString());
 
-        public DefaultResponse GetStatus() => new DefaultResponse { Response = IsBusy() ? EResponse.Busy : EResponse.Idle };
+        // Running while the worker scans, else Finished: the clients poll while Processing, the master scan counts Finished.
+        public DefaultResponse GetStatus() => new DefaultResponse { Response = IsBusy() ? EResponse.Running : EResponse.Finished };
 
         public ScannerStatisticsResponse GetStatistics() => new ScannerStatisticsResponse
         {
-            Response = IsBusy() ? EResponse.Busy : EResponse.Idle,
+            Response = IsBusy() ? EResponse.Running : EResponse.Finished,
             TotalFoundItems = _allCount, TotalFoundSize = _allSize, CheckedFoundItems = _checkedCount, CheckedFoundSize = _checkedSize,
         };
 
