@@ -269,7 +269,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         public bool DeleteKey(string rootKeyName, string subKeyName, bool wow64 = false) => Try(() =>
         {
-            var full = Join(rootKeyName, subKeyName);
+            var full = Join(rootKeyName, subKeyName).Replace('/', '\\');
             var i = full.LastIndexOf('\\');
             using (var parent = Open(full.Substring(0, i), wow64, true)) parent?.DeleteSubKeyTree(full.Substring(i + 1), false);
             return true;
