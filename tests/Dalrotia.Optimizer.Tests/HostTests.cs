@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Dalrotia.Optimizer.Analyzer;
 using Dalrotia.Optimizer.Analyzer.Scanners;
+using Dalrotia.Optimizer.Core.Host.Database;
 using Dalrotia.Optimizer.Core.Host.Interfaces;
 using Dalrotia.Optimizer.Core.Host.Services;
 using Dalrotia.Optimizer.Core.Services.Interface;
@@ -45,6 +47,28 @@ namespace Dalrotia.Optimizer.Tests
             return container;
         }
 
+        // HostServiceContext's constructor first opens a hidden window (an X display under Mono), so its
+        // start and stop steps are run on a context made without it.
+        [Fact]
+        public void Host_start_up_and_stop_run_to_their_end()
+        {
+            Dalrotia.Optimizer.Common.Tools.Log.Init("Optimizer", "Optimizer", false);
+            using (var container = HostContainer())
+            {
+                var type = typeof(Dalrotia.Optimizer.Service.HostServiceContext);
+                var context = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type);
+                type.GetField("_container", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(context, container);
+                type.GetMethod("StartServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+                type.GetMethod("StopServices", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(context, null);
+
+                var log = string.Join("\n", Dalrotia.Optimizer.Common.Tools.Log.GetLogLogHistory());
+                Assert.DoesNotContain("StartServices error", log);
+                Assert.Contains("Host service started", log);
+                Assert.DoesNotContain("StopServices error", log);
+                Assert.Contains("Host service stopped", log);
+            }
+        }
+
         [Fact]
         public void Host_module_serves_the_desktop_cleaner_extensions()
         {
@@ -57,6 +81,58 @@ namespace Dalrotia.Optimizer.Tests
         }
 
         [Fact]
+        public void Settings_read_back_what_was_set()
+        {
+            using (var container = HostContainer())
+            {
+                var settings = container.Resolve<ISettingsServiceHost>();
+                var key = "Test" + Guid.NewGuid().ToString("N");
+                Assert.Equal(EResponse.Success, settings.SetValue(new SettingsSetArgs { Section = "General", Key = key, Value = "bar" }).Response);
+                Assert.Equal(EResponse.Success, settings.SetValue(new SettingsSetArgs { Section = "General", Key = key + "N", Value = "42" }).Response);
+                Assert.Equal("bar", settings.GetValue(new SettingsGetArgs { Section = "General", Key = key, Default = "x" }).Value);
+                Assert.Equal("42", settings.GetValue(new SettingsGetArgs { Section = "General", Key = key + "N", Default = "0" }).Value);
+                using (var general = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Optimizer\General", true))
+                {
+                    Assert.Equal(42, general.GetValue(key + "N"));
+                    general.DeleteValue(key);
+                    general.DeleteValue(key + "N");
+                }
+            }
+        }
+
+        [Fact]
+        public void One_click_scan_starts_with_one_scanner_per_cleaner()
+        {
+            using (var container = HostContainer())
+            {
+                var master = container.Resolve<IMasterScannerServiceHost>();
+                Assert.Equal(EResponse.Success, master.Start(new MasterServiceStartScanArgs { SessionId = 1, Mode = MasterScannerMode.OneClickFix }).Response);
+                // Without a licence or the native scanner library each scanner ends at once; the scan then finishes.
+                var status = master.GetStatus();
+                for (var i = 0; i < 300 && status.Response != EResponse.Finished; i++, status = master.GetStatus()) System.Threading.Thread.Sleep(100);
+                Assert.Equal(EResponse.Finished, status.Response);
+                Assert.Equal(100, status.Statistics.Progress);
+            }
+        }
+
+        [Fact]
+        public void Defragmenter_statistics_list_the_last_run_per_drive()
+        {
+            using (var container = HostContainer())
+            {
+                var db = container.Resolve<Dalrotia.Optimizer.Infrastructure.Database.IDatabaseService>();
+                var row = new System.Collections.Generic.Dictionary<string, string> { { "Drive", "Q" } };
+                db.Delete(DefragmenterStatisticsTable.Name, row);
+                row["LastDefragmentation"] = TableHelper.FromDateTime(new DateTime(2020, 5, 1, 10, 0, 0));
+                db.Insert(DefragmenterStatisticsTable.Name, row);
+
+                var drive = container.Resolve<IDefragmenterServiceHost>().GetStatistics().Drives.Single(d => d.Drive == "Q");
+                Assert.Equal(new DateTime(2020, 5, 1, 10, 0, 0), drive.LastDefragmentation);
+                db.Delete(DefragmenterStatisticsTable.Name, new System.Collections.Generic.Dictionary<string, string> { { "Drive", "Q" } });
+            }
+        }
+
+        [Fact]
         public void Without_a_licence_paid_features_stay_locked()
         {
             using (var container = HostContainer())
@@ -65,6 +141,8 @@ namespace Dalrotia.Optimizer.Tests
                 license.Init();
                 Assert.Equal(LicenseProduct.Free, license.GetLicense().Product);
                 Assert.NotEqual(LicenseFeatureAvailable.Available, license.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.PowerModes }).Available);
+                // A paid power-mode switch applies the mode's service profile through the registered changer.
+                Assert.True(container.IsRegistered<IPowerModeServiceChanger>());
             }
         }
 
@@ -98,6 +176,8 @@ namespace Dalrotia.Optimizer.Tests
         {
             Assert.Equal(254, RunWorker("") & 0xFF);
             Assert.Equal(255, RunWorker("Defragment 1") & 0xFF);
+            // Each scanner command is a cleaner's name plus "Scanner"; past the command line the scan needs the native library.
+            Assert.NotEqual(255, RunWorker("RecycleScanner 1") & 0xFF);
             Assert.Equal(0, RunWorker("ValidShortcut \"" + Path.Combine(Path.GetTempPath(), "none.lnk") + "\""));
         }
     }
