@@ -82,6 +82,34 @@ namespace Dalrotia.GameBooster.Tests
             Assert.True(SpinWait.SpinUntil(() => state.GetBoostState().BoostState == BoostState.PostGameRestored, 5000));
         }
 
+        [Fact] // job 3: boost switches the power plan through Windows' powercfg (a script here) and marks the apps closed; restore puts the plan back
+        public void BoostAppliesAndRestoresPowerProfile()
+        {
+            var log = Path.Combine(_dir, "powercfg.log");
+            File.WriteAllText(Path.Combine(_dir, "powercfg"), "#!/bin/sh\necho \"$@\" >> " + log + "\necho 'Power Scheme GUID: 381b4222-f694-41f0-9685-ff5bb260df2e  (Balanced)'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(_dir, "powercfg")).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _dir + ":" + path);
+            try
+            {
+                var settings = _host.Resolve<ISettingsService>();
+                settings.SetValue(new SettingsSetArgs { Section = SettingsSections.Boost, Key = BoostKeys.ImproveNetwork, Value = DefaultValue.No });
+                var boost = _host.Resolve<IBoostService>();
+
+                Assert.Equal(EResponse.Ok, boost.Boost(new Game { Name = "Quake", ExecutablePath = Path.Combine(_dir, "quake.exe") }).Response);
+                Assert.True(settings.IsSettingSet(SettingsSections.BoostState, "PowerProfileApplied", "0"));
+                Assert.True(settings.IsSettingSet(SettingsSections.BoostState, "BackgroundAppsClosed", "0"));
+
+                boost.Restore(null);
+                Assert.Equal(new[] { "/getactivescheme", "/setactive SCHEME_MIN", "/setactive 381b4222-f694-41f0-9685-ff5bb260df2e" }, File.ReadAllLines(log));
+                Assert.False(settings.IsSettingSet(SettingsSections.BoostState, "PowerProfileApplied", "0"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
         [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
         public void ProcessStarterStartsProgram()
         {

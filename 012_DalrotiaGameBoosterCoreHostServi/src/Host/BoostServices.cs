@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Linq;
 using Dalrotia.GameBooster.Core.Contracts;
 using Microsoft.Practices.Unity;
@@ -43,7 +44,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         };
     }
 
-    /// <summary>Boost: the settings' Boost section says which boostable services run (here: the ping improvement).</summary>
+    /// <summary>Boost: the settings' Boost section says which boostable services run (power profile, background apps, ping).</summary>
     public class BoostService : IBoostService
     {
         private int _progress;
@@ -54,6 +55,12 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         public IBoostStateService BoostStateService { get; set; }
         [Dependency]
         public INetworkService NetworkService { get; set; }
+        [Dependency]
+        public IPowerProfileService PowerProfileService { get; set; }
+        [Dependency]
+        public IBackgroundApplicationService BackgroundApplicationService { get; set; }
+        [Dependency]
+        public IShutdownBlockService ShutdownBlockService { get; set; }
 
         public event ProgressChangedEventHandler ProgressChanged;
 
@@ -64,7 +71,15 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             BoostStateService.BoostedGame = game;
             BoostStateService.UpdateBoostState(BoostState.PreGameBoosting);
             Progress(0);
-            if (SettingsService.IsSettingSet(SettingsSections.Boost, BoostKeys.ImproveNetwork, DefaultValue.No))
+            if (!string.IsNullOrEmpty(shutdownBlockReason))
+                ShutdownBlockService.CreateShutdownBlock(new ShutdownBlockArgs { HWnd = Process.GetCurrentProcess().MainWindowHandle, Message = shutdownBlockReason });
+            if (SettingsService.IsSettingSet(SettingsSections.Boost, BoostKeys.PowerProfile, Defaults.PowerProfile))
+                PowerProfileService.ApplyCustomPowerProfile();
+            Progress(33);
+            if (SettingsService.IsSettingSet(SettingsSections.Boost, BoostKeys.BackgroundApps, Defaults.BackgroundApps))
+                BackgroundApplicationService.CloseBackgroundApps(game);
+            Progress(66);
+            if (SettingsService.IsSettingSet(SettingsSections.Boost, BoostKeys.ImproveNetwork, Defaults.ImproveNetwork))
                 NetworkService.ImprovePing();
             Progress(100);
             BoostStateService.UpdateBoostState(BoostState.PreGameBoosted);
@@ -75,6 +90,12 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         {
             BoostStateService.UpdateBoostState(BoostState.Restoring, appIsShutingDown);
             NetworkService.RestorePingSettings();
+            PowerProfileService.RestorePowerProfile();
+            // Restore settings page: closed apps come back never ("0"), after the game ("1") or when the app exits ("2").
+            var restoreApps = SettingsService.GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreApps", Default = Defaults.RestoreApps }).Value;
+            if (restoreApps == "1" || (restoreApps == "2" && appIsShutingDown))
+                BackgroundApplicationService.RestoreApps();
+            ShutdownBlockService.RemoveShutdownBlock();
             BoostStateService.BoostedGame = null;
             BoostStateService.UpdateBoostState(BoostState.PostGameRestored, appIsShutingDown);
             return new DefaultResponse { Response = EResponse.Ok };

@@ -22,6 +22,9 @@ namespace Dalrotia.GameBooster.Core.Host
             Container.RegisterType<IBoostStateService, BoostStateService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IBoostService, BoostService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<INetworkService, NetworkService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IPowerProfileService, PowerProfileService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IBackgroundApplicationService, BackgroundApplicationService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IShutdownBlockService, ShutdownBlockService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDetectGamesService, DetectGamesService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IGameService, GameService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IStartGameService, StartGameService>(new ContainerControlledLifetimeManager());
