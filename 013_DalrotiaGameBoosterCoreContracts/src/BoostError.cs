@@ -25,6 +25,18 @@ namespace Dalrotia.GameBooster.Core.Contracts
         CantCreateImage = CantCreateNewImage,
         NoMountPoint = CantGetMountPoint,
         CopyFilesFailure = CantCopyFilesToRamDisk,
-        DeviceCreateFailure = CantCreateDevice
+        DeviceCreateFailure = CantCreateDevice,
+        // The names the RAM-disk service (012) returns them under.
+        no = NoError,
+        notOptimizedByRamDisk = GameIsAlreadyLoaded,
+        couldNotLoadImdiskDriver = CantLoadRamDiskDriver,
+        invalidArgs = InvalidGameInfo,
+        notEnoughMemory = NotEnoughMemory,
+        gameFolderEmpty = GameImageNotFound,
+        couldNotCreateNewImg = CantCreateNewImage,
+        couldNotSaveImg = CantCreateNewImage,
+        noMountPoint = CantGetMountPoint,
+        errWhileCopy = CantCopyFilesToRamDisk,
+        createRamDisk = CantCreateDevice
     }
 }

@@ -18,7 +18,10 @@ namespace Dalrotia.GameBooster.Core.Contracts
             RestoreFinished,
             // Added: the names NetworkService uses.
             Ready,
-            Boosted
+            Boosted,
+            // Added: the names the RAM-disk service uses, for a finished boost and a finished restore.
+            Active = BoostFinished,
+            Inactive = RestoreFinished
         }
 
         #region Fields

@@ -110,6 +110,23 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
+        [Fact] // job 4: a game fits a RAM disk by its size; without the ImDisk driver (a Windows device; no WMI here) the boost reports a failure and leaves the game folder in place
+        public void RamDiskBoostNeedsTheDriver()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, "Quake")).FullName;
+            File.WriteAllText(Path.Combine(folder, "quake.exe"), "exe");
+            var game = new Game { Name = "Quake", ExecutablePath = Path.Combine(folder, "quake.exe"), FolderPath = folder, StartMode = Game.StartModes.Standalone, UseRamDisk = true };
+            var ramDisk = _host.Resolve<IRamDiskService>();
+
+            Assert.Equal(EResponse.Success, ramDisk.CanCreateRamDisk(new RamDiskArgs.CreateRamDiskArgs { Game = game }).Response);
+            Assert.Equal(EResponse.AccessDenied, ramDisk.IsNotHardcodeExcluded(new RamDiskArgs.CreateRamDiskArgs { Game = new Game { Name = "Minecraft" } }).Response);
+            var response = _host.Resolve<IBoostService>().Boost(game);
+
+            Assert.Equal(EResponse.Fail, response.Response);
+            Assert.True(File.Exists(Path.Combine(folder, "quake.exe")));
+            Assert.False(Directory.Exists(folder + "_"));
+        }
+
         [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
         public void ProcessStarterStartsProgram()
         {

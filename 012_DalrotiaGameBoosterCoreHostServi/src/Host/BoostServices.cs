@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using Dalrotia.GameBooster.Core.CommonUtils;
 using Dalrotia.GameBooster.Core.Contracts;
 using Microsoft.Practices.Unity;
 
@@ -61,6 +62,8 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         public IBackgroundApplicationService BackgroundApplicationService { get; set; }
         [Dependency]
         public IShutdownBlockService ShutdownBlockService { get; set; }
+        [Dependency]
+        public IRamDiskService RamDiskService { get; set; }
 
         public event ProgressChangedEventHandler ProgressChanged;
 
@@ -81,9 +84,21 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             Progress(66);
             if (SettingsService.IsSettingSet(SettingsSections.Boost, BoostKeys.ImproveNetwork, Defaults.ImproveNetwork))
                 NetworkService.ImprovePing();
+            // The game's own setting: run it from a RAM disk. Its error is returned once the other options are applied.
+            var response = new BoostResponse { Response = EResponse.Ok };
+            try
+            {
+                if (game != null && game.UseRamDisk)
+                    response = RamDiskService.CreateRamDisk(new RamDiskArgs.CreateRamDiskArgs { Game = game });
+            }
+            catch (Exception e) // e.g. no WMI to look for the driver with
+            {
+                Log.Error(LogModule.DalrotiaGameBooster, "RAM disk: " + e.Message);
+                response = new BoostResponse { Response = EResponse.Fail, Error = BoostError.Unknown };
+            }
             Progress(100);
             BoostStateService.UpdateBoostState(BoostState.PreGameBoosted);
-            return new BoostResponse { Response = EResponse.Ok };
+            return response;
         }
 
         public DefaultResponse Restore(Game game, bool appIsShutingDown = false)
@@ -96,6 +111,15 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             if (restoreApps == "1" || (restoreApps == "2" && appIsShutingDown))
                 BackgroundApplicationService.RestoreApps();
             ShutdownBlockService.RemoveShutdownBlock();
+            // The RAM disk goes after the game ("0"), when the app exits ("1") or, through the restore task, at shutdown ("2").
+            var restoreRamDisk = SettingsService.GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreRamDisk", Default = Defaults.RestoreRamDisk }).Value;
+            if (SettingsService.IsSettingSet(SettingsSections.BoostState, "OptimizedByRamDisk", Defaults.OptimizedByRamDisk))
+            {
+                if (restoreRamDisk == "0" || (restoreRamDisk == "1" && appIsShutingDown))
+                    RamDiskService.RemoveRamDisk(new RamDiskArgs.RemoveRamDiskArgs { Game = game });
+                else if (restoreRamDisk == "2" && appIsShutingDown)
+                    RamDiskService.CreateRestoreScriptRamDisk(new RamDiskArgs.RemoveRamDiskArgs { Game = game, SaveChangesToImage = false, SaveChangesToOriginalFolder = false });
+            }
             BoostStateService.BoostedGame = null;
             BoostStateService.UpdateBoostState(BoostState.PostGameRestored, appIsShutingDown);
             return new DefaultResponse { Response = EResponse.Ok };
