@@ -208,6 +208,18 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal("", _host.Resolve<ISettingsService>().GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreApps", Default = "" }).Value);
         }
 
+        [Fact] // issue 23: the UI program's container builds the main window's view model (title from the texts, toolbar, start page)
+        public void UiProgramBuildsMainWindow()
+        {
+            using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
+            {
+                var main = (UI.ViewModels.MainWindowViewModel)ui.Resolve<object>("MainWindowViewModel");
+
+                Assert.Equal("WindowTitle", main.WindowTitleFirst);
+                Assert.Equal(2, ((System.Collections.IEnumerable)main.ToolbarInfos).Cast<object>().Count());
+            }
+        }
+
         private class PageViewModel : ViewModel { }
 
         [Fact] // issue 3 job 2: a view model's command runs its action only when it may

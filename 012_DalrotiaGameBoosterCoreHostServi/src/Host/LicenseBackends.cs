@@ -73,7 +73,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         private static string DeviceCheck()
         {
             using (var md5 = MD5.Create())
-                return string.Concat(md5.ComputeHash(Encoding.Unicode.GetBytes(DeviceId.Get())).Select(b => b.ToString("x2")));
+                return string.Concat(md5.ComputeHash(Encoding.Unicode.GetBytes(DeviceId.Get() ?? string.Empty)).Select(b => b.ToString("x2")));
         }
 
         public bool Save(LicenseStoreBackendData d)

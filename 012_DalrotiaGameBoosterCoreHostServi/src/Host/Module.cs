@@ -26,6 +26,7 @@ namespace Dalrotia.GameBooster.Core.Host
             Container.RegisterType<IBackgroundApplicationService, BackgroundApplicationService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IShutdownBlockService, ShutdownBlockService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IRamDiskService, RamDiskService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IMixpanelService, MixpanelService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDetectGamesService, DetectGamesService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IGameService, GameService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IStartGameService, StartGameService>(new ContainerControlledLifetimeManager());
