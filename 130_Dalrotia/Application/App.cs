@@ -15,23 +15,23 @@ namespace Dalrotia.GameBooster.UI.Application
 {
     public static class ModuleLoader
     {
-        /// <summary>The host's database and services (the view models take them in this process), the dialog service and the view models.</summary>
+        /// <summary>The host's database and services (the view models take them in this process), the dialog and file dialog services and the view models.</summary>
         public static IUnityContainer CreateContainer(string databaseName = null)
         {
             var container = Core.Host.Program.CreateContainer(databaseName);
             container.RegisterInstance(Dispatcher.CurrentDispatcher);
             container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IOpenFileDialog, OpenFileDialogService>();
+            container.RegisterType<IFolderBrowserDialog, FolderBrowserDialogService>();
             container.Resolve<ViewModels.Module>().Initialize();
             return container;
         }
 
-        /// <summary>What needs the Windows UI libraries: the exception module with its dialog, the message box and the file dialogs.</summary>
+        /// <summary>What needs WPF itself: the exception module with its dialog and the message box (its contract names WPF's MessageBoxOptions).</summary>
         public static void LoadWindowsModules(IUnityContainer container)
         {
             container.Resolve<Infrastructure.Exception.Module>().Initialize();
             container.RegisterType<IMessageBox, MessageBoxService>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IOpenFileDialog, OpenFileDialogService>();
-            container.RegisterType<IFolderBrowserDialog, FolderBrowserDialogService>();
         }
     }
 

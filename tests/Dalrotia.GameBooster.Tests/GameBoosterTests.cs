@@ -220,6 +220,21 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
+        [Fact] // issue 23: a game's settings page gets its services from the UI program; without a licence the RAM disk stays off
+        public void GameSettingsPageGatesRamDisk()
+        {
+            using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
+            {
+                var page = (UI.ViewModels.GameListSettingsViewModel)ui.Resolve<object>("GameListSettingsViewModel");
+                page.CurrentGame = new Game { Name = "Quake", DisplayName = "Quake", UseRamDisk = true };
+
+                Assert.Equal("Quake", page.GameName);
+                Assert.False(page.UseRamDisk);
+                var floatingTest = ui.Resolve<object>("FloatingWindowTestViewModel"); // internal: its dialog service is read by name
+                Assert.IsAssignableFrom<IDialogService>(floatingTest.GetType().GetProperty("DialogService").GetValue(floatingTest));
+            }
+        }
+
         private class PageViewModel : ViewModel { }
 
         [Fact] // issue 3 job 2: a view model's command runs its action only when it may
