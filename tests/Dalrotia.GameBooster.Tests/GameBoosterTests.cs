@@ -192,6 +192,37 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
+        [Fact] // issue 23: the view models' analytics calls reach the Mixpanel endpoint (token and address from the registry)
+        public void ClickEventReachesMixpanel()
+        {
+            var port = new Random().Next(20000, 40000);
+            Registry.SetValue(GlobalDefinitions.ProductRegKey, "MixpanelToken", "tok");
+            Registry.SetValue(GlobalDefinitions.ProductRegKey, "MixpanelUrl", "http://127.0.0.1:" + port + "/");
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                var tracked = System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("1"), 0, 1);
+                        context.Response.Close();
+                        if (context.Request.Url.AbsolutePath == "/track")
+                            return Encoding.UTF8.GetString(Convert.FromBase64String(WebUtility.UrlDecode(body.Substring("data=".Length))));
+                    }
+                });
+
+                Assert.Equal(EResponse.Ok, _host.Resolve<IMixpanelService>().SendClickEvent(new MixpanelSendEventArgs { Section = "start game" }).Response);
+
+                Assert.True(tracked.Wait(20000));
+                Assert.Contains("\"event\":\"Button Click\"", tracked.Result);
+                Assert.Contains("start game", tracked.Result);
+            }
+        }
+
         [Fact] // jobs 7, 8: without a licence the restore page's Pro-only row keeps its free value and asks for the upgrade
         public void ProSettingRefusedWithoutLicence()
         {
