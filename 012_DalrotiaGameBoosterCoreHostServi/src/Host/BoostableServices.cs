@@ -81,7 +81,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
     }
 
     /// <summary>
-    /// Closes the user's windowed applications (not this program, the game or an excluded process) and starts them again on restore.
+    /// Closes the user's windowed applications (not Windows' own programs, this program, the game or an excluded process) and starts them again on restore.
     /// </summary>
     public class BackgroundApplicationService : IBackgroundApplicationService
     {
@@ -112,25 +112,40 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             _state.IsActivated = true;
             _state.CurrentState = BoostableState.State.Boosting;
             var excluded = GetExcludedProcesses();
-            var own = Process.GetCurrentProcess();
+            var own = Process.GetCurrentProcess().Id;
             var gameName = Path.GetFileNameWithoutExtension(game?.ExecutablePath ?? "");
-            var apps = Process.GetProcesses().Where(p => p.Id != own.Id && p.MainWindowHandle != IntPtr.Zero
-                && !excluded.Contains(p.ProcessName) && !string.Equals(p.ProcessName, gameName, StringComparison.OrdinalIgnoreCase)).ToList();
-            for (int i = 0; i < apps.Count; i++)
+            var windows = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            var apps = new List<KeyValuePair<Process, ProcessInfo>>();
+            foreach (var p in Process.GetProcesses())
             {
-                var p = apps[i];
                 try
                 {
-                    var info = new ProcessInfo { Id = p.Id, Name = p.ProcessName, CommandLine = p.MainModule.FileName };
+                    // The user's windowed applications; Windows' own programs stay.
+                    if (p.Id == own || p.MainWindowHandle == IntPtr.Zero || excluded.Contains(p.ProcessName)
+                        || string.Equals(p.ProcessName, gameName, StringComparison.OrdinalIgnoreCase))
+                        continue;
+                    var file = p.MainModule.FileName;
+                    if (windows.Length == 0 || !file.StartsWith(windows, StringComparison.OrdinalIgnoreCase))
+                        apps.Add(new KeyValuePair<Process, ProcessInfo>(p, new ProcessInfo { Id = p.Id, Name = p.ProcessName, CommandLine = file }));
+                }
+                catch (Exception) // exited meanwhile, or not ours to open
+                {
+                }
+            }
+            for (int i = 0; i < apps.Count; i++)
+            {
+                var p = apps[i].Key;
+                try
+                {
                     if (!p.CloseMainWindow() || !p.WaitForExit(5000))
                         p.Kill();
-                    _closed.Add(info);
+                    _closed.Add(apps[i].Value);
                 }
                 catch (Exception e)
                 {
-                    Log.Error(LogModule.DalrotiaGameBooster, "Could not close " + p.ProcessName + ": " + e.Message);
+                    Log.Error(LogModule.DalrotiaGameBooster, "Could not close " + apps[i].Value.Name + ": " + e.Message);
                 }
-                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((i + 1) * 100 / apps.Count, p.ProcessName));
+                ProgressChanged?.Invoke(this, new ProgressChangedEventArgs((i + 1) * 100 / apps.Count, apps[i].Value.Name));
             }
             SettingsService.SetValue(new SettingsSetArgs { Section = SettingsSections.BoostState, Key = "BackgroundAppsClosed", Value = DefaultValue.Yes });
             _state.CurrentState = BoostableState.State.BoostFinished;
