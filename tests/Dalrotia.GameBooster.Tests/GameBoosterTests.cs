@@ -82,6 +82,51 @@ namespace Dalrotia.GameBooster.Tests
             Assert.True(SpinWait.SpinUntil(() => state.GetBoostState().BoostState == BoostState.PostGameRestored, 5000));
         }
 
+        [Fact] // job 3: boost switches the power plan through Windows' powercfg (a script here) and marks the apps closed; restore puts the plan back
+        public void BoostAppliesAndRestoresPowerProfile()
+        {
+            var log = Path.Combine(_dir, "powercfg.log");
+            File.WriteAllText(Path.Combine(_dir, "powercfg"), "#!/bin/sh\necho \"$@\" >> " + log + "\necho 'Power Scheme GUID: 381b4222-f694-41f0-9685-ff5bb260df2e  (Balanced)'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(_dir, "powercfg")).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _dir + ":" + path);
+            try
+            {
+                var settings = _host.Resolve<ISettingsService>();
+                settings.SetValue(new SettingsSetArgs { Section = SettingsSections.Boost, Key = BoostKeys.ImproveNetwork, Value = DefaultValue.No });
+                var boost = _host.Resolve<IBoostService>();
+
+                Assert.Equal(EResponse.Ok, boost.Boost(new Game { Name = "Quake", ExecutablePath = Path.Combine(_dir, "quake.exe") }).Response);
+                Assert.True(settings.IsSettingSet(SettingsSections.BoostState, "PowerProfileApplied", "0"));
+                Assert.True(settings.IsSettingSet(SettingsSections.BoostState, "BackgroundAppsClosed", "0"));
+
+                boost.Restore(null);
+                Assert.Equal(new[] { "/getactivescheme", "/setactive SCHEME_MIN", "/setactive 381b4222-f694-41f0-9685-ff5bb260df2e" }, File.ReadAllLines(log));
+                Assert.False(settings.IsSettingSet(SettingsSections.BoostState, "PowerProfileApplied", "0"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact] // job 4: a game fits a RAM disk by its size; without the ImDisk driver (a Windows device; no WMI here) the boost reports a failure and leaves the game folder in place
+        public void RamDiskBoostNeedsTheDriver()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_dir, "Quake")).FullName;
+            File.WriteAllText(Path.Combine(folder, "quake.exe"), "exe");
+            var game = new Game { Name = "Quake", ExecutablePath = Path.Combine(folder, "quake.exe"), FolderPath = folder, StartMode = Game.StartModes.Standalone, UseRamDisk = true };
+            var ramDisk = _host.Resolve<IRamDiskService>();
+
+            Assert.Equal(EResponse.Success, ramDisk.CanCreateRamDisk(new RamDiskArgs.CreateRamDiskArgs { Game = game }).Response);
+            Assert.Equal(EResponse.AccessDenied, ramDisk.IsNotHardcodeExcluded(new RamDiskArgs.CreateRamDiskArgs { Game = new Game { Name = "Minecraft" } }).Response);
+            var response = _host.Resolve<IBoostService>().Boost(game);
+
+            Assert.Equal(EResponse.Fail, response.Response);
+            Assert.True(File.Exists(Path.Combine(folder, "quake.exe")));
+            Assert.False(Directory.Exists(folder + "_"));
+        }
+
         [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
         public void ProcessStarterStartsProgram()
         {
@@ -147,6 +192,37 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
+        [Fact] // issue 23: the view models' analytics calls reach the Mixpanel endpoint (token and address from the registry)
+        public void ClickEventReachesMixpanel()
+        {
+            var port = new Random().Next(20000, 40000);
+            Registry.SetValue(GlobalDefinitions.ProductRegKey, "MixpanelToken", "tok");
+            Registry.SetValue(GlobalDefinitions.ProductRegKey, "MixpanelUrl", "http://127.0.0.1:" + port + "/");
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                var tracked = System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        var body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("1"), 0, 1);
+                        context.Response.Close();
+                        if (context.Request.Url.AbsolutePath == "/track")
+                            return Encoding.UTF8.GetString(Convert.FromBase64String(WebUtility.UrlDecode(body.Substring("data=".Length))));
+                    }
+                });
+
+                Assert.Equal(EResponse.Ok, _host.Resolve<IMixpanelService>().SendClickEvent(new MixpanelSendEventArgs { Section = "start game" }).Response);
+
+                Assert.True(tracked.Wait(20000));
+                Assert.Contains("\"event\":\"Button Click\"", tracked.Result);
+                Assert.Contains("start game", tracked.Result);
+            }
+        }
+
         [Fact] // jobs 7, 8: without a licence the restore page's Pro-only row keeps its free value and asks for the upgrade
         public void ProSettingRefusedWithoutLicence()
         {
@@ -161,6 +237,33 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal("0", row.Value);
             Assert.Equal(ShowUpgradeNowMessageOrigin.PredefinedApplications, origin);
             Assert.Equal("", _host.Resolve<ISettingsService>().GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreApps", Default = "" }).Value);
+        }
+
+        [Fact] // issue 23: the UI program's container builds the main window's view model (title from the texts, toolbar, start page)
+        public void UiProgramBuildsMainWindow()
+        {
+            using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
+            {
+                var main = (UI.ViewModels.MainWindowViewModel)ui.Resolve<object>("MainWindowViewModel");
+
+                Assert.Equal("WindowTitle", main.WindowTitleFirst);
+                Assert.Equal(2, ((System.Collections.IEnumerable)main.ToolbarInfos).Cast<object>().Count());
+            }
+        }
+
+        [Fact] // issue 23: a game's settings page gets its services from the UI program; without a licence the RAM disk stays off
+        public void GameSettingsPageGatesRamDisk()
+        {
+            using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
+            {
+                var page = (UI.ViewModels.GameListSettingsViewModel)ui.Resolve<object>("GameListSettingsViewModel");
+                page.CurrentGame = new Game { Name = "Quake", DisplayName = "Quake", UseRamDisk = true };
+
+                Assert.Equal("Quake", page.GameName);
+                Assert.False(page.UseRamDisk);
+                var floatingTest = ui.Resolve<object>("FloatingWindowTestViewModel"); // internal: its dialog service is read by name
+                Assert.IsAssignableFrom<IDialogService>(floatingTest.GetType().GetProperty("DialogService").GetValue(floatingTest));
+            }
         }
 
         private class PageViewModel : ViewModel { }
