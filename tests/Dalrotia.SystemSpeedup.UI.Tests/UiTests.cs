@@ -38,6 +38,24 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             }
         }
 
+        // Shell extension (116), as Explorer asks for it: a right click on files shows the product's menu with the
+        // file search entry (and its icon); on a folder the file search entry hides itself.
+        [Fact]
+        public void ShellMenuShowsFileSearchForFilesNotFolders()
+        {
+            var files = new Dalrotia.SystemSpeedup.UI.ShellExtension.SystemSpeedupContextMenu.SystemSpeedupFilesMenu();
+            files.Initialize(Path.GetTempPath(), new[] { Path.Combine(Path.GetTempPath(), "a.txt") });
+            var item = (System.Windows.Forms.ToolStripMenuItem)files.QueryContextMenu().Items["SystemSpeedupContextMenu"];
+            Assert.NotNull(item.Image);
+            Assert.Contains(item.DropDownItems.Cast<System.Windows.Forms.ToolStripItem>(), i => i.Name == "FileSearchContextMenu");
+
+            var folders = new Dalrotia.SystemSpeedup.UI.ShellExtension.SystemSpeedupContextMenu.SystemSpeedupFoldersMenu();
+            folders.Initialize(null, new[] { Path.GetTempPath() });
+            var strip = folders.QueryContextMenu();
+            Assert.DoesNotContain(((System.Windows.Forms.ToolStripMenuItem)strip.Items["SystemSpeedupContextMenu"]).DropDownItems.Cast<System.Windows.Forms.ToolStripItem>(),
+                i => i.Name == "FileSearchContextMenu");
+        }
+
         // Shell extension (116): a paid state with a future expiry is not paid until the MyA values are there too.
         [Fact]
         public void ShellLicenseNeedsMyAEntries()
