@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
+using Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.ViewModels;
@@ -15,7 +16,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
     // Screen families of the main app's view models (140), driven the way the views and the main window drive them.
     public class ViewModelTests
     {
-        // File finders: the duplicate finder's type page starts with every type but images checked, keeps the
+        // File finders: the duplicate finder's type page starts with every file type (not the file search's options) but images checked, keeps the
         // ignore-small-files option in the settings ("1"/"0"), and moves the wizard on to the scan.
         [Fact]
         public void DuplicateFinderTypePageStoresOptionAndStartsScan()
@@ -30,6 +31,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             var page = c.Resolve<Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.DuplicateFinderFileTypeSelectionViewModel>();
 
             Assert.False(page.AllItemsChecked);
+            Assert.DoesNotContain(page.Items, i => i.Type == KnownFileTypes.Folder || i.Type == KnownFileTypes.NameOrPath); // the file search's own options
             Assert.True(page.NextButtonOptionValue);
             page.NextButtonOptionValue = false;
             Assert.Contains("Tools/DuplicateFileFinderIgnoreSmallFiles=0", settings.Values);

@@ -28,8 +28,8 @@ namespace Dalrotia.SystemSpeedup.UI.Application
             GlobalFunctions.SetCulture(TaskFactory.CultureCode);
 
             // Another copy is running: hand it the start page named on the command line and leave.
-            if (Utilities.IsRunningInstanceByCurrentUser() && Utilities.SwitchToRunningInstance(
-                    e.Args.Length == 1 ? GlobalFunctions.ParamToAppStartPage(e.Args[0]) : AppStartPage.None))
+            var startPage = e.Args.Length == 1 ? GlobalFunctions.ParamToAppStartPage(e.Args[0]) : AppStartPage.None;
+            if (Utilities.IsRunningInstanceByCurrentUser() && Utilities.SwitchToRunningInstance(startPage))
             {
                 Shutdown(2);
                 return;
@@ -57,6 +57,8 @@ namespace Dalrotia.SystemSpeedup.UI.Application
             content.SetBinding(ContentControl.ContentProperty, new Binding("ActivePage"));
             shell.Content = content;
             _container.RegisterInstance<Window>("MainWindow", shell);
+            // the page named on the command line is the first page (the overview without one)
+            ((ViewModels.MainWindowViewModel)shell.DataContext).ShowStartPage(startPage);
             ((Infrastructure.Presentation.IViewModelEvents)shell.DataContext).OnShowView();
             shell.ShowDialog();
             // clean up the service proxy on exit (as the Optimizer's 038 App does)

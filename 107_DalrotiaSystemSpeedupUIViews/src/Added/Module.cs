@@ -12,6 +12,8 @@ namespace Dalrotia.SystemSpeedup.UI.Views
         public override void Initialize()
         {
             Container.RegisterType<IMessageBox, MessageBoxService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISaveFileDialog, SaveFileDialogService>();
             Register<object, FrameworkElement>(true);
         }
     }

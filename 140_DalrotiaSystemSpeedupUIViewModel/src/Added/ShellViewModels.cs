@@ -1,6 +1,7 @@
 // Added: the main window's view model (the shell), which the pages reach through the container as
 // "MainWindowViewModel" and no first-commit file declares; written from its callers.
 using System.Windows.Input;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Microsoft.Practices.Prism.Commands;
 
@@ -31,10 +32,33 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         /// <summary>Closes the activation dialog: back to the page shown before it.</summary>
         public ICommand CloseActivationDialogCommand => GetCommand("CloseActivationDialog", () => SetContentView("OneClickFixOverview"));
 
+        /// <summary>Chooses a tab of the main menu and shows its page.</summary>
         public void SetActiveTab(MainPages page, bool animate = true)
         {
             ActiveTab = page;
             Update("ActiveTab");
+            SetContentView(TabPages[page], animate ? PanelAnimationInfo.Animation.Fade : PanelAnimationInfo.Animation.None);
+        }
+
+        private static readonly System.Collections.Generic.Dictionary<MainPages, string> TabPages = new System.Collections.Generic.Dictionary<MainPages, string>
+        {
+            { MainPages.Optimize, "OneClickFixOverview" }, { MainPages.MenuStartupBoost, "BootOptimizer" },
+            { MainPages.MenuFileSearch, "FileSearch" }, { MainPages.Settings, "Settings" }
+        };
+
+        /// <summary>The first page when the program is started with a page ("-FileSearch"); the overview otherwise.</summary>
+        public void ShowStartPage(AppStartPage page)
+        {
+            switch (page)
+            {
+                case AppStartPage.BootOptimizer: SetActiveTab(MainPages.MenuStartupBoost, false); break;
+                case AppStartPage.Settings:
+                case AppStartPage.SilentMode: SetActiveTab(MainPages.Settings, false); break;
+                case AppStartPage.FileSearch: SetActiveTab(MainPages.MenuFileSearch, false); break;
+                case AppStartPage.LargeFileFinder: SetContentView("LargeFileFinderMain"); break;
+                case AppStartPage.DesktopCleanerDescription: SetContentView("DesktopCleanerFeatureDescription"); break;
+                default: SetActiveTab(MainPages.Optimize, false); break;
+            }
         }
 
         public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation, PanelAnimationInfo.Direction direction, bool blurBackground,

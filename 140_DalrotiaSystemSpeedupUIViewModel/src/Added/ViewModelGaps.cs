@@ -215,8 +215,6 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public long PotentialCleaningSize { get; set; }
     }
 
-    public enum SearchOptions { NameOrPath, Folder, Other }
-
     /// <summary>A boot service row of a BootOptimizerServicesGroupInfo: found by its id, badged with the group.</summary>
     public class BootOptimizerServicesItemInfo { public int Id { get; set; } public bool ShowProBadge { get; set; } }
 

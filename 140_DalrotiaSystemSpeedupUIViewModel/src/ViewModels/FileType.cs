@@ -22,7 +22,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels
         /// </summary>
         public static IEnumerable<FileType> GetTypesList()
         {
-            return KnownFileType.Enumerate(System.Enum.GetValues(typeof(KnownFileTypes))).Select(v => new FileType()
+            // The file search's own options (NameOrPath, Folder) are not file types: it lists them after these.
+            return KnownFileType.Enumerate(System.Enum.GetValues(typeof(KnownFileTypes)))
+                .Where(v => (KnownFileTypes)v != KnownFileTypes.NameOrPath && (KnownFileTypes)v != KnownFileTypes.Folder).Select(v => new FileType()
             {
                 Text = KnownFileType.GetDescription((KnownFileTypes)v),
                 Type = (KnownFileTypes)v,

@@ -20,7 +20,10 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem
         Graphics,
         Image,
         Other,
-        Video
+        Video,
+        // The file search's two options beside the categories (140's SearchOption.Type, "SearchOptions"); not file categories.
+        NameOrPath,
+        Folder
     }
 
     public static class KnownFileTypeExtensions

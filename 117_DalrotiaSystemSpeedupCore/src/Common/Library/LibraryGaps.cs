@@ -15,7 +15,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
     public enum AppStartPage
     {
         None, Default, Home, Dashboard, Cleanup, BootOptimizer, PcMaintenance, Settings, SilentMode,
-        StartupSecurity, UpdatersCleanup, License_Information_Support
+        StartupSecurity, UpdatersCleanup, License_Information_Support,
+        // pages the shell menu (116) and the launcher's callers open: -FileSearch, -DesktopCleanerDescription, -LargeFileFinder
+        FileSearch, DesktopCleanerDescription, LargeFileFinder
     }
 
     /// <summary>Holds a file open so that it can't be swapped while in use; disposing releases it.</summary>

@@ -1,0 +1,37 @@
+// Added: the dialog services the view models take by [Dependency] and nothing in SystemSpeedup implements:
+// IDialogService (132) and ISaveFileDialog (the file search's export). DialogService is the same plain service as
+// the Optimizer's 045 one, SaveFileDialogService as PrivacyPal's 060 one; each product's views hold their own (as
+// with MessageBoxService): theirs implement their products' interfaces, and their assemblies bring the Optimizer's
+// copy of Optimizer.Common.Tools (Log), which clashes with 117's.
+using System.Windows;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Microsoft.Practices.Unity;
+
+namespace Dalrotia.SystemSpeedup.UI.Views
+{
+    /// <summary>Shows the window registered under popupKey with the view model as its data context, modally.</summary>
+    public class DialogService : IDialogService
+    {
+        [Dependency]
+        public IUnityContainer Container { get; set; }
+
+        public bool? ShowDialog(object ownerViewModel, object viewModel, string popupKey)
+        {
+            var window = (Window)Container.Resolve<object>(popupKey);
+            window.DataContext = viewModel;
+            return window.ShowDialog();
+        }
+    }
+
+    /// <summary>The system's save-file dialog; true when a file was chosen.</summary>
+    public class SaveFileDialogService : ISaveFileDialog
+    {
+        private readonly Microsoft.Win32.SaveFileDialog _dialog = new Microsoft.Win32.SaveFileDialog();
+
+        public string FileName { get => _dialog.FileName; set => _dialog.FileName = value; }
+        public string Filter { get => _dialog.Filter; set => _dialog.Filter = value; }
+        public string InitialDir { get => _dialog.InitialDirectory; set => _dialog.InitialDirectory = value; }
+
+        public bool? ShowDialog() => _dialog.ShowDialog();
+    }
+}

@@ -1,0 +1,101 @@
+using System.Windows.Threading;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Dalrotia.SystemSpeedup.UI.Resources.Text;
+using Dalrotia.SystemSpeedup.UI.ViewModels;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.SystemSpeedup.UI.Tests
+{
+    // The main app's (077) shell, pages and services. Its start builds the container from 140's, 107's and 127's
+    // modules (ModuleLoader); under Mono the first two can't initialize (they scan their assemblies, whose WPF-typed
+    // classes Mono cannot load), so the container here takes 127's module and the registrations the pages need:
+    // view models by name as 140's module registers them, 107's services as its module does, plain objects named as
+    // the views.
+    public class AppTests
+    {
+        private readonly UnityContainer _c = new UnityContainer();
+        private readonly MainWindowViewModel _main = new MainWindowViewModel();
+
+        public AppTests()
+        {
+            _c.RegisterType(typeof(IModule), typeof(Core.Client.Services.Module), typeof(Core.Client.Services.Module).FullName, new ContainerControlledLifetimeManager());
+            _c.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName).Initialize();
+            _c.RegisterInstance(Dispatcher.CurrentDispatcher);
+            _c.RegisterInstance(new Localization());
+            _c.RegisterType<IDialogService, Views.DialogService>(new ContainerControlledLifetimeManager());
+            _c.RegisterInstance<object>("MainWindowViewModel", _main);
+            _main.Container = _c;
+            _c.RegisterType<object, BootOptimizerViewModel>("BootOptimizerViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterType<object, OneClickFixOverviewViewModel>("OneClickFixOverviewViewModel", new ContainerControlledLifetimeManager());
+            foreach (var page in new object[] { new Overview(), new FileSearch(), new BootOptimizer(), new BootOptimizerDashboard(), new LargeFileFinderMain() })
+                _c.RegisterInstance<object>(page is Overview ? "OneClickFixOverview" : page.GetType().Name, page);
+        }
+
+        // System tools board: built with the dialog service 107's module registers (and 127's proxies; the power
+        // schemes query, sent when the board is built, is answered by a fake).
+        [Fact]
+        public void SystemToolsBoardGetsDialogService()
+        {
+            _c.RegisterInstance<IPowerModeServiceClient>(new FakePowerMode());
+            var board = _c.Resolve<SystemToolsBoardViewModel>();
+            Assert.IsType<Views.DialogService>(board.DialogService);
+        }
+
+        // Start page: "-FileSearch" (116's menu entry) and "-LargeFileFinder" open their pages first; an unknown page
+        // opens the overview.
+        [Fact]
+        public void CommandLinePageIsFirstPage()
+        {
+            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-FileSearch"));
+            _main.OnShowView();
+            Assert.IsType<FileSearch>(_main.ActivePage);
+            Assert.Equal(MainPages.MenuFileSearch, _main.ActiveTab);
+
+            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-LargeFileFinder"));
+            Assert.IsType<LargeFileFinderMain>(_main.ActivePage);
+
+            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-NoSuchPage"));
+            Assert.IsType<Overview>(_main.ActivePage);
+        }
+
+        // Tabs: the overview's startup-boost link shows the boot optimizer's page, which opens on its dashboard.
+        [Fact]
+        public void StartupBoostTabShowsBootOptimizer()
+        {
+            ((OneClickFixOverviewViewModel)_c.Resolve<object>("OneClickFixOverviewViewModel")).OpenStartupBoost.Execute(null);
+
+            Assert.Equal(MainPages.MenuStartupBoost, _main.ActiveTab);
+            Assert.IsType<BootOptimizer>(_main.ActivePage);
+            Assert.IsType<BootOptimizerDashboard>(((BootOptimizerViewModel)_c.Resolve<object>("BootOptimizerViewModel")).ActivePage);
+        }
+
+        private class FakePowerMode : IPowerModeServiceClient
+        {
+            public DefaultResponse QuerySchemes() => new DefaultResponse();
+            public DefaultResponse QueryCurrentState() => null;
+            public DefaultResponse SwitchCurrentState(SwitchStateRequest request) => null;
+            public SwitchServicesProgress GetSwitchingProgress() => null;
+            public Core.Services.PowerSchemesListResponse GetQuerySchemesStatus() => null;
+            public CurrentStateResponse GetQueryCurrentState() => null;
+            public Core.Services.BatterySaverResponse IsBatterySaverEnabled() => null;
+            public DefaultResponse QueryCurrentMode() => null;
+            public DefaultResponse SwitchCurrentMode(SwitchModeRequest request) => null;
+            public event System.Action<SwitchServicesProgress> OnProgress;
+            public event OnSwitchCurrentModeHandler OnSwitchCurrentState;
+            public event OnQueryPowerSchemesHandler OnQueryPowerSchemes;
+            public event OnQueryCurrentStateHandler OnQueryCurrentState;
+            public event OnQueryCurrentModeHandler OnQueryCurrentMode;
+            public event OnSwitchCurrentModeHandler OnSwitchCurrentMode;
+        }
+
+        private class Overview { }
+        private class FileSearch { }
+        private class BootOptimizer { }
+        private class BootOptimizerDashboard { }
+        private class LargeFileFinderMain { }
+    }
+}
