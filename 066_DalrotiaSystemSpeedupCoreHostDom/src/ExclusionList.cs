@@ -39,16 +39,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
         {
             switch (exclusionType)
             {
-                case ExclusionType.FileReader:
-                case ExclusionType.FileScanner:
-                    // FileReader and FileScanner share one file and one list, so saving either one
-                    // overwrites the other.
+                case ExclusionType.File:
                     return _exclusionsDir + "FileExclusion.ini";
 
-                case ExclusionType.RegistryScanner:
+                case ExclusionType.RegKey:
                     return _exclusionsDir + "RegistryExclusion.ini";
 
-                case ExclusionType.CookieScanner:
+                case ExclusionType.CookieKeep:
                     return _exclusionsDir + "CookiesExclusion.ini";
 
                 case ExclusionType.CookieRemove:
@@ -64,14 +61,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
         {
             switch (exclusionType)
             {
-                case ExclusionType.FileReader:
-                case ExclusionType.FileScanner:
+                case ExclusionType.File:
                     return _fileExclusions;
 
-                case ExclusionType.RegistryScanner:
+                case ExclusionType.RegKey:
                     return _registryExclusions;
 
-                case ExclusionType.CookieScanner:
+                case ExclusionType.CookieKeep:
                     return _cookieExclusions;
 
                 case ExclusionType.CookieRemove:
@@ -189,7 +185,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
             var added = new List<string>();
             switch (aType)
             {
-                case ExclusionType.RegistryScanner:
+                case ExclusionType.RegKey:
                     {
                         var regKey = (RegKey)value;
                         // Registry keys get a trailing "\*" so the whole subtree is excluded.
@@ -203,7 +199,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
 
                     }
 
-                case ExclusionType.CookieScanner:
+                case ExclusionType.CookieKeep:
                 case ExclusionType.CookieRemove:
                     {
                         value1 = (string)value;

@@ -30,7 +30,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public PrivacyCleanerBackend()
         {
-            CleanerName = CleanerName.Privacysweeper;
+            CleanerName = CleanerName.Privacy;
         }
 
 

@@ -8,24 +8,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 {
     public enum CleanerName
     {
-        Junk = 0, Registry = 1, Privacy = 2, Defrag = 3, Host = 4, Recycle = 5, FileSystem = 6, Internet = 7,
-        Cleaner = 8, CleanerBoot = 9, CleanerCommon = 10, CleanerDatabase = 11, FilesAndCaches = 12, SBR = 13, web_cheap = 14,
-        RecycleBin = Recycle, RegistryCleaner = Registry,
-        // used by the SystemSpeedup code, not in the earlier version
-        BackupSystem = 15,
-        Base = 16,
-        CCLEANER = 17,
-        JunkCleaner = 18,
-        MSI = 19,
-        Malware = 20,
-        Msi = 21,
-        PRIVACYADVANCED = 22,
-        Performance = 23,
-        PrivacyCleaner = 24,
-        Privacysweeper = 25,
-        RecycleBinCleaner = 26,
-        Storage = 27,
-        TEMP = 28,
+        // the cleaners: the device optimization worker's scanners (ScannerCommand) and the defragmenter
+        Junk = 0, Registry = 1, Privacy = 2, Defrag = 3, Recycle = 5, Msi = 6,
+        // the other names the code gives: ScannerService's licence groups, the master scan's backup items, the UI's statistics names
+        Malware = 7, Performance = 8, Storage = 9, BackupSystem = 10, Base = 11, TEMP = 12,
     }
 
     public enum FilesOrFolders

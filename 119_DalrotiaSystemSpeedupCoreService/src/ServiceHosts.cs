@@ -45,9 +45,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 
     public interface IManualProductUpdateServiceHost : IManualProductUpdateServiceBase { }
 
-    public interface IMasterCleanerServiceHost { }
+    public interface IMasterCleanerServiceHost : IMasterService<MasterServiceStartCleanArgs, MasterCleanerStatistics> { }
 
-    public interface IMasterScannerServiceHost { }
+    public interface IMasterScannerServiceHost : IMasterService<MasterServiceStartScanArgs, MasterScannerStatistics> { }
 
     public interface INetworkTrafficServiceHost : INetworkTrafficServiceBase { }
 

@@ -63,13 +63,13 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(new[] { original, copy }, duplicate.Files2.Select(f => f.Path).OrderBy(p => p.Length));
         }
 
-        [Fact] // large file finder: files of 10 MiB and more of the asked types, largest first
+        [Fact] // large file finder: files of 10 MiB and more of the asked types (a disk image counts as Other)
         public void Large_file_finder_lists_files_over_ten_megabytes()
         {
             Write("small.dat", new byte[1024]);
-            var big = Write("x/big.dat", new byte[0]);
+            var big = Write("x/big.iso", new byte[0]);
             using (var stream = File.OpenWrite(big))
-                stream.SetLength(11 << 20);
+                stream.SetLength(60 << 20);
             using (var stream = File.OpenWrite(Write("x/big.mp3", new byte[0]))) // audio: a type not asked for
                 stream.SetLength(12 << 20);
 
@@ -77,7 +77,7 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Ok, finder.StartScan(new LargeFileFinderStartScanArgs
             {
                 SessionId = _session, SearchPaths = new List<string> { Path.Combine(_dir, "tree") },
-                FileTypes = new List<KnownFileTypes> { KnownFileTypes.Other }
+                FileTypes = new List<KnownFileTypes> { KnownFileTypes.Other, KnownFileTypes.Document }
             }).Response);
             WaitFor(() => finder.QueryProgress().Response == EResponse.Finished);
 
@@ -85,7 +85,41 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Ok, result.Response);
             var file = Assert.Single(result.LargeFiles);
             Assert.Equal(big, file.Path);
-            Assert.Equal(11 << 20, file.Size);
+            Assert.Equal(60 << 20, file.Size);
+        }
+
+        [Fact] // large folder finder: the searched folder's size is the sum of the files in its tree, counted once
+        public void Large_folder_finder_sums_the_tree_once()
+        {
+            Write("a/one.bin", new byte[30000000]);
+            Write("a/b/two.bin", new byte[20000000]);
+            Write("c/three.bin", new byte[10000000]);
+            Write("c/four.txt", new byte[12]);
+            Write("five.txt", new byte[70000]);
+
+            var finder = _container.Resolve<ILargeFolderFinderServiceHost>();
+            Assert.Equal(EResponse.Ok, finder.StartScan(new LargeFolderFinderStartScanArgs { SessionId = _session, SearchPaths = new List<string> { Path.Combine(_dir, "tree") } }).Response);
+            WaitFor(() => finder.QueryProgress().Response == EResponse.Finished);
+
+            var root = finder.QueryScanResult(new LargeFolderFinderSelectedRootDriveArgs { RootDriveToFetch = 0 }).RootDrive;
+            Assert.Equal(60070012, root.RecursiveSize);
+            Assert.Equal(5u, root.RecursiveFileCount);
+        }
+
+        [Fact] // exclusion list: a saved file exclusion list comes back
+        public void Exclusion_list_keeps_a_saved_file_list()
+        {
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrotia", "SystemSpeedup")); // as installed
+            var exclusions = _container.Resolve<IExclusionListServiceHost>();
+            var before = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.File }).List;
+            var path = Path.Combine(_dir, "keep me.txt");
+            try
+            {
+                Assert.True(exclusions.SetList(new SetExclusionListRequest(ExclusionType.File, new[] { path, path, " " })).Result);
+                Assert.Equal(new[] { path }, exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.File }).List);
+                Assert.Empty(exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.RegKey }).List.Where(p => p == path));
+            }
+            finally { exclusions.SetList(new SetExclusionListRequest(ExclusionType.File, before)); }
         }
     }
 }

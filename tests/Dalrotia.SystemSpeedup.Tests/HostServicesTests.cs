@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
 using Dalrotia.SystemSpeedup.Core.Host.Database;
@@ -18,6 +19,29 @@ namespace Dalrotia.SystemSpeedup.Tests
     {
 
 
+
+        [Fact] // one-click scan: the master scanner starts over one scanner per cleaner the worker scans; a second start waits for the first
+        public void Master_scan_starts_over_the_cleaner_scanners()
+        {
+            IMasterScannerServiceHost master = _container.Resolve<IMasterScannerServiceHost>(); // Start/Cancel/GetStatus on the contract the pipe dispatches on
+            var args = new MasterServiceStartScanArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId, Mode = MasterScannerMode.OneClickFix };
+            Assert.Equal(EResponse.Success, master.Start(args).Response);
+            Assert.Equal(EResponse.InvalidState, master.Start(args).Response);
+            var scanners = (System.Collections.IDictionary)typeof(Dalrotia.SystemSpeedup.Core.Host.Services.HostMasterScannerService)
+                .GetField("_scanners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(master);
+            Assert.Equal(new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy, CleanerName.Recycle, CleanerName.Msi }, scanners.Keys.Cast<CleanerName>().ToArray());
+            master.Cancel();
+        }
+
+        [Fact] // internal scheduler: a client's task is made from its id and can then be removed by name; an id with no task is not supported
+        public void Scheduler_service_adds_a_client_task_by_its_id()
+        {
+            var scheduler = _container.Resolve<ISchedulerService>();
+            Assert.Equal(EResponse.Success, scheduler.AddTask(new ScheduledTaskArgs { TaskId = ScheduledTaskId.DisableSilentMode }).Response);
+            Assert.NotEqual(EResponse.Failed, scheduler.RemoveTask(new ScheduledTaskRemoveArgs { Name = "DisableSilentMode" }).Response);
+            Assert.Equal(EResponse.Failed, scheduler.RemoveTask(new ScheduledTaskRemoveArgs { Name = "DisableSilentMode" }).Response);
+            Assert.Equal(EResponse.NotSupported, scheduler.AddTask(new ScheduledTaskArgs { TaskId = ScheduledTaskId.BootOptimizerTick }).Response);
+        }
 
         [Fact] // settings and statistics: values set through the settings service come back; repair totals come from brain.sqlite
         public void Settings_and_statistics_round_trip_through_the_host_module()

@@ -91,11 +91,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IFileSearchServiceHost, FileSearchServiceHost>(new SessionControlledLifetimeManager(Container));
             try
             {
-                // One scanner per cleaner (Internet has none), each running the device optimization worker.
-                foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
-                    if (cleanerName != CleanerName.Internet)
-                        Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
-                            new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
+                // One scanner per cleaner that the device optimization worker scans (its ScannerCommand), each running the worker.
+                foreach (var cleanerName in new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy, CleanerName.Recycle, CleanerName.Msi })
+                    Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
+                        new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
                 Container.RegisterType<IRepairServiceHost, RepairService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(RepairService.FeaturesOf(null)));
                 foreach (var cleanerName in new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy })
                     Container.RegisterType<IRepairServiceHost, RepairService>(cleanerName.ToString(), new ContainerControlledLifetimeManager(),
@@ -153,8 +152,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             try
             {
                 foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
-                    if (cleanerName != CleanerName.Internet)
-                        Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(cleanerName.ToString(), new ContainerControlledLifetimeManager());
+                    Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(cleanerName.ToString(), new ContainerControlledLifetimeManager());
                 Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(new ContainerControlledLifetimeManager());
             }
             catch (Exception exception)

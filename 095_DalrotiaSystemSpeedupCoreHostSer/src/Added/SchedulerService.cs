@@ -27,8 +27,22 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public BoolResponse IsEnabled() => new BoolResponse(_enabled);
 
-        /// <summary>Tasks from clients are made by ScheduledTaskFactory, which is left out of the build (it needs the host BootOptimizerService).</summary>
-        public DefaultResponse AddTask(ScheduledTaskArgs args) => new DefaultResponse { Response = EResponse.NotSupported };
+        [Microsoft.Practices.Unity.Dependency]
+        public Microsoft.Practices.Unity.IUnityContainer Container { get; set; }
+
+        /// <summary>A task a client asks for, made by ScheduledTaskFactory from its id; an id the factory makes no task for is NotSupported.</summary>
+        public DefaultResponse AddTask(ScheduledTaskArgs args)
+        {
+            try
+            {
+                _scheduler.Add(ScheduledTaskFactory.Create(args, Container));
+                return new DefaultResponse { Response = EResponse.Success };
+            }
+            catch (System.ArgumentOutOfRangeException)
+            {
+                return new DefaultResponse { Response = EResponse.NotSupported };
+            }
+        }
 
         public DefaultResponse StopTask(ScheduledTaskNameArgs args)
         {

@@ -62,6 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                     return maintenanceTask;
                 }
 
+#if HOST_BOOT_OPTIMIZER_SERVICE // the migration task needs the host BootOptimizerService, left out of the build
                 case ScheduledTaskId.MigrateToMsconfigBootOptimizer:
                     return new MigrateToMsconfigScheduledTask
                     {
@@ -71,6 +72,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                         FirstRunDateTime = DateTime.Now.AddSeconds(3),
                         SessionId = args.SessionId
                     };
+#endif
 
                 case ScheduledTaskId.PeriodicCheckForMaintenance:
                 {

@@ -34,7 +34,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem
             Add(KnownFileTypes.Audio, "mp3 wav wma aac flac ogg m4a mid midi aiff ape opus");
             Add(KnownFileTypes.Document, "doc docx xls xlsx ppt pptx pdf txt rtf odt ods odp csv xml htm html epub");
             Add(KnownFileTypes.Graphics, "jpg jpeg png gif bmp tif tiff psd svg ico raw cr2 nef webp heic");
-            Add(KnownFileTypes.Image, "iso img vhd vhdx vmdk dmg nrg");
+            // Image has no extensions of its own (the UI gives it no icon or title): disk images (.iso ...) are Other.
             Add(KnownFileTypes.Video, "avi mp4 mkv mov wmv mpg mpeg flv m4v webm 3gp vob ts");
         }
 
@@ -374,9 +374,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem
         public List<BasicInfo> GetEmptyFilesByType(List<KnownFileTypes> fileTypes) =>
             FilesOfTypes(fileTypes).Where(b => b.Size == 0).ToList();
 
-        /// <summary>The root folder of each loaded search path, its size the sum of its files.</summary>
+        /// <summary>The root folder of each loaded search path, with its own size (the finder adds up its tree).</summary>
         public List<BasicInfo> GetLargeFolders(List<string> searchPaths) =>
-            All().Where(b => b.Item.Parent < 0).Select(b => { b.Size = b.Item.RecursiveSize; return b; }).ToList();
+            All().Where(b => b.Item.Parent < 0).ToList();
 
         /// <summary>
         /// Items whose name matches <paramref name="filePattern"/> and whose folder matches <paramref name="folderPattern"/>:

@@ -19,7 +19,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Cleaner
     {
         public JunkCleaner()
         {
-            CleanerName = CleanerName.JunkCleaner;
+            CleanerName = CleanerName.Junk;
             ScanResultsTableName = "CleanerJunkItems";
             RepairFeature = LicenseFeature.MainJunkCleaner;
         }

@@ -25,7 +25,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Cleaner
         /// </summary>
         public PrivacyCleaner()
         {
-            this.CleanerName = CleanerName.PrivacyCleaner;
+            this.CleanerName = CleanerName.Privacy;
             this.ScanResultsTableName = "CleanerPrivacyItems";
             this.RepairFeature = LicenseFeature.MainPrivacyCleaner;
         }

@@ -24,7 +24,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Cleaner
         /// </summary>
         public RegistryCleaner()
         {
-            this.CleanerName = CleanerName.RegistryCleaner;
+            this.CleanerName = CleanerName.Registry;
             this.BackupFilename = "RegistryCleaner.reg";
             this.ScanResultsTableName = "CleanerRegistryItems";
             this.RepairFeature = LicenseFeature.MainRegistryCleaner;

@@ -106,7 +106,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command
                     case (CleanerName.Privacy):
                         _scanner = Container.Resolve<PrivacyScanner>();
                         break;
-                    case (CleanerName.RecycleBin):
+                    case (CleanerName.Recycle):
                         _scanner = Container.Resolve<RecycleBinScanner>();
                         break;
                     case (CleanerName.Msi):

@@ -39,7 +39,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         /// </summary>
         public JunkScanner()
         {
-            CleanerName = CleanerName.CCLEANER;
+            CleanerName = CleanerName.Junk;
             AddItemContent(CleanerItemContent.FileItem, "CleanerFileItems");
             AnalyseFeature = LicenseFeature.DEVICE_OPTIMIZATION;
             AnalyseFullFeature = LicenseFeature.DEVICE_OPTIMIZATION_PRO;

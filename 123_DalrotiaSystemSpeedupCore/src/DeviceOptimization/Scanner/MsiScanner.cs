@@ -20,7 +20,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         /// </summary>
         public MsiScanner()
         {
-            CleanerName = CleanerName.MSI;
+            CleanerName = CleanerName.Msi;
             AddItemContent(CleanerItemContent.FileItem, "CleanerFileItems");
             AnalyseFeature = LicenseFeature.DEVICE_OPTIMIZATION;
             AnalyseFullFeature = LicenseFeature.DEVICE_OPTIMIZATION_PRO;

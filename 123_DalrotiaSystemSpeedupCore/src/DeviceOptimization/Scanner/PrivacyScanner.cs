@@ -25,7 +25,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         /// </summary>
         public PrivacyScanner()
         {
-            CleanerName = CleanerName.PRIVACYADVANCED;
+            CleanerName = CleanerName.Privacy;
             AddItemContent(CleanerItemContent.FileItem, "CleanerFileItems");
             AddItemContent(CleanerItemContent.RegistryItem, "CleanerRegistryItems");
             AddItemContent(CleanerItemContent.DatabaseItem, "CleanerDatabaseItems");

@@ -14,7 +14,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
     {
         public RecycleBinScanner()
         {
-            CleanerName = CleanerName.RecycleBinCleaner;
+            CleanerName = CleanerName.Recycle;
             AddItemContent(CleanerItemContent.File, "CleanerFileItems");
             AnalyseFeature = LicenseFeature.RecycleBinCleanerAnalyse;
             AnalyseFullFeature = LicenseFeature.RecycleBinCleanerAnalyseFull;

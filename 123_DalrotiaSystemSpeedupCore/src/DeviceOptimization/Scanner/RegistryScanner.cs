@@ -13,7 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
     {
         public RegistryScanner()
         {
-            CleanerName = CleanerName.RegistryCleaner;
+            CleanerName = CleanerName.Registry;
             AddItemContent(CleanerItemContent.Registry, "CleanerRegistryItems");
             AnalyseFeature = LicenseFeature.RegistryCleanerAnalyse;
             AnalyseFullFeature = LicenseFeature.RegistryCleanerAnalyseFull;
