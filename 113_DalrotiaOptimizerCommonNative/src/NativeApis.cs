@@ -134,6 +134,10 @@ namespace Dalrotia.Optimizer.Common.Native
         public static extern void PrivacyV1CancelScan();
         [DllImport(Lib.Name, EntryPoint = "PrivacyV1Clean", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int PrivacyV1Clean(PrivacyV1CleanCallback cleanCallback, PrivacyV1ResultCallback resultCallback);
+        // SystemSpeedup's privacy backend (095) hands the next item by copying it into the native buffer.
+        public delegate bool PrivacyV1CleanBufferCallback(IntPtr item);
+        [DllImport(Lib.Name, EntryPoint = "PrivacyV1Clean", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        public static extern int PrivacyV1Clean(PrivacyV1CleanBufferCallback cleanCallback, PrivacyV1ResultCallback resultCallback);
         [DllImport(Lib.Name, EntryPoint = "RegistryV1Scan", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         public static extern int RegistryV1Scan(RegistryV1ScanCallback callback, int sessionId);
         [DllImport(Lib.Name, EntryPoint = "RegistryV1CancelScan", CallingConvention = CallingConvention.StdCall)]

@@ -44,11 +44,12 @@ public class WorkerJobsTests : IDisposable
 
     public void Dispose()
     {
+        if (Directory.Exists(Junk)) Directory.Delete(Junk, true);
         _container.Dispose();
         try { Directory.Delete(_dir, true); } catch (IOException) { }
     }
 
-    /// <summary>Stands in for the cleaner backends of Speedup.dll (a Windows COM part): deletes the item's file once Gate is open.</summary>
+    /// <summary>Holds the recycle bin's repair until Gate opens (then deletes the item's file), so a cancel lands mid-repair.</summary>
     private class FileDeletingBackend : ICleanerBackend
     {
         public readonly ManualResetEventSlim Started = new ManualResetEventSlim(), Gate = new ManualResetEventSlim(true);
@@ -74,22 +75,23 @@ public class WorkerJobsTests : IDisposable
     }
 
     private Cleaner _cleaner;
-    private string Junk => Path.Combine(_dir, "junk");
+    // A recycle bin at the file system's root, as the recycle bin backend only deletes inside one.
+    private readonly string Junk = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "$Recycle.Bin", "ssw-" + Guid.NewGuid().ToString("N"));
 
-    // 123 /cleaner as Program registers it, over scan results (checked files of a temp folder) in brain.sqlite.
-    // The worker's Cleaner is kept as one instance here only so the test can wait until its repair thread is done.
-    private IDeviceOptimizationCommand Cleaner(FileDeletingBackend backend, int files)
+    // 123 /cleaner as Program registers it (the host Module's cleaner backends), over scan results (checked recycle bin files) in
+    // brain.sqlite. The worker's Cleaner is kept as one instance here only so the test can wait until its repair thread is done.
+    private IDeviceOptimizationCommand Cleaner(FileDeletingBackend gated, int files)
     {
         _container.Resolve<HostModule>().Initialize();
         _container.RegisterInstance<ILicenseProviderBackend>(new NoLicenses());
-        foreach (var name in Enum.GetNames(typeof(CleanerName))) _container.RegisterInstance<ICleanerBackend>(name, backend);
+        if (gated != null) _container.RegisterInstance<ICleanerBackend>("Recycle", gated);
         Directory.CreateDirectory(Junk);
         _container.Resolve<IDatabaseService>().BulkInsert("CleanerFileItems", Enumerable.Range(0, files).Select(i =>
         {
             File.WriteAllText(Path.Combine(Junk, i + ".tmp"), new string('x', 100));
-            return new System.Collections.Generic.Dictionary<string, string> { { "Backend", "Junk" }, { "RuleCategory", "STR_CAT_TEMP" },
-                { "RuleSubcategory", "Temp" }, { "RuleChecked", "1" }, { "UserChecked", "1" }, { "Path", Junk }, { "FileName", i + ".tmp" },
-                { "FileSize", "100" }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", i.ToString() } };
+            return new System.Collections.Generic.Dictionary<string, string> { { "Backend", "Recycle" }, { "RuleCategory", "STR_CAT_RECYCLE_BIN" },
+                { "RuleSubcategory", "STR_CAT_RECYCLE_BIN" }, { "RuleChecked", "1" }, { "UserChecked", "1" }, { "Path", Junk }, { "FileName", i + ".tmp" },
+                { "FileSize", "100" }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", Path.Combine(Junk, i + ".tmp") } };
         }).ToList());
         _cleaner = _container.RegisterType<Cleaner>(new ContainerControlledLifetimeManager()).Resolve<Cleaner>();
         return _container.RegisterType<IDeviceOptimizationCommand, CleanerCommand>("cleaner", new ContainerControlledLifetimeManager())
@@ -102,12 +104,14 @@ public class WorkerJobsTests : IDisposable
         return (_cleaner.GetStatus().Response != EResponse.Repair_Idle) == running;
     }
 
+    // The recycle bin backend (registered by the host Module) deletes the checked items.
     // Progress goes to stdout as "checked items,checked size,repaired items,repaired size" lines; the command polls while the
     // status reads Busy (the worker's Repair_Running), so the repair is over when Execute returns.
     [Fact]
     public void Worker_cleaner_removes_checked_temp_files_and_writes_csv_progress_to_stdout()
     {
-        var command = Cleaner(new FileDeletingBackend(), 3);
+        var command = Cleaner(null, 3);
+        Assert.IsType<RecycleBinCleanerBackend>(_container.Resolve<ICleanerBackend>("Recycle")); // as /scanrecyclebin resolves it
         var stdout = new StringWriter();
         var console = Console.Out;
         Console.SetOut(stdout);

@@ -5,6 +5,7 @@ using System.IO;
 using Dalrotia.SystemSpeedup.Core.Host.Database;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
+using Native = Dalrotia.Optimizer.Common.Native.ApiDeviceOptimization;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services
 {
@@ -13,6 +14,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     {
         public static string Get(DatabaseBackendExecuteResultItem row, string column) =>
             row.TryGetValue(column, out var value) && value != null ? value : "";
+
+        /// <summary>An item as a native scan (the junk, registry and privacy backends) reports it.</summary>
+        public static void Fill(CleanerItem item, uint content, string category, string subcategory, bool isChecked, string warning)
+        {
+            item.Content = (CleanerItemContent)content;
+            item.RuleCategory = category;
+            item.RuleSubcategory = subcategory;
+            item.Checked = isChecked ? 1 : 0;
+            item.Warning = warning;
+        }
 
         public static void Fill(CleanerItem item, DatabaseBackendExecuteResultItem row)
         {
@@ -40,6 +51,26 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             EntryKey = CleanerItemRow.Get(row, "EntryKey");
         }
 
+        public FileCleanerItem(Native.JunkFileV1ScanItem item)
+        {
+            CleanerItemRow.Fill(this, item.Content, item.RuleCategory, item.RuleSubcategory, item.Checked, item.Warning);
+            FilePath = item.FilePath;
+            FileName = item.FileName;
+            Size = item.Size;
+            Attributes = (int)item.Attributes;
+            ModifiedTime = DateTime.FromFileTimeUtc(item.ModifiedTime);
+        }
+
+        public FileCleanerItem(Native.PrivacyV1ScanItem item)
+        {
+            CleanerItemRow.Fill(this, item.Content, item.RuleCategory, item.RuleSubcategory, item.Checked, item.Warning);
+            FilePath = item.FilePath;
+            FileName = item.FileName;
+            Size = item.Size;
+            Attributes = (int)item.Attributes;
+            ModifiedTime = DateTime.FromFileTimeUtc(item.ModifiedTime);
+        }
+
         public string FilePath { get; set; }
         public string FileName { get; set; }
         public long Size { get; set; }
@@ -60,6 +91,20 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Item = CleanerItemRow.Get(row, "Item");
         }
 
+        public RegistryCleanerItem(Native.RegistryV1ScanItem item)
+        {
+            CleanerItemRow.Fill(this, item.Content, item.RuleCategory, item.RuleSubcategory, item.Checked, item.Warning);
+            Key = item.Key;
+            Item = item.Item;
+        }
+
+        public RegistryCleanerItem(Native.PrivacyV1ScanItem item)
+        {
+            CleanerItemRow.Fill(this, item.Content, item.RuleCategory, item.RuleSubcategory, item.Checked, item.Warning);
+            Key = item.Key;
+            Item = item.Item;
+        }
+
         public string Key { get; set; }
         public string Item { get; set; }
     }
@@ -75,6 +120,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Format = (uint)TableHelper.ToInt(CleanerItemRow.Get(row, "Format"));
             Value = CleanerItemRow.Get(row, "Value");
             Flags = TableHelper.ToInt(CleanerItemRow.Get(row, "Flags"));
+        }
+
+        public DatabaseCleanerItem(Native.PrivacyV1ScanItem item)
+        {
+            CleanerItemRow.Fill(this, item.Content, item.RuleCategory, item.RuleSubcategory, item.Checked, item.Warning);
+            Database = item.FileName;
+            Query = item.Query;
+            Format = item.Format;
+            Value = item.Value;
+            Flags = (int)item.Flags;
         }
 
         public string Database { get; set; }

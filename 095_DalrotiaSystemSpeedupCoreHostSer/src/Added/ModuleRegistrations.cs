@@ -111,6 +111,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             try
             {
+                // Cleaner backends by cleaner name: the worker's scanners and Cleaner (123) resolve them (as in the Optimizer host, 030).
+                Container.RegisterType<ICleanerBackend, JunkCleanerBackend>(CleanerName.Junk.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, RegistryCleanerBackend>(CleanerName.Registry.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, PrivacyCleanerBackend>(CleanerName.Privacy.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, DefragCleanerBackend>(CleanerName.Defrag.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, RecycleBinCleanerBackend>(CleanerName.Recycle.ToString(), new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<IMixpanelBackend, MixpanelBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRegistryBackend, RegistryBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());

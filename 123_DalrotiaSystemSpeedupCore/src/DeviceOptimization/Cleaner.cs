@@ -242,9 +242,10 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
         {
             foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
             {
-                // Each CleanerName value must have a named ICleanerBackend registration, or
-                // Resolve fails here.
-                backends[cleanerName.ToString()] = Container.Resolve<ICleanerBackend>(cleanerName.ToString());
+                // The cleaners with a backend (the host Module registers them by name); the other CleanerName
+                // values (licence groups, statistics names) have none, as the host's own loops over CleanerName check.
+                if (Container.IsRegistered<ICleanerBackend>(cleanerName.ToString()))
+                    backends[cleanerName.ToString()] = Container.Resolve<ICleanerBackend>(cleanerName.ToString());
             }
         }
 

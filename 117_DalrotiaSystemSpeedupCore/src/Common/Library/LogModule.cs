@@ -170,6 +170,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         FileSearchServiceHost = General,
         LargeFiles = General,
         SUS = General,
-        Optimexe = JunkCleaner
+        Optimexe = JunkCleaner,
+        // used by the privacy cleaner backend (095), declared nowhere
+        Privacy = PrivacyCleaner
     }
 }
