@@ -96,7 +96,20 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         protected void WaitForResult() => _resultReady.WaitOne();
     }
 
-    public class JunkCleanerBackend : CleanerBackend, ICleanerBackend
+    /// <summary>The repair side shared by the junk and registry backends: each item goes to the native clean loop.</summary>
+    public abstract class NativeCleanerBackend : CleanerBackend
+    {
+        public int RepairItem(ICleanerItem item) => CleanItem(item) ? 0 : 1;
+
+        public int FinishRepair()
+        {
+            NoMoreItems = true;
+            WaitForResult();
+            return 0;
+        }
+    }
+
+    public class JunkCleanerBackend : NativeCleanerBackend, ICleanerBackend
     {
         private ICleanerScanCallback _callback;
 
@@ -131,18 +144,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 return true;
             }, (item, result) => CleanResult = result);
         });
-
-        public int RepairItem(ICleanerItem item) => CleanItem(item) ? 0 : 1;
-
-        public int FinishRepair()
-        {
-            NoMoreItems = true;
-            WaitForResult();
-            return 0;
-        }
     }
 
-    public class RegistryCleanerBackend : CleanerBackend, ICleanerBackend
+    public class RegistryCleanerBackend : NativeCleanerBackend, ICleanerBackend
     {
         private ICleanerScanCallback _callback;
 
@@ -177,15 +181,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 return true;
             }, (item, result) => CleanResult = result);
         });
-
-        public int RepairItem(ICleanerItem item) => CleanItem(item) ? 0 : 1;
-
-        public int FinishRepair()
-        {
-            NoMoreItems = true;
-            WaitForResult();
-            return 0;
-        }
     }
 
     /// <summary>One item per fixed drive; repairing it defragments the drive through the defragmenter service.</summary>
