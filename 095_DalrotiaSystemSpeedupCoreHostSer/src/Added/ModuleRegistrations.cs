@@ -91,11 +91,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IFileSearchServiceHost, FileSearchServiceHost>(new SessionControlledLifetimeManager(Container));
             try
             {
-                // One scanner per cleaner (Internet has none), each running the device optimization worker.
-                foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
-                    if (cleanerName != CleanerName.Internet)
-                        Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
-                            new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
+                // One scanner per cleaner that the device optimization worker scans (its ScannerCommand), each running the worker.
+                foreach (var cleanerName in new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy, CleanerName.Recycle, CleanerName.Msi })
+                    Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
+                        new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
                 Container.RegisterType<IRepairServiceHost, RepairService>(new ContainerControlledLifetimeManager(), new InjectionConstructor(RepairService.FeaturesOf(null)));
                 foreach (var cleanerName in new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy })
                     Container.RegisterType<IRepairServiceHost, RepairService>(cleanerName.ToString(), new ContainerControlledLifetimeManager(),
@@ -112,6 +111,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             try
             {
+                // Cleaner backends by cleaner name: the worker's scanners and Cleaner (123) resolve them (as in the Optimizer host, 030).
+                Container.RegisterType<ICleanerBackend, JunkCleanerBackend>(CleanerName.Junk.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, RegistryCleanerBackend>(CleanerName.Registry.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, PrivacyCleanerBackend>(CleanerName.Privacy.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, DefragCleanerBackend>(CleanerName.Defrag.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ICleanerBackend, RecycleBinCleanerBackend>(CleanerName.Recycle.ToString(), new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<IMixpanelBackend, MixpanelBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRegistryBackend, RegistryBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());
@@ -153,8 +158,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             try
             {
                 foreach (CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
-                    if (cleanerName != CleanerName.Internet)
-                        Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(cleanerName.ToString(), new ContainerControlledLifetimeManager());
+                    Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(cleanerName.ToString(), new ContainerControlledLifetimeManager());
                 Container.RegisterType<IDeviceOptimizationBackend, DeviceOptimizationBackend>(new ContainerControlledLifetimeManager());
             }
             catch (Exception exception)
