@@ -39,7 +39,11 @@ namespace Dalrotia.OE.WinCore
         {
             // Message mode keeps each request whole; asynchronous I/O lets listeners wait without
             // holding a thread. Zero buffer sizes leave sizing to the system.
-            var namedPipeServerStream = new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaxThreads, PipeTransmissionMode.Message,PipeOptions.Asynchronous, 0, 0, pipeSecurity);
+            // Mono on Linux has neither message mode nor pipe ACLs (its pipes are Unix sockets): there the pipe is a byte
+            // stream without one; the listener frames each request itself.
+            var namedPipeServerStream = Environment.OSVersion.Platform == PlatformID.Win32NT
+                ? new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaxThreads, PipeTransmissionMode.Message,PipeOptions.Asynchronous, 0, 0, pipeSecurity)
+                : new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaxThreads, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 
             return new RequestResponseNamedPipeListener(namedPipeServerStream, requestHandler, authenticationService, namedPipeAuthTokenExtractor, adminOnly);
         }

@@ -22,6 +22,7 @@ namespace Dalrotia.OE.ServiceHost
 
         private readonly IApplicationInstallerFactory installerFactory;
         private List<IPackageItem> packageItems;
+        private readonly Dictionary<Deploy.InstallPackage, IPackageItem> installing = new Dictionary<Deploy.InstallPackage, IPackageItem>();
 
         public BatchInstaller(IApplicationInstallerFactory installerFactory)
         {
@@ -65,14 +66,24 @@ namespace Dalrotia.OE.ServiceHost
             installer.InstallationProgressChanged +=
                 (sender, args) => InstallationProgressChanged.SafeInvoke(sender, args);
 
-            installer.Install(packageItem);
+            // The application installer takes the deployment path's package shape.
+            var installPackage = new Deploy.InstallPackage
+            {
+                InstallId = Guid.NewGuid(), IsPrerequisite = packageItem.IsPrerequisite, ServiceIdentifier = packageItem.RelatedServiceIdentifier,
+                InstallerPath = packageItem.InstallerPath, PublicKeys = packageItem.PublicKeys, ProcessStartBehavior = packageItem.ProcessStartBehavior,
+                ServiceInstallerMonitor = packageItem.ServiceInstallerMonitor, CustomInstaller = packageItem.CustomInstaller, ReturnCodeActions = packageItem.ReturnCodeActions,
+                LicenseKey = packageItem.LicenseKey, CommandLineParameters = packageItem.CommandLineParameters, PrerequisiteData = packageItem.PrerequisiteData
+            };
+            installing[installPackage] = packageItem;
+            installer.Install(installPackage);
         }
 
         private void OnInternalInstallationFinished(object sender, InstallationFinishedEventArgs e)
         {
-            if (packageItems.Contains(e.Package))
+            IPackageItem finished;
+            if (installing.TryGetValue(e.Package, out finished) && packageItems.Contains(finished))
             {
-                packageItems.Remove(e.Package);
+                packageItems.Remove(finished);
             }
 
             // Stops on failure or NeedsRestart even if packages remain. The final event passes on

@@ -114,6 +114,8 @@ namespace Dalrotia.OE.ServiceHost
         /// <summary>
         /// The service install task the instance was created for.
         /// </summary>
+        private Dictionary<Guid, IPackageItem> downloadIds;
+
         private ServiceInstallTask ServiceInstallTask
         {
             get;
@@ -157,7 +159,7 @@ namespace Dalrotia.OE.ServiceHost
             var applicationValue = prerequisiteData.Value as ApplicationPrerequisiteValueData;
             if (applicationValue != null)
             {
-                return PrerequisiteChecker.Instance.ShouldBeInstalled(prerequisiteData.Type, applicationValue);
+                return DiContainer.CompositionContainer.GetExportedValue<IPrerequisiteChecker>().ShouldBeInstalled(prerequisiteData);
             }
 
             return false;
@@ -201,7 +203,9 @@ namespace Dalrotia.OE.ServiceHost
 
                 var temporaryDirectory = CreateSecureTempDirectory();
 				// DownloadAsync returns at once; completion continues in OnDownloadsCompleted.
-				currentDownloader.DownloadAsync(ServiceInstallTask.Package, temporaryDirectory, ServiceInstallTask.DownloadProgressUpdateInterval);
+				// Each package is downloaded under its own id; OnDownloadsSucceeded sets its installer path from that id's file.
+				downloadIds = ServiceInstallTask.Package.ToDictionary(p => Guid.NewGuid());
+				currentDownloader.DownloadAsync(downloadIds.Select(d => new Deploy.DownloadPackage { InstallId = d.Key, ServiceIdentifier = d.Value.RelatedServiceIdentifier, DownloadUri = d.Value.DownloadUri, DownloadPath = temporaryDirectory }).ToList(), ServiceInstallTask.DownloadProgressUpdateInterval);
             }
             catch (Exception error)
             {
@@ -211,7 +215,7 @@ namespace Dalrotia.OE.ServiceHost
 
         private string CreateSecureTempDirectory()
         {
-			return secureDirectoryCreator.CreateForUser(ServiceInstallTask.UserSid).FullName;
+			return secureDirectoryCreator.CreateForUser(ServiceInstallTask.UserSid, "deployment" + Guid.NewGuid()).FullName;
         }
 
         /// <summary>
@@ -246,7 +250,7 @@ namespace Dalrotia.OE.ServiceHost
         /// <param name="args">The <see cref="MultiDownloadFileCompletedArgs"/> instance containing the event data.</param>
         private void OnDownloadsCompleted(object sender, MultiDownloadFileCompletedArgs args)
         {
-            var downloadResults = args.Downloads;
+            var downloadResults = args.Downloads.Values;
 
             // If all downloads are completed successfully
             if (downloadResults.All(d => d.State == CompletedState.Success))
@@ -281,6 +285,11 @@ namespace Dalrotia.OE.ServiceHost
 
             TrackInstallationStarted();
 
+            foreach (var download in args.Downloads)
+            {
+                downloadIds[download.Key].InstallerPath = download.Value.FileName;
+            }
+
             // Installation continues in OnInstallationFinished.
             currentInstaller.Install(ServiceInstallTask.Package);
         }
@@ -308,7 +317,7 @@ namespace Dalrotia.OE.ServiceHost
         {
             // Only the first failed download's exception is reported; it may be null if that
             // download carries no Error.
-            var exception = args.Downloads.FirstOrDefault(d => d.State == CompletedState.Error)?.Error;
+            var exception = args.Downloads.Values.FirstOrDefault(d => d.State == CompletedState.Error)?.Error;
 
             OnDownloadError(args.TotalDownloadSpeedInKiloBytes, (int)args.TotalProgress, args.TotalBytesReceived, args.TotalBytes, exception);
         }
@@ -380,8 +389,7 @@ namespace Dalrotia.OE.ServiceHost
             // The after-install status comes from the service package's custom installer, mapping
             // result and exit code to a status before listeners are notified.
             ServiceInstallTask.ServiceModel.UpdateCurrentStatus(
-                ServiceInstallTask.GetServicePackage().CustomInstaller.GetAfterInstallServiceStatus(
-                    args.Result, args.ExitErrorCode));
+                GetAfterInstallServiceStatus(args.Result));
 
             if (args.InstallationSucceeded)
             {
@@ -393,6 +401,15 @@ namespace Dalrotia.OE.ServiceHost
             }
 
             OnDeploymentFinished(args.Result, args.ExitErrorCode);
+        }
+
+        private static WinCoreInterface.ServiceModel.Status GetAfterInstallServiceStatus(DeploymentResult result)
+        {
+            // Both restart results count as a required restart, any other failure as a failed installation.
+            if (result == DeploymentResult.NeedsRestart || result == DeploymentResult.RestartAndRetry)
+                return WinCoreInterface.ServiceModel.Status.RestartRequired;
+
+            return result != DeploymentResult.Success ? WinCoreInterface.ServiceModel.Status.InstallationFailed : WinCoreInterface.ServiceModel.Status.Installed;
         }
 
         private int GetErrorCodeFromWebException(WebException webException)
@@ -411,7 +428,7 @@ namespace Dalrotia.OE.ServiceHost
             // files instead of reusing the rejected ones.
             if (args.Result == DeploymentResult.AuthenticodeSignatureCheckFailed)
             {
-                currentDownloader.InvalidatePackageCache(ServiceInstallTask.Package);
+                ServiceInstallTask.Package.ForEach(p => DownloadCache.Instance.Invalidate(p.DownloadUri));
             }
 
             logger.Value.Warn("Installation of {0} failed: {1} (exit code {2})!",
@@ -431,7 +448,7 @@ namespace Dalrotia.OE.ServiceHost
                 args.ExitErrorCode);
 
             // Cached packages are dropped after success since they are no longer needed.
-            currentDownloader.InvalidatePackageCache(ServiceInstallTask.Package);
+            ServiceInstallTask.Package.ForEach(p => DownloadCache.Instance.Invalidate(p.DownloadUri));
 
             InvokeServiceDeploymentStateChanged(true);
         }
@@ -512,7 +529,7 @@ namespace Dalrotia.OE.ServiceHost
                 ServiceInstallTask.ServiceModel.UpdateCurrentStatus(WinCoreInterface.ServiceModel.Status.DownloadCanceled);
                 // Cancellation is asynchronous; the deployment ends when OnDownloadsCompleted sees
                 // the Canceled state.
-                currentDownloader.CancelDownloadsAsync();
+                currentDownloader.Cancel();
                 InvokeServiceDeploymentStateChanged(false);
 
 				messageBroker.UnregisterMessageHandler(this, "INSTALLSERVICE.CANCELDOWNLOAD");

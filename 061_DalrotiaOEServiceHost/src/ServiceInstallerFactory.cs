@@ -70,8 +70,8 @@ namespace Dalrotia.OE.ServiceHost
             IEnumerable<string> firefoxBrowserExtensionIds = GetExtensionIds(serviceModel.InstallChecks, "chromeExtension");
             return new CompositeBrowserExtensionInstaller(new List<IBrowserExtensionInstaller>
             {
-                new ChromeExtensionInstaller(new RegistryAccess(), chromeInfo, firefoxBrowserExtensionIds),
-                new FirefoxExtensionInstaller(firefoxInfo, new FileDownloaderFactory(), new ZipFileHandler(), SystemIOWrapper.Instance, chromeBrowserExtensionIds), 
+                new ChromeExtensionInstaller(new RegistryAccess(), chromeInfo, firefoxBrowserExtensionIds.ToList()),
+                new FirefoxExtensionInstaller(firefoxInfo, new FileDownloaderFactory(), new ZipFileHandler(), SystemIOWrapper.Instance, chromeBrowserExtensionIds.ToList()), 
             });
         }
 

@@ -22,7 +22,7 @@ namespace Dalrotia.OE.ServiceHost
         /// </summary>
         private readonly WinCore.Lazy<ILogger> logger = new WinCore.Lazy<ILogger>(WinCore.LoggerFacade.GetCurrentClassLogger);
 
-        private readonly ICommunicator communicator;
+        private readonly IAuthenticator authenticator;
         private readonly ICustomInstallerFactory customInstallerFactory;
         private readonly IServiceInstallerFactory serviceInstallerFactory;
         private readonly IServiceStatusProviderContainer serviceStatusProviderContainer;
@@ -37,7 +37,7 @@ namespace Dalrotia.OE.ServiceHost
         [ImportingConstructor]
         public ServicesListManager(
             IServiceStatusProviderContainer serviceStatusProviderContainer,
-            ICommunicator communicator,
+            IAuthenticator authenticator,
             IServiceInstallQueue serviceInstallQueue,
             IServiceModelListStorage serviceModelListStorage,
             IBundledProductsStorage bundledProductsStorage,
@@ -51,7 +51,7 @@ namespace Dalrotia.OE.ServiceHost
             this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
             this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
 
-            this.communicator = communicator;
+            this.authenticator = authenticator;
             this.messageBroker = messageBroker;
             this.serviceInstallerFactory = serviceInstallerFactory;
 
@@ -79,16 +79,16 @@ namespace Dalrotia.OE.ServiceHost
         }
 
         /// <summary>
-        /// Prefers the user authenticated on the communicator and falls back to the active session.
+        /// Prefers the user authenticated on the backend and falls back to the active session.
         /// It is empty when neither applies, and callers treat empty as "no user" and do nothing.
         /// </summary>
         private string UserSid
         {
             get
             {
-                if (!string.IsNullOrEmpty(this.communicator.Authenticator.AuthenticatedUserSid))
+                if (!string.IsNullOrEmpty(this.authenticator.AuthenticatedUserSid))
                 {
-                    return communicator.Authenticator.AuthenticatedUserSid;
+                    return authenticator.AuthenticatedUserSid;
                 }
                 var session = this.sessionManager.GetActiveSession();
                 if (!session.IsValid)
