@@ -118,6 +118,11 @@ namespace Dalrotia.OE.ServiceHost
         private Dalrotia.Acp.IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.Actions>
             actionsRepository;
 
+        private Dalrotia.Acp.IResourceRepository<ExpiredLicenseInformation> expiringLicensesRepository;
+        private Dalrotia.Acp.IResourceRepository<UiTabData> uiTabsRepository;
+        private IRenewalNotifier renewalNotifier;
+        private IUpgradeNotifier upgradeNotifier;
+
         private Dalrotia.Acp.IResourceRepository<LoginUrls>
             loginUrlsRepository;
 
@@ -551,6 +556,13 @@ namespace Dalrotia.OE.ServiceHost
                 DiContainer.CompositionContainer.GetExportedValue<Dalrotia.Acp.IResourceRepository<ProfileInfoData>>();
 
             this.bannersRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.BannerInformation>>();
+
+            // Like the repositories above, these register themselves (under "launcher") when created; the notifiers
+            // keep the expiring-licence and upgrade state they serve up to date.
+            this.expiringLicensesRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<ExpiredLicenseInformation>>();
+            this.uiTabsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<UiTabData>>();
+            this.renewalNotifier = DiContainer.CompositionContainer.GetExportedValue<IRenewalNotifier>();
+            this.upgradeNotifier = DiContainer.CompositionContainer.GetExportedValue<IUpgradeNotifier>();
 
             this.actionsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.Actions>>();
             this.loginUrlsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<LoginUrls>>();

@@ -25,7 +25,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
     {
         private const string User = "S-1-5-21-7";
 
-        /// <summary>The host's own composition (ServiceHost.Initialize up to CreateRepositories) with the signed backend manifest
+        /// <summary>The host's own composition (ServiceHost.Initialize's ComposeExportedValues and CreateRepositories) with the signed backend manifest
         /// replaced by a reader of the given apps; returns a requester on the launcher broker the repositories register on.</summary>
         private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps)
         {
@@ -40,10 +40,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             container.ComposeExportedValue<IManifestReader>(new Manifest { Apps = apps });
             typeof(ServiceHost).GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, container.GetExportedValue<ISessionManager>());
             call(host, "ComposeExportedValues");
-            container.GetExportedValue<IResourceRepository<AppDetailInformation>>();
-            container.GetExportedValue<IResourceRepository<ExpiredLicenseInformation>>();
-            container.GetExportedValue<IResourceRepository<LicenseInformation>>();
-            container.GetExportedValue<IResourceRepository<BannerInformation>>();
+            call(host, "CreateRepositories");
             // The backend's /v2 resources the host's remote resources read (in the host they come over the Communicator's connection).
             var backend = container.GetExportedValue<IGlobalResourceProvider>();
             Func<string, double, Resource<License>> license = (app, days) => Linked(new Resource<License> { Id = "l-" + app, Attributes = new License
@@ -81,6 +78,12 @@ namespace Dalrotia.OE.ServiceHost.Tests
             var warnings = new[] { "antivirus", "safesearch", "speedup" }.Select(a => (licences[a].App as AppDetailInformation)?.AppWarningInfo).ToList();
             Assert.Equal(new[] { "warning", "attention", null }, warnings.Select(w => w?.Style));
             Assert.Equal("Your license expires in 21 days", warnings[0].TooltipText);
+
+            // /ui-tabs: the renewal tab (its texts are shared settings) last, in the attention style as one licence expires within 7 days.
+            foreach (var setting in new[] { "ui.buttons.renewal.label=Renew now", "ui.buttons.renewal.action=renew", "style.ui.buttons.attention=red" })
+                OeSharedSettingsAccessor.Instance.Set(setting.Split('=')[0], setting.Split('=')[1]);
+            var tabs = Get<UiTabData>(requester, "/ui-tabs?filter[usersid]=" + User).Select(r => r.Attributes).ToList();
+            Assert.Equal("Renew now:red", tabs.Last().DisplayText + ":" + tabs.Last().DisplayStyle);
         }
 
         [Fact]
