@@ -22,7 +22,7 @@ namespace Dalrotia.OE.WinCore
     /// the peer during the handshake. The handshake has to finish before any write, because
     /// WriteToStream needs that client pipe.
     /// </summary>
-    public class AcpNamedPipeListener : NamedPipeListener
+    public class AcpNamedPipeListener : NamedPipeListener, Dalrotia.Acp.Endpoints.IEndpoint
     {
         private readonly IAcpMessageBroker messageBroker;
         private readonly string endpointId;
@@ -34,12 +34,16 @@ namespace Dalrotia.OE.WinCore
         private readonly Dictionary<string, ResponseHandler> requestResponseMap = new Dictionary<string, ResponseHandler>();
         private string remoteHost;
         private readonly List<ResourceLocation> resourceLocations = new List<ResourceLocation>();
+        private readonly object writeLock = new object();
+        private string subscription;
 
         public AcpNamedPipeListener(NamedPipeServerStream pipeServerStream, INamedPipeAuthenticationService authenticationService, INamedPipeAuthTokenExtractor namedPipeAuthTokenExtractor, IAcpMessageBroker messageBroker) : base(pipeServerStream, authenticationService, namedPipeAuthTokenExtractor)
         {
             this.messageBroker = messageBroker;
             endpointId = UniqueIdProvider.Get();
         }
+
+        public string RemoteHost => remoteHost;
 
         public override void Close()
         {
@@ -57,19 +61,28 @@ namespace Dalrotia.OE.WinCore
             // resource registration uses both.
             DoHandshake();
             RegisterRemoteResources();
-            while (!Closing)
+            // The broker's own notifications (of its host's resources) go to the peer, whose broker hands them to its subscribers.
+            subscription = messageBroker.CreateSubscription(new ResourceLocation(messageBroker.HostName, "/"), SendNotification);
+            try
             {
-                var jsonText = ReadFromStream();
-                // A message that fails to deserialize comes back null and is skipped by
-                // ProcessMessage, so the loop continues.
-                var acpMessage = AcpMessageSerializer.Instance.DeserializeFromJson(jsonText);
-                ProcessMessage(acpMessage);
+                while (!Closing)
+                {
+                    var jsonText = ReadFromStream();
+                    // A message that fails to deserialize comes back null and is skipped by
+                    // ProcessMessage, so the loop continues.
+                    var acpMessage = AcpMessageSerializer.Instance.DeserializeFromJson(jsonText);
+                    ProcessMessage(acpMessage);
+                }
             }
-            UnregisterResources();
+            finally
+            {
+                UnregisterResources();
+            }
         }
 
         private void UnregisterResources()
         {
+            messageBroker.RemoveSubscription(subscription);
         }
 
         private void DoHandshake()
@@ -200,6 +213,11 @@ namespace Dalrotia.OE.WinCore
             WriteToStream(AcpMessageSerializer.Instance.SerializeToJson(responseMessage));
         }
 
+        private void SendNotification(Notification notification)
+        {
+            WriteToStream(AcpMessageSerializer.Instance.SerializeToJson(notification));
+        }
+
         private void SendRequest(Request request)
         {
             WriteToStream(AcpMessageSerializer.Instance.SerializeToJson(request));
@@ -217,7 +235,11 @@ namespace Dalrotia.OE.WinCore
         {
             Logger.Value.Debug("Send: " + message);
             // The ACP pipe frames each message (pipes on Linux are byte streams), as the ACP endpoint of the peer does.
-            PipeStreamExtensions.WriteText(namedPipeClient, message, MaxBufferSize);
+            // Notifications are written from the dispatching thread, beside this listener's own answers.
+            lock (writeLock)
+            {
+                PipeStreamExtensions.WriteText(namedPipeClient, message, MaxBufferSize);
+            }
         }
 
         private string ReadFromStream()

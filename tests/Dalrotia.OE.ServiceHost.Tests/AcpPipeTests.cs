@@ -28,36 +28,44 @@ namespace Dalrotia.OE.ServiceHost.Tests
         }
 
         [Fact]
-        public void LauncherPipe_ServesTheHostsSettingsResource()
+        public void LauncherPipe_ServesTheHostsSettingsAndSendsTheirNotificationsToTheTray()
         {
-            // The host's broker and resource registration (ServiceHost.ComposeExportedValues / RegisterResourceRepository).
+            // The host's broker and settings resource (ServiceHost.ComposeExportedValues), served on its ACP pipe the way
+            // ConnectionManager serves it (NamedPipeServer over 024's NamedPipeListenerFactory, with the endpoint repository).
             OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
             var launcher = new AcpMessageBroker("launcher", new TransparentProxy());
             new OeSettingsRepository(new GlobalResourceProvider(launcher), launcher);
-            var server = Start(launcher, "Dalrotia.Launcher.AcpNamedPipe." + Guid.NewGuid().ToString("N"), out _);
+            var endpoints = new EndpointRepository();
+            var pipe = "Dalrotia.Launcher.AcpNamedPipe." + Guid.NewGuid().ToString("N");
+            var server = new NamedPipeServer(new NamedPipeListenerFactory(pipe, null, null, launcher, endpoints, false, true));
+            server.Start();
             var client = new AcpMessageBroker("systray");
             var clientChannel = Start(client, "systray-" + Guid.NewGuid().ToString("N"), out var clientAdapter);
             try
             {
-                clientAdapter.Connect("launcher", server.PipeName);
+                clientAdapter.Connect("launcher", pipe);
                 var location = new ResourceLocation("launcher", "/oesettings");
                 for (var i = 0; i < 100 && !client.IsResourceRegistered(location); i++) Thread.Sleep(50);
+                Assert.Equal("systray", Assert.Single(endpoints.ReadAll(null)).Attributes.RemoteHost);
 
                 var key = "test" + Guid.NewGuid().ToString("N");
                 OeSharedSettingsAccessor.Instance.Set(key, "on");
-                Response response = null;
-                var received = new ManualResetEvent(false);
-                client.DispatchRequest(Request.Create("GET", "launcher", "/oesettings/" + key), r => { response = r; received.Set(); });
+                Assert.Equal("on", new SynchronizedAcpRequester(client).Request<OeSettingsData>(Request.Create("GET", "launcher", "/oesettings/" + key)).Attributes.Value);
 
-                Assert.True(received.WaitOne(5000));
-                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-                Assert.Equal("on", Response<OeSettingsData>.ConvertFrom(response).Payload.Data.Attributes.Value);
+                // The tray's subscriber hears of a change made through the pipe (a PUT there).
+                Notification notification = null;
+                var notified = new ManualResetEvent(false);
+                client.CreateSubscription(location, n => { notification = n; notified.Set(); });
+                var put = Request.Create("PUT", "launcher", "/oesettings/" + key, new Resource<OeSettingsData> { Id = key, Type = "oesettings", Attributes = new OeSettingsData { Value = "off" } });
+                client.DispatchRequest(put, r => { });
+                Assert.True(notified.WaitOne(5000));
+                Assert.Equal("off", Notification<OeSettingsData>.ConvertFrom(notification).Payload.Data.Attributes.Value);
             }
             finally
             {
                 clientAdapter.Dispose();
                 clientChannel.Dispose();
-                server.Dispose();
+                server.Close();
             }
         }
     }

@@ -130,14 +130,16 @@ namespace Dalrotia.OE.WinCore
         private readonly INamedPipeAuthTokenExtractor authTokenExtractor;
         private readonly IAcpMessageBroker messageBroker;
         private readonly PipeSecurity pipeSecurity;
+        private readonly IEndpointRepository endpointRepository;
 
-        /// <summary>The endpoint repository is taken for the callers; the ACP listener keeps its peer itself.</summary>
+        /// <summary>Each connected listener is one of the endpoint repository's endpoints (launcher "/endpoints") until it ends.</summary>
         public NamedPipeListenerFactory(string pipeName, INamedPipeAuthenticationService authenticationService, INamedPipeAuthTokenExtractor authTokenExtractor, IAcpMessageBroker messageBroker, IEndpointRepository endpointRepository, bool adminOnly, bool allowGuestsAccount)
         {
             this.pipeName = pipeName;
             this.authenticationService = authenticationService;
             this.authTokenExtractor = authTokenExtractor;
             this.messageBroker = messageBroker;
+            this.endpointRepository = endpointRepository;
             pipeSecurity = PipeSecurityFactory.CreatePipeSecurity(allowGuestsAccount, adminOnly);
         }
 
@@ -147,7 +149,14 @@ namespace Dalrotia.OE.WinCore
             var stream = Environment.OSVersion.Platform == PlatformID.Win32NT
                 ? new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaxThreads, PipeTransmissionMode.Byte, PipeOptions.Asynchronous, 0, 0, pipeSecurity)
                 : new NamedPipeServerStream(pipeName, PipeDirection.InOut, MaxThreads, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-            return new AcpNamedPipeListener(stream, authenticationService, authTokenExtractor, messageBroker);
+            var listener = new AcpNamedPipeListener(stream, authenticationService, authTokenExtractor, messageBroker);
+            if (endpointRepository != null)
+            {
+                listener.PipeConnected += (sender, args) => endpointRepository.Add(listener);
+                listener.ThreadFinished += (sender, args) => endpointRepository.Remove(listener);
+            }
+
+            return listener;
         }
     }
 
