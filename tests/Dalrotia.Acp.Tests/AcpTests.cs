@@ -166,18 +166,23 @@ namespace Dalrotia.Acp.Tests
         }
 
         [Fact]
-        public void RequestAndResponseCrossTheNamedPipe()
+        public void RequestAndResponseCrossTheNamedPipe_AfterAFirstConnectBeforeTheServerWasThere()
         {
             var server = new AcpMessageBroker("launcher");
             var items = new ResourceLocation("launcher", "/items");
             var provider = new ResourceProvider<Item>(new ItemsRepository(), items, server);
             server.RegisterResource(items, provider.HandleMessage);
-            var serverChannel = StartChannel(server, out _);
             var client = new AcpMessageBroker("speedup");
-            var clientChannel = StartChannel(client, out var clientAdapter);
+            var clientChannel = StartChannel(client, "acp-test-" + Guid.NewGuid().ToString("N"), out var clientAdapter);
+            var serverPipe = "acp-test-" + Guid.NewGuid().ToString("N");
+            // A client started before its server: the connect leaves it Closed, and a reconnect (as the tray's ReconnectBehaviour
+            // makes while Closed) joins the server once it is there.
+            clientAdapter.Connect("launcher", serverPipe);
+            Assert.Equal(NamedPipeConnectionState.Closed, clientAdapter.ConnectionState);
+            var serverChannel = StartChannel(server, serverPipe, out _);
             try
             {
-                clientAdapter.Connect("launcher", serverChannel.PipeName);
+                clientAdapter.Reconnect();
                 Assert.Equal(NamedPipeConnectionState.Connected, clientAdapter.ConnectionState);
                 for (var i = 0; i < 100 && !client.IsResourceRegistered(items); i++) Thread.Sleep(50);
 
@@ -196,9 +201,9 @@ namespace Dalrotia.Acp.Tests
             }
         }
 
-        private static DuplexNamedPipeChannel StartChannel(AcpMessageBroker broker, out NamedPipeAdapter adapter)
+        private static DuplexNamedPipeChannel StartChannel(AcpMessageBroker broker, string pipeName, out NamedPipeAdapter adapter)
         {
-            var channel = new DuplexNamedPipeChannel("acp-test-" + Guid.NewGuid().ToString("N"), null, null, null);
+            var channel = new DuplexNamedPipeChannel(pipeName, null, null, null);
             adapter = new NamedPipeAdapter(channel, new HandshakeProcessor(), new RemoteMessageProcessor(broker, new RemoteResourceRegistrator(broker), broker.HostName), new EndpointRepository(), broker.HostName);
             channel.NamedPipeAdapter = adapter;
             channel.Start();

@@ -53,12 +53,21 @@ namespace Dalrotia.Acp.Endpoints.NamedPipe
             }
         }
 
-        /// <summary>Throws when the peer's pipe or its handshake answer does not come in time.</summary>
+        /// <summary>Leaves the adapter Closed (to be reconnected) when the peer's pipe or its handshake answer does not come in time.</summary>
         public void Connect(string remoteHost, string pipeName)
         {
             this.remoteHost = remoteHost;
             remotePipeName = pipeName;
-            var output = channel.ConnectTo(pipeName, ConnectTimeoutMilliseconds);
+            PipeStream output;
+            try
+            {
+                output = channel.ConnectTo(pipeName, ConnectTimeoutMilliseconds);
+            }
+            catch (TimeoutException)
+            {
+                return;
+            }
+
             var endpoint = new NamedPipeEndpoint(remoteHost, output);
             connectedEndpoint = endpoint;
             var handshake = handshakeProcessor.CreateHandshakeRequest(remoteHost, hostName, channel.PipeName);
@@ -71,7 +80,7 @@ namespace Dalrotia.Acp.Endpoints.NamedPipe
             if (!endpoint.HandshakeDone.WaitOne(HandshakeTimeout) || !endpoint.IsOpen)
             {
                 endpoint.Close();
-                throw new TimeoutException("No ACP handshake answer from " + pipeName);
+                return;
             }
 
             endpointRepository?.Add(endpoint);
