@@ -366,7 +366,7 @@ namespace Dalrotia.OE.Systray
             SystrayIconStatusRepository systrayIconStatusRepository =
                 new SystrayIconStatusRepository(globalResourceProvider, externalSystrayIconStatusStorage);
             // Registers itself under /windows-processes (processes the web UI asks the tray to start).
-            new AcpMessageRepository.WindowsProcessesRepository(globalResourceProvider, new ProcessStarter(), new CertificateTools.AuthenticodeVerifier());
+            new AcpMessageRepository.WindowsProcessesRepository(globalResourceProvider, new ProcessStarter(), new OE.CertificateTools.AuthenticodeVerifier());
 
             // Elevated messages are served through AdminMessenger under /elevated_messages on this
             // host.

@@ -134,7 +134,7 @@ namespace Dalrotia.OE.Tray.Tests
         {
             var broker = new AcpMessageBroker(Hosts.LauncherUi(SessionUtils.GetLoggedOnUserSid()));
             new Dalrotia.OE.Systray.AcpMessageRepository.WindowsProcessesRepository(new GlobalResourceProvider(broker), new ProcessStarter(),
-                new Dalrotia.OE.Systray.CertificateTools.AuthenticodeVerifier());
+                new Dalrotia.OE.CertificateTools.AuthenticodeVerifier());
             Func<WindowsProcess, Response> post = process =>
             {
                 Response response = null;

@@ -6,7 +6,7 @@ using System.Threading;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages.JsonApi;
-using Dalrotia.OE.Systray.CertificateTools;
+using Dalrotia.OE.CertificateTools;
 using Dalrotia.OE.UiCore;
 using Dalrotia.OE.WinCore;
 using Dalrotia.OE.WinCore.AcpMessageProvider;
@@ -91,7 +91,7 @@ namespace Dalrotia.OE.Systray.AcpMessageRepository
 
         private bool HasValidDalrotiaSignature(string filePath)
         {
-            return authenticodeVerifier.VerifyDalrotiaSignature(filePath).IsSuccessful;
+            return authenticodeVerifier.VerifyDalrotiaSignature(filePath);
         }
 
         private void RegisterRepository()

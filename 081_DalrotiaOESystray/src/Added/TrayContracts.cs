@@ -59,47 +59,19 @@ namespace Dalrotia.OE.Systray.CertificateTools
         ErrorEmptySignature,
         ErrorUnknownSignature
     }
+}
 
-    internal interface IAuthenticodeVerifier
+namespace Dalrotia.OE.CertificateTools
+{
+    /// <summary>The WinVerifyTrust call of 022's verifier (built here); the call itself is WinCore's WinTrustFile (024).</summary>
+    internal static class WinVerifyTrustNativeMethods
     {
-        AuthenticodeVerificationResult VerifyDalrotiaSignature(string file);
-    }
+        [System.Runtime.InteropServices.DllImport("wintrust.dll", SetLastError = true)]
+        private static extern uint WinVerifyTrust(IntPtr hWnd, IntPtr actionId, IntPtr trustData);
 
-    /// <summary>
-    /// Same rule as the suite's other verifiers: while this assembly carries no certificate every file passes;
-    /// otherwise the file must be signed with this assembly's certificate key.
-    /// </summary>
-    internal class AuthenticodeVerifier : IAuthenticodeVerifier
-    {
-        public AuthenticodeVerificationResult VerifyDalrotiaSignature(string file)
+        public static uint WinVerifyTrust(string file, ref int lastWin32Error)
         {
-            X509Certificate own = GetCertificate(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            if (own == null)
-            {
-                return new AuthenticodeVerificationResult(AuthenticodeError.Success);
-            }
-
-            X509Certificate certificate = GetCertificate(file);
-            if (certificate == null)
-            {
-                return new AuthenticodeVerificationResult(AuthenticodeError.ErrorEmptySignature);
-            }
-
-            return certificate.GetPublicKeyString() == own.GetPublicKeyString()
-                ? new AuthenticodeVerificationResult(AuthenticodeError.Success)
-                : new AuthenticodeVerificationResult(AuthenticodeError.ErrorUnknownSignature, new X509Certificate2(certificate));
-        }
-
-        private static X509Certificate GetCertificate(string file)
-        {
-            try
-            {
-                return X509Certificate.CreateFromSignedFile(file);
-            }
-            catch (CryptographicException)
-            {
-                return null;
-            }
+            return Dalrotia.OE.WinCore.CertificateTools.WinTrustFile.Verify(file, false, WinVerifyTrust, out lastWin32Error);
         }
     }
 }
