@@ -98,6 +98,36 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(new Uri("wss://127.0.0.1/pc"), UriProtocolChanger.WsToWss(new Uri("ws://127.0.0.1/pc")));
         }
 
+        // The backend's SERVER.AUTH_NEEDED on the secure web socket reaches the ACP side (AcpMessageTarget, whose backend
+        // repository and OAuth flow drop the queries in flight) as a repeat query; other messages do not.
+        [Fact]
+        public void ServerAuthNeededOnTheBackendSocketIsARepeatQuery()
+        {
+            var socket = new Socket();
+            var connection = new SecureConnection(socket, new System.Lazy<IRpcMessageTarget>(() => null));
+            var repeats = 0;
+            new AcpMessageTarget(connection).ServerRepeatQueryReceived += (s, e) => repeats++;
+            Assert.True(connection.SendMessage("{}").Success);
+
+            socket.Receive("{\"c\":\"SERVER.AUTH_NEEDED\",\"i\":\"1\"}");
+            socket.Receive("{\"c\":\"FRIENDS.EV_LIST\",\"i\":\"2\"}");
+            Assert.Equal(1, repeats);
+        }
+
+        private sealed class Socket : ISocketProvider, ISocketChannel
+        {
+            private bool open;
+            public event EventHandler<WebSocket4Net.MessageReceivedEventArgs> MessageReceived;
+            public event EventHandler Closed;
+            public Uri Uri => new Uri("wss://127.0.0.1/");
+            public ISocketChannel GetSocket() => this;
+            public bool IsOpen() => open;
+            public bool Open(int timeoutMilliseconds) => open = true;
+            public void Close() => open = false;
+            public void Send(string message) { }
+            public void Receive(string message) => MessageReceived?.Invoke(this, new WebSocket4Net.MessageReceivedEventArgs(message));
+        }
+
         /// <summary>Answers every request with the configured wire message, as the backend's RPC channel does.</summary>
         private sealed class BackendStandIn : IMessageTarget
         {

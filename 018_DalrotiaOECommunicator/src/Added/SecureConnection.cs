@@ -123,7 +123,13 @@ namespace Dalrotia.OE.Communicator
             if (acpMessage != null)
                 AcpMessageReceived?.Invoke(this, new MessageReceivedEventArgs<Acp.Messages.Message>(acpMessage));
             else
+            {
+                // The backend's SERVER.AUTH_NEEDED voids the queries in flight: they are asked again after the new login that the
+                // communicator starts on this message, so the repeat is announced first.
+                if (MessageSerializer.DeSerializeCommand(MessageSerializer.PatchIncomingMessage(e.Message)) == CommunicatorMessages.ServerAuthNeeded)
+                    ServerRepeatQueryReceived?.Invoke(this, EventArgs.Empty);
                 RpcMessageReceived?.Invoke(this, e);
+            }
         }
 
         private void OnClosed(object sender, EventArgs e)
