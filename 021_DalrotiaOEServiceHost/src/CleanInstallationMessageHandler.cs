@@ -10,26 +10,26 @@ namespace Dalrotia.OE.ServiceHost
     /// </summary>
     public class CleanInstallationMessageHandler : IMessageHandler
     {
-        private readonly ICommunicator communicator;
+        private readonly IMessageBroker messageBroker;
         private readonly IDataStorage dataStorage;
 
-        public CleanInstallationMessageHandler(ICommunicator communicator, IDataStorage dataStorage)
+        public CleanInstallationMessageHandler(IMessageBroker messageBroker, IDataStorage dataStorage)
         {
-            this.communicator = communicator;
+            this.messageBroker = messageBroker;
             this.dataStorage = dataStorage;
             // Registration happens in the constructor, so the handler receives queries as soon as
             // it is built.
-            this.communicator.RegisterMessageHandler(this, "DEV.CLEAN_INSTALLATION.QUERY", null);
+            this.messageBroker.RegisterMessageHandler(this, "DEV.CLEAN_INSTALLATION.QUERY", null);
         }
 
-        public void HandleMessage(string command, string message, MessageAcl messageAcl)
+        public void HandleMessage(string command, string message, Session session, MessageAcl messageAcl)
         {
             // The property is only read here, never reset, so repeated queries keep answering
             // true.
             if (this.dataStorage.GetApplicationProperty("ServiceHostFirstStart") == "yes")
             {
-                var cleanInstallationBroadcastMessage = new Message(new Message.MessageCommand("DEV.CLEAN_INSTALLATION.TRUE"));
-                this.communicator.DispatchMessage(cleanInstallationBroadcastMessage.Command, MessageSerializer.SerializeMessage(cleanInstallationBroadcastMessage), null);
+                var cleanInstallationBroadcastMessage = Message.CreateNotification("DEV.CLEAN_INSTALLATION.TRUE");
+                this.messageBroker.DispatchNotificationAsync(cleanInstallationBroadcastMessage, session);
             }
         }
     }

@@ -10,32 +10,32 @@ namespace Dalrotia.OE.ServiceHost
     public class DeviceIdTypeHandler : IMessageHandler
     {
         /// <summary>
-        /// The communicator.
+        /// The message broker.
         /// </summary>
-        private readonly ICommunicator communicator;
+        private readonly IMessageBroker messageBroker;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DeviceIdTypeHandler"/> class. 
         /// </summary>
-        /// <param name="communicator">
-        /// The communicator.
+        /// <param name="messageBroker">
+        /// The message broker.
         /// </param>
-        public DeviceIdTypeHandler(ICommunicator communicator)
+        public DeviceIdTypeHandler(IMessageBroker messageBroker)
         {
-            this.communicator = communicator;
-            this.communicator.RegisterMessageHandler(this, "SYSTRAY.REQUEST_DEVICEID_TYPE", null);
+            this.messageBroker = messageBroker;
+            this.messageBroker.RegisterMessageHandler(this, "SYSTRAY.REQUEST_DEVICEID_TYPE", null);
         }
 
         /// <summary>The handle message.</summary>
         /// <param name="command">The command.</param>
         /// <param name="message">The message.</param>
         /// <param name="messageAcl">The message acl.</param>
-        public void HandleMessage(string command, string message, MessageAcl messageAcl)
+        public void HandleMessage(string command, string message, Session session, MessageAcl messageAcl)
         {
             switch (command)
             {
                 case "SYSTRAY.REQUEST_DEVICEID_TYPE":
-                    this.DispatchGetDeviceIDTypeMessage();
+                    this.DispatchGetDeviceIDTypeMessage(session);
                     break;
             }
         }
@@ -43,16 +43,16 @@ namespace Dalrotia.OE.ServiceHost
         /// <summary>
         /// Dispatches the DeviceIDType message
         /// </summary>
-        private void DispatchGetDeviceIDTypeMessage()
+        private void DispatchGetDeviceIDTypeMessage(Session session)
         {
-            if (this.communicator == null)
+            if (this.messageBroker == null)
             {
                 return;
             }
 
             var deviceIDTypeMessage = new DeviceIDTypeMessage(DeviceInformation.Instance.UseHardwareDeviceId);
             var message = new Message<DeviceIDTypeMessage>(new Message.MessageCommand("SYSTRAY.GET_DEVICEID_TYPE"), deviceIDTypeMessage);
-            communicator.DispatchMessage("SYSTRAY.GET_DEVICEID_TYPE", MessageSerializer.SerializeMessage(message), null);
+            messageBroker.DispatchNotificationAsync(message, session);
         }
     }
 }

@@ -69,6 +69,8 @@ namespace Dalrotia.OE.ServiceHost
         private IDataStorage dataStorage;
         private IUpdatePreconditionChecker updatePreconditionChecker;
         private EventTrackerSwitchMessageReceiver eventTrackerSwitch;
+        private DeviceIdTypeHandler deviceIdTypeHandler;
+        private CleanInstallationMessageHandler cleanInstallationMessageHandler;
         private IRestartComputerMessageHandler restartComputerHandler;
 
         private IOneShotTimer bundleIdDelayedTimer;
@@ -255,6 +257,9 @@ namespace Dalrotia.OE.ServiceHost
             this.avServiceStatusMessageHandler = this.CreateAvServiceStatusMessageHandler();
             this.serviceModules = DiContainer.CompositionContainer.GetExportedValues<IServiceModule>();
             this.eventTrackerSwitch = new EventTrackerSwitchMessageReceiver(this.messageBroker);
+            // The tray's device id type and clean installation queries (handlers of the older host, 021).
+            this.deviceIdTypeHandler = new DeviceIdTypeHandler(this.messageBroker);
+            this.cleanInstallationMessageHandler = new CleanInstallationMessageHandler(this.messageBroker, this.dataStorage);
             // The recurrent timer is lazy; this first access creates and starts it. OnPowerEvent
             // starts it again after resume.
             this.recurrentTimer.Value.Start();

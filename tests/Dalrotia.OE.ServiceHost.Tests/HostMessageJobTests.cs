@@ -63,6 +63,21 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Contains("antivirus", reply.Json);
         }
 
+        [Fact]
+        public void DeviceIdType_TheTraysQueryIsAnsweredWithTheKindOfDeviceId()
+        {
+            // The handler ServiceHost.Initialize creates on the host's message broker.
+            var broker = new MessageBroker(new MessageHandlerList(new MessageQueue(100)), new ResponseMessageHandlerList());
+            new DeviceIdTypeHandler(broker);
+            var reply = new Reply();
+            broker.RegisterMessageHandler(reply, "SYSTRAY.GET_DEVICEID_TYPE", null);
+
+            broker.DispatchRequestAsync(Message.CreateRequest("SYSTRAY.REQUEST_DEVICEID_TYPE"), new Session("S-1-5-21", 1, true), null);
+
+            Assert.True(reply.Received.WaitOne(10000));
+            Assert.Contains("\"uh\":" + DeviceInformation.Instance.UseHardwareDeviceId.ToString().ToLower(), reply.Json);
+        }
+
         private sealed class Reply : IMessageHandler
         {
             public readonly ManualResetEvent Received = new ManualResetEvent(false);
