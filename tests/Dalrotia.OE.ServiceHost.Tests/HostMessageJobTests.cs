@@ -78,7 +78,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Contains("\"uh\":" + DeviceInformation.Instance.UseHardwareDeviceId.ToString().ToLower(), reply.Json);
         }
 
-        private sealed class Reply : IMessageHandler
+        internal sealed class Reply : IMessageHandler
         {
             public readonly ManualResetEvent Received = new ManualResetEvent(false);
             public string Command, Json;

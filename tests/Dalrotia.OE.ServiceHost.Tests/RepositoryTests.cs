@@ -27,7 +27,9 @@ namespace Dalrotia.OE.ServiceHost.Tests
 
         /// <summary>The host's own composition (ServiceHost.Initialize's ComposeExportedValues and CreateRepositories) with the signed backend manifest
         /// replaced by a reader of the given apps; returns a requester on the launcher broker the repositories register on.</summary>
-        private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps)
+        private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps) => StartHost(out _, apps);
+
+        private static SynchronizedAcpRequester StartHost(out CompositionContainer container, params ServiceModel[] apps)
         {
             OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
             OeSharedSettingsAccessor.Instance.Set("Acp.Launcher.Caching.Disabled", "true");
@@ -36,7 +38,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             call(typeof(ServiceHost), "InitializeSerializer");
             var manifestContract = AttributedModelServices.GetContractName(typeof(IManifestReader));
             var catalog = ((CompositionContainer)call(typeof(ServiceHost), "CreateCompositionContainer")).Catalog;
-            var container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
+            container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
             container.ComposeExportedValue<IManifestReader>(new Manifest { Apps = apps });
             typeof(ServiceHost).GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, container.GetExportedValue<ISessionManager>());
             call(host, "ComposeExportedValues");
@@ -95,6 +97,30 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Equal("buyPrime", banner("dashboard"));
             Assert.Equal(new[] { "buyPrime", "buyPrime", "buyPrime", "buyPrime", "trialPrime" }, Enumerable.Range(0, 5).Select(i => banner("guiOpened")));
             Assert.Equal("trialPrime", banner("dashboard"));
+        }
+
+        [Fact]
+        public void Deploy_TheBackendsOrderIsDownloadedAndItsSetupKeptBehindTheSignatureCheck()
+        {
+            // SVC.DEPLOY through the services list manager ServiceHost.Initialize resolves: its installer downloads the package
+            // from the order's URL and hands the file to the application installer, whose Authenticode check (kernel32, which
+            // Mono lacks) keeps the setup from starting: the backend hears "could not start setup", not "setup not found".
+            StartHost(out var container, App("safesearch", 20.5));
+            container.GetExportedValue<Communicator.Interface.IAuthenticator>().AuthenticatedUserSid = User;
+            container.GetExportedValue<IServiceModelListStorage>().InitializeServiceModelDictionary(User);
+            container.GetExportedValue<IServicesListManager>();
+            var broker = container.GetExportedValue<Communicator.Interface.IMessageBroker>();
+            var error = new HostMessageJobTests.Reply();
+            broker.RegisterMessageHandler(error, "SVC.DEPLOY.ERROR");
+            using (var server = new ServiceHostJobTests.LocalServer(new byte[50000]))
+            {
+                broker.DispatchRequestAsync(WinCore.Interface.Message.CreateRequest("SVC.DEPLOY", new ServiceDeployMessage { ServiceIdentifier = "safesearch", Url = new Uri(server.Prefix + "setup.exe") }),
+                    new Session(User, 1, true), null);
+
+                Assert.True(error.Received.WaitOne(30000));
+                Assert.Equal(1, server.Requests);
+                Assert.Contains("\"errorCode\":\"" + (int)DeploymentResult.CouldNotStartSetup + "\"", error.Json);
+            }
         }
 
         private static Resource<T> Linked<T>(Resource<T> resource, string name, string type, string id)
