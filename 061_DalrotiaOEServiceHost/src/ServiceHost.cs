@@ -69,6 +69,8 @@ namespace Dalrotia.OE.ServiceHost
         private IDataStorage dataStorage;
         private IUpdatePreconditionChecker updatePreconditionChecker;
         private EventTrackerSwitchMessageReceiver eventTrackerSwitch;
+        private DeviceIdTypeHandler deviceIdTypeHandler;
+        private CleanInstallationMessageHandler cleanInstallationMessageHandler;
         private IRestartComputerMessageHandler restartComputerHandler;
 
         private IOneShotTimer bundleIdDelayedTimer;
@@ -117,6 +119,11 @@ namespace Dalrotia.OE.ServiceHost
 
         private Dalrotia.Acp.IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.Actions>
             actionsRepository;
+
+        private Dalrotia.Acp.IResourceRepository<ExpiredLicenseInformation> expiringLicensesRepository;
+        private Dalrotia.Acp.IResourceRepository<UiTabData> uiTabsRepository;
+        private IRenewalNotifier renewalNotifier;
+        private IUpgradeNotifier upgradeNotifier;
 
         private Dalrotia.Acp.IResourceRepository<LoginUrls>
             loginUrlsRepository;
@@ -250,6 +257,9 @@ namespace Dalrotia.OE.ServiceHost
             this.avServiceStatusMessageHandler = this.CreateAvServiceStatusMessageHandler();
             this.serviceModules = DiContainer.CompositionContainer.GetExportedValues<IServiceModule>();
             this.eventTrackerSwitch = new EventTrackerSwitchMessageReceiver(this.messageBroker);
+            // The tray's device id type and clean installation queries (handlers of the older host, 021).
+            this.deviceIdTypeHandler = new DeviceIdTypeHandler(this.messageBroker);
+            this.cleanInstallationMessageHandler = new CleanInstallationMessageHandler(this.messageBroker, this.dataStorage);
             // The recurrent timer is lazy; this first access creates and starts it. OnPowerEvent
             // starts it again after resume.
             this.recurrentTimer.Value.Start();
@@ -551,6 +561,13 @@ namespace Dalrotia.OE.ServiceHost
                 DiContainer.CompositionContainer.GetExportedValue<Dalrotia.Acp.IResourceRepository<ProfileInfoData>>();
 
             this.bannersRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.BannerInformation>>();
+
+            // Like the repositories above, these register themselves (under "launcher") when created; the notifiers
+            // keep the expiring-licence and upgrade state they serve up to date.
+            this.expiringLicensesRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<ExpiredLicenseInformation>>();
+            this.uiTabsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<UiTabData>>();
+            this.renewalNotifier = DiContainer.CompositionContainer.GetExportedValue<IRenewalNotifier>();
+            this.upgradeNotifier = DiContainer.CompositionContainer.GetExportedValue<IUpgradeNotifier>();
 
             this.actionsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes.Actions>>();
             this.loginUrlsRepository = DiContainer.CompositionContainer.GetExportedValue<IResourceRepository<LoginUrls>>();

@@ -25,9 +25,11 @@ namespace Dalrotia.OE.ServiceHost.Tests
     {
         private const string User = "S-1-5-21-7";
 
-        /// <summary>The host's own composition (ServiceHost.Initialize up to CreateRepositories) with the signed backend manifest
+        /// <summary>The host's own composition (ServiceHost.Initialize's ComposeExportedValues and CreateRepositories) with the signed backend manifest
         /// replaced by a reader of the given apps; returns a requester on the launcher broker the repositories register on.</summary>
-        private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps)
+        private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps) => StartHost(out _, apps);
+
+        private static SynchronizedAcpRequester StartHost(out CompositionContainer container, params ServiceModel[] apps)
         {
             OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
             OeSharedSettingsAccessor.Instance.Set("Acp.Launcher.Caching.Disabled", "true");
@@ -36,14 +38,11 @@ namespace Dalrotia.OE.ServiceHost.Tests
             call(typeof(ServiceHost), "InitializeSerializer");
             var manifestContract = AttributedModelServices.GetContractName(typeof(IManifestReader));
             var catalog = ((CompositionContainer)call(typeof(ServiceHost), "CreateCompositionContainer")).Catalog;
-            var container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
+            container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
             container.ComposeExportedValue<IManifestReader>(new Manifest { Apps = apps });
             typeof(ServiceHost).GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, container.GetExportedValue<ISessionManager>());
             call(host, "ComposeExportedValues");
-            container.GetExportedValue<IResourceRepository<AppDetailInformation>>();
-            container.GetExportedValue<IResourceRepository<ExpiredLicenseInformation>>();
-            container.GetExportedValue<IResourceRepository<LicenseInformation>>();
-            container.GetExportedValue<IResourceRepository<BannerInformation>>();
+            call(host, "CreateRepositories");
             // The backend's /v2 resources the host's remote resources read (in the host they come over the Communicator's connection).
             var backend = container.GetExportedValue<IGlobalResourceProvider>();
             Func<string, double, Resource<License>> license = (app, days) => Linked(new Resource<License> { Id = "l-" + app, Attributes = new License
@@ -81,6 +80,12 @@ namespace Dalrotia.OE.ServiceHost.Tests
             var warnings = new[] { "antivirus", "safesearch", "speedup" }.Select(a => (licences[a].App as AppDetailInformation)?.AppWarningInfo).ToList();
             Assert.Equal(new[] { "warning", "attention", null }, warnings.Select(w => w?.Style));
             Assert.Equal("Your license expires in 21 days", warnings[0].TooltipText);
+
+            // /ui-tabs: the renewal tab (its texts are shared settings) last, in the attention style as one licence expires within 7 days.
+            foreach (var setting in new[] { "ui.buttons.renewal.label=Renew now", "ui.buttons.renewal.action=renew", "style.ui.buttons.attention=red" })
+                OeSharedSettingsAccessor.Instance.Set(setting.Split('=')[0], setting.Split('=')[1]);
+            var tabs = Get<UiTabData>(requester, "/ui-tabs?filter[usersid]=" + User).Select(r => r.Attributes).ToList();
+            Assert.Equal("Renew now:red", tabs.Last().DisplayText + ":" + tabs.Last().DisplayStyle);
         }
 
         [Fact]
@@ -92,6 +97,30 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Equal("buyPrime", banner("dashboard"));
             Assert.Equal(new[] { "buyPrime", "buyPrime", "buyPrime", "buyPrime", "trialPrime" }, Enumerable.Range(0, 5).Select(i => banner("guiOpened")));
             Assert.Equal("trialPrime", banner("dashboard"));
+        }
+
+        [Fact]
+        public void Deploy_TheBackendsOrderIsDownloadedAndItsSetupKeptBehindTheSignatureCheck()
+        {
+            // SVC.DEPLOY through the services list manager ServiceHost.Initialize resolves: its installer downloads the package
+            // from the order's URL and hands the file to the application installer, whose Authenticode check (kernel32, which
+            // Mono lacks) keeps the setup from starting: the backend hears "could not start setup", not "setup not found".
+            StartHost(out var container, App("safesearch", 20.5));
+            container.GetExportedValue<Communicator.Interface.IAuthenticator>().AuthenticatedUserSid = User;
+            container.GetExportedValue<IServiceModelListStorage>().InitializeServiceModelDictionary(User);
+            container.GetExportedValue<IServicesListManager>();
+            var broker = container.GetExportedValue<Communicator.Interface.IMessageBroker>();
+            var error = new HostMessageJobTests.Reply();
+            broker.RegisterMessageHandler(error, "SVC.DEPLOY.ERROR");
+            using (var server = new ServiceHostJobTests.LocalServer(new byte[50000]))
+            {
+                broker.DispatchRequestAsync(WinCore.Interface.Message.CreateRequest("SVC.DEPLOY", new ServiceDeployMessage { ServiceIdentifier = "safesearch", Url = new Uri(server.Prefix + "setup.exe") }),
+                    new Session(User, 1, true), null);
+
+                Assert.True(error.Received.WaitOne(30000));
+                Assert.Equal(1, server.Requests);
+                Assert.Contains("\"errorCode\":\"" + (int)DeploymentResult.CouldNotStartSetup + "\"", error.Json);
+            }
         }
 
         private static Resource<T> Linked<T>(Resource<T> resource, string name, string type, string id)
