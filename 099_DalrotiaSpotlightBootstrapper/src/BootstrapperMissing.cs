@@ -203,22 +203,50 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Repair
         void OnRepairCompleted(EngineOperationFinishedEventArgs args);
     }
 
+    /// <summary>
+    /// What runs after a repair (or an update, which repairs the outdated packages): the restart flag set before the
+    /// deployment stays only when this run needs a restart, as after an install (InstallationFlowHooks).
+    /// </summary>
+    [ExportEx(typeof(IRepairHooks))]
+    internal sealed class RepairHooks : IRepairHooks
+    {
+        private readonly IRestartStateHelper _restartStateHelper;
+        private readonly ILogger _logger = LoggerFactory.GetLogger<RepairHooks>();
+
+        public RepairHooks(IRestartStateHelper restartStateHelper) { _restartStateHelper = restartStateHelper; }
+
+        public void OnRepairCompleted(EngineOperationFinishedEventArgs args)
+        {
+            _logger.Info($"Repair result: {args.EngineOperationResult}, restart required: {args.RestartRequired}");
+            if (!args.RestartRequired)
+                _restartStateHelper.ResetRestartRequiredState();
+        }
+    }
+
     /// <summary>Repairs the bundle: the engine uninstalls and reinstalls each package as its repair type says.</summary>
     [ExportEx(typeof(IRepairService))]
+    [ExportEx(typeof(IActionService))]
     internal sealed class RepairService : ActionServiceBase, IRepairService
     {
         private readonly IRepairEngine _engine;
         private readonly IRepairPackagesProvider _packagesProvider;
+        private readonly IRepairHooks _repairHooks;
 
-        public RepairService(IRepairEngine engine, IRepairPackagesProvider packagesProvider, IOperationContext operationContext, ITaskRunner taskRunner, IEventTracker eventTracker)
+        public RepairService(IRepairEngine engine, IRepairPackagesProvider packagesProvider, IRepairHooks repairHooks, IOperationContext operationContext,
+            ITaskRunner taskRunner, IEventTracker eventTracker)
             : base(operationContext, taskRunner, eventTracker, BootstrapperAction.Repair, OperationType.Repair)
         {
             _engine = engine;
             _packagesProvider = packagesProvider;
+            _repairHooks = repairHooks;
         }
 
         protected override void Start() =>
-            Installation.EngineRun.Run(_engine, e => OnProgressChanged(e), e => OnFinishedChanged(e), () => _engine.Repair(_packagesProvider.GetPackagesToRepair()));
+            Installation.EngineRun.Run(_engine, e => OnProgressChanged(e), e =>
+            {
+                _repairHooks.OnRepairCompleted(e);
+                OnFinishedChanged(e);
+            }, () => _engine.Repair(_packagesProvider.GetPackagesToRepair()));
     }
 }
 
@@ -227,6 +255,66 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Migration
     public interface IMigrationService : IActionService
     {
         bool ShouldPerformMigration();
+    }
+
+    /// <summary>
+    /// Migrates older products (Connect client, HomeGuard, legacy antivirus, standalone updater): each migration hook
+    /// that can run prepares its product (OnStarting), the engine then deploys the hooks' packages, and after a
+    /// successful deployment each hook finishes (OnCompleted). A hook's non-null OnStarting result ends the migration.
+    /// </summary>
+    [ExportEx(typeof(IMigrationService))]
+    [ExportEx(typeof(IActionService))]
+    internal sealed class MigrationService : ActionServiceBase, IMigrationService
+    {
+        private readonly IInstallationEngine _engine;
+        private readonly IPackagesProvider _packagesProvider;
+        private readonly IEnumerable<Core.Configuration.Migration.IMigrationHooks> _hooks;
+
+        public MigrationService(IInstallationEngine engine, IPackagesProvider packagesProvider, IEnumerable<Core.Configuration.Migration.IMigrationHooks> hooks,
+            IOperationContext operationContext, ITaskRunner taskRunner, IEventTracker eventTracker)
+            : base(operationContext, taskRunner, eventTracker, BootstrapperAction.PerformMigration, OperationType.Migrate)
+        {
+            _engine = engine;
+            _packagesProvider = packagesProvider;
+            _hooks = hooks;
+        }
+
+        public bool ShouldPerformMigration() => _hooks.Any(h => h.CanExecute());
+
+        protected override void Start()
+        {
+            List<Core.Configuration.Migration.IMigrationHooks> hooks;
+            try
+            {
+                hooks = _hooks.Where(h => h.CanExecute()).ToList();
+                foreach (var hook in hooks)
+                {
+                    var result = hook.OnStarting();
+                    if (result != null)
+                    {
+                        OnFinishedChanged(new EngineOperationFinishedEventArgs(result.Value, false, hook.PackageId));
+                        return;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LoggerFactory.GetLogger<MigrationService>().Error(e, "Preparing the migration failed");
+                OnFinishedChanged(new EngineOperationFinishedEventArgs(EngineOperationResult.Error));
+                return;
+            }
+            if (hooks.Count == 0)
+            {
+                OnFinishedChanged(new EngineOperationFinishedEventArgs(EngineOperationResult.Success));
+                return;
+            }
+            Installation.EngineRun.Run(_engine, e => OnProgressChanged(e), e =>
+            {
+                if (e.EngineOperationResult == EngineOperationResult.Success)
+                    hooks.ForEach(h => h.OnCompleted());
+                OnFinishedChanged(e);
+            }, () => _engine.Deploy(_packagesProvider.GetForIds(hooks.Select(h => h.PackageId))));
+        }
     }
 }
 
@@ -318,7 +406,8 @@ namespace Dalrotia.Spotlight.Bootstrapper
             // The actions with a service of their own resolve only that one; the others are looked up among all action services.
             var own = action == BootstrapperAction.Install ? typeof(Services.Installation.IInstallService)
                 : action == BootstrapperAction.Uninstall ? typeof(IUninstallService)
-                : action == BootstrapperAction.RegisterUninstaller ? typeof(Services.Registration.IRegistrationService) : null;
+                : action == BootstrapperAction.RegisterUninstaller ? typeof(Services.Registration.IRegistrationService)
+                : action == BootstrapperAction.Repair ? typeof(Services.Repair.IRepairService) : null;
             var service = own != null ? (IActionService)container.Resolve(own)
                 : container.Resolve<IEnumerable<IActionService>>().FirstOrDefault(s => s.Action == action);
             if (service == null)

@@ -602,3 +602,57 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper.Retry
         });
     }
 }
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
+{
+    /// <summary>
+    /// Writes the uninstall entries of the installed packages: a package's own uninstaller entry (the global
+    /// uninstaller, e.g. "Dalrotia Security") where it has one, and SystemComponent=1 on the uninstall keys of the
+    /// packages that are system components, so that only the global uninstaller is listed.
+    /// </summary>
+    [ExportEx(typeof(ISystemComponentHelper))]
+    internal sealed class SystemComponentHelper : ISystemComponentHelper
+    {
+        private readonly Engine.Registration.IUninstallerRegistrar _uninstallerRegistrar;
+        private readonly Engine.Registration.IUninstallSystemComponentSetterFactory _setterFactory;
+
+        public SystemComponentHelper(Engine.Registration.IUninstallerRegistrar uninstallerRegistrar, Engine.Registration.IUninstallSystemComponentSetterFactory setterFactory)
+        {
+            _uninstallerRegistrar = uninstallerRegistrar;
+            _setterFactory = setterFactory;
+        }
+
+        public void RegisterSystemComponents(IEnumerable<PackageInfo> packageInfos)
+        {
+            foreach (var package in packageInfos.OfType<ApplicationPackageInfo>())
+            {
+                if (package.UninstallerRegistrationInfo != null)
+                    _uninstallerRegistrar.RegisterUninstaller(package.UninstallerRegistrationInfo);
+                if (package.IsSystemComponent && package.DetectionInfo is UninstallKeyDetectionInfo info)
+                    RegisterSystemComponent(info);
+            }
+        }
+
+        public void RegisterSystemComponent(UninstallKeyDetectionInfo info) => _setterFactory.Create(info).SetSystemComponentValue(true);
+    }
+}
+
+namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
+{
+    /// <summary>Loads an XML file (the Connect client's settings files); null when it is missing or unreadable.</summary>
+    [ExportEx(typeof(IXmlLoader))]
+    internal sealed class XmlLoader : IXmlLoader
+    {
+        public System.Xml.Linq.XDocument TryLoad(string path)
+        {
+            try
+            {
+                return System.Xml.Linq.XDocument.Load(path);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Xml.XmlException)
+            {
+                return null;
+            }
+        }
+    }
+}

@@ -14,7 +14,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core;
 /// </summary>
 [ExportEx(typeof(IEngineSettings))]
 [ExportEx(typeof(ISetupVariantProvider))]
-internal class Settings : IEngineSettings, ISetupVariantProvider
+[ExportEx(typeof(Configuration.IBackendUrlSetting))]
+internal class Settings : IEngineSettings, ISetupVariantProvider, Configuration.IBackendUrlSetting
 {
     private readonly IJsonSerializer _serializer;
     private readonly IFileSystemUtils _fileSystemUtils;
@@ -36,6 +37,8 @@ internal class Settings : IEngineSettings, ISetupVariantProvider
     /// Only "windows_store", in any case, selects WindowsStore; a null, missing or other variant
     /// falls back to Regular.
     /// </summary>
+    public Uri BackendUrl => Uri.TryCreate(GetOrLoadSettings().BackendUrl, UriKind.Absolute, out var url) ? url : null;
+
     public SetupVariant SetupVariant => GetOrLoadSettings().Variant?.Equals("windows_store", StringComparison.OrdinalIgnoreCase) ?? false ? SetupVariant.WindowsStore : SetupVariant.Regular;
 
     /// <summary>
@@ -93,5 +96,8 @@ internal class Settings : IEngineSettings, ISetupVariantProvider
 
         [DataMember(Name = "variant")]
         public string Variant { get; set; }
+
+        [DataMember(Name = "backend_url")]
+        public string BackendUrl { get; set; }
     }
 }

@@ -8,8 +8,13 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration
   internal class BackendConfig : IBackendConfig
   {
     private readonly IProgramOptions _programOptions;
+    private readonly IBackendUrlSetting _backendUrlSetting;
 
-    public BackendConfig(IProgramOptions programOptions) => this._programOptions = programOptions;
+    public BackendConfig(IProgramOptions programOptions, IBackendUrlSetting backendUrlSetting)
+    {
+      this._programOptions = programOptions;
+      this._backendUrlSetting = backendUrlSetting;
+    }
 
     /// <summary>
     /// A relative URL is resolved against the host root, so "v2/ping" becomes the base URL followed
@@ -18,9 +23,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration
     public Uri GetResourceUrl(string relativeUrl) => new Uri(this.BaseUrl, relativeUrl);
 
     /// <summary>
-    /// Rebuilt on every call; the Acc environment selects the staging host, every other value the
-    /// production host.
+    /// Rebuilt on every call; the backend_url setting, when set, points at another backend (this machine's
+    /// replacement); else the Acc environment selects the staging host, every other value the production host.
     /// </summary>
-    private Uri BaseUrl => new Uri(this._programOptions.Environment == BackendEnvironment.Acc ? "https://api.staging.example" : "https://api.example");
+    private Uri BaseUrl => this._backendUrlSetting.BackendUrl ?? new Uri(this._programOptions.Environment == BackendEnvironment.Acc ? "https://api.staging.example" : "https://api.example");
   }
 }

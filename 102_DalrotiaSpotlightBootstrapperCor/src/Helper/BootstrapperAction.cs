@@ -16,15 +16,16 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         PerformAvirastMigration,
         CleanupAvirastMigration,
         OpenAvirastInstaller,
-        AvirastMigration,
         BeginInstall,
         BeginRepair,
-        CleanupDalrotiaMigration,
         Default,
         MigrateDalrotiaPm,
         MigrationFromAvirast,
         Restructuring,
         Setup,
         Unspecified,
+        // The Avirast migration services' names for the two actions that Action= gives.
+        AvirastMigration = PerformAvirastMigration,
+        CleanupDalrotiaMigration = CleanupAvirastMigration,
     }
 }
