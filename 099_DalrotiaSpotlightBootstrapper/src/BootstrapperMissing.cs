@@ -259,8 +259,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Migration
 
     /// <summary>
     /// Migrates older products (Connect client, HomeGuard, legacy antivirus, standalone updater): each migration hook
-    /// that can run prepares its product (OnStarting), the engine then deploys the hooks' packages, and after a
-    /// successful deployment each hook finishes (OnCompleted). A hook's non-null OnStarting result ends the migration.
+    /// that can run prepares its product (OnStarting), the engine then deploys the bundle (its checks skip the country
+    /// for this action), and after a successful deployment each hook finishes (OnCompleted). A hook's non-null
+    /// OnStarting result ends the migration.
     /// </summary>
     [ExportEx(typeof(IMigrationService))]
     [ExportEx(typeof(IActionService))]
@@ -313,7 +314,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Migration
                 if (e.EngineOperationResult == EngineOperationResult.Success)
                     hooks.ForEach(h => h.OnCompleted());
                 OnFinishedChanged(e);
-            }, () => _engine.Deploy(_packagesProvider.GetForIds(hooks.Select(h => h.PackageId))));
+            }, () => _engine.Deploy(_packagesProvider.GetApplicableForDeployment()));
         }
     }
 }

@@ -495,6 +495,12 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
 
         private bool Call(string taskName, Func<Microsoft.Win32.TaskScheduler.TaskService, bool> call)
         {
+            // Off Windows the library cannot start, and a TaskService whose constructor failed ends the process from its finalizer.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                _logger.Warn($"No Task Scheduler on this host: {taskName} is not handled");
+                return false;
+            }
             try
             {
                 using (var ts = new Microsoft.Win32.TaskScheduler.TaskService())

@@ -76,7 +76,8 @@ namespace Dalrotia.FileDownloader
         private void Download(Uri source, string target, bool preserveServerFileName, CancellationToken token)
         {
             var watch = Stopwatch.StartNew();
-            var fileName = preserveServerFileName ? null : target;
+            // Until the server names the file, a failed download reports the name its address gives (callers need a name).
+            var fileName = preserveServerFileName ? Path.Combine(target, Path.GetFileName(source.LocalPath)) : target;
             Exception error = null;
             for (var attempt = 1; attempt <= Math.Max(1, MaxAttempts); attempt++)
             {

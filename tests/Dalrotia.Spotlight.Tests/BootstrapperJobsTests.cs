@@ -30,7 +30,7 @@ using Xunit;
 
 namespace Dalrotia.Spotlight.Tests
 {
-    public class BootstrapperJobsTests
+    public partial class BootstrapperJobsTests
     {
         // The container as DiContainer.Initialize fills it, with the process's command line given through IEnvironment.
         private static IContainer Start(params string[] args)

@@ -17,6 +17,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment.PackageF
             // handle.
             using (var mutex = new Mutex(true, mutexName, out var createdNew))
             {
+                // Released, not only closed: under Mono a closed but owned mutex stays held by this thread.
+                if (createdNew)
+                    mutex.ReleaseMutex();
                 return createdNew;
             }
         }
