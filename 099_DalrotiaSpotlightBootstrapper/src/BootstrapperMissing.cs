@@ -403,7 +403,9 @@ namespace Dalrotia.Spotlight.Bootstrapper
             if (verdict != ExitCode.Success)
                 return verdict;
 
-            var action = options.Action == BootstrapperAction.Default ? BootstrapperAction.Install : options.Action;
+            // The wizard's actions, run silently, are the install and the repair.
+            var action = options.Action == BootstrapperAction.Default || options.Action == BootstrapperAction.BeginInstall ? BootstrapperAction.Install
+                : options.Action == BootstrapperAction.BeginRepair ? BootstrapperAction.Repair : options.Action;
             // The actions with a service of their own resolve only that one; the others are looked up among all action services.
             var own = action == BootstrapperAction.Install ? typeof(Services.Installation.IInstallService)
                 : action == BootstrapperAction.Uninstall ? typeof(IUninstallService)
