@@ -18,6 +18,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 if (!Container.IsRegistered<object>(t.Name))
                     Container.RegisterType(typeof(object), t, t.Name, new ContainerControlledLifetimeManager());
             }
+            // The settings window takes the exclusion lists as "Exclusions" ([Dependency] of SettingsViewModel): the
+            // view model that loads and saves them through the exclusion-list service.
+            Container.RegisterType(typeof(object), typeof(SettingsExclusionsPageViewModel), "Exclusions", new ContainerControlledLifetimeManager());
         }
     }
 }

@@ -1,0 +1,84 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using Dalrotia.Optimizer.Infrastructure.Communication.Pipes;
+using Dalrotia.Optimizer.UI.Common;
+using Dalrotia.Optimizer.UI.ViewModels;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.Optimizer.UI.Tests
+{
+    /// <summary>
+    /// The host end in-process: each request goes to the host's own service (030's Module) as the host pipe
+    /// dispatches it (method by name on the service's interfaces), arguments and answer through the pipe's XML.
+    /// </summary>
+    internal class HostLoopback : IClientCommunicationService
+    {
+        public readonly IUnityContainer Host = new UnityContainer();
+
+        public HostLoopback() => Host.Resolve<Core.Host.Services.Module>().Initialize();
+
+        public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
+        public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
+        public bool IsConnected() => true;
+
+        public T SendRequest<T>(Type type, string registrationName, MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
+        {
+            arguments.Method = method.Name;
+            var message = arguments.CreateXml().Wrap().Message;
+            var service = Host.Resolve(type, registrationName);
+            var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+            var answer = (Message)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { message });
+            return answer.CreateXml().CreateResponse<T>();
+        }
+    }
+
+    public class HostedUiTests
+    {
+        /// <summary>
+        /// 038's container as App.OnStartup fills it (ModuleLoader: UI.Common, UI.ViewModels, Client.Services; the
+        /// WPF views module cannot load under Mono, so the dialog services it registers are faked), its proxies
+        /// answered by the host's services.
+        /// </summary>
+        private static IUnityContainer UiContainer(out HostLoopback host)
+        {
+            var container = new UnityContainer();
+            var modules = new[] { typeof(Common.Module), typeof(ViewModels.Module), typeof(Core.Client.Services.Module) };
+            foreach (var m in modules)
+                container.RegisterType(typeof(IModule), m, m.FullName, new ContainerControlledLifetimeManager());
+            foreach (var m in modules)
+                container.Resolve<IModule>(m.FullName).Initialize();
+            var dialogs = new FakeFileDialogs();
+            container.RegisterInstance<IOpenFileDialog>(dialogs);
+            container.RegisterInstance<IFolderBrowserDialog>(dialogs);
+            container.RegisterInstance<IClientCommunicationService>(host = new HostLoopback());
+            return container;
+        }
+
+        // Settings window: its "Exclusions" dependency is the exclusion lists' view model, which loads them from the host.
+        [Fact]
+        public void SettingsWindowGetsTheExclusionLists()
+        {
+            var container = UiContainer(out var host);
+            var settings = (SettingsViewModel)container.Resolve<object>("SettingsViewModel");
+            Assert.Equal("SettingsExclusionsPageViewModel", settings.ExclusionList.GetType().Name);
+            var exclusions = host.Host.Resolve<IExclusionListServiceHost>();
+            var kept = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Registry }).List;
+            var key = @"HKEY_CURRENT_USER\Software\UiTest" + Guid.NewGuid().ToString("N");
+            exclusions.SetList(new SetExclusionListRequest(ExclusionType.Registry, kept.Concat(new[] { key })));
+            try
+            {
+                ((Infrastructure.Presentation.IViewModelEvents)settings.ExclusionList).OnShowView();
+                Assert.Contains(key, (System.Collections.Generic.IEnumerable<string>)settings.ExclusionList.GetType().GetProperty("RegKeyExclusions").GetValue(settings.ExclusionList));
+            }
+            finally
+            {
+                exclusions.SetList(new SetExclusionListRequest(ExclusionType.Registry, kept));
+            }
+        }
+    }
+}
