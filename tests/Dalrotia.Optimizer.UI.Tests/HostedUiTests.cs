@@ -26,6 +26,8 @@ namespace Dalrotia.Optimizer.UI.Tests
         public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
         public bool IsConnected() => true;
 
+        public event Action<Type, string> Sent;
+
         public T SendRequest<T>(Type type, string registrationName, MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
         {
             arguments.Method = method.Name;
@@ -33,6 +35,7 @@ namespace Dalrotia.Optimizer.UI.Tests
             var service = Host.Resolve(type, registrationName);
             var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
             var answer = (Message)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { message });
+            Sent?.Invoke(type, method.Name);
             return answer.CreateXml().CreateResponse<T>();
         }
     }
@@ -79,6 +82,21 @@ namespace Dalrotia.Optimizer.UI.Tests
             {
                 exclusions.SetList(new SetExclusionListRequest(ExclusionType.Registry, kept));
             }
+        }
+
+        // Boot optimizer: the dashboard's scan command shows the scanning page and the analysis reaches the host's
+        // boot scan, whose answer (here the free licence's refusal, or a finished scan) ends the scanning page.
+        [Fact]
+        public void DashboardScanReachesTheHostsBootScan()
+        {
+            var container = UiContainer(out var host);
+            var calls = 0;
+            host.Sent += (type, method) => { if (type == typeof(IBootScanServiceHost) && method == "Analyze") calls++; };
+            var bootOptimizer = (BootOptimizerViewModel)container.Resolve<object>("BootOptimizerViewModel");
+            var scanning = (BootOptimizerScanningViewModel)container.Resolve<object>("BootOptimizerScanningViewModel");
+            bootOptimizer.ScanCommand.Execute(null);
+            Assert.Equal(Resources.Text.Localization.Analyzing, scanning.StatusText);
+            Assert.True(SpinWait.SpinUntil(() => calls == 1 && !scanning.ProgressIsIndeterminate, 20000));
         }
     }
 }

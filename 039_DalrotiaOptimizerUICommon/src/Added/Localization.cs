@@ -35,6 +35,7 @@ namespace Dalrotia.Optimizer.UI.Resources.Text
         public static string ActivateOnWatchRemoveAll => "Activate on watch remove all";
         public static string ActivateOnWatchRemoveSafe => "Activate on watch remove safe";
         public static string Analyzer => "Analyzer";
+        public static string Analyzing => "Analyzing";
         public static string AutoRestarts => "Auto restarts";
         public static string BenefitsBootTimeSaved => "Benefits boot time saved";
         public static string BenefitsFreedupSpace => "Benefits freedup space";

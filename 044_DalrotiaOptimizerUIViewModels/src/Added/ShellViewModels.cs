@@ -71,10 +71,45 @@ namespace Dalrotia.Optimizer.UI.ViewModels
         }
     }
 
-    /// <summary>The boot optimizer's page host (dashboard, scanning, progress, restarts).</summary>
+    /// <summary>
+    /// The boot optimizer's page host (dashboard, scanning, progress, restarts). Its scan command (the dashboard's
+    /// scan button) shows the scanning page (BootOptimizerShowScanningMessage) and has the host's boot scan analyse
+    /// the startup items; when the scan ends the scanning page stops (BootOptimizerStopScanningMessage) and the
+    /// dashboard shows again.
+    /// </summary>
     public class BootOptimizerViewModel : ProxyViewModel
     {
         public BootOptimizerViewModel() { Name = "BootOptimizer"; }
+
+        [Dependency]
+        public IBootScanServiceClient BootScanService { get; set; }
+
+        protected override void OnContainerSet()
+        {
+            base.OnContainerSet();
+            // The scanning page's view model listens for the show message, so it exists before the first scan.
+            Container.Resolve<object>(typeof(BootOptimizerScanningViewModel).Name);
+        }
+
+        public System.Windows.Input.ICommand ScanCommand => GetCommand("ScanCommand", () =>
+        {
+            Messenger.Default.Send(new BootOptimizerShowScanningMessage { Title = Resources.Text.Localization.Analyzing });
+            Core.Common.Library.TaskFactory.Start("Start boot scan", () =>
+            {
+                BootScanService.OnFinished += OnScanFinished;
+                // A scan the host refuses (busy, not allowed) ends at once; a started one ends when polling stops.
+                if (BootScanService.Analyze(new BootScanAnalyzeArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId }).Response != EResponse.Success)
+                    OnScanFinished(false);
+            });
+        });
+
+        private void OnScanFinished(bool cancelled)
+        {
+            BootScanService.OnFinished -= OnScanFinished;
+            Messenger.Default.Send(new BootOptimizerStopScanningMessage());
+            Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke((Action)(() =>
+                SetActivePage("BootOptimizerDashboard")));
+        }
 
         protected override void InitializeView()
         {
@@ -210,6 +245,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 
         [Dependency]
         public IBootTimeServiceClient BootTimeService { get; set; }
+
+        /// <summary>The dashboard's scan button: the boot optimizer's scan (BootOptimizerViewModel.ScanCommand).</summary>
+        public System.Windows.Input.ICommand ScanCommand => ((BootOptimizerViewModel)Container.Resolve<object>("BootOptimizerViewModel")).ScanCommand;
 
         public PointCollection HistoryPoints { get; } = new PointCollection();
 
