@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model;
 using Dalrotia.Optimizer.Core.Services.Interface;
 using Dalrotia.Optimizer.Infrastructure.Communication.Pipes;
 using Dalrotia.Optimizer.UI.Common;
@@ -27,11 +28,13 @@ namespace Dalrotia.Optimizer.UI.Tests
         public bool IsConnected() => true;
 
         public event Action<Type, string> Sent;
+        public event Action<Message> Received;
 
         public T SendRequest<T>(Type type, string registrationName, MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
         {
             arguments.Method = method.Name;
             var message = arguments.CreateXml().Wrap().Message;
+            Received?.Invoke(message);
             var service = Host.Resolve(type, registrationName);
             var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
             var answer = (Message)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { message });
@@ -42,6 +45,16 @@ namespace Dalrotia.Optimizer.UI.Tests
 
     public class HostedUiTests
     {
+        /// <summary>A UI thread running its dispatcher, for the view models' Dispatcher.Invoke from the proxies' threads.</summary>
+        private static readonly Lazy<System.Windows.Threading.Dispatcher> UiThread = new Lazy<System.Windows.Threading.Dispatcher>(() =>
+        {
+            System.Windows.Threading.Dispatcher dispatcher = null;
+            var ready = new ManualResetEventSlim();
+            new Thread(() => { dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher; ready.Set(); System.Windows.Threading.Dispatcher.Run(); }) { IsBackground = true }.Start();
+            ready.Wait();
+            return dispatcher;
+        });
+
         /// <summary>
         /// 038's container as App.OnStartup fills it (ModuleLoader: UI.Common, UI.ViewModels, Client.Services; the
         /// WPF views module cannot load under Mono, so the dialog services it registers are faked), its proxies
@@ -59,6 +72,7 @@ namespace Dalrotia.Optimizer.UI.Tests
             container.RegisterInstance<IOpenFileDialog>(dialogs);
             container.RegisterInstance<IFolderBrowserDialog>(dialogs);
             container.RegisterInstance<IClientCommunicationService>(host = new HostLoopback());
+            container.RegisterInstance(UiThread.Value);
             return container;
         }
 
@@ -97,6 +111,29 @@ namespace Dalrotia.Optimizer.UI.Tests
             bootOptimizer.ScanCommand.Execute(null);
             Assert.Equal(Resources.Text.Localization.Analyzing, scanning.StatusText);
             Assert.True(SpinWait.SpinUntil(() => calls == 1 && !scanning.ProgressIsIndeterminate, 20000));
+        }
+
+        // File shredder: the page's shred command hands the listed file and the chosen method to the host's shredder;
+        // when it ends the list holds what the host left (a file it refused or could not delete), nothing else.
+        [Fact]
+        public void ShredderPageShredsThroughTheHost()
+        {
+            var container = UiContainer(out var host);
+            FileShredderArgs sent = null;
+            host.Received += args => sent = args as FileShredderArgs ?? sent;
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "shred-" + Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "secret");
+            var shredder = (ShredderViewModel)container.Resolve<object>("ShredderViewModel");
+            Assert.False(shredder.ShredCommand.CanExecute(null));
+            shredder.FileNames.Add(file);
+            shredder.SelectedMethod = shredder.DeletionMethods.Last();
+            shredder.ShredCommand.Execute(null);
+            Assert.Equal(new[] { file }, sent.FileNames);
+            Assert.Equal(ShredderMethods.Gutmann, sent.DeletionMethod);
+            Assert.True(SpinWait.SpinUntil(() => !shredder.InProgress, 30000));
+            Assert.True(SpinWait.SpinUntil(() => shredder.FileNames.Count == (System.IO.File.Exists(file) ? 1 : 0), 5000));
+            Assert.Equal(System.IO.File.Exists(file) ? 0 : 1, shredder.ShreddedCount);
+            System.IO.File.Delete(file);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
         {
             BootScanService.OnFinished -= OnScanFinished;
             Messenger.Default.Send(new BootOptimizerStopScanningMessage());
-            Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke((Action)(() =>
+            Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() =>
                 SetActivePage("BootOptimizerDashboard")));
         }
 

@@ -26,6 +26,10 @@ namespace Dalrotia.Optimizer.UI.Views
                     Container.RegisterType(typeof(object), t, t.Name, typeof(Window).IsAssignableFrom(t) ? (LifetimeManager)new TransientLifetimeManager() : new ContainerControlledLifetimeManager());
             }
 
+            // The disk tools open the shredder and the defragmenter under these names (ShredderCommand, StorageViewModel).
+            Container.RegisterType(typeof(object), typeof(Shredder), "FileShredderMain", new ContainerControlledLifetimeManager());
+            Container.RegisterType(typeof(object), typeof(DefragmenterMain), "Defragmenter", new ContainerControlledLifetimeManager());
+
             var mainWindow = Container.Resolve<MainWindow>();
             Container.RegisterInstance<Window>("MainWindow", mainWindow);
             Container.RegisterInstance<IShow>("MainWindow", mainWindow);
