@@ -135,5 +135,38 @@ namespace Dalrotia.Optimizer.UI.Tests
             Assert.Equal(System.IO.File.Exists(file) ? 0 : 1, shredder.ShreddedCount);
             System.IO.File.Delete(file);
         }
+
+        // Power profiles: the settings page's chosen profile reads its rows from the host's settings; a row changed
+        // in the profile in force is saved there and has the host's power-mode service switch to that profile again.
+        [Fact]
+        public void PowerProfileChoiceReachesTheHost()
+        {
+            var container = UiContainer(out var host);
+            var settings = host.Host.Resolve<ISettingsServiceHost>();
+            Func<string, string, string> get = (section, key) => settings.GetValue(new SettingsGetArgs { Section = section, Key = key, Default = "", IgnoreCache = true }).Value;
+            Action<string, string, string> set = (section, key, value) => settings.SetValue(new SettingsSetArgs { Section = section, Key = key, Value = value });
+            const string turbo = @"Power Profiles\TurboBoostMode";
+            string oldAudio = get(turbo, "StopAudio"), oldMode = get("Power Profiles", "PowerMode");
+            try
+            {
+                set(turbo, "StopAudio", "0");
+                set("Power Profiles", "PowerMode", ((int)PowerMode.Performance).ToString());
+                SwitchModeRequest sent = null;
+                host.Received += m => sent = m as SwitchModeRequest ?? sent;
+                var page = (SettingsPowerSchemesPageViewModel)container.Resolve<object>("SettingsPowerSchemesPageViewModel");
+                page.ChangeSelectedProfile(1);
+                var audio = page.Items.Single(r => (string)r.Key == "StopAudio");
+                Assert.Equal(true, audio.Value);
+                audio.Value = false;
+                Assert.Equal("1", get(turbo, "StopAudio"));
+                Assert.True(SpinWait.SpinUntil(() => sent != null, 10000));
+                Assert.Equal(PowerMode.Performance, sent.PowerMode);
+            }
+            finally
+            {
+                set(turbo, "StopAudio", oldAudio);
+                set("Power Profiles", "PowerMode", oldMode);
+            }
+        }
     }
 }

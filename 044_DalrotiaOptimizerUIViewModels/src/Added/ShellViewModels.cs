@@ -159,16 +159,97 @@ namespace Dalrotia.Optimizer.UI.ViewModels
         }
     }
 
-    /// <summary>The power-scheme settings page: which of its profiles (0 eco, 1 performance) is selected.</summary>
-    public class SettingsPowerSchemesPageViewModel : SettingsPagesBaseViewModel
+    /// <summary>
+    /// The power-scheme settings page (after its SystemSpeedup twin in 140): the chosen profile (0 eco =
+    /// "BatteryBoostMode", 1 performance = "TurboBoostMode") and the services it stops, read from and saved to the
+    /// host's settings under "Power Profiles\&lt;profile&gt;". A change to the profile in force has the host's power-mode
+    /// service apply that profile again.
+    /// </summary>
+    public class SettingsPowerSchemesPageViewModel : SettingsPagesBaseViewModel, IViewModelEvents
     {
-        public int SelectedProfile { get; private set; }
+        private static readonly PowerMode[] ProfileModes = { PowerMode.Eco, PowerMode.Performance };
 
+        private static readonly System.Collections.Generic.Dictionary<string, string> Rows = new System.Collections.Generic.Dictionary<string, string>
+        {
+                { Resources.Text.Localization.SettingsPowerModeAeroEffect, "StopAeroEffect" },
+                { Resources.Text.Localization.SettingsPowerModeNetwork, "StopNetwork" },
+                { Resources.Text.Localization.SettingsPowerModeLanshare, "StopLanshare" },
+                { Resources.Text.Localization.SettingsPowerModePrinterSupport, "StopPrinterSupport" },
+                { Resources.Text.Localization.SettingsPowerModeAudio, "StopAudio" },
+                { Resources.Text.Localization.SettingsPowerModeVideo, "StopVideo" },
+                { Resources.Text.Localization.SettingsPowerModeScanner, "StopScanner" },
+                { Resources.Text.Localization.SettingsPowerModeTabletInput, "StopTabletInput" },
+                { Resources.Text.Localization.SettingsPowerModeAppCache, "StopAppCache" },
+                { Resources.Text.Localization.SettingsPowerModeTasks, "StopTasks" },
+                { Resources.Text.Localization.SettingsPowerModeWindowsUpdates, "StopWindowsUpdate" },
+                { Resources.Text.Localization.SettingsPowerModeShareMedia, "StopShareMedia" },
+                { Resources.Text.Localization.SettingsPowerModeLanView, "StopLanView" },
+                { Resources.Text.Localization.SettingsPowerModeProxyAutoDetect, "StopProxyAutoDetect" }
+        };
+
+        private static readonly string[] ProfileKeys = { "BatteryBoostMode", "TurboBoostMode" };
+
+        private int _selectedProfile;
+
+        [Dependency]
+        public IPowerModeServiceClient PowerModeService { get; set; }
+
+        /// <summary>The profile shown (the page's chooser): 0 eco, 1 performance.</summary>
+        public int SelectedProfile
+        {
+            get { return _selectedProfile; }
+            set { if (value != _selectedProfile) ChangeSelectedProfile(value); }
+        }
+
+        public System.Collections.ObjectModel.ObservableCollection<SettingsParameterInfo> Items { get; private set; }
+
+        private string ProfileSection => @"Power Profiles\" + ProfileKeys[_selectedProfile];
+
+        protected override void OnContainerSet()
+        {
+            base.OnContainerSet();
+            InitializeParameters(0);
+            Messenger.Default.Register<RefreshSettingsMessage>(this, msg =>
+            {
+                if (msg.Name == ProfileSection) ApplyIfInForce(_selectedProfile);
+            });
+        }
+
+        /// <summary>Shows the chosen profile: its rows read that profile's settings from the host.</summary>
         public void ChangeSelectedProfile(int index)
         {
-            SelectedProfile = index;
+            InitializeParameters(index);
             Update("SelectedProfile");
+            Update("Items");
         }
+
+        private void InitializeParameters(int profile)
+        {
+            _selectedProfile = profile;
+            // Each row stores whether the service keeps running (the inverse of the box: the profile's "stop" checkboxes).
+            Items = new System.Collections.ObjectModel.ObservableCollection<SettingsParameterInfo>();
+            foreach (var row in Rows)
+                Items.Add(new SettingsParameterCheckboxInfo(Container) { Title = row.Key, Section = ProfileSection, Key = row.Value, Default = false, InverseValue = true });
+        }
+
+        /// <summary>When the edited profile's mode is the one in force, the host switches to it again with the new rows.</summary>
+        private void ApplyIfInForce(int profile)
+        {
+            Core.Common.Library.TaskFactory.Start("ApplyPowerProfile", () =>
+            {
+                var mode = ProfileModes[profile];
+                if (PowerModeService.GetQueryCurrentModeStatus().PowerMode == mode)
+                    PowerModeService.SwitchCurrentMode(new SwitchModeRequest(mode, string.Empty, true));
+            });
+        }
+
+        public bool OnShowView()
+        {
+            UpdateProFeatures(Items);
+            return true;
+        }
+
+        public void OnHideView() { }
     }
 
     /// <summary>Runs an action on a background thread after a delay in milliseconds.</summary>
