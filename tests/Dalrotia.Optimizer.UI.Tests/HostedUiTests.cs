@@ -43,6 +43,21 @@ namespace Dalrotia.Optimizer.UI.Tests
         }
     }
 
+    /// <summary>The message box the views module would give: records the texts, answers No.</summary>
+    internal class FakeMessageBox : IMessageBox
+    {
+        public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
+        public bool? Show(string messageBoxText, MessageBoxButton button) => Show(null, messageBoxText, button, MessageBoxImage.None, MessageBoxResult.None, MessageBoxOptions.None);
+        public bool? Show(string messageBoxText, MessageBoxButton button, MessageBoxImage icon) => Show(messageBoxText, button);
+        public bool? Show(string messageBoxText, MessageBoxButton button, MessageBoxImage icon, bool useSeparateWindow) => Show(messageBoxText, button);
+        public bool? Show(object owner, string messageBoxText, MessageBoxButton button, MessageBoxImage icon, MessageBoxResult defaultResult, MessageBoxOptions options, object customContent = null, bool useSeparateWindow = false)
+        {
+            lock (Texts) Texts.Add(messageBoxText);
+            return false;
+        }
+        public int Show(string messageBoxText, string[] buttonTitles, MessageBoxImage icon, uint highlightedInfo = 0) => Show(messageBoxText, MessageBoxButton.YesNo) == true ? 0 : 1;
+    }
+
     public class HostedUiTests
     {
         /// <summary>A UI thread running its dispatcher, for the view models' Dispatcher.Invoke from the proxies' threads.</summary>
@@ -71,6 +86,7 @@ namespace Dalrotia.Optimizer.UI.Tests
             var dialogs = new FakeFileDialogs();
             container.RegisterInstance<IOpenFileDialog>(dialogs);
             container.RegisterInstance<IFolderBrowserDialog>(dialogs);
+            container.RegisterInstance<IMessageBox>(new FakeMessageBox());
             container.RegisterInstance<IClientCommunicationService>(host = new HostLoopback());
             container.RegisterInstance(UiThread.Value);
             return container;
@@ -167,6 +183,29 @@ namespace Dalrotia.Optimizer.UI.Tests
                 set(turbo, "StopAudio", oldAudio);
                 set("Power Profiles", "PowerMode", oldMode);
             }
+        }
+
+        // Defragmenter: the analysed drives' Defrag command hands the checked drives to the optimise page, which has
+        // the host's defragmenter run them for the user; when the host is done the done page gets the drives.
+        [Fact]
+        public void DefragCommandRunsTheHostsDefragmenter()
+        {
+            var container = UiContainer(out var host);
+            StartDefragmenterArgs started = null;
+            host.Received += m => started = m as StartDefragmenterArgs ?? started;
+            var drives = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterDefragDrivesViewModel)container.Resolve<object>("DefragmenterDefragDrivesViewModel");
+            // The optimise page's view takes its view model by name (SendMessage resolves that view first).
+            container.Resolve<object>("DefragmenterOptimizeViewModel");
+            var letter = System.IO.DriveInfo.GetDrives().First(d => d.IsReady).Name[0];
+            Messenger.Default.Send(new DefragmenterAnalyzeResultsMessage { Drives = new System.Collections.Generic.List<DefragmenterAnalyzeResultsMessageDrive> { new DefragmenterAnalyzeResultsMessageDrive { Letter = letter, Fragmentation = 12 } } });
+            DefragmenterOptimizeResultsMessage done = null;
+            Messenger.Default.Register<DefragmenterOptimizeResultsMessage>(this, m => done = m);
+            Assert.True(drives.DefragCommand.CanExecute(null));
+            drives.DefragCommand.Execute(null);
+            Assert.Equal(DefragRequester.User, started.Requester);
+            Assert.Equal(letter, started.Drives.Single().Drive);
+            Assert.True(SpinWait.SpinUntil(() => done != null, 20000));
+            Assert.Equal(new[] { letter }, done.Drives);
         }
     }
 }
