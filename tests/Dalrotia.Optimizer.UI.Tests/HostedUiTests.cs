@@ -185,27 +185,34 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
-        // Defragmenter: the analysed drives' Defrag command hands the checked drives to the optimise page, which has
-        // the host's defragmenter run them for the user; when the host is done the done page gets the drives.
+        // Defragmenter: the drives chosen on the first page are analysed by the host's defragmenter, the analysed
+        // drives' Defrag command has it optimise them for the user, and the done page gets the drives.
         [Fact]
-        public void DefragCommandRunsTheHostsDefragmenter()
+        public void DefragmenterRunsTheChosenDrivesOnTheHost()
         {
             var container = UiContainer(out var host);
-            StartDefragmenterArgs started = null;
-            host.Received += m => started = m as StartDefragmenterArgs ?? started;
-            var drives = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterDefragDrivesViewModel)container.Resolve<object>("DefragmenterDefragDrivesViewModel");
-            // The optimise page's view takes its view model by name (SendMessage resolves that view first).
-            container.Resolve<object>("DefragmenterOptimizeViewModel");
-            var letter = System.IO.DriveInfo.GetDrives().First(d => d.IsReady).Name[0];
-            Messenger.Default.Send(new DefragmenterAnalyzeResultsMessage { Drives = new System.Collections.Generic.List<DefragmenterAnalyzeResultsMessageDrive> { new DefragmenterAnalyzeResultsMessageDrive { Letter = letter, Fragmentation = 12 } } });
+            var started = new System.Collections.Generic.List<StartDefragmenterArgs>();
+            host.Received += m => { if (m is StartDefragmenterArgs a) lock (started) started.Add(a); };
+            // The pages' views take their view models by name (SendMessage resolves the view first).
+            foreach (var page in new[] { "DefragmenterAnalyzeViewModel", "DefragmenterDefragDrivesViewModel", "DefragmenterOptimizeViewModel" })
+                container.Resolve<object>(page);
             DefragmenterOptimizeResultsMessage done = null;
             Messenger.Default.Register<DefragmenterOptimizeResultsMessage>(this, m => done = m);
-            Assert.True(drives.DefragCommand.CanExecute(null));
+            var select = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterSelectDrivesViewModel)container.Resolve<object>("DefragmenterSelectDrivesViewModel");
+            select.OnShowView();
+            var letter = select.Drives.First().Letter;
+            foreach (var d in select.Drives) d.Checked = d.Letter == letter;
+            select.AnalyzeCommand.Execute(null);
+            var drives = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterDefragDrivesViewModel)container.Resolve<object>("DefragmenterDefragDrivesViewModel");
+            Assert.True(SpinWait.SpinUntil(() => drives.Drives != null, 20000));
+            Assert.Equal(letter, drives.Drives.Single().Letter);
+            Assert.True(SpinWait.SpinUntil(() => drives.DefragCommand.CanExecute(null), 20000));
             drives.DefragCommand.Execute(null);
-            Assert.Equal(DefragRequester.User, started.Requester);
-            Assert.Equal(letter, started.Drives.Single().Drive);
             Assert.True(SpinWait.SpinUntil(() => done != null, 20000));
             Assert.Equal(new[] { letter }, done.Drives);
+            Assert.Equal(new[] { Core.Common.Library.Defragmenter.DefragmenterMode.AnalyzeOnly, Core.Common.Library.Defragmenter.DefragmenterMode.DefragOnly },
+                started.Select(a => a.Drives.Single().Mode).ToArray());
+            Assert.All(started, a => Assert.Equal(DefragRequester.User, a.Requester));
         }
     }
 }

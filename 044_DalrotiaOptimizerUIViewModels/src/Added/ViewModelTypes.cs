@@ -68,6 +68,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools
         public string Name { get; set; } = string.Empty;
         public DefragmenterDriveItemType Type { get; set; }
         public float Fragmentation { get; set; }
+        public DateTime LastDefragmentation { get; set; }
 
         public event Action<DefragmenterDriveItem> CheckedChanged;
         public event PropertyChangedEventHandler PropertyChanged;
