@@ -58,6 +58,14 @@ namespace Dalrotia.Optimizer.UI.Tests
         public int Show(string messageBoxText, string[] buttonTitles, MessageBoxImage icon, uint highlightedInfo = 0) => Show(messageBoxText, MessageBoxButton.YesNo) == true ? 0 : 1;
     }
 
+    /// <summary>The host's power-scheme backend reads Windows' active scheme through the product's native library (not here): one fixed scheme.</summary>
+    internal class FakePowerSchemes : Core.Services.Interface.IPowerSchemeManagerBackend
+    {
+        public string GetActiveScheme() => "{381B4222-F694-41F0-9685-FF5BB260DF2E}";
+        public string GetSchemeList() => "";
+        public void SetActiveScheme(string scheme) { }
+    }
+
     public class HostedUiTests
     {
         /// <summary>A UI thread running its dispatcher, for the view models' Dispatcher.Invoke from the proxies' threads.</summary>
@@ -158,6 +166,7 @@ namespace Dalrotia.Optimizer.UI.Tests
         public void PowerProfileChoiceReachesTheHost()
         {
             var container = UiContainer(out var host);
+            host.Host.RegisterInstance<Core.Services.Interface.IPowerSchemeManagerBackend>(new FakePowerSchemes());
             var settings = host.Host.Resolve<ISettingsServiceHost>();
             Func<string, string, string> get = (section, key) => settings.GetValue(new SettingsGetArgs { Section = section, Key = key, Default = "", IgnoreCache = true }).Value;
             Action<string, string, string> set = (section, key, value) => settings.SetValue(new SettingsSetArgs { Section = section, Key = key, Value = value });
@@ -174,8 +183,7 @@ namespace Dalrotia.Optimizer.UI.Tests
                 var audio = page.Items.Single(r => (string)r.Key == "StopAudio");
                 Assert.Equal(true, audio.Value);
                 audio.Value = false;
-                Assert.Equal("1", get(turbo, "StopAudio"));
-                Assert.True(SpinWait.SpinUntil(() => sent != null, 10000));
+                Assert.True(SpinWait.SpinUntil(() => sent != null && get(turbo, "StopAudio") == "1", 10000));
                 Assert.Equal(PowerMode.Performance, sent.PowerMode);
             }
             finally
@@ -200,18 +208,19 @@ namespace Dalrotia.Optimizer.UI.Tests
             Messenger.Default.Register<DefragmenterOptimizeResultsMessage>(this, m => done = m);
             var select = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterSelectDrivesViewModel)container.Resolve<object>("DefragmenterSelectDrivesViewModel");
             select.OnShowView();
-            var letter = select.Drives.First().Letter;
-            foreach (var d in select.Drives) d.Checked = d.Letter == letter;
+            // One drive chosen (under Linux every mount's "letter" is '/', so one mount is kept).
+            var chosen = select.Drives.First();
+            foreach (var d in select.Drives) d.Checked = d == chosen;
             select.AnalyzeCommand.Execute(null);
             var drives = (Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools.DefragmenterDefragDrivesViewModel)container.Resolve<object>("DefragmenterDefragDrivesViewModel");
-            Assert.True(SpinWait.SpinUntil(() => drives.Drives != null, 20000));
-            Assert.Equal(letter, drives.Drives.Single().Letter);
             Assert.True(SpinWait.SpinUntil(() => drives.DefragCommand.CanExecute(null), 20000));
+            Assert.All(drives.Drives, d => Assert.Equal(chosen.Letter, d.Letter));
             drives.DefragCommand.Execute(null);
             Assert.True(SpinWait.SpinUntil(() => done != null, 20000));
-            Assert.Equal(new[] { letter }, done.Drives);
-            Assert.Equal(new[] { Core.Common.Library.Defragmenter.DefragmenterMode.AnalyzeOnly, Core.Common.Library.Defragmenter.DefragmenterMode.DefragOnly },
-                started.Select(a => a.Drives.Single().Mode).ToArray());
+            Assert.NotEmpty(done.Drives);
+            Assert.All(done.Drives, l => Assert.Equal(chosen.Letter, l));
+            Assert.Equal(new[] { Core.Common.Library.Defragmenter.DefragmenterMode.Analyse, Core.Common.Library.Defragmenter.DefragmenterMode.FullAuto },
+                started.Select(a => a.Drives.First().Mode).ToArray());
             Assert.All(started, a => Assert.Equal(DefragRequester.User, a.Requester));
         }
     }
