@@ -223,5 +223,24 @@ namespace Dalrotia.Optimizer.UI.Tests
                 started.Select(a => a.Drives.First().Mode).ToArray());
             Assert.All(started, a => Assert.Equal(DefragRequester.User, a.Requester));
         }
+
+        // Detailed results: a results page's Details opens the list, which asks the host's result items for that
+        // subcategory; Back returns to the page that opened it.
+        [Fact]
+        public void DetailsListAsksTheHostForTheSubcategory()
+        {
+            var container = UiContainer(out var host);
+            CategoryArgs asked = null;
+            host.Received += m => asked = m as CategoryArgs ?? asked;
+            container.Resolve<object>("DetailedResultsListViewModel");
+            Messenger.Default.Send(new Common.Messaging.ShowScannerCategoryResultsMessage { PreviousViewKey = "AdvancedCleanerResults", Category = "Junk", Subcategory = "TempFiles" });
+            Assert.Equal("Junk", asked.Category);
+            Assert.Equal("TempFiles", asked.Subcategory);
+            var resultsPage = new object();
+            container.RegisterInstance<object>("AdvancedCleanerResults", resultsPage);
+            var main = (MainWindowViewModel)container.Resolve<object>("MainWindowViewModel");
+            ((DetailedResultsListViewModel)container.Resolve<object>("DetailedResultsListViewModel")).BackCommand.Execute(null);
+            Assert.Same(resultsPage, main.ActivePage);
+        }
     }
 }
