@@ -301,19 +301,15 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         CookieRemove = 3,
         Boot = 4,
         // Added: members the code uses.
-        Registry,
-        Cookies,
-        StartupItemGuid,
+        StartupItemGuid = 7,
         FileName,
         RegistryEntryKey,
         DatabaseKey,
         DatabaseValue,
-        BootOptimizer,
-        FileSystem,
-        // Further names the UI uses.
-        FileOrFolder, FilesAndFolders, RemoveCookies = CookieRemove,
-        // Added: members the code uses.
-        FilesIs, PrivacyDatabaseValueIs, RegistryIs,
+        FileSystem = 13,
+        FilesIs = 16, PrivacyDatabaseValueIs, RegistryIs,
+        // The names under which the host and the UI ask for the lists above.
+        Registry = RegKey, Cookies = CookieKeep, BootOptimizer = Boot, FileOrFolder = File, FilesAndFolders = File, RemoveCookies = CookieRemove,
     }
 
     /// <summary>

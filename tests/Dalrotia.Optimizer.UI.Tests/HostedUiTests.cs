@@ -108,17 +108,17 @@ namespace Dalrotia.Optimizer.UI.Tests
             var settings = (SettingsViewModel)container.Resolve<object>("SettingsViewModel");
             Assert.Equal("SettingsExclusionsPageViewModel", settings.ExclusionList.GetType().Name);
             var exclusions = host.Host.Resolve<IExclusionListServiceHost>();
-            var kept = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Registry }).List;
-            var key = @"HKEY_CURRENT_USER\Software\UiTest" + Guid.NewGuid().ToString("N");
-            exclusions.SetList(new SetExclusionListRequest(ExclusionType.Registry, kept.Concat(new[] { key })));
+            var kept = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.File }).List;
+            var key = "/tmp/UiTest" + Guid.NewGuid().ToString("N");
+            exclusions.SetList(new SetExclusionListRequest(ExclusionType.File, kept.Concat(new[] { key })));
             try
             {
                 ((Infrastructure.Presentation.IViewModelEvents)settings.ExclusionList).OnShowView();
-                Assert.Contains(key, (System.Collections.Generic.IEnumerable<string>)settings.ExclusionList.GetType().GetProperty("RegKeyExclusions").GetValue(settings.ExclusionList));
+                Assert.Contains(key, (System.Collections.Generic.IEnumerable<string>)settings.ExclusionList.GetType().GetProperty("FileExclusions").GetValue(settings.ExclusionList));
             }
             finally
             {
-                exclusions.SetList(new SetExclusionListRequest(ExclusionType.Registry, kept));
+                exclusions.SetList(new SetExclusionListRequest(ExclusionType.File, kept));
             }
         }
 
