@@ -14,6 +14,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views
             Container.RegisterType<IMessageBox, MessageBoxService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ISaveFileDialog, SaveFileDialogService>();
+            Container.RegisterType<IInputBoxDialog, InputBoxDialogService>();
             Register<object, FrameworkElement>(true);
         }
     }

@@ -1,5 +1,6 @@
 // Added: the dialog services the view models take by [Dependency] and nothing in SystemSpeedup implements:
-// IDialogService (132) and ISaveFileDialog (the file search's export). DialogService is the same plain service as
+// IDialogService (132), ISaveFileDialog (the file search's export) and IInputBoxDialog (the settings pages' prompt for a
+// file type or path, shown in the first commit's InputBoxDialog window). DialogService is the same plain service as
 // the Optimizer's 045 one, SaveFileDialogService as PrivacyPal's 060 one; each product's views hold their own (as
 // with MessageBoxService): theirs implement their products' interfaces, and their assemblies bring the Optimizer's
 // copy of Optimizer.Common.Tools (Log), which clashes with 117's.
@@ -33,5 +34,28 @@ namespace Dalrotia.SystemSpeedup.UI.Views
         public string InitialDir { get => _dialog.InitialDirectory; set => _dialog.InitialDirectory = value; }
 
         public bool? ShowDialog() => _dialog.ShowDialog();
+    }
+
+    /// <summary>Asks for one line of text in a new InputBoxDialog each time; Input holds what was typed.</summary>
+    public class InputBoxDialogService : Dalrotia.SystemSpeedup.UI.Common.IInputBoxDialog
+    {
+        public string Input { get; set; }
+
+        public bool? ShowDialog() => ShowDialog(null, null);
+
+        public bool? ShowDialog(string title, string text)
+        {
+            var dialog = new InputBoxDialog { Title = title ?? string.Empty };
+            dialog.Prompt.Text = text;
+            dialog.InputBox.Text = Input ?? string.Empty;
+            var result = dialog.ShowDialog();
+            Input = dialog.InputBox.Text;
+            return result;
+        }
+    }
+
+    public partial class InputBoxDialog
+    {
+        private void OnOk(object sender, RoutedEventArgs e) => DialogResult = true;
     }
 }
