@@ -101,9 +101,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             _trimDrives = DiskInfo.SelectUniqueSSDDrives(args.FileNames).ToList();
 
             // WORKING is reported only if Start accepts the job; otherwise the status becomes
-            // ERROR.
-            _status = _shredder.Start(args.DeletionMethod, args.FileNames, args.TrimSSD, args.ShredSSD, args.DeleteHiddenSystem, args.SessionId) ? EResponse.WORKING : EResponse.ERROR;
-            return new DefaultResponse() { Response = _status };
+            // ERROR. It is set before Start, so a job that finishes before Start returns keeps FINISHED.
+            _status = EResponse.WORKING;
+            var started = _shredder.Start(args.DeletionMethod, args.FileNames, args.TrimSSD, args.ShredSSD, args.DeleteHiddenSystem, args.SessionId);
+            if (!started) _status = EResponse.ERROR;
+            return new DefaultResponse() { Response = started ? EResponse.WORKING : EResponse.ERROR };
         }
 
         public DefaultResponse Cancel()
