@@ -215,7 +215,15 @@ namespace Dalrotia.OE.WinCore
 
         private void SendNotification(Notification notification)
         {
-            WriteToStream(AcpMessageSerializer.Instance.SerializeToJson(notification));
+            // A peer whose pipe has just closed misses the notification; the dispatching thread and the other subscribers go on.
+            try
+            {
+                WriteToStream(AcpMessageSerializer.Instance.SerializeToJson(notification));
+            }
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is InvalidOperationException)
+            {
+                Logger.Value.Debug("Notification not sent, the pipe is closed: " + e.Message);
+            }
         }
 
         private void SendRequest(Request request)
@@ -238,7 +246,7 @@ namespace Dalrotia.OE.WinCore
             // Notifications are written from the dispatching thread, beside this listener's own answers.
             lock (writeLock)
             {
-                PipeStreamExtensions.WriteText(namedPipeClient, message, MaxBufferSize);
+                PipeStreamExtensions.WriteText(namedPipeClient ?? throw new ObjectDisposedException("namedPipeClient"), message, MaxBufferSize);
             }
         }
 

@@ -68,5 +68,36 @@ namespace Dalrotia.OE.ServiceHost.Tests
                 server.Close();
             }
         }
+
+        [Fact]
+        public void LauncherPipe_ANotificationToAPeerWhosePipeHasClosedIsDropped()
+        {
+            // A tray on a listener of the host's ACP pipe; the listener closes as the broker notifies (a subscriber that runs first
+            // closes it, as when its peer leaves at that moment): the notification to it is dropped and later subscribers still hear it.
+            OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
+            var launcher = new AcpMessageBroker("launcher", new TransparentProxy());
+            new OeSettingsRepository(new GlobalResourceProvider(launcher), launcher);
+            var pipe = "Dalrotia.Launcher.AcpNamedPipe." + Guid.NewGuid().ToString("N");
+            var listener = new NamedPipeListenerFactory(pipe, null, null, launcher, new EndpointRepository(), false, true).CreateListener(false);
+            launcher.CreateSubscription(new ResourceLocation("launcher", "/"), n => listener.Close());
+            listener.Start();
+            var tray = new AcpMessageBroker("systray");
+            var trayChannel = Start(tray, "systray-" + Guid.NewGuid().ToString("N"), out var trayAdapter);
+            try
+            {
+                trayAdapter.Connect("launcher", pipe);
+                for (var i = 0; i < 100 && !tray.IsResourceRegistered(new ResourceLocation("launcher", "/oesettings")); i++) Thread.Sleep(50);
+                var heard = false;
+                launcher.CreateSubscription(new ResourceLocation("launcher", "/"), n => heard = true);
+
+                launcher.DispatchNotification(Notification.Create("PUT", "/oesettings/key", "launcher", null));
+                Assert.True(heard);
+            }
+            finally
+            {
+                trayAdapter.Dispose();
+                trayChannel.Dispose();
+            }
+        }
     }
 }

@@ -4,6 +4,8 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages;
@@ -25,8 +27,9 @@ namespace Dalrotia.OE.ServiceHost.Tests
     {
         private const string User = "S-1-5-21-7";
 
-        /// <summary>The host's own composition (ServiceHost.Initialize's ComposeExportedValues and CreateRepositories) with the signed backend manifest
-        /// replaced by a reader of the given apps; returns a requester on the launcher broker the repositories register on.</summary>
+        /// <summary>The host's own composition (ServiceHost.Initialize's ComposeExportedValues and CreateRepositories) over a manifest of the
+        /// given apps stored as the backend sends it and signed with the test's own key (the validator's key is a placeholder), and a backend
+        /// socket the test feeds; returns a requester on the launcher broker the repositories register on.</summary>
         private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps) => StartHost(out _, apps);
 
         private static SynchronizedAcpRequester StartHost(out CompositionContainer container, params ServiceModel[] apps)
@@ -36,10 +39,20 @@ namespace Dalrotia.OE.ServiceHost.Tests
             var host = new ServiceHost(null);
             Func<object, string, object> call = (target, name) => (target as Type ?? target.GetType()).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).Invoke(target is Type ? null : target, null);
             call(typeof(ServiceHost), "InitializeSerializer");
-            var manifestContract = AttributedModelServices.GetContractName(typeof(IManifestReader));
+            var replaced = new[] { typeof(IManifestStorage), typeof(Communicator.ISocketProvider) }.Select(AttributedModelServices.GetContractName).ToList();
             var catalog = ((CompositionContainer)call(typeof(ServiceHost), "CreateCompositionContainer")).Catalog;
-            container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => e.ContractName != manifestContract)), true);
-            container.ComposeExportedValue<IManifestReader>(new Manifest { Apps = apps });
+            container = DiContainer.CompositionContainer = new CompositionContainer(new FilteredCatalog(catalog, p => p.ExportDefinitions.All(e => !replaced.Contains(e.ContractName))), true);
+            var storage = new ManifestStorage(new DataStorage(System.IO.Path.Combine(ServiceHostJobTests.TempDir(), "manifest.avdata")));
+            container.ComposeExportedValue<IManifestStorage>(storage);
+            container.ComposeExportedValue<Communicator.ISocketProvider>(new BackendSocket());
+            using (var key = new RSACryptoServiceProvider(2048))
+            {
+                var validator = container.GetExportedValue<IManifestSignatureValidator>();
+                validator.GetType().GetField("modulus2048", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(validator, key.ExportParameters(false).Modulus);
+                var data = "{\"apps\":" + ServiceStack.Text.JsonSerializer.SerializeToString(apps) + "}";
+                var signature = Convert.ToBase64String(key.SignData(Encoding.UTF8.GetBytes(data), "SHA512"));
+                storage.WriteManifestData(ServiceStack.Text.JsonSerializer.SerializeToString(new Dictionary<string, string> { { "data", data }, { "signature", signature } }));
+            }
             typeof(ServiceHost).GetField("sessionManager", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(host, container.GetExportedValue<ISessionManager>());
             call(host, "ComposeExportedValues");
             call(host, "CreateRepositories");
@@ -123,6 +136,23 @@ namespace Dalrotia.OE.ServiceHost.Tests
             }
         }
 
+        [Fact]
+        public void PushedIpm_ArrivingOnTheBackendSocketIsStored()
+        {
+            // ServiceHost.Initialize creates the communicator adapter, which hands the backend's ACP messages to the launcher broker.
+            var requester = StartHost(out var container);
+            container.GetExportedValue<IAcpCommunicatorAdapter>();
+            Assert.True(container.GetExportedValue<Communicator.Interface.ISecureConnection>().SendMessage("{}").Success);
+            Func<List<string>> stored = () => Get<WinCore.Interface.Acp.ResourceTypes.Ipm>(requester, "/ipms?filter[category]=ame_message").Select(r => r.Attributes.CampaignId).ToList();
+            var campaign = "camp-" + Guid.NewGuid().ToString("N");
+            Assert.DoesNotContain(campaign, stored());
+
+            var ipm = new WinCore.Interface.Acp.ResourceTypes.Ipm { CampaignId = campaign, Category = "ame_message", ExpirationDate = DateTime.UtcNow.AddDays(1).ToString("o") };
+            var notification = Notification.Create("POST", "/v2/ipms", "backend", new SingleResourceDocument<WinCore.Interface.Acp.ResourceTypes.Ipm> { Data = new Resource<WinCore.Interface.Acp.ResourceTypes.Ipm> { Id = campaign, Type = "ipms", Attributes = ipm } });
+            ((BackendSocket)container.GetExportedValue<Communicator.ISocketProvider>()).Receive(AcpMessageSerializer.Instance.SerializeToJson(notification));
+            Assert.Equal(new[] { campaign }, stored());
+        }
+
         private static Resource<T> Linked<T>(Resource<T> resource, string name, string type, string id)
         {
             resource.AddRelationship(name, new Relationship { Type = type, Id = id });
@@ -137,17 +167,19 @@ namespace Dalrotia.OE.ServiceHost.Tests
             public override Resource<T> Read(string id) => items.Single(i => i.Id == id);
         }
 
-        private sealed class Manifest : IManifestReader
+        /// <summary>The backend's web socket: what the test hands to <see cref="Receive"/> arrives as the backend's message.</summary>
+        private sealed class BackendSocket : Communicator.ISocketProvider, Communicator.ISocketChannel
         {
-            public ServiceModel[] Apps;
-            public event EventHandler<ManifestUpdatedEventArgs> ManifestUpdated;
-            public event EventHandler ManifestValidationError;
-            public ServiceModelDictionary GetServiceModelDictionary()
-            {
-                var dictionary = new ServiceModelDictionary();
-                foreach (var app in Apps) dictionary.Add(app.ServiceIdentifier, app);
-                return dictionary;
-            }
+            private bool open;
+            public event EventHandler<WebSocket4Net.MessageReceivedEventArgs> MessageReceived;
+            public event EventHandler Closed;
+            public Uri Uri => new Uri("wss://127.0.0.1/");
+            public Communicator.ISocketChannel GetSocket() => this;
+            public bool IsOpen() => open;
+            public bool Open(int timeoutMilliseconds) => open = true;
+            public void Close() => open = false;
+            public void Send(string message) { }
+            public void Receive(string message) => MessageReceived?.Invoke(this, new WebSocket4Net.MessageReceivedEventArgs(message));
         }
     }
 }

@@ -483,7 +483,8 @@ namespace Dalrotia.OE.WinCore
                 ManifestValidationError?.Invoke(this, EventArgs.Empty);
                 return dictionary;
             }
-            var apps = JsonSerializer.DeserializeFromString<JsonObject>(manifest.Child("data"))?.Child("apps");
+            // ManifestStorage keeps the backend's manifest with "data" as a JSON text; its value (not the escaped Child text) is what is signed and read.
+            var apps = JsonSerializer.DeserializeFromString<JsonObject>(manifest["data"])?.Child("apps");
             foreach (var model in JsonSerializer.DeserializeFromString<List<ServiceModel>>(apps) ?? new List<ServiceModel>())
                 if (!string.IsNullOrEmpty(model.ServiceIdentifier) && !dictionary.ContainsKey(model.ServiceIdentifier))
                     dictionary.Add(model.ServiceIdentifier, model);
