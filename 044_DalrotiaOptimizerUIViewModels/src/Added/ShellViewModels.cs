@@ -33,11 +33,34 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             set { _blockMainMenu = value; Update("BlockMainMenu"); }
         }
 
+        /// <summary>
+        /// Chooses a tab of the main menu and shows its page (after the SystemSpeedup twin in 140): the startup tab
+        /// (the overview's OpenStartupBoost) is the boot optimizer, the settings tab the settings window. The game
+        /// booster tab is a plug-in run outside the window (GameBoosterPromo), so it shows no page here.
+        /// </summary>
         public void SetActiveTab(MainPages page)
         {
             ActiveTab = page;
             Update("ActiveTab");
+            if (TabPages.TryGetValue(page, out var viewKey))
+                SetContentView(viewKey, PanelAnimationInfo.Animation.Fade, PanelAnimationInfo.Direction.Right);
         }
+
+        private static readonly System.Collections.Generic.Dictionary<MainPages, string> TabPages = new System.Collections.Generic.Dictionary<MainPages, string>
+        {
+            { MainPages.StartMenu, "BootOptimizer" }, { MainPages.Settings, "Settings" }
+        };
+
+        /// <summary>
+        /// The button bar's buttons: a main tab by its name (MainPages), or another page of the menu by its view's
+        /// name (the overview, the disk and system tool boards).
+        /// </summary>
+        public System.Windows.Input.ICommand ShowPageCommand => GetCommand<string>("ShowPageCommand", name =>
+        {
+            if (BlockMainMenu) return;
+            if (Enum.TryParse(name, out MainPages tab)) SetActiveTab(tab);
+            else SetContentView(name, PanelAnimationInfo.Animation.Fade, PanelAnimationInfo.Direction.Right);
+        });
 
         public void SetContentView(string viewKey, bool disableMenu) =>
             SetContentView(viewKey, PanelAnimationInfo.Animation.None, PanelAnimationInfo.Direction.None, disableMenu);
@@ -62,7 +85,20 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             SetActivePage(viewKey);
         }
 
-        protected override void InitializeView() { }
+        /// <summary>
+        /// The window's first show: the main menu ("MainMenu") fills the window's button bar region, and the
+        /// dashboard (the one-click fix overview) is the first page, as SystemSpeedup's main window starts.
+        /// </summary>
+        protected override void InitializeView()
+        {
+            var buttonBar = Regions.ButtonBar.ToString();
+            if (Container.IsRegistered<IHasContent>(buttonBar) && Container.IsRegistered<object>("MainMenu"))
+            {
+                var region = Container.Resolve<IHasContent>(buttonBar);
+                if (region.Content == null) region.Content = Container.Resolve<object>("MainMenu");
+            }
+            if (ActivePage == null) SetActivePage("OneClickFixOverview");
+        }
 
         protected override void GetAnimationProperties(object newView, out PanelAnimationInfo.Direction direction, out PanelAnimationInfo.Animation animation)
         {
