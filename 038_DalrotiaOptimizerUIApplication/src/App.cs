@@ -273,6 +273,8 @@ namespace Dalrotia.Optimizer.UI.Application
             MainWindow window = (MainWindow)(_mAppContainer.Resolve<System.Windows.Window>("MainWindow"));
             window.Title = Localization.QuaneTo;
             window.WindowMessage += OnWindowMessage;
+            // The shell's first show: its button bar and first page (the dashboard).
+            ((Infrastructure.Presentation.IViewModelEvents)window.DataContext).OnShowView();
 
             Log.Info(LogModule.ProductUI, "OnStartup done, showing dialog...");
             // Blocks until the main window closes. The shutdown steps below run only after that.

@@ -83,7 +83,7 @@ namespace Dalrotia.Optimizer.UI.Tests
         /// WPF views module cannot load under Mono, so the dialog services it registers are faked), its proxies
         /// answered by the host's services.
         /// </summary>
-        private static IUnityContainer UiContainer(out HostLoopback host)
+        internal static IUnityContainer UiContainer(out HostLoopback host)
         {
             var container = new UnityContainer();
             var modules = new[] { typeof(Common.Module), typeof(ViewModels.Module), typeof(Core.Client.Services.Module) };
