@@ -40,5 +40,12 @@ namespace Dalrotia.Optimizer.UI.Views
       {
           Owner = owner as Window;
       }
+
+      /// <summary>Yes confirms the cleaning: the view model's answer is read once the dialog closes.</summary>
+      private void OnYes(object sender, RoutedEventArgs e)
+      {
+          ((HarmfullItemsConfirmationDialogViewModel)DataContext).Result = Dalrotia.Optimizer.UI.Common.MessageBoxResult.Yes;
+          DialogResult = true;
+      }
    }
 }

@@ -41,5 +41,7 @@ namespace Dalrotia.Optimizer.UI.Views
       {
           Owner = owner as Window;
       }
+
+      private void OnOk(object sender, RoutedEventArgs e) => DialogResult = true;
    }
 }
