@@ -383,23 +383,24 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Successful = 3,
     }
 
+    /// <summary>The file search's orders: the host (095) orders by the first eight, the UI's sort commands (140) name them as below.</summary>
     public enum SearchOrder
     {
         DateAsc,
         DateDesc,
-        FileDate,
-        FileDateDesc,
-        FileName,
         FileNameAsc,
         FileNameDesc,
-        FilePath,
-        FilePathDesc,
-        FileSize,
-        FileSizeDesc,
         FolderAsc,
         FolderDesc,
         SizeAsc,
-        SizeDesc
+        SizeDesc,
+        FileDate = DateAsc,
+        FileDateDesc = DateDesc,
+        FileName = FileNameAsc,
+        FilePath = FolderAsc,
+        FilePathDesc = FolderDesc,
+        FileSize = SizeAsc,
+        FileSizeDesc = SizeDesc
     }
 
     public enum SmartStatus

@@ -286,7 +286,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
             // Completion sets the final drive list and 100 in one dispatcher call, even when no
             // higher progress value came first.
-            if (response.Response == EResponse.Success)
+            if (response.Response == EResponse.Complete)
             {
                 Log.Verbose(LogModule.FileSearch, $"load progress {response.Progress} finished");
                 _dispatcher.BeginInvoke((Action)(() =>
@@ -375,9 +375,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
         private void OnFileSearchProgress(FileSearchScanProgressResponse response)
         {
-            // Any response other than Success or Finished ends the search state. Progress goes to
+            // Any response other than the host's Running or Complete ends the search state. Progress goes to
             // 100, so the check below ignores any further progress in this response.
-            if (response.Response != EResponse.Success && response.Response != EResponse.Finished)
+            if (response.Response != EResponse.Running && response.Response != EResponse.Complete)
             {
                 Log.Verbose(LogModule.FileSearch, $"Search aborted {response.Response}");
                 SearchProgress = 100;
@@ -392,7 +392,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 _dispatcher.Invoke(() => SearchProgress = response.Progress);
             }
 
-            if (response.Response == EResponse.Success)
+            if (response.Response == EResponse.Complete)
             {
                 Log.Verbose(LogModule.FileSearch, $"search progress {response.Progress} finished");
                 _dispatcher.Invoke(() =>

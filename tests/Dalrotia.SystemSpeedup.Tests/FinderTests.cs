@@ -106,6 +106,24 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(5u, root.RecursiveFileCount);
         }
 
+        [Fact] // file search: a name searched in a loaded temp tree ends Complete (what the UI lists on); the UI's sort orders reorder it
+        public void File_search_finds_names_in_the_orders_the_ui_asks()
+        {
+            Write("b/report.txt", new byte[100]);
+            Write("a/report2.txt", new byte[300]);
+            Write("other.txt", new byte[10]);
+            var search = _container.Resolve<IFileSearchServiceHost>();
+            search.Load(new FileSearchLoadArgs { SessionId = _session, SearchPaths = new List<string> { Path.Combine(_dir, "tree") } });
+            WaitFor(() => search.QueryLoadProgress().Response == EResponse.Complete);
+            search.Search(new FileSearchSearchArgs { SessionId = _session, FilePattern = "report", FolderPattern = "", IgnoreCase = true, FilesOrFolders = FilesOrFolders.File, FileTypes = new List<KnownFileTypes> { KnownFileTypes.Document } });
+            WaitFor(() => search.QuerySearchProgress().Response == EResponse.Complete);
+
+            Func<SearchOrder, string[]> names = order => search.Order(new FileSearchOrderArgs { Order = order }).FileIds
+                .Select(id => search.GetFile(new FileSearchGetFileArgs { FileId = id }).File.FileName).ToArray();
+            Assert.Equal(new[] { "report2.txt", "report.txt" }, names(SearchOrder.FileSizeDesc));
+            Assert.Equal(new[] { "report2.txt", "report.txt" }, names(SearchOrder.FilePath));
+        }
+
         [Fact] // exclusion list: a saved file exclusion list comes back
         public void Exclusion_list_keeps_a_saved_file_list()
         {

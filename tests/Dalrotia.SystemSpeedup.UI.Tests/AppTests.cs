@@ -45,20 +45,22 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.IsType<Views.DialogService>(board.DialogService);
         }
 
-        // Start page: "-FileSearch" (116's menu entry) and "-LargeFileFinder" open their pages first; an unknown page
-        // opens the overview.
+        // Start page: "-FileSearch" (116's menu entry), "FileSearch" (as QuaneTo passes it on) and "-LargeFileFinder" open
+        // their pages first; an unknown page opens the overview.
         [Fact]
         public void CommandLinePageIsFirstPage()
         {
-            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-FileSearch"));
+            _main.ShowStartPage(MainWindowViewModel.StartPageOf("-FileSearch"));
             _main.OnShowView();
             Assert.IsType<FileSearch>(_main.ActivePage);
             Assert.Equal(MainPages.MenuFileSearch, _main.ActiveTab);
 
-            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-LargeFileFinder"));
+            _main.ShowStartPage(MainWindowViewModel.StartPageOf("-LargeFileFinder"));
             Assert.IsType<LargeFileFinderMain>(_main.ActivePage);
+            _main.ShowStartPage(MainWindowViewModel.StartPageOf("FileSearch"));
+            Assert.IsType<FileSearch>(_main.ActivePage);
 
-            _main.ShowStartPage(GlobalFunctions.ParamToAppStartPage("-NoSuchPage"));
+            _main.ShowStartPage(MainWindowViewModel.StartPageOf("-NoSuchPage"));
             Assert.IsType<Overview>(_main.ActivePage);
         }
 

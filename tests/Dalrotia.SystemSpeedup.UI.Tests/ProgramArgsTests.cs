@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using System.Windows.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
+using Dalrotia.SystemSpeedup.UI.ViewModels;
+using Microsoft.Practices.Unity;
 using Xunit;
 
 namespace Dalrotia.SystemSpeedup.UI.Tests
@@ -50,18 +53,26 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 var args = Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe.args");
                 for (int i = 0; i < 300 && !File.Exists(args); i++) Thread.Sleep(100);
                 Thread.Sleep(200);
-                // The launcher passes the text after the switch character (the UI's ParamToAppStartPage trims it anyway).
+                // The launcher passes the text after the switch character.
                 Assert.Equal("FileSearch", File.ReadAllText(args).Trim());
             }
             finally { Directory.Delete(dir, true); }
         }
 
+        // The running UI (077) watches ui.inf as its start does (MainWindowViewModel.WatchStartFile) and shows the page
+        // QuaneTo writes there.
         [Fact]
         public void HandsItsCommandLineToTheRunningUiOrElseTheTray()
         {
             var dir = Launcher();
             var session = Directory.CreateDirectory(UserModeHelper.FullSessionDir).FullName;
             Func<string, string> at = name => Path.Combine(session, name);
+            var c = new UnityContainer();
+            c.RegisterInstance(Dispatcher.CurrentDispatcher);
+            c.RegisterInstance<object>("FileSearch", new FileSearch());
+            var main = c.Resolve<MainWindowViewModel>();
+            var activated = 0;
+            var watcher = main.WatchStartFile(() => activated++);
             try
             {
                 foreach (var running in new[] { "ui", "tray" })
@@ -71,10 +82,19 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                     Launch(dir);
                     Assert.Equal("FileSearch", File.ReadAllText(at(running + ".inf")));
                 }
+                for (int i = 0; i < 200 && activated == 0; i++)
+                {
+                    var frame = new DispatcherFrame();
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => frame.Continue = false));
+                    Dispatcher.PushFrame(frame);
+                    Thread.Sleep(50);
+                }
+                Assert.IsType<FileSearch>(main.ActivePage);
                 Assert.False(File.Exists(Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe.args")));
             }
             finally
             {
+                watcher.Stop();
                 foreach (var name in new[] { "ui", "tray" })
                 {
                     if (File.Exists(at(name + ".ssn"))) Run("chattr", "-i " + at(name + ".ssn"));
@@ -84,5 +104,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        private class FileSearch { }
     }
 }

@@ -3,6 +3,7 @@
 // exception module, the app's own services and the modules (ModuleLoader); the shell is AppMainWindow showing
 // MainWindowViewModel's active page.
 using System;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -28,7 +29,7 @@ namespace Dalrotia.SystemSpeedup.UI.Application
             GlobalFunctions.SetCulture(TaskFactory.CultureCode);
 
             // Another copy is running: hand it the start page named on the command line and leave.
-            var startPage = e.Args.Length == 1 ? GlobalFunctions.ParamToAppStartPage(e.Args[0]) : AppStartPage.None;
+            var startPage = e.Args.Length == 1 ? ViewModels.MainWindowViewModel.StartPageOf(e.Args[0]) : AppStartPage.None;
             if (Utilities.IsRunningInstanceByCurrentUser() && Utilities.SwitchToRunningInstance(startPage))
             {
                 Shutdown(2);
@@ -58,9 +59,14 @@ namespace Dalrotia.SystemSpeedup.UI.Application
             shell.Content = content;
             _container.RegisterInstance<Window>("MainWindow", shell);
             // the page named on the command line is the first page (the overview without one)
-            ((ViewModels.MainWindowViewModel)shell.DataContext).ShowStartPage(startPage);
+            var main = (ViewModels.MainWindowViewModel)shell.DataContext;
+            main.ShowStartPage(startPage);
             ((Infrastructure.Presentation.IViewModelEvents)shell.DataContext).OnShowView();
-            shell.ShowDialog();
+            // QuaneTo (100) takes a held ui.ssn for a running UI and then writes its command line to ui.inf
+            var startWatcher = main.WatchStartFile(() => { shell.WindowState = WindowState.Normal; shell.Activate(); });
+            using (new FileStream(Path.Combine(UserModeHelper.FullSessionDir, "ui.ssn"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                shell.ShowDialog();
+            startWatcher.Stop();
             // clean up the service proxy on exit (as the Optimizer's 038 App does)
             ((Core.Client.Services.IClientServicesModule)_container.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName)).ShutDown();
             Shutdown(0);

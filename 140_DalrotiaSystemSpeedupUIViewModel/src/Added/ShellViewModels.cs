@@ -4,6 +4,7 @@ using System.Windows.Input;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Microsoft.Practices.Prism.Commands;
+using Microsoft.Practices.Unity;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {
@@ -60,6 +61,20 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 default: SetActiveTab(MainPages.Optimize, false); break;
             }
         }
+
+        /// <summary>The page a start argument names, in the form the shell menu (116) passes it ("-FileSearch") or QuaneTo (100) ("FileSearch").</summary>
+        public static AppStartPage StartPageOf(string param) =>
+            System.Enum.TryParse(param?.Trim(), out AppStartPage page) ? page : GlobalFunctions.ParamToAppStartPage(param?.Trim());
+
+        /// <summary>QuaneTo (100) hands its command line to the running UI through ui.inf in the session folder: the page
+        /// written there is shown (a blank line names none), and activate brings the window up.</summary>
+        public AppStartWatcher WatchStartFile(System.Action activate) =>
+            new AppStartWatcher("ui.inf", (s, e) => Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke((System.Action)(() =>
+            {
+                var page = StartPageOf(System.IO.File.ReadAllText(e.FullPath));
+                if (page != AppStartPage.None) ShowStartPage(page);
+                activate();
+            })));
 
         public void SetContentView(string viewKey, PanelAnimationInfo.Animation animation, PanelAnimationInfo.Direction direction, bool blurBackground,
             bool disableMenu = false, bool showMenu = true) =>
