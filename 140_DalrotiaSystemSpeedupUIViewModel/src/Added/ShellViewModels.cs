@@ -69,7 +69,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         /// <summary>QuaneTo (100) hands its command line to the running UI through ui.inf in the session folder: the page
         /// written there is shown (a blank line names none), and activate brings the window up.</summary>
         public AppStartWatcher WatchStartFile(System.Action activate) =>
-            new AppStartWatcher("ui.inf", (s, e) => Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke((System.Action)(() =>
+            new AppStartWatcher("ui.inf", (s, e) => Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Action)(() =>
             {
                 var page = StartPageOf(System.IO.File.ReadAllText(e.FullPath));
                 if (page != AppStartPage.None) ShowStartPage(page);
