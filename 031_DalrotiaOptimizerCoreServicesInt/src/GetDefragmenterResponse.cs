@@ -158,7 +158,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
             get
             {
                 // Compared against the end of the Analyse stages whatever the current Mode is.
-                return (CurrentStageIndex >= ProgressStages.ScriptEndIndex(DefragmenterMode.Analyse));
+                return (CurrentStageIndex >= ProgressStages.ScriptEndIndex(DefragmenterMode.Analyze));
             }
         }
 
@@ -212,7 +212,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         {
             get
             {
-                return (Mode == DefragmenterMode.Analyse);
+                return (Mode == DefragmenterMode.Analyze);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         {
             get
             {
-                return (Mode != DefragmenterMode.Analyse);
+                return (Mode != DefragmenterMode.Analyze);
             }
         }
 

@@ -206,15 +206,15 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         public static readonly Dictionary<DefragmenterMode, StageType[]> StagesPerMode =
             new Dictionary<DefragmenterMode, StageType[]>()
                 {
+                    // Keyed by the host's script modes: each stage list under the mode whose script does that work.
+                    // StagesFullAuto and StagesBootAuto (analysis only) have no script mode.
                     {DefragmenterMode.Analyze, StagesAnalyse},
-                    {DefragmenterMode.Repair, StagesRepair},
-                    {DefragmenterMode.FullAuto, StagesFullAuto},
-                    {DefragmenterMode.FullSystem, StagesFullSystem},
-                    {DefragmenterMode.FullData, StagesFullData},
-                    {DefragmenterMode.FullSSD, StagesFullSSD},
-                    {DefragmenterMode.BootAuto, StagesBootAuto},
-                    {DefragmenterMode.BootSSD, StagesBootSSD},
-                    {DefragmenterMode.BootHDD, StagesBootHDD},
+                    {DefragmenterMode.Defrag, StagesRepair},
+                    {DefragmenterMode.SmartDisk, StagesFullSystem},
+                    {DefragmenterMode.SmartData, StagesFullData},
+                    {DefragmenterMode.FlashRecovery, StagesFullSSD},
+                    {DefragmenterMode.HalfAnalyze, StagesBootSSD},
+                    {DefragmenterMode.BootTime, StagesBootHDD},
                 };
 
         /// <summary>

@@ -100,18 +100,39 @@ namespace Dalrotia.Optimizer.Tests
             }
         }
 
-        [Fact]
-        public void One_click_scan_starts_with_one_scanner_per_cleaner()
+        // A full scan also counts the boot scan among its scanners.
+        [Theory]
+        [InlineData(MasterScannerMode.OneClickFix)]
+        [InlineData(MasterScannerMode.Full)]
+        public void Master_scan_runs_each_scanner_to_its_end(MasterScannerMode mode)
         {
             using (var container = HostContainer())
             {
                 var master = container.Resolve<IMasterScannerServiceHost>();
-                Assert.Equal(EResponse.Success, master.Start(new MasterServiceStartScanArgs { SessionId = 1, Mode = MasterScannerMode.OneClickFix }).Response);
+                Assert.Equal(EResponse.Success, master.Start(new MasterServiceStartScanArgs { SessionId = 1, Mode = mode }).Response);
                 // Without a licence or the native scanner library each scanner ends at once; the scan then finishes.
                 var status = master.GetStatus();
                 for (var i = 0; i < 300 && status.Response != EResponse.Finished; i++, status = master.GetStatus()) System.Threading.Thread.Sleep(100);
                 Assert.Equal(EResponse.Finished, status.Response);
                 Assert.Equal(100, status.Statistics.Progress);
+            }
+        }
+
+        // Each mode the callers ask for (the one-click repair's Defrag, the pages' Analyze, the boot apply's BootTime)
+        // has its script and its stage list; a mode the script map lacks ends its run and frees the defragmenter.
+        [Fact]
+        public void Defragmenter_runs_by_the_script_modes_and_ends_a_run_it_has_no_script_for()
+        {
+            foreach (Core.Common.Library.Defragmenter.DefragmenterMode mode in Enum.GetValues(typeof(Core.Common.Library.Defragmenter.DefragmenterMode)))
+                Assert.True(ProgressStages.StagesPerMode.ContainsKey(mode) && Core.Host.Services.Utilities.DefragScripts.GetSriptName(mode).EndsWith(".sdf"), mode.ToString());
+            Assert.Equal("DefragDisk.sdf", Core.Host.Services.Utilities.DefragScripts.GetSriptName(Core.Common.Library.Defragmenter.DefragmenterMode.Defrag));
+            Assert.Equal("BootDisk.sdf", Core.Host.Services.Utilities.DefragScripts.GetSriptName(Core.Common.Library.Defragmenter.DefragmenterMode.BootTime));
+            using (var container = HostContainer())
+            {
+                var defragmenter = container.Resolve<IDefragmenterServiceHost>();
+                var drive = new DefragmenterDrive { Drive = 'Q', Mode = (Core.Common.Library.Defragmenter.DefragmenterMode)99 };
+                Assert.Equal(EResponse.Success, defragmenter.Start(new StartDefragmenterArgs { Requester = DefragRequester.User, Drives = new System.Collections.Generic.List<DefragmenterDrive> { drive } }).Response);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => defragmenter.GetStatus().Response == EResponse.Idle, 10000));
             }
         }
 
@@ -141,8 +162,13 @@ namespace Dalrotia.Optimizer.Tests
                 license.Init();
                 Assert.Equal(LicenseProduct.Free, license.GetLicense().Product);
                 Assert.NotEqual(LicenseFeatureAvailable.Available, license.GetFeature(new LicenseFeatureArgs { Feature = LicenseFeature.PowerModes }).Available);
-                // A paid power-mode switch applies the mode's service profile through the registered changer.
+                // A paid power-mode switch applies the mode's service profile through the registered changer, and reports
+                // through its logger; without the feature the switch sets the power scheme alone and reports it done.
                 Assert.True(container.IsRegistered<IPowerModeServiceChanger>());
+                var power = container.Resolve<IPowerModeServiceHost>();
+                Assert.Equal(EResponse.Success, power.SwitchCurrentMode(new SwitchModeRequest(PowerMode.Turbo, null, false)).Response);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => power.GetSwitchingProgress().Response == EResponse.Finished, 10000));
+                Assert.Equal(100, power.GetSwitchingProgress().Percentage);
             }
         }
 

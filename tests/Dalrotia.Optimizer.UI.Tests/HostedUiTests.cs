@@ -66,6 +66,25 @@ namespace Dalrotia.Optimizer.UI.Tests
         public void SetActiveScheme(string scheme) { }
     }
 
+    /// <summary>The host's defrag engine wrapper runs the native defrag library (not here): records the script, ends the job at once.</summary>
+    internal class FakeDefragEngine : Core.Host.Services.Utilities.IDefragDll
+    {
+        public readonly System.Collections.Generic.List<Core.Host.Services.Utilities.DefragScripts.ScriptNames> Scripts = new System.Collections.Generic.List<Core.Host.Services.Utilities.DefragScripts.ScriptNames>();
+        public event Core.Host.Services.Utilities.OnProgressHandler OnProgress;
+        public event Core.Host.Services.Utilities.OnNextStageHandler OnNextStage;
+        public event Action OnFinished;
+        public event Action OnReleased;
+        public bool IsBusy() => false;
+        public string GetStatistics(Core.Host.Services.Utilities.DefragStatistics stat) => "";
+        public bool Start(string volume = "C:", Core.Host.Services.Utilities.DefragScripts.ScriptNames script = default, int dbgLevel = 0)
+        {
+            lock (Scripts) Scripts.Add(script);
+            OnFinished?.Invoke();
+            return true;
+        }
+        public void Stop() { }
+    }
+
     public class HostedUiTests
     {
         /// <summary>A UI thread running its dispatcher, for the view models' Dispatcher.Invoke from the proxies' threads.</summary>
@@ -194,13 +213,16 @@ namespace Dalrotia.Optimizer.UI.Tests
         }
 
         // Defragmenter: the drives chosen on the first page are analysed by the host's defragmenter, the analysed
-        // drives' Defrag command has it optimise them for the user, and the done page gets the drives.
+        // drives' Defrag command has it optimise them for the user, and the done page gets the drives; the host runs
+        // the scripts of the pages' modes.
         [Fact]
         public void DefragmenterRunsTheChosenDrivesOnTheHost()
         {
             var container = UiContainer(out var host);
             var started = new System.Collections.Generic.List<StartDefragmenterArgs>();
             host.Received += m => { if (m is StartDefragmenterArgs a) lock (started) started.Add(a); };
+            var engine = new FakeDefragEngine();
+            host.Host.RegisterInstance<Core.Host.Services.Utilities.IDefragDll>(engine);
             // The pages' views take their view models by name (SendMessage resolves the view first).
             foreach (var page in new[] { "DefragmenterAnalyzeViewModel", "DefragmenterDefragDrivesViewModel", "DefragmenterOptimizeViewModel" })
                 container.Resolve<object>(page);
@@ -219,8 +241,9 @@ namespace Dalrotia.Optimizer.UI.Tests
             Assert.True(SpinWait.SpinUntil(() => done != null, 20000));
             Assert.NotEmpty(done.Drives);
             Assert.All(done.Drives, l => Assert.Equal(chosen.Letter, l));
-            Assert.Equal(new[] { Core.Common.Library.Defragmenter.DefragmenterMode.Analyse, Core.Common.Library.Defragmenter.DefragmenterMode.FullAuto },
+            Assert.Equal(new[] { Core.Common.Library.Defragmenter.DefragmenterMode.Analyze, Core.Common.Library.Defragmenter.DefragmenterMode.Defrag },
                 started.Select(a => a.Drives.First().Mode).ToArray());
+            Assert.Equal(new[] { Core.Host.Services.Utilities.DefragScripts.ScriptNames.AnalyzeDisk, Core.Host.Services.Utilities.DefragScripts.ScriptNames.DefragDisk }, engine.Scripts.ToArray());
             Assert.All(started, a => Assert.Equal(DefragRequester.User, a.Requester));
         }
 

@@ -219,12 +219,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         public event EventHandler<DefragmenterProgressEventArgs> OnProgress;
 
+        /// <summary>Running while a run goes on, as the UI's poll and the boot apply read it.</summary>
         public DefragmenterGetStatusResponse GetStatus()
         {
             lock (_lock)
                 return new DefragmenterGetStatusResponse
                 {
-                    Response = _dll != null ? EResponse.InProgress : EResponse.Idle, Requester = _requester,
+                    Response = _dll != null ? EResponse.Running : EResponse.Idle, Requester = _requester,
                     Drives = _drives.Select(d => d.Clone()).ToList(),
                 };
         }
@@ -243,7 +244,24 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             return new DefaultResponse { Response = EResponse.Success };
         }
 
+        /// <summary>A mode the script or status map lacks ends the run; the busy flag is cleared whatever happens.</summary>
         private void Run()
+        {
+            try
+            {
+                RunDrives();
+            }
+            catch (Exception ex)
+            {
+                Log.Error(LogModule.Defragmenter, "Defragmenter run ended: " + ex.Message);
+            }
+            finally
+            {
+                lock (_lock) _dll = null;
+            }
+        }
+
+        private void RunDrives()
         {
             foreach (var drive in _drives)
             {
@@ -277,7 +295,6 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     drive.SetFinished();
                 }
             }
-            lock (_lock) _dll = null;
         }
 
         public DefaultResponse Cancel(CancelDefragmenterArgs args)
@@ -370,6 +387,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
     {
         private PowerSchemesListResponse _schemes;
         private SwitchServicesProgress _progress = new SwitchServicesProgress { Response = EResponse.Finished, Percentage = 100 };
+        private SwitchServicesLogger _logger;
 
         [Dependency]
         public IUnityContainer Container { get; set; }
@@ -399,21 +417,33 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             return new CurrentModeResponse { Response = EResponse.Success, PowerMode = (PowerMode)mode, SchemeGuid = Backend.GetActiveScheme() };
         }
 
+        /// <summary>
+        /// A profile switch reports through the changer's logger (a fresh one per switch), whose progress reaches 100
+        /// when the profile's services are done; a switch of the scheme alone is done when the scheme is set.
+        /// </summary>
         public DefaultResponse SwitchCurrentMode(SwitchModeRequest request)
         {
+            _logger = null;
             _progress = new SwitchServicesProgress { Response = EResponse.InProgress, Percentage = 0, Log = new List<string>() };
             TaskFactory.Start("SwitchCurrentMode", () =>
             {
                 if (!string.IsNullOrEmpty(request.SchemeGuid)) Backend.SetActiveScheme(request.SchemeGuid);
+                SwitchServicesLogger logger = null;
                 if (ServiceHelper.IsOptimizationAllowed(LicenseFeature.PowerModes, Container) && Container.IsRegistered<IPowerModeServiceChanger>())
-                    Container.Resolve<IPowerModeServiceChanger>().ApplyProfile(request.PowerMode, request.Permanent, request.UILanguage);
+                {
+                    logger = new SwitchServicesLogger();
+                    Container.Resolve<IPowerModeServiceChanger>(new ParameterOverride("logger", logger)).ApplyProfile(request.PowerMode, request.Permanent, request.UILanguage);
+                }
                 if (request.Permanent)
                     Settings.SetValue(new SettingsSetArgs { Section = "Power Profiles", Key = "PowerMode", Value = ((int)request.PowerMode).ToString() });
-                _progress = new SwitchServicesProgress { Response = EResponse.Finished, Percentage = 100, Log = _progress.Log };
+                if (logger != null)
+                    _logger = logger;
+                else
+                    _progress = new SwitchServicesProgress { Response = EResponse.Finished, Percentage = 100, Log = _progress.Log };
             });
             return new DefaultResponse { Response = EResponse.Success };
         }
 
-        public SwitchServicesProgress GetSwitchingProgress() => _progress;
+        public SwitchServicesProgress GetSwitchingProgress() => _logger?.Read() ?? _progress;
     }
 }

@@ -785,7 +785,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                                     {
                                         Drive = GlobalFunctions.GetSystemDrive(),
                                         ItemsCount = 0,
-                                        Mode = DefragmenterMode.Advanced,
+                                        Mode = DefragmenterMode.BootTime,
                                     }   
                 }
 

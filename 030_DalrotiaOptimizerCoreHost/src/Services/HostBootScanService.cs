@@ -731,7 +731,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         public BootScanGetStatusResponse GetStatus()
         {
             var isBusy = ScanIsBusy();
-            var eResp = isBusy ? EResponse.Running : EResponse.Idle;
+            // Finished when no scan runs, as the master scan and the boot watch count it.
+            var eResp = isBusy ? EResponse.Running : EResponse.Finished;
 
             Log.Spam(LogModule.Boot, "Boot Optimizer status: " + eResp);
             return new BootScanGetStatusResponse

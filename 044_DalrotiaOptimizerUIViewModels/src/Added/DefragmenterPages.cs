@@ -75,7 +75,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools
                 var response = DefragmenterService.Start(new StartDefragmenterArgs
                 {
                     Requester = DefragRequester.User,
-                    Drives = _letters.Select(l => new DefragmenterDrive { Drive = l, Mode = DefragmenterMode.Analyse }).ToList()
+                    Drives = _letters.Select(l => new DefragmenterDrive { Drive = l, Mode = DefragmenterMode.Analyze }).ToList()
                 });
                 if (response.Response == EResponse.Success)
                     StartGetStatusPollTask(OnStatus, OnFinished);
@@ -152,7 +152,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools
             var response = DefragmenterService.Start(new StartDefragmenterArgs
             {
                 Requester = DefragRequester.User,
-                Drives = msg.Drives.Select(d => new DefragmenterDrive { Drive = d.Letter, Mode = DefragmenterMode.FullAuto, Fragmentation = d.Fragmentation }).ToList()
+                Drives = msg.Drives.Select(d => new DefragmenterDrive { Drive = d.Letter, Mode = DefragmenterMode.Defrag, Fragmentation = d.Fragmentation }).ToList()
             });
             if (response.Response == EResponse.Success)
                 StartGetStatusPollTask(OnStatus, OnFinished);

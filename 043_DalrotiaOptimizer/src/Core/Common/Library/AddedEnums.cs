@@ -40,12 +40,10 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
 
 namespace Dalrotia.Optimizer.Core.Common.Library.Defragmenter
 {
+    /// <summary>The modes the host's script map (030 Utilities/DefragScripts) runs, one name each.</summary>
     public enum DefragmenterMode
     {
-        Analyze, Defrag, BootTime, FlashRecovery, SmartDisk, SmartData, HalfAnalyze,
-        Repair, FullAuto, FullSystem, FullData, FullSSD, BootAuto, BootSSD, BootHDD, Advanced,
-        AnalyzeOnly, DefragOnly, AnalyzeAndDefrag, TrimOnly, Optimization, AllFilesAllDirs, All,
-        Analyse = Analyze
+        Analyze, Defrag, BootTime, FlashRecovery, SmartDisk, SmartData, HalfAnalyze
     }
 
     public enum StageType
