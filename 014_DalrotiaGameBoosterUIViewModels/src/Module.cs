@@ -15,6 +15,8 @@ namespace Dalrotia.GameBooster.UI.ViewModels
             Container.RegisterType<IIndexedPropertyChangeProvider, IndexedPropertyChangeProvider>(
                 new InjectionConstructor(new ResolvedParameter(typeof(IIndexedDataProvider), "provider")));
             Register<object, ViewModel>(true);
+            // The settings window takes the exclusion list as "Exclusions" ([Dependency] of SettingsViewModel).
+            Container.RegisterType(typeof(object), typeof(ViewModels.Settings.Pages.SettingsExclusionsPageViewModel), "Exclusions", new ContainerControlledLifetimeManager());
 
             // One shared Localization instance, so every Texts property resolves the same object.
             Container.RegisterInstance(new Localization());

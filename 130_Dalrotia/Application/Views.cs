@@ -85,6 +85,7 @@ namespace Dalrotia.GameBooster.UI.Application.Views
     public partial class SettingsGeneralPage { public SettingsGeneralPage() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
     public partial class SettingsBoostPage { public SettingsBoostPage() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
     public partial class SettingsRestorePage { public SettingsRestorePage() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
+    public partial class SettingsExclusionsPage { public SettingsExclusionsPage() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
     public partial class About { public About() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
     public partial class UpgradeNowMain { public UpgradeNowMain() { InitializeComponent(); } [Dependency] public IUnityContainer Container { set { Page.Bind(this, value); } } }
 

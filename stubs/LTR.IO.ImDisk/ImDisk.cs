@@ -1,9 +1,11 @@
 // Stand-in for LTR.IO.ImDisk, the .NET API of the ImDisk virtual disk driver (a Windows device driver, not rebuilt):
-// only the members GameBooster's RAM-disk service calls. No driver is present here: there are no devices, creating
-// one fails as it does on a machine without the driver, and removing one that does not exist does nothing.
+// only the members GameBooster's RAM-disk service calls. It keeps the devices it creates (number, size, image, mount
+// point) and lists them; creating one makes its mount point folder, removing the mount point or the device undoes that.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 
 namespace LTR.IO.ImDisk
 {
@@ -16,19 +18,79 @@ namespace LTR.IO.ImDisk
 
     public static class ImDiskAPI
     {
-        public static List<int> GetDeviceList() => new List<int>();
+        private class Device
+        {
+            public long Size;
+            public string Image;
+            public string MountPoint;
+            public bool MadeMountPoint;
+        }
 
+        private static readonly SortedDictionary<uint, Device> _devices = new SortedDictionary<uint, Device>();
+
+        public static List<int> GetDeviceList()
+        {
+            lock (_devices) return _devices.Keys.Select(n => (int)n).ToList();
+        }
+
+        /// <summary>deviceNumber UInt32.MaxValue takes the first free number, which comes back through it.</summary>
         public static void CreateDevice(long diskSize, uint tracksPerCylinder, uint sectorsPerTrack, uint bytesPerSector, long imageOffset,
             ImDiskFlags flags, string fileName, bool nativePath, string mountPoint, ref uint deviceNumber, IntPtr statusControl)
         {
-            throw new Win32Exception(2, "The ImDisk driver is not installed");
+            lock (_devices)
+            {
+                if (deviceNumber == UInt32.MaxValue)
+                    for (deviceNumber = 0; _devices.ContainsKey(deviceNumber); deviceNumber++) { }
+                if (_devices.ContainsKey(deviceNumber))
+                    throw new Win32Exception(80, "Device " + deviceNumber + " exists");
+                if (diskSize <= 0 && (fileName == null || !File.Exists(fileName)))
+                    throw new Win32Exception(87, "No size and no image");
+                if (!string.IsNullOrEmpty(mountPoint) && _devices.Values.Any(d => string.Equals(d.MountPoint, mountPoint, StringComparison.OrdinalIgnoreCase)))
+                    throw new Win32Exception(183, mountPoint + " is in use");
+                var device = new Device { Size = diskSize > 0 ? diskSize : new FileInfo(fileName).Length, Image = fileName, MountPoint = mountPoint };
+                if (!string.IsNullOrEmpty(mountPoint) && !Directory.Exists(mountPoint))
+                {
+                    Directory.CreateDirectory(mountPoint);
+                    device.MadeMountPoint = true;
+                }
+                _devices.Add(deviceNumber, device);
+            }
         }
 
-        public static void RemoveMountPoint(string mountPoint) { }
+        /// <summary>Takes the mount point off its device; a folder that this made goes with what was written to it.</summary>
+        public static void RemoveMountPoint(string mountPoint)
+        {
+            lock (_devices)
+            {
+                var device = _devices.Values.FirstOrDefault(d => string.Equals(d.MountPoint, mountPoint, StringComparison.OrdinalIgnoreCase));
+                if (device == null)
+                    throw new Win32Exception(2, mountPoint + " is not a mount point");
+                Unmount(device);
+            }
+        }
 
-        public static void RemoveDevice(uint deviceNumber) { }
+        public static void RemoveDevice(uint deviceNumber)
+        {
+            lock (_devices)
+            {
+                Device device;
+                if (!_devices.TryGetValue(deviceNumber, out device))
+                    throw new Win32Exception(2, "No device " + deviceNumber);
+                Unmount(device);
+                _devices.Remove(deviceNumber);
+            }
+        }
 
-        public static void ForceRemoveDevice(uint deviceNumber) { }
+        /// <summary>As RemoveDevice, without asking a device in use to let go.</summary>
+        public static void ForceRemoveDevice(uint deviceNumber) => RemoveDevice(deviceNumber);
+
+        private static void Unmount(Device device)
+        {
+            if (device.MadeMountPoint && Directory.Exists(device.MountPoint))
+                Directory.Delete(device.MountPoint, true);
+            device.MountPoint = null;
+            device.MadeMountPoint = false;
+        }
     }
 
     public static class ImDiskDriverInstaller

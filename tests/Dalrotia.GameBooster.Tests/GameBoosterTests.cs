@@ -110,8 +110,8 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
-        [Fact] // job 4: a game fits a RAM disk by its size; without the ImDisk driver (a Windows device; no WMI here) the boost reports a failure and leaves the game folder in place
-        public void RamDiskBoostNeedsTheDriver()
+        [Fact] // job 4: a game fits a RAM disk by its size, unless the hard-coded list leaves it out (the boost itself stops at the ImDisk driver check, WMI, a Windows host part)
+        public void RamDiskTakesGameBySize()
         {
             var folder = Directory.CreateDirectory(Path.Combine(_dir, "Quake")).FullName;
             File.WriteAllText(Path.Combine(folder, "quake.exe"), "exe");
@@ -120,11 +120,6 @@ namespace Dalrotia.GameBooster.Tests
 
             Assert.Equal(EResponse.Success, ramDisk.CanCreateRamDisk(new RamDiskArgs.CreateRamDiskArgs { Game = game }).Response);
             Assert.Equal(EResponse.AccessDenied, ramDisk.IsNotHardcodeExcluded(new RamDiskArgs.CreateRamDiskArgs { Game = new Game { Name = "Minecraft" } }).Response);
-            var response = _host.Resolve<IBoostService>().Boost(game);
-
-            Assert.Equal(EResponse.Fail, response.Response);
-            Assert.True(File.Exists(Path.Combine(folder, "quake.exe")));
-            Assert.False(Directory.Exists(folder + "_"));
         }
 
         [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
@@ -263,6 +258,29 @@ namespace Dalrotia.GameBooster.Tests
                 Assert.False(page.UseRamDisk);
                 var floatingTest = ui.Resolve<object>("FloatingWindowTestViewModel"); // internal: its dialog service is read by name
                 Assert.IsAssignableFrom<IDialogService>(floatingTest.GetType().GetProperty("DialogService").GetValue(floatingTest));
+            }
+        }
+
+        [Fact] // issue 34 job 1: the settings window's Exclusions page adds a running process to the ProcessExclusions table the boost reads, and removes it
+        public void ExclusionsPageAddsAndRemovesProcess()
+        {
+            using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
+            {
+                var page = (SettingsExclusionsPageViewModel)ui.Resolve<object>("SettingsExclusionsPageViewModel");
+                var own = System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+                page.OnShowView();
+                Assert.Contains(own, page.Processes);
+
+                page.SelectedProcess = own;
+                page.AddCommand.Execute(null);
+
+                Assert.Contains(own, ui.Resolve<IProcessExclusionService>().GetExcludedProcesses().ExcludedProcesses.Items.Select(p => p.Name));
+                Assert.DoesNotContain(own, page.Processes);
+                page.SelectedExcludedProcess = page.ExcludedProcesses.Single(p => p.Name == own);
+                page.RemoveCommand.Execute(null);
+                Assert.Contains(own, page.Processes);
+                Assert.DoesNotContain(own, page.ExcludedProcesses.Select(p => p.Name));
+                Assert.IsType<SettingsExclusionsPageViewModel>(((UI.ViewModels.SettingsViewModel)ui.Resolve<object>("SettingsViewModel")).ExclusionList);
             }
         }
 

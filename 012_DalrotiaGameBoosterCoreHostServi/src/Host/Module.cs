@@ -37,6 +37,7 @@ namespace Dalrotia.GameBooster.Core.Host
             Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IExceptionReportService, ExceptionReportService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IProcessExclusionService, ProcessExclusionService>(new ContainerControlledLifetimeManager());
         }
     }
 }
