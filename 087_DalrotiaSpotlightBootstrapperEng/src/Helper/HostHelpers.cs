@@ -98,7 +98,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
         public string Name => Process.ProcessName;
         public IntPtr MainWindowHandle => Process.MainWindowHandle;
         public IntPtr Handle => Process.Handle;
-        public IProcess Parent => null;
+        /// <summary>The process that started this one, by the id Windows keeps for it (ParentProcessUtilities); null when it is gone.</summary>
+        public IProcess Parent => ParentProcessUtilities.TryGetParentProcessId(Process, out var parentId) ? ById(parentId) : null;
         public bool? HasExited => _started ? Try(() => (bool?)Process.HasExited) : null;
 
         public void Start()
@@ -112,9 +113,17 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Helper
         public bool WaitForExit(TimeSpan timeout) => Process.WaitForExit((int)timeout.TotalMilliseconds);
         public void Kill() => Process.Kill();
 
-        public IEnumerable<IProcess> GetChildProcesses() => Enumerable.Empty<IProcess>();
+        /// <summary>The running processes whose parent id is this process's.</summary>
+        public IEnumerable<IProcess> GetChildProcesses() =>
+            Process.GetProcesses().Where(p => ParentProcessUtilities.TryGetParentProcessId(p, out var parentId) && parentId == Id).Select(p => (IProcess)new ProcessWrapper(p, true)).ToList();
 
         public void Dispose() => Process.Dispose();
+
+        private static IProcess ById(int id)
+        {
+            try { return new ProcessWrapper(Process.GetProcessById(id), true); }
+            catch (ArgumentException) { return null; } // exited meanwhile
+        }
 
         private static T Try<T>(Func<T> read)
         {
