@@ -112,21 +112,10 @@ namespace Dalrotia.Misc.Tests
 
     public class VpnLauncherTests
     {
-        /// <summary>Stands in for the VPN tunnel: counts the connects the quick action asks for.</summary>
-        sealed class Tunnel : IVpnProvider
-        {
-            public int Connects;
-            public event EventHandler<EventArgs<Status>> StatusChanged;
-            public Region ConnectedRegion => new Region { Name = "Vienna" };
-            public void ConnectToLastSelectedRegion(bool userTriggered) => Connects++;
-            public void Disconnect() { }
-            public void Change(ConnectionState state) => StatusChanged?.Invoke(this, new EventArgs<Status>(new Status { NewState = state }));
-        }
-
         [Fact]
         public void QuickActionIsPublishedOverAcpAndTheLaunchersClickRunsIt()
         {
-            var tunnel = new Tunnel();
+            var tunnel = new VpnProvider(); // the service's tunnel stand-in
             using (var handler = new ResourceHandler())
             {
                 var controller = new LauncherGuiController(tunnel, handler);
@@ -143,13 +132,14 @@ namespace Dalrotia.Misc.Tests
                 Response clicked = null;
                 handler.MessageBroker.DispatchRequest(new Request(AcpMessageSerializer.Instance.DeserializeFromJson(
                     Request.Create("POST", "vpn", "/vpnactions", action.ActionPayload).ToJson())), r => clicked = r);
-                Assert.Equal((System.Net.HttpStatusCode.Created, 1), (clicked.StatusCode, tunnel.Connects));
+                Assert.Equal(System.Net.HttpStatusCode.Created, clicked.StatusCode);
 
-                tunnel.Change(ConnectionState.Connected);
                 Assert.Equal("Turn off VPN", Action().Text);
                 CollectionResponse<AppStatus> status = null;
                 handler.MessageBroker.DispatchRequest<AppStatus>(Request.Create("GET", "vpn", "/app-statuses"), r => status = r);
-                Assert.Equal("Connected to Vienna", status.Payload.Data.Single().Attributes.Value["text"]);
+                Assert.Equal("Connected to Nearest location", status.Payload.Data.Single().Attributes.Value["text"]);
+                tunnel.Disconnect();
+                Assert.Equal("Turn on VPN", Action().Text);
 
                 controller.Stop();
                 Assert.Empty(handler.QuickActionRepository.ReadAll(null));

@@ -116,15 +116,53 @@ namespace Dalrotia.VpnService
         public event EventHandler<WifiConnectionEventArgs> StatusChanged;
     }
 
-    /// <summary>Stand-in for the OpenVPN tunnel: stays disconnected; requests are logged.</summary>
+    /// <summary>
+    /// Stand-in for the OpenVPN tunnel (the VPN engine is not in the repo): a connect request connects to the last
+    /// selected region at once, a disconnect request disconnects; each step is reported as a status change, and the
+    /// state, server and connect time are published where the status reporter reads them.
+    /// </summary>
     public class VpnProvider : IVpnProvider
     {
+        private ConnectionState _state = ConnectionState.Disconnected;
+
+        public VpnProvider()
+        {
+            // ConnectionState's members are VpnState's first four, in the same order.
+            DiContainer.SetGetter(ACPFields.State, () => (VpnState)_state);
+            DiContainer.SetGetter(ACPFields.ServerName, () => ConnectedRegion?.Name);
+        }
+
         public event EventHandler<EventArgs<Status>> StatusChanged;
 
-        public Region ConnectedRegion => null;
+        /// <summary>The region a connect goes to; the tunnel's own region choice is not here, so it is the nearest.</summary>
+        public Region LastSelectedRegion { get; } = new Region { Id = "nearest", Name = "Nearest location" };
 
-        public void ConnectToLastSelectedRegion(bool userTriggered) => Serilog.Log.Information("VPN connect requested; no tunnel on this host.");
+        public Region ConnectedRegion { get; private set; }
 
-        public void Disconnect() => Serilog.Log.Information("VPN disconnect requested.");
+        public void ConnectToLastSelectedRegion(bool userTriggered)
+        {
+            if (_state != ConnectionState.Disconnected) return;
+            Serilog.Log.Information("VPN connect requested (by the user: {0}), region {1}.", userTriggered, LastSelectedRegion.Name);
+            Change(ConnectionState.Connecting);
+            ConnectedRegion = LastSelectedRegion;
+            ProductSettings.LastConnect = DateTime.Now;
+            Change(ConnectionState.Connected);
+        }
+
+        public void Disconnect()
+        {
+            if (_state != ConnectionState.Connected) return;
+            Serilog.Log.Information("VPN disconnect requested.");
+            Change(ConnectionState.Disconnecting);
+            ConnectedRegion = null;
+            Change(ConnectionState.Disconnected);
+        }
+
+        private void Change(ConnectionState state)
+        {
+            var status = new Status { OldState = _state, NewState = state };
+            _state = state;
+            StatusChanged?.Invoke(this, new EventArgs<Status>(status));
+        }
     }
 }
