@@ -1,6 +1,7 @@
 // Stand-in for LTR.IO.ImDisk, the .NET API of the ImDisk virtual disk driver (a Windows device driver, not rebuilt):
 // only the members GameBooster's RAM-disk service calls. It keeps the devices it creates (number, size, image, mount
-// point) and lists them; creating one makes its mount point folder, removing the mount point or the device undoes that.
+// point) and lists them; creating one makes its mount point folder (an existing one must be empty), removing the mount
+// point or the device undoes that, and what was written to the disk goes with it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -47,6 +48,8 @@ namespace LTR.IO.ImDisk
                     throw new Win32Exception(87, "No size and no image");
                 if (!string.IsNullOrEmpty(mountPoint) && _devices.Values.Any(d => string.Equals(d.MountPoint, mountPoint, StringComparison.OrdinalIgnoreCase)))
                     throw new Win32Exception(183, mountPoint + " is in use");
+                if (!string.IsNullOrEmpty(mountPoint) && Directory.Exists(mountPoint) && Directory.EnumerateFileSystemEntries(mountPoint).Any())
+                    throw new Win32Exception(145, mountPoint + " is not empty");
                 var device = new Device { Size = diskSize > 0 ? diskSize : new FileInfo(fileName).Length, Image = fileName, MountPoint = mountPoint };
                 if (!string.IsNullOrEmpty(mountPoint) && !Directory.Exists(mountPoint))
                 {
@@ -57,7 +60,7 @@ namespace LTR.IO.ImDisk
             }
         }
 
-        /// <summary>Takes the mount point off its device; a folder that this made goes with what was written to it.</summary>
+        /// <summary>Takes the mount point off its device: what was written to the disk goes, and a folder that this made.</summary>
         public static void RemoveMountPoint(string mountPoint)
         {
             lock (_devices)
@@ -86,8 +89,14 @@ namespace LTR.IO.ImDisk
 
         private static void Unmount(Device device)
         {
-            if (device.MadeMountPoint && Directory.Exists(device.MountPoint))
-                Directory.Delete(device.MountPoint, true);
+            if (!string.IsNullOrEmpty(device.MountPoint) && Directory.Exists(device.MountPoint))
+            {
+                if (device.MadeMountPoint)
+                    Directory.Delete(device.MountPoint, true);
+                else
+                    foreach (var entry in new DirectoryInfo(device.MountPoint).EnumerateFileSystemInfos())
+                        if (entry is DirectoryInfo folder) folder.Delete(true); else entry.Delete();
+            }
             device.MountPoint = null;
             device.MadeMountPoint = false;
         }
