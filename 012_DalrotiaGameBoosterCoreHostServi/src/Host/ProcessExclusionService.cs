@@ -54,8 +54,14 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         public ProcessesResponse GetProcessesNotExcluded()
         {
             var excluded = GetExcludedProcesses().ExcludedProcesses;
-            var names = Process.GetProcesses().Select(p => p.ProcessName).Where(n => !excluded.Contains(n)).Distinct().OrderBy(n => n).ToList();
+            var names = Process.GetProcesses().Select(NameOf).Where(n => n != null && !excluded.Contains(n)).Distinct().OrderBy(n => n).ToList();
             return new ProcessesResponse { Response = EResponse.Ok, Processes = names };
+        }
+
+        private static string NameOf(Process process)
+        {
+            try { return process.ProcessName; }
+            catch (System.InvalidOperationException) { return null; } // exited meanwhile
         }
     }
 }
