@@ -15,7 +15,11 @@ namespace Dalrotia.SystemSpeedup.UI.Views
             Container.RegisterType<IDialogService, DialogService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ISaveFileDialog, SaveFileDialogService>();
             Container.RegisterType<IInputBoxDialog, InputBoxDialogService>();
+            Container.RegisterType<IOpenFileDialog, OpenFileDialogService>();
+            Container.RegisterType<IFolderBrowserDialog, FolderBrowserDialogService>();
             Register<object, FrameworkElement>(true);
+            // A window shows once: the popup DialogService opens is a new one each time.
+            Container.RegisterType<object, HarmfullItemsConfirmationDialog>(nameof(HarmfullItemsConfirmationDialog));
         }
     }
 }
