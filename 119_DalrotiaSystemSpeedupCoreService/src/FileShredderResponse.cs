@@ -19,6 +19,15 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// current progress in promille
         /// </summary>
         public double ProgressPromille { get; set; }
+
+        // What the UI's progress page (140 FileShredderProgressViewModel) reads: the sizes and passes of the run, and
+        // the user's cancel. The host reports the file name and promille; these stay 0 unless it sets them.
+        public long TotalFileSizes { get; set; }
+        public long CurrentFileSize { get; set; }
+        public long RemainingData { get; set; }
+        public int Passes { get; set; }
+        public int TotalPasses { get; set; }
+        public bool IsCanceled { get; set; }
     }
 
     /// <summary>

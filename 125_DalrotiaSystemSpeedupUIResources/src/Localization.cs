@@ -1854,5 +1854,6 @@ namespace Dalrotia.SystemSpeedup.UI.Resources.Text {
         public static string SwitchToOptimizerPromoAdvantage1 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage1", resourceCulture); } }
         public static string SwitchToOptimizerPromoAdvantage2 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage2", resourceCulture); } }
         public static string SwitchToOptimizerPromoAdvantage3 { get { return ResourceManager.GetString("SwitchToOptimizerPromoAdvantage3", resourceCulture); } }
+        public static string FileShredderNotDeletedText { get { return ResourceManager.GetString("FileShredderNotDeletedText", resourceCulture); } }
     }
 }

@@ -71,19 +71,20 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
         US_DoD_522022_M_E__3_Passes,
         Russian_GOST_P50739_95__2_Passes,
         None,
-        // used by the SystemSpeedup code, not in the earlier version
-        DoD_E,
-        DoD_M_E,
-        DoD_M_ECE,
-        GOST_P50739,
-        Gutmann,
-        MFM,
-        NAVSO_P_5020,
-        RLL,
-        Random,
-        Schneier,
-        Unknown,
-        VSITR,
+        // the SystemSpeedup code's names for the same methods (the UI's method list names them, the engine's methods
+        // and the safety levels take the names above)
+        DoD_E = BeyondDoD_3_7_3__13_Passes,
+        DoD_M_E = US_DoD_522022_M_E__3_Passes,
+        DoD_M_ECE = US_DoD_522022_M_ECE__7_Passes,
+        GOST_P50739 = Russian_GOST_P50739_95__2_Passes,
+        Gutmann = Gutmann__35_Passes,
+        MFM = NAVSO_P_5239_26_MFM__3_Passes,
+        NAVSO_P_5020 = AFSSI_5020__3_Passes,
+        RLL = NAVSO_P_5239_26_RLL__3_Passes,
+        Random = Basic_Random_1_Pass,
+        Schneier = Schneier__7_Passes,
+        Unknown = None,
+        VSITR = German_VSITR__7_Passes,
     }
 
     public enum DeletionErrors
@@ -102,23 +103,24 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
         DeleteDirectoryFailedOthers,
         Canceled,
         NoSsdShred,
-        // used by the SystemSpeedup code, not in the earlier version
-        Cancelled = 1,
-        CancelledByUser = 2,
-        DeletionFileFailed = 3,
-        DeletionIsNotAllowedForTheFile = 4,
-        DeletionIsNotAllowedForTheFolder = 5,
-        FileRenameFailed = 6,
-        FileSystemAttribute = 7,
-        FolderDeletionFailed = 8,
-        FolderRenameFailed = 9,
-        FolderSystemAttribute = 10,
-        Ok = 11,
-        PartitionNotAllowed = 12,
-        Success = 13,
-        // used by the host services (095), declared nowhere
-        FileFailed,
-        FolderFailed
+        // the SystemSpeedup code's names for the same errors (the host reports them, the shredder pages' texts read
+        // them), and the three it adds
+        Ok = None,
+        Success = None,
+        Cancelled = Canceled,
+        CancelledByUser = Canceled,
+        DeletionFileFailed = CannotDeleteFile,
+        DeletionIsNotAllowedForTheFile = FileNotAllowed,
+        DeletionIsNotAllowedForTheFolder = FolderNotAllowed,
+        FileSystemAttribute = SystemFileAbort,
+        FolderSystemAttribute = SystemFolderAbort,
+        FolderDeletionFailed = CannotDeleteDirectory,
+        FileRenameFailed = NoSsdShred + 1,
+        FolderRenameFailed,
+        PartitionNotAllowed,
+        // used by the host services (095)
+        FileFailed = CannotDeleteFile,
+        FolderFailed = CannotDeleteDirectory
     }
 
     public enum ShreddingFeature
