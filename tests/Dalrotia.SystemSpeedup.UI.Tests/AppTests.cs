@@ -4,6 +4,7 @@ using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.ViewModels;
+using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using Xunit;
@@ -73,6 +74,36 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.IsType<BootOptimizerDashboard>(((BootOptimizerViewModel)_c.Resolve<object>("BootOptimizerViewModel")).ActivePage);
         }
 
+        // Settings: the exclusions page takes 107's file dialogs (it adds files and folders); without them the
+        // settings page failed to open.
+        [Fact]
+        public void SettingsExclusionsPageGetsFileDialogs()
+        {
+            _c.RegisterType<IOpenFileDialog, Views.OpenFileDialogService>();
+            _c.RegisterType<IFolderBrowserDialog, Views.FolderBrowserDialogService>();
+            var page = typeof(MainWindowViewModel).Assembly.GetType("Dalrotia.SystemSpeedup.UI.ViewModels.SettingsExclusionsPageViewModel"); // internal
+            _c.RegisterType(typeof(object), page, page.Name, new ContainerControlledLifetimeManager());
+            Assert.IsType(page, _c.Resolve<object>(page.Name));
+        }
+
+        // File shredder: the shredding board opens it on its choose page. (Past that it doesn't run under Mono: the
+        // choose page's items hold a WPF ImageSource and the progress page calls Dispatcher.Invoke(Action), which
+        // Mono's WindowsBase lacks.)
+        [Fact]
+        public void ShreddingBoardOpensFileShredder()
+        {
+            _c.RegisterInstance<IMixpanelServiceClient>(new ViewModelTests.FakeSettings());
+            _c.RegisterType<object, FileShredderMainViewModel>("FileShredderMainViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterInstance<object>("FileShredderMain", new FileShredderMain());
+            _c.RegisterInstance<object>("FileShredderChoose", new FileShredderChoose());
+
+            _c.Resolve<ShreddingBoardViewModel>().ShredderCommand.Execute(null);
+
+            Assert.IsType<FileShredderMain>(_main.ActivePage);
+            Assert.IsType<FileShredderChoose>(((FileShredderMainViewModel)_c.Resolve<object>("FileShredderMainViewModel")).ActivePage);
+            Assert.True(_main.BlockMainMenu);
+        }
+
         private class FakePowerMode : IPowerModeServiceClient
         {
             public DefaultResponse QuerySchemes() => new DefaultResponse();
@@ -92,6 +123,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public event OnSwitchCurrentModeHandler OnSwitchCurrentMode;
         }
 
+        private class FileShredderMain { }
+        private class FileShredderChoose { }
         private class Overview { }
         private class FileSearch { }
         private class BootOptimizer { }

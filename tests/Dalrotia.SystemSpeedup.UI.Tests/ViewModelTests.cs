@@ -248,7 +248,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public bool? ShowDialog(string title, string text) { Input = Typed; return true; }
         }
 
-        private class FakeSettings : ISettingsServiceClient, IMixpanelServiceClient
+        internal class FakeSettings : ISettingsServiceClient, IMixpanelServiceClient
         {
             public DefaultResponse SendEvent(MixpanelSendEventArgs args) => new DefaultResponse();
             public List<string> Values = new List<string>();
