@@ -20,6 +20,11 @@ namespace Dalrotia.SystemSpeedup.UI.Views
             Register<object, FrameworkElement>(true);
             // A window shows once: the popup DialogService opens is a new one each time.
             Container.RegisterType<object, HarmfullItemsConfirmationDialog>(nameof(HarmfullItemsConfirmationDialog));
+            // The data shredders' views ask for their view models by the feature's name (FreeSpaceWiperChooseViewModel, …).
+            var tools = typeof(ViewModels.ViewModels.Tools.DataShredderModel);
+            foreach (var feature in new[] { "FreeSpace", "Partition" })
+                foreach (var step in new[] { "Choose", "Progress", "Result" })
+                    Container.RegisterType(typeof(object), tools.Assembly.GetType(tools.Namespace + "." + feature + "Shredder" + step + "ViewModel"), feature + "Wiper" + step + "ViewModel", new ContainerControlledLifetimeManager());
         }
     }
 }

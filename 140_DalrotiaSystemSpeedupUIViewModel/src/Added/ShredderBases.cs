@@ -61,7 +61,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
         public ObservableCollection<FolderItem> Items { get; } = new ObservableCollection<FolderItem>();
 
         public ObservableCollection<ShredderMethods> DeletionMethods { get; } =
-            new ObservableCollection<ShredderMethods>(System.Enum.GetValues(typeof(ShredderMethods)).Cast<ShredderMethods>());
+            new ObservableCollection<ShredderMethods>(System.Enum.GetValues(typeof(ShredderMethods)).Cast<ShredderMethods>().Distinct());
 
         public ShredderMethods SelectedMethod { get; set; } = ShredderMethods.Basic_Random_1_Pass;
 
