@@ -42,9 +42,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             Log.Spam(LogModule.Host, "GetStatus: <" + Name + "> " + IsBusy());
 
+            // Running while the worker scans, else Finished: the clients (127) poll while ScanRunning, the master scan
+            // counts Finished.
             return new DefaultResponse
             {
-                Response = IsBusy() ? EResponse.Busy : EResponse.Idle
+                Response = IsBusy() ? EResponse.Running : EResponse.Finished
             };
         }
 
@@ -54,7 +56,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             return new ScannerStatisticsResponse
             {
-                Response = IsBusy() ? EResponse.Busy : EResponse.Idle,
+                Response = IsBusy() ? EResponse.Running : EResponse.Finished,
                 TotalFoundItems = _scanAllItemsCount,
                 TotalFoundSize = _scanAllItemsSize,
                 CheckedFoundItems = _scanFoundDefaultItemsCount,

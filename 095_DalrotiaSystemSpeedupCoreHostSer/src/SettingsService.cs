@@ -15,7 +15,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 	/// Stores user settings under a base key of either HKLM or HKCU, chosen by Root, and raises
 	/// ValueChanged for every value written or reset.
 	/// </summary>
-	public class SettingsService : HostBaseService, ISettingsServiceHost, IDisposable
+	public class SettingsService : HostBaseService, ISettingsServiceHost, ISettingsService, IDisposable
     {
         private static readonly string OptimizerBaseKey = @"SOFTWARE\Dalrotia\Speedup";
 
@@ -189,6 +189,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			}
 
 			return response;
+		}
+
+		/// <summary>
+		/// ISettingsService's (the host's tasks ask by that name): the host's settings hold no connection to close.
+		/// </summary>
+		public DefaultResponse Disconnect()
+		{
+			return new DefaultResponse { Response = EResponse.Success };
 		}
 
 		public DefaultResponse ResetValues()

@@ -44,7 +44,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private void RegisterServices()
         {
             Container.RegisterType<IConnectionServiceHost, HostConnectionService>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ISettingsServiceHost, SettingsService>(new ContainerControlledLifetimeManager());
+            // One settings service, also under 119's ISettingsService, by which MaintenanceScheduledTask and StartupGuardService ask.
+            Container.RegisterType<SettingsService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISettingsServiceHost, SettingsService>();
+            Container.RegisterType<ISettingsService, SettingsService>();
             Container.RegisterType<ISchedulerService, SchedulerService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ICleanOptimizedStartupEntries, BootProtectService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());

@@ -79,6 +79,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                     return new MaintenanceScheduledTask(container);
                 }
 
+                case ScheduledTaskId.BootOptimizerTick:
+                    return new BootOptimizerTickScheduledTask
+                    {
+                        Container = container,
+                        Name = ScheduledTaskId.BootOptimizerTick.ToString(),
+                        TaskType = ScheduledTaskType.Periodic,
+                        Period = 1,
+                        FirstRunDateTime = DateTime.Now.AddSeconds(3),
+                        SessionId = args.SessionId
+                    };
+
                 case ScheduledTaskId.DisableSilentMode:
                 {
                     return new DisableSilentModeScheduledTask();

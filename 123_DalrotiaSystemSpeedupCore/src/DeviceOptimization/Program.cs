@@ -1,6 +1,7 @@
 using Dalrotia.Optimizer.Common.Native;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command;
 using Dalrotia.SystemSpeedup.Core.Host.Database;

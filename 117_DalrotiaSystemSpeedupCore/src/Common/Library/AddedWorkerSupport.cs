@@ -1,42 +1,11 @@
-// Added: what the device optimization worker (123), the programs' self-checks and the recycle bin backend (095) call
+// Added: what the device optimization worker (123) and the recycle bin backend (095) call
 // and no first-commit SystemSpeedup file declares; written from their callers.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
-
-namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
-{
-    /// <summary>Locks the given files against replacement and checks that each carries a signature of one of the given organisations.</summary>
-    public sealed class AssemblyLoadVerifier : IDisposable
-    {
-        private readonly string[] _subjects;
-        private readonly List<FileStream> _locks = new List<FileStream>();
-
-        public AssemblyLoadVerifier(AppDomain domain, string processName, string[] subjects) { _subjects = subjects; }
-
-        public bool LockAndVerifyAssemblies(IEnumerable<string> fileNames)
-        {
-            foreach (var file in fileNames)
-            {
-                try
-                {
-                    _locks.Add(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read));
-                    var subject = new X509Certificate2(X509Certificate.CreateFromSignedFile(file)).Subject;
-                    if (!_subjects.Any(s => subject.IndexOf("O=" + s, StringComparison.OrdinalIgnoreCase) >= 0 || subject.IndexOf("O=\"" + s, StringComparison.OrdinalIgnoreCase) >= 0))
-                        return false;
-                }
-                catch (Exception) { return false; }
-            }
-            return true;
-        }
-
-        public void Dispose() => _locks.ForEach(l => l.Dispose());
-    }
-}
 
 namespace Dalrotia.SystemSpeedup.Core.Common.Library
 {

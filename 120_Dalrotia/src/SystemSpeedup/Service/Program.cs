@@ -5,6 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Host.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;

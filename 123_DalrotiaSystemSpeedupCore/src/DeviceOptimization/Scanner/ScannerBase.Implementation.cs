@@ -505,7 +505,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
             _scanThread = null;
           });
 
-          result.Response = EResponse.Ok;
+          result.Response = EResponse.ScanStarted; // the answer the worker's ScannerCommand waits on
         }
         else
         {

@@ -8,6 +8,7 @@ using System.Net;
 using System.ServiceProcess;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Host.Services;

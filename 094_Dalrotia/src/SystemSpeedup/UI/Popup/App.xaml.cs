@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Threading;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Exception;
 using Dalrotia.SystemSpeedup.UI.Common;

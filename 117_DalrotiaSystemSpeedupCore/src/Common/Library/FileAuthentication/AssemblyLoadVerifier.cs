@@ -64,10 +64,25 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication
             domain.AssemblyLoad += OnAssemblyLoad;
         }
 
+        /// <summary>
+        /// The form the programs call with their own file list (full paths): those files are locked and checked as
+        /// above, by the signer's key; the organisation names are not needed for that.
+        /// </summary>
+        public AssemblyLoadVerifier(AppDomain domain, string processName, string[] organisations) : this(domain)
+        {
+        }
+
         public bool LockAndVerifyAssemblies()
         {
             LockAssemblies(assemblies);
             return AreSignaturesValid(assemblies);
+        }
+
+        public bool LockAndVerifyAssemblies(IEnumerable<string> files)
+        {
+            var list = files.ToList();
+            LockAssemblies(list);
+            return AreSignaturesValid(list);
         }
 
         public bool VerifyAssembly(string fileName, bool appendBaseDir = true)

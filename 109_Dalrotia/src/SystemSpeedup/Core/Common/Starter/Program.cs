@@ -6,6 +6,7 @@ using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.Optimizer.Common.Tools.FileAuthentication;
+using Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Microsoft.Win32;
 
