@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
 using Dalrotia.SystemSpeedup.Core.Host.Database;
+using Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
 using Microsoft.Practices.Prism.Modularity;
@@ -30,7 +31,11 @@ namespace Dalrotia.SystemSpeedup.Tests
             var scanners = (System.Collections.IDictionary)typeof(Dalrotia.SystemSpeedup.Core.Host.Services.HostMasterScannerService)
                 .GetField("_scanners", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(master);
             Assert.Equal(new[] { CleanerName.Junk, CleanerName.Registry, CleanerName.Privacy, CleanerName.Recycle, CleanerName.Msi }, scanners.Keys.Cast<CleanerName>().ToArray());
-            master.Cancel();
+            // The worker cannot run here (nor can the Msi scan without its backend): each scanner ends, the scan finishes.
+            var status = master.GetStatus();
+            for (var i = 0; i < 300 && status.Response != EResponse.Finished; i++, status = master.GetStatus()) Thread.Sleep(100);
+            Assert.Equal(EResponse.Finished, status.Response);
+            Assert.Equal(100, status.Statistics.Progress);
         }
 
         [Fact] // internal scheduler: a client's task is made from its id and can then be removed by name; an id with no task is not supported
@@ -40,7 +45,66 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Success, scheduler.AddTask(new ScheduledTaskArgs { TaskId = ScheduledTaskId.DisableSilentMode }).Response);
             Assert.NotEqual(EResponse.Failed, scheduler.RemoveTask(new ScheduledTaskRemoveArgs { Name = "DisableSilentMode" }).Response);
             Assert.Equal(EResponse.Failed, scheduler.RemoveTask(new ScheduledTaskRemoveArgs { Name = "DisableSilentMode" }).Response);
-            Assert.Equal(EResponse.NotSupported, scheduler.AddTask(new ScheduledTaskArgs { TaskId = ScheduledTaskId.BootOptimizerTick }).Response);
+            Assert.Equal(EResponse.NotSupported, scheduler.AddTask(new ScheduledTaskArgs { TaskId = ScheduledTaskId.MigrateToMsconfigBootOptimizer }).Response);
+        }
+
+        [Fact] // boot optimizer tick (asked for by the tray): once the system is ready, the latest boot time goes to the tray's popup marker
+        public void Boot_optimizer_tick_signals_the_boot_time_to_the_tray()
+        {
+            var marker = Path.Combine(Dalrotia.SystemSpeedup.Core.Common.Library.UserModeHelper.FullSessionDir, "systemready.t");
+            File.Delete(marker);
+            _container.Resolve<IDatabaseService>().Insert("BootOptimizerHistory", new Dictionary<string, string>
+            {
+                { "Date", TableHelper.FromDateTime(DateTime.UtcNow) }, { "BootTime", "42" }, { "Optimized", "0" }, { "Reason", "0" }
+            });
+            var task = ScheduledTaskFactory.Create(new ScheduledTaskArgs { TaskId = ScheduledTaskId.BootOptimizerTick, SessionId = 1 }, _container);
+            try
+            {
+                task.Start();
+                Assert.Equal("42", File.ReadAllText(marker));
+                File.Delete(marker);
+                task.Start(); // the same boot is signalled once
+                Assert.False(File.Exists(marker));
+            }
+            finally { File.Delete(marker); }
+        }
+
+        [Fact] // maintenance task: 119's ISettingsService is the host's settings service, so the task's period setting is read
+        public void Maintenance_task_reads_its_settings_through_the_host_settings_service()
+        {
+            var settings = _container.Resolve<ISettingsServiceHost>();
+            settings.Init();
+            Assert.Same(settings, _container.Resolve<ISettingsService>());
+            settings.SetValue(new SettingsSetArgs { Section = SettingsSections.SystemCare, Key = "MaintenanceTaskPeriod", Value = "30" });
+            try
+            {
+                var task = (ScheduledTaskBase)ScheduledTaskFactory.Create(new ScheduledTaskArgs { TaskId = ScheduledTaskId.PeriodicCheckForMaintenance }, _container);
+                Assert.True(task.PeriodInSec);
+                Assert.Equal(30, task.Period);
+            }
+            finally { Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true)?.DeleteValue("MaintenanceTaskPeriod", false); }
+        }
+
+        [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers
+        public void Partition_shredder_overwrites_a_partition_image()
+        {
+            var image = Path.Combine(_dir, "partition.img");
+            File.WriteAllBytes(image, Enumerable.Repeat((byte)0xAB, 256 * 1024).ToArray());
+            var shredder = _container.Resolve<IPartitionShredderServiceHost>();
+            var args = new PartitionShredderArgs { DeletionMethod = ShredderMethods.Basic_Random_1_Pass, Feature = ShreddingFeature.PartitionWiper, Paths = new List<string> { image } };
+            Assert.Equal(EResponse.FunctionStillRunning, shredder.Shred(args).Response);
+            var status = shredder.GetStatus();
+            for (var i = 0; i < 300 && status.Response == EResponse.FunctionStillRunning; i++, status = shredder.GetStatus()) Thread.Sleep(100);
+
+            Assert.Equal(EResponse.Complete, status.Response);
+            Assert.Equal(new[] { image }, status.FinishedArgs.ProcessedPartitions);
+            var wiped = File.ReadAllBytes(image);
+            Assert.Equal(256 * 1024, wiped.Length);
+            Assert.True(wiped.Count(b => b == 0xAB) < wiped.Length / 100);
+
+            shredder.QueryPhysicalDisks(); // through Windows (WMI): none listed here
+            for (var i = 0; i < 300 && (status = shredder.GetStatus()).DisksArgs == null; i++) Thread.Sleep(100);
+            Assert.NotNull(status.DisksArgs.Disks);
         }
 
         [Fact] // settings and statistics: values set through the settings service come back; repair totals come from brain.sqlite

@@ -52,6 +52,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<ICleanOptimizedStartupEntries, BootProtectService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFileShredderServiceHost, FileShredderService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IPartitionShredderServiceHost, PartitionShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IStatisticsServiceHost, StatisticsService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IExclusionListServiceHost, ExclusionListService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IMixpanelServiceHost, MixpanelService>(new ContainerControlledLifetimeManager());

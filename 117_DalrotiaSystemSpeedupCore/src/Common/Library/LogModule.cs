@@ -172,6 +172,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         SUS = General,
         Optimexe = JunkCleaner,
         // used by the privacy cleaner backend (095), declared nowhere
-        Privacy = PrivacyCleaner
+        Privacy = PrivacyCleaner,
+        // used by the partition shredder service (095), declared nowhere
+        SystemTrace = Shredder
     }
 }
