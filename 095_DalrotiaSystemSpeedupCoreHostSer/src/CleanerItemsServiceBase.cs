@@ -48,7 +48,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 if (_container != null)
                 {
                     _resultsCache.Init(this);
-                    _checkedStore.Init(this);
+                    _checkedStore.Init(ScanResultsTableName == "CleanerRegistryItems" ? CleanerItemContent.Registry : CleanerItemContent.File, DatabaseService, LicenseService);
                 }
             }
         }
@@ -183,7 +183,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                                 Caption = validatedEntry["RuleSubcategory"],
                                 DefaultChecked = TableHelper.ToBool(validatedEntry["DefaultChecked"]),
                                 Warning = validatedEntry["Warning"],
-                                SafeRule = TableHelper.ToBool(validatedEntry["SafeRule"])
+                                SafeRule = validatedEntry.ContainsKey("SafeRule") && TableHelper.ToBool(validatedEntry["SafeRule"])
                             });
                         }
 
@@ -449,7 +449,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		{
             Log.Info(LogModules, "SetAllCategoryChecked <" + GetType().Name + "> " + args.Value);
 
-            _checkedStore.SetAllCategories(_resultsCache, args.Value);
+            _checkedStore.SetAllCategories(args.Value);
 
             // Update all currently shown strays if check all
 		    if (args.Value)
@@ -473,7 +473,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     whereDict2.Add("RuleChecked", TableHelper.FromBool(true));
 
                 DatabaseService.Update(ScanResultsTableName,
-                    new Dictionary<string, string> { { "Checked", TableHelper.FromBool(true) } }, whereDict2);
+                    new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(true) } }, whereDict2);
             }
 
             // Update all currently shown categories
@@ -516,7 +516,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
 
             // Set all entries checked which are not set as default
-            _checkedStore.SetAllCategories(_resultsCache, true, whereShown);
+            _checkedStore.SetAllCategories(true, whereShown);
 
             // Set all items in db checked which are not in show list
             foreach (var entry in _resultsCache.GetAllEntries(whereShown))
@@ -539,7 +539,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // Update db table
             DatabaseService.Update(ScanResultsTableName,
-                new Dictionary<string, string> { { "Checked", TableHelper.FromBool(true) } },
+                new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(true) } },
                 new Dictionary<string, string> { { "RuleChecked", TableHelper.FromBool(false) }, { "Warning", "" } });            
 
             // Update all currently shown non warning categories
@@ -593,7 +593,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                     // Update db table
                     var results = DatabaseService.Update(ScanResultsTableName,
-                        new Dictionary<string, string> {{"Checked", TableHelper.FromBool(args.Value)}}, whereConditions);
+                        new Dictionary<string, string> {{"UserChecked", TableHelper.FromBool(args.Value)}}, whereConditions);
 
                     // Update current results with filter
                     if (results)
@@ -626,12 +626,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var items = DatabaseService.Select(ScanResultsTableName, new Dictionary<string, string> { { "Id", args.Id.ToString() } });
             if (items.Any())
             {
-                _checkedStore.SetItem(items[0]["UncheckedEntry"], args.Value);
+                _checkedStore.SetItem(items[0]["EntryKey"], args.Value);
             }
 
             // Update db table
             var results = DatabaseService.Update(ScanResultsTableName,
-                new Dictionary<string, string> { { "Checked", TableHelper.FromBool(args.Value) } },
+                new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(args.Value) } },
                 new Dictionary<string, string> {{"Id", args.Id.ToString()}});
 
             // Update current results with filter
@@ -661,18 +661,18 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 foreach (var item in items)
                 {
-                    if (TableHelper.ToBool(item["Checked"]) != args.IsChecked)
+                    if (TableHelper.ToBool(item["UserChecked"]) != args.IsChecked)
                     {
                         changeCountItems++;
                         changeSizeItems += TableHelper.ToLong(item["FileSize"]);
-                        _checkedStore.SetItem(item["UncheckedEntry"], args.IsChecked);
+                        _checkedStore.SetItem(item["EntryKey"], args.IsChecked);
                     }
                 }
             }
 
             // Update db table
             var success = DatabaseService.Update(ScanResultsTableName,
-                new Dictionary<string, string> { { "Checked", TableHelper.FromBool(args.IsChecked) } },
+                new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(args.IsChecked) } },
                 new Dictionary<string, string> { { args.PropertyName, args.PropertyValue } });
 
             // Update current results with filter
@@ -741,7 +741,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // Update db table
             var results = DatabaseService.Update(ScanResultsTableName,
-                new Dictionary<string, string> { { "Checked", "!RuleChecked" } },
+                new Dictionary<string, string> { { "UserChecked", "!RuleChecked" } },
                 new Dictionary<string, string> { { "RuleCategory", args.Category }, { "RuleSubcategory", args.Subcategory } });
 
             // Rebuild cache

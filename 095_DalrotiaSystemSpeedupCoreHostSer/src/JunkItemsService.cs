@@ -13,10 +13,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     {
         public JunkItemsService()
         {
-            // Name and table name must match the junk scan results table written by the scanner.
-            // Rows are read from that table.
+            // Name is the Backend of the junk scan's rows in the file results table the scanner writes.
             Name = "Junk";
-            ScanResultsTableName = "CleanerJunkItems";
+            ScanResultsTableName = "CleanerFileItems";
         }
 
         /// <summary>
@@ -30,7 +29,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // or Inaccessible, taken from the Inaccessible bit of the stored attributes.
             var data = new CleanerItemsSubcategoryItemData
                            {
-                               Checked = TableHelper.ToBool(item["Checked"]),
+                               Checked = TableHelper.ToBool(item["UserChecked"]),
                                Id = TableHelper.ToInt(item["Id"]),
                                Caption = item["FileName"],
                                Location = item["Path"],
@@ -42,7 +41,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                                     ? 0
                                     : (int)EItemFlags.Inaccessible,
 
-                               Reason = TableHelper.ToInt(item["Reason"]),
+                               Reason = 0, // the scan's rows (CleanerFileItems, 101) keep no reason
                                Warning = item["Warning"]
                            };
 

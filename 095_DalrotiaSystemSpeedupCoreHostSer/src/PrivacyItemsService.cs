@@ -15,7 +15,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         public PrivacyItemsService()
         {
             Name = "Privacy";
-            ScanResultsTableName = "CleanerPrivacyItems";
+            ScanResultsTableName = "CleanerFileItems"; // where the privacy scan writes its file findings (Backend "Privacy")
         }
 
         /// <summary>
@@ -25,17 +25,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// <returns>A CleanerItem instance.</returns>
         protected override CleanerItemsSubcategoryItemData OnQuerySubcategoryItem(DatabaseBackendExecuteResultItem item)
         {
-            var nameLocationPair = CleanerItemHelper.GetPrivacyNameLocation(item);
-            string value = item["Value"];
+            var nameLocationPair = CleanerItemHelper.GetFileNameLocation(item);
+            string value = CleanerItemRow.Get(item, "Value");
 
             // Extra information for the privacy items.
-            int type = TableHelper.ToInt(item["Content"]);
+            int type = (int)CleanerItemContent.File; // rows of the file results table
             int attributes = TableHelper.ToInt(item["Attributes"]);
             // For key-named items the key itself is the display name, except on entries with the
             // Windows7Key attribute.
             if (type == (int)EItemType.KeyAsName && attributes != (int)EItemAttributes.Windows7Key)
             {
-                nameLocationPair = new Tuple<string, string>(item["Key"], nameLocationPair.Item2);
+                nameLocationPair = new Tuple<string, string>(CleanerItemRow.Get(item, "Key"), nameLocationPair.Item2);
             }
 
             int flags = 0;
@@ -56,23 +56,23 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // A value-named row with stored flag 0x4 is reported as a registry value name. This
             // runs after the flags are worked out, so those still use the original type.
-            if (type == (int)EItemType.ValueAsName && TableHelper.ToInt(item["Flags"]) == 0x4)
+            if (type == (int)EItemType.ValueAsName && CleanerItemRow.Get(item, "Flags") == "4")
             {
                 type = (int)EItemType.RegValueName;
             }
 
             var data = new CleanerItemsSubcategoryItemData
                            {
-                               Checked = TableHelper.ToBool(item["Checked"]),
+                               Checked = TableHelper.ToBool(item["UserChecked"]),
                                Id = TableHelper.ToInt(item["Id"]),
-                               Caption = item["Caption"],
+                               Caption = item["FileName"],
                                Location = nameLocationPair.Item2,
                                Name = nameLocationPair.Item1,
                                Size = TableHelper.ToLong(item["FileSize"]),
                                Type = type,
                                Value = value,
                                Flags = flags,
-                               Reason = TableHelper.ToInt(item["Reason"]),
+                               Reason = 0, // the scan's rows (101) keep no reason
                                Warning = item["Warning"]
                            };
 

@@ -24,27 +24,20 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// <returns>A CleanerItem instance.</returns>
         protected override CleanerItemsSubcategoryItemData OnQuerySubcategoryItem(DatabaseBackendExecuteResultItem item)
         {
-            var nameLocationPair = CleanerItemHelper.GetRegistryNameLocation(item);
-
-            // Registry items always have size 0 and type 1. Only Windows7Key entries show no value
-            // and no Inaccessible flag. Every other attribute value gets both.
+            // Registry items always have size 0 and type 1. The scan's rows (CleanerRegistryItems, 101) hold the key and
+            // the value name (Item) only: no caption, attributes or reason.
             var data = new CleanerItemsSubcategoryItemData
             {
-                Checked = TableHelper.ToBool(item["Checked"]),
+                Checked = TableHelper.ToBool(item["UserChecked"]),
                 Id = TableHelper.ToInt(item["Id"]),
-                Caption = item["Caption"],
-                Location = nameLocationPair.Item2,
+                Caption = item["Item"],
+                Location = item["Key"],
                 Name = item["Key"],
                 Size = 0l,
                 Type = 1,
-                Value = TableHelper.ToInt(item["Attributes"]) == (int)EItemAttributes.Windows7Key
-                                ? ""
-                                : item["Value"],
-                Flags = TableHelper.ToInt(item["Attributes"]) == (int)EItemAttributes.Windows7Key
-                                ? 0
-                                : (int)EItemFlags.Inaccessible,
-
-                Reason = TableHelper.ToInt(item["Reason"]),
+                Value = item["Item"],
+                Flags = 0,
+                Reason = 0,
                 Warning = item["Warning"]
             };
 

@@ -85,6 +85,39 @@ namespace Dalrotia.SystemSpeedup.Tests
             finally { Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true)?.DeleteValue("MaintenanceTaskPeriod", false); }
         }
 
+        private static Dictionary<string, string> FileRow(string backend, string subcategory, string name, long size) => new Dictionary<string, string>
+        {
+            { "Backend", backend }, { "RuleCategory", "STR_CAT_TEMP" }, { "RuleSubcategory", subcategory }, { "RuleChecked", "1" }, { "UserChecked", "1" },
+            { "Path", "/tmp" }, { "FileName", name }, { "FileSize", size.ToString() }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", name },
+        };
+
+        [Fact] // scan results page: a scanner's items (rows of the results table the scan writes) by category with sizes; unchecks are kept
+        public void Cleaner_items_list_a_scans_categories_and_keep_unchecks()
+        {
+            var db = _container.Resolve<IDatabaseService>();
+            db.BulkInsert("CleanerFileItems", new List<Dictionary<string, string>> { FileRow("Junk", "STR_SUB_A", "a.tmp", 100), FileRow("Junk", "STR_SUB_A", "b.tmp", 50), FileRow("Junk", "STR_SUB_B", "c.tmp", 7), FileRow("Privacy", "STR_SUB_P", "p.tmp", 9) });
+            var items = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Junk.ToString());
+            Func<List<CleanerItemsSubcategoryData>> query = () =>
+            {
+                Assert.Equal(EResponse.Success, items.QueryCategoryResults().Response);
+                CleanerItemsQueryCategoriesResultResponse result;
+                while ((result = items.GetQueryCategoriesResult()).Response == EResponse.Running) Thread.Sleep(20);
+                return Assert.Single(result.Data).Subcategories;
+            };
+
+            var subcategories = query();
+            Assert.Equal(new[] { "STR_SUB_A", "STR_SUB_B" }, subcategories.Select(c => c.Caption).OrderBy(c => c));
+            var a = subcategories.Single(c => c.Caption == "STR_SUB_A");
+            Assert.True(a.Checked);
+            Assert.Equal(2, a.ItemsCount);
+            Assert.Equal(150, a.ItemsSize);
+            Assert.Equal(150, a.ItemsCheckedSize);
+
+            items.SetSubcategoryChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = false });
+            Assert.False(query().Single(c => c.Caption == "STR_SUB_A").Checked);
+            Assert.True(query().Single(c => c.Caption == "STR_SUB_B").Checked);
+        }
+
         [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers
         public void Partition_shredder_overwrites_a_partition_image()
         {

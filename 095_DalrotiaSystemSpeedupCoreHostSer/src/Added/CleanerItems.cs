@@ -139,3 +139,18 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         public int Flags { get; set; }
     }
 }
+
+namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
+{
+    // The item attributes, flags and kinds the cleaner items services (Junk/Privacy/RegistryItemsService) test and no
+    // file declares. Windows7Key is 4 (CleanerItemHelper names a row by its key when Attributes is 4); the native
+    // component's other values are not in the repository: these need only differ.
+    [Flags]
+    public enum EItemAttributes { Inaccessible = 1, Windows7Key = 4 }
+
+    [Flags]
+    public enum EItemFlags { Inaccessible = 1, HideInUI = 2 }
+
+    /// <summary>Display kinds of a privacy item, after the content kinds (File, Registry, Database, Startup).</summary>
+    public enum EItemType { KeyAsName = 4, ValueAsName, RegValueName }
+}

@@ -104,6 +104,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Container.RegisterType<IRepairServiceHost, RepairService>(cleanerName.ToString(), new ContainerControlledLifetimeManager(),
                         new InjectionConstructor(RepairService.FeaturesOf(cleanerName)));
                 Container.RegisterType<IResultItemsServiceHost, HostResultItemsService>(new ContainerControlledLifetimeManager());
+                // A results page's categories and items per scanner (the client proxies ask by the cleaner's name).
+                Container.RegisterType<ICleanerItemsServiceHost, JunkItemsService>(CleanerName.Junk.ToString(), new ContainerControlledLifetimeManager());
+                Container.RegisterType<ICleanerItemsServiceHost, RegistryItemsService>(CleanerName.Registry.ToString(), new ContainerControlledLifetimeManager());
+                Container.RegisterType<ICleanerItemsServiceHost, PrivacyItemsService>(CleanerName.Privacy.ToString(), new ContainerControlledLifetimeManager());
             }
             catch (Exception exception)
             {

@@ -1,4 +1,7 @@
+using System.Linq;
 using System.Threading;
+using Dalrotia.SystemSpeedup.Core.Host.Database;
+using Dalrotia.SystemSpeedup.Infrastructure.Database;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
@@ -29,6 +32,19 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Stores a cleaner's checked totals (items and size of its checked categories in the results cache) where the
+        /// statistics service reads them. Added: the items services (CleanerItemsServiceBase) call it, no file declares it.
+        /// </summary>
+        public static void UpdateStatistics(string name, IDatabaseService databaseService, CleanerResultsCache cache)
+        {
+            var entries = cache.GetAllEntries().Where(entry => TableHelper.ToBool(entry["Checked"])).Select(cache.ValidateEntry).ToList();
+            DbAccessHelper.WriteLongValue(databaseService, "CleanerStatistics", name + StatisticsServiceKey.LastScanFoundCheckedItems,
+                entries.Sum(entry => TableHelper.ToLong(entry["CheckedItems"])));
+            DbAccessHelper.WriteLongValue(databaseService, "CleanerStatistics", name + StatisticsServiceKey.LastScanFoundCheckedSize,
+                entries.Sum(entry => TableHelper.ToLong(entry["CheckedSize"])));
         }
 
         /// <summary>

@@ -20,15 +20,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         private int _rebuildCount = 0;
 
         /// <summary>
-        /// The where dictionary is changed in place: "Checked" = "1" is added after the totals are
+        /// The where dictionary is changed in place: "UserChecked" = "1" is added after the totals are
         /// read, so callers must expect that key afterwards. Passing a dictionary that already has
-        /// "Checked" throws on the Add.
+        /// "UserChecked" throws on the Add.
         /// </summary>
         private void GetScanResultsStatistics(Dictionary<string, string> where, out long tCount, out long tSize, out long cCount, out long cSize)
         {
             tCount = _databaseService.SelectCount(_resultsTableName, where);
             tSize = _databaseService.SelectSum(_resultsTableName, "FileSize", where);
-            where.Add("Checked", "1");
+            where.Add("UserChecked", "1");
             cCount = _databaseService.SelectCount(_resultsTableName, where);
             cSize = _databaseService.SelectSum(_resultsTableName, "FileSize", where);
         }
@@ -51,12 +51,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             Init(repair.Name, repair.ScanResultsTableName, repair.DatabaseService, repair.SettingsService);
         }
 
-#if CLEANER_ITEMS_SERVICE_BASE // CleanerItemsServiceBase is left out of the build (older checked-store calls)
         public void Init(CleanerItemsServiceBase items)
         {
             Init(items.Name, items.ScanResultsTableName, items.DatabaseService, items.SettingsService);
         }
-#endif
 
         /// <summary>
         /// Rebuilds the whole cache for this cleaner. Nothing happens while a rebuild is already in
@@ -77,12 +75,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             {
                 List<Dictionary<string, string>> entries = new List<Dictionary<string, string>>();
 
-                DatabaseBackendExecuteResults categories = _databaseService.SelectDistinct(_resultsTableName, "RuleCategory", new Dictionary<string, string> { });
+                DatabaseBackendExecuteResults categories = _databaseService.SelectDistinct(_resultsTableName, "RuleCategory", new Dictionary<string, string> { { "Backend", _scannerName } });
                 if (categories != null)
                 {
                     foreach (var category in categories)
                     {
-                        DatabaseBackendExecuteResults subcategories = _databaseService.SelectDistinct(_resultsTableName, "RuleSubcategory", new Dictionary<string, string> { { "RuleCategory", category["RuleCategory"] } }
+                        DatabaseBackendExecuteResults subcategories = _databaseService.SelectDistinct(_resultsTableName, "RuleSubcategory", new Dictionary<string, string> { { "Backend", _scannerName }, { "RuleCategory", category["RuleCategory"] } }
                             );
 
                         // This loop does not check subcategories for null, while the category
@@ -91,6 +89,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                         {
                             var entryDetector = new Dictionary<string, string>
                         {
+                            { "Backend", _scannerName },
                             { "RuleCategory", category["RuleCategory"] },
                             { "RuleSubcategory", subcategory["RuleSubcategory"] }
                         };
@@ -122,14 +121,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                 // separator, so "ab"+"c" and "a"+"bc" map to the same key.
                                 bool categoryChecked = CleanerCheckedStore.IsCategoryChecked(category["RuleCategory"] + subcategory["RuleSubcategory"], _databaseService);
 
-                                // This is added last, so only the SafeRule count is narrowed; the
-                                // figures above are already computed.
-                                entryDetector.Add("SafeRule", "1");
-                                bool tagsEnabled = _databaseService.SelectCount(_resultsTableName, entryDetector) > 0;
+                                // The tables the scan writes (101) have no SafeRule column: the cache rows carry none.
 
                                 entries.Add(new Dictionary<string, string>
                             {
-                                { "Cleaner", _scannerName },
+                                { "Backend", _scannerName },
                                 { "RuleCategory", category["RuleCategory"] },
                                 { "RuleSubcategory", subcategory["RuleSubcategory"] },
                                 { "Checked", Database.TableHelper.FromBool( categoryChecked) },
@@ -138,8 +134,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                 { "CheckedItems", cCount.ToString() },
                                 { "CheckedSize", cSize.ToString() },
                                 { "DefaultChecked", defaultChecked },
-                                { "Warning", warning },
-                                { "SafeRule", Database.TableHelper.FromBool(tagsEnabled)}
+                                { "Warning", warning }
                             });
                             }
                         }
@@ -149,7 +144,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 // Old rows are deleted only after all new entries are collected, so a failure in
                 // the queries above leaves the existing cache in place. If nothing was found, the
                 // delete still runs and the cache ends up empty.
-                _databaseService.Delete("CleanerItemsCache", new Dictionary<string, string> { { "Cleaner", _scannerName } });
+                _databaseService.Delete("CleanerItemsCache", new Dictionary<string, string> { { "Backend", _scannerName } });
                 _databaseService.BulkInsert("CleanerItemsCache", entries);
             }
             finally
@@ -179,14 +174,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 }
                 long tCount, tSize, cCount, cSize;
                 GetScanResultsStatistics(entryDetector, out tCount, out tSize, out cCount, out cSize);
-                // The age filter and the "Checked" key added by GetScanResultsStatistics are
+                // The age filter and the "UserChecked" key added by GetScanResultsStatistics are
                 // cache-table filters that do not exist as conditions there, so they are removed
                 // before the update and the Cleaner key is added.
                 if (entryDetector.ContainsKey("ModifiedTime")) {
                     entryDetector.Remove("ModifiedTime");
                 }
-                entryDetector.Remove("Checked");
-                entryDetector.Add("Cleaner", _scannerName);
+                entryDetector.Remove("UserChecked");
+                entryDetector.Add("Backend", _scannerName);
 
                 this._databaseService.Update("CleanerItemsCache", new Dictionary<string, string>()
                 {
@@ -206,11 +201,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         /// <summary>
         /// A cleaner with no cache rows triggers a full rebuild and one retry. Extra where keys
-        /// must not include "Cleaner", or the Add throws.
+        /// must not include "Backend", or the Add throws.
         /// </summary>
         public DatabaseBackendExecuteResults GetAllEntries(Dictionary<string, string> where = null)
         {
-            Dictionary<string, string> whereData = new Dictionary<string, string> { { "Cleaner", _scannerName } };
+            Dictionary<string, string> whereData = new Dictionary<string, string> { { "Backend", _scannerName } };
             if (where != null)
             {
                 foreach (KeyValuePair<string, string> whereClause in where)
@@ -231,12 +226,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         public DatabaseBackendExecuteResults GetCategories()
         {
-            return _databaseService.SelectDistinct("CleanerItemsCache", "RuleCategory", new Dictionary<string, string>() { { "Cleaner", _scannerName } });
+            GetAllEntries(); // rebuilds this cleaner's rows when it has none (after a new scan)
+            return _databaseService.SelectDistinct("CleanerItemsCache", "RuleCategory", new Dictionary<string, string>() { { "Backend", _scannerName } });
         }
 
         public DatabaseBackendExecuteResults GetSubcategories(string category)
         {
-            return _databaseService.Select("CleanerItemsCache", new Dictionary<string, string>() { { "Cleaner", _scannerName }, { "RuleCategory", category } });
+            return _databaseService.Select("CleanerItemsCache", new Dictionary<string, string>() { { "Backend", _scannerName }, { "RuleCategory", category } });
         }
 
         /// <summary>
@@ -247,7 +243,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         {
             var entryDetector = new Dictionary<string, string>
             {
-                { "Cleaner", _scannerName },
+                { "Backend", _scannerName },
                 { "RuleCategory", category },
                 { "RuleSubcategory", subcategory }
             };
@@ -266,7 +262,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         /// </summary>
         public void UpdateEntries(Dictionary<string, string> data, bool includeExpertCategories, Dictionary<string, string> where = null)
         {
-            Dictionary<string, string> whereData = new Dictionary<string, string> { { "Cleaner", _scannerName } };
+            Dictionary<string, string> whereData = new Dictionary<string, string> { { "Backend", _scannerName } };
             if (where != null)
             {
                 foreach (KeyValuePair<string, string> whereClause in where)
@@ -285,7 +281,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         {
             _databaseService.Update("CleanerItemsCache", data, new Dictionary<string, string>()
             {
-                { "Cleaner", _scannerName },
+                { "Backend", _scannerName },
                 { "RuleCategory", category },
                 { "RuleSubcategory", subcategory },
             });
@@ -301,7 +297,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             {
                 _databaseService.Delete("CleanerItemsCache", new Dictionary<string, string>()
                 {
-                    { "Cleaner", _scannerName },
+                    { "Backend", _scannerName },
                     { "RuleCategory", category },
                     { "RuleSubcategory", subcategory },
                 });
@@ -314,7 +310,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             {
                 _databaseService.Delete("CleanerItemsCache", new Dictionary<string, string>()
                 {
-                    { "Cleaner", _scannerName },
+                    { "Backend", _scannerName },
                 });
             }
         }

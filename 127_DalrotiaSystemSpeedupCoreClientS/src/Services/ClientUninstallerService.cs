@@ -276,7 +276,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
                 var clientAssemblyList = new System.Collections.ObjectModel.ReadOnlyCollection<string>(
                     new List<string> { fileName });
 
-                var assemblyLoadVerifier = new Dalrotia.Optimizer.Common.Tools.FileAuthentication.
+                var assemblyLoadVerifier = new Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication.
                     AssemblyLoadVerifier(AppDomain.CurrentDomain, Process.GetCurrentProcess().ProcessName, new[] { dalrotiaSubjectName, dalrotiaSubjectName2 });
 
                 // Result depends on the verifier accepting one of the two subject names given.

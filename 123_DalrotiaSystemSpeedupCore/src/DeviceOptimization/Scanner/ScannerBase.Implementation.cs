@@ -171,6 +171,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
           : 0;
       };
 
+      list = list.Select(item => ToTableRow(item, scannerData.ScanResultsTableName)).ToList();
+
       // SkipItemFromResults also strips the ModifiedTime field, so this must run before the insert
       // to keep that column out of the table.
       list = list.Where(item => !SkipItemFromResults(item)).ToList();
@@ -209,6 +211,25 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
       {
         DatabaseService.BulkInsert(scannerData.ScanResultsTableName, list);
       }
+    }
+
+    /// <summary>
+    /// The scanners name a row's values as the older result tables did (IsChecked, Size, SearchKey, CleanerBackend);
+    /// the tables the database module creates (101) hold them as RuleChecked/UserChecked, FileSize, EntryKey and
+    /// Backend, and an insert naming a column that a table lacks fails. ModifiedTime is kept for SkipItemFromResults.
+    /// </summary>
+    private static Dictionary<string, string> ToTableRow(Dictionary<string, string> item, string tableName)
+    {
+      string Value(string name) => item.TryGetValue(name, out var value) ? value ?? "" : "";
+      IDatabaseTable table = tableName == CleanerRegistryItemsTable.Name ? new CleanerRegistryItemsTable()
+        : tableName == CleanerDatabaseItemsTable.Name ? (IDatabaseTable)new CleanerDatabaseItemsTable() : new CleanerFileItemsTable();
+      var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString())) { "ModifiedTime" };
+      var row = item.Where(field => columns.Contains(field.Key)).ToDictionary(field => field.Key, field => field.Value);
+      var rename = new[] { Tuple.Create("RuleChecked", "IsChecked"), Tuple.Create("UserChecked", "IsChecked"), Tuple.Create("FileSize", "Size"),
+        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend") };
+      foreach (var name in rename.Where(name => columns.Contains(name.Item1) && Value(name.Item1) == ""))
+        row[name.Item1] = Value(name.Item2);
+      return row;
     }
 
     protected void ClearDb(string tableName)
