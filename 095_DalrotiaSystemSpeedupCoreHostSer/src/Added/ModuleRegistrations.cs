@@ -44,11 +44,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private void RegisterServices()
         {
             Container.RegisterType<IConnectionServiceHost, HostConnectionService>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<ISettingsServiceHost, SettingsService>(new ContainerControlledLifetimeManager());
+            // One settings service, also under 119's ISettingsService, by which MaintenanceScheduledTask and StartupGuardService ask.
+            Container.RegisterType<SettingsService>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ISettingsServiceHost, SettingsService>();
+            Container.RegisterType<ISettingsService, SettingsService>();
             Container.RegisterType<ISchedulerService, SchedulerService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ICleanOptimizedStartupEntries, BootProtectService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<ILicenseServiceHost, LicenseService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IFileShredderServiceHost, FileShredderService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IPartitionShredderServiceHost, PartitionShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IStatisticsServiceHost, StatisticsService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IExclusionListServiceHost, ExclusionListService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IMixpanelServiceHost, MixpanelService>(new ContainerControlledLifetimeManager());
@@ -100,6 +104,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Container.RegisterType<IRepairServiceHost, RepairService>(cleanerName.ToString(), new ContainerControlledLifetimeManager(),
                         new InjectionConstructor(RepairService.FeaturesOf(cleanerName)));
                 Container.RegisterType<IResultItemsServiceHost, HostResultItemsService>(new ContainerControlledLifetimeManager());
+                // A results page's categories and items per scanner (the client proxies ask by the cleaner's name).
+                Container.RegisterType<ICleanerItemsServiceHost, JunkItemsService>(CleanerName.Junk.ToString(), new ContainerControlledLifetimeManager());
+                Container.RegisterType<ICleanerItemsServiceHost, RegistryItemsService>(CleanerName.Registry.ToString(), new ContainerControlledLifetimeManager());
+                Container.RegisterType<ICleanerItemsServiceHost, PrivacyItemsService>(CleanerName.Privacy.ToString(), new ContainerControlledLifetimeManager());
             }
             catch (Exception exception)
             {
