@@ -106,6 +106,24 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.True(_main.BlockMainMenu);
         }
 
+        // File finders: the free-up-space board opens a finder's wizard on its first page, and the wizard's way back
+        // (ExitToDashboard) shows the board again.
+        [Fact]
+        public void FreeUpSpaceBoardOpensFinderThatExitsToIt()
+        {
+            _c.RegisterType<object, LargeFileFinderMainViewModel>("LargeFileFinderMainViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterInstance<object>("FreeUpSpaceBoard", new FreeUpSpaceBoard());
+
+            _c.Resolve<FreeUpSpaceBoardViewModel>().LargeFileFinderCommand.Execute(null);
+            var finder = (LargeFileFinderMainViewModel)_c.Resolve<object>("LargeFileFinderMainViewModel");
+            Assert.IsType<LargeFileFinderMain>(_main.ActivePage);
+            Assert.NotNull(finder.ActivePage);
+
+            finder.ExitToDashboard(true);
+            Assert.IsType<FreeUpSpaceBoard>(_main.ActivePage);
+            Assert.Null(finder.ActivePage);
+        }
+
         private class FakePowerMode : IPowerModeServiceClient
         {
             public DefaultResponse QuerySchemes() => new DefaultResponse();
@@ -132,5 +150,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         private class BootOptimizer { }
         private class BootOptimizerDashboard { }
         private class LargeFileFinderMain { }
+        private class FreeUpSpaceBoard { }
     }
 }
