@@ -47,9 +47,9 @@ namespace Dalrotia.OE.WinCore
                 return string.Empty;
             }
 
-            // The "data" child is itself a JSON string, so it is parsed again before "checksum" is
-            // read.
-            return JsonSerializer.DeserializeFromString<JsonObject>(manifest.Child("data")).Child("checksum");
+            // The "data" value is itself a JSON text, so it is parsed again before "checksum" is
+            // read (the value, not Child's escaped text).
+            return JsonSerializer.DeserializeFromString<JsonObject>(manifest["data"]).Child("checksum");
         }
 
         private bool ManifestContainsNoChecksum(JsonObject manifestData)

@@ -47,12 +47,14 @@ namespace Dalrotia.OE.Tests
         public void ManifestIsCachedAndUnsignedManifestIsRefused()
         {
             var storage = new ManifestStorage(new DataStorage(Path.Combine(dir, "manifest.avdata")));
-            var manifest = "{\"data\":\"{\\\"apps\\\":[]}\",\"signature\":\"" + Convert.ToBase64String(new byte[256]) + "\"}";
+            var manifest = "{\"data\":\"{\\\"checksum\\\":\\\"c1\\\",\\\"apps\\\":[]}\",\"signature\":\"" + Convert.ToBase64String(new byte[256]) + "\"}";
             Assert.True(storage.WriteManifestData(manifest));
 
             var loaded = storage.LoadManifestData();
-            Assert.Equal("{\"apps\":[]}", loaded["data"]);
+            Assert.Equal("{\"checksum\":\"c1\",\"apps\":[]}", loaded["data"]);
             Assert.False(new ManifestSignatureValidator().IsSignatureValid(loaded));
+            // The backend's update check carries the cached manifest's checksum.
+            Assert.Equal("c1", new ManifestCheckUpdateMessagePayloadFactory(storage).CreateUpdateMessagePayload(false).ManifestChecksum);
         }
 
         // Job 3: offline events are queued and sent once the connection monitor reports the machine online.
