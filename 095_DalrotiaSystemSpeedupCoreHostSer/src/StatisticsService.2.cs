@@ -9,29 +9,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using Log = Dalrotia.SystemSpeedup.Core.Common.Library.Log;
+	using LogModule = Dalrotia.SystemSpeedup.Core.Common.Library.LogModule;
 
-	public class StatisticsService : HostBaseService
+	public partial class StatisticsService : IStatisticsService
 	{
 		public ICleanerScores CleanerScores { get; set; }
-		public IDatabaseService DatabaseService { get; set; }
 
 		#region Service methods
-
-		/// <summary>
-		/// Reads one row of the CleanerStatistics table by key; a missing key yields defaultValue,
-		/// and only the first matching row is used.
-		/// </summary>
-		private long GetStatisticsTableValue(string key, long defaultValue)
-		{
-			Dictionary<string, string> args = new Dictionary<string, string>();
-			args.Add("Key", key);
-			DatabaseBackendExecuteResults results = DatabaseService.Select("CleanerStatistics", args);
-			if (results.Any())
-			{
-				return TableHelper.ToLong(results[0]["Value"]);
-			}
-			return defaultValue;
-		}
 
 		/// <summary>
 		/// Maps the repair filter to the pair of keys (item count, size) recorded for that filter;
@@ -71,6 +56,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		#endregion Service methods
 
 		#region IStatisticsService implementation
+
+		/// <summary>
+		/// 119's IStatisticsService (the host's maintenance task asks by that name): the host's statistics hold no connection to close.
+		/// </summary>
+		public DefaultResponse Disconnect()
+		{
+			return new DefaultResponse { Response = EResponse.Success };
+		}
 
 		/// <summary>
 		/// Keys are per scanner: the scanner name is prefixed to each key.
@@ -116,46 +109,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		{
 			return new StatisticsGetScoresResponse
 			{
-				Response = EResponse.Ok,
-				Disk = CleanerScores.CalcDiskScore(),
-				Performance = CleanerScores.CalcPerformanceScore(),
-				Privacy = CleanerScores.CalcPrivacyScore()
-			};
-		}
-
-		public StatisticsGetCleanerResponse GetCleaner(StatisticsGetCleanerArgs args)
-		{
-			Tuple<string, string> lastScanFoundKeys = GetLastScanFoundKeys(args.Filter);
-			return new StatisticsGetCleanerResponse
-			{
-				Response = EResponse.Ok,
-				LastScanTimestamp = TimestampHelper.UnixTimestampToDateTime(
-					GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanTimestamp, 0)),
-				LastRepairTimestamp = TimestampHelper.UnixTimestampToDateTime(
-					GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastRepairTimestamp, 0)),
-				LastScanCanceled = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanCanceled, 0) == 1,
-				LastRepairCanceled = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastRepairCanceled, 0) == 1,
-				LastScanFoundItems = GetStatisticsTableValue(args.Name + lastScanFoundKeys.Item1, 0),
-				LastScanFoundSize = GetStatisticsTableValue(args.Name + lastScanFoundKeys.Item2, 0),
-				LastRepairRepairedItems = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastRepairRepairedItems, 0),
-				LastRepairRepairedSize = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastRepairRepairedSize, 0),
-				LastScanMode = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanMode, (long)ScanMode.Diagnostic),
-				LastScanTotalItems = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanTotalItems, 0),
-				LastScanTotalSize = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanTotalSize, 0),
-				LastScanProduct = (LicenseProduct)GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScanProduct, (long)LicenseProduct.Flex),
-				LastScore = GetStatisticsTableValue(args.Name + StatisticsServiceKey.LastScore, -1),
-				InitialScore = GetStatisticsTableValue(args.Name + StatisticsServiceKey.InitialScore, -1)
-			};
-		}
-
-		public StatisticsGetTotalResponse GetTotal()
-		{
-			return new StatisticsGetTotalResponse
-			{
-				Response = EResponse.Ok,
-				JunkPrivacyDataRemoved = GetStatisticsTableValue(StatisticsServiceKey.TotalJunkPrivacyDataRemoved, 0),
-				RegistryIssuesSolved = GetStatisticsTableValue(StatisticsServiceKey.TotalRegistryIssuesSolved, 0),
-				JunkPrivacyIssuesRemoved = GetStatisticsTableValue(StatisticsServiceKey.TotalJunkPrivacyIssuesRemoved, 0)
+				// The scores' calculation (ICleanerScores.CalcDiskScore/CalcPerformanceScore/CalcPrivacyScore) is
+				// declared nowhere: the dashboard keeps its default scores.
+				Response = EResponse.NotSupported
 			};
 		}
 

@@ -13,7 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     /// Reads and caches nothing: every statistic is fetched from the "CleanerStatistics" key/value
     /// table on each call, so results always reflect the latest stored values.
     /// </summary>
-    public class StatisticsService : HostBaseService, IStatisticsServiceHost
+    public partial class StatisticsService : HostBaseService, IStatisticsServiceHost
     {
         [Dependency]
         public IDatabaseService DatabaseService { get; set; }
@@ -86,7 +86,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 Response = EResponse.Success,
                 TotalCleanerRepairedSize = GetStatisticsTableValue(StatisticsServiceKey.TotalRepairRepairedSize, 0),
-                TotalCleanerIssuesSolved = GetStatisticsTableValue(StatisticsServiceKey.TotalRepairIssuesSolved, 0)
+                TotalCleanerIssuesSolved = GetStatisticsTableValue(StatisticsServiceKey.TotalRepairIssuesSolved, 0),
+                JunkPrivacyDataRemoved = GetStatisticsTableValue(StatisticsServiceKey.TotalJunkPrivacyDataRemoved, 0),
+                RegistryIssuesSolved = GetStatisticsTableValue(StatisticsServiceKey.TotalRegistryIssuesSolved, 0),
+                JunkPrivacyIssuesRemoved = GetStatisticsTableValue(StatisticsServiceKey.TotalJunkPrivacyIssuesRemoved, 0)
             };
         }
 

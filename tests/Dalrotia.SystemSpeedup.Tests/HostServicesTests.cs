@@ -69,20 +69,35 @@ namespace Dalrotia.SystemSpeedup.Tests
             finally { File.Delete(marker); }
         }
 
-        [Fact] // maintenance task: 119's ISettingsService is the host's settings service, so the task's period setting is read
-        public void Maintenance_task_reads_its_settings_through_the_host_settings_service()
+        [Fact] // maintenance task: reads its settings (119's ISettingsService) and the junk found (IStatisticsService); an unlicensed machine is only notified
+        public void Maintenance_task_notifies_of_issues_over_its_thresholds()
         {
             var settings = _container.Resolve<ISettingsServiceHost>();
             settings.Init();
             Assert.Same(settings, _container.Resolve<ISettingsService>());
             settings.SetValue(new SettingsSetArgs { Section = SettingsSections.SystemCare, Key = "MaintenanceTaskPeriod", Value = "30" });
+            settings.SetValue(new SettingsSetArgs { Section = SettingsSections.SystemCare, Key = SystemCareKeys.MaintenanceMode, Value = "3" }); // clean, were it licensed
+            var db = _container.Resolve<IDatabaseService>();
+            DbAccessHelper.WriteLongValue(db, "CleanerStatistics", "JunkLastScanFoundItems", 40);
+            DbAccessHelper.WriteLongValue(db, "CleanerStatistics", "PrivacyLastScanFoundItems", 20);
+            DbAccessHelper.WriteLongValue(db, "CleanerStatistics", "JunkLastScanFoundSize", 4096);
+            var file = Path.Combine(Dalrotia.SystemSpeedup.Core.Common.Library.UserModeHelper.FullSessionDir, "issues.inf");
+            File.Delete(file);
             try
             {
                 var task = (ScheduledTaskBase)ScheduledTaskFactory.Create(new ScheduledTaskArgs { TaskId = ScheduledTaskId.PeriodicCheckForMaintenance }, _container);
                 Assert.True(task.PeriodInSec);
                 Assert.Equal(30, task.Period);
+                task.Start();
+                Assert.Equal("60\r\n4096", File.ReadAllText(file));
             }
-            finally { Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true)?.DeleteValue("MaintenanceTaskPeriod", false); }
+            finally
+            {
+                File.Delete(file);
+                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true);
+                key?.DeleteValue("MaintenanceTaskPeriod", false);
+                key?.DeleteValue(SystemCareKeys.MaintenanceMode, false);
+            }
         }
 
         private static Dictionary<string, string> FileRow(string backend, string subcategory, string name, long size) => new Dictionary<string, string>

@@ -54,6 +54,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Container.RegisterType<IFileShredderServiceHost, FileShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IPartitionShredderServiceHost, PartitionShredderService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IStatisticsServiceHost, StatisticsService>(new SessionControlledLifetimeManager(Container));
+            Container.RegisterType<IStatisticsService, StatisticsService>(new SessionControlledLifetimeManager(Container)); // 119's, by which MaintenanceScheduledTask asks
             Container.RegisterType<IExclusionListServiceHost, ExclusionListService>(new SessionControlledLifetimeManager(Container));
             Container.RegisterType<IMixpanelServiceHost, MixpanelService>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IDesktopCleanerServiceHost, DesktopCleanerService>(new SessionControlledLifetimeManager(Container));

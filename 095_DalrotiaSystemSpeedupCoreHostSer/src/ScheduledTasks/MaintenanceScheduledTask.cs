@@ -109,7 +109,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
             var maintenanceMode = ReadSetting(SystemCareKeys.MaintenanceMode, Defaults.MaintenanceMode);
 
             // Check license for cleanup
-            var licenseService = Container.Resolve<ILicenseService>();
+            var licenseService = Container.Resolve<ILicenseServiceHost>(); // the host's licence service (GetFeature)
             // A missing license service, or a SystemCare feature that is not fully available,
             // forces mode 0. Mode 0 means notify only.
             if (licenseService == null ||
