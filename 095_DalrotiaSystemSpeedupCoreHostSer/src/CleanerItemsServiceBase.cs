@@ -449,7 +449,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		{
             Log.Info(LogModules, "SetAllCategoryChecked <" + GetType().Name + "> " + args.Value);
 
-            _checkedStore.SetAllCategories(args.Value);
+            _checkedStore.SetAllCategories(args.Value, new Dictionary<string, string> { { "Backend", Name } }); // this scanner's categories only
 
             // Update all currently shown strays if check all
 		    if (args.Value)
@@ -468,7 +468,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		            }
 		        }
 
-		        var whereDict2 = new Dictionary<string, string>();
+		        var whereDict2 = new Dictionary<string, string> { { "Backend", Name } }; // this scanner's rows of the shared results table
                 if (!args.IncludeExpertCategories)
                     whereDict2.Add("RuleChecked", TableHelper.FromBool(true));
 
@@ -516,13 +516,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
 
             // Set all entries checked which are not set as default
-            _checkedStore.SetAllCategories(true, whereShown);
+            _checkedStore.SetAllCategories(true, new Dictionary<string, string>(whereShown) { { "Backend", Name } });
 
             // Set all items in db checked which are not in show list
             foreach (var entry in _resultsCache.GetAllEntries(whereShown))
             {
                 var whereHidden = new Dictionary<string, string> 
                 { 
+                    { "Backend", Name },
                     { "RuleCategory", entry["RuleCategory"] },
                     { "RuleSubcategory", entry["RuleSubcategory"] },
                     { "RuleChecked", TableHelper.FromBool(false) },
@@ -540,7 +541,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Update db table
             DatabaseService.Update(ScanResultsTableName,
                 new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(true) } },
-                new Dictionary<string, string> { { "RuleChecked", TableHelper.FromBool(false) }, { "Warning", "" } });            
+                new Dictionary<string, string> { { "Backend", Name }, { "RuleChecked", TableHelper.FromBool(false) }, { "Warning", "" } });            
 
             // Update all currently shown non warning categories
             _resultsCache.UpdateEntries(new Dictionary<string, string>

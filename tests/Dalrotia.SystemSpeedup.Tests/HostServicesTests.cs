@@ -131,6 +131,12 @@ namespace Dalrotia.SystemSpeedup.Tests
             items.SetSubcategoryChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = false });
             Assert.False(query().Single(c => c.Caption == "STR_SUB_A").Checked);
             Assert.True(query().Single(c => c.Caption == "STR_SUB_B").Checked);
+
+            // checking all of one scanner's categories checks its rows only, not the other scanner's in the shared table
+            db.Update("CleanerFileItems", new Dictionary<string, string> { { "UserChecked", "0" } }, new Dictionary<string, string> { { "Backend", "Privacy" } });
+            items.SetAllCategoryChecked(new CleanerItemsQuerySetValuesArgs { Value = true, IncludeExpertCategories = true });
+            Assert.True(query().Single(c => c.Caption == "STR_SUB_A").Checked);
+            Assert.Equal("0", db.Select("CleanerFileItems", new Dictionary<string, string> { { "Backend", "Privacy" } })[0]["UserChecked"]);
         }
 
         [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers
