@@ -64,8 +64,9 @@ namespace Dalrotia.Optimizer.UI.Views
 		public IUnityContainer Container
 		{
 			// Unity property injection resolves the view model by name from the popup type, e.g.
-			// BootTime gives "BootTimeViewModel", so a registration with that name must exist.
-			set { DataContext = value.Resolve<object>(m_popupType + "ViewModel"); }
+			// BootTime gives "BootTimeViewModel", so a registration with that name must exist; the startup guard's is
+			// registered as StartupGuardWindowViewModel (its manager in the popup app).
+			set { DataContext = value.Resolve<object>((m_popupType == PopupDialogType.StartupGuard ? nameof(PopupDialogType.StartupGuardWindow) : m_popupType.ToString()) + "ViewModel"); }
 		}
 
 		public PopupDialog()

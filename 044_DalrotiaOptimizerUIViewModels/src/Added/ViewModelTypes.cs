@@ -121,9 +121,14 @@ namespace Dalrotia.Optimizer.UI.Common
     [AttributeUsage(AttributeTargets.All)]
     public sealed class UsedImplicitlyAttribute : Attribute { }
 
+    /// <summary>
+    /// The startup guard popup is one type under three names: the host starts it as StartupGuardWindow (BootWatchService),
+    /// the popup's manager shows STARTUP_GURAD, the popup window and its view model read StartupGuard.
+    /// </summary>
     public enum PopupDialogType
     {
-        None, Issues, IssuesPopup, JunkAndIssues, StartupGuard, STARTUP_GURAD, StartupGuardNotification, ResultStartupGuard,
+        None, Issues, IssuesPopup, JunkAndIssues, StartupGuard, STARTUP_GURAD = StartupGuard, StartupGuardWindow = StartupGuard,
+        StartupGuardNotification, ResultStartupGuard,
         Restarts, RestartsPopup, BootTime, BootTimePopup, BootTimeResult, Incompatible, LicenseExpired, LicenseExpiredPopup,
         LowOnHardDiskPopup, LowOnMemoryPopup, ProductUpdateNotification, RebootNotification, CareResultsNotification,
         CareUnfinishedNotification, WebFilter

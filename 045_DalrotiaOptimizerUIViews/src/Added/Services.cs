@@ -1,7 +1,11 @@
 // Added: the message-box and dialog services the view models resolve (IMessageBox, IDialogService), declared
 // nowhere in the Optimizer (SystemSpeedup's 107 and PrivacyPal's 060 hold their own MessageBoxService).
+using System;
 using System.Windows;
+using System.Windows.Threading;
 using Dalrotia.Optimizer.UI.Common;
+using Dalrotia.Optimizer.UI.Common.Messaging;
+using Dalrotia.Optimizer.UI.ViewModels;
 using Microsoft.Practices.Unity;
 using MessageBoxButton = Dalrotia.Optimizer.UI.Common.MessageBoxButton;
 using MessageBoxImage = Dalrotia.Optimizer.UI.Common.MessageBoxImage;
@@ -10,9 +14,15 @@ using MessageBoxResult = Dalrotia.Optimizer.UI.Common.MessageBoxResult;
 
 namespace Dalrotia.Optimizer.UI.Views
 {
-    /// <summary>The system message box: true for OK/Yes, false for No/Cancel, null when closed otherwise.</summary>
+    /// <summary>
+    /// The system message box, or with custom content the app's own (MessageBoxDialog): true for OK/Yes, false for
+    /// No/Cancel, null when closed otherwise.
+    /// </summary>
     public class MessageBoxService : IMessageBox
     {
+        [Dependency]
+        public IUnityContainer Container { get; set; }
+
         public bool? Show(string messageBoxText, MessageBoxButton button) => Show(messageBoxText, button, MessageBoxImage.None);
 
         public bool? Show(string messageBoxText, MessageBoxButton button, MessageBoxImage icon) => Show(messageBoxText, button, icon, false);
@@ -24,7 +34,8 @@ namespace Dalrotia.Optimizer.UI.Views
         {
             var systemButton = button == MessageBoxButton.OKWithDoNotShowAgain ? System.Windows.MessageBoxButton.OK
                 : button == MessageBoxButton.OkCancelDoNotShow ? System.Windows.MessageBoxButton.OKCancel : (System.Windows.MessageBoxButton)button;
-            var result = owner is Window window
+            var result = customContent != null ? (System.Windows.MessageBoxResult)ShowWithContent(messageBoxText, button, icon, customContent)
+                : owner is Window window
                 ? System.Windows.MessageBox.Show(window, messageBoxText, Resources.Text.Localization.QuaneTo, systemButton, (System.Windows.MessageBoxImage)icon)
                 : System.Windows.MessageBox.Show(messageBoxText, Resources.Text.Localization.QuaneTo, systemButton, (System.Windows.MessageBoxImage)icon);
             switch (result)
@@ -38,6 +49,34 @@ namespace Dalrotia.Optimizer.UI.Views
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The custom content (the close-browsers list) inside the app's message box view, in a window of its own; the
+        /// calling (background) thread waits for a button or the content's CloseDialogMessage, closing the window cancels.
+        /// </summary>
+        private MessageBoxResult ShowWithContent(string messageBoxText, MessageBoxButton button, MessageBoxImage icon, object customContent)
+        {
+            var dialog = (MessageBoxDialogViewModel)Container.Resolve<object>("MessageBoxDialogViewModel");
+            var dispatcher = Container.Resolve<Dispatcher>();
+            Window window = null;
+            EventHandler closed = (s, e) => Messenger.Default.Send(new CloseDialogMessage { Result = MessageBoxResult.Cancel });
+            dispatcher.Invoke(() =>
+            {
+                dialog.Init(messageBoxText, button, icon, customContent);
+                window = (Window)Container.Resolve<object>("ModalDisplayWindow");
+                ((IHasContent)window).Content = Container.Resolve<object>("MessageBoxDialog");
+                window.Closed += closed;
+            });
+            dispatcher.BeginInvoke((Action)(() => window.ShowDialog()));
+            var result = dialog.ShowDialog();
+            dispatcher.Invoke(() =>
+            {
+                window.Closed -= closed;
+                ((IHasContent)window).Content = null;
+                window.Close();
+            });
+            return result;
         }
 
         /// <summary>Two titled buttons as Yes (0) and No (1); -1 when closed.</summary>
