@@ -51,6 +51,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 			set
 			{
 				_progressValue = value;
+				Update("ProgressValue");
 				Update("ActionText");
 			}
 		}

@@ -6,6 +6,7 @@ using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
 using Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Common;
+using Dalrotia.SystemSpeedup.UI.Resources.Text;
 using Dalrotia.SystemSpeedup.UI.ViewModels;
 using Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools;
 using Microsoft.Practices.Unity;
@@ -58,6 +59,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             main.OnShowView();
             main.DataShredderModel.StartShredding(new List<string> { @"C:\", @"D:\" }, ShredderMethods.Basic_Random_1_Pass, ShreddingFeature.freespace, "C, D");
             Assert.IsType<FreeSpaceShredderProgress>(main.ActivePage);
+            Assert.Equal(ShreddingFeature.freespace, service.Args.Feature); // the host's name for it; the pages show the shredder's texts
+            Assert.Equal(Localization.FreeSpaceShredderShreddingTitle, progress.ShreddingTitle);
             service.Report(@"D:\", 0.5);
             Assert.Equal(@"D:\", progress.ShreddingSubtitle);
             progress.CancelCommand.Execute(null);
@@ -76,6 +79,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             var service = new FakeUninstaller();
             c.RegisterInstance<IUninstallerServiceClient>(service);
             var page = c.Resolve<UninstallerProgressViewModel>();
+            var changed = new List<string>();
+            page.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
             page.Items = new List<ApplicationViewItem> { new ApplicationViewItem { Id = 1, Name = "a" }, new ApplicationViewItem { Id = 2, Name = "b" } };
 
             Assert.True(page.OnShowView());
@@ -86,6 +91,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.Null(page.Items[1].OperationSuccessful);
             Assert.Equal("b", page.ProgressText);
             Assert.Equal(50, page.ProgressValue);
+            Assert.Contains("ProgressValue", changed); // the progress bar moves
         }
 
         // Settings (desktop cleaner page): a file type typed into the input box is cut to its extension, added to the

@@ -10,6 +10,16 @@ using Microsoft.Practices.Unity;
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 {
     /// <summary>
+    /// The shredders' texts (125) are keyed by the shredder's name (FreeSpaceShredderShredded, PartitionShredderShreddingTitle, …),
+    /// while the pages know it by the feature the service gets (freespace, partition).
+    /// </summary>
+    public static class ShreddingTexts
+    {
+        public static string Get(ShreddingFeature feature, string key) => Localization.ResourceManager.GetString(
+            (feature == ShreddingFeature.freespace || feature == ShreddingFeature.FreeSpaceWiper ? "FreeSpaceShredder" : "PartitionShredder") + key);
+    }
+
+    /// <summary>
     /// The wizard of one data shredder (Name is the feature): the model's pages map onto this shredder's views
     /// ("FreeSpaceShredderChoose", "...Progress", "...Result"); Parent goes back to the shredding board.
     /// </summary>
@@ -65,7 +75,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 
         public ShredderMethods SelectedMethod { get; set; } = ShredderMethods.Basic_Random_1_Pass;
 
-        public string Title => Localization.ResourceManager.GetString(Feature + "ShreddingTitle");
+        public string Title => ShreddingTexts.Get(Feature, "ShreddingTitle");
 
         public bool ShowAccept
         {

@@ -23,7 +23,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
         [Dependency]
         public Localization Texts { get; set; }
 
-        public string ShreddingTitle => Localization.ResourceManager.GetString(Feature + @"ShreddingTitle");
+        public string ShreddingTitle => ShreddingTexts.Get(Feature, "ShreddingTitle");
 
         public string ShreddingSubtitle
         {
@@ -32,7 +32,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
                 // Below the threshold the generic subtitle is shown instead of the partition name.
                 if (ProgressIsIndeterminate)
                 {
-                    return Localization.ResourceManager.GetString(Feature + @"ShreddingSubtitle");
+                    return ShreddingTexts.Get(Feature, "ShreddingSubtitle");
                 }
                 return _currentPartition;
             }

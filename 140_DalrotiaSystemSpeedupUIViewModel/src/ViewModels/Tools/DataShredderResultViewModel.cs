@@ -104,13 +104,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             // details straight away.
             if (noErrors && !DataShredderModel.IsCancelled && !inProgress)
             {
-                // The resource key is the enum name plus a suffix, so every ShreddingFeature value
-                // needs matching "Shredded", "FailedShred" and "ShreddedDisks" entries.
-                ShredderFinishedText = Localization.ResourceManager.GetString(Feature + "Shredded");
+                // The resource key is the shredder's name plus a suffix, so each shredder needs
+                // matching "Shredded", "FailedShred" and "ShreddedDisks" entries.
+                ShredderFinishedText = ShreddingTexts.Get(Feature, "Shredded");
             }
             else
             {
-                ShredderFinishedText = Localization.ResourceManager.GetString(Feature + "FailedShred");
+                ShredderFinishedText = ShreddingTexts.Get(Feature, "FailedShred");
                 ShowResult = true;
             }
 
@@ -133,7 +133,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 
             // Shows successful drives against all drives, e.g. 2 of 3 when one drive failed or was
             // cancelled.
-            ShredderDescriptionText = string.Format(Localization.ResourceManager.GetString(Feature + "ShreddedDisks"),
+            ShredderDescriptionText = string.Format(ShreddingTexts.Get(Feature, "ShreddedDisks"),
                 DataShredderModel.PartitionProgresses.Count(item => item.IsDone && item.Error == DeletionErrors.Success),
                 DataShredderModel.PartitionProgresses.Count);
 
