@@ -570,6 +570,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {
                         whereConditions = new Dictionary<string, string>
                         {
+                            { "Backend", Name },
                             { "RuleCategory", args.Category },
                             { "RuleSubcategory", args.Subcategory },
                             { "FileName", "! LIKE \"%" + EscapeSqlLiteral(args.Contains) + "%\"" }
@@ -579,6 +580,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {
                         whereConditions = new Dictionary<string, string>
                         {
+                            { "Backend", Name },
                             { "RuleCategory", args.Category },
                             { "RuleSubcategory", args.Subcategory }
                         };
@@ -742,8 +744,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // Update db table
             var results = DatabaseService.Update(ScanResultsTableName,
-                new Dictionary<string, string> { { "UserChecked", "!RuleChecked" } },
-                new Dictionary<string, string> { { "RuleCategory", args.Category }, { "RuleSubcategory", args.Subcategory } });
+                new Dictionary<string, string> { { "UserChecked", "?RuleChecked" } },
+                new Dictionary<string, string> { { "Backend", Name }, { "RuleCategory", args.Category }, { "RuleSubcategory", args.Subcategory } });
 
             // Rebuild cache
             if (results)

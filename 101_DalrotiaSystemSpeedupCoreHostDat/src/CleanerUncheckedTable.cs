@@ -15,8 +15,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Source,
         Checked,
         // used by the host services (095), declared nowhere
-        IsChecked,
-        ScanType,
         Setting,
         SettingsValueType,
         ValueBool

@@ -110,7 +110,7 @@ namespace Dalrotia.SystemSpeedup.Tests
         public void Cleaner_items_list_a_scans_categories_and_keep_unchecks()
         {
             var db = _container.Resolve<IDatabaseService>();
-            db.BulkInsert("CleanerFileItems", new List<Dictionary<string, string>> { FileRow("Junk", "STR_SUB_A", "a.tmp", 100), FileRow("Junk", "STR_SUB_A", "b.tmp", 50), FileRow("Junk", "STR_SUB_B", "c.tmp", 7), FileRow("Privacy", "STR_SUB_P", "p.tmp", 9) });
+            db.BulkInsert("CleanerFileItems", new List<Dictionary<string, string>> { FileRow("Junk", "STR_SUB_A", "a.tmp", 100), FileRow("Junk", "STR_SUB_A", "b.tmp", 50), FileRow("Junk", "STR_SUB_B", "c.tmp", 7), FileRow("Privacy", "STR_SUB_P", "p.tmp", 9), FileRow("Privacy", "STR_SUB_A", "q.tmp", 5) });
             var items = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Junk.ToString());
             Func<List<CleanerItemsSubcategoryData>> query = () =>
             {
@@ -129,6 +129,7 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(150, a.ItemsCheckedSize);
 
             items.SetSubcategoryChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = false });
+            db.Delete("CleanerItemsCache", new Dictionary<string, string> { { "Backend", "Junk" } }); // reopened after a new scan: the cache is rebuilt, the uncheck comes from the check store
             Assert.False(query().Single(c => c.Caption == "STR_SUB_A").Checked);
             Assert.True(query().Single(c => c.Caption == "STR_SUB_B").Checked);
 
@@ -136,7 +137,14 @@ namespace Dalrotia.SystemSpeedup.Tests
             db.Update("CleanerFileItems", new Dictionary<string, string> { { "UserChecked", "0" } }, new Dictionary<string, string> { { "Backend", "Privacy" } });
             items.SetAllCategoryChecked(new CleanerItemsQuerySetValuesArgs { Value = true, IncludeExpertCategories = true });
             Assert.True(query().Single(c => c.Caption == "STR_SUB_A").Checked);
-            Assert.Equal("0", db.Select("CleanerFileItems", new Dictionary<string, string> { { "Backend", "Privacy" } })[0]["UserChecked"]);
+
+            // a subcategory's check-all (and its recount) and reset touch this scanner's rows only, also where the other scanner has the same subcategory; reset gives the rule's value
+            items.SetAllSubcategoryItemsChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = true });
+            while (items.GetCheckAllSubItems().Response == EResponse.Running) Thread.Sleep(20);
+            Assert.Equal(2, query().Single(c => c.Caption == "STR_SUB_A").ItemsCount);
+            items.ResetAllSubcategoryItemsChecked(new CleanerItemsQuerySubcategoryItemsArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A" });
+            Assert.Equal(2, query().Single(c => c.Caption == "STR_SUB_A").ItemsChecked);
+            Assert.All(db.Select("CleanerFileItems", new Dictionary<string, string> { { "Backend", "Privacy" } }), r => Assert.Equal("0", r["UserChecked"]));
         }
 
         [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers

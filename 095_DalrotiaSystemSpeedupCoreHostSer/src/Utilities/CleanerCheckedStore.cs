@@ -8,7 +8,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 {
     /// <summary>
     /// Tracks which cleaner categories and items are unchecked. Category state lives in the shared
-    /// CleanerUnchecked table, tagged by scan type and by source (user or rule).
+    /// CleanerUnchecked table, tagged by content type and by source (user or rule).
     /// </summary>
     public class CleanerCheckedStore
     {
@@ -23,7 +23,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         public void Init(CleanerItemContent itemContent, IDatabaseService databaseService, ILicenseServiceHost licenseService)
         {
-            // The numeric enum value is stored in the ScanType column, while the table names below
+            // The numeric enum value is stored in the ContentType column, while the table names below
             // use the enum name.
             _itemContent = ((int)itemContent).ToString(); // make sure it is string
             _scanResultsTableName = $"Cleaner{itemContent}Items";
@@ -60,10 +60,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 // SetAllCategories.
                 var updateData = ruleEntries.Select(entry => new Dictionary<string, string>
                 {
-                    { CleanerUncheckedTableColumn.ScanType.ToString(), _itemContent.ToString() },
+                    { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent.ToString() },
                     { CleanerUncheckedTableColumn.EntryKey.ToString(), entry["RuleCategory"] + entry["RuleSubcategory"] },
                     { CleanerUncheckedTableColumn.Source.ToString(), SourceRule },
-                    { CleanerUncheckedTableColumn.IsChecked.ToString(), "0" }
+                    { CleanerUncheckedTableColumn.Checked.ToString(), "0" }
                 }).Where(item => !existedCategories.Contains(item[CleanerUncheckedTableColumn.EntryKey.ToString()])).ToList();
 
                 // Each row is matched on EntryKey alone, so an upsert can hit a row for the same
@@ -119,10 +119,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             {
                 new Dictionary<string, string>
                 {
-                    {CleanerUncheckedTableColumn.ScanType.ToString(), _itemContent},
+                    {CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent},
                     {CleanerUncheckedTableColumn.EntryKey.ToString(), entryKey},
                     {CleanerUncheckedTableColumn.Source.ToString(), SourceUser},
-                    {CleanerUncheckedTableColumn.IsChecked.ToString(), isChecked.FromBool()}
+                    {CleanerUncheckedTableColumn.Checked.ToString(), isChecked.FromBool()}
                 }
             };
 
@@ -145,10 +145,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 var entryKey = entry["RuleCategory"] + entry["RuleSubcategory"];
                 values.Add(new Dictionary<string, string>
                 {
-                    { CleanerUncheckedTableColumn.ScanType.ToString(), _itemContent },
+                    { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent },
                     { CleanerUncheckedTableColumn.EntryKey.ToString(), entryKey },
                     { CleanerUncheckedTableColumn.Source.ToString(), SourceUser },
-                    { CleanerUncheckedTableColumn.IsChecked.ToString(), isChecked.FromBool() }
+                    { CleanerUncheckedTableColumn.Checked.ToString(), isChecked.FromBool() }
                 });
 
                 conditions.Add(new Dictionary<string, string>
@@ -167,11 +167,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             // reseeded. Otherwise user rows go too.
             if (keepUserChoice)
             {
-                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string> { { CleanerUncheckedTableColumn.ScanType.ToString(), _itemContent }, { CleanerUncheckedTableColumn.Source.ToString(), SourceRule } });
+                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string> { { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent }, { CleanerUncheckedTableColumn.Source.ToString(), SourceRule } });
             }
             else
             {
-                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string> { { CleanerUncheckedTableColumn.ScanType.ToString(), _itemContent } });
+                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string> { { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent } });
             }
 
             CreateCategoryDefaults();
@@ -226,10 +226,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
             if (data.Any())
             {
-                var overallChecked = data.First()[CleanerUncheckedTableColumn.IsChecked.ToString()].ToBool();
+                var overallChecked = data.First()[CleanerUncheckedTableColumn.Checked.ToString()].ToBool();
                 foreach (var item in data.Where(item => item[CleanerUncheckedTableColumn.Source.ToString()].Equals(SourceUser)))
                 {
-                    overallChecked = item[CleanerUncheckedTableColumn.IsChecked.ToString()].ToBool();
+                    overallChecked = item[CleanerUncheckedTableColumn.Checked.ToString()].ToBool();
                 }
 
                 return overallChecked;

@@ -165,6 +165,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             {
                 Dictionary<string, string> entryDetector = new Dictionary<string, string>
                 {
+                    { "Backend", _scannerName },
                     { "RuleCategory", entry["RuleCategory"] },
                     { "RuleSubcategory", entry["RuleSubcategory"] }
                 };
@@ -176,12 +177,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 GetScanResultsStatistics(entryDetector, out tCount, out tSize, out cCount, out cSize);
                 // The age filter and the "UserChecked" key added by GetScanResultsStatistics are
                 // cache-table filters that do not exist as conditions there, so they are removed
-                // before the update and the Cleaner key is added.
+                // before the update.
                 if (entryDetector.ContainsKey("ModifiedTime")) {
                     entryDetector.Remove("ModifiedTime");
                 }
                 entryDetector.Remove("UserChecked");
-                entryDetector.Add("Backend", _scannerName);
 
                 this._databaseService.Update("CleanerItemsCache", new Dictionary<string, string>()
                 {
