@@ -104,8 +104,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 return DatabaseService.Select(_tableName,
                     new Dictionary<string, string>
                     {
-                        {"Id >= ", "!" + startIndex},
-                        {"Id < ", "!" + (startIndex + maxNumOfItems)}
+                        {"Id >= ", "?" + startIndex},
+                        {"Id < ", "?" + (startIndex + maxNumOfItems)}
                     });
             }
 

@@ -216,7 +216,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                     if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                     {
-                        whereConditions.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+                        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
                     }
 
 
@@ -258,7 +258,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				        {
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory},
-				            {args.SearchColumn, "! LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
+				            {args.SearchColumn, "? LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
 				        };
 				    }
 				    else
@@ -272,7 +272,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 				    if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
 				    {
-				        whereConditions.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+				        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
 				    }
 
 
@@ -307,7 +307,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				        {
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory},
-				            {args.SearchColumn, "! LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
+				            {args.SearchColumn, "? LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
 				        };
 				    }
 				    else
@@ -321,7 +321,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 				    if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
 				    {
-				        whereConditions.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+				        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
 				    }
 
 				    var categories = DatabaseService.SelectRange(ScanResultsTableName, whereConditions, 
@@ -366,7 +366,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 				    if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
 				    {
-				        whereConditions.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+				        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
 				    }
 
                     var subcategorySummary = DatabaseService.GetSubcategorySummary(ScanResultsTableName, whereConditions);
@@ -403,7 +403,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                     if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                     {
-                        whereConditions.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+                        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
                     }
 
 
@@ -573,7 +573,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             { "Backend", Name },
                             { "RuleCategory", args.Category },
                             { "RuleSubcategory", args.Subcategory },
-                            { "FileName", "! LIKE \"%" + EscapeSqlLiteral(args.Contains) + "%\"" }
+                            { "FileName", "? LIKE \"%" + EscapeSqlLiteral(args.Contains) + "%\"" }
                         };
                     }
                     else

@@ -29,7 +29,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			{
 				// A browser counts as selected when at least one cached privacy item in its
 				// category is checked.
-				var result = DatabaseService.SelectCount("CleanerItemsCache", new DatabaseBackendExecuteResultItem{ {"Cleaner","Privacy"}, {"RuleCategory" ,  browserName }, { "Checked", "1" }, {"CheckedItems", "!>0" }});
+				var result = DatabaseService.SelectCount("CleanerItemsCache", new DatabaseBackendExecuteResultItem{ {"Cleaner","Privacy"}, {"RuleCategory" ,  browserName }, { "Checked", "1" }, {"CheckedItems", "?>0" }});
 				return result > 0;
 			}
 			return false;

@@ -128,6 +128,12 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(150, a.ItemsSize);
             Assert.Equal(150, a.ItemsCheckedSize);
 
+            // the page's search counts the matching items (a raw SQL condition, in the database helper's form)
+            Assert.Equal(EResponse.Success, items.QuerySubcategoriesItemsCount(new CleanerItemsQuerySubcategoryItemsCountArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", SearchColumn = "FileName", SearchQuery = "b.t" }).Response);
+            CleanerItemsSubcategoriesCountResponse found;
+            while ((found = items.GetQuerySubcategoriesItemsCount()).Response == EResponse.Running) Thread.Sleep(20);
+            Assert.Equal(1, found.Count);
+
             items.SetSubcategoryChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = false });
             db.Delete("CleanerItemsCache", new Dictionary<string, string> { { "Backend", "Junk" } }); // reopened after a new scan: the cache is rebuilt, the uncheck comes from the check store
             Assert.False(query().Single(c => c.Caption == "STR_SUB_A").Checked);

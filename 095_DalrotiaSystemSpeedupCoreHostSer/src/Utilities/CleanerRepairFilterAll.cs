@@ -24,7 +24,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             var where = new DatabaseBackendExecuteResultItem();
             if (skip_created_within_enabled)
             {
-                where.Add("ModifiedTime", "!<DATE('now','-" + skip_created_with + " days')");
+                where.Add("ModifiedTime", "?<DATE('now','-" + skip_created_with + " days')");
             }
 
             CustomWhereStatements(where);

@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     // week pass).
                     if (skipCreatedEnabled)
                     {
-                        where.Add("ModifiedTime", $"!<DATE('now','-{skipCreatedDays} days')");
+                        where.Add("ModifiedTime", $"?<DATE('now','-{skipCreatedDays} days')");
                     }
 
                     // Count and size come from the same filter, so the totals match the returned

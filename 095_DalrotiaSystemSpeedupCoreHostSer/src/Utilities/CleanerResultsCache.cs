@@ -98,7 +98,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                             // the same filter so that repaired rows match rebuilt ones.
                             if (ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                             {
-                                entryDetector.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+                                entryDetector.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
                             }
 
                             long tCount, tSize, cCount, cSize;
@@ -171,7 +171,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                 };
                 if (ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                 {
-                    entryDetector.Add("ModifiedTime", "!<DATE('now','-" + ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
+                    entryDetector.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(_settingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
                 }
                 long tCount, tSize, cCount, cSize;
                 GetScanResultsStatistics(entryDetector, out tCount, out tSize, out cCount, out cSize);

@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         private void Load(string table, HashSet<string> locations)
         {
             locations.Clear();
-            _databaseService.Delete(table, new Dictionary<string, string> { { "ExcludedAt", "! < '" + TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_expMinutes)) + "'" } });
+            _databaseService.Delete(table, new Dictionary<string, string> { { "ExcludedAt", "? < '" + TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_expMinutes)) + "'" } });
             foreach (var row in _databaseService.Select(table, new Dictionary<string, string>())) locations.Add(row["Location"]);
         }
     }
