@@ -18,6 +18,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             // Registers view models so they can be resolved as object by name, as done with
             // "MainWindowViewModel".
             Register<object, ViewModel2>(true);
+            // The defragmenter's done page (view DefragmenterDone) is this version's DefragmenterFinishedViewModel.
+            Container.RegisterType<object, ViewModels.Tools.DefragmenterFinishedViewModel>("DefragmenterDoneViewModel", new ContainerControlledLifetimeManager());
             Container.RegisterInstance(new Localization());
         }
     }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows.Threading;
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
@@ -123,6 +124,76 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.IsType<FreeUpSpaceBoard>(_main.ActivePage);
             Assert.Null(finder.ActivePage);
         }
+
+        // Defragmenter: the optimize page, sent the analysed drives (as the drives page's Defrag sends them), has the host's
+        // defragmenter (095, through 127's proxy) optimise each for the user and follows the host's status to the end of
+        // the run, then hands the drives to the done page. The native defrag engine can't run under Mono, so the host's
+        // run waits on it until the page's Cancel ends it.
+        [Fact]
+        public void DefragmenterOptimizeRunsTheDrivesOnTheHost()
+        {
+            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ssui-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            var host = new UnityContainer();
+            host.RegisterType<IModule, Core.Host.Database.Module>(typeof(Core.Host.Database.Module).FullName, new ContainerControlledLifetimeManager());
+            var db = (Core.Host.Database.Module)host.Resolve<IModule>(typeof(Core.Host.Database.Module).FullName);
+            db.DatabaseName = System.IO.Path.Combine(dir, "brain.sqlite");
+            db.Initialize();
+            host.Resolve<Core.Host.Services.Module>().Initialize();
+            _c.RegisterInstance<IClientCommunicationService>(new HostLoopback(host));
+            _c.RegisterType<IMessageBox, Views.MessageBoxService>(new ContainerControlledLifetimeManager());
+            _c.RegisterType<object, DefragmenterOptimizeViewModel>("DefragmenterOptimizeViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterType<object, DefragmenterMainViewModel>("DefragmenterMainViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterInstance<object>("DefragmenterDone", new DefragmenterDone());
+            var page = (DefragmenterOptimizeViewModel)_c.Resolve<object>("DefragmenterOptimizeViewModel"); // as its view takes it
+            DefragmenterOptimizeResultsMessage done = null;
+            Messenger.Default.Register<DefragmenterOptimizeResultsMessage>(this, m => done = m);
+            var polls = 0;
+            page.PropertyChanged += (s, e) => polls++;
+
+            Messenger.Default.Send(new StartDefragmenterOptimizeMessage { Drives = new System.Collections.Generic.List<DefragmenterDriveInformation> { new DefragmenterDriveInformation { Letter = 'C' } } });
+            var status = host.Resolve<IDefragmenterServiceHost>().GetStatus();
+            Assert.Equal(EResponse.Busy, status.Response);
+            Assert.Equal(DefragRequester.DiskDefragmenter, status.Requester);
+            Assert.Equal(Core.Common.Library.Defragmenter.DefragmenterMode.Repair, Assert.Single(status.Drives, d => d.Drive == 'C').Mode);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => polls > 2, 10000)); // the page follows the run
+
+            page.CancelCommand.Execute(null);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => done != null, 10000));
+            Assert.Equal(new[] { 'C' }, done.Drives);
+            var defragmenter = (DefragmenterMainViewModel)_c.Resolve<object>("DefragmenterMainViewModel");
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => // the page goes on to the done page on the UI thread
+            {
+                var frame = new DispatcherFrame();
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (System.Action)(() => frame.Continue = false));
+                Dispatcher.PushFrame(frame);
+                return defragmenter.ActivePage is DefragmenterDone;
+            }, 10000));
+            Assert.Equal(100, page.Progress);
+            status = host.Resolve<IDefragmenterServiceHost>().GetStatus();
+            Assert.NotEqual(EResponse.Busy, status.Response);
+            Assert.True(status.Drives.Single().IsCanceled);
+            host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
+            System.IO.Directory.Delete(dir, true);
+        }
+
+        /// <summary>The pipe to the host program in-process: each request goes to the host's own service by its method's name.</summary>
+        private class HostLoopback : IClientCommunicationService
+        {
+            private readonly IUnityContainer _host;
+            public HostLoopback(IUnityContainer host) { _host = host; }
+            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
+            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
+            public bool IsConnected() => true;
+            public T SendRequest<T>(System.Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
+            {
+                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
+                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
+            }
+        }
+
+        private class DefragmenterDone { }
 
         private class FakePowerMode : IPowerModeServiceClient
         {

@@ -163,7 +163,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public DefragRequester Requester;
             public DefragmenterGetStatusResponse GetStatus() => new DefragmenterGetStatusResponse
             {
-                Response = EResponse.Running, Requester = Requester,
+                Response = EResponse.Busy, Requester = Requester,
                 Drives = new List<DefragmenterDriveStatus> { new DefragmenterDriveStatus { Drive = 'C', Mode = Dalrotia.SystemSpeedup.Core.Common.Library.Defragmenter.DefragmenterMode.Analysis } }
             };
             public DefaultResponse Start(StartDefragmenterArgs args) => null;

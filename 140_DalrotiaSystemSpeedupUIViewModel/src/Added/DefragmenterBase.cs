@@ -60,18 +60,18 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             return response.Response == EResponse.Success ? response.Drives : null;
         }
 
-        /// <summary>A run the user started on this screen, with a drive being analysed.</summary>
+        /// <summary>A run the user started on this screen, with a drive being analysed (the host answers Busy while a run goes on).</summary>
         public static bool IsAnalyzeRunning(IDefragmenterServiceClient defragmenterService)
         {
             var status = defragmenterService.GetStatus();
-            return status != null && status.Response == EResponse.Running && status.Requester == DefragRequester.DiskDefragmenter
+            return status != null && status.Response == EResponse.Busy && status.Requester == DefragRequester.DiskDefragmenter
                    && status.Drives.Any(drive => drive.AnalysingMode);
         }
 
         public static bool IsOptimizeRunning(IDefragmenterServiceClient defragmenterService)
         {
             var status = defragmenterService.GetStatus();
-            return status != null && status.Response == EResponse.Running && status.Requester == DefragRequester.DiskDefragmenter
+            return status != null && status.Response == EResponse.Busy && status.Requester == DefragRequester.DiskDefragmenter
                    && status.Drives.Any(drive => drive.OptimizingMode);
         }
 

@@ -344,7 +344,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
 
     public class DefragmenterAnalyzeResultsMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
 
-    public class DefragmenterOptimizeResultsMessage { public List<DefragmenterDriveInformation> Drives { get; set; } }
+    public class DefragmenterOptimizeResultsMessage { public List<char> Drives { get; set; } }
 
     public class StartDefragmenterAnalyzeMessage { public List<char> Drives { get; set; } }
 

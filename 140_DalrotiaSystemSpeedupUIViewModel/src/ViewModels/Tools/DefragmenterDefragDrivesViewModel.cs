@@ -100,7 +100,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools {
 						var respOptions = DefragmenterService.GetStatus();
 						// A defrag already running for this same requester does not block; only a
 						// run started by another requester shows the warning and stops here.
-						if (respOptions.Response == EResponse.Running && respOptions.Requester != DefragRequester.Defragmenter) {
+						if (respOptions.Response == EResponse.Busy && respOptions.Requester != DefragRequester.Defragmenter) {
 							// The message box is shown through TaskFactory instead of inline, so
 							// the command handler returns right away.
 							TaskFactory.Start("ShowDefragmenterIsRunningText",
