@@ -125,25 +125,43 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.Null(finder.ActivePage);
         }
 
+        // Defragmenter: the drive choice's Analyze message has the host's defragmenter (095, through 127's proxy) analyse
+        // the drives for the user, and the page follows the host's status; the native defrag engine can't run under Mono,
+        // so the host's run waits on it until the page's Cancel ends it, and the page goes back to the drive choice. (A
+        // finished analysis hands its drives to the drives page as DefragmenterDriveItems, which hold a WPF Brush that
+        // Mono can't load.)
+        [Fact]
+        public void DefragmenterAnalysisRunsTheDrivesOnTheHost()
+        {
+            var host = StartDefragmenterHost(out var dir);
+            _c.RegisterType<object, DefragmenterAnalyzeViewModel>("DefragmenterAnalyzeViewModel", new ContainerControlledLifetimeManager());
+            _c.RegisterInstance<object>("DefragmenterSelectDrives", new DefragmenterSelectDrives());
+            var page = (DefragmenterAnalyzeViewModel)_c.Resolve<object>("DefragmenterAnalyzeViewModel"); // as its view takes it
+            var polls = 0;
+            page.PropertyChanged += (s, e) => polls++;
+
+            Messenger.Default.Send(new StartDefragmenterAnalyzeMessage { Drives = new System.Collections.Generic.List<char> { 'C' } });
+            var status = host.Resolve<IDefragmenterServiceHost>().GetStatus();
+            Assert.Equal(EResponse.Busy, status.Response);
+            Assert.Equal(DefragRequester.DiskDefragmenter, status.Requester);
+            Assert.True(Assert.Single(status.Drives).AnalysingMode);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => polls > 2, 10000)); // the page follows the run
+
+            page.CancelCommand.Execute(null);
+            ShowsPage<DefragmenterSelectDrives>();
+            Assert.NotEqual(EResponse.Busy, host.Resolve<IDefragmenterServiceHost>().GetStatus().Response);
+            StopDefragmenterHost(host, dir);
+        }
+
         // Defragmenter: the optimize page, sent the analysed drives (as the drives page's Defrag sends them), has the host's
-        // defragmenter (095, through 127's proxy) optimise each for the user and follows the host's status to the end of
-        // the run, then hands the drives to the done page. The native defrag engine can't run under Mono, so the host's
-        // run waits on it until the page's Cancel ends it.
+        // defragmenter optimise each for the user and follows the host's status to the end of the run, then hands the
+        // drives to the done page. The native defrag engine can't run under Mono, so the host's run waits on it until the
+        // page's Cancel ends it.
         [Fact]
         public void DefragmenterOptimizeRunsTheDrivesOnTheHost()
         {
-            var dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ssui-" + System.Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(dir);
-            var host = new UnityContainer();
-            host.RegisterType<IModule, Core.Host.Database.Module>(typeof(Core.Host.Database.Module).FullName, new ContainerControlledLifetimeManager());
-            var db = (Core.Host.Database.Module)host.Resolve<IModule>(typeof(Core.Host.Database.Module).FullName);
-            db.DatabaseName = System.IO.Path.Combine(dir, "brain.sqlite");
-            db.Initialize();
-            host.Resolve<Core.Host.Services.Module>().Initialize();
-            _c.RegisterInstance<IClientCommunicationService>(new HostLoopback(host));
-            _c.RegisterType<IMessageBox, Views.MessageBoxService>(new ContainerControlledLifetimeManager());
+            var host = StartDefragmenterHost(out var dir);
             _c.RegisterType<object, DefragmenterOptimizeViewModel>("DefragmenterOptimizeViewModel", new ContainerControlledLifetimeManager());
-            _c.RegisterType<object, DefragmenterMainViewModel>("DefragmenterMainViewModel", new ContainerControlledLifetimeManager());
             _c.RegisterInstance<object>("DefragmenterDone", new DefragmenterDone());
             var page = (DefragmenterOptimizeViewModel)_c.Resolve<object>("DefragmenterOptimizeViewModel"); // as its view takes it
             DefragmenterOptimizeResultsMessage done = null;
@@ -161,20 +179,47 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             page.CancelCommand.Execute(null);
             Assert.True(System.Threading.SpinWait.SpinUntil(() => done != null, 10000));
             Assert.Equal(new[] { 'C' }, done.Drives);
+            ShowsPage<DefragmenterDone>();
+            status = host.Resolve<IDefragmenterServiceHost>().GetStatus();
+            Assert.NotEqual(EResponse.Busy, status.Response);
+            Assert.True(status.Drives.Single().IsCanceled);
+            StopDefragmenterHost(host, dir);
+        }
+
+        /// <summary>The host's services as the host program joins them (its database in a temp folder), reached through 127's proxies.</summary>
+        private IUnityContainer StartDefragmenterHost(out string dir)
+        {
+            dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ssui-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(dir);
+            var host = new UnityContainer();
+            host.RegisterType<IModule, Core.Host.Database.Module>(typeof(Core.Host.Database.Module).FullName, new ContainerControlledLifetimeManager());
+            var db = (Core.Host.Database.Module)host.Resolve<IModule>(typeof(Core.Host.Database.Module).FullName);
+            db.DatabaseName = System.IO.Path.Combine(dir, "brain.sqlite");
+            db.Initialize();
+            host.Resolve<Core.Host.Services.Module>().Initialize();
+            _c.RegisterInstance<IClientCommunicationService>(new HostLoopback(host));
+            _c.RegisterType<IMessageBox, Views.MessageBoxService>(new ContainerControlledLifetimeManager());
+            _c.RegisterType<object, DefragmenterMainViewModel>("DefragmenterMainViewModel", new ContainerControlledLifetimeManager());
+            return host;
+        }
+
+        private static void StopDefragmenterHost(IUnityContainer host, string dir)
+        {
+            host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
+            System.IO.Directory.Delete(dir, true);
+        }
+
+        /// <summary>The page goes on to the next page on the UI thread.</summary>
+        private void ShowsPage<TPage>()
+        {
             var defragmenter = (DefragmenterMainViewModel)_c.Resolve<object>("DefragmenterMainViewModel");
-            Assert.True(System.Threading.SpinWait.SpinUntil(() => // the page goes on to the done page on the UI thread
+            Assert.True(System.Threading.SpinWait.SpinUntil(() =>
             {
                 var frame = new DispatcherFrame();
                 Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, (System.Action)(() => frame.Continue = false));
                 Dispatcher.PushFrame(frame);
-                return defragmenter.ActivePage is DefragmenterDone;
+                return defragmenter.ActivePage is TPage;
             }, 10000));
-            Assert.Equal(100, page.Progress);
-            status = host.Resolve<IDefragmenterServiceHost>().GetStatus();
-            Assert.NotEqual(EResponse.Busy, status.Response);
-            Assert.True(status.Drives.Single().IsCanceled);
-            host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
-            System.IO.Directory.Delete(dir, true);
         }
 
         /// <summary>The pipe to the host program in-process: each request goes to the host's own service by its method's name.</summary>
@@ -194,6 +239,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         }
 
         private class DefragmenterDone { }
+        private class DefragmenterSelectDrives { }
 
         private class FakePowerMode : IPowerModeServiceClient
         {

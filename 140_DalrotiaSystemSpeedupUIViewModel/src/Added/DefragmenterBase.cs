@@ -4,10 +4,12 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
 using Dalrotia.SystemSpeedup.UI.Common;
 using Microsoft.Practices.Unity;
+using TaskFactory = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory;
 
 namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 {
@@ -73,6 +75,56 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             var status = defragmenterService.GetStatus();
             return status != null && status.Response == EResponse.Busy && status.Requester == DefragRequester.DiskDefragmenter
                    && status.Drives.Any(drive => drive.OptimizingMode);
+        }
+
+        private CancellationTokenSource _poll;
+
+        /// <summary>Polls the host every 500 ms while it is busy with the run; its last status (done or canceled) goes to onEnd.</summary>
+        protected void StartGetStatusPoll(Action<DefragmenterGetStatusResponse> onStatus, Action<DefragmenterGetStatusResponse> onEnd)
+        {
+            if (_poll != null)
+                return;
+            var poll = _poll = new CancellationTokenSource();
+            TaskFactory.Start("DefragmenterGetStatusPoll", () =>
+            {
+                var status = DefragmenterService.GetStatus();
+                while (!poll.IsCancellationRequested && status.Response == EResponse.Busy)
+                {
+                    onStatus(status);
+                    poll.Token.WaitHandle.WaitOne(500);
+                    status = DefragmenterService.GetStatus();
+                }
+                if (poll.IsCancellationRequested)
+                    return;
+                _poll = null;
+                onEnd(status);
+            });
+        }
+
+        /// <summary>The page is left: its poll stops (the host's run goes on).</summary>
+        protected void StopGetStatusPoll()
+        {
+            _poll?.Cancel();
+            _poll = null;
+        }
+
+        /// <summary>The host's run for these pages is canceled.</summary>
+        protected void CancelDefragmenter()
+        {
+            if (IsAnalyzeRunning(DefragmenterService) || IsOptimizeRunning(DefragmenterService))
+                DefragmenterService.Cancel(new CancelDefragmenterArgs { Requester = DefragRequester.DiskDefragmenter });
+        }
+
+        /// <summary>The run's progress over all its drives, 0 to 100.</summary>
+        protected static float GetProgress(DefragmenterGetStatusResponse status)
+        {
+            return status.Drives != null && status.Drives.Count > 0 ? status.Drives.Average(d => d.TotalProgress) : 0;
+        }
+
+        /// <summary>The page is shown on the UI thread.</summary>
+        protected void ShowPageLater(string viewName)
+        {
+            Container.Resolve<System.Windows.Threading.Dispatcher>().BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)(() => ShowPage(viewName)));
         }
 
         /// <summary>Creates the receiving page first, so it is registered for the message.</summary>
