@@ -212,7 +212,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 _queryThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, QueryThreadPriority, () =>
                 {
-                    var whereConditions = new Dictionary<string, string>() {{"RuleCategory", args.Category}, {"RuleSubcategory", args.Subcategory}};
+                    var whereConditions = new Dictionary<string, string>() {{"Backend", Name}, {"RuleCategory", args.Category}, {"RuleSubcategory", args.Subcategory}};
 
                     if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                     {
@@ -256,6 +256,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				    {
 				        whereConditions = new Dictionary<string, string>()
 				        {
+				            {"Backend", Name},
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory},
 				            {args.SearchColumn, "? LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
@@ -265,6 +266,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				    {
 				        whereConditions = new Dictionary<string, string>()
 				        {
+				            {"Backend", Name},
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory},
 				        };
@@ -305,6 +307,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				    {
 				        whereConditions = new Dictionary<string, string>()
 				        {
+				            {"Backend", Name},
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory},
 				            {args.SearchColumn, "? LIKE \"%" + EscapeSqlLiteral(args.SearchQuery) + "%\""}
@@ -314,6 +317,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				    {
 				        whereConditions = new Dictionary<string, string>()
 				        {
+				            {"Backend", Name},
 				            {"RuleCategory", args.Category},
 				            {"RuleSubcategory", args.Subcategory}
 				        };
@@ -360,6 +364,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					_querySubcategorySummaryResults = null;
 				    var whereConditions = new Dictionary<string, string>()
 				    {
+				        {"Backend", Name},
 				        {"RuleCategory", args.Category},
 				        {"RuleSubcategory", args.Subcategory}
 				    };
@@ -399,7 +404,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 _subcategoryExportListThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, QueryThreadPriority, () =>
                 {
-                    var whereConditions = new Dictionary<string, string>() {{"RuleCategory", args.Category}, {"RuleSubcategory", args.Subcategory}};
+                    var whereConditions = new Dictionary<string, string>() {{"Backend", Name}, {"RuleCategory", args.Category}, {"RuleSubcategory", args.Subcategory}};
 
                     if (ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithinEnabled", "0") == 1)
                     {
@@ -656,7 +661,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Info(LogModules, "SetSubcategoryItemChecked <" + GetType().Name + "> " + args.PropertyName + "=" + args.PropertyValue);
 
             // Store items in file
-            var items = DatabaseService.Select(ScanResultsTableName, new Dictionary<string, string> { { args.PropertyName, args.PropertyValue } });
+            var items = DatabaseService.Select(ScanResultsTableName, new Dictionary<string, string> { { "Backend", Name }, { args.PropertyName, args.PropertyValue } });
 
             var changeCountItems = 0;
             long changeSizeItems = 0;
@@ -676,7 +681,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Update db table
             var success = DatabaseService.Update(ScanResultsTableName,
                 new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(args.IsChecked) } },
-                new Dictionary<string, string> { { args.PropertyName, args.PropertyValue } });
+                new Dictionary<string, string> { { "Backend", Name }, { args.PropertyName, args.PropertyValue } });
 
             // Update current results with filter
             if (success)

@@ -88,8 +88,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
         {
             if (string.IsNullOrWhiteSpace(tableName))
                 return null;
-            var isChecked = new Dictionary<string, string>(where) { ["Checked"] = "1" };
-            var unchecked_ = new Dictionary<string, string>(where) { ["Checked"] = "0" };
+            var isChecked = new Dictionary<string, string>(where) { ["UserChecked"] = "1" };
+            var unchecked_ = new Dictionary<string, string>(where) { ["UserChecked"] = "0" };
             long Count(Dictionary<string, string> w) => Scalar($"SELECT COUNT(*) FROM {tableName}{Where(w)}", Values(w));
             long Size(Dictionary<string, string> w) => Scalar($"SELECT SUM(FileSize) FROM {tableName}{Where(w)}", Values(w));
             var checkedCount = Count(isChecked);

@@ -151,6 +151,17 @@ namespace Dalrotia.SystemSpeedup.Tests
             items.ResetAllSubcategoryItemsChecked(new CleanerItemsQuerySubcategoryItemsArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A" });
             Assert.Equal(2, query().Single(c => c.Caption == "STR_SUB_A").ItemsChecked);
             Assert.All(db.Select("CleanerFileItems", new Dictionary<string, string> { { "Backend", "Privacy" } }), r => Assert.Equal("0", r["UserChecked"]));
+
+            // the subcategory's item list and its summary (counts, sizes, checked by the user) hold this scanner's rows only
+            var subA = new CleanerItemsQuerySubcategoryItemsArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A" };
+            Assert.Equal(EResponse.Success, items.QuerySubcategoryItems(subA).Response);
+            CleanerItemsQuerySubcategoriesResultResponse listed;
+            while ((listed = items.GetQuerySubcategoriesResult()).Response == EResponse.Running) Thread.Sleep(20);
+            Assert.Equal(new[] { "a.tmp", "b.tmp" }, listed.Data.Select(i => i.Name).OrderBy(n => n));
+            Assert.Equal(EResponse.Success, items.QuerySubcategorySummary(subA).Response);
+            CleanerItemsSubcategoriesSummaryResponse summary;
+            while ((summary = items.GetSubcategorySummary()).Response == EResponse.Running) Thread.Sleep(20);
+            Assert.Equal(new long[] { 2, 2, 150, 150 }, new[] { summary.Count, summary.Checked, summary.TotalFileSize, summary.SelectedFileSize });
         }
 
         [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers
