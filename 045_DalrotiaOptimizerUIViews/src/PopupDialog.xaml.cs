@@ -63,10 +63,17 @@ namespace Dalrotia.Optimizer.UI.Views
 		[Dependency]
 		public IUnityContainer Container
 		{
-			// Unity property injection resolves the view model by name from the popup type, e.g.
-			// BootTime gives "BootTimeViewModel", so a registration with that name must exist; the startup guard's is
-			// registered as StartupGuardWindowViewModel (its manager in the popup app).
-			set { DataContext = value.Resolve<object>((m_popupType == PopupDialogType.StartupGuard ? nameof(PopupDialogType.StartupGuardWindow) : m_popupType.ToString()) + "ViewModel"); }
+			// Unity property injection resolves the view model by name from the popup type; the popup app's managers
+			// register each under its window's name, e.g. BootTime's as "BootTimeWindowViewModel".
+			set
+			{
+				DataContext = value.Resolve<object>((m_popupType switch
+				{
+					PopupDialogType.StartupGuard => nameof(PopupDialogType.StartupGuardWindow), PopupDialogType.Issues => nameof(PopupDialogType.IssuesWindow),
+					PopupDialogType.Restarts => nameof(PopupDialogType.RestartsWindow), PopupDialogType.BootTime => nameof(PopupDialogType.BootTimeWindow),
+					_ => m_popupType.ToString()
+				}) + "ViewModel");
+			}
 		}
 
 		public PopupDialog()

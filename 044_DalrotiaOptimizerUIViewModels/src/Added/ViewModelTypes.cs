@@ -122,14 +122,19 @@ namespace Dalrotia.Optimizer.UI.Common
     public sealed class UsedImplicitlyAttribute : Attribute { }
 
     /// <summary>
-    /// The startup guard popup is one type under three names: the host starts it as StartupGuardWindow (BootWatchService),
-    /// the popup's manager shows STARTUP_GURAD, the popup window and its view model read StartupGuard.
+    /// Each popup is one type under the names its callers use: the host starts it as &lt;X&gt;Window (BootWatchService,
+    /// OnWatchService, HostBootApplyService, BootTimeService), the popup's manager shows and registers its window under
+    /// STARTUP_GURAD, Issues, Restarts or BootTimeResult, the popup window reads StartupGuard, JunkAndIssues, Restarts or
+    /// BootTime, and its view model closes it under StartupGuard, IssuesPopup, RestartsPopup or BootTimePopup.
     /// </summary>
     public enum PopupDialogType
     {
-        None, Issues, IssuesPopup, JunkAndIssues, StartupGuard, STARTUP_GURAD = StartupGuard, StartupGuardWindow = StartupGuard,
+        None, Issues, IssuesPopup = Issues, JunkAndIssues = Issues, IssuesWindow = Issues,
+        StartupGuard, STARTUP_GURAD = StartupGuard, StartupGuardWindow = StartupGuard,
         StartupGuardNotification, ResultStartupGuard,
-        Restarts, RestartsPopup, BootTime, BootTimePopup, BootTimeResult, Incompatible, LicenseExpired, LicenseExpiredPopup,
+        Restarts, RestartsPopup = Restarts, RestartsWindow = Restarts,
+        BootTime, BootTimePopup = BootTime, BootTimeResult = BootTime, BootTimeWindow = BootTime,
+        Incompatible, LicenseExpired, LicenseExpiredPopup,
         LowOnHardDiskPopup, LowOnMemoryPopup, ProductUpdateNotification, RebootNotification, CareResultsNotification,
         CareUnfinishedNotification, WebFilter
     }
