@@ -18,6 +18,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         protected long _totalFileSizes = 0;
         protected string _currentFileName = "";
         protected double _progressPromille = 0;
+        protected long _currentFileSize = 0;
+        protected int _passes = 0;
+        protected long _remainingData = 0;
+        protected int _totalPasses = 0;
 
         protected List<char> _trimDrives = new List<char>();
         protected List<string> _deletedFilesAndFolders = new List<string>();
@@ -33,6 +37,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             _shredder.OnFailed += _shredder_OnFailed;
             _shredder.OnFinished += _shredder_OnFinished;
             _shredder.OnProgress += _shredder_OnProgress;
+            _shredder.OnFileProgress += _shredder_OnFileProgress;
             _shredder.OnStart += _shredder_OnStart;
         }
 
@@ -48,6 +53,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Returning true tells the shredder to stop; this is how a cancellation set by Cancel
             // reaches the running job between progress reports.
             return _isCanceled;
+        }
+
+        private void _shredder_OnFileProgress(string fileName, long currentFileSize, int passes, long remainingData)
+        {
+            _currentFileName = fileName;
+            _currentFileSize = currentFileSize;
+            _passes = passes;
+            _remainingData = remainingData;
         }
 
         private void _shredder_OnFinished(List<string> remainingPaths)
@@ -92,6 +105,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             _currentFileName = "";
             _isCanceled = false;
             _totalFileSizes = 0;
+            _currentFileSize = 0;
+            _passes = 0;
+            _remainingData = 0;
+            _totalPasses = FileShredder.MethodFor(args.DeletionMethod)?.AllPasses.Length ?? 0;
             _deletedFilesAndFolders.Clear();
             _errorPaths.Clear();
             _remainingPaths.Clear();
@@ -127,7 +144,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 ProgressArgs = new DeletionProgressEventArgs()
                 {
                     CurrentFileName = _currentFileName,
-                    ProgressPromille = _progressPromille
+                    ProgressPromille = _progressPromille,
+                    IsCanceled = _isCanceled,
+                    CurrentFileSize = _currentFileSize,
+                    Passes = _passes,
+                    RemainingData = _remainingData,
+                    TotalFileSizes = _totalFileSizes,
+                    TotalPasses = _totalPasses
                 },
 
                 FinishedArgs = null,

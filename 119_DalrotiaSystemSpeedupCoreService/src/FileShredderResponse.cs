@@ -21,7 +21,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public double ProgressPromille { get; set; }
 
         // What the UI's progress page (140 FileShredderProgressViewModel) reads: the sizes and passes of the run, and
-        // the user's cancel. The host reports the file name and promille; these stay 0 unless it sets them.
+        // the user's cancel.
         public long TotalFileSizes { get; set; }
         public long CurrentFileSize { get; set; }
         public long RemainingData { get; set; }

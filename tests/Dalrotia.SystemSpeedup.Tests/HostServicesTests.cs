@@ -205,14 +205,14 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(3, total.TotalCleanerIssuesSolved);
         }
 
-        [Fact] // file shredder service: overwrites and deletes the files it is given, then reports what it deleted
+        [Fact] // file shredder service: overwrites and deletes the files it is given, then reports what it deleted and the sizes and passes it ran
         public void File_shredder_service_shreds_a_temp_file()
         {
             var file = Path.Combine(_dir, "secret.txt");
             File.WriteAllText(file, "secret data");
             var shredder = _container.Resolve<IFileShredderServiceHost>();
 
-            var started = shredder.Shred(new FileShredderArgs(new List<string> { file }, ShredderMethods.Basic_Random_1_Pass));
+            var started = shredder.Shred(new FileShredderArgs(new List<string> { file }, ShredderMethods.US_DoD_522022_M_E__3_Passes));
             Assert.Equal(EResponse.WORKING, started.Response);
             ShredderResponse status;
             var until = DateTime.Now.AddSeconds(30);
@@ -221,6 +221,10 @@ namespace Dalrotia.SystemSpeedup.Tests
 
             Assert.False(File.Exists(file));
             Assert.Contains(file, status.FinishedArgs.DeletedFilesAndFolders);
+            // The progress page's figures: the run's bytes and passes, and the engine's last write (zero-based last pass, nothing left).
+            var progress = status.ProgressArgs;
+            Assert.Equal(new long[] { 11, 11, 0 }, new[] { progress.TotalFileSizes, progress.CurrentFileSize, progress.RemainingData });
+            Assert.Equal(new[] { 3, 2 }, new[] { progress.TotalPasses, progress.Passes });
         }
 
         private class JunkRepair : Dalrotia.SystemSpeedup.Core.Host.Services.RepairServiceBase

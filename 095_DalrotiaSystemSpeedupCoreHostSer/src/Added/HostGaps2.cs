@@ -72,6 +72,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
 {
     public delegate void FileShredderStartHandler(long totalFileSizes);
     public delegate bool FileShredderProgressHandler(string fileName, double promille);
+    public delegate void FileShredderFileProgressHandler(string fileName, long fileSize, int passes, long remainingData);
     public delegate void FileShredderDeletedHandler(string path);
     public delegate void FileShredderFailedHandler(string path, DeletionErrors reason);
     public delegate void FileShredderFinishedHandler(List<string> remainingPaths);
@@ -80,6 +81,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
     {
         event FileShredderStartHandler OnStart;
         event FileShredderProgressHandler OnProgress;
+        event FileShredderFileProgressHandler OnFileProgress;
         event FileShredderDeletedHandler OnDeleted;
         event FileShredderFailedHandler OnFailed;
         event FileShredderFinishedHandler OnFinished;
@@ -91,6 +93,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
     /// <summary>
     /// Overwrites every file of the given paths with the passes of the chosen method, then deletes it; folders are
     /// removed once emptied. One run at a time, on a background task; a true from OnProgress stops the run.
+    /// OnFileProgress hands on the deletion method's report of each write: the file's size, the zero-based pass
+    /// and the data left in that pass.
     /// </summary>
     public class FileShredder : IFileShredder
     {
@@ -99,6 +103,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
 
         public event FileShredderStartHandler OnStart;
         public event FileShredderProgressHandler OnProgress;
+        public event FileShredderFileProgressHandler OnFileProgress;
         public event FileShredderDeletedHandler OnDeleted;
         public event FileShredderFailedHandler OnFailed;
         public event FileShredderFinishedHandler OnFinished;
@@ -131,8 +136,11 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
                     var total = files.Where(File.Exists).Sum(f => new FileInfo(f).Length);
                     OnStart?.Invoke(total);
                     long done = 0;
+                    string current = null;
+                    deletion.Progress += (size, pass, rest) => OnFileProgress?.Invoke(current, size, pass, rest);
                     foreach (var file in files)
                     {
+                        current = file;
                         if (deletion.IsCanceled) { remaining.Add(file); continue; }
                         var size = File.Exists(file) ? new FileInfo(file).Length : 0;
                         Shred(deletion, file, deleteHiddenSystem);
