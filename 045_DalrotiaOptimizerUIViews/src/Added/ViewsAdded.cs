@@ -18,14 +18,14 @@ namespace Dalrotia.Optimizer.UI.Views
     /// <summary>A text whose link part is animated (its style draws it).</summary>
     public class TextWithAnimatedLink : TextBlock { }
 
-    /// <summary>The popup's boot-time clock.</summary>
-    public class ClockControl : UserControl { }
+    /// <summary>The popup's boot-time clock (Xaml/ClockControl.xaml).</summary>
+    public partial class ClockControl : UserControl { public ClockControl() { InitializeComponent(); } }
 
-    /// <summary>The popup's junk-and-issues preview.</summary>
-    public class IssuesPreviewControl : UserControl { }
+    /// <summary>The popup's junk-and-issues preview (Xaml/IssuesPreviewControl.xaml).</summary>
+    public partial class IssuesPreviewControl : UserControl { public IssuesPreviewControl() { InitializeComponent(); } }
 
-    /// <summary>The popup's restart counter.</summary>
-    public class RestartCounterControl : UserControl { }
+    /// <summary>The popup's restart counter (Xaml/RestartCounterControl.xaml).</summary>
+    public partial class RestartCounterControl : UserControl { public RestartCounterControl() { InitializeComponent(); } }
 
     /// <summary>Stand-in for the COM IDocHostUIHandler hook on the ads browser (Windows only): it keeps the settings and hooks nothing.</summary>
     public class WebBrowserHostUIHandler
