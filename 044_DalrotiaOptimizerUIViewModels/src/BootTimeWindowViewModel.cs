@@ -99,6 +99,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 // otherwise at index 0.
                 this._popupTextItems[this._popupTextItems.Count > 1 ? 1 : 0].Text = this.GetDescription();
                 this.ValueExists = true;
+                this.Update("CurrentTime");
             }
         }
 

@@ -90,9 +90,13 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             }
         }
 
-        public long IssuesCount { get; set; }
+        // The popup's manager sets these after the window shows its view model: the issues text follows them.
+        public long IssuesCount { get { return _issuesCount; } set { _issuesCount = value; Update("IssuesInfo"); } }
 
-        public string IssuesSize { get; set; }
+        public string IssuesSize { get { return _issuesSize; } set { _issuesSize = value; Update("IssuesInfo"); } }
+
+        private long _issuesCount;
+        private string _issuesSize;
 
         public bool GoToSettingIsClicked { get; set; }
 
