@@ -149,7 +149,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 },
                 new SettingsTabinfo
                 {
-                    ViewKey = "SettingsRealTimeOptimizer",
+                    ViewKey = "SettingsRealTimeOptimizerPage",
                     Header = Localization.RealTimeOptimizer,
                     GetContentFunc = delegate () {return Container.Resolve<object>("SettingsRealTimeOptimizerPage");}
                 },

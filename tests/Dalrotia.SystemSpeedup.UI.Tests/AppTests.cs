@@ -89,6 +89,34 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.IsType(page, _c.Resolve<object>(page.Name));
         }
 
+        // Settings: the Scanner and RealTimeOptimizer tabs find their view models under "<ViewKey>ViewModel", the name
+        // 140's module registers them by; a changed row saves "1"/"0" under the Section/Key the host reads (095's scans
+        // ReadSetting("Scanner", "SkipCreatedWithinEnabled") == 1, 128's start RTO\Enabled).
+        [Fact]
+        public void SettingsScannerAndRealTimeOptimizerRowsSaveTheKeysTheHostReads()
+        {
+            var settings = new ViewModelTests.FakeSettings();
+            _c.RegisterInstance<ISettingsServiceClient>(settings);
+            foreach (var name in new[] { "SettingsScannerPageViewModel", "SettingsRealTimeOptimizerPageViewModel" })
+                _c.RegisterType(typeof(object), typeof(MainWindowViewModel).Assembly.GetType("Dalrotia.SystemSpeedup.UI.ViewModels." + name), name, new ContainerControlledLifetimeManager()); // internal
+            var window = _c.Resolve<SettingsViewModel>();
+            var rows = ((System.Collections.Generic.IEnumerable<SettingsTabinfo>)window.SettingsInfos).Where(t => _c.IsRegistered<object>(t.ViewKey + "ViewModel"))
+                .Select(t => _c.Resolve<object>(t.ViewKey + "ViewModel")).ToList();
+            Assert.Equal(2, rows.Count);
+            var items = rows.SelectMany(vm => (System.Collections.Generic.IEnumerable<SettingsParameterInfo>)vm.GetType().GetProperty("Items").GetValue(vm)).ToList();
+
+            var skip = items.OfType<SettingsParameterCheckboxEditInfo>().Single();
+            Assert.Equal(false, skip.Value);
+            Assert.Equal("30", skip.EditValue);
+            skip.EditValue = "7";
+            skip.Value = true;
+            items.OfType<SettingsParameterCheckboxInfo>().Single(i => (string)i.Key == "Enabled").Value = true;
+
+            Assert.Contains("Scanner/SkipCreatedWithinEnabled=1", settings.Values);
+            Assert.Contains("Scanner/SkipCreatedWithin=7", settings.Values);
+            Assert.Equal("RTO/Enabled=1", settings.Values.Last());
+        }
+
         // File shredder: the shredding board opens it on its choose page. (Past that it doesn't run under Mono: the
         // choose page's items hold a WPF ImageSource and the progress page calls Dispatcher.Invoke(Action), which
         // Mono's WindowsBase lacks.)

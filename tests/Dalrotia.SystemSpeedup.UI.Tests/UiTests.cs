@@ -94,7 +94,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
 
             row.Value = true;
 
-            Assert.Equal("SystemCare/AutoClean=True", settings.Last);
+            Assert.Equal("SystemCare/AutoClean=1", settings.Last);
             Assert.Equal("SystemCare", refreshed);
         }
 

@@ -138,14 +138,20 @@ namespace Dalrotia.SystemSpeedup.UI.Views
         public IUnityContainer Container { set { if (value.IsRegistered<object>("ScannerResultsViewModel")) DataContext = value.Resolve<object>("ScannerResultsViewModel"); } }
     }
 
-    public partial class SettingsScannerPage : UserControl
+    public partial class SettingsScannerPage : UserControl, IHasDataContext
     {
         public SettingsScannerPage() { InitializeComponent(); }
+
+        [Dependency]
+        public IUnityContainer Container { set { this.SetDataContext(value); } }
     }
 
-    public partial class SettingsRealTimeOptimizerPage : UserControl
+    public partial class SettingsRealTimeOptimizerPage : UserControl, IHasDataContext
     {
         public SettingsRealTimeOptimizerPage() { InitializeComponent(); }
+
+        [Dependency]
+        public IUnityContainer Container { set { this.SetDataContext(value); } }
     }
 
     public partial class SettingsPrivacyBrowsersTab : UserControl
