@@ -24,6 +24,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 		public string Name = "";
 		public string ScanResultsTableName  = "";
+        // The privacy scan writes its file, registry and database rows each in its own table (the worker's PrivacyScanner):
+        // the category list reads them as one, a subcategory's page lists and checks the table that holds its rows.
+        public string[] ScanResultsTableNames;
+        private string _subcategoryTable;
+        private string[] Tables => ScanResultsTableNames ?? new[] { ScanResultsTableName };
+        private string ItemsTable => _subcategoryTable ?? ScanResultsTableName;
+
+        internal string CategoriesTableName => ScanResultsTableNames == null ? ScanResultsTableName : "(" + string.Join(" UNION ALL ", ScanResultsTableNames.Select(table =>
+            "SELECT Backend, RuleCategory, RuleSubcategory, RuleChecked, UserChecked, Warning, " + (table == "CleanerRegistryItems" ? "0 AS " : "") + "FileSize FROM " + table)) + ")";
+
+        private string SubcategoryTable(string category, string subcategory)
+        {
+            var where = new Dictionary<string, string> { { "Backend", Name }, { "RuleCategory", category }, { "RuleSubcategory", subcategory } };
+            return _subcategoryTable = Tables.FirstOrDefault(table => DatabaseService.SelectCount(table, where) > 0) ?? ScanResultsTableName;
+        }
 
         protected const LogModule LogModules = LogModule.SystemCleaner;
 
@@ -220,7 +235,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     }
 
 
-                    var items = DatabaseService.Select(ScanResultsTableName, whereConditions);
+                    var items = DatabaseService.Select(SubcategoryTable(args.Category, args.Subcategory), whereConditions);
 
                     _querySubcategoryResults = new List<CleanerItemsSubcategoryItemData>(items.Count);
 
@@ -278,7 +293,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				    }
 
 
-					var count = DatabaseService.SelectCount(ScanResultsTableName, whereConditions);
+					var count = DatabaseService.SelectCount(SubcategoryTable(args.Category, args.Subcategory), whereConditions);
 
 					_querySubcategoryCount = (int)count;
 				});
@@ -328,7 +343,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
 				    }
 
-				    var categories = DatabaseService.SelectRange(ScanResultsTableName, whereConditions, 
+				    var categories = DatabaseService.SelectRange(SubcategoryTable(args.Category, args.Subcategory), whereConditions, 
                         args.SortColumn, args.ItemOrder, args.Count, args.StartIndex);
 
 					_querySubcategoryRangeResults = new List<CleanerItemsSubcategoryItemData>(categories.Count);
@@ -374,7 +389,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				        whereConditions.Add("ModifiedTime", "?<DATE('now','-" + ServiceHelper.ReadSetting(SettingsService, "Scanner", "SkipCreatedWithin", "30") + " days')");
 				    }
 
-                    var subcategorySummary = DatabaseService.GetSubcategorySummary(ScanResultsTableName, whereConditions);
+                    var subcategorySummary = DatabaseService.GetSubcategorySummary(SubcategoryTable(args.Category, args.Subcategory), whereConditions);
 
 				    _querySubcategorySummaryResults = new CleanerItemsSubcategoriesSummaryResponse
 				    {
@@ -412,7 +427,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     }
 
 
-                    var items = DatabaseService.Select(ScanResultsTableName, whereConditions);
+                    var items = DatabaseService.Select(SubcategoryTable(args.Category, args.Subcategory), whereConditions);
 
                     _exportEventData.Reset();
                     _exportEventContinue.Reset();
@@ -477,7 +492,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 if (!args.IncludeExpertCategories)
                     whereDict2.Add("RuleChecked", TableHelper.FromBool(true));
 
-                DatabaseService.Update(ScanResultsTableName,
+                foreach (var table in Tables) DatabaseService.Update(table,
                     new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(true) } }, whereDict2);
             }
 
@@ -536,7 +551,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
 
                 // Store item in file
-                var items = DatabaseService.Select(ScanResultsTableName, whereHidden);
+                var items = DatabaseService.Select(SubcategoryTable(entry["RuleCategory"], entry["RuleSubcategory"]), whereHidden);
                 if (items.Any())
                 {
                     _checkedStore.SetAllItems(items, true);
@@ -544,7 +559,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             // Update db table
-            DatabaseService.Update(ScanResultsTableName,
+            foreach (var table in Tables) DatabaseService.Update(table,
                 new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(true) } },
                 new Dictionary<string, string> { { "Backend", Name }, { "RuleChecked", TableHelper.FromBool(false) }, { "Warning", "" } });            
 
@@ -570,6 +585,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 _checkAllSubItemsThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, QueryThreadPriority, () =>
                 {
                     Dictionary<string, string> whereConditions;
+                    var table = SubcategoryTable(args.Category, args.Subcategory);
 
                     if (args.Contains != "")
                     {
@@ -592,7 +608,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     }
 
                     // Store current found items to be able to set it on browsing to non search view
-                    var items = DatabaseService.Select(ScanResultsTableName, whereConditions);
+                    var items = DatabaseService.Select(table, whereConditions);
                     if (items.Any())
                     {
                         _checkedStore.SetAllItems(items, args.Value);
@@ -600,7 +616,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 
                     // Update db table
-                    var results = DatabaseService.Update(ScanResultsTableName,
+                    var results = DatabaseService.Update(table,
                         new Dictionary<string, string> {{"UserChecked", TableHelper.FromBool(args.Value)}}, whereConditions);
 
                     // Update current results with filter
@@ -631,14 +647,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Info(LogModules, "SetSubcategoryItemChecked <" + GetType().Name + "> " + args.Id + "=" + args.Value);
 
             // Store item in file
-            var items = DatabaseService.Select(ScanResultsTableName, new Dictionary<string, string> { { "Id", args.Id.ToString() } });
+            var items = DatabaseService.Select(ItemsTable, new Dictionary<string, string> { { "Id", args.Id.ToString() } });
             if (items.Any())
             {
                 _checkedStore.SetItem(items[0]["EntryKey"], args.Value);
             }
 
             // Update db table
-            var results = DatabaseService.Update(ScanResultsTableName,
+            var results = DatabaseService.Update(ItemsTable,
                 new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(args.Value) } },
                 new Dictionary<string, string> {{"Id", args.Id.ToString()}});
 
@@ -661,7 +677,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Info(LogModules, "SetSubcategoryItemChecked <" + GetType().Name + "> " + args.PropertyName + "=" + args.PropertyValue);
 
             // Store items in file
-            var items = DatabaseService.Select(ScanResultsTableName, new Dictionary<string, string> { { "Backend", Name }, { args.PropertyName, args.PropertyValue } });
+            var items = DatabaseService.Select(ItemsTable, new Dictionary<string, string> { { "Backend", Name }, { args.PropertyName, args.PropertyValue } });
 
             var changeCountItems = 0;
             long changeSizeItems = 0;
@@ -679,7 +695,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             // Update db table
-            var success = DatabaseService.Update(ScanResultsTableName,
+            var success = DatabaseService.Update(ItemsTable,
                 new Dictionary<string, string> { { "UserChecked", TableHelper.FromBool(args.IsChecked) } },
                 new Dictionary<string, string> { { "Backend", Name }, { args.PropertyName, args.PropertyValue } });
 
@@ -707,7 +723,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // Delete items from local db
                 var whereChecked = args.Ids.Select(id => new Dictionary<string, string> { { "Id", id.ToString() } }).ToList();
 
-                DatabaseService.BulkDelete(ScanResultsTableName, whereChecked);
+                DatabaseService.BulkDelete(SubcategoryTable(args.Category, args.Subcategory), whereChecked);
 
                 // Update category and delete from cache if empty
                 _resultsCache.UpdateEntry(args.Category, args.Subcategory, new Dictionary<string, string>
@@ -748,7 +764,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Info(LogModules, "ResetAllSubcategoryItemsChecked <" + GetType().Name + "> " + args.Category + ":" + args.Subcategory);
 
             // Update db table
-            var results = DatabaseService.Update(ScanResultsTableName,
+            var results = DatabaseService.Update(SubcategoryTable(args.Category, args.Subcategory),
                 new Dictionary<string, string> { { "UserChecked", "?RuleChecked" } },
                 new Dictionary<string, string> { { "Backend", Name }, { "RuleCategory", args.Category }, { "RuleSubcategory", args.Subcategory } });
 

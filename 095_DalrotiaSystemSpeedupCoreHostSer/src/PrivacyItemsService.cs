@@ -16,6 +16,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             Name = "Privacy";
             ScanResultsTableName = "CleanerFileItems"; // where the privacy scan writes its file findings (Backend "Privacy")
+            ScanResultsTableNames = new[] { ScanResultsTableName, "CleanerRegistryItems", "CleanerDatabaseItems" }; // and its registry and database findings
         }
 
         /// <summary>
@@ -25,12 +26,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// <returns>A CleanerItem instance.</returns>
         protected override CleanerItemsSubcategoryItemData OnQuerySubcategoryItem(DatabaseBackendExecuteResultItem item)
         {
-            var nameLocationPair = CleanerItemHelper.GetFileNameLocation(item);
-            string value = CleanerItemRow.Get(item, "Value");
-
-            // Extra information for the privacy items.
-            int type = (int)CleanerItemContent.File; // rows of the file results table
-            int attributes = TableHelper.ToInt(item["Attributes"]);
+            // Extra information for the privacy items: the row's table tells its content (file, registry key and value, database entry).
+            int type = (int)(item.ContainsKey("Key") ? CleanerItemContent.Registry : item.ContainsKey("Database") ? CleanerItemContent.Database : CleanerItemContent.File);
+            string value = CleanerItemRow.Get(item, type == (int)CleanerItemContent.Registry ? "Item" : "Value");
+            var nameLocationPair = type == (int)CleanerItemContent.File ? CleanerItemHelper.GetFileNameLocation(item)
+                : Tuple.Create(type == (int)CleanerItemContent.Registry ? item["Key"] : value, CleanerItemRow.Get(item, type == (int)CleanerItemContent.Registry ? "Key" : "Database"));
+            int attributes = TableHelper.ToInt(item.ContainsKey("Attributes") ? item["Attributes"] : null);
             // For key-named items the key itself is the display name, except on entries with the
             // Windows7Key attribute.
             if (type == (int)EItemType.KeyAsName && attributes != (int)EItemAttributes.Windows7Key)
@@ -65,10 +66,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                            {
                                Checked = TableHelper.ToBool(item["UserChecked"]),
                                Id = TableHelper.ToInt(item["Id"]),
-                               Caption = item["FileName"],
+                               Caption = type == (int)CleanerItemContent.File ? item["FileName"] : value,
                                Location = nameLocationPair.Item2,
                                Name = nameLocationPair.Item1,
-                               Size = TableHelper.ToLong(item["FileSize"]),
+                               Size = TableHelper.ToLong(item.ContainsKey("FileSize") ? item["FileSize"] : null), // registry rows keep no size
                                Type = type,
                                Value = value,
                                Flags = flags,

@@ -91,7 +91,9 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
             var isChecked = new Dictionary<string, string>(where) { ["UserChecked"] = "1" };
             var unchecked_ = new Dictionary<string, string>(where) { ["UserChecked"] = "0" };
             long Count(Dictionary<string, string> w) => Scalar($"SELECT COUNT(*) FROM {tableName}{Where(w)}", Values(w));
-            long Size(Dictionary<string, string> w) => Scalar($"SELECT SUM(FileSize) FROM {tableName}{Where(w)}", Values(w));
+            // a results table that keeps no sizes (the registry's: its items count 0 bytes) answers its counts
+            var sized = Db.ExecuteRead($"PRAGMA table_info({tableName})", null).Any(column => column["name"] == "FileSize");
+            long Size(Dictionary<string, string> w) => sized ? Scalar($"SELECT SUM(FileSize) FROM {tableName}{Where(w)}", Values(w)) : 0;
             var checkedCount = Count(isChecked);
             var checkedSize = Size(isChecked);
             return new ScannerSubcategorySummary

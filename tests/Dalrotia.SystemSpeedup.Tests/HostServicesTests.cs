@@ -106,21 +106,27 @@ namespace Dalrotia.SystemSpeedup.Tests
             { "Path", "/tmp" }, { "FileName", name }, { "FileSize", size.ToString() }, { "Attributes", "0" }, { "ItemsCount", "1" }, { "Warning", "" }, { "EntryKey", name },
         };
 
+        private static Dictionary<string, string> RegistryRow(string backend, string subcategory, string item) => new Dictionary<string, string>
+        {
+            { "Backend", backend }, { "RuleCategory", "STR_CAT_TEMP" }, { "RuleSubcategory", subcategory }, { "RuleChecked", "1" }, { "UserChecked", "1" },
+            { "Key", @"HKCU\Software\" + item }, { "Item", item }, { "Warning", "" }, { "EntryKey", backend + item },
+        };
+
         [Fact] // scan results page: a scanner's items (rows of the results table the scan writes) by category with sizes; unchecks are kept
         public void Cleaner_items_list_a_scans_categories_and_keep_unchecks()
         {
             var db = _container.Resolve<IDatabaseService>();
             db.BulkInsert("CleanerFileItems", new List<Dictionary<string, string>> { FileRow("Junk", "STR_SUB_A", "a.tmp", 100), FileRow("Junk", "STR_SUB_A", "b.tmp", 50), FileRow("Junk", "STR_SUB_B", "c.tmp", 7), FileRow("Privacy", "STR_SUB_P", "p.tmp", 9), FileRow("Privacy", "STR_SUB_A", "q.tmp", 5) });
             var items = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Junk.ToString());
-            Func<List<CleanerItemsSubcategoryData>> query = () =>
+            Func<ICleanerItemsServiceHost, List<CleanerItemsSubcategoryData>> query = service =>
             {
-                Assert.Equal(EResponse.Success, items.QueryCategoryResults().Response);
+                Assert.Equal(EResponse.Success, service.QueryCategoryResults().Response);
                 CleanerItemsQueryCategoriesResultResponse result;
-                while ((result = items.GetQueryCategoriesResult()).Response == EResponse.Running) Thread.Sleep(20);
+                while ((result = service.GetQueryCategoriesResult()).Response == EResponse.Running) Thread.Sleep(20);
                 return Assert.Single(result.Data).Subcategories;
             };
 
-            var subcategories = query();
+            var subcategories = query(items);
             Assert.Equal(new[] { "STR_SUB_A", "STR_SUB_B" }, subcategories.Select(c => c.Caption).OrderBy(c => c));
             var a = subcategories.Single(c => c.Caption == "STR_SUB_A");
             Assert.True(a.Checked);
@@ -136,20 +142,20 @@ namespace Dalrotia.SystemSpeedup.Tests
 
             items.SetSubcategoryChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = false });
             db.Delete("CleanerItemsCache", new Dictionary<string, string> { { "Backend", "Junk" } }); // reopened after a new scan: the cache is rebuilt, the uncheck comes from the check store
-            Assert.False(query().Single(c => c.Caption == "STR_SUB_A").Checked);
-            Assert.True(query().Single(c => c.Caption == "STR_SUB_B").Checked);
+            Assert.False(query(items).Single(c => c.Caption == "STR_SUB_A").Checked);
+            Assert.True(query(items).Single(c => c.Caption == "STR_SUB_B").Checked);
 
             // checking all of one scanner's categories checks its rows only, not the other scanner's in the shared table
             db.Update("CleanerFileItems", new Dictionary<string, string> { { "UserChecked", "0" } }, new Dictionary<string, string> { { "Backend", "Privacy" } });
             items.SetAllCategoryChecked(new CleanerItemsQuerySetValuesArgs { Value = true, IncludeExpertCategories = true });
-            Assert.True(query().Single(c => c.Caption == "STR_SUB_A").Checked);
+            Assert.True(query(items).Single(c => c.Caption == "STR_SUB_A").Checked);
 
             // a subcategory's check-all (and its recount) and reset touch this scanner's rows only, also where the other scanner has the same subcategory; reset gives the rule's value
             items.SetAllSubcategoryItemsChecked(new CleanerItemsQuerySetSubcategoryValueArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A", Value = true });
             while (items.GetCheckAllSubItems().Response == EResponse.Running) Thread.Sleep(20);
-            Assert.Equal(2, query().Single(c => c.Caption == "STR_SUB_A").ItemsCount);
+            Assert.Equal(2, query(items).Single(c => c.Caption == "STR_SUB_A").ItemsCount);
             items.ResetAllSubcategoryItemsChecked(new CleanerItemsQuerySubcategoryItemsArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_A" });
-            Assert.Equal(2, query().Single(c => c.Caption == "STR_SUB_A").ItemsChecked);
+            Assert.Equal(2, query(items).Single(c => c.Caption == "STR_SUB_A").ItemsChecked);
             Assert.All(db.Select("CleanerFileItems", new Dictionary<string, string> { { "Backend", "Privacy" } }), r => Assert.Equal("0", r["UserChecked"]));
 
             // the subcategory's item list and its summary (counts, sizes, checked by the user) hold this scanner's rows only
@@ -162,6 +168,26 @@ namespace Dalrotia.SystemSpeedup.Tests
             CleanerItemsSubcategoriesSummaryResponse summary;
             while ((summary = items.GetSubcategorySummary()).Response == EResponse.Running) Thread.Sleep(20);
             Assert.Equal(new long[] { 2, 2, 150, 150 }, new[] { summary.Count, summary.Checked, summary.TotalFileSize, summary.SelectedFileSize });
+
+            // the privacy scan's registry rows (in the registry results table) stand on the Privacy page by category, with no size; an item's uncheck hits its own row
+            db.BulkInsert("CleanerRegistryItems", new List<Dictionary<string, string>> { RegistryRow("Privacy", "STR_SUB_R", "Recent"), RegistryRow("Registry", "STR_SUB_R", "Run") });
+            var privacy = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Privacy.ToString());
+            var recent = query(privacy).Single(c => c.Caption == "STR_SUB_R");
+            Assert.Equal(new long[] { 1, 0 }, new[] { recent.ItemsCount, recent.ItemsSize });
+            var subR = new CleanerItemsQuerySubcategoryItemsArgs { Category = "STR_CAT_TEMP", Subcategory = "STR_SUB_R" };
+            Assert.Equal(EResponse.Success, privacy.QuerySubcategoryItems(subR).Response);
+            while ((listed = privacy.GetQuerySubcategoriesResult()).Response == EResponse.Running) Thread.Sleep(20);
+            var key = Assert.Single(listed.Data);
+            Assert.Equal(new[] { @"HKCU\Software\Recent", "Recent" }, new[] { key.Name, key.Value });
+            Assert.Equal(EResponse.Success, privacy.SetSubcategoryItemChecked(new CleanerItemsQuerySetValueArgs { Id = key.Id, Value = false }).Response);
+            Assert.Equal("0", db.Select("CleanerRegistryItems", new Dictionary<string, string> { { "Id", key.Id.ToString() } })[0]["UserChecked"]);
+            Assert.Equal("1", db.Select("CleanerFileItems", new Dictionary<string, string> { { "Id", key.Id.ToString() } })[0]["UserChecked"]);
+
+            // the registry page's subcategory summary counts its rows (the registry table keeps no sizes)
+            var registry = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Registry.ToString());
+            Assert.Equal(EResponse.Success, registry.QuerySubcategorySummary(subR).Response);
+            while ((summary = registry.GetSubcategorySummary()).Response == EResponse.Running) Thread.Sleep(20);
+            Assert.Equal(new long[] { 1, 1, 0 }, new[] { summary.Count, summary.Checked, summary.TotalFileSize });
         }
 
         [Fact] // data shredder: a partition image made for the test is overwritten in place with the method's passes; the disk list answers

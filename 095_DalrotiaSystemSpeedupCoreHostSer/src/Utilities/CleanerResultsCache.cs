@@ -53,7 +53,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         public void Init(CleanerItemsServiceBase items)
         {
-            Init(items.Name, items.ScanResultsTableName, items.DatabaseService, items.SettingsService);
+            Init(items.Name, items.CategoriesTableName, items.DatabaseService, items.SettingsService);
         }
 
         /// <summary>

@@ -225,8 +225,9 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         : tableName == CleanerDatabaseItemsTable.Name ? (IDatabaseTable)new CleanerDatabaseItemsTable() : new CleanerFileItemsTable();
       var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString())) { "ModifiedTime" };
       var row = item.Where(field => columns.Contains(field.Key)).ToDictionary(field => field.Key, field => field.Value);
-      var rename = new[] { Tuple.Create("RuleChecked", "IsChecked"), Tuple.Create("UserChecked", "IsChecked"), Tuple.Create("FileSize", "Size"),
-        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend") };
+      var rename = new[] { Tuple.Create("RuleChecked", "IsChecked"), Tuple.Create("UserChecked", "IsChecked"), Tuple.Create("FileSize", item.ContainsKey("HiveBaseSize") ? "HiveBaseSize" : "Size"),
+        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend"),
+        Tuple.Create("Database", "Hive"), Tuple.Create("Flags", "QueryFlags") }; // the privacy scan's database rows name the database Hive, its size HiveBaseSize
       foreach (var name in rename.Where(name => columns.Contains(name.Item1) && Value(name.Item1) == ""))
         row[name.Item1] = Value(name.Item2);
       return row;
