@@ -53,7 +53,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                         // becomes DATE('now','-30 days') and keeps only older items.
                         if (skipFilterEnabled)
                         {
-                            where.Add("ModifiedTime", "?<DATE('now','-" + skipFilter + " days')");
+                            where.Add("ModifiedTime", "!<DATE('now','-" + skipFilter + " days')");
                         }
                         // Each subcategory is read with the full limit, so the combined result can
                         // run past it before the check below.
