@@ -82,9 +82,11 @@ namespace Dalrotia.SystemSpeedup.Tests
             DbAccessHelper.WriteLongValue(db, "CleanerStatistics", "PrivacyLastScanFoundItems", 20);
             DbAccessHelper.WriteLongValue(db, "CleanerStatistics", "JunkLastScanFoundSize", 4096);
             var file = Path.Combine(Dalrotia.SystemSpeedup.Core.Common.Library.UserModeHelper.FullSessionDir, "issues.inf");
-            File.Delete(file);
+            // the tray's part: it watches issues.inf (making the session folder) before the host's task writes it
+            using (new Dalrotia.SystemSpeedup.Core.Common.Library.SessionFileWatcher("issues.inf", delegate { }))
             try
             {
+                File.Delete(file);
                 var task = (ScheduledTaskBase)ScheduledTaskFactory.Create(new ScheduledTaskArgs { TaskId = ScheduledTaskId.PeriodicCheckForMaintenance }, _container);
                 Assert.True(task.PeriodInSec);
                 Assert.Equal(30, task.Period);
