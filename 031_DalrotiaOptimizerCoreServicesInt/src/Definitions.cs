@@ -154,11 +154,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Ignore,
         App,
         Main,
-        Optimizable,
-        System,
-        User,
         All,
-        Local
+        Local,
+        // Other names the callers use for the two locations: the scan's found items and the store's two locks.
+        Optimizable = Found, System = Found, User = Optimized
     }
 
     /// <summary>

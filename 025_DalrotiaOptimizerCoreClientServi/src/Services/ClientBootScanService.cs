@@ -41,9 +41,9 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
 
                         var status = GetStatus();
 
-                        // The scan counts as running only while the host answers DataManipulated;
-                        // any other status, including an error, ends polling.
-                        while (status.Response == EResponse.DataManipulated)
+                        // The scan counts as running while the host answers DataManipulated or Running
+                        // (030's answer while it scans); any other status, including an error, ends polling.
+                        while (status.Response == EResponse.DataManipulated || status.Response == EResponse.Running)
                         {
                             if (OnProgress != null)
                             {

@@ -1,0 +1,55 @@
+using System;
+using System.Threading;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.Optimizer.UI.Tests
+{
+    /// <summary>The UI's proxies (025) over the host's services (030): the polls end on the host's own answers.</summary>
+    public class HostAnswersTests
+    {
+        /// <summary>The licence check stays: these tests begin behind it with their own answer (the feature is there).</summary>
+        private class PaidLicence : Core.Host.Services.LicenseService, ILicenseServiceHost
+        {
+            public Action<LicenseFeature> Asked = feature => { };
+            public new LicenseFeatureResponse GetFeature(LicenseFeatureArgs args)
+            {
+                Asked(args.Feature);
+                return new LicenseFeatureResponse { Response = EResponse.Success, Available = LicenseFeatureAvailable.Available };
+            }
+        }
+
+        private static IUnityContainer UiOverPaidHost(out PaidLicence licence)
+        {
+            var container = HostedUiTests.UiContainer(out var host);
+            host.Host.RegisterInstance<ILicenseServiceHost>(licence = host.Host.Resolve<PaidLicence>());
+            return container;
+        }
+
+        // Boot optimizer: the UI's boot scan keeps polling while the host scans (here held at its first licence
+        // question until the UI has had a progress report), and ends when the host says the scan is finished.
+        [Fact]
+        public void BootScanPollFollowsTheHostsScan()
+        {
+            var container = UiOverPaidHost(out var licence);
+            var progressed = new ManualResetEventSlim();
+            licence.Asked = feature => { if (feature == LicenseFeature.BootOptimizerProtection) progressed.Wait(20000); };
+            var scan = container.Resolve<IBootScanServiceClient>();
+            var finished = new ManualResetEventSlim();
+            scan.OnProgress += status => progressed.Set();
+            scan.OnFinished += cancelled => finished.Set();
+            try
+            {
+                Assert.Equal(EResponse.Success, scan.Analyze(new BootScanAnalyzeArgs { SessionId = 1 }).Response);
+                Assert.True(finished.Wait(60000));
+                Assert.True(progressed.IsSet);
+                Assert.Equal(EResponse.Finished, scan.GetStatus().Response);
+            }
+            finally
+            {
+                progressed.Set();
+            }
+        }
+    }
+}
