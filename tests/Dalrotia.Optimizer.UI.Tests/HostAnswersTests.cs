@@ -51,5 +51,17 @@ namespace Dalrotia.Optimizer.UI.Tests
                 progressed.Set();
             }
         }
+
+        // Power modes: a paid switch applies the mode's service profile; here (no Windows services under Mono) the
+        // profile changer throws, and the switch ends, answering the failure the UI's poll stops on.
+        [Fact]
+        public void FailedPowerSwitchEndsAsFailed()
+        {
+            var container = UiOverPaidHost(out _);
+            var power = container.Resolve<IPowerModeServiceClient>();
+            Assert.Equal(EResponse.Success, power.SwitchCurrentMode(new SwitchModeRequest(PowerMode.Turbo, null, false)).Response);
+            Assert.True(SpinWait.SpinUntil(() => power.GetSwitchingProgress().Response != EResponse.InProgress, 20000));
+            Assert.Equal(EResponse.Failed, power.GetSwitchingProgress().Response);
+        }
     }
 }

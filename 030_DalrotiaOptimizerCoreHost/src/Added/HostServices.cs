@@ -419,7 +419,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         /// <summary>
         /// A profile switch reports through the changer's logger (a fresh one per switch), whose progress reaches 100
-        /// when the profile's services are done; a switch of the scheme alone is done when the scheme is set.
+        /// when the profile's services are done; a switch of the scheme alone is done when the scheme is set. A switch
+        /// that throws ends as Failed, the answer the UI's poll stops on.
         /// </summary>
         public DefaultResponse SwitchCurrentMode(SwitchModeRequest request)
         {
@@ -440,6 +441,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     _logger = logger;
                 else
                     _progress = new SwitchServicesProgress { Response = EResponse.Finished, Percentage = 100, Log = _progress.Log };
+            }, ex =>
+            {
+                Log.Error(LogModule.Host, "SwitchCurrentMode failed: " + ex.Message);
+                _progress = new SwitchServicesProgress { Response = EResponse.Failed, Log = new List<string> { ex.Message } };
             });
             return new DefaultResponse { Response = EResponse.Success };
         }
