@@ -69,7 +69,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
         }
 
         private static ServiceModel App(string id, double daysLeft) => new ServiceModel
-            { ServiceIdentifier = id, ServiceName = id + " app", LicenseExpirationDate = DateTime.UtcNow.AddDays(daysLeft), Prerequisites = new List<PrerequisiteData>() };
+            { ServiceIdentifier = id, ServiceName = id + " app", LicenseExpirationDate = DateTime.UtcNow.AddDays(daysLeft) };
 
         private static List<Resource<T>> Get<T>(SynchronizedAcpRequester requester, string path) where T : class =>
             requester.RequestCollection<T>(Request.Create("GET", "launcher", path), TimeSpan.FromSeconds(30)).Payload.Data;
@@ -77,7 +77,10 @@ namespace Dalrotia.OE.ServiceHost.Tests
         [Fact]
         public void AppsLicencesAndExpiringLicences_ServedWithThe30And7DayRules()
         {
-            var requester = StartHost(App("antivirus", 20.5), App("safesearch", 5.5), App("speedup", 40.5));
+            // The speedup app's manifest entry has no "prerequisites" list: it has none.
+            var speedup = App("speedup", 40.5);
+            speedup.Prerequisites = null;
+            var requester = StartHost(App("antivirus", 20.5), App("safesearch", 5.5), speedup);
 
             var apps = Get<AppDetailInformation>(requester, "/apps?filter[usersid]=" + User).Select(r => r.Attributes).ToList();
             Assert.Equal(new[] { "antivirus", "safesearch", "speedup" }, apps.Select(a => a.Prototype).OrderBy(p => p));

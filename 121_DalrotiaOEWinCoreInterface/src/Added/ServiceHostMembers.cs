@@ -17,7 +17,7 @@ namespace Dalrotia.OE.WinCore.Interface
         public event PropertyChangedEventHandler HtmlUiPropertyChanged;
 
         [DataMember(Name = "prerequisites")]
-        public List<PrerequisiteData> Prerequisites { get; set; }
+        public List<PrerequisiteData> Prerequisites { get; set; } = new List<PrerequisiteData>();
 
         [DataMember(Name = "installAction")]
         public InstallActionData InstallActionData { get; set; }
