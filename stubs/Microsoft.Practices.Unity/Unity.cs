@@ -34,10 +34,24 @@ namespace Microsoft.Practices.Unity
             _inner.RegisterInstance(typeof(IUnityContainer), null, this, new U.Lifetime.ExternallyControlledLifetimeManager());
         }
 
+        /// <summary>
+        /// A mapping given a lifetime or injection members also configures its target type under the same name with
+        /// them (the popup managers register IShow/object → their window/view model, then resolve the window and the
+        /// view model by their own types): resolving either gives the same configured object, with a lifetime the same
+        /// instance.
+        /// </summary>
         public IUnityContainer RegisterType(Type from, Type to, string name, LifetimeManager lifetimeManager, params InjectionMember[] injectionMembers)
         {
-            _inner.RegisterType(from ?? to, to ?? from, Key(name), (U.Lifetime.ITypeLifetimeManager)lifetimeManager?.Inner,
-                (injectionMembers ?? new InjectionMember[0]).Select(m => m.Inner).ToArray());
+            var lifetime = (U.Lifetime.ITypeLifetimeManager)lifetimeManager?.Inner;
+            var members = (injectionMembers ?? new InjectionMember[0]).Select(m => m.Inner).ToArray();
+            if (from != null && to != null && from != to && (lifetime != null || members.Length > 0))
+            {
+                _inner.RegisterType(to, to, Key(name), lifetime, members);
+                // A plain mapping: Unity 5 resolves it through the target's registration under the same name.
+                _inner.RegisterType(from, to, Key(name), null);
+            }
+            else
+                _inner.RegisterType(from ?? to, to ?? from, Key(name), lifetime, members);
             return this;
         }
 
