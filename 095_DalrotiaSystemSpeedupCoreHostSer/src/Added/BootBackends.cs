@@ -17,14 +17,23 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         [Dependency]
         public IUnityContainer Container { get; set; }
 
-        /// <summary>Reads the rules of the definition file through the definition loader, when one is registered.</summary>
+        /// <summary>Reads the rules of the definition file through the definition loader, when one is registered; a
+        /// loader failure leaves no rules (as the earlier version's Load).</summary>
         public bool Load(int sessionId)
         {
             _rules = new List<string[]>();
             var definition = "";
-            if (!Container.IsRegistered<IDefinitionFileLoaderBackend>() ||
-                !Container.Resolve<IDefinitionFileLoaderBackend>().Load(ref definition, "sdf\\bootoptimizer.sdf", "") || string.IsNullOrWhiteSpace(definition))
+            try
+            {
+                if (!Container.IsRegistered<IDefinitionFileLoaderBackend>() ||
+                    !Container.Resolve<IDefinitionFileLoaderBackend>().Load(ref definition, "sdf\\bootoptimizer.sdf", "") || string.IsNullOrWhiteSpace(definition))
+                    return false;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(LogModule.BootOptimizer, "Unable to load scan rules: " + ex.Message);
                 return false;
+            }
             _rules = definition.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Select(line => line.Split(';'))
                 .Where(f => f.Length >= 6 && f[0].Equals("Y", StringComparison.OrdinalIgnoreCase) && !f[4].Equals("Delayed", StringComparison.OrdinalIgnoreCase)).ToList();
             return true;

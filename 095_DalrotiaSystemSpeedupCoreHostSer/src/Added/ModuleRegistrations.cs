@@ -126,6 +126,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Container.RegisterType<ICleanerBackend, PrivacyCleanerBackend>(CleanerName.Privacy.ToString(), new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ICleanerBackend, DefragCleanerBackend>(CleanerName.Defrag.ToString(), new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ICleanerBackend, RecycleBinCleanerBackend>(CleanerName.Recycle.ToString(), new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<IDefinitionFileLoaderBackend, DefinitionFileLoaderBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<IMixpanelBackend, MixpanelBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IRegistryBackend, RegistryBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<ILicenseFeatureStoreBackend, LicenseFeatureStoreBackend>(new ContainerControlledLifetimeManager());

@@ -23,11 +23,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         public void Init(CleanerItemContent itemContent, IDatabaseService databaseService, ILicenseServiceHost licenseService)
         {
-            // The numeric enum value is stored in the ContentType column, while the table names below
-            // use the enum name.
+            // The numeric enum value is stored in the ContentType column; the table names come from the value too
+            // (the enum's aliases, FileItem = File, share it, so its name is not the table's).
             _itemContent = ((int)itemContent).ToString(); // make sure it is string
-            _scanResultsTableName = $"Cleaner{itemContent}Items";
-            _uncheckedTableName = $"Cleaner{itemContent}ItemsUnchecked";
+            _scanResultsTableName = Core.Host.Database.TableHelper.ScanResultsTable[itemContent];
+            _uncheckedTableName = _scanResultsTableName + "Unchecked";
             _databaseService = databaseService;
             _licenseService = licenseService;
         }

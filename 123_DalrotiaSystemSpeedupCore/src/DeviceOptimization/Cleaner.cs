@@ -518,7 +518,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
                 }
 
                 var repairFilter = new CleanerRepairFilterCheckedOnlyWithExclusion(Container, category);
-                foreach (CleanerItemContent itemContent in Enum.GetValues(typeof(CleanerItemContent)))
+                foreach (CleanerItemContent itemContent in Enum.GetValues(typeof(CleanerItemContent)).Cast<CleanerItemContent>().Distinct()) // once per content (aliases)
                 {
                     // startup items aren't repaired at the moment, so we'll just skip them here
                     if (itemContent == CleanerItemContent.Startup)

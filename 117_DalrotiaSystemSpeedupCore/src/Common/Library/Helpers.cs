@@ -415,5 +415,8 @@ namespace Dalrotia.Optimizer.Common.Native
 
         [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
         public static extern void SdfLoaderV1Unload();
+
+        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
+        public static extern bool SdfLoaderV1Expand(IntPtr content, out IntPtr expanded, int session);
     }
 }

@@ -214,7 +214,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
     }
 
     /// <summary>
-    /// The scanners name a row's values as the older result tables did (IsChecked, Size, SearchKey, CleanerBackend);
+    /// The scanners name a row's values as the older result tables did (IsChecked or Checked, Size, SearchKey, CleanerBackend, Category);
     /// the tables the database module creates (101) hold them as RuleChecked/UserChecked, FileSize, EntryKey and
     /// Backend, and an insert naming a column that a table lacks fails. ModifiedTime is kept for SkipItemFromResults.
     /// </summary>
@@ -225,8 +225,9 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         : tableName == CleanerDatabaseItemsTable.Name ? (IDatabaseTable)new CleanerDatabaseItemsTable() : new CleanerFileItemsTable();
       var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString())) { "ModifiedTime" };
       var row = item.Where(field => columns.Contains(field.Key)).ToDictionary(field => field.Key, field => field.Value);
-      var rename = new[] { Tuple.Create("RuleChecked", "IsChecked"), Tuple.Create("UserChecked", "IsChecked"), Tuple.Create("FileSize", item.ContainsKey("HiveBaseSize") ? "HiveBaseSize" : "Size"),
-        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend"),
+      var isChecked = item.ContainsKey("Checked") ? "Checked" : "IsChecked"; // the registry scan names them Category, Subcategory, Checked
+      var rename = new[] { Tuple.Create("RuleChecked", isChecked), Tuple.Create("UserChecked", isChecked), Tuple.Create("FileSize", item.ContainsKey("HiveBaseSize") ? "HiveBaseSize" : "Size"),
+        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend"), Tuple.Create("RuleCategory", "Category"), Tuple.Create("RuleSubcategory", "Subcategory"),
         Tuple.Create("Database", "Hive"), Tuple.Create("Flags", "QueryFlags") }; // the privacy scan's database rows name the database Hive, its size HiveBaseSize
       foreach (var name in rename.Where(name => columns.Contains(name.Item1) && Value(name.Item1) == ""))
         row[name.Item1] = Value(name.Item2);

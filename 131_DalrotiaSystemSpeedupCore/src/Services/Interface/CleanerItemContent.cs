@@ -12,12 +12,12 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Startup,
         // used by the code, declared nowhere
         Files = File,
-        // used by the host services (095), declared nowhere
-        DbItem,
-        FileItem,
-        RegistryItem,
-        StartupItem,
+        // used by the host services (095), declared nowhere: the same contents
+        DbItem = Database,
+        FileItem = File,
+        RegistryItem = Registry,
+        StartupItem = Startup,
         // used by the device optimization worker (123), declared nowhere
-        DatabaseItem
+        DatabaseItem = Database
     }
 }
