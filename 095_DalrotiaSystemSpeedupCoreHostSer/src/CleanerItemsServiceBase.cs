@@ -32,7 +32,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private string ItemsTable => _subcategoryTable ?? ScanResultsTableName;
 
         internal string CategoriesTableName => ScanResultsTableNames == null ? ScanResultsTableName : "(" + string.Join(" UNION ALL ", ScanResultsTableNames.Select(table =>
-            "SELECT Backend, RuleCategory, RuleSubcategory, RuleChecked, UserChecked, Warning, " + (table == "CleanerRegistryItems" ? "0 AS " : "") + "FileSize FROM " + table)) + ")";
+            "SELECT Backend, RuleCategory, RuleSubcategory, RuleChecked, UserChecked, Warning, ModifiedTime, " + (table == "CleanerRegistryItems" ? "0 AS " : "") + "FileSize FROM " + table)) + ")";
 
         private string SubcategoryTable(string category, string subcategory)
         {

@@ -32,6 +32,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         HiveBaseSize,
         Hive,
         QueryFlags,
-        SearchKey
+        SearchKey,
+        // read by the "skip items created within" condition of the host's item queries (095)
+        ModifiedTime
     }
 }

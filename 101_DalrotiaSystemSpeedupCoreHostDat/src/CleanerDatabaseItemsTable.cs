@@ -45,7 +45,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
                 {CleanerDatabaseItemsColumn.Flags, DatabaseDataType.Integer},
                 {CleanerDatabaseItemsColumn.FileSize, DatabaseDataType.Long},
                 {CleanerDatabaseItemsColumn.Warning, DatabaseDataType.String},
-                {CleanerDatabaseItemsColumn.EntryKey, DatabaseDataType.String}
+                {CleanerDatabaseItemsColumn.EntryKey, DatabaseDataType.String},
+                {CleanerDatabaseItemsColumn.ModifiedTime, DatabaseDataType.DateTime}
             };
         }
 
@@ -57,7 +58,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         {
             // Raise this when the layout changes so the migration check runs against the stored
             // version.
-            return 2;
+            return 3;
         }
 
         /// <summary>

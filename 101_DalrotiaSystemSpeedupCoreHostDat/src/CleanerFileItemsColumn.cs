@@ -36,6 +36,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Selectable,
         File,
         Name,
-        CleanerBackend
+        CleanerBackend,
+        // read by the "skip items created within" condition of the host's item queries (095)
+        ModifiedTime
     }
 }

@@ -42,7 +42,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
                 {CleanerFileItemsColumn.Attributes, DatabaseDataType.Integer},
                 {CleanerFileItemsColumn.ItemsCount, DatabaseDataType.Long},
                 {CleanerFileItemsColumn.Warning, DatabaseDataType.String},
-                {CleanerFileItemsColumn.EntryKey, DatabaseDataType.String}
+                {CleanerFileItemsColumn.EntryKey, DatabaseDataType.String},
+                {CleanerFileItemsColumn.ModifiedTime, DatabaseDataType.DateTime}
             };
         }
 
@@ -53,7 +54,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         public int Version()
         {
             // Raise this when the layout changes so the migration check sees the new version.
-            return 3;
+            return 4;
         }
 
         /// <summary>

@@ -24,6 +24,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Category,
         Subcategory,
         Selectable,
-        SearchKey
+        SearchKey,
+        // read by the "skip items created within" condition of the host's item queries (095)
+        ModifiedTime
     }
 }

@@ -40,7 +40,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
                 {CleanerRegistryItemsColumn.Key, DatabaseDataType.String},
                 {CleanerRegistryItemsColumn.Item, DatabaseDataType.String},
                 {CleanerRegistryItemsColumn.Warning, DatabaseDataType.String},
-                {CleanerRegistryItemsColumn.EntryKey, DatabaseDataType.String}
+                {CleanerRegistryItemsColumn.EntryKey, DatabaseDataType.String},
+                {CleanerRegistryItemsColumn.ModifiedTime, DatabaseDataType.DateTime}
             };
         }
 
@@ -52,7 +53,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         {
             // Version 11 means this layout has changed many times; keep it in step with CanMigrate
             // below.
-            return 11;
+            return 12;
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ public class ScanResultsPagesTests : IDisposable
 
         var junk = Subcategories(_container.Resolve<ICleanerItemsServiceHost>(CleanerName.Junk.ToString()));
         var sub = Assert.Single(junk);
-        Assert.Equal(new object[] { "STR_SUB_JUNK", 2L, 150L }, new object[] { sub.Caption, sub.ItemsCount, sub.ItemsSize });
+        Assert.Equal(new object[] { "STR_SUB_JUNK", 2L, 150L, 150L }, new object[] { sub.Caption, sub.ItemsCount, sub.ItemsSize, sub.ItemsCheckedSize });
 
         var privacy = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Privacy.ToString());
         Assert.Equal(new[] { "STR_SUB_COOKIES:1:4096", "STR_SUB_HISTORY:1:30", "STR_SUB_MRU:1:0" },
@@ -143,5 +143,25 @@ public class ScanResultsPagesTests : IDisposable
 
         var registry = Subcategories(_container.Resolve<ICleanerItemsServiceHost>(CleanerName.Registry.ToString()));
         Assert.Equal("STR_SUB_RUN", Assert.Single(registry).Caption);
+    }
+
+    [Fact] // "skip items created within" (Scanner settings): the results pages list the old file of a scan, not the new one
+    public void Skip_created_within_leaves_new_files_out_of_the_results_pages()
+    {
+        Scan(CleanerName.Junk, FileItem(NewFile("old.tmp", 10, DateTime.UtcNow.AddDays(-40)), "STR_SUB_JUNK"), FileItem(NewFile("new.tmp", 20, DateTime.UtcNow), "STR_SUB_JUNK"));
+        var settings = _container.Resolve<ISettingsServiceHost>();
+        settings.SetValue(new SettingsSetArgs { Section = "Scanner", Key = "SkipCreatedWithin", Value = "30" });
+        settings.SetValue(new SettingsSetArgs { Section = "Scanner", Key = "SkipCreatedWithinEnabled", Value = "1" });
+        try
+        {
+            var junk = _container.Resolve<ICleanerItemsServiceHost>(CleanerName.Junk.ToString());
+            Assert.Equal(new object[] { 1L, 10L }, Subcategories(junk).Select(s => new object[] { s.ItemsCount, s.ItemsSize }).Single());
+            Assert.Equal("old.tmp", Assert.Single(Items(junk, "STR_SUB_JUNK")).Name);
+        }
+        finally
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\Scanner", true))
+                foreach (var name in new[] { "SkipCreatedWithinEnabled", "SkipCreatedWithin" }) key?.DeleteValue(name, false);
+        }
     }
 }

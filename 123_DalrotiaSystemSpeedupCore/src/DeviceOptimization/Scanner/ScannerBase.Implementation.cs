@@ -173,8 +173,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
 
       list = list.Select(item => ToTableRow(item, scannerData.ScanResultsTableName)).ToList();
 
-      // SkipItemFromResults also strips the ModifiedTime field, so this must run before the insert
-      // to keep that column out of the table.
+      // Rows modified within the skip range are left out; the others keep their ModifiedTime, which the
+      // host's item queries read for the same setting.
       list = list.Where(item => !SkipItemFromResults(item)).ToList();
       foreach (var i in list)
       {
@@ -216,16 +216,16 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
     /// <summary>
     /// The scanners name a row's values as the older result tables did (IsChecked or Checked, Size, SearchKey, CleanerBackend, Category);
     /// the tables the database module creates (101) hold them as RuleChecked/UserChecked, FileSize, EntryKey and
-    /// Backend, and an insert naming a column that a table lacks fails. ModifiedTime is kept for SkipItemFromResults.
+    /// Backend, and an insert naming a column that a table lacks fails.
     /// </summary>
     private static Dictionary<string, string> ToTableRow(Dictionary<string, string> item, string tableName)
     {
       string Value(string name) => item.TryGetValue(name, out var value) ? value ?? "" : "";
       IDatabaseTable table = tableName == CleanerRegistryItemsTable.Name ? new CleanerRegistryItemsTable()
         : tableName == CleanerDatabaseItemsTable.Name ? (IDatabaseTable)new CleanerDatabaseItemsTable() : new CleanerFileItemsTable();
-      var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString())) { "ModifiedTime" };
+      var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString()));
       var row = item.Where(field => columns.Contains(field.Key)).ToDictionary(field => field.Key, field => field.Value);
-      var isChecked = item.ContainsKey("Checked") ? "Checked" : "IsChecked"; // the registry scan names them Category, Subcategory, Checked
+      var isChecked = Value("Checked") != "" ? "Checked" : "IsChecked"; // the registry scan names them Category, Subcategory, Checked
       var rename = new[] { Tuple.Create("RuleChecked", isChecked), Tuple.Create("UserChecked", isChecked), Tuple.Create("FileSize", item.ContainsKey("HiveBaseSize") ? "HiveBaseSize" : "Size"),
         Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend"), Tuple.Create("RuleCategory", "Category"), Tuple.Create("RuleSubcategory", "Subcategory"),
         Tuple.Create("Database", "Hive"), Tuple.Create("Flags", "QueryFlags") }; // the privacy scan's database rows name the database Hive, its size HiveBaseSize
@@ -301,11 +301,6 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
       {
         // With the default range of 30, any row modified 30 days ago or more recently is dropped.
         skip = (DateTime.Now - TableHelper.ToDateTime(item["ModifiedTime"])).TotalDays <= _skipCreatedWithinRange;
-      }
-
-      if (keyExists)
-      {
-        item.Remove("ModifiedTime");
       }
 
       return skip;
