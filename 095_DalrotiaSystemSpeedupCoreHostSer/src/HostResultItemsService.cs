@@ -176,7 +176,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                                                                     ItemsChecked = TableHelper.ToLong(results[i][CleanerItemsCacheTableColumn.CheckedItems.ToString()]),
                                                                     ItemsCheckedSize = TableHelper.ToLong(results[i][CleanerItemsCacheTableColumn.CheckedSize.ToString()]),
                                                                     ItemsSize = TableHelper.ToLong(results[i][CleanerItemsCacheTableColumn.TotalSize.ToString()]),
-                                                                    Warning = results[i][CleanerItemsCacheTableColumn.CacheItemsWarning.ToString()],
+                                                                    Warning = results[i][CleanerItemsCacheTableColumn.Warning.ToString()],
                                                                     Backend = results[i][CleanerItemsCacheTableColumn.Backend.ToString()]
                                                                 };
 

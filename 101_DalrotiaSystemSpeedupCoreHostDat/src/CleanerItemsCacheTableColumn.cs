@@ -16,9 +16,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Warning,
         Backend,
         // used by the host services (095), declared nowhere
-        CacheItemsWarning,
-        CategoryDefaultCheckState,
-        RuleChecked,
-        UserChecked
+        CategoryDefaultCheckState
     }
 }

@@ -36,8 +36,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
     #region Methods
 
     /// <summary>
-    /// Inserts one cache row. Checked size is always set to the full size, and both RuleChecked and
-    /// UserChecked take isChecked.
+    /// Inserts one cache row. Checked size is always set to the full size, and both Checked and
+    /// DefaultChecked take isChecked.
     /// </summary>
     public static void AddCustomEntry(IDatabaseService db, string category, string subcategory, bool isChecked, long items, long size, string backend, long checkedItems = -1)
     {
@@ -46,14 +46,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         checkedItems = items;
       var data = new Dictionary<string, string>
              {
-               {CleanerItemsCacheTableColumn.RuleChecked.ToString(), TableHelper.FromBool(isChecked)},
+               {CleanerItemsCacheTableColumn.Checked.ToString(), TableHelper.FromBool(isChecked)},
                {CleanerItemsCacheTableColumn.RuleCategory.ToString(), category},
                {CleanerItemsCacheTableColumn.RuleSubcategory.ToString(), subcategory},
                {CleanerItemsCacheTableColumn.CheckedItems.ToString(), checkedItems.ToString()},
                {CleanerItemsCacheTableColumn.CheckedSize.ToString(), size.ToString()},
                {CleanerItemsCacheTableColumn.TotalItems.ToString(), items.ToString()},
                {CleanerItemsCacheTableColumn.TotalSize.ToString(), size.ToString()},
-               {CleanerItemsCacheTableColumn.UserChecked.ToString(), TableHelper.FromBool(isChecked)},
+               {CleanerItemsCacheTableColumn.DefaultChecked.ToString(), TableHelper.FromBool(isChecked)},
                {CleanerItemsCacheTableColumn.Warning.ToString(), string.Empty},
                {CleanerItemsCacheTableColumn.Backend.ToString(), backend}
              };
@@ -130,18 +130,18 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         // row.
         var entry = ValidateEntry(db, cacheEntries[i]);
         var checkedRule = CleanerCheckedStore.IsCategoryChecked(entry[CleanerItemsCacheTableColumn.RuleCategory.ToString()] + entry[CleanerItemsCacheTableColumn.RuleSubcategory.ToString()], db);
-        // UserChecked is taken from the aggregated RuleChecked, while the new RuleChecked comes
-        // from the checked store.
+        // DefaultChecked is taken from the aggregated RuleChecked, while Checked comes from the
+        // checked store.
         cacheEntriesWithChecked.Add(new Dictionary<string, string>
                                       {
-                                        {CleanerItemsCacheTableColumn.RuleChecked.ToString(), TableHelper.FromBool(checkedRule)},
+                                        {CleanerItemsCacheTableColumn.Checked.ToString(), TableHelper.FromBool(checkedRule)},
                                         {CleanerItemsCacheTableColumn.RuleCategory.ToString(), entry[CleanerItemsCacheTableColumn.RuleCategory.ToString()]},
                                         {CleanerItemsCacheTableColumn.RuleSubcategory.ToString(), entry[CleanerItemsCacheTableColumn.RuleSubcategory.ToString()]},
                                         {CleanerItemsCacheTableColumn.CheckedItems.ToString(), entry[CleanerItemsCacheTableColumn.CheckedItems.ToString()]},
                                         {CleanerItemsCacheTableColumn.CheckedSize.ToString(), entry[CleanerItemsCacheTableColumn.CheckedSize.ToString()]},
                                         {CleanerItemsCacheTableColumn.TotalItems.ToString(), entry[CleanerItemsCacheTableColumn.TotalItems.ToString()]},
                                         {CleanerItemsCacheTableColumn.TotalSize.ToString(), entry[CleanerItemsCacheTableColumn.TotalSize.ToString()]},
-                                        {CleanerItemsCacheTableColumn.UserChecked.ToString(), entry[CleanerItemsCacheTableColumn.RuleChecked.ToString()]},
+                                        {CleanerItemsCacheTableColumn.DefaultChecked.ToString(), entry["RuleChecked"]},
                                         {CleanerItemsCacheTableColumn.Warning.ToString(), entry[CleanerItemsCacheTableColumn.Warning.ToString()]},
                                         {CleanerItemsCacheTableColumn.Backend.ToString(), entry[CleanerItemsCacheTableColumn.Backend.ToString()]}
                                       });

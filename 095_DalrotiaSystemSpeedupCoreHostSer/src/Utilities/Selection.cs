@@ -11,8 +11,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
   {
     SeveralItems,
     SingleItem,
-    // used by the host services (095), declared nowhere
-    AllItems
+    // used by the host services (095), declared nowhere: a group change (all items unless Contains narrows it)
+    AllItems = SeveralItems
   }
 
   public class Selection
