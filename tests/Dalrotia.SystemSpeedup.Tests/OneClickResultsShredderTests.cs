@@ -46,5 +46,20 @@ namespace Dalrotia.SystemSpeedup.Tests
             db.Clear("CleanerItemsCache"); // as after the next scan: the categories are rebuilt, the uncheck comes from the check store
             Assert.Equal(new[] { true, false }, Categories(results).Select(s => s.Checked));
         }
+
+        [Fact] // file shredder: a method whose engine only the Optimizer core (026) holds (Gutmann, 35 passes) overwrites and deletes the file
+        public void File_shredder_shreds_with_a_method_of_the_optimizer_core()
+        {
+            var file = Path.Combine(_dir, "secret.txt");
+            File.WriteAllText(file, "secret data");
+            var shredder = _container.Resolve<IFileShredderServiceHost>();
+            Assert.Equal(EResponse.WORKING, shredder.Shred(new FileShredderArgs(new List<string> { file }, Core.Common.Library.FileShredder.Model.ShredderMethods.Gutmann__35_Passes)).Response);
+            ShredderResponse status;
+            for (var i = 0; i < 600 && (status = shredder.GetStatus()).Response == EResponse.WORKING; i++) Thread.Sleep(50);
+            status = shredder.GetStatus();
+            Assert.False(File.Exists(file));
+            Assert.Contains(file, status.FinishedArgs.DeletedFilesAndFolders);
+            Assert.Equal(35, status.ProgressArgs.TotalPasses);
+        }
     }
 }

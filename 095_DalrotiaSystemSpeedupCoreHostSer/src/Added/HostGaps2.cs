@@ -1,6 +1,7 @@
 // Added: further types the host files use and no first-commit SystemSpeedup file declares: the Speedup.dll
 // coclass interfaces (declarations only: Speedup.dll is a Windows host part), the cleaner item kinds, the
-// settings watcher and the file shredder engine over 117's deletion methods.
+// settings watcher and the file shredder engine over 117's deletion methods and the Optimizer core's (026).
+extern alias optimizer;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,7 @@ using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model;
 using Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.PseudoRandomGenerators;
 using Microsoft.Win32;
+using OptimizerModel = optimizer::Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model;
 
 namespace SpeedupInterface
 {
@@ -108,11 +110,15 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
         public event FileShredderFailedHandler OnFailed;
         public event FileShredderFinishedHandler OnFinished;
 
+        /// <summary>The method that implements the choice: 117's, else the Optimizer core's (026: Gutmann, Schneier, VSITR,
+        /// AFSSI 5020, NAVSO RLL/MFM), a new instance each time (both enums list the methods in the same order).</summary>
         public static DeletionMethod MethodFor(ShredderMethods method) =>
             typeof(DeletionMethod).Assembly.GetTypes()
                 .Where(t => t.IsSubclassOf(typeof(DeletionMethod)) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null)
                 .Select(t => (DeletionMethod)Activator.CreateInstance(t))
-                .FirstOrDefault(m => m.ShredderMethod == method);
+                .FirstOrDefault(m => m.ShredderMethod == method)
+            ?? OptimizerModel.DeletionMethodFactory.Methods.Where(m => (int)m.ShredderMethod == (int)method)
+                .Select(m => new OptimizerDeletionMethod((OptimizerModel.DeletionMethod)Activator.CreateInstance(m.GetType()))).FirstOrDefault();
 
         public bool IsBusy() => _busy;
 
@@ -185,5 +191,27 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
             catch (UnauthorizedAccessException) { OnFailed?.Invoke(file, DeletionErrors.FileNotAllowed); }
             catch (Exception) { OnFailed?.Invoke(file, DeletionErrors.FileFailed); }
         }
+    }
+
+    /// <summary>One of the Optimizer core's deletion methods (026), its passes drawing from that core's random generator.</summary>
+    internal class OptimizerDeletionMethod : DeletionMethod
+    {
+        private readonly OptimizerModel.DeletionMethod _method;
+
+        public OptimizerDeletionMethod(OptimizerModel.DeletionMethod method)
+        {
+            _method = method;
+        }
+
+        public override ShredderMethods ShredderMethod => (ShredderMethods)(int)_method.ShredderMethod;
+        public override int MethodPasses => _method.MethodPasses;
+
+        public override DeletionMethodPass[] AllPasses => _method.AllPasses.Select(pass => new DeletionMethodPass((buffer, value) =>
+        {
+            var generators = OptimizerModel.PseudoRandomGenerators.PseudoRNDMGenManager.Instance;
+            if (generators.GetSelectedRNDMGen() == null)
+                generators.RegisterPseudoRNDMGenerators(new OptimizerModel.PseudoRandomGenerators.RNGCryptoNumberGen(), true);
+            pass.Execute(buffer, generators.GetSelectedRNDMGen());
+        })).ToArray();
     }
 }
