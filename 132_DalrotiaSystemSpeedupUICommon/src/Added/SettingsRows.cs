@@ -36,10 +36,10 @@ namespace Dalrotia.SystemSpeedup.UI.Common
         /// <summary>null rejects the input.</summary>
         protected virtual object ValidateValue(object value) => int.TryParse(value.ToString(), out _) ? value : null;
 
-        /// <summary>A rejected or blank field is not saved: the stored value comes back.</summary>
-        protected override void SaveSetting()
+        /// <summary>Saves the number field's key only (the box saves its own); a rejected or blank field is not saved: the
+        /// stored value comes back.</summary>
+        private void SaveEditSetting()
         {
-            base.SaveSetting();
             if (string.IsNullOrWhiteSpace(_editValue?.ToString()))
                 ReadSetting();
             else
@@ -64,7 +64,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
             {
                 if (value == _editValue || _editValue == null) return;
                 _editValue = ValidateValue(value);
-                SaveSetting();
+                SaveEditSetting();
                 Update("EditValue");
             }
         }
