@@ -56,7 +56,9 @@ namespace Dalrotia.SystemSpeedup.Tests
             _container.RegisterInstance<IPowerSchemeManagerBackend>(power);
             var service = _container.Resolve<IPowerModeServiceHost>();
             Assert.Equal(EResponse.OPERATION_INITIATED, service.SwitchCurrentState(new SwitchStateRequest { PowerState = PowerState.Balanced }).Response);
-            Assert.True(power.Switched.Wait(10000)); // the active scheme set again; no services profile without the feature
+            // the active scheme set again; no services profile without the feature. With no licence stored yet (a fresh
+            // machine) the licence check first waits up to 20 s for the launcher's ACP, which is not there.
+            Assert.True(power.Switched.Wait(40000));
             SwitchServicesProgress progress = null;
             for (int i = 0; i < 100 && progress?.Response != EResponse.Completed; i++, Thread.Sleep(100))
                 progress = service.GetSwitchingProgress();
