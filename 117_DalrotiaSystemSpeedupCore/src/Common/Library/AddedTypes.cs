@@ -10,24 +10,26 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Defragmenter
         Analyze, Defrag, BootTime, FlashRecovery, SmartDisk, SmartData, HalfAnalyze,
         Repair, FullAuto, FullSystem, FullData, FullSSD, BootAuto, BootSSD, BootHDD, Advanced,
         AnalyzeOnly, DefragOnly, AnalyzeAndDefrag, TrimOnly, Optimization, AllFilesAllDirs, All,
-        Analyse = Analyze,
         // used by the SystemSpeedup code, not in the earlier version
-        Analysis,
-        AutomaticDefragment,
-        AutomaticOptimization,
-        Boot,
         BootSSDPower,
         Fastboot,
         Film,
-        Flash,
         Full,
-        FullDefragment,
-        GeneralDefragment,
         ModeDefaultManual,
         OfflineSimple,
         Opt,
-        SystemFilesOptimization,
         User,
+        // other names for the modes above: the analysis (its pages, status and stage list), the script map's boot and
+        // flash modes, and the modes whose stage lists (119 ProgressStages) are named after them
+        Analyse = Analyze,
+        Analysis = Analyze,
+        Boot = BootTime,
+        Flash = FlashRecovery,
+        AutomaticOptimization = FullAuto,
+        SystemFilesOptimization = FullSystem,
+        FullDefragment = FullData,
+        GeneralDefragment = FullSSD,
+        AutomaticDefragment = BootAuto,
     }
 
     public enum StageType
