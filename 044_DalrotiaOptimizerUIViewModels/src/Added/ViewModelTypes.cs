@@ -32,7 +32,8 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 
     public enum FeedbackType { OnGoing, Triggered }
 
-    public enum SettingsPages { General, PowerSchemes, SystemCareSettingsPage }
+    /// <summary>The settings window's tabs its callers open, each valued as its index in SettingsViewModel.InitializeSettingsTabs.</summary>
+    public enum SettingsPages { General = 0, SystemCareSettingsPage = 1, PowerSchemes = 4 }
 
     public enum DiskOptimizerProfilePropertyKind { CheckBox, Button }
 

@@ -203,7 +203,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {
     public enum FeedbackType { OnGoing, Triggered }
 
-    public enum SettingsPages { General, PowerSchemes, BootOptimizer, DeviceOptimizer }
+    /// <summary>The settings window's tabs its callers open, each valued as its index in SettingsViewModel.InitializeSettingsTabs
+    /// (the dashboard's device optimizer settings are the Scanner tab's).</summary>
+    public enum SettingsPages { General = 0, DeviceOptimizer = 2, BootOptimizer = 3, PowerSchemes = 4 }
 
     public enum DiskOptimizerProfilePropertyKind { CheckBox, Button }
 
