@@ -21,8 +21,10 @@ namespace Dalrotia.OE.WinCore.Interface
         DefaultBrowser, // Implemented in Applink
         AppNotInstalled, // Implemented in Applink
         Application,
-        BrowserDefault = DefaultBrowser,
-        BrowserInstalled,
         AllServiceModelsOfType,
+        // The names 061's PrerequisiteChecker asks with: the browser prerequisite (one of its browsers installed) and
+        // the default browser one.
+        BrowserDefault = DefaultBrowser,
+        BrowserInstalled = Browser,
     }
 }

@@ -9,7 +9,8 @@ namespace Dalrotia.OE.ServiceHost.Deploy
         Failed,
         Canceled,
         InvalidDeployMessage,
-        Success = Successfull,
-        Updated
+        // A deployment that updated an installed app: the one outcome after which the backend's app instance stays.
+        Updated,
+        Success = Successfull
     }
 }
