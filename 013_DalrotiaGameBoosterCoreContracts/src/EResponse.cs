@@ -28,7 +28,8 @@ namespace Dalrotia.GameBooster.Core.Contracts
         Failure = Fail,
         AccessDenied = Denied,
         InvalidInput = Invalid,
-        ImageDoesntExist,
+        // Outcomes of their own (a missing game image, a detection that could not start): values no other member has.
+        ImageDoesntExist = 11,
         InitilizeFailed
     }
 }

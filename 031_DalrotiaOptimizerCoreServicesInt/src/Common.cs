@@ -110,9 +110,13 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         RemediateNormal,
         CleanCategoryGreyOut,
         // Further names the UI uses.
-        AccessProTools, Always_On, CleanAdvanced, CleanerAutoRepairFeature, CleanerAutoShutdownFeature, DisableSilentModeOptions, HyperBoost, OptimizeFeature, OptimizerFeature, PowerModeSwitching = PowerModes, ScannerFullMode, Tools, ToolsToolbox,
-        // Added: members the code uses.
-        FeatureCleanRegistry, FeatureCleanRegistryQuick, FeatureDeleteHistory, FeatureDeleteHistoryQuick, FeatureDeleteTempFiles, FeatureDeleteTempFilesQuick,
+        AccessProTools, Always_On, CleanAdvanced, CleanerAutoRepairFeature, CleanerAutoShutdownFeature, DisableSilentModeOptions, HyperBoost, OptimizeFeature, OptimizerFeature, ScannerFullMode, Tools, ToolsToolbox,
+        // Other names the callers use for features above: the power mode switch, and the cleaners' analyses that the
+        // scanners (028) ask for as their quick (AnalyseFeature) and full (AnalyseFullFeature) analysis.
+        PowerModeSwitching = PowerModes,
+        FeatureCleanRegistryQuick = RegistryCleanerAnalyse, FeatureCleanRegistry = RegistryCleanerAnalyseFull,
+        FeatureDeleteHistoryQuick = PrivacyCleanerAnalyse, FeatureDeleteHistory = PrivacyCleanerAnalyseFull,
+        FeatureDeleteTempFilesQuick = JunkCleanerAnalyse, FeatureDeleteTempFiles = JunkCleanerAnalyseFull,
     }
 
     /// <summary>

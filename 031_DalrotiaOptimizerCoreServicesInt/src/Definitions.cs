@@ -188,14 +188,18 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         BootRestore,
         Missing,
         RunDelayed,
+        // A manually started service (the startup search shows it as optimized), and the state an item's original
+        // state must have for the item to count as safe.
+        Optimized,
+        Unchanged,
         BOOT_ENABLED = Enabled,
         BOOT_DISABLED = Disabled,
         BOOT_DELAYED = Delayed,
         BOOT_DELETED = Removed,
         BOOT_MANUAL = Manual,
-        OnDemand,
-        Optimized,
-        Unchanged
+        // The delayed state under the name the startup search gives it (items in the delay-load folders and key,
+        // services with delayed start, and the state it recommends for enabled items).
+        OnDemand = Delayed
     }
 
     public enum BootStoreItemKind
@@ -482,6 +486,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 
         // Further states the callers use.
         Unknown, DataManipulated, ScanRequiersConfirmation, NotNeeded, Duplicate, Paused, Idle, Ready, None, NotStarted, Clean,
+        // The boot optimization's answer when its licence feature is off.
+        LicenseDisabled,
 
         // Other names the callers use for the states above.
         Success = Ok, OK = Ok, SUCCESS = Ok, Succeeded = Ok, Successful = Ok,
@@ -492,8 +498,6 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         AlreadyRunning = Busy, RequestSentOtherProcessRunning = Busy,
         InvalidParameter = Invalid, InvalidArgument = Invalid, NotAllowed = Denied,
         Canceling = Cancelling, Canceled = Cancelled, Cancel = Cancelled, CancelSuccess = Cancelled,
-        // Added: members the code uses.
-        LicenseDisabled
     }
 
     /// <summary>

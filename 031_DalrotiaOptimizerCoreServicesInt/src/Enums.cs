@@ -53,6 +53,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         AdvertismentShow,
         SendCustomerValue,
         // Further names the UI uses.
-        Advertisement = ShowAdvertisment, AdvertisementClicked = AdvertismentClick, AppEvent, Interaction,
+        // The UI's general and click events (the SystemSpeedup UI sends the same events as General and ButtonClick).
+        Advertisement = ShowAdvertisment, AdvertisementClicked = AdvertismentClick, AppEvent = General, Interaction = ButtonClick,
     }
 }

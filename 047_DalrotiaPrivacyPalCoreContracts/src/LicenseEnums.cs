@@ -37,7 +37,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
 
         // Added: members the code uses that the enum lacked
         MyAccount,
-        Buy = BuyUrl,
-        ValueSelection // used by 059's ProductUrl
+        ValueSelection, // used by 059's ProductUrl
+        Buy = BuyUrl
     }
 }

@@ -49,7 +49,6 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		/// There was no response from the user.
 		/// </summary>
 		UserInputTimedOut,
-		Cancel = Cancelled,
 		Error,
 		FailWithNotify,
 		Failed,
@@ -60,6 +59,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		RestartRequired,
 		SilentReboot,
 		SuccessPendingComponent,
+		Cancel = Cancelled,
 		Successful = Success,
 		UserCancel = Cancelled,
 		UserCancelled = Cancelled,

@@ -20,7 +20,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine
 		Unknown,
 		ModuleDownload,
 		ModulePatch,
-		AvirastMigration = MigrateToAvirast,
-		DalrotiaMigrationCleanup
+		DalrotiaMigrationCleanup,
+		AvirastMigration = MigrateToAvirast
 	}
 }

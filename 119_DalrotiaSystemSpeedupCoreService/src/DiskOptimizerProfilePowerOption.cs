@@ -19,10 +19,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         // Balanced - In this plan, the system attempts to save energy while minimizing any performance impacts to the user.
 
         Balanced, // Balanced
-        // used by the host services (095), declared nowhere
-        Performance,
-        // used by the view models (140): the Windows default plan, and "leave the plan as it is"
-        Default = Balanced,
-        NoAction
+        // used by the view models (140): "leave the plan as it is"
+        NoAction,
+        // used by the host services (095), declared nowhere: the performance profiles' plan, High performance
+        Performance = High,
+        // used by the view models (140): the Windows default plan
+        Default = Balanced
     }
 }

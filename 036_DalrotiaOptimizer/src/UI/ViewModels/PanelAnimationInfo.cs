@@ -9,8 +9,10 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 			Left,
 			Right,
 			Center,
-        // Further names the UI uses.
-        Top = Up, Bottom = Down, FromTop, None, Next, Forward, Backward,
+        // Further names the UI uses: directions of their own, then other names for the ones above (the new page
+        // coming in from the top moves down).
+        None, Next, Forward, Backward,
+        Top = Up, Bottom = Down, FromTop = Down,
     };
 		public enum Animation
 		{

@@ -10,9 +10,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration
         EnableFeatures,
         HealthCheck,
         ActionsLibrary,
+        ProduceStatisticsTool,
         QuarantineMigrationTool = Quarantine,
         SettingsMigrationTool = Settings,
-        HealthCheckTool = HealthCheck,
-        ProduceStatisticsTool
+        HealthCheckTool = HealthCheck
     }
 }
