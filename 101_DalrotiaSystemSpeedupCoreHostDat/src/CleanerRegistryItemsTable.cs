@@ -51,8 +51,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         /// <returns>The version of the DB table</returns>
         public int Version()
         {
-            // Version 11 means this layout has changed many times; keep it in step with CanMigrate
-            // below.
+            // Version 12 (ModifiedTime added) means this layout has changed many times; keep it in step with
+            // CanMigrate below.
             return 12;
         }
 
