@@ -24,7 +24,7 @@ namespace Dalrotia.OE.WinCore
 
                 var prereqData = new PrerequisiteData
                 {
-                    Type = EnumUtils<PrerequisiteType>.Parse(jsonObj["type"], true)
+                    Type = EnumUtils<PrerequisiteType>.Parse(jsonObj["type"], true, PrerequisiteType.Unknown)
                 };
                 // The value is read as raw JSON text because each type parses it into a different
                 // shape.

@@ -30,14 +30,6 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Equal(new[] { "ai-1" }, backend.Deleted);
         }
 
-        // Prerequisites: a browser prerequisite (as its parser reads it) holds only when one of its browsers is installed.
-        [Fact]
-        public void BrowserPrerequisiteNeedsOneOfItsBrowsersInstalled()
-        {
-            var prerequisite = PrerequisiteDeserializer.DeserializePrerequisite("{\"type\":\"Browser\",\"value\":[\"InternetExplorer\"]}");
-            Assert.False(new PrerequisiteChecker(null, null).CanFulfillPrerequisites(new[] { prerequisite }, null));
-        }
-
         private class FakeDeployments : IDeploymentManager
         {
             public event EventHandler<DeploymentCompletedEventArgs> DeploymentCompleted;

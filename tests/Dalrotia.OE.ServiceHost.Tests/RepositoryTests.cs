@@ -32,7 +32,11 @@ namespace Dalrotia.OE.ServiceHost.Tests
         /// socket the test feeds; returns a requester on the launcher broker the repositories register on.</summary>
         private static SynchronizedAcpRequester StartHost(params ServiceModel[] apps) => StartHost(out _, apps);
 
-        private static SynchronizedAcpRequester StartHost(out CompositionContainer container, params ServiceModel[] apps)
+        private static SynchronizedAcpRequester StartHost(out CompositionContainer container, params ServiceModel[] apps) =>
+            StartHost(out container, ServiceStack.Text.JsonSerializer.SerializeToString(apps), apps);
+
+        /// <summary>The same, with the manifest's "apps" list given as the JSON text the backend sends.</summary>
+        internal static SynchronizedAcpRequester StartHost(out CompositionContainer container, string appsJson, params ServiceModel[] apps)
         {
             OeSharedSettingsAccessor.Instance = new OeSharedSettingsAccessor { Path = ServiceHostJobTests.TempDir() };
             OeSharedSettingsAccessor.Instance.Set("Acp.Launcher.Caching.Disabled", "true");
@@ -49,7 +53,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             {
                 var validator = container.GetExportedValue<IManifestSignatureValidator>();
                 validator.GetType().GetField("modulus2048", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(validator, key.ExportParameters(false).Modulus);
-                var data = "{\"apps\":" + ServiceStack.Text.JsonSerializer.SerializeToString(apps) + "}";
+                var data = "{\"apps\":" + appsJson + "}";
                 var signature = Convert.ToBase64String(key.SignData(Encoding.UTF8.GetBytes(data), "SHA512"));
                 storage.WriteManifestData(ServiceStack.Text.JsonSerializer.SerializeToString(new Dictionary<string, string> { { "data", data }, { "signature", signature } }));
             }
@@ -68,10 +72,10 @@ namespace Dalrotia.OE.ServiceHost.Tests
             return new SynchronizedAcpRequester(container.GetExportedValue<IAcpMessageBroker>());
         }
 
-        private static ServiceModel App(string id, double daysLeft) => new ServiceModel
+        internal static ServiceModel App(string id, double daysLeft) => new ServiceModel
             { ServiceIdentifier = id, ServiceName = id + " app", LicenseExpirationDate = DateTime.UtcNow.AddDays(daysLeft) };
 
-        private static List<Resource<T>> Get<T>(SynchronizedAcpRequester requester, string path) where T : class =>
+        internal static List<Resource<T>> Get<T>(SynchronizedAcpRequester requester, string path) where T : class =>
             requester.RequestCollection<T>(Request.Create("GET", "launcher", path), TimeSpan.FromSeconds(30)).Payload.Data;
 
         [Fact]

@@ -461,6 +461,9 @@ namespace Dalrotia.OE.WinCore
         private readonly IManifestStorage manifestStorage;
         private readonly IManifestSignatureValidator signatureValidator;
 
+        // Each prerequisite's value is read as its type's data (PrerequisiteDeserializer); one it can't read is an Unknown entry, which the checker skips.
+        static ManifestReader() => JsConfig<PrerequisiteData>.RawDeserializeFn = json => PrerequisiteDeserializer.DeserializePrerequisite(json) ?? new PrerequisiteData();
+
         [ImportingConstructor]
         public ManifestReader(IManifestStorage manifestStorage, IManifestSignatureValidator signatureValidator)
         {
