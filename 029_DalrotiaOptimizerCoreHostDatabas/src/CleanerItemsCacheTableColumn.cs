@@ -22,11 +22,5 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.Bool)] DefaultChecked,
         [ColumnSpecs(DatabaseDataType.Bool)] Warning,
         [ColumnSpecs(DatabaseDataType.Long)] Backend,
-        // Added: members the code uses.
-        Category,
-        Subcategory,
-        [ColumnSpecs(DatabaseDataType.Bool)] IsChecked,
-        [ColumnSpecs(DatabaseDataType.Bool)] RuleChecked,
-
     }
 }

@@ -33,13 +33,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
-        // Added: members the code uses.
-        [ColumnSpecs(DatabaseDataType.Bool)] Checked,
-        FilePath,
-        Reason,
-        [ColumnSpecs(DatabaseDataType.Long)] Size,
-        // Added: members the code uses.
-        Category, Enabled, FileSource, KeyLower, Subcategory, Target,
     };
 
     public enum CleanerRegistryItemsColumn
@@ -57,11 +50,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
-        // Added: members the code uses.
-        EntryValue,
-        Reason,
-        // Added: members the code uses.
-        Category, Checked, Enabled, KeyLower, Name, Path, Subcategory,
     };
 
     /// <summary>
@@ -87,12 +75,5 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Warning,
 
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
-        // Added: members the code uses.
-        DbKey,
-        DbValue,
-        Reason,
-        [ColumnSpecs(DatabaseDataType.Long)] ValueSize,
-        // Added: members the code uses.
-        Data, KeyLower,
     };
 }

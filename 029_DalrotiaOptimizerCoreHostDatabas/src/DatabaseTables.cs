@@ -15,11 +15,7 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         ContentType,
         [ColumnSpecs(DatabaseDataType.String)] EntryKey,
         Source,
-        [ColumnSpecs(DatabaseDataType.Bool)] Checked,
-        // Added: members the code uses.
-        ItemType,
-        Value,
-
+        [ColumnSpecs(DatabaseDataType.Bool)] Checked
     };
 
     /// <summary>
@@ -162,10 +158,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         /// ExcludedAt has no DateTime spec, unlike the date columns in the other tables.
         /// </summary>
         ExcludedAt,
-        // Added: members the code uses.
-        FilePath,
-        ExacFile,
-
     }
 
     public enum CleanerRegistryExclusionsColumn
@@ -173,10 +165,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Id,
         Location,
         ExcludedAt,
-        // Added: members the code uses.
-        RegistryKey,
-        RegFile,
-
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ using Microsoft.Practices.Unity;
 namespace Dalrotia.Optimizer.Core.DeviceOptimization
 {
     /// <summary>
-    /// Repairs the checked rows of the scan result tables through the backend each row names ("Target"),
+    /// Repairs the checked rows of the scan result tables through the backend each row names ("Backend"),
     /// deletes the repaired rows and adds the totals to the cleaner statistics.
     /// </summary>
     public class Cleaner : IRepairServiceHost
@@ -56,7 +56,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization
             content == CleanerItemContent.File ? new FileCleanerItem(row) : content == CleanerItemContent.Registry ? (ICleanerItem)new RegistryCleanerItem(row) : new DatabaseCleanerItem(row);
 
         private static long Size(DatabaseBackendExecuteResultItem row) =>
-            row.TryGetValue(CleanerFileItemsColumn.Size.ToString(), out var s) ? TableHelper.ToLong(s) : 0;
+            row.TryGetValue(CleanerFileItemsColumn.FileSize.ToString(), out var s) ? TableHelper.ToLong(s) : 0;
 
         private void Repair()
         {
@@ -65,7 +65,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization
             {
                 foreach (var table in TableHelper.ScanResultsTable)
                 {
-                    var rows = DatabaseService.Select(table.Value, new Dictionary<string, string> { { CleanerFileItemsColumn.Checked.ToString(), TableHelper.FromBool(true) } });
+                    var rows = DatabaseService.Select(table.Value, new Dictionary<string, string> { { CleanerFileItemsColumn.UserChecked.ToString(), TableHelper.FromBool(true) } });
                     _checkedItems += rows.Count;
                     _checkedSize += rows.Sum(Size);
                     foreach (var row in rows)
@@ -73,7 +73,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization
                         if (_canceled) return;
                         try
                         {
-                            var name = row[CleanerFileItemsColumn.Target.ToString()];
+                            var name = row[CleanerFileItemsColumn.Backend.ToString()];
                             if (!backends.TryGetValue(name, out var backend))
                             {
                                 backends[name] = backend = Container.Resolve<ICleanerBackend>(name);

@@ -151,17 +151,16 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
               bool isDir = (item.Attributes & (uint)FileAttributes.Directory) > 0;
 
               // Use datebase constant to access the columns
-              row[CleanerFileItemsColumn.Target] = backend; // Target
-              row[CleanerFileItemsColumn.Category] = item.RuleCategory;
-              row[CleanerFileItemsColumn.Subcategory] = item.RuleSubcategory;
-              row[CleanerFileItemsColumn.Checked] = item.Checked != 0; // Check
-              row[CleanerFileItemsColumn.Enabled] = true;
-              row[CleanerFileItemsColumn.FilePath] = isDir ? Path.Combine(item.FilePath, item.FileName) : item.FilePath;
+              row[CleanerFileItemsColumn.Backend] = backend; // Target
+              row[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory;
+              row[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory;
+              row[CleanerFileItemsColumn.RuleChecked] = row[CleanerFileItemsColumn.UserChecked] = item.Checked != 0; // Check
+              row[CleanerFileItemsColumn.Path] = isDir ? Path.Combine(item.FilePath, item.FileName) : item.FilePath;
               row[CleanerFileItemsColumn.FileName] = isDir ? "" : item.FileName;
-              row[CleanerFileItemsColumn.Size] = item.Size;
+              row[CleanerFileItemsColumn.FileSize] = item.Size;
               row[CleanerFileItemsColumn.Attributes] = item.Attributes;
               row[CleanerFileItemsColumn.Warning] = item.Warning;
-              row[CleanerFileItemsColumn.KeyLower] = item.FullFileName.ToLower(); // Full includes filename already
+              row[CleanerFileItemsColumn.EntryKey] = item.FullFileName.ToLower(); // Full includes filename already
               row["ModifiedTime"] = item.ModifiedTime;
 
               // Add to result list

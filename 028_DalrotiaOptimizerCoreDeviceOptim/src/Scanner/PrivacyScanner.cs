@@ -99,10 +99,9 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
       TableRowItem row = new TableRowItem();
       // These common fields are written with the file-table column constants for every item type
       // before the type is known.
-      row[CleanerFileItemsColumn.Category] = item.RuleCategory; // Category
-      row[CleanerFileItemsColumn.Subcategory] = item.RuleSubcategory; // Subcategory
-      row[CleanerFileItemsColumn.Checked] = item.Checked != 0; // Check
-      row[CleanerFileItemsColumn.Enabled] = true; // Enable
+      row[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory; // Category
+      row[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory; // Subcategory
+      row[CleanerFileItemsColumn.RuleChecked] = row[CleanerFileItemsColumn.UserChecked] = item.Checked != 0; // Check
       row[CleanerFileItemsColumn.Warning] = item.Warning; // Warning
 
       // ------- New FileItem case -------
@@ -119,10 +118,10 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
         }
 
         row[CleanerFileItemsColumn.FileName] = fileItem.FileName;
-        row[CleanerFileItemsColumn.FilePath] = fileItem.FilePath;
-        row[CleanerFileItemsColumn.Size] = fileItem.Size;
+        row[CleanerFileItemsColumn.Path] = fileItem.FilePath;
+        row[CleanerFileItemsColumn.FileSize] = fileItem.Size;
         row[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
-        row[CleanerFileItemsColumn.KeyLower] = fileItem.FullFileName.ToLower(); // Full includes filename already
+        row[CleanerFileItemsColumn.EntryKey] = fileItem.FullFileName.ToLower(); // Full includes filename already
         row["ModifiedTime"] = fileItem.ModifiedTime;
 
         AddToScanResults(CleanerItemContent.File, row);
@@ -139,9 +138,9 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
           return;
         }
 
-        row[CleanerRegistryItemsColumn.Name] = regItem.Item;
-        row[CleanerRegistryItemsColumn.Path] = regItem.Key;
-        row[CleanerRegistryItemsColumn.KeyLower] = (regItem.Key + regItem.Item).ToLower();
+        row[CleanerRegistryItemsColumn.Item] = regItem.Item;
+        row[CleanerRegistryItemsColumn.Key] = regItem.Key;
+        row[CleanerRegistryItemsColumn.EntryKey] = (regItem.Key + regItem.Item).ToLower();
 
         AddToScanResults(CleanerItemContent.Registry, row);
       }
@@ -186,9 +185,9 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
         row[CleanerDatabaseItemsColumn.Format] = (int)dbItem.Format;
         row[CleanerDatabaseItemsColumn.Query] = dbItem.Query;
         row[CleanerDatabaseItemsColumn.Flags] = dbItem.Flags;
-        row[CleanerDatabaseItemsColumn.Data] = dbItem.Value;
+        row[CleanerDatabaseItemsColumn.Value] = dbItem.Value;
         // Database and query are joined with no separator and lowercased to form the row key.
-        row[CleanerDatabaseItemsColumn.KeyLower] = (dbItem.Database + dbItem.Query).ToLower();
+        row[CleanerDatabaseItemsColumn.EntryKey] = (dbItem.Database + dbItem.Query).ToLower();
 
         AddToScanResults(CleanerItemContent.Database, row);
       }

@@ -35,7 +35,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
 
     protected override void RegisterBackends(Dictionary<string, ICleanerBackend> backends)
     {
-      // Registered under the fixed name "Recycle" rather than CleanerName. The Target column below
+      // Registered under the fixed name "Recycle" rather than CleanerName. The Backend column below
       // uses the same string.
       backends.Add("Recycle", Container.Resolve<ICleanerBackend>("Recycle"));
     }
@@ -70,19 +70,18 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
         // the junk scanner.
         bool isDir = (fileItem.Attributes & (uint)FileAttributes.Directory) > 0;
 
-        row[CleanerFileItemsColumn.Target] = "Recycle"; // Target
-        row[CleanerFileItemsColumn.Category] = fileItem.RuleCategory; // Category
-        row[CleanerFileItemsColumn.Subcategory] = fileItem.RuleSubcategory; // Subcategory
-        row[CleanerFileItemsColumn.Checked] = fileItem.Checked != 0; // Check
-        row[CleanerFileItemsColumn.Enabled] = true; // Enable
-        row[CleanerFileItemsColumn.FilePath] = isDir ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
+        row[CleanerFileItemsColumn.Backend] = "Recycle"; // Target
+        row[CleanerFileItemsColumn.RuleCategory] = fileItem.RuleCategory; // Category
+        row[CleanerFileItemsColumn.RuleSubcategory] = fileItem.RuleSubcategory; // Subcategory
+        row[CleanerFileItemsColumn.RuleChecked] = row[CleanerFileItemsColumn.UserChecked] = fileItem.Checked != 0; // Check
+        row[CleanerFileItemsColumn.Path] = isDir ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
         row[CleanerFileItemsColumn.FileName] = isDir ? "" : fileItem.FileName;
-        row[CleanerFileItemsColumn.Size] = fileItem.Size;
+        row[CleanerFileItemsColumn.FileSize] = fileItem.Size;
         row[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
         row[CleanerFileItemsColumn.Warning] = fileItem.Warning; // Warning
         // Keyed on EntryKey rather than FullFileName. This matters because identical names in
         // different recycled entries are treated as different items.
-        row[CleanerFileItemsColumn.KeyLower] = fileItem.EntryKey.ToLower();
+        row[CleanerFileItemsColumn.EntryKey] = fileItem.EntryKey.ToLower();
         row["ModifiedTime"] = fileItem.ModifiedTime;
 
         AddToScanResults(CleanerItemContent.File, row);

@@ -85,16 +85,15 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
         // Use datebase constant to access the columns
         // Fill script independend row item data
         TableRowItem row = new TableRowItem();
-        row[CleanerRegistryItemsColumn.Category] = item.RuleCategory; // Category
-        row[CleanerRegistryItemsColumn.Subcategory] = item.RuleSubcategory; // Subcategory
-        row[CleanerRegistryItemsColumn.Checked] = item.Checked != 0; // Check
-        row[CleanerRegistryItemsColumn.Enabled] = true; // Enable
-        row[CleanerRegistryItemsColumn.Name] = regItem.Item;
-        row[CleanerRegistryItemsColumn.Path] = regItem.Key;
+        row[CleanerRegistryItemsColumn.RuleCategory] = item.RuleCategory; // Category
+        row[CleanerRegistryItemsColumn.RuleSubcategory] = item.RuleSubcategory; // Subcategory
+        row[CleanerRegistryItemsColumn.RuleChecked] = row[CleanerRegistryItemsColumn.UserChecked] = item.Checked != 0; // Check
+        row[CleanerRegistryItemsColumn.Item] = regItem.Item;
+        row[CleanerRegistryItemsColumn.Key] = regItem.Key;
         row[CleanerRegistryItemsColumn.Warning] = item.Warning; // Warning
         // Key and item are joined with no separator. For example, Key "HKCU\Software\A" and Item
         // "B" give "hkcu\software\ab".
-        row[CleanerRegistryItemsColumn.KeyLower] = (regItem.Key + regItem.Item).ToLower();
+        row[CleanerRegistryItemsColumn.EntryKey] = (regItem.Key + regItem.Item).ToLower();
 
         AddToScanResults(CleanerItemContent.Registry, row);
       }

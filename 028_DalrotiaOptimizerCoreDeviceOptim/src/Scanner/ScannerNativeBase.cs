@@ -290,9 +290,9 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
         {
             lock (_scanResults)
             {
-                if (!data.ContainsKey(CleanerFileItemsColumn.FileSource.ToString()))
+                if (!data.ContainsKey(CleanerFileItemsColumn.Backend.ToString()))
                 {
-                    data[CleanerFileItemsColumn.FileSource.ToString()] = ActiveBackend;
+                    data[CleanerFileItemsColumn.Backend.ToString()] = ActiveBackend;
                 }
                 _scanResults[itemContent].Items.Add(data);
             }
@@ -401,7 +401,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
                                     {
                                         Log.Verbose(LogModule.APP_SERVICE, "ScanForItems start: " + item.Key);
                                         // ActiveBackend is read by AddToScanResults to fill
-                                        // FileSource on rows that lack it. It must be set before
+                                        // Backend on rows that lack it. It must be set before
                                         // ScanForItems is called.
                                         ActiveBackend = item.Key;
                                         item.Value.ScanForItems(this, args.SessionId, args.Mode);

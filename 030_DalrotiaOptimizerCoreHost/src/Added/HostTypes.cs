@@ -65,7 +65,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
 
     public enum ExclusionListAction { Load, Unload }
 
-    public enum SelectionType { SingleItem, AllItems, Several }
+    /// <summary>The result pages ask for AllItems, the dispatcher handles the group change as Several: one member.</summary>
+    public enum SelectionType { SingleItem, Several, AllItems = Several }
 
     public delegate void ChangeSingleItem(object arguments);
 

@@ -27,7 +27,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         {
             RuleCategory = item[CleanerFileItemsColumn.RuleCategory.ToString()];
             RuleSubcategory = item[CleanerFileItemsColumn.RuleSubcategory.ToString()];
-            Checked = TableHelper.ToInt(item[CleanerFileItemsColumn.Checked.ToString()]);
+            Checked = TableHelper.ToInt(item[CleanerFileItemsColumn.UserChecked.ToString()]);
             Warning = item[CleanerFileItemsColumn.Warning.ToString()];
         }
 
@@ -79,9 +79,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         public FileCleanerItem(DatabaseBackendExecuteResultItem item): base(item)
         {
             Content = CleanerItemContent.File;
-            FilePath = item[CleanerFileItemsColumn.FilePath.ToString()];
+            FilePath = item[CleanerFileItemsColumn.Path.ToString()];
             FileName = item[CleanerFileItemsColumn.FileName.ToString()];
-            Size = TableHelper.ToLong(item[CleanerFileItemsColumn.Size.ToString()]);
+            Size = TableHelper.ToLong(item[CleanerFileItemsColumn.FileSize.ToString()]);
             Attributes = TableHelper.ToInt(item[CleanerFileItemsColumn.Attributes.ToString()]);
             // Rows store no modification time, so MinValue stands for unknown.
             ModifiedTime = DateTime.MinValue;

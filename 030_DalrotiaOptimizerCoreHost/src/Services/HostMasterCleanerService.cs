@@ -212,10 +212,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     "STR_CAT_BOOT_ITEMS");
 
             // Boot items are optimized only when the cached boot category entry exists and its
-            // IsChecked column holds "1".
+            // Checked column holds "1".
             if (optimizeSafeBootItems == null
-                || !optimizeSafeBootItems.ContainsKey(CleanerItemsCacheTableColumn.IsChecked.ToString())
-                || optimizeSafeBootItems[CleanerItemsCacheTableColumn.IsChecked.ToString()] != "1")
+                || !optimizeSafeBootItems.ContainsKey(CleanerItemsCacheTableColumn.Checked.ToString())
+                || optimizeSafeBootItems[CleanerItemsCacheTableColumn.Checked.ToString()] != "1")
             {
                 Log.Verbose(LogModule.CoreServicesHost, "Optimizing of safe boot items is disabled");
                 return false;

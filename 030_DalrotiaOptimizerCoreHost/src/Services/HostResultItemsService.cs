@@ -150,7 +150,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         // Boot items are listed only in Clean mode; every other mode skips the
                         // boot category.
                         if (args.Mode != MasterScannerMode.Clean &&
-                            results[i][CleanerItemsCacheTableColumn.Category.ToString()]
+                            results[i][CleanerItemsCacheTableColumn.RuleCategory.ToString()]
                                 .Equals("STR_CAT_BOOT_ITEMS"))
                         {
                             continue;
@@ -160,12 +160,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         results[i] = ResultItemsCache.ValidateEntry(DatabaseService, results[i]);
                         ResultSubcategory subcategory = new ResultSubcategory
                         {
-                            Caption = results[i][CleanerItemsCacheTableColumn.Subcategory.ToString()],
+                            Caption = results[i][CleanerItemsCacheTableColumn.RuleSubcategory.ToString()],
                             ItemsCount = results[i][CleanerItemsCacheTableColumn.TotalItems.ToString()].ToLong(),
-                            Category = results[i][CleanerItemsCacheTableColumn.Category.ToString()],
-                            Subcategory = results[i][CleanerItemsCacheTableColumn.Subcategory.ToString()],
+                            Category = results[i][CleanerItemsCacheTableColumn.RuleCategory.ToString()],
+                            Subcategory = results[i][CleanerItemsCacheTableColumn.RuleSubcategory.ToString()],
                             Checked = results[i][CleanerItemsCacheTableColumn.Checked.ToString()].ToBool(),
-                            DefaultChecked = results[i][CleanerItemsCacheTableColumn.RuleChecked.ToString()].ToBool(),
+                            DefaultChecked = results[i][CleanerItemsCacheTableColumn.DefaultChecked.ToString()].ToBool(),
                             ItemsChecked = results[i][CleanerItemsCacheTableColumn.CheckedItems.ToString()].ToLong(),
                             ItemsCheckedSize = results[i][CleanerItemsCacheTableColumn.CheckedSize.ToString()].ToLong(),
                             ItemsSize = results[i][CleanerItemsCacheTableColumn.TotalSize.ToString()].ToLong(),
@@ -173,7 +173,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         };
                         // Categories are grouped in the order in which their rows first appear, so
                         // the output keeps the query order.
-                        int categoryIndex = _queryCategoriesResults.FindIndex(item => item.CategoryName == results[i][CleanerItemsCacheTableColumn.Category.ToString()]);
+                        int categoryIndex = _queryCategoriesResults.FindIndex(item => item.CategoryName == results[i][CleanerItemsCacheTableColumn.RuleCategory.ToString()]);
                         if (categoryIndex >= 0)
                         {
                             _queryCategoriesResults[categoryIndex].Subcategories.Add(subcategory);
@@ -182,7 +182,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         {
                             _queryCategoriesResults.Add(new ResultCategory
                             {
-                                CategoryName = results[i][CleanerItemsCacheTableColumn.Category.ToString()],
+                                CategoryName = results[i][CleanerItemsCacheTableColumn.RuleCategory.ToString()],
                                 Subcategories = new List<ResultSubcategory>()
                             });
                             _queryCategoriesResults.Last().Subcategories.Add(subcategory);
@@ -322,9 +322,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                             {
                                 _querySubcategoryFileItemsResults.Add(new FileResultItem
                                 {
-                                    Size = result[CleanerFileItemsColumn.Size.ToString()].ToLong(),
+                                    Size = result[CleanerFileItemsColumn.FileSize.ToString()].ToLong(),
                                     Caption = result[CleanerFileItemsColumn.FileName.ToString()],
-                                    Warning = result[CleanerFileItemsColumn.Reason.ToString()],
+                                    Warning = result[CleanerFileItemsColumn.Warning.ToString()],
                                     Checked = result[CleanerFileItemsColumn.UserChecked.ToString()].ToBool(),
                                     DefaultChecked = result[CleanerFileItemsColumn.RuleChecked.ToString()].ToBool(),
                                     FileName =
@@ -342,12 +342,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                                 _querySubcategoryRegistryItemsResults.Add(new RegistryResultItem
                                 {
                                     Caption = result[CleanerRegistryItemsColumn.EntryKey.ToString()],
-                                    Warning = result[CleanerRegistryItemsColumn.Reason.ToString()],
+                                    Warning = result[CleanerRegistryItemsColumn.Warning.ToString()],
                                     Checked = result[CleanerRegistryItemsColumn.UserChecked.ToString()].ToBool(),
                                     DefaultChecked = result[CleanerRegistryItemsColumn.RuleChecked.ToString()].ToBool(),
                                     Key = result[CleanerRegistryItemsColumn.EntryKey.ToString()],
                                     Id = result[CleanerRegistryItemsColumn.Id.ToString()].ToLong(),
-                                    Item = result[CleanerRegistryItemsColumn.EntryValue.ToString()]
+                                    Item = result[CleanerRegistryItemsColumn.Item.ToString()]
                                 });
                             }
                         }
@@ -358,15 +358,15 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                             {
                                 _querySubcategoryDatabaseResults.Add(new DatabaseResultItem
                                 {
-                                    Caption = result[CleanerDatabaseItemsColumn.DbKey.ToString()],
-                                    Warning = result[CleanerDatabaseItemsColumn.Reason.ToString()],
+                                    Caption = result[CleanerDatabaseItemsColumn.Database.ToString()],
+                                    Warning = result[CleanerDatabaseItemsColumn.Warning.ToString()],
                                     Checked = result[CleanerDatabaseItemsColumn.UserChecked.ToString()].ToBool(),
                                     DefaultChecked = result[CleanerDatabaseItemsColumn.RuleChecked.ToString()].ToBool(),
-                                    Database = result[CleanerDatabaseItemsColumn.DbKey.ToString()],
+                                    Database = result[CleanerDatabaseItemsColumn.Database.ToString()],
                                     Id = result[CleanerDatabaseItemsColumn.Id.ToString()].ToLong(),
-                                    Value = result[CleanerDatabaseItemsColumn.DbValue.ToString()],
+                                    Value = result[CleanerDatabaseItemsColumn.Value.ToString()],
                                     Size =
-                                        result[CleanerDatabaseItemsColumn.ValueSize.ToString()]
+                                        result[CleanerDatabaseItemsColumn.FileSize.ToString()]
                                             .ToLong()
                                 });
                             }

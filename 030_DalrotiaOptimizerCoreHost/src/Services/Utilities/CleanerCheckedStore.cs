@@ -48,7 +48,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         /// </param>
         public void Init(CleanerItemContent itemContent, IDatabaseService databaseService, ILicenseServiceHost licenseService)
         {
-            // ItemType is stored as the enum's numeric value, while the table names use the enum's
+            // ContentType is stored as the enum's numeric value, while the table names use the enum's
             // name.
             _itemContent = ((int)itemContent).ToString();
             _scanResultsTableName = string.Format("Cleaner{0}Items", itemContent);
@@ -75,11 +75,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 // separator, so "AB" + "C" and "A" + "BC" give the same key.
                 var categoryCollection = categories.Select(entry => new Dictionary<string, string>
                 {
-                    { CleanerUncheckedTableColumn.ItemType.ToString(), _itemContent.ToString() },
+                    { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent.ToString() },
                     { CleanerUncheckedTableColumn.EntryKey.ToString(), entry["RuleCategory"] + entry["RuleSubcategory"] },
                     { CleanerUncheckedTableColumn.Source.ToString(), CleanerCheckedStore.SourceRule },
                     // default item value is 0 so we set it to that
-                    { CleanerUncheckedTableColumn.Value.ToString(), "0"}
+                    { CleanerUncheckedTableColumn.Checked.ToString(), "0"}
                 }).ToList();
 
                 // The upsert matches on EntryKey alone, so a rule default overwrites an existing
@@ -101,14 +101,14 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         {
             // Scan results that are still checked but have an entry in the unchecked table are set
             // to unchecked, one update per row Id.
-            var results = _databaseService.SelectInnerJoin(_scanResultsTableName, _uncheckedTableName, new Dictionary<string, string> { { _uncheckedTableName + ".EntryKey", _scanResultsTableName + ".EntryKey" } }, new Dictionary<string, string> { { _scanResultsTableName + ".Checked", "1" } });
+            var results = _databaseService.SelectInnerJoin(_scanResultsTableName, _uncheckedTableName, new Dictionary<string, string> { { _uncheckedTableName + ".EntryKey", _scanResultsTableName + ".EntryKey" } }, new Dictionary<string, string> { { _scanResultsTableName + ".UserChecked", "1" } });
             if (results.Any())
             {
                 var updates = new List<Dictionary<string, string>>();
                 var wheres = new List<Dictionary<string, string>>();
                 foreach (var item in results)
                 {
-                    updates.Add(new Dictionary<string, string> { { "Checked", "0" } });
+                    updates.Add(new Dictionary<string, string> { { "UserChecked", "0" } });
                     wheres.Add(new Dictionary<string, string> { { "Id", item["Id"] } });
                 }
                 _databaseService.BulkUpdate(_scanResultsTableName, updates, wheres);
@@ -147,10 +147,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             {
                 new Dictionary<string, string>
                 {
-                    { CleanerUncheckedTableColumn.ItemType.ToString(), _itemContent },
+                    { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent },
                     { CleanerUncheckedTableColumn.EntryKey.ToString(), entryKey },
                     { CleanerUncheckedTableColumn.Source.ToString(), SourceUser },
-                    { CleanerUncheckedTableColumn.Value.ToString(), TableHelper.FromBool(isChecked) }
+                    { CleanerUncheckedTableColumn.Checked.ToString(), TableHelper.FromBool(isChecked) }
                 }
             };
 
@@ -170,10 +170,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 var entryKey = item["RuleCategory"] + item["RuleSubcategory"];
                 insertCollection.Add(new Dictionary<string, string>
                     {
-                        { CleanerUncheckedTableColumn.ItemType.ToString(), _itemContent },
+                        { CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent },
                         { CleanerUncheckedTableColumn.EntryKey.ToString(), entryKey },
                         { CleanerUncheckedTableColumn.Source.ToString(), SourceUser },
-                        { CleanerUncheckedTableColumn.Value.ToString(), TableHelper.FromBool(isChecked) }
+                        { CleanerUncheckedTableColumn.Checked.ToString(), TableHelper.FromBool(isChecked) }
                     });
 
                 whereCollection.Add(new Dictionary<string, string>
@@ -192,11 +192,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             {
                 // Keeping user choices removes only the rule rows for this item type, and the
                 // defaults are then rebuilt from the current scan.
-                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string>{{CleanerUncheckedTableColumn.ItemType.ToString(), _itemContent}, { CleanerUncheckedTableColumn.Source.ToString(), SourceRule }});
+                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string>{{CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent}, { CleanerUncheckedTableColumn.Source.ToString(), SourceRule }});
             }
             else
             {
-                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string>{{CleanerUncheckedTableColumn.ItemType.ToString(), _itemContent}});
+                _databaseService.Delete("CleanerUnchecked", new Dictionary<string, string>{{CleanerUncheckedTableColumn.ContentType.ToString(), _itemContent}});
             }
 
             CreateCategoryDefaults();
@@ -248,11 +248,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             {
                 // The first row gives the starting state and any user-sourced row overrides it,
                 // with the last user row deciding; a category with no row counts as checked.
-                var state = TableHelper.ToBool(entryRow.First()[CleanerUncheckedTableColumn.Value.ToString()]);
+                var state = TableHelper.ToBool(entryRow.First()[CleanerUncheckedTableColumn.Checked.ToString()]);
 
                 foreach (var row in entryRow.Where(item => item[CleanerUncheckedTableColumn.Source.ToString()].Equals(CleanerCheckedStore.SourceUser)))
                 {
-                    state = TableHelper.ToBool(row[CleanerUncheckedTableColumn.Value.ToString()]);
+                    state = TableHelper.ToBool(row[CleanerUncheckedTableColumn.Checked.ToString()]);
                 }
 
                 return state;

@@ -112,8 +112,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             var itemList = _fileNames.Select(fileExclusion =>
                 new Dictionary<string, string>
                     {
-                        {CleanerFileExclusionsColumn.FilePath.ToString(), fileExclusion},
-                        {CleanerFileExclusionsColumn.ExacFile.ToString(), TableHelper.FromDateTime(DateTime.Now)}
+                        {CleanerFileExclusionsColumn.Location.ToString(), fileExclusion},
+                        {CleanerFileExclusionsColumn.ExcludedAt.ToString(), TableHelper.FromDateTime(DateTime.Now)}
                     }).ToList();
 
             if (!_databaseService.BulkInsert("CleanerFileExclusions", itemList))
@@ -138,8 +138,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             var itemList = _regEntries.Select(item =>
                 new Dictionary<string, string>
                     {
-                        {CleanerRegistryExclusionsColumn.RegistryKey.ToString(), item},
-                        {CleanerRegistryExclusionsColumn.RegFile.ToString(), TableHelper.FromDateTime(DateTime.Now)}
+                        {CleanerRegistryExclusionsColumn.Location.ToString(), item},
+                        {CleanerRegistryExclusionsColumn.ExcludedAt.ToString(), TableHelper.FromDateTime(DateTime.Now)}
                     }).ToList();
 
             if (!_databaseService.BulkInsert("CleanerRegistryExclusions", itemList))
@@ -185,7 +185,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 new Dictionary<string, string>
                     {
                         {
-                            CleanerFileExclusionsColumn.ExacFile.ToString(),
+                            CleanerFileExclusionsColumn.ExcludedAt.ToString(),
                             string.Format("! < '{0}'",
                                 TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_exclusionsExpPeriod)))
                             }
@@ -196,7 +196,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             var results = _databaseService.Select("CleanerFileExclusions",
                 new Dictionary<string, string> { });
 
-            _fileNames = results.Select(item => item[CleanerFileExclusionsColumn.FilePath.ToString()]).ToList();
+            _fileNames = results.Select(item => item[CleanerFileExclusionsColumn.Location.ToString()]).ToList();
 
             Log.Info(LogModule.ClCoreCleaningScanner, "Loaded file exlusions: " + _fileNames.Count, false);
         }
@@ -212,7 +212,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 new Dictionary<string, string>
                     {
                         {
-                            CleanerRegistryExclusionsColumn.RegFile.ToString(),
+                            CleanerRegistryExclusionsColumn.ExcludedAt.ToString(),
                             string.Format("! < '{0}'",
                                 TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_exclusionsExpPeriod)))
                             }
@@ -221,7 +221,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             var results = _databaseService.Select("CleanerRegistryExclusions",
                 new Dictionary<string, string> { });
 
-            _regEntries = results.Select(item => item[CleanerRegistryExclusionsColumn.RegistryKey.ToString()]).ToList();
+            _regEntries = results.Select(item => item[CleanerRegistryExclusionsColumn.Location.ToString()]).ToList();
 
             Log.Info(LogModule.ClCoreCleaningScanner, "Loaded registry exlusions: " + _regEntries.Count, false);
         }

@@ -118,13 +118,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             var content=(CleanerItemContent)TableHelper.ToInt(item["Content"]);
             switch (content)
             {
-                 case CleanerItemContent.CONTENT_DATABASE:
+                 case CleanerItemContent.Database:
                 return GetDatabaseNameLocation(item);
 
-                case CleanerItemContent.CONTENT_FILE:
+                case CleanerItemContent.File:
                 return GetFileNameLocation(item);
 
-                case CleanerItemContent.CONTENT_REGISTRY:
+                case CleanerItemContent.Registry:
                 return GetRegistryNameLocation(item);
 
                 default:

@@ -44,18 +44,18 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             if (checkedItems == -1)
                 checkedItems = items;
 
-            // CheckedSize and TotalSize both get the same size. RuleChecked mirrors IsChecked, and
+            // CheckedSize and TotalSize both get the same size. DefaultChecked mirrors Checked, and
             // Warning is always empty for custom entries.
             var data = new Dictionary<string, string>
             {
-                { CleanerItemsCacheTableColumn.IsChecked.ToString(), TableHelper.FromBool(isChecked)},
+                { CleanerItemsCacheTableColumn.Checked.ToString(), TableHelper.FromBool(isChecked)},
                 { CleanerItemsCacheTableColumn.RuleCategory.ToString(), category},
                 { CleanerItemsCacheTableColumn.RuleSubcategory.ToString(), subcategory},
                 { CleanerItemsCacheTableColumn.CheckedItems.ToString(), checkedItems.ToString()},
                 { CleanerItemsCacheTableColumn.CheckedSize.ToString(), size.ToString()},
                 { CleanerItemsCacheTableColumn.TotalItems.ToString(), items.ToString()},
                 { CleanerItemsCacheTableColumn.TotalSize.ToString(), size.ToString()},
-                { CleanerItemsCacheTableColumn.RuleChecked.ToString(), TableHelper.FromBool(isChecked)},
+                { CleanerItemsCacheTableColumn.DefaultChecked.ToString(), TableHelper.FromBool(isChecked)},
                 { CleanerItemsCacheTableColumn.Warning.ToString(), string.Empty},
                 { CleanerItemsCacheTableColumn.Backend.ToString(), backend}
             };
@@ -130,14 +130,14 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 var isChecked = CleanerCheckedStore.IsCategoryChecked(item[CleanerItemsCacheTableColumn.RuleCategory.ToString()] + item[CleanerItemsCacheTableColumn.RuleSubcategory.ToString()], db);
                 bulk.Add(new Dictionary<string, string>
                 {
-                    {CleanerItemsCacheTableColumn.IsChecked.ToString(), TableHelper.FromBool(isChecked)},
+                    {CleanerItemsCacheTableColumn.Checked.ToString(), TableHelper.FromBool(isChecked)},
                     {CleanerItemsCacheTableColumn.RuleCategory.ToString(), item[CleanerItemsCacheTableColumn.RuleCategory.ToString()]},
                     {CleanerItemsCacheTableColumn.RuleSubcategory.ToString(), item[CleanerItemsCacheTableColumn.RuleSubcategory.ToString()]},
                     {CleanerItemsCacheTableColumn.CheckedItems.ToString(), item[CleanerItemsCacheTableColumn.CheckedItems.ToString()]},
                     {CleanerItemsCacheTableColumn.CheckedSize.ToString(), item[CleanerItemsCacheTableColumn.CheckedSize.ToString()]},
                     {CleanerItemsCacheTableColumn.TotalItems.ToString(), item[CleanerItemsCacheTableColumn.TotalItems.ToString()]},
                     {CleanerItemsCacheTableColumn.TotalSize.ToString(), item[CleanerItemsCacheTableColumn.TotalSize.ToString()]},
-                    {CleanerItemsCacheTableColumn.RuleChecked.ToString(), item["RuleChecked"]},
+                    {CleanerItemsCacheTableColumn.DefaultChecked.ToString(), item["RuleChecked"]},
                     {CleanerItemsCacheTableColumn.Warning.ToString(), item[CleanerItemsCacheTableColumn.Warning.ToString()]},
                     {CleanerItemsCacheTableColumn.Backend.ToString(), item[CleanerItemsCacheTableColumn.Backend.ToString()]}
                 });

@@ -10,9 +10,5 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Registry,
         Database,
         Startup,
-        // Added: members the code uses.
-        CONTENT_DATABASE = Database,
-        CONTENT_FILE = File,
-        CONTENT_REGISTRY = Registry
     };
 }
