@@ -8,12 +8,8 @@ namespace Dalrotia.PrivacyPal.Core.Database
 		RuleId, 
 		SubHash,
 		Initial,
-		Custom,
-
-        // Added: members the code uses that the enum lacked
-        AutomaticOff,
-        CustomState
-    }
+		Custom
+	}
 
 	/// <summary>
 	/// Rule profile rows keyed by RuleId and SubHash, at version 2.

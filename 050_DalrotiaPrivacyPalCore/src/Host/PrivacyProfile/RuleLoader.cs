@@ -467,11 +467,11 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
                                                                  r.SubHash.ToString()
                                                                  },
                                                              {
-                                                                 PrivacyProfilesTableColumn.AutomaticOff.ToString(),
+                                                                 PrivacyProfilesTableColumn.Initial.ToString(),
                                                                  val
                                                                  },
                                                              {
-                                                                 PrivacyProfilesTableColumn.CustomState.ToString(),
+                                                                 PrivacyProfilesTableColumn.Custom.ToString(),
                                                                  val
                                                                  }
                                                          });
@@ -483,9 +483,9 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
                         else
                         {
                             r.ValueInLevel[Contracts.PrivacyLevel.Manual] =
-                                line[PrivacyProfilesTableColumn.AutomaticOff.ToString()];
+                                line[PrivacyProfilesTableColumn.Initial.ToString()];
                             r.ValueInLevel[Contracts.PrivacyLevel.Custom] =
-                                line[PrivacyProfilesTableColumn.CustomState.ToString()];
+                                line[PrivacyProfilesTableColumn.Custom.ToString()];
                         }
                     }
                     // A rule counts as on in a level only when every part holds its ON value; a
@@ -512,7 +512,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
                 db.Update("PrivacyProfiles", new Dictionary<string, string>
                                              {
                                                  {
-                                                     PrivacyProfilesTableColumn.CustomState.ToString(),
+                                                     PrivacyProfilesTableColumn.Custom.ToString(),
                                                      enabledNew ? r.OnValue : r.OffValue
                                                      }
                                                  }, new Dictionary<string, string>
