@@ -13,14 +13,14 @@ namespace Dalrotia.GameBooster.Core.Contracts
         CreatingNewRamDisk,
         Starting,
         // Added: the names the start service and view models use.
-        Initialized,
         PreGameBoosting,
         PreGameBoosted,
         PreGameBoostFailure,
         PostGameRestored,
-        Restored,
         Stopped,
         BOOSTED = Boosted,
-        STARTING = Starting
+        STARTING = Starting,
+        Initialized = Boosted, // the games page's names for the states the host sets
+        Restored = Restoring
     }
 }
