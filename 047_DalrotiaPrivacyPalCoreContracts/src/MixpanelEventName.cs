@@ -12,8 +12,8 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         General,
         ActiveProduct,
         // Added: members the code uses that the enum lacked
-        ErrorReporting,
-        ScreenView,
+        ErrorReporting = ErrorReport, // the names the host's map uses
+        ScreenView = ShowScreen,
         Click = ButtonClick // the name the client uses
     }
 }
