@@ -11,10 +11,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Id,
         [ColumnSpecs(DatabaseDataType.DateTime)] Date,
         [ColumnSpecs(DatabaseDataType.Long)] BootTime,
-        [ColumnSpecs(DatabaseDataType.Bool)] Optimized,
-        // Added: members the code uses.
-        [ColumnSpecs(DatabaseDataType.DateTime)] StartTime,
-        [ColumnSpecs(DatabaseDataType.Long)] Duration,
-
+        [ColumnSpecs(DatabaseDataType.Bool)] Optimized
     };
 }

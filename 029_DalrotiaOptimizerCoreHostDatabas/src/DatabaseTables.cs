@@ -29,9 +29,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
     {
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Key,
         Value,
-        // Added: members the code uses.
-        Item,
-
     };
 
     public enum DefragmenterStatisticsTableColumn
@@ -108,9 +105,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.Bool)] IsChanged,
         [ColumnSpecs(DatabaseDataType.Bool)] IsChecked,
         [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
-        // Added: members the code uses.
-        Location,
-
     }
 
     public enum BootRestoreSnapshotsTableColumn
@@ -119,10 +113,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.DateTime)] CreationTime,
         [ColumnSpecs(DatabaseDataType.Bool)] Restorable,
         UserName,
-        // Added: members the code uses.
-        [ColumnSpecs(DatabaseDataType.DateTime)] Date,
-        User,
-
     }
 
     public enum BootRestoreItemsTableColumn
@@ -144,14 +134,7 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         SystemRestore,
         SystemAttributes,
         Title,
-        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
-        // Added: members the code uses.
-        DisplayName,
-        OriginalState,
-        CurrentState,
-        BeforeState,
-        AfterState,
-
+        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid
     }
 
     public enum CleanerFileExclusionsColumn
@@ -200,10 +183,5 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Type,
         [ColumnSpecs(DatabaseDataType.Long)] Value,
         [ColumnSpecs(DatabaseDataType.DateTime)] Date,
-        // Added: members the code uses.
-        subscription,
-        benefit,
-        date,
-
     } 
 }

@@ -120,7 +120,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                { BootRestoreItemsTableColumn.SystemAttributes.ToString(), itemData.SystemAttributes.ToString() },
                { BootRestoreItemsTableColumn.SystemEntry.ToString(),  itemData.SystemEntry },
                { BootRestoreItemsTableColumn.SystemPath.ToString(), itemData.SystemPath },
-               { BootRestoreItemsTableColumn.DisplayName.ToString(), itemData.Title },
+               { BootRestoreItemsTableColumn.Title.ToString(), itemData.Title },
                { BootRestoreItemsTableColumn.InitiallyValid.ToString(), TableHelper.FromBool( itemData.InitiallyValid) }
            });
 
@@ -134,13 +134,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                   { BootRestoreItemsTableColumn.TargetArgs.ToString(), itemData.TargetArgs },
                   { BootRestoreItemsTableColumn.TargetIcon.ToString(), itemData.TargetIcon },
                   { BootRestoreItemsTableColumn.UserName.ToString(), itemData.UserName },
-                  { BootRestoreItemsTableColumn.CurrentState.ToString(), ((int)itemData.OptimizedState).ToString("d") },
-                  { BootRestoreItemsTableColumn.OriginalState.ToString(), ((int)itemData.OriginalState).ToString("d") },
+                  { BootRestoreItemsTableColumn.NewState.ToString(), ((int)itemData.OptimizedState).ToString("d") },
+                  { BootRestoreItemsTableColumn.PreviousState.ToString(), ((int)itemData.OriginalState).ToString("d") },
                   { BootRestoreItemsTableColumn.SystemAttributes.ToString(), itemData.SystemAttributes.ToString() },
                   { BootRestoreItemsTableColumn.SystemEntry.ToString(), itemData.SystemEntry },
                   { BootRestoreItemsTableColumn.SystemPath.ToString(), itemData.SystemPath },
                   { BootRestoreItemsTableColumn.SystemRestore.ToString(), itemData.SystemRestore },
-                  { BootRestoreItemsTableColumn.DisplayName.ToString(), itemData.Title },
+                  { BootRestoreItemsTableColumn.Title.ToString(), itemData.Title },
                   { BootRestoreItemsTableColumn.InitiallyValid.ToString(), TableHelper.FromBool( itemData.InitiallyValid) }
                }))
          {
@@ -189,9 +189,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                new BootRestoreSnapshot
                {
                   Id = TableHelper.ToInt(item[BootRestoreSnapshotsTableColumn.Id.ToString()]),
-                  CreationTime = TableHelper.ToDateTime(item[BootRestoreSnapshotsTableColumn.Date.ToString()]),
+                  CreationTime = TableHelper.ToDateTime(item[BootRestoreSnapshotsTableColumn.CreationTime.ToString()]),
                   Restorable = TableHelper.ToBool(item[BootRestoreSnapshotsTableColumn.Restorable.ToString()]),
-                  UserName = item[BootRestoreSnapshotsTableColumn.User.ToString()]
+                  UserName = item[BootRestoreSnapshotsTableColumn.UserName.ToString()]
                });
          }
 
@@ -251,13 +251,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                { BootRestoreItemsTableColumn.TargetArgs.ToString(), item.TargetArgs },
                { BootRestoreItemsTableColumn.TargetIcon.ToString(), item.TargetIcon },
                { BootRestoreItemsTableColumn.UserName.ToString(), item.UserName },
-               { BootRestoreItemsTableColumn.CurrentState.ToString(), ((int)item.OriginalState).ToString("d") },
-               { BootRestoreItemsTableColumn.OriginalState.ToString(), ((int)item.OriginalState).ToString("d") },
+               { BootRestoreItemsTableColumn.NewState.ToString(), ((int)item.OriginalState).ToString("d") },
+               { BootRestoreItemsTableColumn.PreviousState.ToString(), ((int)item.OriginalState).ToString("d") },
                { BootRestoreItemsTableColumn.SystemAttributes.ToString(), item.SystemAttributes.ToString() },
                { BootRestoreItemsTableColumn.SystemEntry.ToString(), item.SystemEntry },
                { BootRestoreItemsTableColumn.SystemPath.ToString(), item.SystemPath },
                { BootRestoreItemsTableColumn.SystemRestore.ToString(), item.SystemRestore },
-               { BootRestoreItemsTableColumn.DisplayName.ToString(), item.Title },
+               { BootRestoreItemsTableColumn.Title.ToString(), item.Title },
                { BootRestoreItemsTableColumn.InitiallyValid.ToString(), TableHelper.FromBool(item.InitiallyValid) }
             };
          }).Where(i => i != null).ToList();
@@ -283,9 +283,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          bool isSuccess = DatabaseService.Insert("BootRestoreSnapshots",
             new Dictionary<string, string>()
             {
-               { BootRestoreSnapshotsTableColumn.Date.ToString(), TableHelper.FromDateTime(date) },
+               { BootRestoreSnapshotsTableColumn.CreationTime.ToString(), TableHelper.FromDateTime(date) },
                { BootRestoreSnapshotsTableColumn.Restorable.ToString(), TableHelper.FromBool(false) },
-               { BootRestoreSnapshotsTableColumn.User.ToString(), username }
+               { BootRestoreSnapshotsTableColumn.UserName.ToString(), username }
             });
 
          if (!isSuccess)
@@ -298,7 +298,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          // value, Count is not 1 and the call fails even though the row was inserted.
          DatabaseBackendExecuteResults results = DatabaseService.Select(
             "BootRestoreSnapshots",
-            new Dictionary<string, string> { { BootRestoreSnapshotsTableColumn.Date.ToString(), TableHelper.FromDateTime(date) } });
+            new Dictionary<string, string> { { BootRestoreSnapshotsTableColumn.CreationTime.ToString(), TableHelper.FromDateTime(date) } });
 
          if (results == null || results.Count != 1)
          {
@@ -565,10 +565,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          {
             Id = TableHelper.ToInt(snapshots[0][BootRestoreSnapshotsTableColumn.Id.ToString()]),
             CreationTime =
-               TableHelper.ToDateTime(snapshots[0][BootRestoreSnapshotsTableColumn.Date.ToString()]),
+               TableHelper.ToDateTime(snapshots[0][BootRestoreSnapshotsTableColumn.CreationTime.ToString()]),
             Restorable =
                TableHelper.ToBool(snapshots[0][BootRestoreSnapshotsTableColumn.Restorable.ToString()]),
-            UserName = snapshots[0][BootRestoreSnapshotsTableColumn.User.ToString()]
+            UserName = snapshots[0][BootRestoreSnapshotsTableColumn.UserName.ToString()]
          };
 
          var items = this.FindSnapshot("BootRestoreItems", BootRestoreItemsTableColumn.SnapshotId.ToString(), args.SnapshotId);

@@ -20,8 +20,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             // defaults.
             BootStoreSimpleItem item = new BootStoreItem()
             {
-                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.AfterState.ToString()]),
-                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.BeforeState.ToString()]),
+                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.NewState.ToString()]),
+                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()]),
                 Title = dbItem[BootRestoreItemsTableColumn.Title.ToString()]
             };
             return item;
@@ -38,8 +38,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             BootStoreItem item = new BootStoreItem
             {
                 Id = long.MinValue,
-                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.AfterState.ToString()]),
-                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.BeforeState.ToString()]),
+                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.NewState.ToString()]),
+                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()]),
                 IsNew = false,
                 IsSystem = false,
                 IsValid = true,

@@ -143,8 +143,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
 				var inserted = DatabaseService.Insert("BootOptimizerHistory", new Dictionary<string, string>
 				                                                                        	 {
-				                                                                        	 	{ BootOptimizerHistoryTableColumn.StartTime.ToString(), TableHelper.FromDateTime(DateTime.UtcNow) },
-				                                                                        	 	{ BootOptimizerHistoryTableColumn.Duration.ToString(), bootTime.ToString() },
+				                                                                        	 	{ BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(DateTime.UtcNow) },
+				                                                                        	 	{ BootOptimizerHistoryTableColumn.BootTime.ToString(), bootTime.ToString() },
 				                                                                        	 	{ BootOptimizerHistoryTableColumn.Optimized.ToString(), TableHelper.FromBool(extOptimized) }
 				                                                                        	 });
 
@@ -201,9 +201,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			               {
 			               	new Dictionary<string, string>
 			               	{
-			               		{ UserBenefitsColumn.subscription.ToString(), 1.ToString() },
-			               		{ UserBenefitsColumn.benefit.ToString(), savedTime.ToString() },
-			               		{ UserBenefitsColumn.date.ToString(), TableHelper.FromDateTime(DateTime.Today) }
+			               		{ UserBenefitsColumn.Type.ToString(), 1.ToString() },
+			               		{ UserBenefitsColumn.Value.ToString(), savedTime.ToString() },
+			               		{ UserBenefitsColumn.Date.ToString(), TableHelper.FromDateTime(DateTime.Today) }
 			               	}
 			               };
 			
@@ -212,7 +212,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			long benefit = 0;
 			var columns = new Dictionary<string, string>
 			              {
-			              	{ CustomerValueTableColumn.Item.ToString(), CustomerValue.BootTimeSaved.ToString() } 
+			              	{ CustomerValueTableColumn.Key.ToString(), CustomerValue.BootTimeSaved.ToString() } 
 			              };
 			// This is the running total of seconds saved. If there is no row yet, one is created
 			// at 0 and then updated to the new sum. If the stored value can't be read, the total
@@ -234,7 +234,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			{
 				DatabaseService.Insert("CustomerValue", new Dictionary<string, string>
 				                                                       {
-				                                                       	{ CustomerValueTableColumn.Item.ToString(), CustomerValue.BootTimeSaved.ToString() },
+				                                                       	{ CustomerValueTableColumn.Key.ToString(), CustomerValue.BootTimeSaved.ToString() },
 				                                                       	{ CustomerValueTableColumn.Value.ToString(), "0" }
 				                                                       });
 			}
@@ -333,8 +333,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 						
 						DatabaseService.Insert("BootOptimizerHistory", new Dictionary<string, string>
 						                                               {
-						                                               	{ BootOptimizerHistoryTableColumn.StartTime.ToString(), TableHelper.FromDateTime(element.Key) },
-						                                               	{ BootOptimizerHistoryTableColumn.Duration.ToString(), element.Value.Item1.ToString() },
+						                                               	{ BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(element.Key) },
+						                                               	{ BootOptimizerHistoryTableColumn.BootTime.ToString(), element.Value.Item1.ToString() },
 						                                               	{ BootOptimizerHistoryTableColumn.Optimized.ToString(), TableHelper.FromBool(element.Value.Item2) }
 						                                               });
 						break;
@@ -360,7 +360,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			var maxBootTimeSeconds = 900;
 			var columns = new Dictionary<string, string>
 			              {
-			              	{ BootOptimizerHistoryTableColumn.Duration.ToString(), "! < " + maxBootTimeSeconds }
+			              	{ BootOptimizerHistoryTableColumn.BootTime.ToString(), "! < " + maxBootTimeSeconds }
 			              };
 			var items = DatabaseService.Select("BootOptimizerHistory", columns);
 			
@@ -371,10 +371,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			var i = 0;
 			foreach (var item in items)
 			{
-				var timeStamp = TableHelper.ToDateTime(item[BootOptimizerHistoryTableColumn.StartTime.ToString()]);
+				var timeStamp = TableHelper.ToDateTime(item[BootOptimizerHistoryTableColumn.Date.ToString()]);
 				try
 				{
-					var elapsedSeconds = Convert.ToUInt32(TableHelper.ToLong(item[BootOptimizerHistoryTableColumn.Duration.ToString()]));
+					var elapsedSeconds = Convert.ToUInt32(TableHelper.ToLong(item[BootOptimizerHistoryTableColumn.BootTime.ToString()]));
 					var optimized = TableHelper.ToBool(item[BootOptimizerHistoryTableColumn.Optimized.ToString()]);
 				
 					sortedItems.Add(timeStamp, new Tuple<uint, bool>(elapsedSeconds, optimized));

@@ -44,7 +44,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             var dbItem = new DatabaseBackendExecuteResultItem
                 {
                     {BootStoreItemsTableColumn.Kind.ToString(), ((int) item.Kind).ToString()},
-                    {BootStoreItemsTableColumn.Location.ToString(), ((int) location).ToString()},
+                    {BootStoreItemsTableColumn.Store.ToString(), ((int) location).ToString()},
                     {BootStoreItemsTableColumn.Title.ToString(), item.Title},
                     {BootStoreItemsTableColumn.Publisher.ToString(), item.Publisher},
                     {BootStoreItemsTableColumn.IsNew.ToString(), TableHelper.FromBool(item.IsNew)},
@@ -112,7 +112,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     "BootStoreItems",
                     new Dictionary<String, String>
                         {
-                            {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                            {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                         });
 
                 // A null or empty result is not an error: it gives Success with an empty ItemIds
@@ -157,7 +157,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     new Dictionary<String, String>
                         {
                             {BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString()},
-                            {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                            {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                         });
 
                 if (result != null && result.Any())
@@ -302,7 +302,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 bool response = DatabaseService.Update(
                         "BootStoreItems",
                         BootItemToDbItem(args.Location, args.Item),
-                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Id.ToString(), args.Item.Id.ToString() }, { BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() } });
+                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Id.ToString(), args.Item.Id.ToString() }, { BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() } });
 
                 if (response)
                 {
@@ -327,7 +327,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             {
                 bool response = DatabaseService.Delete(
                         "BootStoreItems",
-                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString() }, { BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() } });
+                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString() }, { BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() } });
 
                 if (response)
                 {
@@ -354,7 +354,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 // deleted or the backend reported false. Only an exception gives Failure.
                 DatabaseService.Delete(
                         "BootStoreItems",
-                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() } });
+                        new Dictionary<String, String> { { BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() } });
 
                 Log.Verbose(LogModule.BootStore, "BootStore clearing items success");
 
@@ -379,7 +379,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     new Dictionary<String, String>
                         {
                             {BootStoreItemsTableColumn.Key.ToString(), args.ItemKey},
-                            {BootStoreItemsTableColumn.Location.ToString(), ((int) args.Location).ToString()}
+                            {BootStoreItemsTableColumn.Store.ToString(), ((int) args.Location).ToString()}
                         });
 
                 if (result != null && result.Any())
