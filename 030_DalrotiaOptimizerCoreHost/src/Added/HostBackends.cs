@@ -253,7 +253,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             return create ? root.CreateSubKey(sub) : root.OpenSubKey(sub, write);
         }
 
-        private static string Join(string root, string sub) => string.IsNullOrEmpty(sub) ? root : root + "\\" + sub;
+        private static string Join(string root, string sub) => string.IsNullOrEmpty(sub) ? root : string.IsNullOrEmpty(root) ? sub : root + "\\" + sub;
 
         private static T Try<T>(Func<T> f, T fallback)
         {
