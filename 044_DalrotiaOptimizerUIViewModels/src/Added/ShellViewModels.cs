@@ -378,7 +378,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             BootHistory.Clear();
             BootHistory.AddRange((response.Items ?? new List<BootTimeGetHistoryItemResponse>())
                 .OrderByDescending(i => i.Date).Take(HistoryLength)
-                .Select(i => new KeyValuePair<DateTime, uint>(i.Date, (uint)(i.Duration / 1000))));
+                .Select(i => new KeyValuePair<DateTime, uint>(i.Date, (uint)i.Duration)));
             HistoryScale.Clear();
             HistoryScale.Add(new Point(0, 0));
             HistoryScale.Add(new Point(Math.Max(BootHistory.Count - 1, 1), BootHistory.Count == 0 ? 1 : BootHistory.Max(h => h.Value)));

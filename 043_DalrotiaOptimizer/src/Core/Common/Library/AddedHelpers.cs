@@ -272,7 +272,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library
 
         public static bool IsWin10OrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 10;
 
-        public static bool IsVistaOrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6;
+        public static bool IsVistaOrHigher() => Environment.OSVersion.Version.Major >= 6;
 
         public static int DetectCurrentUserSessionId() => Process.GetCurrentProcess().SessionId;
 
