@@ -94,6 +94,14 @@ namespace Dalrotia.Optimizer.Service
                 _container.Resolve<ILicenseServiceHost>().Init();
                 _container.Resolve<ILicenseServiceHost>().ActivateLicense(new LicenseActivateArgs { Delay = TaskDelay.Get(TaskDelayItem.ServiceStart) });
 
+                // The active session's logon step: the restarts popup, then the boot time (Run waits for it).
+                var sessionId = GlobalFunctions.DetectCurrentUserSessionId();
+                TaskFactory.Start("SessionLogon", () =>
+                {
+                    _container.Resolve<IBootApplyServiceHost>().Initialize(new BootApplyInitializeArgs { SessionId = sessionId });
+                    _container.Resolve<IBootTimeServiceHost>().Run(new BootTimeRunArgs { SessionId = sessionId });
+                });
+
 				Log.Info(LogModule.Service, "Host service started");
             }
             catch (Exception e)
