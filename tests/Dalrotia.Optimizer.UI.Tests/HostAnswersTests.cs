@@ -10,7 +10,7 @@ namespace Dalrotia.Optimizer.UI.Tests
     public class HostAnswersTests
     {
         /// <summary>The licence check stays: these tests begin behind it with their own answer (the feature is there).</summary>
-        private class PaidLicence : Core.Host.Services.LicenseService, ILicenseServiceHost
+        internal class PaidLicence : Core.Host.Services.LicenseService, ILicenseServiceHost
         {
             public Action<LicenseFeature> Asked = feature => { };
             public new LicenseFeatureResponse GetFeature(LicenseFeatureArgs args)

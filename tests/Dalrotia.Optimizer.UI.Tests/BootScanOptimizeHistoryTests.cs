@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Dalrotia.Optimizer.Core.Host.Database;
+using Dalrotia.Optimizer.Core.Services.Interface;
+using Dalrotia.Optimizer.Infrastructure.Database;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.Optimizer.UI.Tests
+{
+    /// <summary>The boot optimizer's jobs on the host's services (030's Module): scan into the boot store, optimize behind a snapshot, the dashboard's boot history.</summary>
+    public class BootScanOptimizeHistoryTests
+    {
+        private static readonly int Session = System.Diagnostics.Process.GetCurrentProcess().SessionId;
+
+        private static IUnityContainer PaidHost()
+        {
+            var host = new HostLoopback().Host;
+            host.RegisterInstance<ILicenseServiceHost>(host.Resolve<HostAnswersTests.PaidLicence>());
+            return host;
+        }
+
+        // A paid boot scan reads the machine's Run values and stores them as boot items.
+        [Fact]
+        public void BootScanStoresTheRunEntries()
+        {
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            var name = "Boot44a" + Guid.NewGuid().ToString("N");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run))
+            {
+                key.SetValue(name, "/bin/sh -c true");
+                key.SetValue(name + "B", "/bin/true");
+            }
+            try
+            {
+                var host = PaidHost();
+                var scan = host.Resolve<IBootScanServiceHost>();
+                Assert.Equal(EResponse.Success, scan.Analyze(new BootScanAnalyzeArgs { SessionId = Session }).Response);
+                Assert.True(SpinWait.SpinUntil(() => scan.GetStatus().Response == EResponse.Finished, 60000));
+                var store = host.Resolve<IBootStoreServiceHost>();
+                var titles = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimizable }).ItemIds
+                    .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimizable, ItemId = id }).Item.Title).ToList();
+                Assert.Contains(name, titles);
+                Assert.Contains(name + "B", titles);
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true))
+                {
+                    key.DeleteValue(name, false);
+                    key.DeleteValue(name + "B", false);
+                }
+            }
+        }
+
+        // A paid boot optimize first takes a restore snapshot (without one it changes nothing).
+        [Fact]
+        public void BootOptimizeTakesASnapshot()
+        {
+            var host = PaidHost();
+            var restore = host.Resolve<IBootRestoreServiceHost>();
+            var before = restore.GetSnapshots().Snapshots.Select(s => s.Id).ToList();
+            var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = -1, NewState = BootStoreItemState.Disabled } } };
+            Assert.Equal(EResponse.Success, host.Resolve<IBootApplyServiceHost>().Optimize(optimize).Response);
+            Assert.True(SpinWait.SpinUntil(() => restore.GetSnapshots().Snapshots.Any(s => !before.Contains(s.Id)), 20000));
+            var snapshot = restore.GetSnapshots().Snapshots.Single(s => !before.Contains(s.Id));
+            Assert.True(Math.Abs((DateTime.UtcNow - snapshot.CreationTime).TotalMinutes) < 2);
+        }
+
+        // The dashboard's history (its BootTimeService.GetHistory; the view model itself needs WPF's PresentationCore,
+        // not under Mono) lists the stored boot times in seconds, newest first.
+        [Fact]
+        public void DashboardListsTheStoredBootTimes()
+        {
+            var container = HostedUiTests.UiContainer(out var host);
+            var database = host.Host.Resolve<IDatabaseService>();
+            var now = DateTime.UtcNow;
+            var rows = Enumerable.Range(1, 3).Select(i => new Dictionary<string, string>
+            {
+                { BootOptimizerHistoryTableColumn.Date.ToString(), TableHelper.FromDateTime(now.AddMinutes(i - 4)) },
+                { BootOptimizerHistoryTableColumn.BootTime.ToString(), (40 + i).ToString() },
+                { BootOptimizerHistoryTableColumn.Optimized.ToString(), TableHelper.FromBool(false) },
+            }).ToList();
+            Assert.True(database.BulkInsert("BootOptimizerHistory", rows));
+            try
+            {
+                var history = container.Resolve<IBootTimeServiceClient>().GetHistory(new BootTimeGetHistoryArgs { NumOfLastItems = 8 });
+                Assert.Equal(new long[] { 43, 42, 41 }, history.Items.Take(3).Select(h => h.Duration));
+            }
+            finally
+            {
+                foreach (var row in rows)
+                    database.Delete("BootOptimizerHistory", new Dictionary<string, string> { { BootOptimizerHistoryTableColumn.Date.ToString(), row[BootOptimizerHistoryTableColumn.Date.ToString()] } });
+            }
+        }
+    }
+}
