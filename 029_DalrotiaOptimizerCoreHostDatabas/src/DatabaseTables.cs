@@ -25,9 +25,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
     {
         [ColumnSpecs(DatabaseDataType.PrimaryKey)] Key,
         Value,
-        // Added: members the code uses.
-        Item,
-
     };
 
     public enum DefragmenterStatisticsTableColumn
@@ -104,9 +101,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.Bool)] IsChanged,
         [ColumnSpecs(DatabaseDataType.Bool)] IsChecked,
         [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
-        // Added: members the code uses.
-        Location,
-
     }
 
     public enum BootRestoreSnapshotsTableColumn
@@ -115,10 +109,6 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         [ColumnSpecs(DatabaseDataType.DateTime)] CreationTime,
         [ColumnSpecs(DatabaseDataType.Bool)] Restorable,
         UserName,
-        // Added: members the code uses.
-        [ColumnSpecs(DatabaseDataType.DateTime)] Date,
-        User,
-
     }
 
     public enum BootRestoreItemsTableColumn
@@ -140,14 +130,7 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         SystemRestore,
         SystemAttributes,
         Title,
-        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid,
-        // Added: members the code uses.
-        DisplayName,
-        OriginalState,
-        CurrentState,
-        BeforeState,
-        AfterState,
-
+        [ColumnSpecs(DatabaseDataType.Bool)] InitiallyValid
     }
 
     public enum CleanerFileExclusionsColumn
@@ -188,10 +171,5 @@ namespace Dalrotia.Optimizer.Core.Host.Database
         Type,
         [ColumnSpecs(DatabaseDataType.Long)] Value,
         [ColumnSpecs(DatabaseDataType.DateTime)] Date,
-        // Added: members the code uses.
-        subscription,
-        benefit,
-        date,
-
     } 
 }
