@@ -46,7 +46,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             var snapshot = FindSnapshot("BootRestoreSnapshots",
-                BootRestoreSnapshotsTableColumn.ID.ToString(), args.SnapshotId);
+                BootRestoreSnapshotsTableColumn.Id.ToString(), args.SnapshotId);
 
             if (snapshot == null)
                 return new DefaultResponse { Response = EResponse.Failed };
@@ -79,17 +79,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // same item twice leaves one row carrying the latest states. The match ignores the
             // state columns, so a re-add with new states still replaces the old row.
             DatabaseService.Delete("BootRestoreItems", new Dictionary<string, string> {
-                    {BootRestoreItemsTableColumn.Snapshot.ToString(),
+                    {BootRestoreItemsTableColumn.SnapshotId.ToString(),
                         args.SnapshotId.ToString()},
                    {BootRestoreItemsTableColumn.Kind.ToString(),
                         ((int)item.Kind).ToString("d")},
                    {BootRestoreItemsTableColumn.TargetFile.ToString(),
                     item.TargetFile},
-                   {BootRestoreItemsTableColumn.TargetArguments.ToString(),
+                   {BootRestoreItemsTableColumn.TargetArgs.ToString(),
                     item.TargetArgs},
                    {BootRestoreItemsTableColumn.TargetIcon.ToString(),
                     item.TargetIcon},
-                   {BootRestoreItemsTableColumn.Username.ToString(),
+                   {BootRestoreItemsTableColumn.UserName.ToString(),
                     item.UserName},
                    {BootRestoreItemsTableColumn.SystemAttributes.ToString(),
                         item.SystemAttributes.ToString()},
@@ -105,21 +105,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             var insertResult =
                 DatabaseService.Insert("BootRestoreItems", new Dictionary<string, string> {
-                   {BootRestoreItemsTableColumn.Snapshot.ToString(),
+                   {BootRestoreItemsTableColumn.SnapshotId.ToString(),
                         args.SnapshotId.ToString()},
                    {BootRestoreItemsTableColumn.Kind.ToString(),
                         ((int)item.Kind).ToString("d")},
                    {BootRestoreItemsTableColumn.TargetFile.ToString(),
                     item.TargetFile},
-                   {BootRestoreItemsTableColumn.TargetArguments.ToString(),
+                   {BootRestoreItemsTableColumn.TargetArgs.ToString(),
                     item.TargetArgs},
                    {BootRestoreItemsTableColumn.TargetIcon.ToString(),
                     item.TargetIcon},
-                   {BootRestoreItemsTableColumn.Username.ToString(),
+                   {BootRestoreItemsTableColumn.UserName.ToString(),
                     item.UserName},
-                   {BootRestoreItemsTableColumn.OptimizedState.ToString(),
+                   {BootRestoreItemsTableColumn.NewState.ToString(),
                     ((int)item.OptimizedState).ToString("d")},
-                   {BootRestoreItemsTableColumn.OriginalState.ToString(),
+                   {BootRestoreItemsTableColumn.PreviousState.ToString(),
                     ((int)item.OriginalState).ToString("d")},
                    {BootRestoreItemsTableColumn.SystemAttributes.ToString(),
                         item.SystemAttributes.ToString()},
@@ -152,7 +152,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
                 var where = new Dictionary<string, string>
                 {
-                    {BootRestoreSnapshotsTableColumn.ID.ToString(),
+                    {BootRestoreSnapshotsTableColumn.Id.ToString(),
                         args.SnapshotId.ToString()}
                 };
 
@@ -189,10 +189,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 snapshots.Add(new BootRestoreSnapshot
                 {
-                    Id = TableHelper.ToInt(item[BootRestoreSnapshotsTableColumn.ID.ToString()]),
+                    Id = TableHelper.ToInt(item[BootRestoreSnapshotsTableColumn.Id.ToString()]),
                     CreationTime = TableHelper.ToDateTime(item[BootRestoreSnapshotsTableColumn.CreationTime.ToString()]),
                     Restorable = TableHelper.ToBool(item[BootRestoreSnapshotsTableColumn.Restorable.ToString()]),
-                    UserName = item[BootRestoreSnapshotsTableColumn.PerformingUser.ToString()]});
+                    UserName = item[BootRestoreSnapshotsTableColumn.UserName.ToString()]});
             }
 
             return new BootRestoreGetSnapshotsResponse { 
@@ -204,7 +204,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         public BootRestoreGetSnapshotDetailsResponse GetSnapShotDetails(BootRestoreSnapshotArgs args)
         {
             var DBResult = FindSnapshot("BootRestoreItems",
-                BootRestoreItemsTableColumn.Snapshot.ToString(), args.SnapshotId);
+                BootRestoreItemsTableColumn.SnapshotId.ToString(), args.SnapshotId);
 
             if (DBResult == null)
                 return new BootRestoreGetSnapshotDetailsResponse
@@ -254,21 +254,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     // OptimizedState is set equal to OriginalState, so these rows are skipped on
                     // restore unless AddItem later replaces them with a changed state.
                     return new Dictionary<string, string> {
-                    {BootRestoreItemsTableColumn.Snapshot.ToString(),
+                    {BootRestoreItemsTableColumn.SnapshotId.ToString(),
                         snapshotId.ToString()},
                    {BootRestoreItemsTableColumn.Kind.ToString(),
                     ((int)item.Kind).ToString("d")},
                    {BootRestoreItemsTableColumn.TargetFile.ToString(),
                     item.TargetFile},
-                   {BootRestoreItemsTableColumn.TargetArguments.ToString(),
+                   {BootRestoreItemsTableColumn.TargetArgs.ToString(),
                     item.TargetArgs},
                    {BootRestoreItemsTableColumn.TargetIcon.ToString(),
                     item.TargetIcon},
-                   {BootRestoreItemsTableColumn.Username.ToString(),
+                   {BootRestoreItemsTableColumn.UserName.ToString(),
                     item.UserName},
-                   {BootRestoreItemsTableColumn.OptimizedState.ToString(),
+                   {BootRestoreItemsTableColumn.NewState.ToString(),
                     ((int)item.OriginalState).ToString("d")}, //the item probably will be not optimized
-                   {BootRestoreItemsTableColumn.OriginalState.ToString(),
+                   {BootRestoreItemsTableColumn.PreviousState.ToString(),
                     ((int)item.OriginalState).ToString("d")},
                    {BootRestoreItemsTableColumn.SystemAttributes.ToString(),
                         item.SystemAttributes.ToString()},
@@ -345,7 +345,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
             }
 
-            int snapShotId = TableHelper.ToInt(selectResult[0][BootRestoreSnapshotsTableColumn.ID.ToString()]);
+            int snapShotId = TableHelper.ToInt(selectResult[0][BootRestoreSnapshotsTableColumn.Id.ToString()]);
 
             // Items are filled in only after the id is known. Failures while inserting default
             // items are only logged, so the snapshot is still reported as created.
@@ -551,7 +551,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             var dbRestoreSnapshot = FindSnapshot("BootRestoreSnapshots",
-                BootRestoreSnapshotsTableColumn.ID.ToString(), args.SnapshotId);
+                BootRestoreSnapshotsTableColumn.Id.ToString(), args.SnapshotId);
 
             if (dbRestoreSnapshot == null || dbRestoreSnapshot.Count == 0)
                 return new DefaultResponse
@@ -561,14 +561,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             BootRestoreSnapshot snapshot = new BootRestoreSnapshot
             {
-                Id = TableHelper.ToInt(dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.ID.ToString()]),
+                Id = TableHelper.ToInt(dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.Id.ToString()]),
                 CreationTime = TableHelper.ToDateTime(dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.CreationTime.ToString()]),
                 Restorable = TableHelper.ToBool(dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.Restorable.ToString()]),
-                UserName = dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.PerformingUser.ToString()]
+                UserName = dbRestoreSnapshot[0][BootRestoreSnapshotsTableColumn.UserName.ToString()]
             };
 
             var dbRestoreItems = FindSnapshot("BootRestoreItems",
-                BootRestoreItemsTableColumn.Snapshot.ToString(), args.SnapshotId);
+                BootRestoreItemsTableColumn.SnapshotId.ToString(), args.SnapshotId);
 
             if (dbRestoreItems == null)
                 return new DefaultResponse
@@ -633,14 +633,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             bool queryResult1 = DatabaseService.Delete(
                 "BootRestoreSnapshots",
                 new Dictionary<string, string>{
-                    {BootRestoreSnapshotsTableColumn.ID.ToString(),
+                    {BootRestoreSnapshotsTableColumn.Id.ToString(),
                         snapshotId.ToString()}
                     });
 
             bool queryResult2 = DatabaseService.Delete(
                 "BootRestoreItems",
                 new Dictionary<string, string>{
-                    {BootRestoreItemsTableColumn.Snapshot.ToString(),
+                    {BootRestoreItemsTableColumn.SnapshotId.ToString(),
                         snapshotId.ToString()}
                     });
 

@@ -379,7 +379,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // row is created with 0 first if it is missing.
             var condition = new Dictionary<string, string>
             {
-                { CustomerValueTableColumn.Id.ToString(), CustomerValue.BootTimeSaved.ToString() }
+                { CustomerValueTableColumn.Key.ToString(), CustomerValue.BootTimeSaved.ToString() }
             };
 
             DatabaseBackendExecuteResults result = DatabaseService.Select("CustomerValue", condition);
@@ -402,7 +402,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     "CustomerValue",
                     new Dictionary<string, string>
                     {
-                        { CustomerValueTableColumn.Id.ToString(), CustomerValue.BootTimeSaved.ToString() },
+                        { CustomerValueTableColumn.Key.ToString(), CustomerValue.BootTimeSaved.ToString() },
                         { CustomerValueTableColumn.Value.ToString(), "0" }
                     });
             }

@@ -47,8 +47,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         protected CleanerItem(DatabaseBackendExecuteResultItem item)
         {
             RuleCategory = item[CleanerFileItemsColumn.RuleCategory.ToString()];
-            RuleSubcategory = item[CleanerFileItemsColumn.RuleSubCategory.ToString()];
-            Checked = item[CleanerFileItemsColumn.Checked.ToString()].ToInt();
+            RuleSubcategory = item[CleanerFileItemsColumn.RuleSubcategory.ToString()];
+            Checked = item[CleanerFileItemsColumn.RuleChecked.ToString()].ToInt();
             Warning = item[CleanerFileItemsColumn.Warning.ToString()];
         }
       

@@ -38,7 +38,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public FileSystemChangesService()
         {
-            Init(new FileChangesWatcher(FileChangeEventHandler, false), TableName, FileSystemChangesTableColumn.EchangeType.ToString());
+            Init(new FileChangesWatcher(FileChangeEventHandler, false), TableName, FileSystemChangesTableColumn.Change.ToString());
         }
 
         private void NewChangeEvent(WatcherChangeTypes type, string fullPath, string fullOldPath = "")
@@ -86,9 +86,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         Log.Verbose(LogModule.Watcher, $"Flushing {_events.Count} file changes events");
                         var events = _events.Select(item => new Dictionary<string, string>
                         {
-                            { FileSystemChangesTableColumn.EchangeType.ToString(), item.Item1.ToString() },
-                            { FileSystemChangesTableColumn.FileName.ToString(), item.Item2.ToLowerInvariant() },
-                            { FileSystemChangesTableColumn.FileName2.ToString(), item.Item3.ToLowerInvariant() }
+                            { FileSystemChangesTableColumn.Change.ToString(), item.Item1.ToString() },
+                            { FileSystemChangesTableColumn.FullFileName.ToString(), item.Item2.ToLowerInvariant() },
+                            { FileSystemChangesTableColumn.FullOldFileName.ToString(), item.Item3.ToLowerInvariant() }
                         }).ToList();
                         // The buffer is emptied whether or not the insert succeeds; DbUpdated
                         // fires only on success.
@@ -149,11 +149,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 {
                     foreach (Dictionary<string, string> set in sets)
                     {
-                        var type = (WatcherChangeTypes)Convert.ToUInt32(set[FileSystemChangesTableColumn.EchangeType.ToString()]);
+                        var type = (WatcherChangeTypes)Convert.ToUInt32(set[FileSystemChangesTableColumn.Change.ToString()]);
 
-                        var longFullPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FileName.ToString()]);
+                        var longFullPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FullFileName.ToString()]);
 
-                        var longFullOldPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FileName2.ToString()]);
+                        var longFullOldPath = FileUtils.GetLongPathName(set[FileSystemChangesTableColumn.FullOldFileName.ToString()]);
 
                         // A rename records the old name as deleted and, falling through to the
                         // else branch, the new name as created.

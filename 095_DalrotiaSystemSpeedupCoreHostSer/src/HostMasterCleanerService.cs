@@ -195,8 +195,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private bool OptimizeSafeBootItems(int sessionId)
         {
             var cacheItem = ResultItemsCache.GetEntry(Container.Resolve<IDatabaseService>(), "STR_CAT_BOOT_ITEMS", "STR_CAT_BOOT_ITEMS");
-            if (cacheItem == null || !cacheItem.ContainsKey(CleanerItemsCacheTableColumn.CategoryDefaultCheckState.ToString())
-                || cacheItem[CleanerItemsCacheTableColumn.CategoryDefaultCheckState.ToString()] != "1")
+            if (cacheItem == null || !cacheItem.ContainsKey(CleanerItemsCacheTableColumn.Checked.ToString())
+                || cacheItem[CleanerItemsCacheTableColumn.Checked.ToString()] != "1")
             {
                 Log.Verbose(LogModule.LogModuleMasterCleaner, "Optimizing of safe boot items is disabled");
                 return false;

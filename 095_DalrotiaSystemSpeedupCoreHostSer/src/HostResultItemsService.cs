@@ -336,14 +336,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             {
                                 _querySubcategoryFileItemsResults.Add(new FileResultItem
                                 {
-                                    Caption = item[CleanerFileItemsColumn.ObjectName.ToString()],
-                                    Warning = item[CleanerFileItemsColumn.FileInsecure.ToString()],
+                                    Caption = item[CleanerFileItemsColumn.FileName.ToString()],
+                                    Warning = item[CleanerFileItemsColumn.Warning.ToString()],
                                     Checked = TableHelper.ToBool(item[CleanerFileItemsColumn.UserChecked.ToString()]),
-                                    DefaultChecked = TableHelper.ToBool(item[CleanerFileItemsColumn.Checked.ToString()]),
-                                    FileName = item[CleanerFileItemsColumn.ObjectName.ToString()],
+                                    DefaultChecked = TableHelper.ToBool(item[CleanerFileItemsColumn.RuleChecked.ToString()]),
+                                    FileName = item[CleanerFileItemsColumn.FileName.ToString()],
                                     Id = TableHelper.ToLong(item[CleanerFileItemsColumn.Id.ToString()]),
                                     Path = item[CleanerFileItemsColumn.Path.ToString()],
-                                    Size = TableHelper.ToLong(item[CleanerFileItemsColumn.Size.ToString()]),
+                                    Size = TableHelper.ToLong(item[CleanerFileItemsColumn.FileSize.ToString()]),
                                     ItemsCount = TableHelper.ToLong(item[CleanerFileItemsColumn.ItemsCount.ToString()])
                                 });
                             }
@@ -360,13 +360,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             {
                                 _querySubcategoryRegistryItemsResults.Add(new RegistryResultItem
                                 {
-                                    Caption = item[CleanerRegistryItemsColumn.ObjectName.ToString()],
-                                    Warning = item[CleanerRegistryItemsColumn.RegistryInsecure.ToString()],
+                                    Caption = item[CleanerRegistryItemsColumn.Key.ToString()],
+                                    Warning = item[CleanerRegistryItemsColumn.Warning.ToString()],
                                     Checked = TableHelper.ToBool(item[CleanerRegistryItemsColumn.UserChecked.ToString()]),
-                                    DefaultChecked = TableHelper.ToBool(item[CleanerRegistryItemsColumn.Checked.ToString()]),
-                                    Key = item[CleanerRegistryItemsColumn.ObjectName.ToString()],
+                                    DefaultChecked = TableHelper.ToBool(item[CleanerRegistryItemsColumn.RuleChecked.ToString()]),
+                                    Key = item[CleanerRegistryItemsColumn.Key.ToString()],
                                     Id = TableHelper.ToLong(item[CleanerRegistryItemsColumn.Id.ToString()]),
-                                    Item = item[CleanerRegistryItemsColumn.RegKey.ToString()]
+                                    Item = item[CleanerRegistryItemsColumn.Item.ToString()]
                                 });
                             }
                             continue;
@@ -381,14 +381,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             {
                                 _querySubcategoryDatabaseResults.Add(new DatabaseResultItem
                                 {
-                                    Caption = item[CleanerDatabaseItemsColumn.ObjectName.ToString()],
-                                    Warning = item[CleanerDatabaseItemsColumn.DatabaseInsecure.ToString()],
+                                    Caption = item[CleanerDatabaseItemsColumn.Database.ToString()],
+                                    Warning = item[CleanerDatabaseItemsColumn.Warning.ToString()],
                                     Checked = TableHelper.ToBool(item[CleanerDatabaseItemsColumn.UserChecked.ToString()]),
-                                    DefaultChecked = TableHelper.ToBool(item[CleanerDatabaseItemsColumn.Checked.ToString()]),
-                                    Database = item[CleanerDatabaseItemsColumn.ObjectName.ToString()],
+                                    DefaultChecked = TableHelper.ToBool(item[CleanerDatabaseItemsColumn.RuleChecked.ToString()]),
+                                    Database = item[CleanerDatabaseItemsColumn.Database.ToString()],
                                     Id = TableHelper.ToLong(item[CleanerDatabaseItemsColumn.Id.ToString()]),
-                                    Value = item[CleanerDatabaseItemsColumn.Path.ToString()],
-                                    Size = TableHelper.ToLong(item[CleanerDatabaseItemsColumn.Size.ToString()])
+                                    Value = item[CleanerDatabaseItemsColumn.Value.ToString()],
+                                    Size = TableHelper.ToLong(item[CleanerDatabaseItemsColumn.FileSize.ToString()])
                                 });
                             }
                             continue;
@@ -1043,7 +1043,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// <summary>
         /// Runs on a category dispatcher. A normal subcategory stores its flag in the first table
         /// that holds rows for it, and the loop stops there. A boot subcategory has no table rows,
-        /// so its flag is upserted straight into CleanerUnchecked, with Setting as the match key.
+        /// so its flag is upserted straight into CleanerUnchecked, with EntryKey as the match key.
         /// </summary>
         private void DoSetSubcategoryChecked(object arguments, ref bool terminated)
         {
@@ -1081,11 +1081,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         {
                             // The value "3" is passed through as given. The shown code does not
                             // establish its meaning.
-                            CleanerUncheckedTableColumn.SettingsValueType.ToString(),
+                            CleanerUncheckedTableColumn.ContentType.ToString(),
                             "3"
                         },
                         {
-                            CleanerUncheckedTableColumn.Setting.ToString(),
+                            CleanerUncheckedTableColumn.EntryKey.ToString(),
                             setting
                         },                        
                         {
@@ -1093,7 +1093,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             CleanerCheckedStore.SourceUser
                         },
                         {
-                            CleanerUncheckedTableColumn.ValueBool.ToString(),
+                            CleanerUncheckedTableColumn.Checked.ToString(),
                             TableHelper.FromBool(args.Value)
                         }
                     }
@@ -1103,7 +1103,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     new Dictionary<string, string>
                     {
                         {
-                            CleanerUncheckedTableColumn.Setting.ToString(),
+                            CleanerUncheckedTableColumn.EntryKey.ToString(),
                             setting
                         }
                     }

@@ -82,10 +82,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 StartupItem startupItem = new StartupItem
                 {
-                    State = (StartupState)Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.Status]),
+                    State = (StartupState)Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.Tag]),
                     OldState = (StartupState)(-1),
-                    Name = Convert.ToString(changedItem[BootOptimizerItemsTableColumn.Name]),
-                    Location = Convert.ToString(changedItem[BootOptimizerItemsTableColumn.FilePath]),
+                    Name = Convert.ToString(changedItem[BootOptimizerItemsTableColumn.Title]),
+                    Location = Convert.ToString(changedItem[BootOptimizerItemsTableColumn.Location]),
                     Wow64 = false,
                     Managed = false,
                     User = ""
@@ -110,7 +110,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 }
                 // The type has to be set before the item is stored, because TypeStr is part of the
                 // row key used for the database update.
-                guard.UpdateType(ref startupItem, Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.ItemTypeFlags]), Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.ItemAppxFlags]), Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.GroupPolicyTypeFlags]));
+                guard.UpdateType(ref startupItem, Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.Type]), Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.RegRoot]), Convert.ToInt32(changedItem[BootOptimizerItemsTableColumn.RegAttributes]));
                 changes.Add(startupItem);
             }
             UpdateStartupStateInDb(changes);
@@ -152,7 +152,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         item.User
                     }
                 };
-                // Update changes only the State column, so Path and Managed keep the values stored
+                // Update changes only the State column, so Location and Managed keep the values stored
                 // when the row was first inserted.
                 if (DatabaseService.Update(TableName, rowData, rowWhere))
                 {
@@ -173,7 +173,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         item.TypeStr
                     },
                     {
-                        StartupGuardItemsTableColumn.Path.ToString(),
+                        StartupGuardItemsTableColumn.Location.ToString(),
                         item.Location
                     },
                     {
@@ -202,7 +202,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 tableRowItem[StartupGuardItemsTableColumn.State] = (int)startupItem.Value.State;
                 tableRowItem[StartupGuardItemsTableColumn.Name] = startupItem.Value.Name;
                 tableRowItem[StartupGuardItemsTableColumn.Type] = startupItem.Value.TypeStr;
-                tableRowItem[StartupGuardItemsTableColumn.Path] = startupItem.Value.Location;
+                tableRowItem[StartupGuardItemsTableColumn.Location] = startupItem.Value.Location;
                 tableRowItem[StartupGuardItemsTableColumn.Managed] = startupItem.Value.Managed;
                 tableRowItem[StartupGuardItemsTableColumn.User] = startupItem.Value.User;
                 list.Add(tableRowItem);
@@ -237,7 +237,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     OldState = (StartupState)(-1),
                     Name = item[StartupGuardItemsTableColumn.Name.ToString()],
                     TypeStr = item[StartupGuardItemsTableColumn.Type.ToString()],
-                    Location = item[StartupGuardItemsTableColumn.Path.ToString()],
+                    Location = item[StartupGuardItemsTableColumn.Location.ToString()],
                     Managed = TableHelper.ToBool(item[StartupGuardItemsTableColumn.Managed.ToString()]),
                     User = item[StartupGuardItemsTableColumn.User.ToString()]
                 };

@@ -107,7 +107,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var selectResult = DatabaseService.Select("UserBenefits",
                 new Dictionary<string, string>
                 {
-                    { UserBenefitsColumn.UserBenefit.ToString(), ((int)args.UserBenefit).ToString() },
+                    { UserBenefitsColumn.Type.ToString(), ((int)args.UserBenefit).ToString() },
                     { UserBenefitsColumn.Date.ToString(), $"? > '{TableHelper.FromDateTime(DateTime.Now.AddYears(-1), false)}'" }
                 });
 
@@ -213,7 +213,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 var values2 = new Dictionary<string, string>
                 {
-                    { UserBenefitsColumn.UserBenefit.ToString(), ((int)userBenefit).ToString() },
+                    { UserBenefitsColumn.Type.ToString(), ((int)userBenefit).ToString() },
                     { UserBenefitsColumn.Value.ToString(), benefitItem.Value.ToString() },
                     { UserBenefitsColumn.Date.ToString(), TableHelper.FromDateTime(benefitItem.Date, false) }
                 };

@@ -9,11 +9,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Date,
         BootTime,
         Optimized,
-        Reason,
-        // used by the host services (095), declared nowhere
-        BootTimeReason,
-        Timestamp,
-        Value,
-        WasOptimizerDone
+        Reason
     }
 }

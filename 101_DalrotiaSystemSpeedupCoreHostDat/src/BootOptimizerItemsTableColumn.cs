@@ -103,14 +103,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         /// <summary>
         /// Whether the boot optimizer item is marked as important.
         /// </summary>
-        Important,
-        // used by the host services (095), declared nowhere
-        FilePath,
-        GroupPolicyTypeFlags,
-        ItemAppxFlags,
-        ItemTypeFlags,
-        Name,
-        RegKay,
-        Status
+        Important
     }
 }

@@ -19,15 +19,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         SystemRestore,
         SystemAttributes,
         Title,
-        InitiallyValid,
-        // used by the host services (095), declared nowhere
-        OptimizedState,
-        OriginalState,
-        Snapshot,
-        TargetArguments,
-        State,
-        TargetArg,
-        UndoState,
-        Username = UserName
+        InitiallyValid
     }
 }

@@ -22,13 +22,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         FileSize,
         Warning,
         EntryKey,
-        // used by the host services (095), declared nowhere
-        Checked,
-        DatabaseInsecure,
-        ObjectName,
-        Path,
-        Size,
-        // used by the device optimization worker's scanners (123), declared nowhere
+        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns
         HiveBaseSize,
         Hive,
         QueryFlags,

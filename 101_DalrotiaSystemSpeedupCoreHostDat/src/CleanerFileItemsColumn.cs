@@ -19,14 +19,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         ItemsCount,
         Warning,
         EntryKey,
-        // used by the host services (095), declared nowhere
+        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns (and drops IsVisible, Selectable, CleanerName)
         Checked,
-        FileInsecure,
-        ObjectName,
         Size,
-        // its own member: as an alias of RuleSubcategory its name became the table's column name
-        RuleSubCategory,
-        // used by the device optimization worker's scanners (123), declared nowhere
         IsChecked,
         IsVisible,
         SearchKey,
@@ -34,8 +29,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Category,
         Subcategory,
         Selectable,
-        File,
-        Name,
         CleanerBackend,
         // read by the "skip items created within" condition of the host's item queries (095)
         ModifiedTime

@@ -14,8 +14,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         CheckedSize,
         DefaultChecked,
         Warning,
-        Backend,
-        // used by the host services (095), declared nowhere
-        CategoryDefaultCheckState
+        Backend
     }
 }

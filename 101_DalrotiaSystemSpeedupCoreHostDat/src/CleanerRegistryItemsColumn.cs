@@ -15,12 +15,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Item,
         Warning,
         EntryKey,
-        // used by the host services (095), declared nowhere
+        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns (and drops Selectable)
         Checked,
-        ObjectName,
-        RegKey,
-        RegistryInsecure,
-        // used by the device optimization worker's scanners (123), declared nowhere
         Category,
         Subcategory,
         Selectable,

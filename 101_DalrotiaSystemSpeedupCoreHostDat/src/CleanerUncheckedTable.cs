@@ -13,11 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         ContentType,
         EntryKey,
         Source,
-        Checked,
-        // used by the host services (095), declared nowhere
-        Setting,
-        SettingsValueType,
-        ValueBool
+        Checked
     }
 
     /// <summary>

@@ -18,8 +18,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
     public enum CustomerValueTableColumn
     {
         Key,
-        Value,
-        // used by the host services (095), declared nowhere
-        Id
+        Value
     }
 }

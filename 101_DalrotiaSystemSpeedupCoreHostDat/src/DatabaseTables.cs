@@ -14,9 +14,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
 		CreationTime = 1,
 		Restorable = 2,
 		UserName = 3,
-		// used by the host services (095), declared nowhere
-		PerformingUser,
-		ID = Id
 	}
 	/// <summary>
 	/// Holds boot restore snapshots with a creation time, a restorable flag and a user name.
@@ -105,10 +102,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
 		Change = 1,
 		FullFileName = 2,
 		FullOldFileName = 3,
-		// used by the host services (095), declared nowhere
-		EchangeType,
-		FileName,
-		FileName2
 	}
 	/// <summary>
 	/// Logs file system changes. Change is stored as an integer, and FullOldFileName sits beside

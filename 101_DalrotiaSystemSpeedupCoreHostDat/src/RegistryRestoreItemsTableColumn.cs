@@ -11,7 +11,5 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Item, 
         ValueKind,
         Value,
-        // used by the host services (095), declared nowhere
-        BackupFile
     }
 }

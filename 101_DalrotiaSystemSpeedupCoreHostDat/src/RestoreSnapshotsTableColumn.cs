@@ -12,8 +12,5 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         UserName,
         RestoreType,
         Origin,
-        // used by the host services (095), declared nowhere
-        SnapshotId,
-        Type
     }
 }

@@ -15,8 +15,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Location,
         Managed,
         User,
-        // used by the host services (095), declared nowhere
-        Path
     }
 
     public class StartupGuardItemsTable : IDatabaseTable

@@ -11,11 +11,5 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Type,
         Value,
         Date,
-        // used by the host services (095), declared nowhere
-        UserBenefit,
-        // used by the device optimization worker (123), declared nowhere
-        Score,
-        QuantityInt,
-        TodayTimestamp
     }
 }

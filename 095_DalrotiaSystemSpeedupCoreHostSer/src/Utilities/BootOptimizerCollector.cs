@@ -88,7 +88,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     [BootOptimizerItemsTableColumn.Publisher] = item.Publisher,
                     [BootOptimizerItemsTableColumn.RegAttributes] = item.RegAttributes,
                     [BootOptimizerItemsTableColumn.RegItem] = item.RegItem,
-                    [BootOptimizerItemsTableColumn.RegKay] = item.RegKey,
+                    [BootOptimizerItemsTableColumn.RegKey] = item.RegKey,
                     [BootOptimizerItemsTableColumn.RegPath] = item.RegPath,
                     [BootOptimizerItemsTableColumn.RegRoot] = (int)item.RegRoot,
                     [BootOptimizerItemsTableColumn.RegValue] = item.RegValue,

@@ -190,17 +190,17 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
                 // The item count is recorded with score 2 and the freed size with score 0. Each
                 // row is added only when its value is above zero, so the list may be empty.
                 statistics.Add(new Dictionary<string, string> {
-                            {UserBenefitsColumn.Score.ToString(), "2"},
-                            {UserBenefitsColumn.QuantityInt.ToString(), result.TotalRepairedItems.ToString()},
-                            {UserBenefitsColumn.TodayTimestamp.ToString(), TableHelper.FromDateTime(DateTime.Today)}
+                            {UserBenefitsColumn.Type.ToString(), "2"},
+                            {UserBenefitsColumn.Value.ToString(), result.TotalRepairedItems.ToString()},
+                            {UserBenefitsColumn.Date.ToString(), TableHelper.FromDateTime(DateTime.Today)}
                     });
             }
             if (result.TotalRepairedSize > 0)
             {
                 statistics.Add(new Dictionary<string, string> {
-                            {UserBenefitsColumn.Score.ToString(), "0"},
-                            {UserBenefitsColumn.QuantityInt.ToString(), result.TotalRepairedSize.ToString() },
-                            {UserBenefitsColumn.TodayTimestamp.ToString(), TableHelper.FromDateTime(DateTime.Today)}
+                            {UserBenefitsColumn.Type.ToString(), "0"},
+                            {UserBenefitsColumn.Value.ToString(), result.TotalRepairedSize.ToString() },
+                            {UserBenefitsColumn.Date.ToString(), TableHelper.FromDateTime(DateTime.Today)}
                     });
             }
             this.DatabaseService.BulkInsert("UserBenefits", statistics);

@@ -77,8 +77,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 resItem[CleanerFileItemsColumn.Subcategory] = item.RuleSubcategory;
                 resItem[CleanerFileItemsColumn.Checked] = item.Checked != 0;
                 resItem[CleanerFileItemsColumn.Selectable] = true;
-                resItem[CleanerFileItemsColumn.File] = isFolder ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
-                resItem[CleanerFileItemsColumn.Name] = isFolder ? "" : fileItem.FileName;
+                resItem[CleanerFileItemsColumn.Path] = isFolder ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
+                resItem[CleanerFileItemsColumn.FileName] = isFolder ? "" : fileItem.FileName;
                 resItem[CleanerFileItemsColumn.Size] = fileItem.Size;
                 resItem[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
                 resItem[CleanerFileItemsColumn.ItemsCount] = fileItem.ItemsCount;
