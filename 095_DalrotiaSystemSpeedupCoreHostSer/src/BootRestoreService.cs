@@ -101,7 +101,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             // Removes any earlier row for the same entry in this snapshot before inserting, so
-            // adding the same item twice leaves one row. State and UndoState are not in the
+            // adding the same item twice leaves one row. NewState and PreviousState are not in the
             // criteria, so the new states replace the old ones.
             DatabaseService.Delete(
                 "BootRestoreItems",

@@ -189,7 +189,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         }
 
         /// <summary>
-        /// Runs only when the boot-items category is checked by default in the cache (value "1"); a
+        /// Runs only when the boot-items category is checked in the cache (Checked "1", as its checkbox sets it); a
         /// missing entry or column disables it.
         /// </summary>
         private bool OptimizeSafeBootItems(int sessionId)
