@@ -101,7 +101,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             // Removes any earlier row for the same entry in this snapshot before inserting, so
-            // adding the same item twice leaves one row. State and UndoState are not in the
+            // adding the same item twice leaves one row. NewState and PreviousState are not in the
             // criteria, so the new states replace the old ones.
             DatabaseService.Delete(
                 "BootRestoreItems",
@@ -110,7 +110,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {BootRestoreItemsTableColumn.SnapshotId.ToString(), args.SnapshotId.ToString()},
                     {BootRestoreItemsTableColumn.Kind.ToString(), ((int) itemToInsert.Kind).ToString("d")},
                     {BootRestoreItemsTableColumn.TargetFile.ToString(), itemToInsert.TargetFile},
-                    {BootRestoreItemsTableColumn.TargetArg.ToString(), itemToInsert.TargetArgs},
+                    {BootRestoreItemsTableColumn.TargetArgs.ToString(), itemToInsert.TargetArgs},
                     {BootRestoreItemsTableColumn.TargetIcon.ToString(), itemToInsert.TargetIcon},
                     {BootRestoreItemsTableColumn.UserName.ToString(), itemToInsert.UserName},
                     {BootRestoreItemsTableColumn.SystemAttributes.ToString(), itemToInsert.SystemAttributes.ToString()},
@@ -128,11 +128,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {BootRestoreItemsTableColumn.SnapshotId.ToString(), args.SnapshotId.ToString()},
                     {BootRestoreItemsTableColumn.Kind.ToString(), ((int) itemToInsert.Kind).ToString("d")},
                     {BootRestoreItemsTableColumn.TargetFile.ToString(), itemToInsert.TargetFile},
-                    {BootRestoreItemsTableColumn.TargetArg.ToString(), itemToInsert.TargetArgs},
+                    {BootRestoreItemsTableColumn.TargetArgs.ToString(), itemToInsert.TargetArgs},
                     {BootRestoreItemsTableColumn.TargetIcon.ToString(), itemToInsert.TargetIcon},
                     {BootRestoreItemsTableColumn.UserName.ToString(), itemToInsert.UserName},
-                    {BootRestoreItemsTableColumn.State.ToString(), ((int) itemToInsert.OptimizedState).ToString("d")},
-                    {BootRestoreItemsTableColumn.UndoState.ToString(), ((int) itemToInsert.OriginalState).ToString("d")},
+                    {BootRestoreItemsTableColumn.NewState.ToString(), ((int) itemToInsert.OptimizedState).ToString("d")},
+                    {BootRestoreItemsTableColumn.PreviousState.ToString(), ((int) itemToInsert.OriginalState).ToString("d")},
                     {BootRestoreItemsTableColumn.SystemAttributes.ToString(), itemToInsert.SystemAttributes.ToString()},
                     {BootRestoreItemsTableColumn.SystemEntry.ToString(), itemToInsert.SystemEntry},
                     {BootRestoreItemsTableColumn.SystemPath.ToString(), itemToInsert.SystemPath},
@@ -241,11 +241,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {BootRestoreItemsTableColumn.SnapshotId.ToString(), snapshotId.ToString()},
                     {BootRestoreItemsTableColumn.Kind.ToString(), ((int) itemToAdd.Kind).ToString("d")},
                     {BootRestoreItemsTableColumn.TargetFile.ToString(), itemToAdd.TargetFile},
-                    {BootRestoreItemsTableColumn.TargetArg.ToString(), itemToAdd.TargetArgs},
+                    {BootRestoreItemsTableColumn.TargetArgs.ToString(), itemToAdd.TargetArgs},
                     {BootRestoreItemsTableColumn.TargetIcon.ToString(), itemToAdd.TargetIcon},
                     {BootRestoreItemsTableColumn.UserName.ToString(), itemToAdd.UserName},
-                    {BootRestoreItemsTableColumn.State.ToString(), ((int) itemToAdd.OriginalState).ToString("d")},
-                    {BootRestoreItemsTableColumn.UndoState.ToString(), ((int) itemToAdd.OriginalState).ToString("d")},
+                    {BootRestoreItemsTableColumn.NewState.ToString(), ((int) itemToAdd.OriginalState).ToString("d")},
+                    {BootRestoreItemsTableColumn.PreviousState.ToString(), ((int) itemToAdd.OriginalState).ToString("d")},
                     {BootRestoreItemsTableColumn.SystemAttributes.ToString(), itemToAdd.SystemAttributes.ToString()},
                     {BootRestoreItemsTableColumn.SystemEntry.ToString(), itemToAdd.SystemEntry},
                     {BootRestoreItemsTableColumn.SystemPath.ToString(), itemToAdd.SystemPath},

@@ -189,14 +189,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         }
 
         /// <summary>
-        /// Runs only when the boot-items category is checked by default in the cache (value "1"); a
+        /// Runs only when the boot-items category is checked in the cache (Checked "1", as its checkbox sets it); a
         /// missing entry or column disables it.
         /// </summary>
         private bool OptimizeSafeBootItems(int sessionId)
         {
             var cacheItem = ResultItemsCache.GetEntry(Container.Resolve<IDatabaseService>(), "STR_CAT_BOOT_ITEMS", "STR_CAT_BOOT_ITEMS");
-            if (cacheItem == null || !cacheItem.ContainsKey(CleanerItemsCacheTableColumn.CategoryDefaultCheckState.ToString())
-                || cacheItem[CleanerItemsCacheTableColumn.CategoryDefaultCheckState.ToString()] != "1")
+            if (cacheItem == null || !cacheItem.ContainsKey(CleanerItemsCacheTableColumn.Checked.ToString())
+                || cacheItem[CleanerItemsCacheTableColumn.Checked.ToString()] != "1")
             {
                 Log.Verbose(LogModule.LogModuleMasterCleaner, "Optimizing of safe boot items is disabled");
                 return false;
