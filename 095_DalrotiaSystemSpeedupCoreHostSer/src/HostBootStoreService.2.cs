@@ -31,7 +31,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		{
 			var row = new DatabaseBackendExecuteResultItem();
 			row.Add(BootStoreItemsTableColumn.Kind.ToString(), ((int)item.Kind).ToString());
-			row.Add(BootStoreItemsTableColumn.Location.ToString(), ((int)location).ToString());
+			row.Add(BootStoreItemsTableColumn.Store.ToString(), ((int)location).ToString());
 			row.Add(BootStoreItemsTableColumn.Title.ToString(), item.Title);
 			row.Add(BootStoreItemsTableColumn.Publisher.ToString(), item.Publisher);
 			row.Add(BootStoreItemsTableColumn.IsNew.ToString(), TableHelper.FromBool(item.IsNew));
@@ -94,7 +94,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			{
 				// Only ids are returned, so callers fetch each entry with GetItem.
 				var rows = DatabaseService.Select("BootStoreItems", new Dictionary<string, string> { 
-					{ BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() }
+					{ BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() }
 				});
 
 				// A location with no rows still counts as Success with an empty id list; only an
@@ -142,7 +142,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				// reported as not found.
 				var rows = DatabaseService.Select("BootStoreItems", new Dictionary<string, string> { 
 					{ BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString() },
-					{ BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() }
+					{ BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() }
 				});
 
 				// No matching row and a thrown error both end in Error with a null Item.
@@ -300,7 +300,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				if (DatabaseService.Update("BootStoreItems", BootItemToDbItem(args.Location, args.Item), new Dictionary<string, string>
 				{
 					{ BootStoreItemsTableColumn.Id.ToString(), args.Item.Id.ToString() },
-					{ BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() }
+					{ BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() }
 				}))
 				{
 					Log.Verbose(LogModule.Services, "BootStore updating item success");
@@ -327,7 +327,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				if (DatabaseService.Delete("BootStoreItems", new Dictionary<string, string>
 				{
 					{ BootStoreItemsTableColumn.Id.ToString(), args.ItemId.ToString() },
-					{ BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() }
+					{ BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() }
 				}))
 				{
 					Log.Verbose(LogModule.Services, "BootStore deleting item success");
@@ -355,7 +355,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				// that returns false, still reports Success.
 				DatabaseService.Delete("BootStoreItems", new Dictionary<string, string>
 					{
-						{ BootStoreItemsTableColumn.Location.ToString(), ((int)args.Location).ToString() }
+						{ BootStoreItemsTableColumn.Store.ToString(), ((int)args.Location).ToString() }
 					});
 
 				Log.Verbose(LogModule.Services, "BootStore clearing items success");

@@ -29,7 +29,5 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         IsChecked,
         InitiallyValid,
         Description,
-        // used by the host services (095), declared nowhere
-        Location
     }
 }
