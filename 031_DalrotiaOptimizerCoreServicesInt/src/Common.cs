@@ -39,10 +39,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// Use the member names as they stand, because serialized values rely on them.
         /// </summary>
         HoHidden,
-        // Added: members the code uses.
-        Available,
-        // Further names the UI uses.
-        Allowed = Yes, Unrestricted = Available, None,
+        // Names the host and the UI use for Yes (None: no restriction).
+        Available = Yes, Allowed = Yes, Unrestricted = Yes, None = Yes,
     }
 
     /// <summary>
@@ -218,10 +216,10 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Idle,
         Starting,
         Finishing,
-        // Added: members the code uses.
-        None,
-        FinishingCreate,
-        StartingCreate
+        // Names the code uses for the states above.
+        None = Idle,
+        FinishingCreate = Finishing,
+        StartingCreate = Starting
     }
 
     [Serializable]
@@ -253,8 +251,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Registry,
         Files,
         Boot,
-        // Further names the UI uses.
-        AdvancedCleaner, Cleaner,
+        // Names the UI uses for the files' found size.
+        AdvancedCleaner = Files, Cleaner = Files,
     }
 
     [Serializable]
@@ -326,10 +324,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         SpaceFreed,
         TimeSaved,
         IssuesFixed,
-        // Added: members the code uses.
-        BootOptimizerBenefit,
-        CleanerSizeBenefit,
-        // Further names the UI uses.
-        FreedupSpaceMb = SpaceFreed, BootTimeMs = BootOptimizerBenefit,
+        // Names the host and the UI use for the benefits above.
+        BootOptimizerBenefit = TimeSaved,
+        CleanerSizeBenefit = SpaceFreed,
+        FreedupSpaceMb = SpaceFreed, BootTimeMs = TimeSaved,
     }
 }

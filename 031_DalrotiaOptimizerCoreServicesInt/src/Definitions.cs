@@ -74,7 +74,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Manual,
         BootOptimize,
         // Further names the UI uses.
-        Cleanup, HyperBoost,
+        Cleanup, HyperBoost = Automatic,
     }
 
     /// <summary>
@@ -110,12 +110,11 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// The process is being stopped
         /// </summary>
         Cancelling = 6,
-        // Added: members the code uses.
-        RestorePointCreation,
-        ItemsOptimization,
-        Completed,
-        PreDefragmentationScript,
-        // Further names the UI uses.
+        // Names the host and the UI use for the stages above.
+        RestorePointCreation = CreatingRestorePoint,
+        ItemsOptimization = StartupOptimization,
+        Completed = Finished,
+        PreDefragmentationScript = PreDefragmentScripts,
         CreateRestorePoint = CreatingRestorePoint, OptimizeStartupItems = StartupOptimization, PreDefragment = PreDefragmentScripts, Defragment = Defragmentation,
     }
 
@@ -145,19 +144,13 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         Found,
         Optimized,
-        // Added: members the code uses.
-        NOTOPTIMIZED,
-        OPTIMIZED,
-        SystemStartup,
-        SystemOptimized,
-        Autostart,
-        Ignore,
-        App,
-        Main,
-        All,
-        Local,
+        // The boot watch's own sets.
+        Autostart = 6,
+        Ignore = 7,
         // Other names the callers use for the two locations: the scan's found items and the store's two locks.
-        Optimizable = Found, System = Found, User = Optimized
+        Optimizable = Found, System = Found, User = Optimized,
+        NOTOPTIMIZED = Found, SystemStartup = Found, App = Found, Main = Found, All = Found, Local = Found,
+        OPTIMIZED = Optimized, SystemOptimized = Optimized
     }
 
     /// <summary>
@@ -309,9 +302,8 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         RegistryEntryKey,
         DatabaseKey,
         DatabaseValue,
-        FileSystem = 13,
-        FilesIs = 16, PrivacyDatabaseValueIs, RegistryIs,
-        // The names under which the host and the UI ask for the lists above.
+        // The names under which the host, the UI and the scanners ask for the lists above.
+        FileSystem = File, FilesIs = File, PrivacyDatabaseValueIs = CookieKeep, RegistryIs = RegKey,
         Registry = RegKey, Cookies = CookieKeep, BootOptimizer = Boot, FileOrFolder = File, FilesAndFolders = File, RemoveCookies = CookieRemove,
     }
 
@@ -484,17 +476,17 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Cancelled,
 
         // Further states the callers use.
-        Unknown, DataManipulated, ScanRequiersConfirmation, NotNeeded, Duplicate, Paused, Idle, Ready, None, NotStarted, Clean,
+        Unknown, DataManipulated, ScanRequiersConfirmation, NotNeeded, Duplicate, Paused, Idle, None = 19, NotStarted, Clean,
         // The boot optimization's answer when its licence feature is off.
         LicenseDisabled,
 
         // Other names the callers use for the states above.
         Success = Ok, OK = Ok, SUCCESS = Ok, Succeeded = Ok, Successful = Ok,
-        Done = Finished, Completed = Finished,
+        Done = Finished, Completed = Finished, Ready = Finished,
         Failed = Error, Failure = Error, Fail = Error, FAIL = Error, RESPONSE_ERROR = Error, ERROR_INTERNAL = Error, InternalError = Error,
         Running = InProgress, WORKING = InProgress, Processing = InProgress, ServiceInProgress = InProgress, ServiceWorking = InProgress,
-        Started = InProgress, Pending = InProgress, PENDING = InProgress,
-        AlreadyRunning = Busy, RequestSentOtherProcessRunning = Busy,
+        Started = InProgress, Pending = InProgress,
+        AlreadyRunning = Busy, PENDING = Busy, RequestSentOtherProcessRunning = Busy,
         InvalidParameter = Invalid, InvalidArgument = Invalid, NotAllowed = Denied,
         Canceling = Cancelling, Canceled = Cancelled, Cancel = Cancelled, CancelSuccess = Cancelled,
     }

@@ -54,6 +54,6 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         SendCustomerValue,
         // Further names the UI uses.
         // The UI's general and click events (the SystemSpeedup UI sends the same events as General and ButtonClick).
-        Advertisement = ShowAdvertisment, AdvertisementClicked = AdvertismentClick, AppEvent = General, Interaction = ButtonClick,
+        Advertisement = AdvertismentShow, AdvertisementClicked = AdvertismentClick, AppEvent = General, Interaction = ButtonClick,
     }
 }

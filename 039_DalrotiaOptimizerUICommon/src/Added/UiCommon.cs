@@ -37,7 +37,7 @@ namespace Dalrotia.Optimizer.UI.Common
 
     public enum ShowFeatureDescriptionMessageOrigin { None }
 
-    public enum BootOptimizerProgressShowMessageMode { Prepare, Execute, OptimizeProgress }
+    public enum BootOptimizerProgressShowMessageMode { Prepare, Execute, OptimizeProgress = Execute }
 
     /// <summary>The page a second start asks the running instance to show (sent as the message's wParam).</summary>
     public enum AppStartPage
