@@ -414,7 +414,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         public CurrentModeResponse GetQueryCurrentModeStatus()
         {
             int.TryParse(Settings.GetValue(new SettingsGetArgs { Section = "Power Profiles", Key = "PowerMode", Default = ((int)PowerMode.Windows).ToString() }).Value, out var mode);
-            return new CurrentModeResponse { Response = EResponse.Success, PowerMode = (PowerMode)mode, SchemeGuid = Backend.GetActiveScheme() };
+            return new CurrentModeResponse { Response = EResponse.Finished, PowerMode = (PowerMode)mode, SchemeGuid = Backend.GetActiveScheme() };
         }
 
         /// <summary>
