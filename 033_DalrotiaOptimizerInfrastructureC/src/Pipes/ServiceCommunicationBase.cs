@@ -15,7 +15,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
         public DefaultResponse WaitForQueryResult(PollQueryStatusHandler poll, int pollIntervall, Action<DefaultResponse> loopAction = null) =>
             WaitForQueryResult(poll, pollIntervall, int.MinValue, loopAction);
 
-        /// <summary>Polls until the answer is no longer InProgress/Initializing; timeout int.MinValue waits for ever.</summary>
+        /// <summary>Polls until the answer is no longer InProgress/Initializing/Busy; timeout int.MinValue waits for ever.</summary>
         public DefaultResponse WaitForQueryResult(PollQueryStatusHandler poll, int pollIntervall, int timeout, Action<DefaultResponse> loopAction = null)
         {
             var nullResults = 0;
@@ -28,7 +28,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                     Thread.Sleep(50);
                     continue;
                 }
-                if (response.Response != EResponse.InProgress && response.Response != EResponse.Initializing)
+                if (response.Response != EResponse.InProgress && response.Response != EResponse.Initializing && response.Response != EResponse.Busy)
                     return response;
                 loopAction?.Invoke(response);
                 Thread.Sleep(pollIntervall);
