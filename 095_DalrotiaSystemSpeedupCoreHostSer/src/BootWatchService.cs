@@ -228,7 +228,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 Log.Info(LogModule.HOST_SERVICES, "BootWatch check...", false);
                 List<BootStoreItem> itemsStored = LoadBootStoreItems(BootStoreLocation.Main);
-                List<BootStoreItem> itemsOptimized = LoadBootStoreItems(BootStoreLocation.Cache);
+                List<BootStoreItem> itemsOptimized = LoadBootStoreItems(BootStoreLocation.Optimized);
                 Log.Verbose(LogModule.HOST_SERVICES,
                     $"BootWatch check - items in db: {itemsStored.Count} ({itemsOptimized.Count})");
                 var itemsSearched = new List<BootStoreItem>();

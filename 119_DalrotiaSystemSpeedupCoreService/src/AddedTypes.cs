@@ -222,35 +222,35 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Reason,
         Data,
         // used by the SystemSpeedup code, not in the earlier version
-        Action = 1,
-        CalculateTimeValue = 2,
-        CleanupKind = 3,
-        Duration = 4,
-        Error_identifier = 5,
-        FeatureUsedKey = 6,
-        GamingBoosterType = 7,
-        Href = 8,
-        MouseEventTypeKey = 9,
-        Names = 10,
-        PopupKey = 11,
-        RTOAverageBoostValue = 12,
-        RTOMedianBoostValue = 13,
-        RTOboostValueAverage = 14,
-        RTOboostValueMedian = 15,
-        Type = 16,
-        Unknown = 17,
-        UpdateResult = 18,
-        UpdateType = 19,
-        checked_items_found = 20,
-        checked_space_found = 21,
-        junk_files_found = 22,
-        mode = 23,
-        privacy_traces_found = 24,
-        registry_items_found = 25,
-        startup_programs_found = 26,
-        total_items_found = 27,
-        total_space_found = 28,
-        Value = 29,
+        Action,
+        CalculateTimeValue,
+        CleanupKind,
+        Duration,
+        Error_identifier,
+        FeatureUsedKey,
+        GamingBoosterType,
+        Href,
+        MouseEventTypeKey,
+        Names,
+        PopupKey,
+        RTOAverageBoostValue,
+        RTOMedianBoostValue,
+        RTOboostValueAverage,
+        RTOboostValueMedian,
+        Type,
+        Unknown,
+        UpdateResult,
+        UpdateType,
+        checked_items_found,
+        checked_space_found,
+        junk_files_found,
+        mode,
+        privacy_traces_found,
+        registry_items_found,
+        startup_programs_found,
+        total_items_found,
+        total_space_found,
+        Value,
     }
 
     public enum MixpanelEventName
@@ -264,15 +264,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         General,
         ActiveProduct,
         // used by the SystemSpeedup code, not in the earlier version
-        AdvertismentShow,
-        AppOpen,
         CalculateTime,
-        Error,
         FeatureUsed,
         LargeFileFinderAction,
         Optimized,
-        Screen,
-        ScreenShow,
         SpeedupStatistics,
         SpotlightUpdateResult,
         StatisticsNames,
@@ -280,6 +275,12 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         SystemSpeedupEvent,
         UserClicked,
         quick_optimizer_finished_scan,
+        // the UI's names for the host's events
+        AdvertismentShow = ShowAdvertisment,
+        AppOpen = AppOpened,
+        Error = ErrorReport,
+        Screen = ShowScreen,
+        ScreenShow = ShowScreen,
     }
 
     public enum PowerMode 
@@ -409,17 +410,17 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 		Average = 1,
 		Bad = 2,
         Unknown = 3,
-        // used by the SystemSpeedup code, not in the earlier version
-        Critical = 4,
-        Degraded = 5,
-        Failed = 6,
-        Healthy = 7,
-        NoData = 8,
-        Normal = 9,
-        OK = 10,
-        SelfTestFailed = 11,
-        Undefined = 12,
-        Warning = 13,
+        // the host's names (disk health, S.M.A.R.T. attributes, battery) for the four states
+        Normal = Good,
+        Healthy = Good,
+        OK = Good,
+        Warning = Average,
+        Degraded = Average,
+        Critical = Bad,
+        Failed = Bad,
+        SelfTestFailed = Bad,
+        Undefined = Unknown,
+        NoData = Unknown,
     }
 
     public enum StartupState
@@ -456,30 +457,30 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         LauncherStatusNothingOptimized,
         LauncherStatusAnalyzingDone,
         // used by the SystemSpeedup code, not in the earlier version
-        BootOptimizerAnalyseStarted = 1,
-        BootOptimizerAnalyze = 2,
-        BootOptimizerAnalyzeDone = 3,
-        BootOptimizerListChangedPlural = 4,
-        BootOptimizerListChangedSingle = 5,
-        BootOptimizerOptimizeStart_Count_Title_Description = 6,
-        BootOptimizerOptimizeStarted = 7,
-        BootOptimizerOptimizeStopMoreItems_Count_Title_Description = 8,
-        BootOptimizerOptimizeStopOneItem_Count_Title_Description = 9,
-        BootOptimizerOptimizeStopZeroItems_Title_Description = 10,
-        BootOptimizerOptimizeSuccess = 11,
-        BootOptimizerOptimizeSuccessSingle = 12,
-        PendingCleanup = 13,
-        PendingScanning = 14,
-        RepairFinishedNoJunk = 15,
-        RepairTaskFinished = 16,
-        STARTUP_OPTIMIZER_SCAN_END = 17,
-        STARTUP_OPTIMIZER_SCAN_START = 18,
-        ScanningFinishedJunkFoundNeedCleanup = 19,
-        ScanningFinishedSystemClean = 20,
-        SelectStartupDisabled = 21,
-        StartBootOptimize = 22,
-        StartBottActive = 23,
-        StopBootOptimize = 24,
+        BootOptimizerAnalyseStarted,
+        BootOptimizerAnalyze,
+        BootOptimizerAnalyzeDone,
+        BootOptimizerListChangedPlural,
+        BootOptimizerListChangedSingle,
+        BootOptimizerOptimizeStart_Count_Title_Description,
+        BootOptimizerOptimizeStarted,
+        BootOptimizerOptimizeStopMoreItems_Count_Title_Description,
+        BootOptimizerOptimizeStopOneItem_Count_Title_Description,
+        BootOptimizerOptimizeStopZeroItems_Title_Description,
+        BootOptimizerOptimizeSuccess,
+        BootOptimizerOptimizeSuccessSingle,
+        PendingCleanup,
+        PendingScanning,
+        RepairFinishedNoJunk,
+        RepairTaskFinished,
+        STARTUP_OPTIMIZER_SCAN_END,
+        STARTUP_OPTIMIZER_SCAN_START,
+        ScanningFinishedJunkFoundNeedCleanup,
+        ScanningFinishedSystemClean,
+        SelectStartupDisabled,
+        StartBootOptimize,
+        StartBottActive,
+        StopBootOptimize,
     }
 
     [Serializable]
@@ -488,13 +489,13 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Idle,
         Starting,
         Finishing,
-        // used by the SystemSpeedup code, not in the earlier version
-        Done,
-        Loading,
-        Processing,
-        Ready,
-        Restoring,
-        Undefined,
+        // the names the host and the UI give the three states: resting (no restore point being made), starting one, finishing it
+        Done = Idle,
+        Ready = Idle,
+        Undefined = Idle,
+        Loading = Starting,
+        Processing = Starting,
+        Restoring = Finishing,
     }
 
     public enum SystemRestoreEventType
@@ -539,10 +540,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
 	{
 		Hdd = 0,
 		Ssd = 1,
-        // used by the SystemSpeedup code, not in the earlier version
-        HDD = 2,
-        SSD = 3,
-        SolidState = 4,
+        // the host's and the UI's names for the two
+        HDD = Hdd,
+        SSD = Ssd,
+        SolidState = Ssd,
     }
 
     [Serializable]
@@ -551,7 +552,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         None     = 0x00000000,
         Ssd      = 0x00000002,
         // used by the SystemSpeedup code, not in the earlier version
-        UTILS_GET_DRIVES_FLAG_COMPRESSED = 3,
+        UTILS_GET_DRIVES_FLAG_COMPRESSED = 0x00000004,
     }
 
     [Serializable]
@@ -564,10 +565,10 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Network,
         CDRom,
         Ram,
-        // used by the SystemSpeedup code, not in the earlier version
-        Hd = 1,
-        UTILS_GET_DRIVES_TYPE_NORMAL = 2,
-        UTILS_GET_DRIVES_TYPE_REMOVEABLE_MEDIA = 3,
+        // the UI's names for the fixed (hard disk) and removable drives
+        Hd = Fixed,
+        UTILS_GET_DRIVES_TYPE_NORMAL = Fixed,
+        UTILS_GET_DRIVES_TYPE_REMOVEABLE_MEDIA = Removable,
     }
 
     public delegate void LicenseValidatedEventHandler(object sender);
@@ -636,20 +637,21 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         NewUpdatesDownloaded,
         UnknownError,
         // used by the SystemSpeedup code, not in the earlier version
-        ConnectFailed,
-        DOWNLOAD_COMPLETED,
-        DownloadCompleted,
-        ERROR,
-        Failed,
-        INSTALL_COMPLETED,
-        NoUpdate,
-        NoUpdateAvailable,
-        Outdated,
-        Success,
-        UPDATE_AVAILABLE,
-        UPDATE_DOWNLOADED,
-        UPDATE_ERROR,
-        UpdateAvailable,
+        ConnectFailed = 5,
+        DOWNLOAD_COMPLETED = 6,
+        ERROR = 8,
+        Failed = 9,
+        INSTALL_COMPLETED = 10,
+        NoUpdate = 11,
+        NoUpdateAvailable = 12,
+        Outdated = 13,
+        Success = 14,
+        UPDATE_AVAILABLE = 15,
+        UPDATE_DOWNLOADED = 16,
+        UPDATE_ERROR = 17,
+        // the UI's names for the host's answers
+        DownloadCompleted = UPDATE_DOWNLOADED,
+        UpdateAvailable = UPDATE_AVAILABLE,
     }
 
     public enum ResultItemType
@@ -678,10 +680,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         OK,
         TimedOut,
         // used by the SystemSpeedup code, not in the earlier version
-        Completed = 1,
-        GpoOverrideError = 2,
-        RestartRequired = 3,
-        Success = 4,
+        GpoOverrideError = 3,
+        RestartRequired = 4,
+        // the UI's and the proxy's names for a switch that ended
+        Completed = OK,
+        Success = OK,
     }
 
     public static class SettingsSections

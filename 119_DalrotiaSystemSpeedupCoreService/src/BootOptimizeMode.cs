@@ -8,10 +8,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Normal,
         High,
         // used by the host services (095), declared nowhere
-        Hyper,
-        Manual,
+        Manual = 3,
         Safe,
         // used by the device optimization worker (123), declared nowhere
-        Backup
+        Backup,
+        // the host's name for High (the UI's mode with the boot defrag)
+        Hyper = High
     }
 }

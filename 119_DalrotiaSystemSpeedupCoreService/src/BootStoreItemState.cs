@@ -12,9 +12,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Removed  = 4,
         // used by the host services (095), declared nowhere
         Auto,
-        DISABLED_BY_APP,
-        DISABLED_BY_OPTIMIZER,
-        Default,
+        Default = 8,
         NOT_OPTIMIZED,
         None,
         OPTIMIZED,
@@ -26,6 +24,9 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         waiting,
         DELAYED = Delayed,
         ENABLED = Enabled,
-        removed = Removed
+        removed = Removed,
+        // the startup change helper's names for a disabled entry and one the optimizer removed
+        DISABLED_BY_APP = Disabled,
+        DISABLED_BY_OPTIMIZER = Removed
     }
 }

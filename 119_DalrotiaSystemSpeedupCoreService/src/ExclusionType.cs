@@ -11,32 +11,34 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         CookieRemove,
         Boot,
         // used by the code, declared nowhere
-        Cookie = 5,
         DATABASE = 7,
         Database = 8,
         ET_ENTRY = 9,
         ET_FILE = 10,
         ET_REGISTRY = 11,
-        EmptyFileFinder = 12,
         ExclusionForAll = 13,
         File8Dot3 = 14,
-        FileFolder = 15,
-        Filesystem = 18,
         Folder = 19,
-        Host = 20,
         Junk = 21,
-        LargeFileFinder = 22,
-        OptimizeBoot = 23,
-        PATH = 24,
-        REGISTRY = 25,
         Recycle = 26,
-        Registry = 27,
-        RegistryKey = 28,
         Software = 30,
         Startup = 31,
-        Support = 32,
-        SystemCleanFileSystem = 33,
         // used by the host services (095), declared nowhere
-        BootOptimizer
+        BootOptimizer = 34,
+        // the names the settings page, the scanners and the finders give the user's lists: files and folders
+        // (the finders' lists of excluded paths too), registry keys, cookies to keep, startup entries
+        FileFolder = File,
+        Filesystem = File,
+        PATH = File,
+        EmptyFileFinder = File,
+        LargeFileFinder = File,
+        SystemCleanFileSystem = File,
+        Host = File,
+        Support = File,
+        Registry = RegKey,
+        RegistryKey = RegKey,
+        REGISTRY = RegKey,
+        Cookie = CookieKeep,
+        OptimizeBoot = Boot
     }
 }

@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dalrotia.SystemSpeedup.Core.Host.Interfaces.BackendInterfaces;
+using Dalrotia.SystemSpeedup.Core.Host.Services.Utilities;
+using Dalrotia.SystemSpeedup.Core.Services.Interface;
+using Dalrotia.SystemSpeedup.Infrastructure.Presentation;
+using Dalrotia.SystemSpeedup.UI.Common;
+using Dalrotia.SystemSpeedup.UI.Resources.Text;
+using Dalrotia.SystemSpeedup.UI.ViewModels;
+using Microsoft.Practices.Prism.Modularity;
+using Microsoft.Practices.Unity;
+using Xunit;
+using ManualProductUpdateResult = Dalrotia.SystemSpeedup.Core.Services.Interface.ManualProductUpdateResult;
+
+namespace Dalrotia.SystemSpeedup.UI.Tests
+{
+    /// <summary>Jobs where the host (095, its Module over 101's database in a temp folder) answers under one name and the
+    /// pages (140, over 127's proxies reaching the host in-process) test another.</summary>
+    public class HostAndPageNamesTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssn-" + Guid.NewGuid().ToString("N"));
+        private readonly UnityContainer _host = new UnityContainer();
+        private readonly UnityContainer _ui = new UnityContainer();
+        private readonly RestorePoints _restorePoints = new RestorePoints();
+
+        public HostAndPageNamesTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _host.RegisterType<IModule, Core.Host.Database.Module>(typeof(Core.Host.Database.Module).FullName, new ContainerControlledLifetimeManager());
+            var db = (Core.Host.Database.Module)_host.Resolve<IModule>(typeof(Core.Host.Database.Module).FullName);
+            db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
+            db.Initialize();
+            _host.Resolve<Core.Host.Services.Module>().Initialize();
+            _host.RegisterInstance<ISystemRestoreBackend>(_restorePoints);
+            _ui.RegisterType(typeof(IModule), typeof(Core.Client.Services.Module), typeof(Core.Client.Services.Module).FullName, new ContainerControlledLifetimeManager());
+            _ui.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName).Initialize();
+            _ui.RegisterInstance<IClientCommunicationService>(new Loopback(_host));
+        }
+
+        public void Dispose()
+        {
+            _host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        private static int Session => System.Diagnostics.Process.GetCurrentProcess().SessionId;
+
+        [Fact] // startup optimizer (paid): the scan stores a Run entry where the page lists the found entries; the optimize (High, with a
+               // restore point) disables it, keeps it among the optimized entries and goes on to the boot defrag
+        public void Boot_scan_lists_an_entry_and_its_optimize_runs()
+        {
+            _host.RegisterInstance<ILicenseServiceHost>(new Licensed());
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            var name = "SsTest" + Guid.NewGuid().ToString("N");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run)) key.SetValue(name, "/bin/sh -c true");
+            try
+            {
+                var scan = _host.Resolve<IBootScanServiceHost>();
+                var store = _host.Resolve<IBootStoreServiceHost>();
+                Assert.Equal(EResponse.Success, scan.Analyze(new BootScanAnalyzeArgs { SessionId = Session }).Response);
+                Assert.True(SpinWait.SpinUntil(() => scan.GetStatus().Response == EResponse.Idle, 20000));
+                var found = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Found }).ItemIds
+                    .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Found, ItemId = id }).Item)
+                    .First(i => i.Title == name);
+
+                var apply = _host.Resolve<IBootApplyServiceHost>();
+                Assert.Equal(EResponse.Success, apply.Optimize(new BootApplyOptimizeArgs
+                {
+                    SessionId = Session, CreateRestorePoint = true, RestorePointName = "boot", Mode = BootOptimizeMode.High,
+                    Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = found.Id, NewState = BootStoreItemState.Disabled } }
+                }).Response);
+                Assert.True(SpinWait.SpinUntil(() => apply.GetStatus().Stage == BootOptimizationStage.PreDefragmenting
+                                                      || apply.GetStatus().Stage == BootOptimizationStage.Defragmenting, 20000));
+                Assert.Equal(new[] { "start boot", "finish" }, _restorePoints.Calls);
+                var optimized = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimized }).ItemIds
+                    .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimized, ItemId = id }).Item);
+                Assert.Equal(BootStoreItemState.Disabled, optimized.Single(i => i.Title == name).OptimizedState);
+                apply.Cancel(); // the native defrag engine is not here
+                Assert.True(SpinWait.SpinUntil(() => apply.GetStatus().Stage != BootOptimizationStage.Canceling, 20000));
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true)) key.DeleteValue(name, false);
+                foreach (var approved in new[] { "Run", "Run32" }) // where the disable marks it
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\" + approved, true))
+                        key?.DeleteValue(name, false);
+            }
+        }
+
+        [Fact] // one-click fix: a repair with a restore point (the default) makes the point through 127's proxy as the optimize page
+               // does (140 OptimizationViewModel, whose scanner items hold WPF brushes Mono can't load): start, wait until the
+               // host rests again, repair, finish, wait again; both waits end
+        public void Repair_with_a_restore_point_ends()
+        {
+            var restore = _ui.Resolve<ISystemRestoreServiceClient>();
+            restore.StartCreate(new SystemRestoreStartCreateArgs { Name = "repair" });
+            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 10000));
+            restore.FinishCreate();
+            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 10000));
+            Assert.Equal(new[] { "start repair", "finish" }, _restorePoints.Calls);
+        }
+
+        [Fact] // disk tools board: a disk the host rates Critical (its health status or an attribute at its threshold) is shown Bad
+        public void Disk_health_caption_shows_the_hosts_rating()
+        {
+            var board = new DiskToolsBoardViewModel { SmartStatus = SmartStatus.Critical };
+            Assert.Equal(Localization.DiskOverviewStatusBad, board.SmartStatusCaption);
+            board.SmartStatus = SmartStatus.Normal;
+            Assert.Equal(Localization.DiskOverviewStatusGood, board.SmartStatusCaption);
+        }
+
+        [Fact] // About: when the updater finds a new version the host's check answers what the page offers to download
+        public void Available_update_is_offered()
+        {
+            _host.RegisterInstance<IProductUpdateBackend>(new Updater());
+            var update = _ui.Resolve<IManualProductUpdateServiceClient>();
+            Assert.Equal(EResponse.Success, update.Check().Response);
+            ManualProductUpdateGetStatusResponse status = null;
+            Assert.True(SpinWait.SpinUntil(() => (status = update.GetStatus()).Response == EResponse.Success, 10000));
+            Assert.Equal(ManualProductUpdateResult.UpdateAvailable, status.Result);
+        }
+
+        [Fact] // Settings > Exclusions: a file added on the page is saved, and a scan's exclusions (as the junk scanner loads them) skip it
+        public void Excluded_file_is_saved_and_skipped_by_a_scan()
+        {
+            var file = Path.Combine(_dir, "keep.txt");
+            _ui.RegisterInstance<IOpenFileDialog>(new PickFile { FileNames = new[] { file } });
+            _ui.RegisterInstance<IFolderBrowserDialog>(new PickFile());
+            var type = typeof(MainWindowViewModel).Assembly.GetType("Dalrotia.SystemSpeedup.UI.ViewModels.SettingsExclusionsPageViewModel"); // internal
+            var page = (ViewModel2)_ui.Resolve(type); // not shown: showing it also asks COM for the cookie list, which aborts Mono
+            ((System.Windows.Input.ICommand)type.GetProperty("AddFileCommand").GetValue(page)).Execute(null);
+            var exclusions = _host.Resolve<IExclusionListServiceHost>();
+            try
+            {
+                Assert.Contains(file, exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.File }).List);
+                var scan = new CleanerExclusions();
+                scan.Init(_host);
+                scan.Load(ExclusionType.PATH, Session);
+                Assert.True(scan.Match(ExclusionType.PATH, file));
+                Assert.False(scan.Match(ExclusionType.PATH, file + ".other"));
+            }
+            finally
+            {
+                var list = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.File }).List;
+                exclusions.SetList(new SetExclusionListRequest { ExclusionType = ExclusionType.File, List = list.Where(f => f != file).ToList() });
+                }
+        }
+
+        [Fact] // settings drive list: the machine's fixed drive (here the root file system) is listed
+        public void Drive_list_shows_the_fixed_drive()
+        {
+            var drives = new SettingsParameterDriveListInfo(_ui);
+            drives.QueryDrives();
+            Assert.Contains((IEnumerable<SettingsParameterDiveListItemInfo>)drives.Drives, d => d.Letter == "/");
+        }
+
+        /// <summary>The pipe to the host in-process: each request goes to the host's own service by its method's name.</summary>
+        private class Loopback : IClientCommunicationService
+        {
+            private readonly IUnityContainer _host;
+            public Loopback(IUnityContainer host) { _host = host; }
+            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
+            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
+            public bool IsConnected() => true;
+            public T SendRequest<T>(Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
+            {
+                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
+                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
+            }
+        }
+
+        /// <summary>The licence answer of a paid product (the tests begin behind the licence checks).</summary>
+        private class Licensed : ILicenseServiceHost
+        {
+            public LicenseResponse GetLicense() => new LicenseResponse();
+            public LicenseFeatureResponse GetFeature(LicenseFeatureArgs args) => new LicenseFeatureResponse { Available = LicenseFeatureAvailable.Available };
+            public DefaultResponse OpenConnect(ConnectSectionArgs args) => new DefaultResponse();
+            public DefaultResponse ActivateLicense(LicenseActivateArgs args) => new DefaultResponse();
+            public event LicenseValidatedEventHandler LicenseValidated { add { } remove { } }
+            public DefaultResponse Init() => new DefaultResponse();
+            public DefaultResponse UpdateAmeStatus() => new DefaultResponse();
+            public DefaultResponse ValidateLicense(ValidateLicenseArgs args) => new DefaultResponse();
+        }
+
+        /// <summary>Stands in for Windows' System Restore (the host registers no backend for it): lists the calls it gets.</summary>
+        private class RestorePoints : ISystemRestoreBackend
+        {
+            public readonly List<string> Calls = new List<string>();
+            public int StartCreate(string name) { Calls.Add("start " + name); return 0; }
+            public int FinishCreate() { Calls.Add("finish"); return 0; }
+            public List<SystemRestorePoint> GetRestorePoints() => new List<SystemRestorePoint>();
+            public bool Restore(int sequenceNumber) => false;
+            public bool Remove(int sequenceNumber) => false;
+        }
+
+        /// <summary>Stands in for the product's updater program, which finds a new version.</summary>
+        private class Updater : IProductUpdateBackend
+        {
+            public int Check() { Thread.Sleep(200); return 1; }
+            public int Download(string tempdir) => -1;
+            public int DownloadAndInstall(int verysilent) => -1;
+        }
+
+        private class PickFile : IOpenFileDialog, IFolderBrowserDialog
+        {
+            public bool Multiselect { get; set; }
+            public string[] FileNames { get; set; }
+            public string SelectedPath { get; set; }
+            public bool? ShowDialog() => true;
+        }
+
+    }
+}
