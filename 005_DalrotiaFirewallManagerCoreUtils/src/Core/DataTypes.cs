@@ -9,7 +9,7 @@ using Dalrotia.FirewallManager.Core.DataTypes.Entities;
 namespace Dalrotia.FirewallManager.Core.DataTypes.Entities
 {
     /// <summary>Profile values match NET_FW_PROFILE_TYPE2_; Standard is the older name of Private.</summary>
-    public enum FwProfileType { Domain = 1, Private = 2, Standard = 2, Public = 4, All = 2147483647 }
+    public enum FwProfileType { Domain = 1, Private = 2, Standard = Private, Public = 4, All = 2147483647 }
 
     public enum FwAction { Block, Allow, NotSpecified }
 

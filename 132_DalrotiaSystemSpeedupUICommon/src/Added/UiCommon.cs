@@ -96,7 +96,7 @@ namespace Dalrotia.SystemSpeedup.UI.Common
     // The app's own message-box choices (the WPF values where WPF has them, so they cast to System.Windows' enums).
     public enum MessageBoxButton { None = -1, OK = 0, Ok = OK, OkCancel = 1, YesNoCancel = 3, YesNo = 4, OkDoNotShowAgain = 10, OkDontShowAgainCancel = 11 }
 
-    public enum MessageBoxImage { None = 0, Hand = 16, Error = 16, Question = 32, Exclamation = 48, Warning = 48, Information = 64 }
+    public enum MessageBoxImage { None = 0, Hand = 16, Error = Hand, Question = 32, Exclamation = 48, Warning = Exclamation, Information = 64 }
 
     public enum MessageBoxResult { None = 0, OK = 1, Ok = OK, Cancel = 2, Yes = 6, No = 7, Close = 10, DoNotShowAgain = 11 }
 
