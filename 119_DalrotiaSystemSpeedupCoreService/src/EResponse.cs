@@ -115,7 +115,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Success = Ok,
         Successful = Ok,
         TASK_ALREADY_RUNNING = Busy,
-        TASK_STILL_RUNNING = Busy,
+        TASK_STILL_RUNNING = InProgress,
         UiLocked = Denied,
         Unlicensed = Denied,
         WORKING = InProgress,

@@ -118,6 +118,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             _host.RegisterInstance<IProductUpdateBackend>(new Updater());
             var update = _ui.Resolve<IManualProductUpdateServiceClient>();
             Assert.Equal(EResponse.Success, update.Check().Response);
+            Assert.Equal(EResponse.InProgress, update.GetStatus().Response); // the page polls while the check runs
             ManualProductUpdateGetStatusResponse status = null;
             Assert.True(SpinWait.SpinUntil(() => (status = update.GetStatus()).Response == EResponse.Success, 10000));
             Assert.Equal(ManualProductUpdateResult.UpdateAvailable, status.Result);
@@ -200,7 +201,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         /// <summary>Stands in for the product's updater program, which finds a new version.</summary>
         private class Updater : IProductUpdateBackend
         {
-            public int Check() { Thread.Sleep(200); return 1; }
+            public int Check() { Thread.Sleep(1000); return 1; }
             public int Download(string tempdir) => -1;
             public int DownloadAndInstall(int verysilent) => -1;
         }
