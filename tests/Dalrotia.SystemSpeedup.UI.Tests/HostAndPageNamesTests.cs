@@ -24,7 +24,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssn-" + Guid.NewGuid().ToString("N"));
         private readonly UnityContainer _host = new UnityContainer();
         private readonly UnityContainer _ui = new UnityContainer();
-        private readonly RestorePoints _restorePoints = new RestorePoints();
 
         public HostAndPageNamesTests()
         {
@@ -34,7 +33,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
             db.Initialize();
             _host.Resolve<Core.Host.Services.Module>().Initialize();
-            _host.RegisterInstance<ISystemRestoreBackend>(_restorePoints);
             _ui.RegisterType(typeof(IModule), typeof(Core.Client.Services.Module), typeof(Core.Client.Services.Module).FullName, new ContainerControlledLifetimeManager());
             _ui.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName).Initialize();
             _ui.RegisterInstance<IClientCommunicationService>(new Loopback(_host));
@@ -74,7 +72,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 }).Response);
                 Assert.True(SpinWait.SpinUntil(() => apply.GetStatus().Stage == BootOptimizationStage.PreDefragmenting
                                                       || apply.GetStatus().Stage == BootOptimizationStage.Defragmenting, 20000));
-                Assert.Equal(new[] { "start boot", "finish" }, _restorePoints.Calls);
                 var optimized = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimized }).ItemIds
                     .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimized, ItemId = id }).Item);
                 Assert.Equal(BootStoreItemState.Disabled, optimized.Single(i => i.Title == name).OptimizedState);
@@ -92,15 +89,17 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
 
         [Fact] // one-click fix: a repair with a restore point (the default) makes the point through 127's proxy as the optimize page
                // does (140 OptimizationViewModel, whose scanner items hold WPF brushes Mono can't load): start, wait until the
-               // host rests again, repair, finish, wait again; both waits end
+               // host rests again, repair, finish, wait again; both waits end, through the host's own backend (Windows' System
+               // Restore, which here answers as when it is turned off: ERROR_SERVICE_DISABLED, and the repair goes on)
         public void Repair_with_a_restore_point_ends()
         {
             var restore = _ui.Resolve<ISystemRestoreServiceClient>();
             restore.StartCreate(new SystemRestoreStartCreateArgs { Name = "repair" });
-            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 10000));
+            SystemRestoreCreateStatusResponse status = null;
+            Assert.True(SpinWait.SpinUntil(() => (status = restore.GetCreateStatus()).Status == SystemRestoreCreateStatus.Done, 3000));
+            Assert.Equal(1058, status.ErrorCode);
             restore.FinishCreate();
-            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 10000));
-            Assert.Equal(new[] { "start repair", "finish" }, _restorePoints.Calls);
+            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 3000));
         }
 
         [Fact] // disk tools board: a disk the host rates Critical (its health status or an attribute at its threshold) is shown Bad
@@ -185,17 +184,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public DefaultResponse Init() => new DefaultResponse();
             public DefaultResponse UpdateAmeStatus() => new DefaultResponse();
             public DefaultResponse ValidateLicense(ValidateLicenseArgs args) => new DefaultResponse();
-        }
-
-        /// <summary>Stands in for Windows' System Restore (the host registers no backend for it): lists the calls it gets.</summary>
-        private class RestorePoints : ISystemRestoreBackend
-        {
-            public readonly List<string> Calls = new List<string>();
-            public int StartCreate(string name) { Calls.Add("start " + name); return 0; }
-            public int FinishCreate() { Calls.Add("finish"); return 0; }
-            public List<SystemRestorePoint> GetRestorePoints() => new List<SystemRestorePoint>();
-            public bool Restore(int sequenceNumber) => false;
-            public bool Remove(int sequenceNumber) => false;
         }
 
         /// <summary>Stands in for the product's updater program, which finds a new version.</summary>

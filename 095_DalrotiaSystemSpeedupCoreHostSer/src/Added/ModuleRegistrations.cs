@@ -153,6 +153,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Container.RegisterType<IBootApplyBackend, BootApplyBackend>(new SessionControlledLifetimeManager(Container));
                 Container.RegisterType<IDiskOptimizerBackend, DiskOptimizerBackend>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<IUninstallerBackend, UninstallerBackend>(new SessionControlledLifetimeManager(Container));
+                Container.RegisterType<ISystemRestoreBackend, SystemRestoreBackend>(new SessionControlledLifetimeManager(Container));
                 // The file finders' virtual file system (117), as the Optimizer host (030) registered its own.
                 Container.RegisterType<Common.Library.VirtualFileSystem.IFileSystemLoaderFactory, Common.Library.VirtualFileSystem.FileSystemLoaderFactory>(new ContainerControlledLifetimeManager());
                 Container.RegisterType<Common.Library.VirtualFileSystem.IFileSystemItemFactory, Common.Library.VirtualFileSystem.FileSystemItemFactory>(new ContainerControlledLifetimeManager());
