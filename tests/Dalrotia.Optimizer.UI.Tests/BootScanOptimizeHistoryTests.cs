@@ -22,51 +22,75 @@ namespace Dalrotia.Optimizer.UI.Tests
             return host;
         }
 
-        // A paid boot scan reads the machine's Run values and stores them as boot items.
-        [Fact]
-        public void BootScanStoresTheRunEntries()
+        private const string Run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+
+        // Writes two Run values, runs a paid boot scan and answers the found items' titles by id.
+        private static Dictionary<long, string> ScanRunEntries(IUnityContainer host, string name)
         {
-            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
-            var name = "Boot44a" + Guid.NewGuid().ToString("N");
-            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run))
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(Run))
             {
                 key.SetValue(name, "/bin/sh -c true");
                 key.SetValue(name + "B", "/bin/true");
             }
+            var scan = host.Resolve<IBootScanServiceHost>();
+            Assert.Equal(EResponse.Success, scan.Analyze(new BootScanAnalyzeArgs { SessionId = Session }).Response);
+            Assert.True(SpinWait.SpinUntil(() => scan.GetStatus().Response == EResponse.Finished, 60000));
+            var store = host.Resolve<IBootStoreServiceHost>();
+            return store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimizable }).ItemIds
+                .ToDictionary(id => id, id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimizable, ItemId = id }).Item.Title);
+        }
+
+        private static void RemoveRunEntries(string name)
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Run, true))
+            {
+                key.DeleteValue(name, false);
+                key.DeleteValue(name + "B", false);
+            }
+        }
+
+        // A paid boot scan reads the machine's Run values and stores them as boot items.
+        [Fact]
+        public void BootScanStoresTheRunEntries()
+        {
+            var name = "Boot44a" + Guid.NewGuid().ToString("N");
             try
             {
-                var host = PaidHost();
-                var scan = host.Resolve<IBootScanServiceHost>();
-                Assert.Equal(EResponse.Success, scan.Analyze(new BootScanAnalyzeArgs { SessionId = Session }).Response);
-                Assert.True(SpinWait.SpinUntil(() => scan.GetStatus().Response == EResponse.Finished, 60000));
-                var store = host.Resolve<IBootStoreServiceHost>();
-                var titles = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Optimizable }).ItemIds
-                    .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Optimizable, ItemId = id }).Item.Title).ToList();
+                var titles = ScanRunEntries(PaidHost(), name).Values;
                 Assert.Contains(name, titles);
                 Assert.Contains(name + "B", titles);
             }
             finally
             {
-                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true))
-                {
-                    key.DeleteValue(name, false);
-                    key.DeleteValue(name + "B", false);
-                }
+                RemoveRunEntries(name);
             }
         }
 
-        // A paid boot optimize first takes a restore snapshot (without one it changes nothing).
+        // A paid boot optimize of a found item first takes a restore snapshot that lists the item with its states.
         [Fact]
         public void BootOptimizeTakesASnapshot()
         {
-            var host = PaidHost();
-            var restore = host.Resolve<IBootRestoreServiceHost>();
-            var before = restore.GetSnapshots().Snapshots.Select(s => s.Id).ToList();
-            var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = -1, NewState = BootStoreItemState.Disabled } } };
-            Assert.Equal(EResponse.Success, host.Resolve<IBootApplyServiceHost>().Optimize(optimize).Response);
-            Assert.True(SpinWait.SpinUntil(() => restore.GetSnapshots().Snapshots.Any(s => !before.Contains(s.Id)), 20000));
-            var snapshot = restore.GetSnapshots().Snapshots.Single(s => !before.Contains(s.Id));
-            Assert.True(Math.Abs((DateTime.UtcNow - snapshot.CreationTime).TotalMinutes) < 2);
+            var name = "Boot44a" + Guid.NewGuid().ToString("N");
+            try
+            {
+                var host = PaidHost();
+                var id = ScanRunEntries(host, name).First(item => item.Value == name).Key; // Mono has one registry view: the 32-bit Run key lists it again
+                var restore = host.Resolve<IBootRestoreServiceHost>();
+                var before = restore.GetSnapshots().Snapshots.Select(s => s.Id).ToList();
+                var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = id, NewState = BootStoreItemState.Disabled } } };
+                Assert.Equal(EResponse.Success, host.Resolve<IBootApplyServiceHost>().Optimize(optimize).Response);
+                Assert.True(SpinWait.SpinUntil(() => restore.GetSnapshots().Snapshots.Any(s => !before.Contains(s.Id)), 20000));
+                var snapshot = restore.GetSnapshots().Snapshots.Single(s => !before.Contains(s.Id));
+                Assert.True(Math.Abs((DateTime.UtcNow - snapshot.CreationTime).TotalMinutes) < 2);
+                BootStoreSimpleItem item = null; // the snapshot lists every found item as it was; the optimized one takes its new state
+                Assert.True(SpinWait.SpinUntil(() => (item = restore.GetSnapShotDetails(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Items?
+                    .FirstOrDefault(i => i.Title == name && i.OptimizedState == BootStoreItemState.Disabled)) != null, 20000));
+                Assert.Equal(BootStoreItemState.Enabled, item.OriginalState);
+            }
+            finally
+            {
+                RemoveRunEntries(name);
+            }
         }
 
         // The dashboard's history (its BootTimeService.GetHistory; the view model itself needs WPF's PresentationCore,
