@@ -22,11 +22,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         FileSize,
         Warning,
         EntryKey,
-        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns
-        HiveBaseSize,
-        Hive,
-        QueryFlags,
-        SearchKey,
         // read by the "skip items created within" condition of the host's item queries (095)
         ModifiedTime
     }

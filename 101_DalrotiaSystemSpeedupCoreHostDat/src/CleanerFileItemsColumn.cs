@@ -19,17 +19,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         ItemsCount,
         Warning,
         EntryKey,
-        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns (and drops IsVisible, Selectable, CleanerName)
-        Checked,
-        Size,
-        IsChecked,
-        IsVisible,
-        SearchKey,
-        CleanerName,
-        Category,
-        Subcategory,
-        Selectable,
-        CleanerBackend,
         // read by the "skip items created within" condition of the host's item queries (095)
         ModifiedTime
     }

@@ -15,12 +15,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
         Item,
         Warning,
         EntryKey,
-        // the device optimization worker's scanners (123) name their rows so; ToTableRow (123) maps them to the table's columns (and drops Selectable)
-        Checked,
-        Category,
-        Subcategory,
-        Selectable,
-        SearchKey,
         // read by the "skip items created within" condition of the host's item queries (095)
         ModifiedTime
     }

@@ -155,16 +155,15 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                         tableRow[CleanerFileItemsColumn.Backend] = activeBackend;
                         tableRow[CleanerFileItemsColumn.RuleCategory] = fileInfo.RuleCategory;
                         tableRow[CleanerFileItemsColumn.RuleSubcategory] = fileInfo.RuleSubcategory;
-                        tableRow[CleanerFileItemsColumn.IsChecked] = fileInfo.Checked != 0;
-                        tableRow[CleanerFileItemsColumn.IsVisible] = true;
+                        tableRow[CleanerFileItemsColumn.RuleChecked] = tableRow[CleanerFileItemsColumn.UserChecked] = fileInfo.Checked != 0;
                         tableRow[CleanerFileItemsColumn.Path] = isDirectory ? Path.Combine(fileInfo.FilePath, fileInfo.FileName) : fileInfo.FilePath;
                         tableRow[CleanerFileItemsColumn.FileName] = isDirectory ? "" : fileInfo.FileName;
-                        tableRow[CleanerFileItemsColumn.Size] = fileInfo.Size;
+                        tableRow[CleanerFileItemsColumn.FileSize] = fileInfo.Size;
                         tableRow[CleanerFileItemsColumn.Attributes] = fileInfo.Attributes;
                         tableRow[CleanerFileItemsColumn.ItemsCount] = fileInfo.ItemsCount;
                         tableRow[CleanerFileItemsColumn.Warning] = fileInfo.Warning;
                         // Lower-cased so searches over the results do not depend on case.
-                        tableRow[CleanerFileItemsColumn.SearchKey] = fileInfo.FullFileName.ToLower();
+                        tableRow[CleanerFileItemsColumn.EntryKey] = fileInfo.FullFileName.ToLower();
                         tableRow["ModifiedTime"] = fileInfo.ModifiedTime;
                         
                         AddToScanResults(CleanerItemContent.FileItem, tableRow);

@@ -95,18 +95,17 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 tableRow[CleanerFileItemsColumn.Backend] = "Msi";
                 tableRow[CleanerFileItemsColumn.RuleCategory] = fileItem.RuleCategory;
                 tableRow[CleanerFileItemsColumn.RuleSubcategory] = fileItem.RuleSubcategory;
-                tableRow[CleanerFileItemsColumn.IsChecked] = fileItem.Checked != 0;
-                tableRow[CleanerFileItemsColumn.IsVisible] = true;
+                tableRow[CleanerFileItemsColumn.RuleChecked] = tableRow[CleanerFileItemsColumn.UserChecked] = fileItem.Checked != 0;
                 tableRow[CleanerFileItemsColumn.Path] = isDirectory ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
                 tableRow[CleanerFileItemsColumn.FileName] = isDirectory ? "" : fileItem.FileName;
-                tableRow[CleanerFileItemsColumn.Size] = fileItem.Size;
+                tableRow[CleanerFileItemsColumn.FileSize] = fileItem.Size;
                 tableRow[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
                 // Each finding counts as a single item, whatever count the backend reports.
                 tableRow[CleanerFileItemsColumn.ItemsCount] = 1;
                 tableRow[CleanerFileItemsColumn.Warning] = fileItem.Warning;
                 // The search key comes from EntryKey, not from the full file name as in the other
                 // scanners.
-                tableRow[CleanerFileItemsColumn.SearchKey] = fileItem.EntryKey.ToLower();
+                tableRow[CleanerFileItemsColumn.EntryKey] = fileItem.EntryKey.ToLower();
                 tableRow["ModifiedTime"] = fileItem.ModifiedTime;
                 AddToScanResults(CleanerItemContent.FileItem, tableRow);
             }

@@ -112,17 +112,16 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 var tableRow = new ScannerTableRowItem(CleanerItemContent.FileItem);
                 tableRow[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory;
                 tableRow[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory;
-                tableRow[CleanerFileItemsColumn.IsChecked] = item.Checked != 0;
-                tableRow[CleanerFileItemsColumn.IsVisible] = true;
+                tableRow[CleanerFileItemsColumn.RuleChecked] = tableRow[CleanerFileItemsColumn.UserChecked] = item.Checked != 0;
                 tableRow[CleanerFileItemsColumn.Warning] = item.Warning;
                 tableRow[CleanerFileItemsColumn.FileName] = fileItem.FileName;
                 // Unlike the other scanners, directories are not folded in here: Path and FileName
                 // are stored as reported.
                 tableRow[CleanerFileItemsColumn.Path] = fileItem.FilePath;
-                tableRow[CleanerFileItemsColumn.Size] = fileItem.Size;
+                tableRow[CleanerFileItemsColumn.FileSize] = fileItem.Size;
                 tableRow[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
                 tableRow[CleanerFileItemsColumn.ItemsCount] = 1;
-                tableRow[CleanerFileItemsColumn.SearchKey] = fileItem.FullFileName.ToLower();
+                tableRow[CleanerFileItemsColumn.EntryKey] = fileItem.FullFileName.ToLower();
                 tableRow["ModifiedTime"] = fileItem.ModifiedTime;
                 AddToScanResults(CleanerItemContent.FileItem, tableRow);
             }
@@ -140,14 +139,13 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 var tableRow = new ScannerTableRowItem(CleanerItemContent.RegistryItem);
                 tableRow[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory;
                 tableRow[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory;
-                tableRow[CleanerFileItemsColumn.IsChecked] = item.Checked != 0;
-                tableRow[CleanerFileItemsColumn.IsVisible] = true;
+                tableRow[CleanerFileItemsColumn.RuleChecked] = tableRow[CleanerFileItemsColumn.UserChecked] = item.Checked != 0;
                 tableRow[CleanerFileItemsColumn.Warning] = item.Warning;
                 tableRow[CleanerRegistryItemsColumn.Item] = registryItem.Item;
                 tableRow[CleanerRegistryItemsColumn.Key] = registryItem.Key;
                 // Key and item name are joined without a separator, then lower-cased for
                 // searching.
-                tableRow[CleanerRegistryItemsColumn.SearchKey] = (registryItem.Key + registryItem.Item).ToLower();
+                tableRow[CleanerRegistryItemsColumn.EntryKey] = (registryItem.Key + registryItem.Item).ToLower();
                 AddToScanResults(CleanerItemContent.RegistryItem, tableRow);
             }
             else if (item is ICleanerDatabaseItem databaseItem)
@@ -156,12 +154,11 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 var tableRow = new ScannerTableRowItem(CleanerItemContent.DatabaseItem);
                 tableRow[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory;
                 tableRow[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory;
-                tableRow[CleanerFileItemsColumn.IsChecked] = item.Checked != 0;
-                tableRow[CleanerFileItemsColumn.IsVisible] = true;
+                tableRow[CleanerFileItemsColumn.RuleChecked] = tableRow[CleanerFileItemsColumn.UserChecked] = item.Checked != 0;
                 tableRow[CleanerFileItemsColumn.Warning] = item.Warning;
                 // Set to 0 by default. It is replaced by the file's size only for CLSID entries
                 // whose database file can be read.
-                tableRow[CleanerDatabaseItemsColumn.HiveBaseSize] = 0;
+                tableRow[CleanerDatabaseItemsColumn.FileSize] = 0;
                 // Only CLSID-flagged entries are checked against path exclusions, and then only
                 // the stored ones, not the dynamic ones.
                 if (databaseItem.Flags == (uint)DatabaseValueFlags.DATABASE_VALUE_ISCLSID)
@@ -176,7 +173,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                     try
                     {
                         var fSize = new FileInfo(databaseItem.Database).Length;
-                        tableRow[CleanerDatabaseItemsColumn.HiveBaseSize] = fSize;
+                        tableRow[CleanerDatabaseItemsColumn.FileSize] = fSize;
                     }
                     catch (Exception) { /* ignored */ }
                 }
@@ -190,14 +187,14 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                     return;
                 }
                
-                tableRow[CleanerDatabaseItemsColumn.Hive] = databaseItem.Database;
+                tableRow[CleanerDatabaseItemsColumn.Database] = databaseItem.Database;
                 tableRow[CleanerDatabaseItemsColumn.Format] = (int)databaseItem.Format;
                 tableRow[CleanerDatabaseItemsColumn.Query] = databaseItem.Query;
-                tableRow[CleanerDatabaseItemsColumn.QueryFlags] = databaseItem.Flags;
+                tableRow[CleanerDatabaseItemsColumn.Flags] = databaseItem.Flags;
                 tableRow[CleanerDatabaseItemsColumn.Value] = databaseItem.Value;
                 // Database and query are joined without a separator, then lower-cased for
                 // searching.
-                tableRow[CleanerDatabaseItemsColumn.SearchKey] = (databaseItem.Database + databaseItem.Query).ToLower();
+                tableRow[CleanerDatabaseItemsColumn.EntryKey] = (databaseItem.Database + databaseItem.Query).ToLower();
                 AddToScanResults(CleanerItemContent.DatabaseItem, tableRow);
             }
             else

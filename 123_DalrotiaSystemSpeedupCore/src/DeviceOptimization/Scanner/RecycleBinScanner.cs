@@ -72,14 +72,13 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 var resItem = new ScannerTableRowItem(CleanerItemContent.File);
                 var isFolder = (fileItem.Attributes & (int)FileAttributes.Directory) > 0;
 
-                resItem[CleanerFileItemsColumn.CleanerName] = "Recycle";
-                resItem[CleanerFileItemsColumn.Category] = item.RuleCategory;
-                resItem[CleanerFileItemsColumn.Subcategory] = item.RuleSubcategory;
-                resItem[CleanerFileItemsColumn.Checked] = item.Checked != 0;
-                resItem[CleanerFileItemsColumn.Selectable] = true;
+                resItem[CleanerFileItemsColumn.Backend] = "Recycle";
+                resItem[CleanerFileItemsColumn.RuleCategory] = item.RuleCategory;
+                resItem[CleanerFileItemsColumn.RuleSubcategory] = item.RuleSubcategory;
+                resItem[CleanerFileItemsColumn.RuleChecked] = resItem[CleanerFileItemsColumn.UserChecked] = item.Checked != 0;
                 resItem[CleanerFileItemsColumn.Path] = isFolder ? Path.Combine(fileItem.FilePath, fileItem.FileName) : fileItem.FilePath;
                 resItem[CleanerFileItemsColumn.FileName] = isFolder ? "" : fileItem.FileName;
-                resItem[CleanerFileItemsColumn.Size] = fileItem.Size;
+                resItem[CleanerFileItemsColumn.FileSize] = fileItem.Size;
                 resItem[CleanerFileItemsColumn.Attributes] = fileItem.Attributes;
                 resItem[CleanerFileItemsColumn.ItemsCount] = fileItem.ItemsCount;
                 resItem[CleanerFileItemsColumn.Warning] = item.Warning;

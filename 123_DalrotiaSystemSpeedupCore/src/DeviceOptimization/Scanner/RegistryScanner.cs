@@ -71,10 +71,9 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 }
 
                 var resItem = new ScannerTableRowItem(CleanerItemContent.Registry);
-                resItem[CleanerRegistryItemsColumn.Category] = regItem.RuleCategory;
-                resItem[CleanerRegistryItemsColumn.Subcategory] = regItem.RuleSubcategory;
-                resItem[CleanerRegistryItemsColumn.Checked] = regItem.Checked != 0;
-                resItem[CleanerRegistryItemsColumn.Selectable] = true;
+                resItem[CleanerRegistryItemsColumn.RuleCategory] = regItem.RuleCategory;
+                resItem[CleanerRegistryItemsColumn.RuleSubcategory] = regItem.RuleSubcategory;
+                resItem[CleanerRegistryItemsColumn.RuleChecked] = resItem[CleanerRegistryItemsColumn.UserChecked] = regItem.Checked != 0;
                 resItem[CleanerRegistryItemsColumn.Item] = regItem.Item;
                 resItem[CleanerRegistryItemsColumn.Key] = regItem.Key;
                 resItem[CleanerRegistryItemsColumn.Warning] = regItem.Warning;

@@ -171,8 +171,6 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
           : 0;
       };
 
-      list = list.Select(item => ToTableRow(item, scannerData.ScanResultsTableName)).ToList();
-
       // Rows modified within the skip range are left out; the others keep their ModifiedTime, which the
       // host's item queries read for the same setting.
       list = list.Where(item => !SkipItemFromResults(item)).ToList();
@@ -211,27 +209,6 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
       {
         DatabaseService.BulkInsert(scannerData.ScanResultsTableName, list);
       }
-    }
-
-    /// <summary>
-    /// The scanners name a row's values as the older result tables did (IsChecked or Checked, Size, SearchKey, CleanerBackend, Category);
-    /// the tables the database module creates (101) hold them as RuleChecked/UserChecked, FileSize, EntryKey and
-    /// Backend, and an insert naming a column that a table lacks fails.
-    /// </summary>
-    private static Dictionary<string, string> ToTableRow(Dictionary<string, string> item, string tableName)
-    {
-      string Value(string name) => item.TryGetValue(name, out var value) ? value ?? "" : "";
-      IDatabaseTable table = tableName == CleanerRegistryItemsTable.Name ? new CleanerRegistryItemsTable()
-        : tableName == CleanerDatabaseItemsTable.Name ? (IDatabaseTable)new CleanerDatabaseItemsTable() : new CleanerFileItemsTable();
-      var columns = new HashSet<string>(table.Layout().Keys.Select(column => column.ToString()));
-      var row = item.Where(field => columns.Contains(field.Key)).ToDictionary(field => field.Key, field => field.Value);
-      var isChecked = Value("Checked") != "" ? "Checked" : "IsChecked"; // the registry scan names them Category, Subcategory, Checked
-      var rename = new[] { Tuple.Create("RuleChecked", isChecked), Tuple.Create("UserChecked", isChecked), Tuple.Create("FileSize", item.ContainsKey("HiveBaseSize") ? "HiveBaseSize" : "Size"),
-        Tuple.Create("EntryKey", "SearchKey"), Tuple.Create("Backend", "CleanerBackend"), Tuple.Create("RuleCategory", "Category"), Tuple.Create("RuleSubcategory", "Subcategory"),
-        Tuple.Create("Database", "Hive"), Tuple.Create("Flags", "QueryFlags") }; // the privacy scan's database rows name the database Hive, its size HiveBaseSize
-      foreach (var name in rename.Where(name => columns.Contains(name.Item1) && Value(name.Item1) == ""))
-        row[name.Item1] = Value(name.Item2);
-      return row;
     }
 
     protected void ClearDb(string tableName)
@@ -312,10 +289,10 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
       {
         // Only fills the backend when the field is missing or empty, so a backend-supplied name
         // wins.
-        if (!(data.ContainsKey(CleanerFileItemsColumn.CleanerBackend.ToString()) &&
-              !string.IsNullOrEmpty(data[CleanerFileItemsColumn.CleanerBackend.ToString()].ToString())))
+        if (!(data.ContainsKey(CleanerFileItemsColumn.Backend.ToString()) &&
+              !string.IsNullOrEmpty(data[CleanerFileItemsColumn.Backend.ToString()].ToString())))
         {
-          data[CleanerFileItemsColumn.CleanerBackend.ToString()] = ActiveBackend;
+          data[CleanerFileItemsColumn.Backend.ToString()] = ActiveBackend;
         }
         // Throws if the content was never registered through AddItemContent.
         _scanResults[itemContent].Items.Add(data);
