@@ -24,18 +24,26 @@ namespace Dalrotia.PrivacyPal.Tests
 
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "pp-host-" + Guid.NewGuid().ToString("N"));
         private readonly string _key = @"Software\PrivacyPalTest" + Guid.NewGuid().ToString("N");
-        private readonly UnityContainer _container = new UnityContainer();
+        private readonly UnityContainer _container;
         private readonly Rules _rules = new Rules();
 
         public HostTests()
         {
             Directory.CreateDirectory(_dir);
-            var db = _container.Resolve<Core.Database.Module>();
+            _container = Host();
+        }
+
+        // One run of the host over the test's database.
+        private UnityContainer Host()
+        {
+            var container = new UnityContainer();
+            var db = container.Resolve<Core.Database.Module>();
             db.DatabaseName = Path.Combine(_dir, "ghost.sqlite");
             db.Initialize();
-            _container.RegisterInstance<IModule>(typeof(Core.Database.Module).FullName, db);
-            _container.Resolve<Core.Host.Module>().Initialize();
-            _container.RegisterInstance<IPrivacyProfileBackend>(_rules);
+            container.RegisterInstance<IModule>(typeof(Core.Database.Module).FullName, db);
+            container.Resolve<Core.Host.Module>().Initialize();
+            container.RegisterInstance<IPrivacyProfileBackend>(_rules);
+            return container;
         }
 
         public void Dispose()
@@ -52,6 +60,30 @@ namespace Dalrotia.PrivacyPal.Tests
         {
             while (service.GetStatus().Response == EResponse.BUSY_TRY_LATER)
                 Thread.Sleep(50);
+        }
+
+        // The user turns a rule on and applies Custom; the next run of the host reads the Custom choice back from the
+        // PrivacyProfiles table, though the machine's value has since gone back to off.
+        [Fact]
+        public void CustomChoiceIsReadBackByTheNextHost()
+        {
+            _rules.Lines.Add(Line(1, "A", "N", ""));
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+            service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+            Wait(service);
+            service.Synchronize(new PrivacyProfileSynchArgs { Level = PrivacyLevel.CurrentChanged, Id = 1, IsEnabled = true });
+            service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Custom });
+            Wait(service);
+            Registry.LocalMachine.CreateSubKey(_key).SetValue("A", 0);
+
+            using (var next = Host())
+            {
+                service = next.Resolve<IPrivacyProfileServiceHost>();
+                service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+                Wait(service);
+                var rules = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.All, Level = PrivacyLevel.Custom }).Rules;
+                Assert.True(rules.Single().IsEnabled);
+            }
         }
 
         // A rule part runs only on the Windows versions of its OS field: "6.2+" is 6.2 or later; a rule left without parts is dropped.
