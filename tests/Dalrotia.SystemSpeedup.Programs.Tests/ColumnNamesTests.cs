@@ -23,36 +23,18 @@ public class ColumnNamesTests : IDisposable
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssc-" + Guid.NewGuid().ToString("N"));
     // A recycle bin at the file system's root, as the recycle bin backend only deletes inside one.
     private readonly string _bin = Path.Combine(Path.GetPathRoot(Path.GetTempPath()), "$Recycle.Bin", "ssc-" + Guid.NewGuid().ToString("N"));
-    private readonly UnityContainer _container = new UnityContainer();
+    private readonly UnityContainer _container;
 
     public ColumnNamesTests()
     {
-        Directory.CreateDirectory(_dir);
         Directory.CreateDirectory(_bin);
-        _container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
-        var db = (Module)_container.Resolve<IModule>(typeof(Module).FullName);
-        db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
-        db.Initialize();
-        _container.Resolve<HostModule>().Initialize();
-        _container.RegisterInstance<ILicenseServiceHost>(new Licensed()); // the tests begin behind the licence checks
+        _container = ScanResultsPagesTests.LicensedHost(_dir);
     }
 
     public void Dispose()
     {
         _container.Dispose();
         try { Directory.Delete(_dir, true); Directory.Delete(_bin, true); } catch (IOException) { }
-    }
-
-    private class Licensed : ILicenseServiceHost
-    {
-        public LicenseResponse GetLicense() => new LicenseResponse();
-        public LicenseFeatureResponse GetFeature(LicenseFeatureArgs args) => new LicenseFeatureResponse { Available = LicenseFeatureAvailable.Available };
-        public DefaultResponse OpenConnect(ConnectSectionArgs args) => new DefaultResponse();
-        public DefaultResponse ActivateLicense(LicenseActivateArgs args) => new DefaultResponse();
-        public event LicenseValidatedEventHandler LicenseValidated { add { } remove { } }
-        public DefaultResponse Init() => new DefaultResponse();
-        public DefaultResponse UpdateAmeStatus() => new DefaultResponse();
-        public DefaultResponse ValidateLicense(ValidateLicenseArgs args) => new DefaultResponse();
     }
 
     /// <summary>Stands in for Speedup.dll's engines: reports the given startup entries or cleaner items.</summary>

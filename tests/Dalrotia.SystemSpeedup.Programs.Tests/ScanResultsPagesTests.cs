@@ -23,17 +23,25 @@ public class ScanResultsPagesTests : IDisposable
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssr-" + Guid.NewGuid().ToString("N"));
     private readonly string _key = @"Software\ssr-" + Guid.NewGuid().ToString("N");
-    private readonly UnityContainer _container = new UnityContainer();
+    private readonly UnityContainer _container;
 
     public ScanResultsPagesTests()
     {
-        Directory.CreateDirectory(_dir);
-        _container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
-        var db = (Module)_container.Resolve<IModule>(typeof(Module).FullName);
-        db.DatabaseName = Path.Combine(_dir, "brain.sqlite");
+        _container = LicensedHost(_dir);
+    }
+
+    /// <summary>The host as the programs join it: the database module over brain.sqlite in the folder, the host Module.</summary>
+    internal static UnityContainer LicensedHost(string dir)
+    {
+        Directory.CreateDirectory(dir);
+        var container = new UnityContainer();
+        container.RegisterType<IModule, Module>(typeof(Module).FullName, new ContainerControlledLifetimeManager());
+        var db = (Module)container.Resolve<IModule>(typeof(Module).FullName);
+        db.DatabaseName = Path.Combine(dir, "brain.sqlite");
         db.Initialize();
-        _container.Resolve<HostModule>().Initialize();
-        _container.RegisterInstance<ILicenseServiceHost>(new Licensed()); // the tests begin behind the scanners' licence check
+        container.Resolve<HostModule>().Initialize();
+        container.RegisterInstance<ILicenseServiceHost>(new Licensed()); // the tests begin behind the licence checks
+        return container;
     }
 
     public void Dispose()
