@@ -60,6 +60,17 @@ namespace Dalrotia.Optimizer.Common.Native
         public static extern int RestorePointV1CreateFinish();
     }
 
+    /// <summary>The definition-file (.sdf) loader: Load decodes a file's section, Expand fills in a session's environment.</summary>
+    public static class ApiSdfLoader
+    {
+        [DllImport(Lib.Name, EntryPoint = "SdfLoaderV1Load", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        public static extern bool SdfLoaderV1Load(string filename, string section, out IntPtr content);
+        [DllImport(Lib.Name, EntryPoint = "SdfLoaderV1Unload", CallingConvention = CallingConvention.StdCall)]
+        public static extern void SdfLoaderV1Unload();
+        [DllImport(Lib.Name, EntryPoint = "SdfLoaderV1Expand", CallingConvention = CallingConvention.StdCall)]
+        public static extern bool SdfLoaderV1Expand(IntPtr content, out IntPtr expanded, int session);
+    }
+
     public static class ApiDeviceOptimization
     {
         public enum PrivacyV1Content : uint { File = 0, Registry = 1, Database = 2 }

@@ -461,25 +461,15 @@ namespace Dalrotia.Optimizer.Core.Host.Services
     /// <summary>Definition files (.sdf) are decoded and expanded by the product's native library; winapp2 files are plain text.</summary>
     public class DefinitionFileLoaderBackend : IDefinitionFileLoaderBackend
     {
-        private const string Lib = "Dalrotia.Optimizer.Common.Native.Library.dll";
         private readonly object _lock = new object();
-
-        [DllImport(Lib, CharSet = CharSet.Unicode)]
-        private static extern bool SdfLoaderV1Load(string filename, string section, out IntPtr content);
-
-        [DllImport(Lib)]
-        private static extern void SdfLoaderV1Unload();
-
-        [DllImport(Lib)]
-        private static extern bool SdfLoaderV1Expand(IntPtr content, out IntPtr expanded, int session);
 
         public bool Load(ref string content, string filename, string section = null)
         {
             lock (_lock)
             {
-                if (!SdfLoaderV1Load(filename, section, out var ptr)) return false;
+                if (!ApiSdfLoader.SdfLoaderV1Load(filename, section, out var ptr)) return false;
                 content = Marshal.PtrToStringUni(ptr);
-                SdfLoaderV1Unload();
+                ApiSdfLoader.SdfLoaderV1Unload();
                 return true;
             }
         }
@@ -491,9 +481,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 var ptr = Marshal.StringToHGlobalUni(content);
                 try
                 {
-                    if (!SdfLoaderV1Expand(ptr, out var outPtr, session)) return false;
+                    if (!ApiSdfLoader.SdfLoaderV1Expand(ptr, out var outPtr, session)) return false;
                     content = Marshal.PtrToStringUni(outPtr);
-                    SdfLoaderV1Expand(IntPtr.Zero, out outPtr, 0);
+                    ApiSdfLoader.SdfLoaderV1Expand(IntPtr.Zero, out outPtr, 0);
                     return true;
                 }
                 finally { Marshal.FreeHGlobal(ptr); }

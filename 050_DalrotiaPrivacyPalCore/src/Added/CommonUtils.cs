@@ -58,18 +58,6 @@ namespace Dalrotia.PrivacyPal.Core.CommonUtils
 namespace Dalrotia.Optimizer.Common.Native
 {
     /// <summary>Declarations of the product's native library (a Windows host part) that the backends call.</summary>
-    internal static class ApiSdfLoader
-    {
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll", CharSet = CharSet.Unicode)]
-        public static extern bool SdfLoaderV1Load(string filename, string section, out IntPtr content);
-
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
-        public static extern void SdfLoaderV1Unload();
-
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
-        public static extern bool SdfLoaderV1Expand(IntPtr content, out IntPtr expanded, int session);
-    }
-
     internal static class ApiFileEncrypter
     {
         [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll", CharSet = CharSet.Unicode)]

@@ -404,19 +404,3 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileAuthentication
         }
     }
 }
-
-namespace Dalrotia.Optimizer.Common.Native
-{
-    /// <summary>Declarations of the definition-file loader in the product's native library (a Windows host part).</summary>
-    public static class ApiSdfLoader
-    {
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll", CharSet = CharSet.Unicode)]
-        public static extern bool SdfLoaderV1Load(string filename, string section, out IntPtr content);
-
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
-        public static extern void SdfLoaderV1Unload();
-
-        [DllImport("Dalrotia.Optimizer.Common.Native.Library.dll")]
-        public static extern bool SdfLoaderV1Expand(IntPtr content, out IntPtr expanded, int session);
-    }
-}
