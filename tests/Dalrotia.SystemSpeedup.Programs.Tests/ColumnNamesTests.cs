@@ -162,7 +162,9 @@ public class ColumnNamesTests : IDisposable
 
         var results = _container.Resolve<IResultItemsServiceHost>();
         Assert.Equal(EResponse.Success, results.QuerySubcategoryItems(new CategoryArgs { Category = "STR_CAT_RECYCLE_BIN", Subcategory = "STR_CAT_RECYCLE_BIN" }).Response);
-        var item = Assert.Single(Run(results.GetQuerySubcategoryItemsByType<FileResultItem>, r => r.Response == EResponse.Pending).Items);
+        // as the results export does: the items are taken once the query has finished (a Pending poll hands out a part)
+        Assert.Equal(ResultItemType.FileResult, Run(results.GetItemTypeQuerySubcategoryItems, r => r.Response == EResponse.Pending).ItemType);
+        var item = Assert.Single(results.GetQuerySubcategoryItemsByType<FileResultItem>().Items);
         Assert.Equal(new[] { _bin, "old.doc" }, new[] { item.Path, item.FileName });
     }
 }
