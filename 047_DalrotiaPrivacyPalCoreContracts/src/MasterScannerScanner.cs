@@ -14,6 +14,5 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
 
         // Added: members the code uses that the enum lacked
         Applications,
-        SessionInput = BrowserSessionInput, ApplicationsUsage = ApplicationUsage // the names 059 uses
     };
 }

@@ -198,7 +198,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
 
                 SelectedDelitionItem = value;
                 // The algorithm is stored as the integer value of the enum, and OnContainerSet and
-                // ToggleMode parse it back with int.Parse.
+                // ToggleMode parse it back with Enum.Parse.
                 SettingsService.SetValue(new SettingsSetArgs() { Section = "Tools", Key = "FileShredderAlgorithm", Value = ((int)SelectedDelitionItem.Method).ToString() });
 
                 // The last military method is remembered separately, so switching Basic and back
@@ -302,10 +302,9 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
 
             _progressViewModel = (FileShredderProgressViewModel) Container.Resolve<object>(typeof (FileShredderProgressViewModel).Name);
 
-            // The saved value must be an integer string that names a ShredderMethods member;
-            // otherwise int.Parse throws here.
+            // The saved value is an integer string, the default a member name; Enum.Parse reads both.
             var value = SettingsService.GetValue(new SettingsGetArgs {Section = "Tools", Key = "FileShredderAlgorithm", Default = Defaults.FileShredderAlgorithm});
-            var sm = (ShredderMethods)int.Parse(value.Value);
+            var sm = (ShredderMethods)System.Enum.Parse(typeof(ShredderMethods), value.Value);
             var methodFactory = DeletionMethodFactory.Methods;
 
             // The collection is static and is filled on every call, so a second instance would add
@@ -507,7 +506,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                 if (mode == SafetyMode.Military)
                 {
                     var value = SettingsService.GetValue(new SettingsGetArgs { Section = "Tools", Key = "FileShredderLastMilitary", Default = Defaults.FileShredderLastMilitary });
-                    var sm = (ShredderMethods)int.Parse(value.Value);
+                    var sm = (ShredderMethods)System.Enum.Parse(typeof(ShredderMethods), value.Value);
 
                     SelectedDeletionItem = DeletionMethodEntry.Get(sm);
                 }

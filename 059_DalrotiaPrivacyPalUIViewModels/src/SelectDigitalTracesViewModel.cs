@@ -245,7 +245,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                         },
                     new DigitalTraceListItem
                         {
-                            Scanner = MasterScannerScanner.SessionInput,
+                            Scanner = MasterScannerScanner.BrowserSessionInput,
                             SelectedDefault = false,
                             Caption = Text.Localization.SelectDigitalTracesSessionInput,
                             AllTraces = 0,
@@ -267,7 +267,7 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                         },
                     new DigitalTraceListItem
                         {
-                            Scanner = MasterScannerScanner.ApplicationsUsage,
+                            Scanner = MasterScannerScanner.ApplicationUsage,
                             SelectedDefault = false,
                             Caption = Text.Localization.SelectDigitalTracesApplicationUsage,
                             AllTraces = 0,

@@ -62,8 +62,8 @@ namespace Dalrotia.PrivacyPal.Tests
                 Thread.Sleep(50);
         }
 
-        // The user turns a rule on and applies Custom; the next run of the host reads the Custom choice back from the
-        // PrivacyProfiles table, though the machine's value has since gone back to off.
+        // The user turns a rule on in the fine-tunings page, which applies Current; the next run of the host reads the choice
+        // back as the Custom profile (PrivacyProfiles table) and level, though the machine's value has since gone back to off.
         [Fact]
         public void CustomChoiceIsReadBackByTheNextHost()
         {
@@ -72,7 +72,7 @@ namespace Dalrotia.PrivacyPal.Tests
             service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
             Wait(service);
             service.Synchronize(new PrivacyProfileSynchArgs { Level = PrivacyLevel.CurrentChanged, Id = 1, IsEnabled = true });
-            service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Custom });
+            service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Current });
             Wait(service);
             Registry.LocalMachine.CreateSubKey(_key).SetValue("A", 0);
 
@@ -83,6 +83,7 @@ namespace Dalrotia.PrivacyPal.Tests
                 Wait(service);
                 var rules = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.All, Level = PrivacyLevel.Custom }).Rules;
                 Assert.True(rules.Single().IsEnabled);
+                Assert.Equal(PrivacyLevel.Custom, service.GetCurrentLevel().Profile);
             }
         }
 

@@ -51,6 +51,7 @@ namespace Dalrotia.PrivacyPal.Tests
 
         public UiTests()
         {
+            _container.Resolve<Core.Client.Module>().Initialize(); // the program's proxies; those the tests answer are replaced below
             _container.RegisterInstance<ISettingsServiceClient>(_host);
             _container.RegisterInstance<ILicenseServiceClient>(_host);
             _container.RegisterInstance<IMixpanelServiceClient>(_host);
@@ -96,6 +97,18 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(methods.Distinct(), methods);
             Assert.All(methods, m => Assert.NotEmpty(new DeletionMethodEntry(m).Name));
             Assert.Equal(ShredderMethods.Basic_Random_1_Pass, Assert.Single(methods, m => new DeletionMethodEntry(m).Mode == SafetyMode.Basic));
+        }
+
+        // The traces page keeps each scanner's choice under that scanner's name (an enum alias may print instead).
+        [Fact]
+        public void TracesPageKeepsEachChoiceUnderItsScannersName()
+        {
+            _container.RegisterType<object, MainWindowViewModel>(nameof(MainWindowViewModel));
+
+            _container.Resolve<SelectDigitalTracesViewModel>().SkipCommand.Execute(null);
+
+            var names = new[] { "BrowserCache", "BrowserCookies", "BrowserHistory", "BrowserSessionInput", "ChatLogs", "ApplicationUsage" };
+            Assert.Equal(names.Select(n => n + "Selected"), _host.Saved.Select(s => s.Key));
         }
 
         // The dashboard records the app start; the re-engagement popup (FUR) stays away until 21 days after it.

@@ -367,7 +367,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             return Run("CheckPrivacyProfile", () => { _sid = sid; Loader.UpdateForUser(sid); });
         }
 
-        public DefaultResponse Apply(PrivacyProfileApplyArgs args) => Run("ApplyPrivacyProfile", () => ApplyLevel(args.Level));
+        public DefaultResponse Apply(PrivacyProfileApplyArgs args) => Run("ApplyPrivacyProfile", () => ApplyLevel(args.Level == PrivacyLevel.Current ? PrivacyLevel.Custom : args.Level));
 
         public DefaultResponse ReapplyCurrentProfile() => Run("ReapplyPrivacyProfile", () =>
         {
