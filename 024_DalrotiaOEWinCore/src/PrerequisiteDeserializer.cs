@@ -43,9 +43,13 @@ namespace Dalrotia.OE.WinCore
                         break;
 
                     case PrerequisiteType.Browser:
+                    case PrerequisiteType.DefaultBrowser:
                         // The value must be a JSON array of browsers, which is wrapped in one
                         // value object.
                         prereqData.Value = new BrowserPrerequisiteValueData(JsonSerializer.DeserializeFromString<List<Browser>>(serializedValue));
+                        break;
+                    case PrerequisiteType.AllServiceModelsOfType:
+                        prereqData.Value = serializedValue;
                         break;
                 }
 

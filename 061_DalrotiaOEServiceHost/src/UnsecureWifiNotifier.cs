@@ -38,7 +38,7 @@ namespace Dalrotia.OE.ServiceHost
             }
             catch (DllNotFoundException)
             {
-                if (WindowsInfo.OsType == OsType.Workstation)
+                if (WindowsInfo.OsType == OsType.Desktop)
                     throw;
 
                 logger.Value.Debug("Initializing Wifi monitor failed on Server OS. Probably the Wireless LAN Service is not installed.");

@@ -16,7 +16,7 @@ namespace Dalrotia.OE.WinCore.Interface
         Server = 0x0000,
         [EnumMember]
         Desktop = 0x0001,
-        // Members the service host (061) uses that the enum lacked.
-        Workstation = Desktop, ClientOs = Desktop, NT = 0x0002
+        // A member the service host (061) uses that the enum lacked.
+        NT = 0x0002
     }
 }

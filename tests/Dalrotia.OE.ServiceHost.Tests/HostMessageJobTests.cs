@@ -90,7 +90,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             public override List<Resource<ProfileInfoData>> ReadAll(string filter) => new List<Resource<ProfileInfoData>> { new Resource<ProfileInfoData> { Id = "user-7", Type = "users" } };
         }
 
-        private sealed class DeviceId : IBackendDeviceIdProvider
+        internal sealed class DeviceId : IBackendDeviceIdProvider
         {
             public event EventHandler<EventArgs> DeviceIdChanged;
             public string GetDeviceId() => "device-1";

@@ -160,6 +160,18 @@ namespace Dalrotia.OE.ServiceHost.Tests
             Assert.Equal(new[] { campaign }, stored());
         }
 
+        [Fact]
+        public void DeviceUpdate_TheDeviceSentToTheBackendIsADesktop()
+        {
+            // The daily device update PUTs the device that DeviceFactory builds to the backend's /v2/devices.
+            StartHost(out var container);
+            var devices = new Backend<Device>(new Resource<Device>[0]);
+            container.GetExportedValue<IGlobalResourceProvider>().RegisterResourceRepository(devices, new Acp.ResourceLocation("backend", "/v2/devices"));
+            new BackendDeviceUpdater(container.GetExportedValue<IAcpMessageBroker>(), new HostMessageJobTests.DeviceId(), container.GetExportedValue<ISessionManager>(),
+                container.GetExportedValue<IExperimentHelper>()).Update();
+            Assert.Equal("desktop", devices.Read("device-1").Attributes.OsType);
+        }
+
         private static Resource<T> Linked<T>(Resource<T> resource, string name, string type, string id)
         {
             resource.AddRelationship(name, new Relationship { Type = type, Id = id });
@@ -172,6 +184,7 @@ namespace Dalrotia.OE.ServiceHost.Tests
             public Backend(IEnumerable<Resource<T>> items) => this.items = items.ToList();
             public override List<Resource<T>> ReadAll(string filter) => items;
             public override Resource<T> Read(string id) => items.Single(i => i.Id == id);
+            public override Resource<T> Update(string id, Resource<T> resource) { items.RemoveAll(i => i.Id == id); items.Add(resource); return resource; }
         }
 
         /// <summary>The backend's web socket: what the test hands to <see cref="Receive"/> arrives as the backend's message.</summary>

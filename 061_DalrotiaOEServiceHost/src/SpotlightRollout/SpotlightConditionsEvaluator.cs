@@ -9,7 +9,7 @@ namespace Dalrotia.OE.ServiceHost.SpotlightRollout
     {
         public bool ShouldInstallSpotlight(SpotlightEvaluationData spotlightInstallConditions)
         {
-            if (spotlightInstallConditions.OsType != OsType.ClientOs)
+            if (spotlightInstallConditions.OsType != OsType.Desktop)
             {
                 return false;
             }
