@@ -22,7 +22,7 @@ namespace Dalrotia.Optimizer.Tests
     public class CleanerScanResultsRepairTests : IDisposable
     {
         /// <summary>The licence check stays: the scans begin behind it with the test's own paid answer.</summary>
-        private class PaidLicence : LicenseService, ILicenseServiceHost
+        internal class PaidLicence : LicenseService, ILicenseServiceHost
         {
             public new LicenseFeatureResponse GetFeature(LicenseFeatureArgs args) =>
                 new LicenseFeatureResponse { Response = EResponse.Success, Available = LicenseFeatureAvailable.Available };
@@ -42,6 +42,20 @@ namespace Dalrotia.Optimizer.Tests
             public int CancelScan() => 0;
             public int StartRepair(string backupfile) => 0;
             public int FinishRepair() => 0;
+        }
+
+        /// <summary>The native definition-file loader's place: it hands out the product's exclusions file.</summary>
+        private class ExclusionsFile : IDefinitionFileLoaderBackend
+        {
+            public string Text;
+            public bool Load(ref string content, string filename, string section = null)
+            {
+                if (filename != @"sdf\exclusions.sdf") return false;
+                content = Text;
+                return true;
+            }
+            public bool Expand(ref string content, int session) => true;
+            public bool LoadWinApp2(ref string content, string filename, Winapp2CleanerType cleanerType) => false;
         }
 
         private readonly string _category = "STR_TEST_" + Guid.NewGuid().ToString("N");
@@ -138,22 +152,42 @@ namespace Dalrotia.Optimizer.Tests
             Assert.Equal(new[] { false, false }, Items<FileResultItem>("Files").Select(f => f.Checked));
         }
 
+        // The repair takes the checked rows of the checked subcategories: one the user unchecks keeps its rows,
+        // and Files (unchecked by its rules, the grey-out) is repaired once the user checks it, its unchecked file left.
         [Fact]
-        public void Repair_takes_the_checked_rows()
+        public void Repair_takes_the_checked_rows_of_the_checked_subcategories()
         {
             Scan();
-            var cleaner = _container.Resolve<Cleaner>();
-            Assert.Equal(EResponse.Successful, cleaner.StartRepair(new RepairStartRepairArgs()).Response);
-            Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response == EResponse.Finished, 10000));
-            var status = cleaner.GetStatus();
-            Assert.Equal(new[] { 3L, 100L }, new[] { status.TotalRepairedItems, status.TotalRepairedSize });
-            var file = (FileCleanerItem)_engine.Repaired.Single(i => i is FileCleanerItem);
+            RepairStatusResponse Repair(string check, string uncheck)
+            {
+                _results.SetSubcategoryChecked(new SetCategoryCheckedArgs { Category = _category, Subcategory = check, Value = true });
+                _results.SetSubcategoryChecked(new SetCategoryCheckedArgs { Category = _category, Subcategory = uncheck, Value = false });
+                Assert.True(SpinWait.SpinUntil(() => _results.GetStatusSetCategoryItemsChecked().Response == EResponse.Done, 10000));
+                var cleaner = _container.Resolve<Cleaner>();
+                Assert.Equal(EResponse.Successful, cleaner.StartRepair(new RepairStartRepairArgs()).Response);
+                Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response == EResponse.Finished, 10000));
+                return cleaner.GetStatus();
+            }
+            var status = Repair("Files", "Entries");
+            Assert.Equal(new[] { 1L, 100L }, new[] { status.TotalRepairedItems, status.TotalRepairedSize });
+            var file = (FileCleanerItem)_engine.Repaired.Single();
             Assert.Equal(new object[] { _dir, "a.log", 100L }, new object[] { file.FilePath, file.FileName, file.Size });
+            status = Repair("Entries", "Files");
+            Assert.Equal(new[] { 2L, 0L }, new[] { status.TotalRepairedItems, status.TotalRepairedSize });
             Assert.Equal("Recent", _engine.Repaired.OfType<RegistryCleanerItem>().Single().Item);
             Assert.Equal("example.org", _engine.Repaired.OfType<DatabaseCleanerItem>().Single().Value);
             // The repaired rows are gone; the unchecked file is left.
             ResultItemsCache.Rebuild(_container.Resolve<IDatabaseService>());
             Assert.Equal(new[] { "Files" }, Subcategories().Select(s => s.Subcategory));
+        }
+
+        // A built-in exclusion (sdf\exclusions.sdf, a "File=<pattern>" line) keeps its file out of the scan's results.
+        [Fact]
+        public void Built_in_exclusions_keep_their_files_out_of_a_scan()
+        {
+            _container.RegisterInstance<IDefinitionFileLoaderBackend>(new ExclusionsFile { Text = "File=" + System.IO.Path.Combine(_dir, "a.*") });
+            Scan();
+            Assert.Equal(new[] { "b.log" }, Items<FileResultItem>("Files").Select(f => f.FileName));
         }
     }
 }

@@ -136,6 +136,43 @@ namespace Dalrotia.Optimizer.Tests
             }
         }
 
+        /// <summary>The native defrag engine's place (Core.Defrag.dll): records the run it is given and ends it.</summary>
+        private class DefragEngine : Core.Host.Services.Utilities.IDefragDll
+        {
+            public string Started;
+            public event Core.Host.Services.Utilities.OnProgressHandler OnProgress;
+            public event Core.Host.Services.Utilities.OnNextStageHandler OnNextStage;
+            public event Action OnFinished;
+            public event Action OnReleased;
+            public bool IsBusy() => false;
+            public string GetStatistics(Core.Host.Services.Utilities.DefragStatistics stat) => "";
+            public bool Start(string volume, Core.Host.Services.Utilities.DefragScripts.ScriptNames script, int dbgLevel)
+            {
+                Started = volume + script;
+                OnFinished?.Invoke();
+                return true;
+            }
+            public void Stop() { }
+        }
+
+        // Hyper Boost (paid, automatic mode): past the startup items the optimize defragments the system drive at boot time.
+        [Fact]
+        public void Hyper_boost_optimize_runs_its_boot_defrag()
+        {
+            using (var container = HostContainer())
+            {
+                container.RegisterInstance<ILicenseServiceHost>(container.Resolve<CleanerScanResultsRepairTests.PaidLicence>());
+                var engine = new DefragEngine();
+                container.RegisterInstance<Core.Host.Services.Utilities.IDefragDll>(engine);
+                var boot = container.Resolve<IBootApplyServiceHost>();
+                Assert.Equal(EResponse.Success, boot.Optimize(new BootApplyOptimizeArgs { Mode = BootOptimizeMode.Automatic, Items = new System.Collections.Generic.List<BootApplyOptimizeItem>() }).Response);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => boot.GetStatus().Response != EResponse.Running, 30000));
+                Assert.Equal(BootOptimizationStage.Completed, boot.GetStatus().Stage);
+                Assert.Equal("C:BootDisk", engine.Started);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => !BootOptimizerScripts.IsRunning(), 10000)); // its end script arms the restarts
+            }
+        }
+
         [Fact]
         public void Defragmenter_statistics_list_the_last_run_per_drive()
         {

@@ -65,9 +65,7 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization
             {
                 foreach (var table in TableHelper.ScanResultsTable)
                 {
-                    var rows = DatabaseService.Select(table.Value, new Dictionary<string, string> { { CleanerFileItemsColumn.UserChecked.ToString(), TableHelper.FromBool(true) } });
-                    _checkedItems += rows.Count;
-                    _checkedSize += rows.Sum(Size);
+                    var rows = new CleanerRepairFilterCheckedOnly(Container).GetItems(table.Key, int.MaxValue, ref _checkedItems, ref _checkedSize);
                     foreach (var row in rows)
                     {
                         if (_canceled) return;

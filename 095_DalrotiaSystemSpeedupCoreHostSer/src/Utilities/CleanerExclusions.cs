@@ -236,13 +236,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     {
                         if (!string.IsNullOrWhiteSpace(line))
                         {
-                            // A line belongs to this type when the text from its second character
-                            // starts with the type name, e.g. "+Filesystem=..." for Filesystem. A
+                            // A line belongs to this type when the name from its second character
+                            // to the '=' is one of the type's names, e.g. "+Filesystem=..." for File. A
                             // leading '-' marks an inclusion; any other first character marks an
                             // exclusion. The entry is everything after the first '='. Lines
                             // shorter than 12 characters make Substring throw, which aborts the
                             // whole load and is logged by Load.
-                            if (line.Substring(1, 11).StartsWith(exclusionType.ToString(), StringComparison.OrdinalIgnoreCase))
+                            if (Enum.TryParse(line.Substring(1, 11).Split('=')[0], true, out ExclusionType type) && type == exclusionType)
                             {
                                 string entry = line.Substring(line.IndexOf("=", StringComparison.OrdinalIgnoreCase) + 1);
                                 if (line[0] != '-')

@@ -210,7 +210,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                                 // still to be visited.
                                 for (int i = result.Count - 1; i >= 0; i--)
                                 {
-                                    if (!result[i].StartsWith(exclusionType.ToString(), StringComparison.OrdinalIgnoreCase))
+                                    if (!(Enum.TryParse(result[i].Split('=')[0], true, out ExclusionType type) && type == exclusionType))
                                     {
                                         result.RemoveAt(i);
                                     }

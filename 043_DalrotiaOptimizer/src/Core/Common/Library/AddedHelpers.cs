@@ -268,7 +268,11 @@ namespace Dalrotia.Optimizer.Core.Common.Library
 
         public static string GetModuleDir() => Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location ?? typeof(GlobalFunctions).Assembly.Location);
 
-        public static char GetSystemDrive() => (Path.GetPathRoot(Environment.SystemDirectory) + "C")[0];
+        public static char GetSystemDrive()
+        {
+            try { return (Path.GetPathRoot(Environment.SystemDirectory) + "C")[0]; }
+            catch (Exception) { return 'C'; }
+        }
 
         public static bool IsWin10OrHigher() => Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 10;
 
