@@ -24,6 +24,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
         public List<string> _registryExclusions = new List<string>();
         public List<string> _cookieExclusions = new List<string>();
         public List<string> _cookieList = new List<string>();
+        public List<string> _bootList = new List<string>();
         bool _cookieListIsLoaded = false;
         public ExclusionList()
         {
@@ -50,6 +51,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
 
                 case ExclusionType.CookieRemove:
                     return _exclusionsDir + "CookiesRemove.ini";
+
+                case ExclusionType.Boot:
+                    return _exclusionsDir + "BootExclusion.ini";
             }
 
             // An unknown type gives an empty name, which makes Get skip the file and SaveToFile do
@@ -72,6 +76,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Business
 
                 case ExclusionType.CookieRemove:
                     return _cookieList;
+
+                case ExclusionType.Boot:
+                    return _bootList;
             }
 
             // An unknown type gets a fresh throwaway list, so changes made to it are not kept.

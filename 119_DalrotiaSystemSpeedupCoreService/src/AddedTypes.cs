@@ -637,13 +637,11 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         NewUpdatesDownloaded,
         UnknownError,
         // used by the SystemSpeedup code, not in the earlier version
-        ConnectFailed = 5,
         DOWNLOAD_COMPLETED = 6,
         ERROR = 8,
         Failed = 9,
         INSTALL_COMPLETED = 10,
         NoUpdate = 11,
-        NoUpdateAvailable = 12,
         Outdated = 13,
         Success = 14,
         UPDATE_AVAILABLE = 15,
@@ -652,6 +650,8 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         // the UI's names for the host's answers
         DownloadCompleted = UPDATE_DOWNLOADED,
         UpdateAvailable = UPDATE_AVAILABLE,
+        NoUpdateAvailable = UPDATE_ERROR,
+        ConnectFailed = ERROR,
     }
 
     public enum ResultItemType

@@ -153,6 +153,25 @@ public class ScanResultsPagesTests : IDisposable
         Assert.Equal("STR_SUB_RUN", Assert.Single(registry).Caption);
     }
 
+    [Fact] // Settings > Exclusions: a cookie the user keeps (the page saves them as Cookie) is left out of a privacy scan's results
+    public void Kept_cookie_is_left_out_of_the_privacy_results()
+    {
+        var exclusions = _container.Resolve<IExclusionListServiceHost>();
+        var kept = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Cookie }).List;
+        exclusions.SetList(new SetExclusionListRequest(ExclusionType.Cookie, kept.Concat(new[] { ".kept.example" }).ToList()));
+        ICleanerItem Cookie(string value) => new DatabaseCleanerItem(new Native.PrivacyV1ScanItem { Content = 2, RuleCategory = "STR_CAT_TEMP",
+            RuleSubcategory = "STR_SUB_COOKIES", Checked = true, Warning = "", FileName = Path.Combine(_dir, "cookies.sqlite"), Query = "DELETE FROM cookies", Value = value, Flags = 2 });
+        try
+        {
+            Scan(CleanerName.Privacy, Cookie(".kept.example"), Cookie(".other.example"));
+            Assert.Equal(".other.example", Assert.Single(Items(_container.Resolve<ICleanerItemsServiceHost>(CleanerName.Privacy.ToString()), "STR_SUB_COOKIES")).Value);
+        }
+        finally
+        {
+            exclusions.SetList(new SetExclusionListRequest(ExclusionType.Cookie, kept));
+        }
+    }
+
     [Fact] // "skip items created within" (Scanner settings): the results pages list the old file of a scan, not the new one
     public void Skip_created_within_leaves_new_files_out_of_the_results_pages()
     {

@@ -1,5 +1,6 @@
 extern alias maintenance;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,6 +15,10 @@ using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
 using Dalrotia.SystemSpeedup.Core.Host.Services;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Database;
+using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker;
+using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.ETW;
+using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors;
+using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.SensorsInterfaces;
 using Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
@@ -183,5 +188,33 @@ public class WorkerJobsTests : IDisposable
         Processors.UpdateCpuUsage(100f);
         Assert.Equal(all, Processors.GetAffinity().ToInt64());
         Assert.True(light != 0 && (light & ~all) == 0 && (Environment.ProcessorCount == 1 || light != all));
+    }
+
+    // 128 as Program joins it: a process the settings side adds to the host's exclude and always-boost lists is in the optimizer's lists
+    [Fact]
+    public void Real_time_optimizer_reads_the_users_process_lists()
+    {
+        _container.Resolve<HostModule>().Initialize();
+        var host = _container.Resolve<IRealTimeOptimizerServiceHost>();
+        var name = "ssw-" + Guid.NewGuid().ToString("N") + ".exe";
+        var lists = new[] { RealTimeOptimizerSettingsLists.UserExcludeList, RealTimeOptimizerSettingsLists.AlwaysBoostList };
+        foreach (var list in lists) // with an icon: the shell's are not here
+            host.AddProcessesToSpecialListWithIcons(new RealTimeOptimizerSettingsAddProcessesToListWithIconsArgs { ListName = list, Processes = new List<RealTimeOptimizerSettingsListItem> { new RealTimeOptimizerSettingsListItem(name, new byte[1]) } });
+        using (var rto = new UnityContainer())
+            try
+            {
+                rto.RegisterType<IEventTracing, EventTracing>(new ContainerControlledLifetimeManager());
+                rto.RegisterType<IKnowledgeBase, KnowledgeBase>(new ContainerControlledLifetimeManager());
+                rto.RegisterType<IRegistryBackend, RegistryBackend>(new ContainerControlledLifetimeManager());
+                rto.RegisterType<ISensor, UserInputSensor>("UserInputSensor", new ContainerControlledLifetimeManager()).Resolve<ISensor>("UserInputSensor");
+                var flags = rto.Resolve<IKnowledgeBase>().GetRegistryFlagsLists();
+                Assert.Contains(name, flags[Flags.Exclude]);
+                Assert.Contains(name, flags[Flags.AlwaysBoost]);
+            }
+            finally
+            {
+                foreach (var list in lists)
+                    host.RemoveProcessesFromSpecialList(new RealTimeOptimizerSettingsRemoveProcessesFromListArgs { ListName = list, Processes = new List<string> { name } });
+            }
     }
 }

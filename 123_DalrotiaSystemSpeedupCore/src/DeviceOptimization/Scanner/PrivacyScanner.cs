@@ -68,7 +68,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
             {
                 Exclusions.Load(ExclusionType.PATH, SessionId);
                 Exclusions.Load(ExclusionType.REGISTRY, SessionId);
-                Exclusions.Load(ExclusionType.DATABASE, SessionId);
+                Exclusions.Load(ExclusionType.Cookie, SessionId);
                 base.LoadExclusions();
             }
             catch (Exception ex)
@@ -84,7 +84,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         {
             Exclusions.Unload(ExclusionType.PATH);
             Exclusions.Unload(ExclusionType.REGISTRY);
-            Exclusions.Unload(ExclusionType.DATABASE);
+            Exclusions.Unload(ExclusionType.Cookie);
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
                 // case-insensitively under the current culture; other database findings are never
                 // hidden by them.
                 if (item.RuleSubcategory.IndexOf("COOKIES", StringComparison.CurrentCultureIgnoreCase) >= 0 && 
-                    Exclusions.Match(ExclusionType.DATABASE, CleanerItemHelper.GetLocation(databaseItem, ExclusionType.DATABASE)))
+                    Exclusions.Match(ExclusionType.Cookie, CleanerItemHelper.GetLocation(databaseItem, ExclusionType.Cookie)))
                 {
                     Log.Verbose(LogModule.OD_JUNK_SCANNER, "OnItemFound Privacy: " + databaseItem.Value + " is excluded");
                     return;

@@ -81,7 +81,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
 
             foreach (KeyValuePair<Flags, List<string>> flagEntry in KnowledgeBase.GetRegistryFlagsLists())
             {
-                List<string> updatedProcessList = RegistryBackend.GetValueNames("", Constants.RegistryBasePath + flagEntry.Key.ToString(), false);
+                List<string> updatedProcessList = RegistryBackend.GetValueNames("", Constants.RegistryBasePath + (flagEntry.Key == Flags.Exclude ? "UserExclude" : flagEntry.Key.ToString()) + "List", false);
                 if (flagEntry.Key == Flags.Exclude)
                 {
                     // Exclude always carries the hardcoded names, so they can never be removed
@@ -120,7 +120,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                 bool changedAnyFlag = false;
 
                 Flags flag = changesToProcesses[proc.ProcessName].Item1;
-                if (flag != Flags.None)
+                if (flag != Flags.StartBoost)
                 {
                     // The || short-circuits: once changedAnyFlag is true, AddFlag is not called
                     // again here.
@@ -128,7 +128,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                 }
 
                 Flags except = changesToProcesses[proc.ProcessName].Item2;
-                if (except != Flags.None)
+                if (except != Flags.StartBoost)
                 {
                     // As above, RemoveFlag runs only when the add did not already report a change.
                     changedAnyFlag = changedAnyFlag || proc.RemoveFlag(except);

@@ -8,7 +8,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
 {
     public static class Constants
     {
-        /// <summary>Ends with a backslash: the flag lists are its subkeys (e.g. ...\RTO\Exclude).</summary>
+        /// <summary>Ends with a backslash: the flag lists are its subkeys (e.g. ...\RTO\UserExcludeList).</summary>
         public const string RegistryBasePath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Dalrotia\Speedup\RTO\";
 
         public static readonly bool LogProcessTree = RegistryHelper.ReadInteger(RegistryBasePath, "LogProcessTree", 0) != 0;

@@ -10,7 +10,6 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
     [Flags]
     public enum Flags
     {
-        None = 0,
         StartBoost = 0,
         Exclude = 1,
         AlwaysBoost = 2,
