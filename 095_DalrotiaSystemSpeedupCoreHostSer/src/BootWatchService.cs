@@ -285,13 +285,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         string itemName = (searchItem.Kind == BootStoreItemKind.Task) ? searchItem.SystemEntry : searchItem.Title;
                         BootStoreItem foundInOptimized =
                             itemsOptimized.FirstOrDefault(item => item.Key == foundStoreItem.Key);
-                        // A known entry counts as changed only when it is back in the Default
+                        // A known entry counts as changed only when it is back in the Enabled
                         // state while the optimized copy records a different state, meaning an
                         // optimized entry was re-enabled. Known entries without such a change are
                         // skipped.
                         if ((foundInOptimized != null) &&
                             ((searchItem.OriginalState != foundInOptimized.OptimizedState) &&
-                             (searchItem.OriginalState == BootStoreItemState.Default)))
+                             (searchItem.OriginalState == BootStoreItemState.Enabled)))
                         {
                             MarkAsChanged(foundStoreItem);
                             Log.Spam(LogModule.HOST_SERVICES,
@@ -466,14 +466,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 if (analyzeReponse.Response != EResponse.OK)
                     throw new Exception($"start analyzing startup entries returned {analyzeReponse.Response}");
 
-                // Polls the scan status once per second until it reports Done. There is no time
+                // Polls the scan status once per second until it reports Idle. There is no time
                 // limit, so this call blocks the check for as long as the analysis runs.
                 do
                 {
                     Thread.Sleep(1000);
                     analyzeReponse = BootScanService.GetStatus();
                 }
-                while (analyzeReponse.Response != EResponse.Done);
+                while (analyzeReponse.Response != EResponse.Idle);
             }
             catch (Exception ex)
             {

@@ -158,7 +158,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 RestoreSnapshotResponse snapshotResponse = RestoreService.NewSnapshot(new RestoreNewSnapshotArgs
                 {
                     SessionId = args.SessionId,
-                    RestoreType = RestoreType.Optimizer,
+                    RestoreType = RestoreType.startup,
                     Origin = args.Origin
                 });
 

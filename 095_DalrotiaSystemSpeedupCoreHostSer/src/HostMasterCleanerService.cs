@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             }
 
             // Create restore point
-            var restorePointAttempt = RestoreService.NewSnapshot(new RestoreNewSnapshotArgs { SessionId = args.SessionId, RestoreType = RestoreType.Cleaner, Origin = args.Mode == MasterScannerMode.Auto ? ChangeOrigin.Scan : ChangeOrigin.User});
+            var restorePointAttempt = RestoreService.NewSnapshot(new RestoreNewSnapshotArgs { SessionId = args.SessionId, RestoreType = RestoreType.registry, Origin = args.Mode == MasterScannerMode.Auto ? ChangeOrigin.Scan : ChangeOrigin.User});
 
             Log.Verbose(LogModule.LogModuleMasterCleaner, "Starting file/registry/database cleanup");
             var result = RepairService.StartRepair(new RepairStartRepairArgs

@@ -330,6 +330,14 @@ namespace Dalrotia.SystemSpeedup.Tests
             }
         }
 
+        [Fact] // registry cleaner: a clean of checked results makes its restore snapshot under the type the undo reads
+        public void Clean_snapshot_is_one_the_restore_reads()
+        {
+            _container.Resolve<IDatabaseService>().BulkInsert("CleanerRegistryItems", new List<Dictionary<string, string>> { RegistryRow("Registry", "STR_SUB_R", "Run") });
+            _container.Resolve<IMasterCleanerServiceHost>().Start(new MasterServiceStartCleanArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId });
+            Assert.Single(_container.Resolve<IRestoreServiceHost>().GetSnapshots(new RestoreGetSnapshotsArgs { RestoreType = RestoreType.registry }).Snapshots);
+        }
+
         [Fact] // network traffic: the host samples the adapters' byte counters over one second
         public void Network_traffic_is_sampled_through_the_host_service()
         {

@@ -87,6 +87,57 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             }
         }
 
+        [Fact] // startup optimizer (paid) for a user's session with a session file, as the tray writes it: the page's scan (127's proxy)
+               // ends with the host's and lists the Run entry; the page's optimize (Normal) reports the host's end; the boot watch
+               // finds the entry the user enabled again, optimizes it again and returns; the optimize's snapshot is one the restore reads
+        public void Boot_optimizer_follows_the_host_for_a_session_with_a_session_file()
+        {
+            _host.RegisterInstance<ILicenseServiceHost>(new Licensed());
+            const int session = 1;
+            var user = new Core.Common.Library.UserModeHelper(session);
+            user.WriteEnvVarList();
+            const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", approved = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
+            var name = "SsTest" + Guid.NewGuid().ToString("N");
+            Func<bool> disabled = () => { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved)) return (key?.GetValue(name) as byte[])?[0] == 3; };
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run)) key.SetValue(name, "/bin/sh -c true");
+            try
+            {
+                var scan = _ui.Resolve<IBootScanServiceClient>();
+                var scanned = new ManualResetEventSlim();
+                scan.OnFinished += cancelled => scanned.Set();
+                scan.Analyze(new BootScanAnalyzeArgs { SessionId = session });
+                Assert.True(scanned.Wait(20000));
+                var store = _ui.Resolve<IBootStoreServiceClient>();
+                var found = store.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Found }).ItemIds
+                    .Select(id => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Found, ItemId = id }).Item)
+                    .First(i => i.Title == name);
+
+                var apply = _ui.Resolve<IBootApplyServiceClient>();
+                bool? optimized = null;
+                apply.OnFinished += (done, cancelled) => optimized = done;
+                apply.Optimize(new BootApplyOptimizeArgs { SessionId = session, Mode = BootOptimizeMode.Normal,
+                    Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = found.Id, NewState = BootStoreItemState.Disabled } } });
+                Assert.True(SpinWait.SpinUntil(() => optimized.HasValue, 20000));
+                Assert.True(optimized);
+                Assert.True(disabled());
+
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved, true)) key.DeleteValue(name); // the user enables it again
+                Assert.True(System.Threading.Tasks.Task.Run(() => _host.Resolve<IBootWatchServiceHost>().Run(session)).Wait(20000));
+                Assert.True(disabled());
+
+                var restore = _host.Resolve<IRestoreServiceHost>(); // the boot snapshots, as the uninstall reads them (its fallback after them needs Windows' startup folders)
+                var startup = new RestoreGetSnapshotsArgs { RestoreType = RestoreType.startup };
+                Assert.Equal(EResponse.Ok, restore.Restore(new RestoreSnapshotArgs { SnapshotId = restore.GetSnapshots(startup).Snapshots.Single().SnapshotId }).Response);
+                Assert.Empty(restore.GetSnapshots(startup).Snapshots); // restored, then deleted
+            }
+            finally
+            {
+                File.Delete(user.GetUserVarsFileName());
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true)) key.DeleteValue(name, false);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved, true)) key?.DeleteValue(name, false);
+            }
+        }
+
         [Fact] // one-click fix: a repair with a restore point (the default) makes the point through 127's proxy as the optimize page
                // does (140 OptimizationViewModel, whose scanner items hold WPF brushes Mono can't load): start, wait until the
                // host rests again, repair, finish, wait again; both waits end, through the host's own backend (Windows' System

@@ -12,7 +12,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 {
     /// <summary>
     /// Client proxy for boot optimization; Optimize starts a background poll that reports progress
-    /// until the host leaves the in-progress and waiting-for-reboot states.
+    /// until the host leaves the busy and canceling states.
     /// </summary>
     public class ClientBootApplyService : ClientBaseService, IBootApplyServiceClient
     {
@@ -43,9 +43,9 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
                         OnStarted?.Invoke();
 
                         var status = GetStatus();
-                        // WaitingForReboot keeps the loop alive, so polling continues every 500 ms
+                        // Canceling keeps the loop alive, so polling continues every 500 ms
                         // until the host reports another state.
-                        while (status.Response == EResponse.InProgress || status.Response == EResponse.WaitingForReboot)
+                        while (status.Response == EResponse.Busy || status.Response == EResponse.Canceling)
                         {
                             OnProgress?.Invoke(new BootOptimizerCommandStatusResponse { Stage = status.Stage, Progress = status.Progress });
                             Thread.Sleep(500);

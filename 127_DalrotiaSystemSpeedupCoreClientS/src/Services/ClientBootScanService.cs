@@ -9,7 +9,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 {
     /// <summary>
     /// Proxy for boot analysis. It raises OnStarted, then OnProgress about every 500 ms while the
-    /// host is Busy, then OnFinished with whether Cancel was called.
+    /// host is Running, then OnFinished with whether Cancel was called.
     /// </summary>
     public class ClientBootScanService : ClientBaseService, IBootScanServiceClient
     {
@@ -43,9 +43,9 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
                         OnStarted?.Invoke();
 
                         var progress = GetStatus();
-                        // Unlike the empty-file finder, every Busy reply raises an event, even
+                        // Unlike the empty-file finder, every Running reply raises an event, even
                         // when the progress has not changed.
-                        while (progress.Response == EResponse.Busy)
+                        while (progress.Response == EResponse.Running)
                         {
                             OnProgress?.Invoke(progress);
                             Thread.Sleep(500);

@@ -178,7 +178,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         {
             _sessionId = sessionId;
             if (onSessionReady != null && File.Exists(GetUserVarsFileName()))
-                onSessionReady(sessionId);
+                TaskFactory.Start("OnSessionReady", () => onSessionReady(sessionId)); // off this thread: the caller may wait in it until this constructor has returned
         }
 
         public static string GetUserVarsFileName(int sessionId) => Path.Combine(FullSessionDir, sessionId + ".usp");
