@@ -171,7 +171,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Spam(LogModule.Service, "SendOptimizationEvent");
 
             // get the last snapshot creation time
-            var snapshotsResponse = Container.Resolve<IRestoreServiceHost>().GetSnapshots(new RestoreGetSnapshotsArgs {RestoreType = RestoreType.Startup});
+            var snapshotsResponse = Container.Resolve<IRestoreServiceHost>().GetSnapshots(new RestoreGetSnapshotsArgs {RestoreType = RestoreType.startup});
             // The newest Startup snapshot only serves to check that an optimization happened and
             // to add its time to the log; it never changes the payload.
             var lastSnapshot = snapshotsResponse.Snapshots

@@ -21,8 +21,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             BootStoreItem item = new BootStoreItem
             {
                 Id = long.MinValue,
-                OptimizedState = (BootStoreItemState)dbItem[BootRestoreItemsTableColumn.NewState.ToString()].ToInt(),
-                OriginalState = (BootStoreItemState)dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()].ToInt(),
+                OptimizedState = (BootStoreItemState)dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()].ToInt(), // a restore goes back
+                OriginalState = (BootStoreItemState)dbItem[BootRestoreItemsTableColumn.NewState.ToString()].ToInt(),       // from the new state
                 IsNew = false, // not relevant for on demand results
                 IsSystem = false, // not relevant for on demand results
                 IsValid = true, // not relevant for on demand results

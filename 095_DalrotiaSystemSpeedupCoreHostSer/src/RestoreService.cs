@@ -517,8 +517,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             switch(item.Kind)
             {
-                case BootStoreItemKind.StartupLocalMachineRun:
-                case BootStoreItemKind.StartupCurrentUserRun:
+                case BootStoreItemKind.RegMachine:
+                case BootStoreItemKind.RegUser:
                     // Bit 0 of SystemAttributes selects the 64-bit registry view. For example,
                     // attributes 3 means 64-bit and attributes 2 means 32-bit.
                     var is64BitValue = (item.SystemAttributes & 1) > 0;
@@ -529,8 +529,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         return true;
                     }
                     break;
-                case BootStoreItemKind.StartupLocalMachineFolder:
-                case BootStoreItemKind.StartupCurrentUserFolder:
+                case BootStoreItemKind.FileCommon:
+                case BootStoreItemKind.FileUser:
                     // The file is moved back, not copied. The backup in the snapshot folder is
                     // used up by the restore.
                     if (FileSystemBackend.MoveFile(item.SystemRestore, item.SystemPath))
@@ -538,7 +538,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         return true;
                     }
                     break;
-                case BootStoreItemKind.StartupServices:
+                case BootStoreItemKind.Service:
                     // Moves the service key back from the backup location to
                     // SystemPath\SystemEntry, reversing BackupItem.
                     if (RegistryBackend.MoveKey(item.SystemRestore, false, Path.Combine(item.SystemPath, item.SystemEntry), true, false))
@@ -546,7 +546,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         return true;
                     }
                     break;
-                case BootStoreItemKind.SchedulerTask:
+                case BootStoreItemKind.Scheduler:
                     return StartupChangeHelper.RestoreSchedulerItem(ToSchedulerStartupItem(item));
                 default:
                     Log.Error(LogModule.Common_Service_HostServices,
@@ -600,14 +600,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // HKCU-run items under HKEY_USERS need that user's hive loaded before their Run key
             // can be written.
-            if (item.Kind == BootStoreItemKind.StartupCurrentUserRun && !CheckAndLoadUserHive(item.SystemPath))
+            if (item.Kind == BootStoreItemKind.RegUser && !CheckAndLoadUserHive(item.SystemPath))
             {
                 return false;
             }
 
             // Removed items, and every scheduler task, must first be recreated from backup before
             // their state can be changed back.
-            if (item.OriginalState == BootStoreItemState.removed || item.Kind == BootStoreItemKind.SchedulerTask)
+            if (item.OriginalState == BootStoreItemState.removed || item.Kind == BootStoreItemKind.Scheduler)
             {
                 if (DoRestoreBootItem(item))
                 {
@@ -651,21 +651,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             switch(item.Kind)
             {
-                case BootStoreItemKind.StartupLocalMachineRun:
-                case BootStoreItemKind.StartupCurrentUserRun:
+                case BootStoreItemKind.RegMachine:
+                case BootStoreItemKind.RegUser:
                     if (!FileSystemBackend.FileExistsEnv(item.TargetFile, true))
                     {
                         return false;
                     }
                     break;
-                case BootStoreItemKind.StartupLocalMachineFolder:
-                case BootStoreItemKind.StartupCurrentUserFolder:
+                case BootStoreItemKind.FileCommon:
+                case BootStoreItemKind.FileUser:
                     if (!StartupSearchHelper.FileIsValidItem(item.TargetFile))
                     {
                         return false;
                     }
                     break;
-                case BootStoreItemKind.StartupServices:
+                case BootStoreItemKind.Service:
                     var image = StartupSearchHelper.ServiceGetImagePath(item.SystemEntry, true);
                     var cmd = FileUtils.GetCmdTarget(image);
                     if (!StartupSearchHelper.ServiceIsValidItem(cmd))
@@ -673,7 +673,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         return false;
                     }
                     break;
-                case BootStoreItemKind.SchedulerTask:
+                case BootStoreItemKind.Scheduler:
                     return !string.IsNullOrWhiteSpace(item.SystemRestore);
                 default:
                     Log.Error(LogModule.Common_Service_HostServices,
@@ -1149,16 +1149,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             var backendHelper = Container.Resolve<StartupChangeHelper>();
             switch (item.Kind)
             {
-                case BootStoreItemKind.StartupLocalMachineRun:
+                case BootStoreItemKind.RegMachine:
                     // Run entries need no data copy: the command line is in the row. Only the Run
                     // key path is normalized.
                     itemData.SystemPath = backendHelper.LocalMachineRun;
                     break;
-                case BootStoreItemKind.StartupCurrentUserRun:
+                case BootStoreItemKind.RegUser:
                     itemData.SystemPath = backendHelper.CurrentUserRun;
                     break;
-                case BootStoreItemKind.StartupLocalMachineFolder:
-                case BootStoreItemKind.StartupCurrentUserFolder:
+                case BootStoreItemKind.FileCommon:
+                case BootStoreItemKind.FileUser:
                     var backupBaseDirectory = Path.Combine(_backupFilesPath,snapshotId.ToString());
                     if (!FileSystemBackend.DirectoryExists(backupBaseDirectory))
                     {
@@ -1186,7 +1186,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         throw new Exception("can't backup file startup item");
                     }
                     break;
-                case BootStoreItemKind.StartupServices:
+                case BootStoreItemKind.Service:
                     // Moves the service key into the backup location. The service is removed from
                     // the live Services key by this step.
                     if (RegistryBackend.MoveKey(Path.Combine(item.SystemPath, item.SystemEntry), true,
@@ -1203,7 +1203,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 default:
                     throw new Exception(String.Format("BootStoreItem.Kind: {0} is not supported by RestoreService",
                         item.Kind));
-                case BootStoreItemKind.SchedulerTask:
+                case BootStoreItemKind.Scheduler:
                     break; // nothing to do for scheduled tasks
             }
             return itemData;

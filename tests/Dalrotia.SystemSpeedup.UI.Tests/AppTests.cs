@@ -235,7 +235,9 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         }
 
         // Startup optimizer exclusions: an entry saved to the boot list (through 127's proxy, as the settings page saves its
-        // boot list) is kept, and the boot scan's exclusions skip it.
+        // boot list) and one whitelisted on the boot results page (its SetWhiteListed saves the entry's ExclusionOf; the page
+        // itself holds a WPF ListCollectionView, not under Mono) are kept, and the boot scan's exclusions skip both, of the
+        // kind the scan gives a machine Run entry.
         [Fact]
         public void BootExclusionIsSavedAndSkippedByTheBootScan()
         {
@@ -243,13 +245,16 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             var exclusions = _c.Resolve<IExclusionListServiceClient>();
             var saved = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.OptimizeBoot }).List;
             var title = "SsTest" + System.Guid.NewGuid().ToString("N");
-            exclusions.SetList(new SetExclusionListRequest(ExclusionType.OptimizeBoot, saved.Concat(new[] { "1;" + title + @";HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Run" }).ToList()));
+            var whitelisted = new BootStoreItem { Kind = BootStoreItemKind.RegMachine, Title = title + "B", SystemPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run" };
+            exclusions.SetList(new SetExclusionListRequest(ExclusionType.OptimizeBoot, saved.Concat(new[] { "1;" + title + @";HKLM\SOFTWARE\Microsoft\Windows\CurrentVersion\Run",
+                BootOptimizerResultItem.ExclusionOf(whitelisted) }).ToList()));
             try
             {
                 var scan = new Core.Host.Services.Utilities.BootOptimizerExclusions(); // as the boot scan loads them
                 scan.Init(host);
                 scan.Load(System.Diagnostics.Process.GetCurrentProcess().SessionId);
-                Assert.True(scan.Match(new BootStoreItem { Kind = BootStoreItemKind.RunKey, Title = title }));
+                Assert.True(scan.Match(new BootStoreItem { Kind = BootStoreItemKind.RegMachine, Title = title }));
+                Assert.True(scan.Match(whitelisted));
             }
             finally
             {

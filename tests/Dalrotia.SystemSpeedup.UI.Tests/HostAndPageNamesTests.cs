@@ -99,7 +99,9 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", approved = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
             var name = "SsTest" + Guid.NewGuid().ToString("N");
             Func<bool> disabled = () => { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved)) return (key?.GetValue(name) as byte[])?[0] == 3; };
-            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run)) key.SetValue(name, "/bin/sh -c true");
+            var exe = Path.Combine(Path.GetTempPath(), name + ".exe"); // a target that exists, as the restore checks it
+            File.WriteAllText(exe, "");
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run)) key.SetValue(name, exe);
             try
             {
                 var scan = _ui.Resolve<IBootScanServiceClient>();
@@ -129,10 +131,12 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 var startup = new RestoreGetSnapshotsArgs { RestoreType = RestoreType.startup };
                 Assert.Equal(EResponse.Ok, restore.Restore(new RestoreSnapshotArgs { SnapshotId = restore.GetSnapshots(startup).Snapshots.Single().SnapshotId }).Response);
                 Assert.Empty(restore.GetSnapshots(startup).Snapshots); // restored, then deleted
+                Assert.False(disabled()); // the entry is back as it was
             }
             finally
             {
                 File.Delete(user.GetUserVarsFileName());
+                File.Delete(exe);
                 using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run, true)) key.DeleteValue(name, false);
                 using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved, true)) key?.DeleteValue(name, false);
             }

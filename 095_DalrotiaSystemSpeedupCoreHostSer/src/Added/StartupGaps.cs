@@ -52,8 +52,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         {
             switch (kind)
             {
-                case BootStoreItemKind.AutorunAll: case BootStoreItemKind.AutorunCurrent: case BootStoreItemKind.RunKey: return 1;
-                case BootStoreItemKind.StartupAll: case BootStoreItemKind.StartupCurrent: case BootStoreItemKind.File: return 2;
+                case BootStoreItemKind.AutorunAll: case BootStoreItemKind.AutorunCurrent: case BootStoreItemKind.RunKey: case BootStoreItemKind.RegMachine: case BootStoreItemKind.RegUser: return 1;
+                case BootStoreItemKind.StartupAll: case BootStoreItemKind.StartupCurrent: case BootStoreItemKind.File: case BootStoreItemKind.FileCommon: case BootStoreItemKind.FileUser: return 2;
                 case BootStoreItemKind.Service: return 3;
                 case BootStoreItemKind.Scheduler: case BootStoreItemKind.AutorunsTask: return 5;
                 default: return 0;

@@ -160,7 +160,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 namespace Dalrotia.SystemSpeedup.UI.ViewModels
 {
     /// <summary>The boot-optimizer results: the startup entries the analysis found (boot store "Found"), each one kept
-    /// out of the optimization when the user whitelists it (the Boot exclusion list holds its title).</summary>
+    /// out of the optimization when the user whitelists it (the Boot exclusion list holds its record, BootOptimizerResultItem.ExclusionOf).</summary>
     public class BootOptimizerResultsViewModel : ViewModel2, IViewModelEvents
     {
         private BootOptimizerFilterOption _filterOption;
@@ -198,7 +198,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             var whitelist = ExclusionListService.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Boot })?.List ?? new List<string>();
             ItemsList = (BootStoreService.GetItems(new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Found }).ItemIds ?? new List<long>())
                 .Select(id => BootStoreService.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Found, ItemId = id }).Item)
-                .Where(i => i != null).Select(i => new BootOptimizerResultItem(this, i, whitelist.Contains(i.Title))).ToList();
+                .Where(i => i != null).Select(i => new BootOptimizerResultItem(this, i, whitelist.Contains(BootOptimizerResultItem.ExclusionOf(i)))).ToList();
             FilterOptions = new List<BootOptimizerFilterOption> { new BootOptimizerFilterOption { FilterHeadline = Localization.All } };
             FilterOptions.AddRange(ItemsList.Select(i => i.Item.Kind).Distinct().Select(k => new BootOptimizerFilterOption { FilterHeadline = k.ToString(), Kind = k }));
             _filterOption = FilterOptions[0];
@@ -221,12 +221,12 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
         public void OnHideView() { }
 
-        /// <summary>Adds the entry's title to the Boot exclusion list or takes it off.</summary>
+        /// <summary>Adds the entry's record to the Boot exclusion list or takes it off.</summary>
         internal void SetWhiteListed(BootOptimizerResultItem item, bool whiteListed)
         {
             var list = ExclusionListService.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Boot })?.List ?? new List<string>();
-            list.Remove(item.Item.Title);
-            if (whiteListed) list.Add(item.Item.Title);
+            list.Remove(BootOptimizerResultItem.ExclusionOf(item.Item));
+            if (whiteListed) list.Add(BootOptimizerResultItem.ExclusionOf(item.Item));
             ExclusionListService.SetList(new SetExclusionListRequest(ExclusionType.Boot, list));
             Update("OptimizationPossible");
             SendItemsToOptimize();
@@ -253,6 +253,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
         public BootStoreItem Item { get; }
         public bool IsWhiteListed { get; private set; }
+
+        /// <summary>The entry's Boot exclusion record as the boot scan reads it: "group;title;location", groups 1 run key,
+        /// 2 startup folder, 3 service, 5 task.</summary>
+        public static string ExclusionOf(BootStoreItem i) => (i.Kind == BootStoreItemKind.RegMachine || i.Kind == BootStoreItemKind.RegUser ? 1
+            : i.Kind == BootStoreItemKind.FileCommon || i.Kind == BootStoreItemKind.FileUser ? 2 : i.Kind == BootStoreItemKind.Service ? 3
+            : i.Kind == BootStoreItemKind.Scheduler ? 5 : 0) + ";" + i.Title + ";" + i.SystemPath;
+
         public string Headline => Item.Title;
         public string FileName => System.IO.Path.GetFileName(Item.TargetFile ?? "");
         public string Subheadline => Item.Publisher;
