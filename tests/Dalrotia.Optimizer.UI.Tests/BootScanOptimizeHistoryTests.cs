@@ -66,7 +66,7 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
-        // A paid boot optimize of a found item first takes a restore snapshot that lists the item with its states.
+        // A paid boot optimize of a found item first takes a restore snapshot that lists the item with its states; restoring it undoes the change.
         [Fact]
         public void BootOptimizeTakesASnapshot()
         {
@@ -74,7 +74,7 @@ namespace Dalrotia.Optimizer.UI.Tests
             try
             {
                 var host = PaidHost();
-                var id = ScanRunEntries(host, name).First(item => item.Value == name).Key; // Mono has one registry view: the 32-bit Run key lists it again
+                var id = ScanRunEntries(host, name).First(item => item.Value == name + "B").Key; // B (/bin/true) passes the restore's target check; Mono has one registry view: the 32-bit Run key lists it again
                 var restore = host.Resolve<IBootRestoreServiceHost>();
                 var before = restore.GetSnapshots().Snapshots.Select(s => s.Id).ToList();
                 var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = id, NewState = BootStoreItemState.Disabled } } };
@@ -84,8 +84,13 @@ namespace Dalrotia.Optimizer.UI.Tests
                 Assert.True(Math.Abs((DateTime.UtcNow - snapshot.CreationTime).TotalMinutes) < 2);
                 BootStoreSimpleItem item = null; // the snapshot lists every found item as it was; the optimized one takes its new state
                 Assert.True(SpinWait.SpinUntil(() => (item = restore.GetSnapShotDetails(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Items?
-                    .FirstOrDefault(i => i.Title == name && i.OptimizedState == BootStoreItemState.Disabled)) != null, 20000));
+                    .FirstOrDefault(i => i.Title == name + "B" && i.OptimizedState == BootStoreItemState.Disabled)) != null, 20000));
                 Assert.Equal(BootStoreItemState.Enabled, item.OriginalState);
+                // the disable marks the Run value in StartupApproved (first byte 3); the snapshot's restore takes the mark back
+                Func<bool> disabled = () => new[] { "Run", "Run32" }.Any(k => (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\" + k)?.GetValue(name + "B") as byte[])?[0] == 3);
+                Assert.True(disabled());
+                restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id });
+                Assert.False(disabled());
             }
             finally
             {

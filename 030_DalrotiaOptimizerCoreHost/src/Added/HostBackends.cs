@@ -380,7 +380,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             catch (Exception) { return false; }
         }
 
-        public void DeleteDirectory(string path) => Directory.Delete(path, true);
+        public void DeleteDirectory(string path) { if (Directory.Exists(path)) Directory.Delete(path, true); }
 
         /// <summary>Resolves a .lnk through the WScript.Shell COM object (Windows only); "" when it can't.</summary>
         public string GetShortcutTarget(string shortcutPath, int sessionId, out string arguments)

@@ -358,8 +358,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
       {
          switch (item.Kind)
          {
-            case BootStoreItemKind.CurrentUserRun:
-            case BootStoreItemKind.LocalMachineRun:
+            case BootStoreItemKind.RegistryPerUser:
+            case BootStoreItemKind.Registry:
                // Bit 1 of SystemAttributes selects the protected flag passed to SetValue.
                bool makeSystemProtected = (item.SystemAttributes & 1) > 0;
                if (this.RegistryBackend.SetValue(item.SystemPath, item.Title, FileUtils.CombineTargetAndArgs(item.TargetFile, item.TargetArgs), RegistryValueKind.String, makeSystemProtected))
@@ -368,7 +368,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                }
 
                break;
-            case BootStoreItemKind.Shortcut:
+            case BootStoreItemKind.FilePerUser:
             case BootStoreItemKind.File:
                if (this.FileSystemBackend.MoveFile(item.SystemRestore, item.SystemPath, true))
                {
@@ -462,15 +462,15 @@ namespace Dalrotia.Optimizer.Core.Host.Services
       {
          switch (item.Kind)
          {
-            case BootStoreItemKind.CurrentUserRun:
-            case BootStoreItemKind.LocalMachineRun:
+            case BootStoreItemKind.RegistryPerUser:
+            case BootStoreItemKind.Registry:
                if (!this.FileSystemBackend.FileExistsEnv(item.TargetFile, true))
                {
                   return false;
                }
 
                break;
-            case BootStoreItemKind.Shortcut:
+            case BootStoreItemKind.FilePerUser:
             case BootStoreItemKind.File:
                if (!this.StartupSearchHelper.FileIsValidItem(item.TargetFile))
                {
@@ -672,15 +672,15 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
          switch (item.Kind)
          {
-            case BootStoreItemKind.LocalMachineRun:
+            case BootStoreItemKind.Registry:
                // Run entries keep no backup file; only SystemPath is rewritten so that
                // DoRestoreItem can write the value back to that key.
                backup.SystemPath = startupHelper.LocalMachineRun;
                break;
-            case BootStoreItemKind.CurrentUserRun:
+            case BootStoreItemKind.RegistryPerUser:
                backup.SystemPath = startupHelper.CurrentUserRun;
                break;
-            case BootStoreItemKind.Shortcut:
+            case BootStoreItemKind.FilePerUser:
             case BootStoreItemKind.File:
                string backupFilePath = Path.Combine(this._backupFilesPath, snapshotId.ToString());
                if (!this.FileSystemBackend.DirectoryExists(backupFilePath))

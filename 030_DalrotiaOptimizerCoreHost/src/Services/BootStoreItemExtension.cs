@@ -38,8 +38,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             BootStoreItem item = new BootStoreItem
             {
                 Id = long.MinValue,
-                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.NewState.ToString()]),
-                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()]),
+                OptimizedState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.PreviousState.ToString()]), // a restore goes back
+                OriginalState = (BootStoreItemState)TableHelper.ToInt(dbItem[BootRestoreItemsTableColumn.NewState.ToString()]),       // from the new state
                 IsNew = false,
                 IsSystem = false,
                 IsValid = true,
