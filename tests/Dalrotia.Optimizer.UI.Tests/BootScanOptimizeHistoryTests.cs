@@ -88,6 +88,7 @@ namespace Dalrotia.Optimizer.UI.Tests
                 Assert.Equal(BootStoreItemState.Enabled, item.OriginalState);
                 // the disable marks the Run value in StartupApproved (first byte 3); the snapshot's restore takes the mark back
                 Func<bool> disabled = () => new[] { "Run", "Run32" }.Any(k => (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\" + k)?.GetValue(name + "B") as byte[])?[0] == 3);
+                Assert.True(SpinWait.SpinUntil(() => host.Resolve<IBootApplyServiceHost>().GetStatus().Response == EResponse.Completed, 20000)); // the optimize has ended: the snapshot is taken before the change
                 Assert.True(disabled());
                 restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id });
                 Assert.False(disabled());
