@@ -49,19 +49,25 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
-        // A paid boot scan reads the machine's Run values and stores them as boot items.
+        // A paid boot scan reads the machine's Run values and stores them as boot items, but for the one the user
+        // excluded (a "group;title;location" record in the Boot list, as the settings page keeps it; group 1 is the Run key).
         [Fact]
         public void BootScanStoresTheRunEntries()
         {
             var name = "Boot44a" + Guid.NewGuid().ToString("N");
+            var host = PaidHost();
+            var exclusions = host.Resolve<IExclusionListServiceHost>();
+            var kept = exclusions.GetList(new GetExclusionListRequest { ExclusionType = ExclusionType.Boot }).List;
+            exclusions.SetList(new SetExclusionListRequest(ExclusionType.Boot, kept.Concat(new[] { "1;" + name + "B;HKLM\\" + Run })));
             try
             {
-                var titles = ScanRunEntries(PaidHost(), name).Values;
+                var titles = ScanRunEntries(host, name).Values;
                 Assert.Contains(name, titles);
-                Assert.Contains(name + "B", titles);
+                Assert.DoesNotContain(name + "B", titles);
             }
             finally
             {
+                exclusions.SetList(new SetExclusionListRequest(ExclusionType.Boot, kept));
                 RemoveRunEntries(name);
             }
         }

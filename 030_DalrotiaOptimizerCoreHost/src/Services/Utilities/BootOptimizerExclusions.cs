@@ -136,6 +136,14 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             return BootStoreItemKind.Unknown;
         }
 
+        /// <summary>
+        /// The scan's kinds (StartupItemBase) as the group kinds above: Run values of either hive are RunKey,
+        /// per-user startup files are File.
+        /// </summary>
+        private static BootStoreItemKind ScannedKind(BootStoreItemKind kind) =>
+            kind == BootStoreItemKind.Registry || kind == BootStoreItemKind.RegistryPerUser ? BootStoreItemKind.RunKey
+            : kind == BootStoreItemKind.FilePerUser ? BootStoreItemKind.File : kind;
+
         public void Load(int sessionId)
         {
             // Each call replaces the whole list with the exclusions for the given session.
@@ -178,7 +186,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                         switch (exclusion.Version)
                         {
                             case 1:
-                                if (item.Kind == GroupIdToKind(exclusion.GroupId))
+                                if (ScannedKind(item.Kind) == GroupIdToKind(exclusion.GroupId))
                                 {
                                     // The cast assumes every item whose kind matched is a
                                     // BootStoreSimpleItem; any other type throws
@@ -192,7 +200,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                             case 2:
                                 // Version 2 entries currently match on title only, the same as
                                 // version 1; the location and item fields are not compared.
-                                if (item.Kind == GroupIdToKind(exclusion.GroupId))
+                                if (ScannedKind(item.Kind) == GroupIdToKind(exclusion.GroupId))
                                 {
                                     if (MatchValue(((BootStoreSimpleItem)item).Title, exclusion.Title))
                                     {
