@@ -305,6 +305,23 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Balanced
     }
 
+    /// <summary>Boot optimizer groups (0 generic, 1 run key, 2 startup folder, 3 service, 4/5 tasks) as item kinds: the
+    /// first field of a Boot exclusion record ("group;title;location"), which the boot scan (095) and the results page (140) share.</summary>
+    public static class BootOptimizerGroups
+    {
+        public static int Of(BootStoreItemKind kind)
+        {
+            switch (kind)
+            {
+                case BootStoreItemKind.AutorunAll: case BootStoreItemKind.AutorunCurrent: case BootStoreItemKind.RunKey: case BootStoreItemKind.RegMachine: case BootStoreItemKind.RegUser: return 1;
+                case BootStoreItemKind.StartupAll: case BootStoreItemKind.StartupCurrent: case BootStoreItemKind.File: case BootStoreItemKind.FileCommon: case BootStoreItemKind.FileUser: return 2;
+                case BootStoreItemKind.Service: return 3;
+                case BootStoreItemKind.Scheduler: case BootStoreItemKind.AutorunsTask: return 5;
+                default: return 0;
+            }
+        }
+    }
+
     /// <summary>The Windows power scheme of a mode (the system tools board's switch); the other modes take Balanced.</summary>
     public static class PowerModeConsts
     {

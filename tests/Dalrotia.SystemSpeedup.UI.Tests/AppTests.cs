@@ -214,26 +214,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             StopDefragmenterHost(host, dir);
         }
 
-        // About > Check for updates: the host's check (095, through 127's proxy) answers the updater's "no update" and a failed
-        // check with the results the page shows a notice for (the notice itself takes WPF brushes, which Mono lacks).
-        [Fact]
-        public void AboutCheckAnswersWhatThePageShows()
-        {
-            var host = StartDefragmenterHost(out var dir);
-            var updater = new Updater();
-            host.RegisterInstance<Core.Host.Interfaces.BackendInterfaces.IProductUpdateBackend>(updater);
-            var update = _c.Resolve<IManualProductUpdateServiceClient>();
-            foreach (var (answer, shown) in new[] { (0, ManualProductUpdateResult.NoUpdateAvailable), (-1, ManualProductUpdateResult.ConnectFailed) })
-            {
-                updater.Answer = answer;
-                Assert.Equal(EResponse.Success, update.Check().Response);
-                ManualProductUpdateGetStatusResponse status = null;
-                Assert.True(System.Threading.SpinWait.SpinUntil(() => (status = update.GetStatus()).Response == EResponse.Success, 10000));
-                Assert.Equal(shown, status.Result);
-            }
-            StopDefragmenterHost(host, dir);
-        }
-
         // Startup optimizer exclusions: an entry saved to the boot list (through 127's proxy, as the settings page saves its
         // boot list) and one whitelisted on the boot results page (its SetWhiteListed saves the entry's ExclusionOf; the page
         // itself holds a WPF ListCollectionView, not under Mono) are kept, and the boot scan's exclusions skip both, of the
@@ -261,15 +241,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 exclusions.SetList(new SetExclusionListRequest(ExclusionType.OptimizeBoot, saved));
                 StopDefragmenterHost(host, dir);
             }
-        }
-
-        /// <summary>Stands in for the product's updater program: 0 when there is no update, else an error.</summary>
-        private class Updater : Core.Host.Interfaces.BackendInterfaces.IProductUpdateBackend
-        {
-            public int Answer;
-            public int Check() { System.Threading.Thread.Sleep(300); return Answer; } // the host marks its command busy once it has started it
-            public int Download(string tempdir) => -1;
-            public int DownloadAndInstall(int verysilent) => -1;
         }
 
         /// <summary>The host's services as the host program joins them (its database in a temp folder), reached through 127's proxies.</summary>

@@ -166,16 +166,23 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.Equal(Localization.DiskOverviewStatusGood, board.SmartStatusCaption);
         }
 
-        [Fact] // About: when the updater finds a new version the host's check answers what the page offers to download
+        // About: the host's check answers what the page shows for the updater's answer: a new version to download, "no update",
+        // a failed check (the page's notice itself takes WPF brushes, which Mono lacks)
+        [Fact]
         public void Available_update_is_offered()
         {
-            _host.RegisterInstance<IProductUpdateBackend>(new Updater());
+            var updater = new Updater();
+            _host.RegisterInstance<IProductUpdateBackend>(updater);
             var update = _ui.Resolve<IManualProductUpdateServiceClient>();
-            Assert.Equal(EResponse.Success, update.Check().Response);
-            Assert.Equal(EResponse.InProgress, update.GetStatus().Response); // the page polls while the check runs
-            ManualProductUpdateGetStatusResponse status = null;
-            Assert.True(SpinWait.SpinUntil(() => (status = update.GetStatus()).Response == EResponse.Success, 10000));
-            Assert.Equal(ManualProductUpdateResult.UpdateAvailable, status.Result);
+            foreach (var (answer, shown) in new[] { (1, ManualProductUpdateResult.UpdateAvailable), (0, ManualProductUpdateResult.NoUpdateAvailable), (-1, ManualProductUpdateResult.ConnectFailed) })
+            {
+                updater.Answer = answer;
+                Assert.Equal(EResponse.Success, update.Check().Response);
+                Assert.Equal(EResponse.InProgress, update.GetStatus().Response); // the page polls while the check runs
+                ManualProductUpdateGetStatusResponse status = null;
+                Assert.True(SpinWait.SpinUntil(() => (status = update.GetStatus()).Response == EResponse.Success, 10000));
+                Assert.Equal(shown, status.Result);
+            }
         }
 
         [Fact] // Settings > Exclusions: a file added on the page is saved, and a scan's exclusions (as the junk scanner loads them) skip it
@@ -241,10 +248,11 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public DefaultResponse ValidateLicense(ValidateLicenseArgs args) => new DefaultResponse();
         }
 
-        /// <summary>Stands in for the product's updater program, which finds a new version.</summary>
+        /// <summary>Stands in for the product's updater program: 1 a new version, 0 none, else an error.</summary>
         private class Updater : IProductUpdateBackend
         {
-            public int Check() { Thread.Sleep(1000); return 1; }
+            public int Answer;
+            public int Check() { Thread.Sleep(1000); return Answer; }
             public int Download(string tempdir) => -1;
             public int DownloadAndInstall(int verysilent) => -1;
         }

@@ -47,19 +47,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         public int Count => _exclusions?.Count ?? 0;
 
-        /// <summary>Boot optimizer groups (0 generic, 1 run key, 2 startup folder, 3 service, 4/5 tasks) as item kinds.</summary>
-        private static int GroupOf(BootStoreItemKind kind)
-        {
-            switch (kind)
-            {
-                case BootStoreItemKind.AutorunAll: case BootStoreItemKind.AutorunCurrent: case BootStoreItemKind.RunKey: case BootStoreItemKind.RegMachine: case BootStoreItemKind.RegUser: return 1;
-                case BootStoreItemKind.StartupAll: case BootStoreItemKind.StartupCurrent: case BootStoreItemKind.File: case BootStoreItemKind.FileCommon: case BootStoreItemKind.FileUser: return 2;
-                case BootStoreItemKind.Service: return 3;
-                case BootStoreItemKind.Scheduler: case BootStoreItemKind.AutorunsTask: return 5;
-                default: return 0;
-            }
-        }
-
         private bool Match(int group, string title)
         {
             var list = _exclusions;
@@ -67,7 +54,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             return list != null && list.Any(e => (e.Item1 == group || e.Item1 == 4 && group == 5) && e.Item2 == title);
         }
 
-        public bool Match(BootStoreItem item) => Match(GroupOf(item.Kind), item.Title);
+        public bool Match(BootStoreItem item) => Match(BootOptimizerGroups.Of(item.Kind), item.Title);
 
         public bool Match(SpeedupInterface.BootOptimizerItem item) => Match(item.GroupId, item.Title);
     }

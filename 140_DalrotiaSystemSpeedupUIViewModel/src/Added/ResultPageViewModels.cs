@@ -254,11 +254,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         public BootStoreItem Item { get; }
         public bool IsWhiteListed { get; private set; }
 
-        /// <summary>The entry's Boot exclusion record as the boot scan reads it: "group;title;location", groups 1 run key,
-        /// 2 startup folder, 3 service, 5 task.</summary>
-        public static string ExclusionOf(BootStoreItem i) => (i.Kind == BootStoreItemKind.RegMachine || i.Kind == BootStoreItemKind.RegUser ? 1
-            : i.Kind == BootStoreItemKind.FileCommon || i.Kind == BootStoreItemKind.FileUser ? 2 : i.Kind == BootStoreItemKind.Service ? 3
-            : i.Kind == BootStoreItemKind.Scheduler ? 5 : 0) + ";" + i.Title + ";" + i.SystemPath;
+        /// <summary>The entry's Boot exclusion record as the boot scan reads it: "group;title;location".</summary>
+        public static string ExclusionOf(BootStoreItem i) => BootOptimizerGroups.Of(i.Kind) + ";" + i.Title + ";" + i.SystemPath;
 
         public string Headline => Item.Title;
         public string FileName => System.IO.Path.GetFileName(Item.TargetFile ?? "");
