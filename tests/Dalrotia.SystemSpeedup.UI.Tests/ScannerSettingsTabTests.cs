@@ -28,7 +28,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             db.Initialize();
             _host.Resolve<Core.Host.Services.Module>().Initialize();
             _host.Resolve<ISettingsServiceHost>().Init();
-            Scanner()?.DeleteValue(ScannerKeys.SkipCreatedWithinEnabled, false);
+            ClearScannerValues();
             _ui.RegisterType(typeof(IModule), typeof(Core.Client.Services.Module), typeof(Core.Client.Services.Module).FullName, new ContainerControlledLifetimeManager());
             _ui.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName).Initialize();
             _ui.RegisterInstance<IClientCommunicationService>(_pipe = new Loopback(_host));
@@ -36,13 +36,17 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
 
         public void Dispose()
         {
-            using (var key = Scanner())
-                foreach (var name in new[] { ScannerKeys.SkipCreatedWithinEnabled, ScannerKeys.SkipCreatedWithin }) key?.DeleteValue(name, false);
+            ClearScannerValues();
             _host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        private static Microsoft.Win32.RegistryKey Scanner() => Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\Scanner", true);
+        /// <summary>Both values go, through a key closed again (Mono caches an open key under its name, a cache the host's own keys share).</summary>
+        private static void ClearScannerValues()
+        {
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\Scanner", true))
+                foreach (var name in new[] { ScannerKeys.SkipCreatedWithinEnabled, ScannerKeys.SkipCreatedWithin }) key?.DeleteValue(name, false);
+        }
 
         private string HostValue(string key) => _host.Resolve<ISettingsServiceHost>().GetValue(new SettingsGetArgs { Section = SettingsSections.Scanner, Key = key, Default = "" }).Value;
 
