@@ -74,7 +74,7 @@ namespace Dalrotia.PrivacyPal.Tests
             service.Synchronize(new PrivacyProfileSynchArgs { Level = PrivacyLevel.CurrentChanged, Id = 1, IsEnabled = true });
             service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Current });
             Wait(service);
-            Registry.LocalMachine.CreateSubKey(_key).SetValue("A", 0);
+            using (var key = Registry.LocalMachine.CreateSubKey(_key)) key.SetValue("A", 0);
 
             using (var next = Host())
             {

@@ -96,9 +96,11 @@ namespace Dalrotia.SystemSpeedup.Tests
             finally
             {
                 File.Delete(file);
-                var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true);
-                key?.DeleteValue("MaintenanceTaskPeriod", false);
-                key?.DeleteValue(SystemCareKeys.MaintenanceMode, false);
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\SystemCare", true))
+                {
+                    key?.DeleteValue("MaintenanceTaskPeriod", false);
+                    key?.DeleteValue(SystemCareKeys.MaintenanceMode, false);
+                }
             }
         }
 
@@ -223,7 +225,7 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Success, settings.SetValue(new SettingsSetArgs { Section = "Scanner", Key = key, Value = "42" }).Response);
             Assert.Equal("42", settings.GetValue(new SettingsGetArgs { Section = "Scanner", Key = key, Default = "0" }).Value);
             Assert.Equal("7", settings.GetValue(new SettingsGetArgs { Section = "Scanner", Key = key + "x", Default = "7" }).Value);
-            Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\Scanner", true)?.DeleteValue(key, false);
+            using (var scanner = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Dalrotia\Speedup\Scanner", true)) scanner?.DeleteValue(key, false);
 
             var db = _container.Resolve<IDatabaseService>();
             DbAccessHelper.IncrementLongValue(db, "CleanerStatistics", "TotalRepairRepairedSize", 1000);
