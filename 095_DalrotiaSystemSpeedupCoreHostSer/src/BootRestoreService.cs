@@ -422,6 +422,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Log.Info(LogModule.HostService, String.Format("Removed item \"{0}\" restored to Enabled", item.Title));
                     // item is back at its original location - set state to Enabled
                     item.OriginalState = BootStoreItemState.Enabled;
+                    if (item.OptimizedState == item.OriginalState)
+                    {
+                        return true; // back as it was: nothing is left to change
+                    }
                 }
                 else
                 {

@@ -619,6 +619,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     return false;
                 }
             }
+            if (item.OriginalState == BootStoreItemState.removed)
+            {
+                item.OriginalState = BootStoreItemState.Enabled; // back at its place
+                if (item.OptimizedState == item.OriginalState) return true; // back as it was: nothing is left to change
+            }
             Log.Info(LogModule.Common_Service_HostServices, string.Format("Optimizing item {0}, from {1} to {2}", item.Title, item.OriginalState, item.OptimizedState));
             // The state is reapplied in the session of the user who created the snapshot, so
             // per-user locations resolve to that user.

@@ -72,9 +72,12 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
-        // A paid boot optimize of a found item first takes a restore snapshot that lists the item with its states; restoring it undoes the change.
-        [Fact]
-        public void BootOptimizeTakesASnapshot()
+        // A paid boot optimize of a found item first takes a restore snapshot that lists the item with its states; restoring it
+        // undoes the change (a removed entry is first put back from its backup).
+        [Theory]
+        [InlineData(BootStoreItemState.Disabled)]
+        [InlineData(BootStoreItemState.Removed)]
+        public void BootOptimizeTakesASnapshot(BootStoreItemState state)
         {
             var name = "Boot44a" + Guid.NewGuid().ToString("N");
             try
@@ -83,20 +86,21 @@ namespace Dalrotia.Optimizer.UI.Tests
                 var id = ScanRunEntries(host, name).First(item => item.Value == name + "B").Key; // B (/bin/true) passes the restore's target check; Mono has one registry view: the 32-bit Run key lists it again
                 var restore = host.Resolve<IBootRestoreServiceHost>();
                 var before = restore.GetSnapshots().Snapshots.Select(s => s.Id).ToList();
-                var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = id, NewState = BootStoreItemState.Disabled } } };
+                var optimize = new BootApplyOptimizeArgs { SessionId = Session, Mode = BootOptimizeMode.Manual, Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = id, NewState = state } } };
                 Assert.Equal(EResponse.Success, host.Resolve<IBootApplyServiceHost>().Optimize(optimize).Response);
                 Assert.True(SpinWait.SpinUntil(() => restore.GetSnapshots().Snapshots.Any(s => !before.Contains(s.Id)), 20000));
                 var snapshot = restore.GetSnapshots().Snapshots.Single(s => !before.Contains(s.Id));
                 Assert.True(Math.Abs((DateTime.UtcNow - snapshot.CreationTime).TotalMinutes) < 2);
                 BootStoreSimpleItem item = null; // the snapshot lists every found item as it was; the optimized one takes its new state
                 Assert.True(SpinWait.SpinUntil(() => (item = restore.GetSnapShotDetails(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Items?
-                    .FirstOrDefault(i => i.Title == name + "B" && i.OptimizedState == BootStoreItemState.Disabled)) != null, 20000));
+                    .FirstOrDefault(i => i.Title == name + "B" && i.OptimizedState == state)) != null, 20000));
                 Assert.Equal(BootStoreItemState.Enabled, item.OriginalState);
-                // the disable marks the Run value in StartupApproved (first byte 3); the snapshot's restore takes the mark back
-                Func<bool> disabled = () => new[] { "Run", "Run32" }.Any(k => (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\" + k)?.GetValue(name + "B") as byte[])?[0] == 3);
+                // the disable marks the Run value in StartupApproved (first byte 3), the remove deletes it; the snapshot's restore takes either back
+                Func<bool> disabled = () => new[] { "Run", "Run32" }.Any(k => (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\" + k)?.GetValue(name + "B") as byte[])?[0] == 3)
+                    || Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Run)?.GetValue(name + "B") == null;
                 Assert.True(SpinWait.SpinUntil(() => host.Resolve<IBootApplyServiceHost>().GetStatus().Response == EResponse.Completed, 20000)); // the optimize has ended: the snapshot is taken before the change
                 Assert.True(disabled());
-                restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id });
+                Assert.Equal(EResponse.OK, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
                 Assert.False(disabled());
             }
             finally

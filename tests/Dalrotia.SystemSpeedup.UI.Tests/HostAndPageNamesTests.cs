@@ -87,10 +87,13 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             }
         }
 
-        [Fact] // startup optimizer (paid) for a user's session with a session file, as the tray writes it: the page's scan (127's proxy)
+        [Theory] // startup optimizer (paid) for a user's session with a session file, as the tray writes it: the page's scan (127's proxy)
                // ends with the host's and lists the Run entry; the page's optimize (Normal) reports the host's end; the boot watch
                // finds the entry the user enabled again, optimizes it again and returns; the optimize's snapshot is one the restore reads
-        public void Boot_optimizer_follows_the_host_for_a_session_with_a_session_file()
+               // (a removed entry is put back from its backup)
+        [InlineData(BootStoreItemState.Disabled)]
+        [InlineData(BootStoreItemState.Removed)]
+        public void Boot_optimizer_follows_the_host_for_a_session_with_a_session_file(BootStoreItemState state)
         {
             _host.RegisterInstance<ILicenseServiceHost>(new Licensed());
             const int session = 1;
@@ -98,7 +101,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             user.WriteEnvVarList();
             const string run = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", approved = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\StartupApproved\Run";
             var name = "SsTest" + Guid.NewGuid().ToString("N");
-            Func<bool> disabled = () => { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved)) return (key?.GetValue(name) as byte[])?[0] == 3; };
+            Func<bool> disabled = () => { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved)) return (key?.GetValue(name) as byte[])?[0] == 3; }, changed = () =>
+                { using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(run)) return disabled() || key.GetValue(name) == null; };
             var exe = Path.Combine(Path.GetTempPath(), name + ".exe"); // a target that exists, as the restore checks it
             File.WriteAllText(exe, "");
             using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(run)) key.SetValue(name, exe);
@@ -118,20 +122,23 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 bool? optimized = null;
                 apply.OnFinished += (done, cancelled) => optimized = done;
                 apply.Optimize(new BootApplyOptimizeArgs { SessionId = session, Mode = BootOptimizeMode.Normal,
-                    Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = found.Id, NewState = BootStoreItemState.Disabled } } });
+                    Items = new List<BootApplyOptimizeItem> { new BootApplyOptimizeItem { Id = found.Id, NewState = state } } });
                 Assert.True(SpinWait.SpinUntil(() => optimized.HasValue, 20000));
                 Assert.True(optimized);
-                Assert.True(disabled());
+                Assert.True(changed());
 
-                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved, true)) key.DeleteValue(name); // the user enables it again
-                Assert.True(System.Threading.Tasks.Task.Run(() => _host.Resolve<IBootWatchServiceHost>().Run(session)).Wait(20000));
-                Assert.True(disabled());
+                if (state == BootStoreItemState.Disabled)
+                {
+                    using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(approved, true)) key.DeleteValue(name); // the user enables it again
+                    Assert.True(System.Threading.Tasks.Task.Run(() => _host.Resolve<IBootWatchServiceHost>().Run(session)).Wait(20000));
+                    Assert.True(disabled());
+                }
 
                 var restore = _host.Resolve<IRestoreServiceHost>(); // the boot snapshots, as the uninstall reads them (its fallback after them needs Windows' startup folders)
                 var startup = new RestoreGetSnapshotsArgs { RestoreType = RestoreType.startup };
                 Assert.Equal(EResponse.Ok, restore.Restore(new RestoreSnapshotArgs { SnapshotId = restore.GetSnapshots(startup).Snapshots.Single().SnapshotId }).Response);
                 Assert.Empty(restore.GetSnapshots(startup).Snapshots); // restored, then deleted
-                Assert.False(disabled()); // the entry is back as it was
+                Assert.False(changed()); // the entry is back as it was
             }
             finally
             {

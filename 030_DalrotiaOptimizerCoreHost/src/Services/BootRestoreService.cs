@@ -427,6 +427,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             if (this.DoRestoreItem(item))
             {
                Log.Info(LogModule.CoreHost, string.Format("Removed item \"{0}\" restored to Enabled", item.Title), false);
+               item.OriginalState = BootStoreItemState.Enabled;
+               if (item.OptimizedState == item.OriginalState)
+               {
+                  return true; // back as it was: nothing is left to change
+               }
             }
             else
             {
