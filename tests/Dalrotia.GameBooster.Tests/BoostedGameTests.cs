@@ -37,8 +37,7 @@ namespace Dalrotia.GameBooster.Tests
                 // What the page's start command runs on its task (that command's error box needs WPF's Application, not
                 // here). The start waits for the game's child processes through WMI, not here, once the game ends.
                 System.Threading.Tasks.Task.Run(() => page.StartGameService.StartGame(game));
-                Assert.True(SpinWait.SpinUntil(() => page.IsBoosted, 10000));
-                Assert.True(page.IsRunning);
+                Assert.True(SpinWait.SpinUntil(() => page.IsBoosted && page.IsRunning, 10000)); // the page sets one after the other
 
                 page.RestoreCommand.Execute(game);
                 Assert.True(SpinWait.SpinUntil(() => page.IsRestoring, 10000));
