@@ -10,9 +10,6 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         BrowserHistory,
         BrowserSessionInput,
         ChatLogs,
-        ApplicationUsage,
-
-        // Added: members the code uses that the enum lacked
-        Applications,
+        ApplicationUsage
     };
 }

@@ -88,5 +88,20 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(1, Count(mainDb, "Accounts"));
             Assert.Empty(_container.Resolve<IDatabaseService>().Select("TracesChatLogs", new Dictionary<string, string>()));
         }
+
+        // With only Application usage ticked (the traces page's ApplicationUsage), the host's scan and clean find that
+        // group's scanners and its cleaner and run them to the end.
+        [Fact]
+        public void ApplicationUsageScanAndCleanReachTheirScannersAndCleaner()
+        {
+            var usage = new List<MasterScannerScanner> { MasterScannerScanner.ApplicationUsage };
+            var scanner = _container.Resolve<IMasterScannerServiceHost>();
+            var cleaner = _container.Resolve<IMasterCleanerServiceHost>();
+
+            Assert.Equal(EResponse.OK, scanner.StartScan(new MasterScannerStartScanArgs { SessionId = _session, Scanners = usage }).Response);
+            Assert.True(SpinWait.SpinUntil(() => scanner.GetStatus().Response != EResponse.InProgress, 60000));
+            Assert.Equal(EResponse.Done, cleaner.StartClean(new MasterCleanerStartCleanArgs { SessionId = _session, Cleaners = usage }).Response);
+            Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response != EResponse.InProgress, 60000));
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Backends
     public class DigitalTracesBackend : IDigitalTracesBackend
     {
         /// <summary>
-        /// Several scanners share the Applications group, so one group can map to many scanners.
+        /// Several scanners share the ApplicationUsage group, so one group can map to many scanners.
         /// Order here is the order callers get them in.
         /// </summary>
         public List<IDigitalTracesScanner> GetScanners()
@@ -24,15 +24,15 @@ namespace Dalrotia.PrivacyPal.Core.Host.Backends
                            new DigitalTracesProcessScanner(MasterScannerScanner.BrowserHistory, "BrowserHistoryScanner"),
                            new DigitalTracesProcessScanner(MasterScannerScanner.BrowserSessionInput, "BrowserSessionInputScanner"),
                            new DigitalTracesProcessScanner(MasterScannerScanner.ChatLogs, "ChatLogsSkypeScanner"),
-                           new DigitalTracesProcessScanner(MasterScannerScanner.Applications, "MSOfficeHistoryScanner"),
-                           new DigitalTracesProcessScanner(MasterScannerScanner.Applications, "WindowsHistoryScanner"),
-                           new DigitalTracesProcessScanner(MasterScannerScanner.Applications, "ApplicationHistoryScanner"),
-                           new DigitalTracesProcessScanner(MasterScannerScanner.Applications, "ExplorerHistoryScanner")
+                           new DigitalTracesProcessScanner(MasterScannerScanner.ApplicationUsage, "MSOfficeHistoryScanner"),
+                           new DigitalTracesProcessScanner(MasterScannerScanner.ApplicationUsage, "WindowsHistoryScanner"),
+                           new DigitalTracesProcessScanner(MasterScannerScanner.ApplicationUsage, "ApplicationHistoryScanner"),
+                           new DigitalTracesProcessScanner(MasterScannerScanner.ApplicationUsage, "ExplorerHistoryScanner")
                        };
         }
 
         /// <summary>
-        /// There are fewer cleaners than scanners. All four Applications scanners share the single
+        /// There are fewer cleaners than scanners. All four ApplicationUsage scanners share the single
         /// ApplicationUsageCleaner, so a group is not a one-to-one key between the two lists.
         /// </summary>
         public List<IDigitalTracesCleaner> GetCleaners()
@@ -44,7 +44,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Backends
                            new DigitalTracesProcessCleaner(MasterScannerScanner.BrowserHistory, "BrowserHistoryCleaner"),
                            new DigitalTracesProcessCleaner(MasterScannerScanner.BrowserSessionInput, "BrowserSessionInputCleaner"),
                            new DigitalTracesProcessCleaner(MasterScannerScanner.ChatLogs, "ChatLogsSkypeCleaner"),
-                           new DigitalTracesProcessCleaner(MasterScannerScanner.Applications, "ApplicationUsageCleaner")
+                           new DigitalTracesProcessCleaner(MasterScannerScanner.ApplicationUsage, "ApplicationUsageCleaner")
                        };
         }
     }
