@@ -38,6 +38,10 @@ namespace Dalrotia.OE.WinCore
             return string.IsNullOrEmpty(path) || !File.Exists(path) ? null : path;
         }
 
+        // The browser whose executable the path names (Unknown for any other).
+        public static AcpBrowser BrowserOf(string executablePath) =>
+            Executables.FirstOrDefault(e => string.Equals(e.Value, Path.GetFileName(executablePath), StringComparison.OrdinalIgnoreCase)).Key;
+
         public bool IsBrowserInstalled(AcpBrowser browser) => GetExecutablePathOf(browser) != null;
 
         public bool IsInstanceRunningOf(AcpBrowser browser) =>

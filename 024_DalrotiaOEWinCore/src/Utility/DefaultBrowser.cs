@@ -126,6 +126,7 @@ namespace Dalrotia.OE.WinCore.Utility
                 var fileVersionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(executablePath);
                 return new BrowserData
                 {
+                    Browser = BrowserInfo.BrowserOf(executablePath),
                     Name = fileVersionInfo.ProductName,
                     Version = fileVersionInfo.ProductVersion,
                     Default = "1"
