@@ -210,11 +210,14 @@ public class WorkerJobsTests : IDisposable
                 var flags = rto.Resolve<IKnowledgeBase>().GetRegistryFlagsLists();
                 Assert.Contains(name, flags[Flags.Exclude]);
                 Assert.Contains(name, flags[Flags.AlwaysBoost]);
+                // added while it runs: the watcher of …\RTO\ takes up its list subkeys
+                host.AddProcessesToSpecialListWithIcons(new RealTimeOptimizerSettingsAddProcessesToListWithIconsArgs { ListName = lists[0], Processes = new List<RealTimeOptimizerSettingsListItem> { new RealTimeOptimizerSettingsListItem("late-" + name, new byte[1]) } });
+                Assert.True(SpinWait.SpinUntil(() => flags[Flags.Exclude].Contains("late-" + name), 30000));
             }
             finally
             {
                 foreach (var list in lists)
-                    host.RemoveProcessesFromSpecialList(new RealTimeOptimizerSettingsRemoveProcessesFromListArgs { ListName = list, Processes = new List<string> { name } });
+                    host.RemoveProcessesFromSpecialList(new RealTimeOptimizerSettingsRemoveProcessesFromListArgs { ListName = list, Processes = new List<string> { name, "late-" + name } });
             }
     }
 }

@@ -1,5 +1,5 @@
 // Added: the registry key watcher the tray (080) and the real-time optimizer (128) start, declared nowhere in
-// SystemSpeedup. The key's values are compared once a second; RegChanged is raised when they differ.
+// SystemSpeedup. The key's values and its subkeys' are compared once a second; RegChanged is raised when they differ.
 using System;
 using System.Linq;
 using System.Threading;
@@ -26,8 +26,11 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             var i = _key.IndexOf('\\');
             var root = _key.StartsWith("HKEY_CURRENT_USER", StringComparison.OrdinalIgnoreCase) ? Registry.CurrentUser : Registry.LocalMachine;
             using (var k = root.OpenSubKey(_key.Substring(i + 1).TrimEnd('\\')))
-                return k == null ? string.Empty : string.Join("\n", k.GetValueNames().Select(n => n + "=" + k.GetValue(n)));
+                return Values(k);
         }
+
+        private static string Values(RegistryKey k) => k == null ? string.Empty : string.Join("\n", k.GetValueNames().Select(n => n + "=" + k.GetValue(n))
+            .Concat(k.GetSubKeyNames().Select(s => { using (var sub = k.OpenSubKey(s)) return s + "\\{" + Values(sub) + "}"; })));
 
         public void Start()
         {
