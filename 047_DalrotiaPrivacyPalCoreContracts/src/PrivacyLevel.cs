@@ -15,7 +15,6 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         CurrentChanged = 5,
 
         // Added: members the code uses that the enum lacked
-        Advanced,
         Factory,
         High,
         Manual,

@@ -53,8 +53,8 @@ namespace Dalrotia.PrivacyPal.Tests
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        private string Line(int id, string name, string standard, string os) =>
-            string.Join(";", "PAC_OS_PRIVACY", "Telemetry", id, "HKLM", _key, name, 0, 1, "REG_DWORD", standard, "Y", os, "");
+        private string Line(int id, string name, string standard, string os, string light = "N", string option = "") =>
+            string.Join(";", "PAC_OS_PRIVACY", "Telemetry", id, "HKLM", _key, name, 0, 1, "REG_DWORD", light, standard, os, option);
 
         private static void Wait(IPrivacyProfileServiceHost service)
         {
@@ -81,7 +81,7 @@ namespace Dalrotia.PrivacyPal.Tests
                 service = next.Resolve<IPrivacyProfileServiceHost>();
                 service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
                 Wait(service);
-                var rules = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.All, Level = PrivacyLevel.Custom }).Rules;
+                var rules = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.Statistics, Level = PrivacyLevel.Custom }).Rules;
                 Assert.True(rules.Single().IsEnabled);
                 Assert.Equal(PrivacyLevel.Custom, service.GetCurrentLevel().Profile);
             }
@@ -96,7 +96,7 @@ namespace Dalrotia.PrivacyPal.Tests
 
             Assert.Equal(EResponse.Pending, service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName }).Response);
             Wait(service);
-            var ids = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.All, Level = PrivacyLevel.Standard }).Rules.Select(r => r.Id).ToList();
+            var ids = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.Statistics, Level = PrivacyLevel.Standard }).Rules.Select(r => r.Id).ToList();
 
             var fits = Environment.OSVersion.Version >= new Version(6, 2);
             Assert.Equal(fits ? new[] { 1, 3 } : new[] { 3 }, ids);
@@ -121,6 +121,73 @@ namespace Dalrotia.PrivacyPal.Tests
                 Assert.Null(key.GetValue("B"));
             }
             Assert.Equal(1, service.GetStatus().RulesApplied);
+        }
+
+        // The chooser's Light or Standard goes to the applying page, which sends Apply(level) alone: the level's rules
+        // (Light the rule file's first level column, Standard its second) are then set on the machine.
+        [Fact]
+        public void ChoosersLevelApplyTurnsTheLevelsRulesOn()
+        {
+            _rules.Lines.AddRange(new[] { Line(1, "A", "Y", "", "Y"), Line(2, "B", "Y", ""), Line(3, "C", "N", "") });
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+            service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+            Wait(service);
+
+            foreach (var level in new[] { PrivacyLevel.Standard, PrivacyLevel.Light })
+            {
+                service.Apply(new PrivacyProfileApplyArgs { Level = level });
+                Wait(service);
+                using (var key = Registry.LocalMachine.OpenSubKey(_key))
+                    Assert.Equal(new object[] { 1, level == PrivacyLevel.Standard ? 1 : 0, null }, new[] { "A", "B", "C" }.Select(n => key.GetValue(n)));
+            }
+            Assert.Equal(PrivacyLevel.Light, service.GetCurrentLevel().Profile);
+        }
+
+        // The chooser's edit opens the questionnaire (Synchronize(Custom)): one item per common option; ticking one and
+        // Apply(Questionaire) sets that option's rules and keeps them as the Custom profile, which the next host reads back.
+        [Fact]
+        public void QuestionnaireTickIsKeptAsTheCustomProfile()
+        {
+            _rules.Lines.AddRange(new[] { Line(1, "A", "N", "", option: "o1"), Line(2, "B", "N", "", option: "o1"), Line(3, "C", "N", "", option: "o2"), Line(4, "D", "N", "") });
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+            service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+            Wait(service);
+            service.Synchronize(new PrivacyProfileSynchArgs { Level = PrivacyLevel.Custom });
+            var items = new PrivacyProfileGetArgs { Level = PrivacyLevel.Questionaire, Category = PrivacyProfileCategory.EverySession };
+            Assert.Equal(new[] { "o1", "o2" }, service.GetRules(items).Rules.Select(r => r.CommonOptionId).OrderBy(o => o));
+
+            service.Synchronize(new PrivacyProfileSynchArgs { CommonOptionId = "o1", Category = PrivacyProfileCategory.EverySession, IsEnabled = true });
+            service.Apply(new PrivacyProfileApplyArgs { Level = PrivacyLevel.Questionaire });
+            Wait(service);
+
+            using (var next = Host())
+            {
+                service = next.Resolve<IPrivacyProfileServiceHost>();
+                service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+                Wait(service);
+                var custom = service.GetRules(new PrivacyProfileGetArgs { Category = PrivacyProfileCategory.Statistics, Level = PrivacyLevel.Custom }).Rules;
+                Assert.Equal(new[] { 1, 2 }, custom.Where(r => r.IsEnabled).Select(r => r.Id));
+                Assert.Equal(PrivacyLevel.Custom, service.GetCurrentLevel().Profile);
+                service.Synchronize(new PrivacyProfileSynchArgs { Level = PrivacyLevel.Custom });
+                Assert.Equal(new[] { "o1" }, service.GetRules(items).Rules.Where(r => r.IsEnabled).Select(r => r.CommonOptionId));
+            }
+        }
+
+        // The fine-tunings page asks every category but Other and Statistics and makes a tab of each one answered: the
+        // rules' categories; reopened, it reads every rule through Statistics.
+        [Fact]
+        public void FineTuningsTabsAreTheRuleCategories()
+        {
+            _rules.Lines.AddRange(new[] { Line(1, "A", "Y", ""), Line(2, "B", "N", "").Replace("PAC_OS_PRIVACY", "PAC_NET_PRIVACY") });
+            var service = _container.Resolve<IPrivacyProfileServiceHost>();
+            service.Check(new PrivacyProfileCheckArgs { UserName = Environment.UserName });
+            Wait(service);
+
+            var tabs = Enum.GetValues(typeof(PrivacyProfileCategory)).Cast<PrivacyProfileCategory>()
+                .Where(c => c != PrivacyProfileCategory.Other && c != PrivacyProfileCategory.Statistics)
+                .Where(c => service.GetRules(new PrivacyProfileGetArgs { Level = PrivacyLevel.Current, Category = c }).Response == EResponse.Success).ToList();
+            Assert.Equal(new List<PrivacyProfileCategory> { PrivacyProfileCategory.PAC_OS_PRIVACY, PrivacyProfileCategory.PAC_NET_PRIVACY }, tabs);
+            Assert.Equal(new[] { 1, 2 }, service.GetRules(new PrivacyProfileGetArgs { Level = PrivacyLevel.Current, Category = PrivacyProfileCategory.Statistics }).Rules.Select(r => r.Id));
         }
 
         // The Basic choice (one random pass, the Optimizer's method in 026) overwrites and deletes the file through the host's shredder.

@@ -367,7 +367,13 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             return Run("CheckPrivacyProfile", () => { _sid = sid; Loader.UpdateForUser(sid); });
         }
 
-        public DefaultResponse Apply(PrivacyProfileApplyArgs args) => Run("ApplyPrivacyProfile", () => ApplyLevel(args.Level == PrivacyLevel.Current ? PrivacyLevel.Custom : args.Level));
+        public DefaultResponse Apply(PrivacyProfileApplyArgs args) => Run("ApplyPrivacyProfile", () =>
+        {
+            if (args.Level == PrivacyLevel.Light || args.Level == PrivacyLevel.Standard)
+                foreach (var tuning in Loader.Tuning())
+                    tuning.IsEnabledNew = tuning.IsEnabled(args.Level);
+            ApplyLevel(args.Level == PrivacyLevel.Current || args.Level == PrivacyLevel.Questionaire ? PrivacyLevel.Custom : args.Level);
+        });
 
         public DefaultResponse ReapplyCurrentProfile() => Run("ReapplyPrivacyProfile", () =>
         {
@@ -410,16 +416,22 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             lock (Loader)
             {
                 Loader.UpdateForUser(_sid);
-                var rules = Loader.Tuning(args.Category == PrivacyProfileCategory.All ? PrivacyProfileCategory.Dettaglis : args.Category).Select(t => new PrivacyProfileRule
+                // Statistics is every rule, the questionnaire's EverySession one rule per common option; a category holding no rules of its own fails.
+                var tuning = args.Category == PrivacyProfileCategory.Statistics ? Loader.Tuning()
+                    : args.Category == PrivacyProfileCategory.EverySession && args.Level == PrivacyLevel.Questionaire ? Loader.Tuning().Where(t => t.CommonOptionId != "").GroupBy(t => t.CommonOptionId).Select(g => g.First())
+                    : args.Category == PrivacyProfileCategory.Dettaglis ? new List<TuningData>() : Loader.Tuning(args.Category);
+                var rules = tuning.Select(t => new PrivacyProfileRule
                 {
-                    Id = t.Id, Category = t.Category, SubCategory = t.SubCategory, IsSafe = t.IsEnabled(PrivacyLevel.Standard), // TuningData.IsSafe reads Suggested/Relaxed, levels RuleLoader no longer fills CommonOptionId = t.CommonOptionId, OsVersions = t.OsVersions,
-                    IsEnabled = t.IsEnabled(args.Level == PrivacyLevel.None ? PrivacyLevel.Current : args.Level)
+                    Id = t.Id, Category = t.Category, SubCategory = t.SubCategory, IsSafe = t.IsEnabled(PrivacyLevel.Standard), // TuningData.IsSafe reads Suggested/Relaxed, levels RuleLoader no longer fills
+                    CommonOptionId = t.CommonOptionId, OsVersions = t.OsVersions,
+                    IsEnabled = t.IsEnabled(args.Level == PrivacyLevel.None ? PrivacyLevel.Current : args.Level == PrivacyLevel.Questionaire ? PrivacyLevel.Manual : args.Level)
                 }).ToList();
-                return new PrivacyRulesResponse { Response = EResponse.Ok, Rules = rules, SubCategories = Loader.SubCategories(args.Category) };
+                return new PrivacyRulesResponse { Response = rules.Any() ? EResponse.Ok : EResponse.Failed, Rules = rules, SubCategories = Loader.SubCategories(args.Category) };
             }
         }
 
-        /// <summary>CurrentChanged sets one rule (Id) as the user chose; any other level takes that level's state for every rule of the category.</summary>
+        /// <summary>CurrentChanged sets one rule (Id), or with no Id the rules of the common option or else every rule of the category, as the user chose;
+        /// any other level takes that level's state for every rule of the category.</summary>
         public DefaultResponse Synchronize(PrivacyProfileSynchArgs args)
         {
             if (_busy)
@@ -429,11 +441,11 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                 Loader.UpdateForUser(_sid);
                 try
                 {
-                    foreach (var tuning in Loader.Tuning(args.Category == PrivacyProfileCategory.None || args.Category == PrivacyProfileCategory.All ? PrivacyProfileCategory.Dettaglis : args.Category))
+                    foreach (var tuning in Loader.Tuning(args.Category == PrivacyProfileCategory.None || args.Category == PrivacyProfileCategory.All || args.Category == PrivacyProfileCategory.EverySession ? PrivacyProfileCategory.Dettaglis : args.Category))
                     {
                         if (args.Level != PrivacyLevel.CurrentChanged)
                             tuning.IsEnabledNew = tuning.IsEnabled(args.Level);
-                        else if (tuning.Id == args.Id)
+                        else if (tuning.Id == args.Id || args.Id == 0 && (string.IsNullOrEmpty(args.CommonOptionId) || tuning.CommonOptionId == args.CommonOptionId))
                             tuning.IsEnabledNew = args.IsEnabled;
                     }
                 }
@@ -463,7 +475,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     TotalRulesCount = tuning.Count,
                     BrokenRulesCount = tuning.Count(t => inLevel(t) && !t.IsEnabled(PrivacyLevel.Current)),
                     StandardRulesCount = Loader.StandardRulesCount,
-                    EnabledStandardRulesCount = tuning.Count(t => t.IsEnabled(PrivacyLevel.Advanced) && t.IsEnabled(PrivacyLevel.Current))
+                    EnabledStandardRulesCount = tuning.Count(t => t.IsEnabled(PrivacyLevel.Standard) && t.IsEnabled(PrivacyLevel.Current))
                 };
             }
         }

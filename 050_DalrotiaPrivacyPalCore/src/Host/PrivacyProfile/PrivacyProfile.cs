@@ -15,8 +15,8 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
         OffValue,
         OnValue,
         ValueType,
-        Standard, // read as Standard and Advanced by RuleLoader (were LightLevel, StandardLevel)
-        Advanced,
+        LightLevel,
+        StandardLevel,
         OsVersions,
         CommonOptionId
     };

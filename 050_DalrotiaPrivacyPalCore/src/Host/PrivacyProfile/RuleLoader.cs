@@ -146,13 +146,13 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
             {
                 td.CommonOptionId = String.Empty;
             }
-            td.SetEnabledInProfile(Contracts.PrivacyLevel.Standard, "Y".Equals(ruleData[(int)RuleParts.Standard], StringComparison.InvariantCultureIgnoreCase));
-            td.SetEnabledInProfile(Contracts.PrivacyLevel.Advanced, "Y".Equals(ruleData[(int)RuleParts.Advanced], StringComparison.InvariantCultureIgnoreCase));
+            td.SetEnabledInProfile(Contracts.PrivacyLevel.Light, "Y".Equals(ruleData[(int)RuleParts.LightLevel], StringComparison.InvariantCultureIgnoreCase));
+            td.SetEnabledInProfile(Contracts.PrivacyLevel.Standard, "Y".Equals(ruleData[(int)RuleParts.StandardLevel], StringComparison.InvariantCultureIgnoreCase));
 
-            // The counter rises for rules enabled in Advanced, not Standard;
+            // The counter rises for rules enabled in Standard;
             // CheckAndRemoveEmptyRule uses the same test when it decrements, so the two must
             // change together.
-            if (td.IsEnabled(Contracts.PrivacyLevel.Advanced)) StandardRulesCount++;
+            if (td.IsEnabled(Contracts.PrivacyLevel.Standard)) StandardRulesCount++;
             return td;
         }
 
@@ -311,7 +311,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
             }
             if (!rule.Rules.Any())
             {
-                if (rule.IsEnabled(Contracts.PrivacyLevel.Advanced))
+                if (rule.IsEnabled(Contracts.PrivacyLevel.Standard))
                 {
                     StandardRulesCount--;
                 }
