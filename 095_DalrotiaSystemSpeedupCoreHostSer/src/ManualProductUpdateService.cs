@@ -19,7 +19,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     {
         /// <summary>
         /// Non-null while a command is running. Each task clears it as its last step, and every
-        /// command refuses to start while it is set.
+        /// command refuses to start while it holds an unfinished task.
         /// </summary>
         private Task _commandTask;
         /// <summary>
@@ -57,15 +57,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         public DefaultResponse Check()
         {
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 Log.Error(LogModule.API_MODULE, "Cannot check for updates - another task is still busy");
                 return new DefaultResponse() { Response = EResponse.TASK_ALREADY_RUNNING };
             }
 
-            // The task clears _commandTask itself, so this assignment has to happen before the
-            // task finishes. Otherwise a fast task could clear the field and then have it
-            // overwritten with a finished task, which would block every later command.
+            // The task clears _commandTask itself, but a fast task can finish before this
+            // assignment and leave its finished task stored here; the busy tests therefore count
+            // a finished task as not busy.
             _commandTask = TaskFactory.Start("ManualProductUpdateCheckCommand", () =>
             {
                 Log.Verbose(LogModule.API_MODULE, "Checking manually for updates ...");
@@ -105,7 +105,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         public DefaultResponse Install()
         {
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 return new DefaultResponse() { Response = EResponse.TASK_ALREADY_RUNNING };
             }
@@ -147,7 +147,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         public DefaultResponse Download()
         {
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 Log.Error(LogModule.API_MODULE, "Cannot download updates - another task is still busy");
                 return new DefaultResponse() { Response = EResponse.TASK_ALREADY_RUNNING };
@@ -190,7 +190,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             // While a command runs, the result returned here is from the previous command, not the
             // one in progress.
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 return new ManualProductUpdateGetStatusResponse { Response = EResponse.TASK_STILL_RUNNING, Result = _lastResult};
             }

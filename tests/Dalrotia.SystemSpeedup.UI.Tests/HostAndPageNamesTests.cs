@@ -192,6 +192,19 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             }
         }
 
+        [Fact] // About: a check whose updater answers at once (its program missing or failing) leaves the host free for the next
+               // check; such a check can end before the host stores its task (a few times in 1000)
+        public void Check_after_a_quick_check_is_accepted()
+        {
+            _host.RegisterInstance<IProductUpdateBackend>(new Updater { AtOnce = true });
+            var update = _ui.Resolve<IManualProductUpdateServiceClient>();
+            for (var i = 0; i < 5000; i++)
+            {
+                Assert.Equal(EResponse.Success, update.Check().Response);
+                SpinWait.SpinUntil(() => update.GetStatus().Response == EResponse.Success, 10000); // the page's poll
+            }
+        }
+
         [Fact] // Settings > Exclusions: a file added on the page is saved, and a scan's exclusions (as the junk scanner loads them) skip it
         public void Excluded_file_is_saved_and_skipped_by_a_scan()
         {
@@ -259,7 +272,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         private class Updater : IProductUpdateBackend
         {
             public int Answer;
-            public int Check() { Thread.Sleep(1000); return Answer; }
+            public bool AtOnce;
+            public int Check() { if (!AtOnce) Thread.Sleep(1000); return Answer; }
             public int Download(string tempdir) => -1;
             public int DownloadAndInstall(int verysilent) => -1;
         }
