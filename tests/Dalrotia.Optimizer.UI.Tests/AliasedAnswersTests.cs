@@ -61,7 +61,8 @@ namespace Dalrotia.Optimizer.UI.Tests
         /// <summary>The native update API (not here): the check takes a second and finds no update.</summary>
         private class SlowUpdateCheck : Core.Host.Interfaces.BackendInterfaces.IProductUpdateBackend
         {
-            public int Check() { Thread.Sleep(1000); return 0; }
+            public bool AtOnce;
+            public int Check() { if (!AtOnce) Thread.Sleep(1000); return 0; }
             public int Download(string tempdir) => 1;
             public int DownloadAndInstall(int verysilent) => 1;
         }
@@ -227,6 +228,21 @@ namespace Dalrotia.Optimizer.UI.Tests
             Assert.Equal(EResponse.PENDING, update.GetStatus().Response);
             Assert.True(SpinWait.SpinUntil(() => update.GetStatus().Response != EResponse.PENDING, 10000));
             Assert.Equal(ManualProductUpdateResult.NOUPDATEAVAILABLE, update.GetStatus().Result);
+        }
+
+        // About: a check whose updater answers at once can end before the host stores its task; the next check is
+        // still accepted (a few checks in 1000 were refused).
+        [Fact]
+        public void UpdateCheckAfterAQuickCheckIsAccepted()
+        {
+            var container = PaidUi(out var host);
+            host.Host.RegisterInstance<Core.Host.Interfaces.BackendInterfaces.IProductUpdateBackend>(new SlowUpdateCheck { AtOnce = true });
+            var update = container.Resolve<IManualProductUpdateServiceClient>();
+            for (var i = 0; i < 5000; i++)
+            {
+                Assert.Equal(EResponse.OK, update.Check().Response);
+                SpinWait.SpinUntil(() => update.GetStatus().Response != EResponse.PENDING, 10000);
+            }
         }
     }
 }

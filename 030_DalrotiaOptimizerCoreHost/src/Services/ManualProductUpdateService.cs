@@ -42,9 +42,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
     public DefaultResponse Check()
     {
-      // A command still running rejects any new one. _commandTask is cleared only by the running
-      // delegate itself.
-      if(_commandTask != null)
+      // A command still running rejects any new one. _commandTask is cleared by the running delegate
+      // itself, which can end before it is stored here, so a finished task is not busy.
+      if(_commandTask?.IsCompleted == false)
         return new DefaultResponse { Response = EResponse.Invalid };
 
       _commandTask = Dalrotia.Optimizer.Core.Common.Library.TaskFactory.Start("ManualProductUpdateCheckCommand",
@@ -84,7 +84,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
     public DefaultResponse Install()
     {
-      if(_commandTask != null)
+      if(_commandTask?.IsCompleted == false)
         return new DefaultResponse { Response = EResponse.Invalid };
 
       _commandTask = Dalrotia.Optimizer.Core.Common.Library.TaskFactory.Start("ManualProductUpdateCheckCommand",
@@ -120,7 +120,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
     public DefaultResponse Download()
     {
-      if(_commandTask != null)
+      if(_commandTask?.IsCompleted == false)
         return new DefaultResponse { Response = EResponse.Invalid };
 
       _commandTask = Dalrotia.Optimizer.Core.Common.Library.TaskFactory.Start("ManualProductUpdateCheckCommand",
@@ -159,7 +159,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
     /// </summary>
     public ManualProductUpdateGetStatusResponse GetStatus()
     {
-      if(_commandTask != null)
+      if(_commandTask?.IsCompleted == false)
         return new ManualProductUpdateGetStatusResponse { Response = EResponse.Busy, Result = _lastResult };
       return new ManualProductUpdateGetStatusResponse { Response = EResponse.Success, Result = _lastResult };
     }
