@@ -190,34 +190,102 @@ public class WorkerJobsTests : IDisposable
         Assert.True(light != 0 && (light & ~all) == 0 && (Environment.ProcessorCount == 1 || light != all));
     }
 
+    // 128 as Program joins it (its InitContainer's registrations that the lists go through): the sensor reading the lists loads them
+    private static IKnowledgeBase Optimizer(UnityContainer rto)
+    {
+        rto.RegisterType<IEventTracing, EventTracing>(new ContainerControlledLifetimeManager());
+        rto.RegisterType<IKnowledgeBase, KnowledgeBase>(new ContainerControlledLifetimeManager());
+        rto.RegisterType<IRegistryBackend, RegistryBackend>(new ContainerControlledLifetimeManager());
+        rto.RegisterType<ISensor, UserInputSensor>("UserInputSensor", new ContainerControlledLifetimeManager()).Resolve<ISensor>("UserInputSensor");
+        return rto.Resolve<IKnowledgeBase>();
+    }
+
+    private IRealTimeOptimizerServiceHost RtoHost()
+    {
+        _container.Resolve<HostModule>().Initialize();
+        return _container.Resolve<IRealTimeOptimizerServiceHost>();
+    }
+
+    private static void AddToList(IRealTimeOptimizerServiceHost host, RealTimeOptimizerSettingsLists list, string name) => // with an icon: the shell's are not here
+        host.AddProcessesToSpecialListWithIcons(new RealTimeOptimizerSettingsAddProcessesToListWithIconsArgs { ListName = list, Processes = new List<RealTimeOptimizerSettingsListItem> { new RealTimeOptimizerSettingsListItem(name, new byte[1]) } });
+
+    private static void RemoveFromList(IRealTimeOptimizerServiceHost host, RealTimeOptimizerSettingsLists list, params string[] names) =>
+        host.RemoveProcessesFromSpecialList(new RealTimeOptimizerSettingsRemoveProcessesFromListArgs { ListName = list, Processes = names.ToList() });
+
+    // A running process of that name, as the process sensor adds a started one to the knowledge base.
+    private static ProcInfo Running(IKnowledgeBase kb, string name)
+    {
+        var pid = System.Diagnostics.Process.GetCurrentProcess().Id;
+        kb.AddProcInfo(new ProcInfo { ProcessName = name, ProcessId = pid });
+        return kb.GetProcInfo(pid);
+    }
+
     // 128 as Program joins it: a process the settings side adds to the host's exclude and always-boost lists is in the optimizer's lists
     [Fact]
     public void Real_time_optimizer_reads_the_users_process_lists()
     {
-        _container.Resolve<HostModule>().Initialize();
-        var host = _container.Resolve<IRealTimeOptimizerServiceHost>();
+        var host = RtoHost();
         var name = "ssw-" + Guid.NewGuid().ToString("N") + ".exe";
         var lists = new[] { RealTimeOptimizerSettingsLists.UserExcludeList, RealTimeOptimizerSettingsLists.AlwaysBoostList };
-        foreach (var list in lists) // with an icon: the shell's are not here
-            host.AddProcessesToSpecialListWithIcons(new RealTimeOptimizerSettingsAddProcessesToListWithIconsArgs { ListName = list, Processes = new List<RealTimeOptimizerSettingsListItem> { new RealTimeOptimizerSettingsListItem(name, new byte[1]) } });
+        foreach (var list in lists)
+            AddToList(host, list, name);
         using (var rto = new UnityContainer())
             try
             {
-                rto.RegisterType<IEventTracing, EventTracing>(new ContainerControlledLifetimeManager());
-                rto.RegisterType<IKnowledgeBase, KnowledgeBase>(new ContainerControlledLifetimeManager());
-                rto.RegisterType<IRegistryBackend, RegistryBackend>(new ContainerControlledLifetimeManager());
-                rto.RegisterType<ISensor, UserInputSensor>("UserInputSensor", new ContainerControlledLifetimeManager()).Resolve<ISensor>("UserInputSensor");
-                var flags = rto.Resolve<IKnowledgeBase>().GetRegistryFlagsLists();
+                var flags = Optimizer(rto).GetRegistryFlagsLists();
                 Assert.Contains(name, flags[Flags.Exclude]);
                 Assert.Contains(name, flags[Flags.AlwaysBoost]);
                 // added while it runs: the watcher of …\RTO\ takes up its list subkeys
-                host.AddProcessesToSpecialListWithIcons(new RealTimeOptimizerSettingsAddProcessesToListWithIconsArgs { ListName = lists[0], Processes = new List<RealTimeOptimizerSettingsListItem> { new RealTimeOptimizerSettingsListItem("late-" + name, new byte[1]) } });
+                AddToList(host, lists[0], "late-" + name);
                 Assert.True(SpinWait.SpinUntil(() => flags[Flags.Exclude].Contains("late-" + name), 30000));
             }
             finally
             {
                 foreach (var list in lists)
-                    host.RemoveProcessesFromSpecialList(new RealTimeOptimizerSettingsRemoveProcessesFromListArgs { ListName = list, Processes = new List<string> { name, "late-" + name } });
+                    RemoveFromList(host, list, name, "late-" + name);
+            }
+    }
+
+    // 128: a running process put on the always-throttle list carries that list's flag and is not excluded (which every strategy skips)
+    [Fact]
+    public void Real_time_optimizer_throttles_a_process_on_the_always_throttle_list()
+    {
+        var host = RtoHost();
+        var name = "ssw-" + Guid.NewGuid().ToString("N") + ".exe";
+        using (var rto = new UnityContainer())
+            try
+            {
+                var proc = Running(Optimizer(rto), name);
+                AddToList(host, RealTimeOptimizerSettingsLists.AlwaysThrottleList, name);
+                Assert.True(SpinWait.SpinUntil(() => proc.HasFlag(Flags.AlwaysThrottle), 30000));
+                Assert.False(proc.HasFlag(Flags.Exclude));
+            }
+            finally { RemoveFromList(host, RealTimeOptimizerSettingsLists.AlwaysThrottleList, name); }
+    }
+
+    // 128: a running process moved from one list to another in one reload carries only the new list's flag, and none once on no list
+    [Fact]
+    public void Real_time_optimizer_moves_a_process_between_the_users_lists()
+    {
+        var host = RtoHost();
+        var name = "ssw-" + Guid.NewGuid().ToString("N") + ".exe";
+        using (var rto = new UnityContainer())
+            try
+            {
+                var proc = Running(Optimizer(rto), name);
+                AddToList(host, RealTimeOptimizerSettingsLists.BoostNoThrottleList, name);
+                Assert.True(SpinWait.SpinUntil(() => proc.Flags == Flags.BoostNoThrottle, 30000));
+                // just after a reload, so the watcher's next look (a second on) takes up both changes at once
+                AddToList(host, RealTimeOptimizerSettingsLists.UserExcludeList, name);
+                RemoveFromList(host, RealTimeOptimizerSettingsLists.BoostNoThrottleList, name);
+                Assert.True(SpinWait.SpinUntil(() => proc.Flags == Flags.Exclude, 30000), proc.Flags.ToString());
+                RemoveFromList(host, RealTimeOptimizerSettingsLists.UserExcludeList, name);
+                Assert.True(SpinWait.SpinUntil(() => proc.Flags == Flags.None, 30000), proc.Flags.ToString());
+            }
+            finally
+            {
+                RemoveFromList(host, RealTimeOptimizerSettingsLists.BoostNoThrottleList, name);
+                RemoveFromList(host, RealTimeOptimizerSettingsLists.UserExcludeList, name);
             }
     }
 }

@@ -120,18 +120,17 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                 bool changedAnyFlag = false;
 
                 Flags flag = changesToProcesses[proc.ProcessName].Item1;
-                if (flag != Flags.StartBoost)
+                if (flag != Flags.None)
                 {
-                    // The || short-circuits: once changedAnyFlag is true, AddFlag is not called
-                    // again here.
-                    changedAnyFlag = changedAnyFlag || proc.AddFlag(flag);
+                    // The add and the remove below both run; a change by either one counts.
+                    changedAnyFlag |= proc.AddFlag(flag);
                 }
 
                 Flags except = changesToProcesses[proc.ProcessName].Item2;
-                if (except != Flags.StartBoost)
+                if (except != Flags.None)
                 {
-                    // As above, RemoveFlag runs only when the add did not already report a change.
-                    changedAnyFlag = changedAnyFlag || proc.RemoveFlag(except);
+                    // RemoveFlag runs even when the add above already changed a flag.
+                    changedAnyFlag |= proc.RemoveFlag(except);
                 }
 
                 if (changedAnyFlag)
@@ -149,10 +148,9 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
             {
                 if(!changesToProcesses.TryGetValue(name, out Tuple<Flags, Flags> changes))
                 {
-                    // A name seen for the first time starts from StartBoost in both slots rather
-                    // than None, so the None checks in ApplyFlagChangesToProcesses never skip an
-                    // entry built here.
-                    changes = new Tuple<Flags, Flags>(Flags.StartBoost, Flags.StartBoost);
+                    // A name seen for the first time starts from None in both slots; the None
+                    // checks in ApplyFlagChangesToProcesses skip a slot that no list changed.
+                    changes = new Tuple<Flags, Flags>(Flags.None, Flags.None);
                 }
 
                 changesToProcesses[name] = new Tuple<Flags, Flags>(changes.Item1 | flag, changes.Item2);
@@ -166,7 +164,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
             {
                 if (!changesToProcesses.TryGetValue(name, out Tuple<Flags, Flags> changes))
                 {
-                    changes = new Tuple<Flags, Flags>(Flags.StartBoost, Flags.StartBoost);
+                    changes = new Tuple<Flags, Flags>(Flags.None, Flags.None);
                 }
 
                 changesToProcesses[name] = new Tuple<Flags, Flags>(changes.Item1, changes.Item2 | flag);

@@ -10,10 +10,11 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
     [Flags]
     public enum Flags
     {
-        StartBoost = 0,
+        None = 0,
+        StartBoost = 8,
         Exclude = 1,
         AlwaysBoost = 2,
-        AlwaysThrottle = 3,
+        AlwaysThrottle = 16,
         BoostNoThrottle = 4
     }
 
