@@ -35,7 +35,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Done = Ok,
         Accepted = Ok,
         IN_PROGRESS = InProgress,
-        Running = InProgress,
+        Running = Busy,
         RUNNING = InProgress,
         BUSY_TRY_LATER = InProgress,
         Fail = Error,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
@@ -6,9 +7,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Dalrotia.Optimizer.Infrastructure.Database;
+using Dalrotia.Optimizer.Infrastructure.Database.SQLite;
 using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.DigitalTraces;
+using Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using Xunit;
@@ -52,6 +55,55 @@ namespace Dalrotia.PrivacyPal.Tests
             {
                 con.Open();
                 return (long)new SQLiteCommand("SELECT COUNT(*) FROM " + table, con).ExecuteScalar();
+            }
+        }
+
+        // The pipe between the UI's proxies (046) and this host, in-process: each request goes to the host's service as
+        // HostPipeServiceBase.MessageReceived hands it on (method by name on the contract's interfaces), through the pipe's JSON.
+        private sealed class Pipe : IClientCommunicationService
+        {
+            public IUnityContainer Host;
+            public readonly ConcurrentQueue<EResponse> Answers = new ConcurrentQueue<EResponse>();
+            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
+            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
+            public bool IsConnected() => true;
+            public T SendRequest<T>(Type type, MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
+            {
+                arguments.Method = method.Name;
+                var target = type.GetInterfaces().Select(i => i.GetMethod(method.Name)).FirstOrDefault(m => m != null) ?? type.GetMethod(method.Name);
+                var answer = (DefaultResponse)target.Invoke(Host.Resolve(type), new object[] { arguments.CreateXml().Wrap().Message });
+                Answers.Enqueue(answer.Response);
+                return answer.CreateXml().CreateResponse<T>();
+            }
+        }
+
+        // Issue 59 item 3: after a scan that found 3 Application usage traces, the scanning page asks the summary through its
+        // proxy while the host is still counting (its database connection held, the lock its own queries take); the proxy
+        // waits out the host's Busy answers and hands on the count.
+        [Fact]
+        public void TracesSummaryAskedWhileTheHostCountsGivesTheCount()
+        {
+            var recent = Directory.CreateDirectory(Path.Combine(_dir, "Roaming", "Microsoft", "Windows", "Recent")).FullName;
+            foreach (var name in new[] { "a.txt", "b.txt", "c.txt" })
+                File.WriteAllText(Path.Combine(recent, name), name);
+            _container.Resolve<IDigitalTracesCommand>("explorerhistoryscanner").Execute(_session);
+
+            var pipe = new Pipe { Host = _container };
+            using (var ui = new UnityContainer())
+            {
+                ui.Resolve<Core.Client.Module>().Initialize();
+                ui.RegisterInstance<IClientCommunicationService>(pipe);
+                var items = ui.Resolve<ICleanerItemsServiceClient>();
+                var summaries = new BlockingCollection<CleanerItemsSummaryResponse>();
+                items.OnItemsSummary += (sender, summary) => summaries.Add(summary);
+
+                lock (((DatabaseBackendSQLite)_container.Resolve<IDatabaseBackend>()).Connection)
+                {
+                    Assert.Equal(EResponse.Success, items.QueryItemsSummary(new CleanerGetResultItemsArgs { Cleaner = MasterScannerScanner.ApplicationUsage }).Response);
+                    Assert.True(SpinWait.SpinUntil(() => pipe.Answers.Contains(EResponse.Busy), 30000));
+                }
+                Assert.True(summaries.TryTake(out var got, 30000));
+                Assert.Equal(3, got.ItemsCount);
             }
         }
 
