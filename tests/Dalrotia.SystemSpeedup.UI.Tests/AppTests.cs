@@ -254,7 +254,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             db.DatabaseName = System.IO.Path.Combine(dir, "brain.sqlite");
             db.Initialize();
             host.Resolve<Core.Host.Services.Module>().Initialize();
-            _c.RegisterInstance<IClientCommunicationService>(new HostLoopback(host));
+            _c.RegisterInstance<IClientCommunicationService>(new Loopback(host));
             _c.RegisterType<IMessageBox, Views.MessageBoxService>(new ContainerControlledLifetimeManager());
             _c.RegisterType<object, DefragmenterMainViewModel>("DefragmenterMainViewModel", new ContainerControlledLifetimeManager());
             return host;
@@ -277,22 +277,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 Dispatcher.PushFrame(frame);
                 return defragmenter.ActivePage is TPage;
             }, 10000));
-        }
-
-        /// <summary>The pipe to the host program in-process: each request goes to the host's own service by its method's name.</summary>
-        private class HostLoopback : IClientCommunicationService
-        {
-            private readonly IUnityContainer _host;
-            public HostLoopback(IUnityContainer host) { _host = host; }
-            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
-            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
-            public bool IsConnected() => true;
-            public T SendRequest<T>(System.Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
-            {
-                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
-                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
-                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
-            }
         }
 
         private class DefragmenterDone { }

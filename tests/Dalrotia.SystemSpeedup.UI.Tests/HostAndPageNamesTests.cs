@@ -239,22 +239,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.Contains((IEnumerable<SettingsParameterDiveListItemInfo>)drives.Drives, d => d.Letter == "/");
         }
 
-        /// <summary>The pipe to the host in-process: each request goes to the host's own service by its method's name.</summary>
-        private class Loopback : IClientCommunicationService
-        {
-            private readonly IUnityContainer _host;
-            public Loopback(IUnityContainer host) { _host = host; }
-            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
-            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
-            public bool IsConnected() => true;
-            public T SendRequest<T>(Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
-            {
-                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
-                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
-                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
-            }
-        }
-
         /// <summary>The licence answer of a paid product (the tests begin behind the licence checks).</summary>
         private class Licensed : ILicenseServiceHost
         {

@@ -50,24 +50,6 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
 
         private string HostValue(string key) => _host.Resolve<ISettingsServiceHost>().GetValue(new SettingsGetArgs { Section = SettingsSections.Scanner, Key = key, Default = "" }).Value;
 
-        /// <summary>The pipe to the host in-process; the proxy's writes (sent in the background) wait while Hold is reset.</summary>
-        private class Loopback : IClientCommunicationService
-        {
-            private readonly IUnityContainer _host;
-            public readonly ManualResetEventSlim Hold = new ManualResetEventSlim(true);
-            public Loopback(IUnityContainer host) { _host = host; }
-            public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
-            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
-            public bool IsConnected() => true;
-            public T SendRequest<T>(Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
-            {
-                if (method.Name == "SetValue") Hold.Wait(10000);
-                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
-                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
-                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
-            }
-        }
-
         [Fact] // tick "skip items created within", then type the days: the host holds the tick and the days (the tab's refresh read the host before the tick arrived)
         public void Ticking_the_box_then_typing_the_days_keeps_both()
         {
@@ -87,6 +69,24 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.True(SpinWait.SpinUntil(() => HostValue(ScannerKeys.SkipCreatedWithin) == "7", 10000));
             Thread.Sleep(300); // any other write of the row arrives too
             Assert.Equal("1", HostValue(ScannerKeys.SkipCreatedWithinEnabled));
+        }
+    }
+
+    /// <summary>The UI's pipe to the host in-process: each request goes to the host's own service by its method's name; the proxy's writes (sent in the background) wait while Hold is reset.</summary>
+    internal class Loopback : IClientCommunicationService
+    {
+        private readonly IUnityContainer _host;
+        public readonly ManualResetEventSlim Hold = new ManualResetEventSlim(true);
+        public Loopback(IUnityContainer host) { _host = host; }
+        public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
+        public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
+        public bool IsConnected() => true;
+        public T SendRequest<T>(Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
+        {
+            if (method.Name == "SetValue") Hold.Wait(10000);
+            var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
+            var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+            return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
         }
     }
 }
