@@ -104,8 +104,14 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
             }
             // The argument is tried as a PopupDialogType first, then as a FeatureUsedFeature. A
             // failed TryParse leaves _popupDialog at its default value, and numeric strings parse
-            // even if the enum does not name them.
-            if (!Enum.TryParse(commandLineArgs[1], out _popupDialog)
+            // even if the enum does not name them. The host names its popups after their windows:
+            // those are read as the types the dialog managers show.
+            if (!Enum.TryParse(commandLineArgs[1] switch
+                {
+                    "BootTimeWindow" => nameof(PopupDialogType.SystemBootTime), "StartupGuardWindow" => nameof(PopupDialogType.StartupGuard),
+                    "IssuesWindow" => nameof(PopupDialogType.SystemIssues), "RestartsWindowCountdown" or "RestartsWindowPrepare" => nameof(PopupDialogType.Restarts),
+                    _ => commandLineArgs[1]
+                }, out _popupDialog)
                 && !Enum.TryParse(commandLineArgs[1], out _featureUsed))
             {
                 Log.Error(LogModule.Ui, "Unsupported command line parameters");
@@ -263,7 +269,7 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
         /// <summary>
         /// Maps a popup type to its registry subkey under GlobalDefinitions.RegKey, its value name,
         /// and the default used when the value is absent. A stored 0 disables the popup, so
-        /// FreePerformanceUnderMonitoring is off unless set, while the other two are on unless
+        /// FreePerformanceUnderMonitoring is off unless set, while the others are on unless
         /// cleared. Unlisted types return null and have no opt-out.
         /// </summary>
         private Tuple<string, string, string> GetPopupSettingLocation()
@@ -275,6 +281,7 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
                 case PopupDialogType.DriversProtectUnderMonitoring:
                     return Tuple.Create("BootOptimizer", "StartupGuardNotifications", "1");
                 case PopupDialogType.SystemScanComplete:
+                case PopupDialogType.SystemIssues: // the issues popup (its "do not show again" too)
                     return Tuple.Create("SystemCare", "ShowCleanupResults", "1");
             }
             return null;

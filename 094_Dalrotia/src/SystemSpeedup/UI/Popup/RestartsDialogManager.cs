@@ -138,8 +138,8 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
 
             try
             {
-                // The countdown starts only when the first argument names the Restarts popup type.
-                activateRestartTimer  = PopupDialogType.Restarts == (PopupDialogType) Enum.Parse(typeof(PopupDialogType), args[1]);
+                // The countdown starts only when the host asks for it (RestartsWindowCountdown, not RestartsWindowPrepare).
+                activateRestartTimer  = args[1] == "RestartsWindowCountdown";
                 _numberOfRestarts     = Convert.ToInt32(args[2]);
                 _restartsLeft         = Convert.ToInt32(args[3]);
                 _secondsLeft          = Convert.ToInt32(args[4]);
