@@ -205,11 +205,11 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 _container.RegisterType<object, BootTimeWindowViewModel>(typeof (BootTimeWindowViewModel).Name,
                                                                          new ContainerControlledLifetimeManager());
 
-                _container.RegisterType<IShow, BootOptimizerPopup>(typeof (BootOptimizerPopup).Name,
-                    new ContainerControlledLifetimeManager(), new InjectionConstructor(BootOptimizerPopupType.BootTime));
+                _container.RegisterType<IShow, BootOptimizerPopup>(PopupDialogType.SystemBootTime.ToString(),
+                    new ContainerControlledLifetimeManager(), new InjectionConstructor(BootOptimizerPopupType.BootTimeWindow));
 
                 // in this case we will get the BootTimeView instance, since each time we will need it is a singleton
-                _bootOptimizerPopup = _container.Resolve<BootOptimizerPopup>(typeof (BootOptimizerPopup).Name);
+                _bootOptimizerPopup = _container.Resolve<BootOptimizerPopup>(PopupDialogType.SystemBootTime.ToString());
                 _bootOptimizerPopup.Container = _container;
                 // Clearing the field lets the startup guard loop show its popup again once this
                 // one closes.
@@ -302,12 +302,12 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 _container.RegisterType<object, StartupGuardWindowViewModel>(typeof (StartupGuardWindowViewModel).Name,
                                                                              new ContainerControlledLifetimeManager());
 
-                _container.RegisterType<IShow, BootOptimizerPopup>(typeof (BootOptimizerPopup).Name,
+                _container.RegisterType<IShow, BootOptimizerPopup>(PopupDialogType.StartupGuard.ToString(),
                     new ContainerControlledLifetimeManager(),
-                    new InjectionConstructor(BootOptimizerPopupType.StartupGuard));
+                    new InjectionConstructor(BootOptimizerPopupType.StartupGuardWindow));
 
                 // in this case we will get the BootTimeView instance, since each time we will need it is a singleton
-                _bootOptimizerPopup = _container.Resolve<BootOptimizerPopup>(typeof (BootOptimizerPopup).Name);
+                _bootOptimizerPopup = _container.Resolve<BootOptimizerPopup>(PopupDialogType.StartupGuard.ToString());
                 _bootOptimizerPopup.Container = _container;
                 _bootOptimizerPopup.Closed += (sender, args) =>
                 {

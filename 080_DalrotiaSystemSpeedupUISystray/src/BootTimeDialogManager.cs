@@ -72,10 +72,10 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
                 // Registrations are container-controlled singletons, so every dialog reuses the
                 // same window and view model.
                 _container.RegisterType<object, BootTimeWindowViewModel>(typeof(BootTimeWindowViewModel).Name, new ContainerControlledLifetimeManager());
-                _container.RegisterType<IShow, PopupDialog>(PopupDialogType.BootTime.ToString(),
+                _container.RegisterType<IShow, PopupDialog>(PopupDialogType.SystemBootTime.ToString(),
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(PopupDialogType.BootTime));
-                var window = _container.Resolve<PopupDialog>(PopupDialogType.BootTime.ToString());
+                var window = _container.Resolve<PopupDialog>(PopupDialogType.SystemBootTime.ToString());
                 var vmBootTime = _container.Resolve<BootTimeWindowViewModel>(typeof(BootTimeWindowViewModel).Name);
                 // (The popup view model (140) keeps "do not show again" itself: no InitDontShow.)
 

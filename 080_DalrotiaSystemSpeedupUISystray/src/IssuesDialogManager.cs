@@ -28,7 +28,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
         public IssuesDialogManager(IUnityContainer container) : base(container)
         {
-            Type = PopupDialogType.IssuesTray;
+            Type = PopupDialogType.SystemIssues;
             SettingSectionName = SettingsSections.SystemCare;
             SettingName = SystemCareKeys.ShowCleanupResults;
             SettingDefault = Defaults.ShowCleanupResults;

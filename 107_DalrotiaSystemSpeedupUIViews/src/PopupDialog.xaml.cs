@@ -71,32 +71,32 @@ namespace Dalrotia.SystemSpeedup.UI.Views
             :
         this()
         {
-            // Container resolves the view model by this name. For example, BootTimePopup resolves
-            // "BootTimePopupViewModel".
+            // The Container setter resolves the view model by the window this type names. For
+            // example, SystemBootTime resolves "BootTimeWindowViewModel".
             _popupType = popupType;
             // Every view starts Collapsed in XAML, and only the one matching the type is made
             // visible. A type not listed here leaves row 0 empty.
             switch (_popupType)
             {
-                case PopupDialogType.BootTimePopup:
+                case PopupDialogType.BootTimePopup: case PopupDialogType.BootTime: case PopupDialogType.SystemBootTime:
                     BootTimeView.Visibility = Visibility.Visible;
                     break;
 
-                case PopupDialogType.StartupGuardPopup:
+                case PopupDialogType.StartupGuardPopup: case PopupDialogType.StartupGuard:
                     StartupGuardView.Visibility = Visibility.Visible;
                     break;
 
-                case PopupDialogType.JunkAndIssuesPopup:
+                case PopupDialogType.JunkAndIssuesPopup: case PopupDialogType.SystemIssues:
                     JunkAndIssuesView.Visibility = Visibility.Visible;
                     break;
 
-                case PopupDialogType.RestartsCounterPopup:
+                case PopupDialogType.RestartsCounterPopup: case PopupDialogType.Restarts:
                     RestartsView.Visibility = Visibility.Visible;
                     btnAction.Style = FindResource("TransparentOptimizerButton") as Style;
                     btnAction.FontSize = 16.0;
                     btnAction.Padding = new Thickness(0.0, 2.0, 0.0, 0.0);
                     break;
-                case PopupDialogType.LicenseExpiredPopup:
+                case PopupDialogType.LicenseExpiredPopup: case PopupDialogType.LicenseExpired:
                     LicenseExpiredView.Visibility = Visibility.Visible;
                     // The licence view gets a fixed 194-unit row instead of the Auto height in
                     // XAML.
@@ -192,7 +192,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views
         {
             // The popup type must already be set when this runs. The default constructor leaves it
             // at the enum's default value.
-            set { DataContext = value.Resolve<object>(_popupType + "ViewModel"); }
+            set { DataContext = value.Resolve<object>((_popupType == PopupDialogType.SystemBootTime ? "BootTime" : _popupType == PopupDialogType.SystemIssues ? "Issues" : _popupType.ToString()) + "WindowViewModel"); }
         }
 
         public void SetOwner(object owner)

@@ -28,7 +28,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
         protected override PopupDialogType GetPopupDialogType()
         {
-            return PopupDialogType.stdPopup_OneWildButton;
+            return PopupDialogType.SystemIssues;
         }
 
         public string Name => "IssuesPopup";

@@ -121,13 +121,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
     using System.Collections.Generic;
     using Dalrotia.SystemSpeedup.UI.Common;
 
-    /// <summary>The boot-time popup (the popup exe's BootTime, the tray's boot-time dialog): the last boot's
+    /// <summary>The boot-time popup (the popup exe's SystemBootTime, the tray's boot-time dialog): the last boot's
     /// time in seconds against the last optimized one and the range seen so far.</summary>
     public class BootTimeWindowViewModel : PopupBaseViewModel
     {
         private readonly List<PopupTextItem> _popupTextItems = new List<PopupTextItem> { CreateGlaringTextItem(), CreateNormalTextItem() };
 
-        protected override PopupDialogType GetPopupDialogType() => PopupDialogType.BootTime;
+        protected override PopupDialogType GetPopupDialogType() => PopupDialogType.SystemBootTime;
 
         public string Name => "BootTimePopup";
 
