@@ -12,15 +12,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Checked = 1,
         DefaultValue,
         ItemsCount,
-        ItemsCheckedCount,
-
-        // Added: members the code uses that the enum lacked
-        Category,
-        CheckedEx,
-        DiskSpaceToClean,
-        EntriesToClean,
-        ItemCheckedCount,
-        ItemCount
+        ItemsCheckedCount
     };
 
     /// <summary>

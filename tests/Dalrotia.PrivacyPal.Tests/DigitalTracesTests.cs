@@ -12,6 +12,8 @@ using Dalrotia.PrivacyPal.Core.CommonUtils;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.DigitalTraces;
 using Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes;
+using Dalrotia.PrivacyPal.UI.Common;
+using Dalrotia.PrivacyPal.UI.ViewModels;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Unity;
 using Xunit;
@@ -154,6 +156,53 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.True(SpinWait.SpinUntil(() => scanner.GetStatus().Response != EResponse.InProgress, 60000));
             Assert.Equal(EResponse.Done, cleaner.StartClean(new MasterCleanerStartCleanArgs { SessionId = _session, Cleaners = usage }).Response);
             Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response != EResponse.InProgress, 60000));
+        }
+
+        // Issue 63: a Windows history scan finds 2 files in %appdata%'s Recent folder and 1 in %localappdata%'s, two
+        // categories of Application usage. The traces page's Edit hands the cleaner to the categories page and shows it;
+        // the rows it makes of the answer its proxy gets carry each category's name and counts, and opening a row hands
+        // that category to the details page, whose query lists the category's items. Under Mono the pages' own answer
+        // handlers can't run (the Dispatcher has no Invoke(Action); the details page holds a WPF CollectionViewSource), so
+        // the test takes the answers from the proxy and makes the rows with the categories page's ToCategoryInfo.
+        [Fact]
+        public void TracesCategoriesPageListsEachCategoryAndOpensIt()
+        {
+            File.AppendAllText(SessionFile, "localappdata=" + Path.Combine(_dir, "Local") + "\n");
+            foreach (var file in new[] { @"Roaming\a.lnk", @"Roaming\b.lnk", @"Local\c.lnk" })
+            {
+                var path = Path.Combine(_dir, Path.GetDirectoryName(file), "Microsoft", "Windows", "Recent", Path.GetFileName(file));
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, file);
+            }
+            Assert.True(_container.Resolve<IDigitalTracesCommand>("windowshistoryscanner").Execute(_session));
+
+            using (var ui = new UnityContainer())
+            {
+                ui.Resolve<Core.Client.Module>().Initialize();
+                ui.RegisterInstance<IClientCommunicationService>(new Pipe { Host = _container });
+                ui.RegisterType<object, MainWindowViewModel>(nameof(MainWindowViewModel), new ContainerControlledLifetimeManager());
+                var service = ui.Resolve<ICleanerItemsServiceClient>();
+                var answers = new BlockingCollection<CleanerCategoriesResponse>();
+                var items = new BlockingCollection<CleanerItemsResponse>();
+                service.OnResultCategories += (sender, answer) => answers.Add(answer);
+                service.OnResultItems += (sender, answer) => items.Add(answer);
+                Messenger.Default.Register<TracesShowDetailsInitializeMessage>(this, m => service.QueryResultItems(new CleanerCategoryArgs { Cleaner = m.Cleaner, Category = m.Category }));
+
+                var page = ui.Resolve<DigitalTracesCategoriesViewModel>();
+                Messenger.Default.Send(new TracesShowCategoriesInitializeMessage { Cleaner = MasterScannerScanner.ApplicationUsage });
+                page.OnShowView();
+                Assert.True(answers.TryTake(out var categories, 30000));
+                var toRow = typeof(DigitalTracesCategoriesViewModel).GetMethod("ToCategoryInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+                var rows = categories.Categories.Select(c => (CategoryInfo)toRow.Invoke(page, new object[] { c })).OrderBy(r => r.Category).ToList();
+                Assert.Equal(new[] { "cat_Files_Folders_MRU", "cat_Internet_History" }, rows.Select(r => r.Category));
+                Assert.Equal(new[] { 2L, 1L }, rows.Select(r => r.TotalCount));
+                Assert.Equal(new[] { 2L, 1L }, rows.Select(r => r.CheckedCount));
+                Assert.All(rows, r => Assert.True(r.IsChecked));
+
+                page.OpenDetailsCommand.Execute(rows[0]);
+                Assert.True(items.TryTake(out var shown, 30000));
+                Assert.Equal(new object[] { "a.lnk", "b.lnk" }, shown.Items.Select(i => i.Dictionary.Single(d => d.Key == "ItemName").Value).OrderBy(n => n));
+            }
         }
     }
 }

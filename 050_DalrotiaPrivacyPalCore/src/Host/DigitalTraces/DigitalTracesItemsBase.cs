@@ -115,9 +115,9 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         /// <summary>
         /// Maps one row of the GROUP BY query. Column keys such as "SUM(Checked)" must match the
-        /// select list text exactly. CheckedEx is true when at least one item in the category is
-        /// checked. For example, with 5 items and 2 checked, ItemCount is 5, ItemCheckedCount is 2
-        /// and CheckedEx is true.
+        /// select list text exactly. Checked is true when at least one item in the category is
+        /// checked. For example, with 5 items and 2 checked, ItemsCount is 5, ItemsCheckedCount is 2
+        /// and Checked is true.
         /// </summary>
         protected virtual DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
         {
@@ -127,23 +127,23 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                                     {
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.Category.ToString(),
+                                            Key = CleanerCategoryItems.CategoryName.ToString(),
                                             Value = item[CleanerResultTableBaseColumn.Category.ToString()]
                                         },
 
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.CheckedEx.ToString(),
+                                            Key = CleanerCategoryItems.Checked.ToString(),
                                             Value = TableHelper.ToLong(item["SUM(Checked)"], 0) > 0
                                         },
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.ItemCount.ToString(),
+                                            Key = CleanerCategoryItems.ItemsCount.ToString(),
                                             Value = TableHelper.ToLong(item["COUNT(Category)"], 0)
                                         },
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.ItemCheckedCount.ToString(),
+                                            Key = CleanerCategoryItems.ItemsCheckedCount.ToString(),
                                             Value = TableHelper.ToLong(item["SUM(Checked)"], 0)
                                         }
                                     }

@@ -150,22 +150,22 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
                                     {
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.Category.ToString(),
+                                            Key = CleanerCategoryItems.CategoryName.ToString(),
                                             Value = item[CleanerResultTableBaseColumn.Category.ToString()]
                                         },
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.CheckedEx.ToString(),
+                                            Key = CleanerCategoryItems.Checked.ToString(),
                                             Value = TableHelper.ToLong(item["SUM(Checked)"], 0) > 0
                                         },
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.ItemCount.ToString(),
+                                            Key = CleanerCategoryItems.ItemsCount.ToString(),
                                             Value = TableHelper.ToLong(item["COUNT(Category)"], 0)
                                         },
                                         new DictionaryResponseItem
                                         {
-                                            Key = CleanerCategoryItems.ItemCheckedCount.ToString(),
+                                            Key = CleanerCategoryItems.ItemsCheckedCount.ToString(),
                                             Value = TableHelper.ToLong(item["SUM(Checked)"], 0)
                                         },
                                         new DictionaryResponseItem

@@ -94,8 +94,8 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         /// <summary>
         /// Column names must match the aliases made by the SELECT in QueryResultCategories. With 5
-        /// rows in a category and 2 checked, the output is Checked=true, DiskSpaceToClean=5 and
-        /// EntriesToClean=2. DiskSpaceToClean carries a row count here, not a size.
+        /// rows in a category and 2 checked, the output is Checked=true, ItemsCount=5 and
+        /// ItemsCheckedCount=2.
         /// </summary>
         protected override DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
         {
@@ -103,10 +103,10 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.CategoryName.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.Checked.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L) > 0 },
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.DiskSpaceToClean.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.EntriesToClean.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.ItemsCount.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.ItemsCheckedCount.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}
                 }
             };
         }

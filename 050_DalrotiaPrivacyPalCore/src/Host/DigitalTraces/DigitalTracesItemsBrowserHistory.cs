@@ -92,7 +92,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
 
         /// <summary>
         /// The Checked value is true when at least one row in the category is checked.
-        /// DiskSpaceToClean holds the row count, and EntriesToClean holds the number of checked
+        /// ItemsCount holds the row count, and ItemsCheckedCount holds the number of checked
         /// rows.
         /// </summary>
         protected override DictionaryResponse OnQueryCategoryItem(DatabaseBackendExecuteResultItem item)
@@ -101,10 +101,10 @@ namespace Dalrotia.PrivacyPal.Core.Host.DigitalTraces
             {
                 Dictionary = new System.Collections.Generic.List<DictionaryResponseItem>
                 {
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.Category.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.CategoryName.ToString(), Value = item[CleanerResultTableBaseColumn.Category.ToString()] },
                     new DictionaryResponseItem { Key = CleanerCategoryItems.Checked.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L) > 0 },
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.DiskSpaceToClean.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
-                    new DictionaryResponseItem { Key = CleanerCategoryItems.EntriesToClean.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.ItemsCount.ToString(), Value = TableHelper.ToLong(item["COUNT(Category)"], 0L) },
+                    new DictionaryResponseItem { Key = CleanerCategoryItems.ItemsCheckedCount.ToString(), Value = TableHelper.ToLong(item["SUM(Checked)"], 0L)}
                 }
             };
         }
