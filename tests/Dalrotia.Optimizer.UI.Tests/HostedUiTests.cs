@@ -30,16 +30,22 @@ namespace Dalrotia.Optimizer.UI.Tests
         public event Action<Type, string> Sent;
         public event Action<Message> Received;
 
+        private readonly object _sendLock = new object();
+
+        /// <summary>One request at a time, as 025's pipe client sends them (its _sendLock).</summary>
         public T SendRequest<T>(Type type, string registrationName, MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
         {
-            arguments.Method = method.Name;
-            var message = arguments.CreateXml().Wrap().Message;
-            Received?.Invoke(message);
-            var service = Host.Resolve(type, registrationName);
-            var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
-            var answer = (Message)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { message });
-            Sent?.Invoke(type, method.Name);
-            return answer.CreateXml().CreateResponse<T>();
+            lock (_sendLock)
+            {
+                arguments.Method = method.Name;
+                var message = arguments.CreateXml().Wrap().Message;
+                Received?.Invoke(message);
+                var service = Host.Resolve(type, registrationName);
+                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+                var answer = (Message)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { message });
+                Sent?.Invoke(type, method.Name);
+                return answer.CreateXml().CreateResponse<T>();
+            }
         }
     }
 

@@ -77,16 +77,20 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
     {
         private readonly IUnityContainer _host;
         public readonly ManualResetEventSlim Hold = new ManualResetEventSlim(true);
+        private readonly object _sendLock = new object();
         public Loopback(IUnityContainer host) { _host = host; }
         public DefaultResponse Connect(string hostServicePipeName) => new DefaultResponse { Response = EResponse.Success };
         public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Success };
         public bool IsConnected() => true;
         public T SendRequest<T>(Type type, string registrationName, System.Reflection.MethodBase method, DefaultArgs arguments) where T : DefaultResponse, new()
         {
-            if (method.Name == "SetValue") Hold.Wait(10000);
-            var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
-            var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
-            return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
+            if (method.Name == "SetValue") Hold.Wait(10000); // before the lock: a held write has not started yet
+            lock (_sendLock) // one request at a time, as 127's pipe client sends them
+            {
+                var service = _host.Resolve(type, string.IsNullOrEmpty(registrationName) ? null : registrationName);
+                var target = type.GetInterfaces().Concat(new[] { type }).Select(i => i.GetMethod(method.Name)).First(m => m != null);
+                return (T)target.Invoke(service, target.GetParameters().Length == 0 ? null : new object[] { arguments });
+            }
         }
     }
 }
