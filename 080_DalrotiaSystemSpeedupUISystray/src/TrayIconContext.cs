@@ -42,12 +42,10 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
       private readonly PopupDispatcher _popupDispatcher;
 
-      // Added: the balloon notifications, the automatic product update and the boot optimizer popups.
+      // Added: the balloon notifications and the automatic product update.
       private readonly NotificationFetcher _notificationFetcher;
 
       private readonly ProductUpdater _productUpdater;
-
-      private BootOptimizerPopupManager _bootOptimizerPopupManager;
 
       #endregion
 
@@ -100,8 +98,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
             {
                _productUpdater.Start();
             }
-            // Created on the UI thread: its popups are shown through this thread's dispatcher.
-            _bootOptimizerPopupManager = new BootOptimizerPopupManager(_container);
 
             Log.Verbose(LogModule.SpeedupTray, "Starting background tasks");
             MigrateBootOptimizer();
@@ -181,10 +177,6 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
             _licenseWatcher.Stop();
             _notificationFetcher.Stop();
             _productUpdater.Stop();
-            if (_bootOptimizerPopupManager != null)
-            {
-               _bootOptimizerPopupManager.Stop();
-            }
 
             Log.Verbose(LogModule.SpeedupTray, "Stopping and closing popup dialogs");
             _popupDispatcher.Stop();

@@ -31,6 +31,6 @@ namespace Dalrotia.SystemSpeedup.UI.Views
 
 namespace Dalrotia.SystemSpeedup.UI.Views
 {
-    /// <summary>What the boot optimizer's popup window shows (the tray's BootOptimizerPopupManager picks it).</summary>
+    /// <summary>What the boot optimizer's popup window shows (080's BootOptimizerPopupManager picks it).</summary>
     public enum BootOptimizerPopupType { BootTime, BootTimeWindow, StartupGuard, StartupGuardWindow }
 }

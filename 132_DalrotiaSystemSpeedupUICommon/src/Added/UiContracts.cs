@@ -10,9 +10,9 @@ namespace Dalrotia.SystemSpeedup.UI.Common
     /// <summary>The popups by name; the popup exe takes one as argv[1]. Bits 16-27 carry an application specialization.</summary>
     public enum PopupDialogType
     {
-        None = 0, BootTime, BootTimePopup, SystemBootTime, StartupGuard, StartupGuardPopup, Issues, IssuesTray, SystemIssues,
-        JunkAndIssuesPopup, Restarts, RestartsCounterPopup, License, LicenseExpired, LicenseExpiredPopup, Incompatible,
-        IncompatibleProductAlert, BootOptimizerResult, OneMinTutorialTip, SystemScanComplete, stdPopup, stdPopup_OneWildButton,
+        None = 0, BootTime, BootTimePopup, SystemBootTime, StartupGuard, StartupGuardPopup, Issues, SystemIssues,
+        JunkAndIssuesPopup, Restarts, RestartsCounterPopup, LicenseExpired, LicenseExpiredPopup, Incompatible,
+        IncompatibleProductAlert, BootOptimizerResult, OneMinTutorialTip, SystemScanComplete,
         FreePerformanceUnderMonitoring = 0x00010000, DriversProtectUnderMonitoring = 0x00020000,
         DriversProtectRestartRequired = 0x00040000, AutomaticLevelRecommendation = 0x00080000
     }

@@ -106,12 +106,24 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
             // failed TryParse leaves _popupDialog at its default value, and numeric strings parse
             // even if the enum does not name them. The host names its popups after their windows:
             // those are read as the types the dialog managers show.
-            if (!Enum.TryParse(commandLineArgs[1] switch
-                {
-                    "BootTimeWindow" => nameof(PopupDialogType.SystemBootTime), "StartupGuardWindow" => nameof(PopupDialogType.StartupGuard),
-                    "IssuesWindow" => nameof(PopupDialogType.SystemIssues), "RestartsWindowCountdown" or "RestartsWindowPrepare" => nameof(PopupDialogType.Restarts),
-                    _ => commandLineArgs[1]
-                }, out _popupDialog)
+            string popupName = commandLineArgs[1];
+            switch (popupName)
+            {
+                case "BootTimeWindow":
+                    popupName = PopupDialogType.SystemBootTime.ToString();
+                    break;
+                case "StartupGuardWindow":
+                    popupName = PopupDialogType.StartupGuard.ToString();
+                    break;
+                case "IssuesWindow":
+                    popupName = PopupDialogType.SystemIssues.ToString();
+                    break;
+                case "RestartsWindowCountdown":
+                case "RestartsWindowPrepare":
+                    popupName = PopupDialogType.Restarts.ToString();
+                    break;
+            }
+            if (!Enum.TryParse(popupName, out _popupDialog)
                 && !Enum.TryParse(commandLineArgs[1], out _featureUsed))
             {
                 Log.Error(LogModule.Ui, "Unsupported command line parameters");
@@ -281,8 +293,12 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
                 case PopupDialogType.DriversProtectUnderMonitoring:
                     return Tuple.Create("BootOptimizer", "StartupGuardNotifications", "1");
                 case PopupDialogType.SystemScanComplete:
-                case PopupDialogType.SystemIssues: // the issues popup (its "do not show again" too)
                     return Tuple.Create("SystemCare", "ShowCleanupResults", "1");
+                case PopupDialogType.SystemIssues:
+                    // The cleanup result ("IssuesWindow 1 ...") and its "do not show again"; the scan's
+                    // reminder ("IssuesWindow 0 ...") has no opt-out.
+                    return Environment.GetCommandLineArgs().ElementAtOrDefault(2) == "0"
+                        ? null : Tuple.Create("SystemCare", "ShowCleanupResults", "1");
             }
             return null;
         }
