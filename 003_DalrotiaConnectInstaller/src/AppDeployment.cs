@@ -81,6 +81,7 @@ namespace Dalrotia.Connect.Installer
             // Resets the stop guard so a retry can raise its ending event again.
             started = true;
             this.stopped = false;
+            this.LastDeploymentError = null;
             appDeploymentTracker.TrackDeployStarted(this.ProductInfo.Prototype);
             // An installed app ends as Skipped without asking for rights or downloading.
             if (this.ProductInfo.IsInstalled())
