@@ -30,8 +30,8 @@ namespace Dalrotia.Connect.Installer
 			// Try to parse the string, on success result, on error default value is passed
 			BundleId result;
 			// TryParse also accepts numeric strings, such as "2" for Aps10, and numbers not
-			// defined in the enum. For those, GetAttribute returns null.
-			if (!Enum.TryParse(bundleIdString, true, out result))
+			// defined in the enum; those fall back to Undefined as well.
+			if (!Enum.TryParse(bundleIdString, true, out result) || !Enum.IsDefined(typeof(BundleId), result))
 			{
 				result = BundleId.Undefined;
 			}
