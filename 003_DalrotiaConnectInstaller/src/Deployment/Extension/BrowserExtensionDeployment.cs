@@ -103,9 +103,12 @@ namespace Dalrotia.Connect.Installer.Deployment.Extension
                             new ProductDeploymentProgressEventArgs(ProductInfo, CurrentState, CurrentProgress));
                     });
 
-                    // This sets Finished even when a deployer set InstallationFailed or NotStarted
-                    // above, so those states are lost.
-                    CurrentState = ProductDeploymentState.Finished;
+                    // This sets Finished only when no deployer set InstallationFailed or NotStarted
+                    // above, so those states are kept.
+                    if (CurrentState == ProductDeploymentState.Installing)
+                    {
+                        CurrentState = ProductDeploymentState.Finished;
+                    }
                 }
                 catch (InstallationException e)
                 {
