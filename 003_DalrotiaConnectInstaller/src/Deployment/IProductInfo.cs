@@ -28,16 +28,16 @@ namespace Dalrotia.Connect.Installer.Deployment
     }
 
     /// <summary>
-    /// The lowercase DataMember names are the strings matched against these values.
+    /// The lowercase EnumMember values are the strings matched against these values.
     /// </summary>
     [DataContract]
     public enum LicenseType
     {
-        [DataMember(Name = "free")]
+        [EnumMember(Value = "free")]
         Free,
-        [DataMember(Name = "paid")]
+        [EnumMember(Value = "paid")]
         Paid,
-        [DataMember(Name = "eval")]
+        [EnumMember(Value = "eval")]
         Eval
     };
 }

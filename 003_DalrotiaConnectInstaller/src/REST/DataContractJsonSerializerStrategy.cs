@@ -14,9 +14,10 @@ namespace System.Runtime.CompilerServices
 namespace Dalrotia.Connect.Installer.REST
 {
     /// <summary>
-    /// Makes RestSharp's SimpleJson use the [DataMember] names of [DataContract] classes and enums
-    /// (the code's JSON names, e.g. "grant_type", "did", "oauth"); RestSharp 106 ships SimpleJson
-    /// without its data contract strategy. Set for the whole program when the assembly loads.
+    /// Makes RestSharp's SimpleJson use the [DataMember] names of [DataContract] classes and the
+    /// [EnumMember] values of their enums (the code's JSON names, e.g. "grant_type", "did", "oauth",
+    /// "paid"); RestSharp 106 ships SimpleJson without its data contract strategy. Set for the whole
+    /// program when the assembly loads.
     /// </summary>
     internal class DataContractJsonSerializerStrategy : PocoJsonSerializerStrategy
     {
@@ -30,7 +31,7 @@ namespace Dalrotia.Connect.Installer.REST
                 .Select(m => (m.Item1, m.Item2.Name ?? m.Item1.Name));
 
         private static string EnumName(Type type, object value) =>
-            type.GetField(value.ToString())?.GetCustomAttribute<DataMemberAttribute>()?.Name ?? value.ToString();
+            type.GetField(value.ToString())?.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? value.ToString();
 
         public override bool TrySerializeNonPrimitiveObject(object input, out object output)
         {
