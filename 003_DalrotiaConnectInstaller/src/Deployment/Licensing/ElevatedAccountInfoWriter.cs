@@ -33,27 +33,35 @@ namespace Dalrotia.Connect.Installer.Deployment.Licensing
         private void Write(AccountInfoModel accountInfoModel)
         {
             string tokenTempFileName = WriteTokenToDisk(accountInfoModel);
-            var channel = Guid.NewGuid().ToString();
-            string[] arguments =
-            {
-                "-command=\"copyFile\"", $"-source=\"{tokenTempFileName}\"",
-                $"-destination={tokenDestinationPath}", $"-channel={channel}"
-            };
-            string filename = Process.GetCurrentProcess().MainModule.FileName;
-            var processFinished = new EventWaitHandle(false, EventResetMode.ManualReset);
             string copyResult = null;
-            messageReceiver.Open(channel);
-            messageReceiver.MessageReceived += (sender, e) =>
+            bool receivedResultOnTime;
+            try
             {
-                if (e.MessageType == AppInstallerMessageType.FileCopyFinished)
+                var channel = Guid.NewGuid().ToString();
+                string[] arguments =
                 {
-                    copyResult = e.MessageData;
-                    processFinished.Set();
-                }
-            };
-            authorizationContext.StartElevatedProcess(filename, arguments);
-            bool receivedResultOnTime = processFinished.WaitOne(TimeSpan.FromSeconds(30));
-            File.Delete(tokenTempFileName);
+                    "-command=\"copyFile\"", $"-source=\"{tokenTempFileName}\"",
+                    $"-destination={tokenDestinationPath}", $"-channel={channel}"
+                };
+                string filename = Process.GetCurrentProcess().MainModule.FileName;
+                var processFinished = new EventWaitHandle(false, EventResetMode.ManualReset);
+                messageReceiver.Open(channel);
+                messageReceiver.MessageReceived += (sender, e) =>
+                {
+                    if (e.MessageType == AppInstallerMessageType.FileCopyFinished)
+                    {
+                        copyResult = e.MessageData;
+                        processFinished.Set();
+                    }
+                };
+                authorizationContext.StartElevatedProcess(filename, arguments);
+                receivedResultOnTime = processFinished.WaitOne(TimeSpan.FromSeconds(30));
+            }
+            finally
+            {
+                File.Delete(tokenTempFileName);
+                Directory.Delete(Path.GetDirectoryName(tokenTempFileName), true);
+            }
             if (!receivedResultOnTime)
                 throw new TimeoutException("Elevated copy timed out.");
             if (!copyResult.Equals("SUCCESS"))
@@ -63,7 +71,7 @@ namespace Dalrotia.Connect.Installer.Deployment.Licensing
         private string WriteTokenToDisk(AccountInfoModel accountInfoModel)
         {
             var fileName = "account.json";
-            string path = Path.Combine("/tmp", Guid.NewGuid().ToString());
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(path);
             var accountFilePath = Path.Combine(path, fileName);
             string json = RestSharp.SimpleJson.SerializeObject(accountInfoModel);
