@@ -64,8 +64,8 @@ namespace Dalrotia.Connect.Installer
         }
 
         /// <summary>
-        /// Builds the JSON by hand, so values go in unescaped; a quote in a display name or
-        /// marketing text would produce invalid JSON. Empty product list yields "[]".
+        /// Builds the JSON by hand; each value is escaped as JSON string content.
+        /// Empty product list yields "[]".
         /// </summary>
         [Export("GetAppsAsJson")]
         public string GetAppsAsJson()
@@ -77,9 +77,9 @@ namespace Dalrotia.Connect.Installer
             {
                 json.Append(string.Format
                             ("{{\"Icon\": \"{0}\", \"MarketingText\":\"{1}\", \"Name\":\"{2}\"}}",
-                             products[i].IconGrey,
-                             products[i].Marketingtext,
-                             products[i].DisplayName));
+                             EscapeJson(products[i].IconGrey),
+                             EscapeJson(products[i].Marketingtext),
+                             EscapeJson(products[i].DisplayName)));
 
                 // Comma between items only, so no trailing comma after the last product.
                 if (i < products.Count - 1)
@@ -89,6 +89,34 @@ namespace Dalrotia.Connect.Installer
             }
             json.Append(']');
             return json.ToString();
+        }
+
+        private static string EscapeJson(object value)
+        {
+            var text = Convert.ToString(value);
+            var sb = new StringBuilder(text.Length);
+            foreach (var c in text)
+            {
+                switch (c)
+                {
+                    case '"': sb.Append("\\\""); break;
+                    case '\\': sb.Append("\\\\"); break;
+                    case '\n': sb.Append("\\n"); break;
+                    case '\r': sb.Append("\\r"); break;
+                    case '\t': sb.Append("\\t"); break;
+                    default:
+                        if (c < ' ' || c == '\u2028' || c == '\u2029')
+                        {
+                            sb.Append(string.Format("\\u{0:x4}", (int) c));
+                        }
+                        else
+                        {
+                            sb.Append(c);
+                        }
+                        break;
+                }
+            }
+            return sb.ToString();
         }
 
         private void RefreshView(AppDeploymentProgressEventArgs appDeploymentProgressEventArgs)
