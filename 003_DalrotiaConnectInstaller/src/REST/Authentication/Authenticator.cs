@@ -103,16 +103,34 @@ namespace Dalrotia.Connect.Installer.REST.Authentication
 
                 if (authenticationStatus == AuthenticationStatus.NotAuthenticated)
                 {
-                    authenticationStatus = AuthenticationStatus.Authenticating;
-                    // If this task fails, the status stays Authenticating and the failed task is
-                    // kept, so every later call rethrows the same failure without trying again.
+                    // If this task fails, the status goes back to NotAuthenticated and the failed
+                    // task is dropped, so a later call tries again.
                     authenticationTaskAsync = AuthenticateAsync();
+                    authenticationStatus = AuthenticationStatus.Authenticating;
                 }
             }
 
-            if (authenticationTaskAsync != null)
+            var task = authenticationTaskAsync;
+            if (task != null)
             {
-                OAuthToken = await authenticationTaskAsync;
+                try
+                {
+                    OAuthToken = await task;
+                }
+                catch
+                {
+                    lock (this)
+                    {
+                        if (authenticationTaskAsync == task)
+                        {
+                            authenticationStatus = AuthenticationStatus.NotAuthenticated;
+                            authenticationTaskAsync = null;
+                        }
+                    }
+
+                    throw;
+                }
+
                 lock (this)
                 {
                     authenticationStatus = AuthenticationStatus.Authenticated;
