@@ -46,9 +46,9 @@ namespace Dalrotia.Connect.Installer.REST.Authentication
                 b64Padding = (4 - mod4);
             }
 
-            // Base64url characters "-" and "_" are not mapped, so a part containing them fails to
-            // decode.
-            return Encoding.UTF8.GetString(Convert.FromBase64String(tokenData.PadRight(tokenData.Length + b64Padding, '=')));
+            // Base64url characters "-" and "_" are mapped to "+" and "/" before decoding.
+            var b64Data = tokenData.Replace('-', '+').Replace('_', '/');
+            return Encoding.UTF8.GetString(Convert.FromBase64String(b64Data.PadRight(b64Data.Length + b64Padding, '=')));
         }
     }
 }
