@@ -664,14 +664,17 @@ namespace Dalrotia.FirewallManager.CodeBehind
             // On timeout the callback is invoked with an empty string, but the worker keeps
             // running and will invoke the same callback again when it finishes, so the page can
             // receive two calls.
-            if (!task.Wait(waitTimeSeconds))
+            Task.Run(() =>
             {
-                Browser.InvokeIfNecessary(new MethodInvoker(() =>
+                if (!task.Wait(waitTimeSeconds))
                 {
-                    Browser.ExecuteScript(callBackName, string.Empty);
-                    Logger.Error("Timeout getting Events!");
-                }));
-            }
+                    Browser.InvokeIfNecessary(new MethodInvoker(() =>
+                    {
+                        Browser.ExecuteScript(callBackName, string.Empty);
+                        Logger.Error("Timeout getting Events!");
+                    }));
+                }
+            });
         }
 
         public string GetListOfKnownPrograms()
@@ -797,7 +800,10 @@ namespace Dalrotia.FirewallManager.CodeBehind
                 }
 
                 // execute the callback and pass back the result
-                this.Browser.ExecuteCallback(callback, new object[] { result });
+                this.Browser.InvokeIfNecessary(new MethodInvoker(() =>
+                {
+                    this.Browser.ExecuteCallback(callback, new object[] { result });
+                }));
             });
         }
 
