@@ -261,9 +261,9 @@ namespace Dalrotia.FirewallManager.Core.Utils
                 DefaultEventLogTimeSpan = timeSpanFilter;
             }
 
-            var dateFilter = DateTime.Now.AddDays(-timeSpanFilter);
-            // This formats local clock time with a literal "Z" suffix. A cutoff of 2:05:09 local
-            // becomes "...T02:05:09.000000000Z", with no UTC conversion.
+            var dateFilter = DateTime.UtcNow.AddDays(-timeSpanFilter);
+            // This formats UTC clock time with a literal "Z" suffix. A cutoff of 2:05:09 UTC
+            // becomes "...T02:05:09.000000000Z".
             var timeSpanQueryString = string.Format("{0}-{1}-{2}T{3}:{4}:{5}.000000000Z", dateFilter.Year, dateFilter.Month.ToString("D2"), dateFilter.Day.ToString("D2"), dateFilter.Hour.ToString("D2"), dateFilter.Minute.ToString("D2"), dateFilter.Second.ToString("D2"));
             var log = FolderPath[(int)folder];
 
@@ -470,8 +470,8 @@ namespace Dalrotia.FirewallManager.Core.Utils
         private static List<EventLogObject> SeparateListsByTimeSpan(List<EventLogObject> resultList, int time)
         {
             DateTime timeSpan;
-            DateTime dateFilter = DateTime.Now.AddDays(-time);
-            // This uses the same local-time-with-"Z" format as FilterByTimeSpan, so both apply the
+            DateTime dateFilter = DateTime.UtcNow.AddDays(-time);
+            // This uses the same UTC-time-with-"Z" format as FilterByTimeSpan, so both apply the
             // same cutoff. If parsing fails, the list is returned unfiltered.
             var timeSpanQueryString = string.Format("{0}-{1}-{2}T{3}:{4}:{5}.000000000Z", dateFilter.Year, dateFilter.Month.ToString("D2"), dateFilter.Day.ToString("D2"), dateFilter.Hour.ToString("D2"), dateFilter.Minute.ToString("D2"), dateFilter.Second.ToString("D2"));
 
