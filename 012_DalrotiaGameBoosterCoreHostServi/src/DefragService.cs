@@ -85,6 +85,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                     // place before Start is called for this volume.
                     if (!_defragDll.Start(_volume, "DefragGameOptimization.sdf", 0))
                     {
+                        _isBusy = false;
                         Log.Error(LogModule.DefragEngine, "Defragger is busy");
                     }
                 }
@@ -264,9 +265,9 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             builder.Append(Environment.NewLine);
 
             builder.Append("SetVariable(GameDirList, \"!GamesDirectoryPath!/ !SteamGamesPath!/ !DesuraGamesPath!/ !OriginGamesPath!/ !OtherGamesPath!\")");
-            // i equals the count here, so the loop runs from count down to 0 and writes count plus
-            // one entries.
-            for (; i >= 0; i--)
+            // i equals the count here, so the loop runs from count minus one down to 0 and writes
+            // count entries.
+            for (i--; i >= 0; i--)
             {
                 builder.Append("\"!GamesDirectoryPath" + i + "!/,");
             }
