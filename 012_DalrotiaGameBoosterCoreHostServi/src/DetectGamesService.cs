@@ -272,6 +272,8 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 string shortcutsPath = Path.Combine(directory.FullName, "config", "shortcuts.vdf");
                 if (_fileSystem.FileExists(shortcutsPath))
                 {
+                    try
+                    {
                     using (StreamReader sr = _fileSystem.GenerateStreamReader(shortcutsPath))
                     {
                         // Read the array of games
@@ -312,6 +314,11 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                                 games.Add(game);
                             }
                         }
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        CommonUtils.Log.Error(CommonUtils.LogModule.GbCore, string.Format("Error reading Steam shortcuts file {0}: {1}", shortcutsPath, ex.Message));
                     }
                 }
             }
@@ -400,13 +407,14 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 return;
             }
 
-            // Parse errors are not caught here; they propagate to GetAllWinStoreGames, which has
-            // no catch.
-            XDocument appManifest = XDocument.Parse(_fileSystem.ReadAllText(appManifestPath));
+            // Read and parse errors are caught below and logged; the method then returns
+            // without icon or publisher.
+            XDocument appManifest;
 
             string iconPath;
             try
             {
+                appManifest = XDocument.Parse(_fileSystem.ReadAllText(appManifestPath));
                 // Both elements must sit under Properties in the windows10 foundation namespace;
                 // if either is missing .Value throws and the method returns without icon or
                 // publisher.
@@ -423,10 +431,19 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             string pathIcon = null;
 
             // try to find an icon with the highest resolution. The resolution is the "scale-***" part of the filename
-            List<FileInfo> iconFiles = _fileSystem.GetFiles(
+            List<FileInfo> iconFiles;
+            try
+            {
+                iconFiles = _fileSystem.GetFiles(
                                                         Path.Combine(game.FolderPath, Path.GetDirectoryName(iconPath)), 
                                                         Path.GetFileNameWithoutExtension(iconPath) + "*" + Path.GetExtension(iconPath),
                                                         SearchOption.TopDirectoryOnly);
+            }
+            catch (Exception ex)
+            {
+                CommonUtils.Log.Error(CommonUtils.LogModule.GbCore, string.Format("Could not read icon files of {0}: {1}", game.Name, ex.Message));
+                return;
+            }
 
             // The Logo value names a base file such as Assets\Logo.png; the search matches
             // Logo*.png, picking up variants like Logo.scale-200.png.
