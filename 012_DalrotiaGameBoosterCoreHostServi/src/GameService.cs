@@ -149,7 +149,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
 
         /// <summary>
         /// Adds one game; InvalidInput means validation failed or the game is already known, and
-        /// Error means the backend could not be resolved.
+        /// Error means the backend could not be resolved or the game could not be stored.
         /// </summary>
         public DefaultResponse AddGame(Game game)
         {
@@ -174,6 +174,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             if (!result)
             {
                 Log.Error(LogModule.Core, "could not save new game in db");
+                return new DefaultResponse { Response = EResponse.Error };
             }
 
             // Only a game without an Id whose insert succeeded gets its Id from the database and
@@ -302,7 +303,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 game.DisplayName = game.Name;
             }
 
-            if (game.FolderPath == "" && _fileSystem != null && _fileSystem.DirectoryExists(game.ExecutablePath))
+            if (game.FolderPath == "" && _fileSystem != null && _fileSystem.FileExists(game.ExecutablePath))
             {
                 game.FolderPath = Path.GetDirectoryName(game.ExecutablePath);
             }
@@ -552,6 +553,8 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             {
                 TaskFactory.Start("UpdateGameSize", ThreadPriority.BelowNormal, () =>
                 {
+                    try
+                    {
                     var gameSizes = new List<Dictionary<string, string>>();
                     var gameIds = new List<Dictionary<string, string>>();
 
@@ -600,8 +603,11 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                     {
                         Log.Error(LogModule.Core, "could not bulkupdate GameSize in DB");
                     }
-
-                    _gameDetectionIsBusy = false;
+                    }
+                    finally
+                    {
+                        _gameDetectionIsBusy = false;
+                    }
                 });
             }
             else
