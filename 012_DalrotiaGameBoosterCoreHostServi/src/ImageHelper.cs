@@ -100,9 +100,8 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                   
                   Log.Info(LogModule.Failsafe, "saved image error " + alias + " exited with code: " + rawCopyProcess.ExitCode);
 
-                  // A non-zero exit code is only logged and still reported as success to the
-                  // caller.
-                  return true;
+                  // A non-zero exit code is logged and reported as failure to the caller.
+                  return false;
               }
               // something bad happened
               else
