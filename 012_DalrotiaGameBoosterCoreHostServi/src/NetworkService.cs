@@ -58,6 +58,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             // as boosted.
             improveRegistyEntries();
             _state.CurrentState = BoostableState.State.Boosted;
+            response.Response = EResponse.Success;
             return response;
         }
 
@@ -103,6 +104,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 Value = DefaultValue.No
             });
             _state.CurrentState = BoostableState.State.Ready;
+            response.Response = EResponse.Success;
             return response;
         }
         #endregion
