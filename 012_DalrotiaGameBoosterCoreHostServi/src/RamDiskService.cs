@@ -542,7 +542,15 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             {
                 // Writes the RAM disk contents back into the underscore folder, overwriting what
                 // is there. This takes up to 60% of the progress range.
-                Helper.CopyFolder(p => SubProgress(p, 0.6), args.Game.FolderPath, args.Game.FolderPath + "_", true);
+                if (!Helper.CopyFolder(p => SubProgress(p, 0.6), args.Game.FolderPath, args.Game.FolderPath + "_", true))
+                {
+                    Log.Error(LogModules.RamDisk, "CopyFolder failed");
+                    _progress = 0;
+                    return new DefaultResponse
+                    {
+                        Response = EResponse.Fail
+                    };
+                }
             }
             else
             {
