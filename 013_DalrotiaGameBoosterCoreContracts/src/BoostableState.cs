@@ -171,6 +171,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
             {
                 _errorOccured = value;
                 Update("ErrorOccured");
+                Update("IdTooltipDisabled");
             }
         }
 
