@@ -31,7 +31,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
 
         public int GetHashCode(Game obj)
         {
-            return (obj.Name.ToUpperInvariant() + obj.PathIcon.ToUpperInvariant() + obj.Publisher.ToUpperInvariant()).GetHashCode();
+            return (obj.Name.ToUpperInvariant() + obj.PathIcon.ToUpperInvariant()).GetHashCode();
         }
     }
 }
