@@ -876,6 +876,24 @@ namespace Dalrotia.GameBooster.UI.ViewModels
 
         public bool AnimationDone { get; set; }
 
+        private readonly object _createListLock = new object();
+
+        private bool TryStartCreatingList()
+        {
+            lock (_createListLock)
+            {
+                if (_isCreatingList)
+                {
+                    return false;
+                }
+                // The flag is cleared only after the earlier pass has ended, so that pass has
+                // already seen the cancel request.
+                _cancelRecreation = false;
+                _isCreatingList = true;
+                return true;
+            }
+        }
+
         /// <summary>
         /// Rebuilds Items from GameService and moves it into ItemsForView on a background task.
         /// Only one rebuild runs at a time: a call made while another is running sets
@@ -913,7 +931,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
                 // Waits for the previous rebuild to finish, polling every 50 ms. After more than
                 // 100 polls (about 5 seconds) this rebuild is dropped entirely, so the list keeps
                 // whatever the earlier pass produced.
-                while (_isCreatingList)
+                while (!TryStartCreatingList())
                 {
                     Thread.Sleep(50);
                     if (dispatcherWait > 100)
@@ -923,12 +941,8 @@ namespace Dalrotia.GameBooster.UI.ViewModels
                     dispatcherWait++;
                     // wait until ending the previous reacting list
                 }
-                // The flag is cleared only after the earlier pass has ended, so that pass has
-                // already seen the cancel request.
-                _cancelRecreation = false;
-
-                _isCreatingList = true;
-
+                dispatcher.Invoke(new Action(() =>
+                {
                 if (Items == null)
                 {
                     Items = new List<object>();
@@ -945,6 +959,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels
                 {
                     Items = new List<string> { Text.AllGames, Text.LastPlayedGames }
                 });
+                }));
 
                 GameListResponse response = this.GameService.GetGames();
                 if (response.Response == EResponse.Success)
@@ -963,7 +978,10 @@ namespace Dalrotia.GameBooster.UI.ViewModels
 
                             item.SupportedForRamDisk = this.RamDiskService.IsNotHardcodeExcluded(createArgs).Response == EResponse.Success;
 
-                            this.Items.Add(item);
+                            dispatcher.Invoke(new Action(() =>
+                            {
+                                this.Items.Add(item);
+                            }));
                             count++;
                         }
                         this.Update("NoGames");
