@@ -191,6 +191,8 @@ namespace Dalrotia.GameBooster.UI.ViewModels
             Update("CancelVisible");
             Update("IconGlyph");
             Update("IconColor");
+            Update("ShowAgainVisible");
+            Update("ShowNotAgain");
         }
 
         private void Close()
