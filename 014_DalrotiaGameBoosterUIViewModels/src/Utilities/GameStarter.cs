@@ -192,7 +192,7 @@ namespace Dalrotia.GameBooster.UI.ViewModels.Utilities
         {
             var result = _boostService.Boost(game, Text.ShutdownBlockReason);
 
-            if (result.Response != EResponse.Ok)
+            if (result.Response != EResponse.Success)
             {
                 DefaultBoostErrorHandler(result.Error, game, errorAction);
             }
