@@ -124,7 +124,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
                 extensionMonitors = this.userExtensionsMonitors.GetValueOrDefault(userSid, new Dictionary<Browser, IExtensionStatusMonitor>());
             }
 
-            return extensionMonitors.Any(element => element.Value.ExtensionIsInstalled);
+            return extensionMonitors.Any(element => element.Value != null && element.Value.ExtensionIsInstalled);
         }
 
         /// <summary>
@@ -294,9 +294,8 @@ namespace Dalrotia.OE.BrowserExtensionConnector
                 {
                     foreach (KeyValuePair<Browser, IExtensionStatusMonitor> pair in extensionStatus)
                     {
-                        // Unlike StopMonitoring, this loop has no null filter, so it relies on the
-                        // values being non-null.
-                        pair.Value.Stop();
+                        // Null monitors are skipped, as in StopMonitoring.
+                        pair.Value?.Stop();
                     }
                     // The inner monitors are stopped but not disposed when their entry is removed.
                     this.userExtensionsMonitors.Remove(userSid);
@@ -348,11 +347,11 @@ namespace Dalrotia.OE.BrowserExtensionConnector
         {
             lock (this.userExtensionsMonitors)
             {
-                // The indexer throws KeyNotFoundException if the active user has no monitors,
-                // unlike the GetValueOrDefault lookups elsewhere.
+                // A user with no monitors gets an empty map, so the result is false; null monitors
+                // are skipped.
                 return
-                    this.userExtensionsMonitors[this.sessionManager.GetActiveSession().UserSid].Any(
-                        element => element.Value.CompatibleBrowserIsInstalled);
+                    this.userExtensionsMonitors.GetValueOrDefault(this.sessionManager.GetActiveSession().UserSid, new Dictionary<Browser, IExtensionStatusMonitor>()).Any(
+                        element => element.Value != null && element.Value.CompatibleBrowserIsInstalled);
             }
         }
 
