@@ -40,10 +40,12 @@ namespace Dalrotia.OE.BrowserExtensionConnector
 
         public void Start(TimeSpan timeSpan)
         {
-            // On Unknown, ExtensionIsInstalled keeps its current value, which is false on a new
-            // instance. The first tick that gets a definite answer takes over as the baseline.
+            // On Unknown, or NoChange (a restart while the file is unchanged), ExtensionIsInstalled
+            // keeps its current value, which is false on a new instance. After an Unknown start the
+            // first tick that gets a definite answer takes over as the baseline.
             initialExtensionStatus = browserProductInfo.ExtensionIsInstalled(extensionIds);
-            if (initialExtensionStatus != ExtensionInstallState.Unknown)
+            if (initialExtensionStatus != ExtensionInstallState.Unknown &&
+                initialExtensionStatus != ExtensionInstallState.NoChange)
                 ExtensionIsInstalled = initialExtensionStatus == ExtensionInstallState.Installed;
             // Baseline for the browser comparison made on each tick.
             CompatibleBrowserIsInstalled = browserProductInfo.IsAbsCompatible();
