@@ -164,7 +164,12 @@ namespace Dalrotia.OE.BrowserExtensionConnector
 
         private bool HasExtensionJsonFileChanged()
         {
-            var timeStamp = GetFileTimeStamp(GetPathToExtentionsJson());
+            var pathToExtentionsJson = GetPathToExtentionsJson();
+            if (pathToExtentionsJson == null)
+            {
+                return true;
+            }
+            var timeStamp = GetFileTimeStamp(pathToExtentionsJson);
             // The field starts at DateTime.MinValue, so the first call counts any later write time
             // as a change. After that, only a strictly newer time counts.
             if (timeStamp > extensionsJsonTimeStamp)
