@@ -24,7 +24,7 @@ namespace Dalrotia.OE.Communicator
         readonly IAcpMessageBroker acpMessageBroker;
         readonly IEndpointRepository acpEndpointRepository;
         /// <summary>
-        /// Read and written by concurrent calls without a lock; the Dictionary itself gives no
+        /// Read and written by concurrent calls under a lock on itself; the Dictionary itself gives no
         /// thread safety.
         /// </summary>
         readonly Dictionary<IAcpMessageBrokerClientProxy, WcfEndpoint> endpoints = new Dictionary<IAcpMessageBrokerClientProxy, WcfEndpoint>();
@@ -49,6 +49,14 @@ namespace Dalrotia.OE.Communicator
         public bool IsAlive()
         {
             return true;
+        }
+
+        private WcfEndpoint GetEndpoint(IAcpMessageBrokerClientProxy clientProxy)
+        {
+            lock (endpoints)
+            {
+                return endpoints[clientProxy];
+            }
         }
 
         public void DispatchRequest(string jsonRequest)
@@ -108,25 +116,25 @@ namespace Dalrotia.OE.Communicator
             IAcpMessageBrokerClientProxy clientProxy = CurrentConnectionStateChangeClientProxy;
             // Throws KeyNotFoundException unless ConnectEndpoint was called first on this callback
             // channel.
-            return endpoints[clientProxy].CreateSubscription(resourceLocation);
+            return GetEndpoint(clientProxy).CreateSubscription(resourceLocation);
         }
 
         public bool RemoveSubscription(string subscriptionId)
         {
             IAcpMessageBrokerClientProxy clientProxy = CurrentConnectionStateChangeClientProxy;
-            return endpoints[clientProxy].RemoveSubscription(subscriptionId);
+            return GetEndpoint(clientProxy).RemoveSubscription(subscriptionId);
         }
 
         public string RegisterResource(ResourceLocation resourceLocation)
         {
             IAcpMessageBrokerClientProxy clientProxy = CurrentConnectionStateChangeClientProxy;
-            return endpoints[clientProxy].RegisterResource(resourceLocation);
+            return GetEndpoint(clientProxy).RegisterResource(resourceLocation);
         }
 
         public bool UnregisterResource(string registrationId)
         {
             IAcpMessageBrokerClientProxy clientProxy = CurrentConnectionStateChangeClientProxy;
-            return endpoints[clientProxy].UnregisterResource(registrationId);
+            return GetEndpoint(clientProxy).UnregisterResource(registrationId);
         }
 
         public void ConnectEndpoint(string host)
@@ -135,7 +143,10 @@ namespace Dalrotia.OE.Communicator
             WcfEndpoint endpoint = new WcfEndpoint(acpMessageBroker, clientProxy, host);
             // Reconnecting on the same channel replaces the earlier endpoint, whose registrations
             // stay with the old object.
-            endpoints[clientProxy] = endpoint;
+            lock (endpoints)
+            {
+                endpoints[clientProxy] = endpoint;
+            }
             // The repository receives the endpoint so its Close can run when the connection
             // closes.
             acpEndpointRepository.Add(endpoint);
