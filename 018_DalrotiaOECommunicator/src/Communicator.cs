@@ -127,10 +127,19 @@ namespace Dalrotia.OE.Communicator
 		}
 
 
+		/// <summary>
+		/// Takes each queued message once through SendMessage. If the token is no longer valid by then,
+		/// SendMessage queues it again and starts authentication, whose result sends it later.
+		/// </summary>
 		private void HandleQueuedMessages()
 		{
 			MessageInformation messageToSend;
-			while (TryDequeueNextMessage(out messageToSend))
+			int pending;
+			lock (this.messageQueueLock)
+			{
+				pending = MessageQueue.Count;
+			}
+			while (pending-- > 0 && TryDequeueNextMessage(out messageToSend))
 			{
 				SendMessage(messageToSend);
 			}
