@@ -148,7 +148,7 @@ namespace Dalrotia.OE.Communicator
 
 		internal void RegisterWcfMessageChannel(string messagePrefix, ICommunicatorCallbacks channel, IContextChannel contextChannel, string targetUserSid)
 		{
-			lock (this.wcfHandlers)
+			lock (this.wcfHandlersLock)
 			{
                 var wcfHandler = new WcfRequestHandler(channel, messagePrefix, targetUserSid);
 				this.wcfHandlers.Add(wcfHandler);
@@ -159,7 +159,7 @@ namespace Dalrotia.OE.Communicator
 
 		internal void UnregisterWcfMessageChannel(string messagePrefix, ICommunicatorCallbacks currentChannel)
 		{
-			lock (this.wcfHandlers)
+			lock (this.wcfHandlersLock)
 			{
 				var handlersToRemove = this.wcfHandlers.FindAll(handler => handler.Channel.Equals(currentChannel) && handler.MessagePrefix.Equals(messagePrefix));
 				foreach (var handler in handlersToRemove)
