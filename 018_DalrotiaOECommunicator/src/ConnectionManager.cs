@@ -193,7 +193,7 @@ namespace Dalrotia.OE.Communicator
                 // throws. It is left as it is.
                 if (this.connectionStateServiceHost != null && this.connectionStateServiceHost.State != CommunicationState.Faulted)
                 {
-                    this.connectionStateServiceHost.Close(new TimeSpan(5000));
+                    this.connectionStateServiceHost.Close(TimeSpan.FromMilliseconds(5000));
                 }
 
                 if (this.adminNamedPipeServer != null)
