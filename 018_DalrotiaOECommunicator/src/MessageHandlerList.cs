@@ -159,14 +159,17 @@ namespace Dalrotia.OE.Communicator {
       Dalrotia.OE.Communicator.Interface.HandleMessageOption
         handleMessageOption) {
       List<Dalrotia.OE.Communicator.Interface.MessageMap>
-      messageHandlers =
+      messageHandlers;
+      lock (this) {
+        messageHandlers =
           GetMessageHandlerMaps(command, userSid);
 
-      // With no matching handler the message is queued instead, except for commands that must not
-      // be queued.
-      if (!messageHandlers.Any()) {
-        QueueMessage(command, message, session, userSid, messageAcl);
-        return;
+        // With no matching handler the message is queued instead, except for commands that must not
+        // be queued.
+        if (!messageHandlers.Any()) {
+          QueueMessage(command, message, session, userSid, messageAcl);
+          return;
+        }
       }
 
       HandleMessage(command, message, session, messageAcl, handleMessageOption, messageHandlers);
