@@ -12,7 +12,7 @@ namespace Dalrotia.OE.Communicator
             RemoteCertificateValidationCallback = PermanentConnectionCertificateValidation;
             if (SslProtocol != SslProtocols.None)
             {
-                SslProtocol = SslProtocols.Tls;
+                SslProtocol = SslProtocols.Tls12;
             }
         }
 
@@ -22,7 +22,7 @@ namespace Dalrotia.OE.Communicator
             if (sslPolicyErrors == SslPolicyErrors.None)
                 return true;
             
-            return certificate != null && certificate.Issuer.Contains("Dalrotia");
+            return false;
         }
     }
 }
