@@ -8,7 +8,8 @@ namespace Dalrotia.OE.Communicator {
         return permanentConnectionUrl;
       }
 
-      return tempURL.Replace("ws://", "wss://");
+      int schemeIndex = tempURL.IndexOf("ws://", StringComparison.Ordinal);
+      return permanentConnectionUrl.Substring(0, schemeIndex) + "wss://" + permanentConnectionUrl.Substring(schemeIndex + "ws://".Length);
     }
 
     /// <summary>
