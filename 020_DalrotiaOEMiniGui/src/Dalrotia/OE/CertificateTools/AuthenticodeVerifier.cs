@@ -161,8 +161,7 @@ namespace Dalrotia.OE.CertificateTools
         {
             lastWin32Error = 0;
             trustCheckResult = WinVerifyTrustNativeMethods.WinVerifyTrust(file, ref lastWin32Error);
-            return trustCheckResult == 0u ||
-                   trustCheckResult == 0x80096001u;
+            return trustCheckResult == 0u;
         }
     }
 }
