@@ -50,7 +50,7 @@ namespace Dalrotia.OE.MiniGui
         }
 
         /// <summary>
-        /// True only when a compatible browser is installed and the status is anything other than
+        /// True only when a compatible browser is installed and the status is
         /// NotInstalled. Without a compatible browser it is always false, whatever the status.
         /// </summary>
         private bool CurrentStatusIsInappropriateState
@@ -58,12 +58,12 @@ namespace Dalrotia.OE.MiniGui
             get
             {
                 // The double negation reduces to status == NotInstalled. The returned value,
-                // isNotInstalled != true, therefore means status != NotInstalled.
+                // isNotInstalled, therefore means status == NotInstalled.
                 var isNotInstalled = (service.ServiceModel.CurrentStatus != ServiceModel.Status.NotInstalled) != true;
                 switch (AbsProductInfo.Instance.AbsBrowserSelector.IsCompatibleBrowserInstalled())
                 {
                     case true:
-                        return isNotInstalled != true;
+                        return isNotInstalled;
                     default:
                         return false;
                 }
