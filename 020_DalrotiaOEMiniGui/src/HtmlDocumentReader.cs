@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Dalrotia.OE.WinCore;
@@ -61,8 +62,8 @@ namespace Dalrotia.OE.MiniGui
             string widthWithoutPx = widthWithPx.Remove(indexOfPx);
 
             double width;
-            // Parses with the current culture.
-            if (!double.TryParse(widthWithoutPx, out width))
+            // CSS writes a decimal point whatever the user's culture, so "12.5" is parsed invariantly.
+            if (!double.TryParse(widthWithoutPx, NumberStyles.Float, CultureInfo.InvariantCulture, out width))
             {
                 logger.Value.Warn(string.Format(string.Format("Cannot convert body's width '{0}' into a double", widthWithoutPx)));;
                 return defaultWidth;
@@ -106,9 +107,9 @@ namespace Dalrotia.OE.MiniGui
             {
                 //try to get the style block width
                 toCheck = GetBodyWidthFromCss(htmlDocument);
-                // The pattern also matches a bare "px", and it picks up the digits after a decimal
-                // point, so "12.5px" yields "5px".
-                toCheck = GetStringFromRegularExpression(toCheck,"[0-9]*px"); 
+                // The pattern also matches a bare "px", and it keeps the digits after a decimal
+                // point, so "12.5px" yields "12.5px".
+                toCheck = GetStringFromRegularExpression(toCheck,"[0-9]*\\.?[0-9]*px"); 
             }
             catch
             {
@@ -123,7 +124,7 @@ namespace Dalrotia.OE.MiniGui
             {
                 //try to get body inline width
                 toCheck = GetBodyWidthFromBody(htmlBody);
-               	toCheck = GetStringFromRegularExpression(toCheck,"[0-9]*px");
+               	toCheck = GetStringFromRegularExpression(toCheck,"[0-9]*\\.?[0-9]*px");
             }
             catch
             {
