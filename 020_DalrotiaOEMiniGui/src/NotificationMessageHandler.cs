@@ -239,6 +239,11 @@ namespace Dalrotia.OE.MiniGui
                 {
                     NotificationMessageQueue.Dequeue();
                 }
+
+                if (NotificationMessageQueue.Count > 0)
+                {
+                    this.messageQueueExecutionTimer.Start(this.defaultRetryTimePeriode);
+                }
             }
         }
 
