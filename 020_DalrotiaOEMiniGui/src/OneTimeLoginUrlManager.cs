@@ -78,7 +78,10 @@ namespace Dalrotia.OE.MiniGui
             // pending action is cleared either way.
             if (m != null && m.Parameters.UniqueId == ActionId && registerSuccessAction != null)
             {
-                registerSuccessAction();
+                var action = registerSuccessAction;
+                OneTimeLoginUrlManager.ClearRegistrationAction();
+                action();
+                return;
             }
 
             OneTimeLoginUrlManager.ClearRegistrationAction();
