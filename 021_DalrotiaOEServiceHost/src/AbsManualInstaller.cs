@@ -78,7 +78,14 @@ namespace Dalrotia.OE.ServiceHost
                     // If the service source is the redirect host, the update cannot be detected. Refresh the source browser.
                     if (downloadUriString.Contains("http://redirect.vendor.example/"))
                     {
-                        SendExecuteInUserContextMessage(browserExecutablePath, downloadUriString);
+                        try
+                        {
+                            SendExecuteInUserContextMessage(browserExecutablePath, downloadUriString);
+                        }
+                        catch (Exception ex)
+                        {
+                            logger.Value.Debug("Failed to refresh the source browser due to: " + ex.Message);
+                        }
                     }
                 }
             }
@@ -88,7 +95,14 @@ namespace Dalrotia.OE.ServiceHost
 
                 // With no supported browser, the download address is sent as the path to execute
                 // and the source is left empty, so the user's session opens it directly.
-                SendExecuteInUserContextMessage(downloadUriString, string.Empty);
+                try
+                {
+                    SendExecuteInUserContextMessage(downloadUriString, string.Empty);
+                }
+                catch (Exception ex)
+                {
+                    logger.Value.Debug("Failed to open the download in the user's session due to: " + ex.Message);
+                }
             }
 
             // Raised once on every path, including a caught failure, carrying whatever status the
