@@ -40,9 +40,9 @@ namespace Dalrotia.OE.ServiceHost
                     this.appInfoDictionary = this.ReadRepository();
                 }
 
-                // Returns the live value collection, which a monitor update can change while the
+                // Returns a copy of the values, so a monitor update cannot change it while the
                 // caller is still enumerating it.
-                return this.appInfoDictionary?.Values;
+                return this.appInfoDictionary == null ? null : new List<AppInfo>(this.appInfoDictionary.Values);
             }
         }
 
