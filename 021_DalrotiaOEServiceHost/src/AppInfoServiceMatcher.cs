@@ -99,7 +99,7 @@ namespace Dalrotia.OE.ServiceHost
                 {
                     // The rule's DisplayName is a regular expression that may match anywhere in
                     // the app's display name.
-                    if (Regex.IsMatch(appInfo.DisplayName, ruleSet.DisplayName))
+                    if (ruleSet != null && Regex.IsMatch(appInfo.DisplayName, ruleSet.DisplayName))
                     {
                         return serviceRule.Key;
                     }
