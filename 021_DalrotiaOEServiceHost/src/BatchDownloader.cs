@@ -46,6 +46,11 @@ namespace Dalrotia.OE.ServiceHost
 
             totalPercentage = 0;
 
+            lock (lockObject)
+            {
+                isDownloadCanceled = false;
+            }
+
             pool = new System.Collections.Generic.Dictionary<IFileDownloader, IPackageItem>();
             downloadPackage = package;
             directory = downloadDirectory;
