@@ -173,7 +173,8 @@ namespace Dalrotia.OE.ServiceHost
                 return;
             }
 
-            Dictionary<string, AppInfo> appInfoDictionary = this.GetAppInfoDictionary(this.currentUserSid);
+            string userSid = this.currentUserSid;
+            Dictionary<string, AppInfo> appInfoDictionary = userSid == null ? null : this.GetAppInfoDictionary(userSid);
             if (appInfoDictionary == null)
             {
                 return;
