@@ -43,7 +43,12 @@ namespace Dalrotia.OE.ServiceHost
             }
 
             // Parsing is case-insensitive; any type other than DotNet is reported as unfulfilled.
-            var prerequisiteType = EnumUtils<PrerequisiteType>.Parse(prerequisiteData.Type, true);
+            PrerequisiteType prerequisiteType;
+            if (!Enum.TryParse(prerequisiteData.Type, true, out prerequisiteType))
+            {
+                return false;
+            }
+
             switch (prerequisiteType)
             {
                 case PrerequisiteType.DotNet:
