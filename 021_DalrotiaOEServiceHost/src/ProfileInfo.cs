@@ -294,18 +294,23 @@ namespace Dalrotia.OE.ServiceHost
         {
             avatarPictureSemaphore.WaitOne();
 
-            string filename = this.GetStoredUserAvatarName(userSid);
-            // When there is no file, the properties are kept and no update is sent.
-            if (File.Exists(filename))
+            try
             {
-                File.Delete(filename);
-                this.dataStorage.DeleteUserProperty(userSid, AvatarPropertyName);
-                this.dataStorage.DeleteUserProperty(userSid, AvatarUrlPropertyName);
+                string filename = this.GetStoredUserAvatarName(userSid);
+                // When there is no file, the properties are kept and no update is sent.
+                if (File.Exists(filename))
+                {
+                    File.Delete(filename);
+                    this.dataStorage.DeleteUserProperty(userSid, AvatarPropertyName);
+                    this.dataStorage.DeleteUserProperty(userSid, AvatarUrlPropertyName);
 
-                this.SendProfileInfoUpdatedCommand(userSid);
+                    this.SendProfileInfoUpdatedCommand(userSid);
+                }
             }
-
-            avatarPictureSemaphore.Release();
+            finally
+            {
+                avatarPictureSemaphore.Release();
+            }
         }
 
         private void SendProfileInfoUpdatedCommand(string userSid)
