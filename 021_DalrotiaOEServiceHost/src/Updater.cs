@@ -22,16 +22,24 @@ namespace Dalrotia.OE.ServiceHost
         {
             if (TrySetUpdateRunningLock())
             {
-                using (FileLocker.Lock(pathToPackage))
+                try
                 {
-                    if (IsValidPackage(pathToPackage))
+                    using (FileLocker.Lock(pathToPackage))
                     {
-                        StartInstaller(pathToPackage, parameters);
+                        if (IsValidPackage(pathToPackage))
+                        {
+                            StartInstaller(pathToPackage, parameters);
+                        }
+                        else
+                        {
+                            ResetUdpateRunningLock();
+                        }
                     }
-                    else
-                    {
-                        ResetUdpateRunningLock();
-                    }
+                }
+                catch
+                {
+                    ResetUdpateRunningLock();
+                    throw;
                 }
             }
         }
