@@ -199,7 +199,7 @@ namespace Dalrotia.OE.CertificateTools
         {
             int lastError = 0;
             uint trustResult = WinVerifyTrustNativeMethods.WinVerifyTrust(file, ref lastError);
-            if ((trustResult != 0u) && (trustResult != 0x800B0001u))
+            if (trustResult != 0u)
             {
                 EventLog.WriteEntry("Dalrotia File Signature Verification", string.Format("WinVerifyTrust failed with error code {0} (last error: {1}) for file {2}", trustResult, lastError, file), EventLogEntryType.Error);
                 return false;
