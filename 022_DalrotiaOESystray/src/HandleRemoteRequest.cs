@@ -126,6 +126,11 @@ namespace Dalrotia.OE.Systray
 
         public void OnAcceptButtonClicked(object sender, HtmlElementEventArgs e)
         {
+            if (this.ttlTimer != null)
+            {
+                this.ttlTimer.Stop();
+            }
+
             try
             {
                 this.logMeInProcess.StartProcessAndLookUpChildProcesses(this.fileName, 10000);
