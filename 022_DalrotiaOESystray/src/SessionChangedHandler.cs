@@ -115,28 +115,34 @@ namespace Dalrotia.OE.Systray
         /// </summary>
         private void UpdateUserStatusDelayed()
         {
-            if (this.updateUserStatusTimer == null)
+            lock (this)
             {
-                this.updateUserStatusTimer = new Timer(
-                    o =>
-                    {
-                        this.UpdateUserStatus();
-
-                        // The callback clears the field itself, so the next event creates a fresh
-                        // one-shot timer.
-                        if (this.updateUserStatusTimer != null)
+                if (this.updateUserStatusTimer == null)
+                {
+                    this.updateUserStatusTimer = new Timer(
+                        o =>
                         {
-                            this.updateUserStatusTimer.Dispose();
-                            this.updateUserStatusTimer = null;
-                        }
-                    },
-                    null,
-                    this.UpdateStatusDelay,
-                    Timeout.Infinite);
-            }
-            else
-            {
-                this.updateUserStatusTimer.Change(this.UpdateStatusDelay, Timeout.Infinite);
+                            // The callback clears the field itself, so the next event creates a fresh
+                            // one-shot timer.
+                            lock (this)
+                            {
+                                if (this.updateUserStatusTimer != null)
+                                {
+                                    this.updateUserStatusTimer.Dispose();
+                                    this.updateUserStatusTimer = null;
+                                }
+                            }
+
+                            this.UpdateUserStatus();
+                        },
+                        null,
+                        this.UpdateStatusDelay,
+                        Timeout.Infinite);
+                }
+                else
+                {
+                    this.updateUserStatusTimer.Change(this.UpdateStatusDelay, Timeout.Infinite);
+                }
             }
         }
 
