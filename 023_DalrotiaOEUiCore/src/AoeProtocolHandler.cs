@@ -197,6 +197,7 @@ namespace Dalrotia.OE.UiCore
                 
                 case AoeCommand.DeploySpotlight:
                     this.DeploySpotlight();
+                    finishedAction(ExecuteAoeCommandResult.Succeeded);
                     break;
 
                 default:
