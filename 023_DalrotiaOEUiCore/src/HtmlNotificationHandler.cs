@@ -128,7 +128,7 @@ namespace Dalrotia.OE.UiCore
                     UiThreadHelper.InvokeUiThreadSynchronusly(new Func<bool>(() => launcherMainWindow.IsVisible)))
                 {
                     //special condition for center notification - they must be always displayed
-                    if (htmlNotificationParameter.Display.Equals("center"))
+                    if (string.Equals(htmlNotificationParameter.Display, "center"))
                     {
                         HtmlNotificationQueue.EnqueueFirst(htmlNotificationParameter);
                         htmlNotificationQueueExecutionTimer.Start(fullScreenRetryPeriode);
