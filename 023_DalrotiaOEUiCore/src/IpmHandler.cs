@@ -90,7 +90,7 @@ namespace Dalrotia.OE.UiCore {
                 return;
             }
 
-            if ( ipm.Type != Ipm.DisplayType.Advanced ) {
+            if ( ipm.Type != Ipm.DisplayType.Html ) {
                 return;
             }
 
