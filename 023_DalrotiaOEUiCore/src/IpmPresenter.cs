@@ -54,9 +54,9 @@ namespace Dalrotia.OE.UiCore
             newIpmWindow.IpmClosed += OnIpmClosed;
             ipmWindow = newIpmWindow;
             newIpmWindow.Show(TimeSpan.FromSeconds(ipm.Duration),
-                ipm.Position == Ipm.DisplayPosition.topLeft
-                    ? WindowPosition.TopLeft
-                    : WindowPosition.BottomRight);
+                ipm.Position == Ipm.DisplayPosition.NotificationArea
+                    ? WindowPosition.BottomRight
+                    : WindowPosition.TopLeft);
         }
 
         private void OnIpmClosed(object sender, IpmClosedEventArgs args)
