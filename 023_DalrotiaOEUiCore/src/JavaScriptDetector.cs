@@ -13,17 +13,19 @@ namespace Dalrotia.OE.UiCore {
         private static readonly string ActiveScriptingValueEnabled = "0";
 
         private readonly IRegistryAccess registryAccess;
+        private readonly RegistryHive registryHive;
 
         public JavaScriptDetector( IRegistryAccess registryAccess, RegistryHive registryHive ) {
             this.registryAccess = registryAccess;
+            this.registryHive = registryHive;
             this.registryAccess.RegistryHive = registryHive;
         }
 
         public IEnumerable<string> GetInternetSettingsZonesJavascriptIsEnabled() {
             foreach ( var internetSettingsZone in InternetSettingsZones.Keys ) {
-                // Reset on every pass, so the per-user settings are always read whatever hive the
+                // Reset on every pass, so the settings are always read from the hive the
                 // constructor set.
-                this.registryAccess.RegistryHive = RegistryHive.CurrentUser;
+                this.registryAccess.RegistryHive = this.registryHive;
                 var value = this.registryAccess.GetValue( @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\Zones\" + internetSettingsZone, ActiveScriptingValueName );
                 // Value "0" of setting 1400 means scripting is enabled. A missing value or any
                 // other value excludes the zone.
