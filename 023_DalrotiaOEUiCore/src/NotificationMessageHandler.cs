@@ -200,6 +200,10 @@ namespace Dalrotia.OE.UiCore
                 lock (this.NotificationMessageQueue)
                 {
                     this.NotificationMessageQueue.Dequeue();
+                    if (this.NotificationMessageQueue.Count > 0)
+                    {
+                        this.messageQueueExecutionTimer.Start(this.defaultRetryTimePeriode);
+                    }
                 }
                 return;
             }
