@@ -49,7 +49,7 @@ namespace Dalrotia.OE.UiCore
         /// </summary>
         private void OnFullscreenChanged(object sender, EventArgs eventArgs)
         {
-            if (isFinished(currentMargin, endMargin))
+            if (isFinished != null && isFinished(currentMargin, endMargin))
             {
                 moveToNotificationArea();
             }
