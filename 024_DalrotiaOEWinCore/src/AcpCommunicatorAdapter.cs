@@ -144,7 +144,12 @@ namespace Dalrotia.OE.WinCore
 		private void HandleQueuedMessages()
 		{
 			object message;
-			while (TryDequeueNextMessage(out message))
+			int pending;
+			lock (messageQueueLock)
+			{
+				pending = messageQueue.Count;
+			}
+			while (pending-- > 0 && TryDequeueNextMessage(out message))
 			{
 				if (message is Notification)
 				{
