@@ -71,11 +71,11 @@ namespace Dalrotia.OE.WinCore
             var changedFromAnonymousToRegistered = false;
             if (acpOAuthEventArgs.IsAuthenticated)
             {
-                // The JWT is parsed outside the try, so an unparsable access token propagates out
-                // of this handler before the in-progress flag is reset.
-                var jwtToken = new JsonWebToken<JwtPayloadData>(acpOAuthEventArgs.AcpOAuthToken.AccessToken);
+                // Computed before saving so the previous stored token is still the one compared.
+                changedFromAnonymousToRegistered = ChangedFromAnonymousToRegistered(acpOAuthEventArgs);
                 try
                 {
+                    var jwtToken = new JsonWebToken<JwtPayloadData>(acpOAuthEventArgs.AcpOAuthToken.AccessToken);
                     SaveToken(acpOAuthEventArgs.AcpOAuthToken, jwtToken);
                     // After a successful login, the stored seed tokens have served their purpose
                     // and are cleared. This includes the custom kit token, which otherwise keeps
@@ -87,10 +87,6 @@ namespace Dalrotia.OE.WinCore
                 {
                     logger.Value.Error(e, "Unable to save token data into settings file.");
                 }
-
-                // Evaluated after saving, so when no old token was captured the provider already
-                // holds the new token and the check compares the new token against itself.
-                changedFromAnonymousToRegistered = ChangedFromAnonymousToRegistered(acpOAuthEventArgs);
             }
             else if (acpOAuthEventArgs.StatusCode == HttpStatusCode.Unauthorized || acpOAuthEventArgs.StatusCode == HttpStatusCode.BadRequest || acpOAuthEventArgs.StatusCode == HttpStatusCode.InternalServerError)
             {
