@@ -55,8 +55,8 @@ namespace Dalrotia.OE.WinCore
 
             ThreadPool.QueueUserWorkItem(state =>
             {
-                // Snapshot taken before the refresh; callbacks queued after this point are still
-                // cleared in finally without being called.
+                // Snapshot taken before the refresh; callbacks queued after this point stay
+                // queued for the next refresh.
                 var callbacks = GetRequestCallbacks();
                 try
                 {
@@ -76,7 +76,10 @@ namespace Dalrotia.OE.WinCore
                 }
                 finally
                 {
-                    ClearRequestCallbacks();
+                    lock (requestCallbacksLockObject)
+                    {
+                        requestCallbacks.RemoveAll(callbacks.Contains);
+                    }
                 }
             });
         }
