@@ -15,8 +15,8 @@ namespace Dalrotia.OE.WinCore
     public class BackendRepository : IBackendRepository
     {
         /// <summary>
-        /// Each Send subscribes this instance to the channel's events; the reset removes both
-        /// handlers, so one handler stays attached per outstanding request.
+        /// Each Send subscribes this instance to the channel's events, replacing any earlier
+        /// subscription; the reset removes both handlers, so at most one handler stays attached.
         /// </summary>
         private readonly ICommunicatorChannel communicatorChannel;
         private readonly IOneShotTimer requestTimeoutTimer;
@@ -90,6 +90,8 @@ namespace Dalrotia.OE.WinCore
             }
 
             // Subscribing before sending keeps a fast reply from being missed.
+            communicatorChannel.Received -= OnReceived;
+            communicatorChannel.ServerRepeatQueryReceived -= OnServerRepeatQueryReceived;
             communicatorChannel.Received += OnReceived;
             communicatorChannel.ServerRepeatQueryReceived += OnServerRepeatQueryReceived;
             communicatorChannel.Send(request);
