@@ -147,9 +147,9 @@ namespace Dalrotia.OE.WinCore
             {
                 if (string.IsNullOrEmpty(value))
                 {
-                    var subKeys = registryAccess.GetSubKeys(RegistryKey, RegistryView.Registry64);
-                    // Deletes only when the name is found among the subkeys listed for the key.
-                    if (subKeys.Contains(key))
+                    var currentValue = GetFromRegistry(key);
+                    // Deletes only when a value with that name is present under the key.
+                    if (!string.IsNullOrEmpty(currentValue))
                         registryAccess.DeleteValue(RegistryKey, key);
                 }
                 else
