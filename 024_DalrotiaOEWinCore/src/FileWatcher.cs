@@ -307,9 +307,12 @@ namespace Dalrotia.OE.WinCore
         [SuppressMessage("Microsoft.Security", "CA2122:DoNotIndirectlyExposeMethodsWithLinkDemands", Justification = "This call site is trusted.")]
         private void HandleRenameEvent(object sender, RenamedEventArgs renamedEventArgs)
         {
-            // Reported as a deletion of the new name, built from the directory of the new full
-            // path.
-            FileSystemEventArgs fileSystemEventArgs = new FileSystemEventArgs(WatcherChangeTypes.Deleted, Path.GetDirectoryName(renamedEventArgs.FullPath) ?? string.Empty, Path.GetFileName(renamedEventArgs.Name));
+            // A file renamed onto the watched name (as an atomic save does) is reported as a change
+            // of the new name, so that file is read; any other rename is reported as a deletion of
+            // the old name, built from the directory of the old full path.
+            FileSystemEventArgs fileSystemEventArgs = string.Equals(Path.GetFileName(renamedEventArgs.Name), this.WatchedFilter, StringComparison.OrdinalIgnoreCase)
+                ? new FileSystemEventArgs(WatcherChangeTypes.Changed, Path.GetDirectoryName(renamedEventArgs.FullPath) ?? string.Empty, Path.GetFileName(renamedEventArgs.Name))
+                : new FileSystemEventArgs(WatcherChangeTypes.Deleted, Path.GetDirectoryName(renamedEventArgs.OldFullPath) ?? string.Empty, Path.GetFileName(renamedEventArgs.OldName));
             this.HandleEvent(sender, fileSystemEventArgs);
         }
 
