@@ -64,8 +64,8 @@ namespace Dalrotia.OE.WinCore
             }
 
             tokenData = tokenData.PadRight(tokenData.Length + needsPadding, '=');
-            // '-' and '_' of base64url are not translated, so tokens containing them throw
-            // FormatException.
+            // '-' and '_' of base64url are translated to '+' and '/' of standard base64.
+            tokenData = tokenData.Replace('-', '+').Replace('_', '/');
             var headerBytes = Convert.FromBase64String(tokenData);
 
             return Encoding.UTF8.GetString(headerBytes);
