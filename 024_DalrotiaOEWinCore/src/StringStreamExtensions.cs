@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Text;
 
 namespace Dalrotia.OE.WinCore
@@ -35,10 +36,11 @@ namespace Dalrotia.OE.WinCore
         }
 
         /// <summary>
-        /// Reads until one Read call leaves the buffer short of full, so a message arriving in
-        /// pieces is cut at the first short read. The buffer starts at 512 bytes and doubles, and
-        /// it throws once doubling would pass the limit. With the 1MB default the last size allowed
-        /// is 1MB, so a 1MB read that fills it exactly throws. A limit of 0 means no limit.
+        /// Reads until one Read call leaves the buffer short of full, or a message-mode pipe reports
+        /// the message complete, so a message arriving in pieces is cut at the first short read. The
+        /// buffer starts at 512 bytes and doubles, and it throws once doubling would pass the limit.
+        /// With the 1MB default the last size allowed is 1MB, so a 1MB read that fills it exactly
+        /// throws unless the pipe reports the message complete. A limit of 0 means no limit.
         /// </summary>
         public static string ReadText(this Stream stream, int maxBufferSizeInBytes)
         {
@@ -54,6 +56,9 @@ namespace Dalrotia.OE.WinCore
                 bytesRead += readCount;
                 if (bytesRead == currentBufferSize)
                 {
+                    var pipe = stream as PipeStream;
+                    if (pipe != null && pipe.ReadMode == PipeTransmissionMode.Message && pipe.IsMessageComplete)
+                        break;
                     var newBufferSize = currentBufferSize * 2;
                     if (maxBufferSizeInBytes != 0 && newBufferSize > maxBufferSizeInBytes)
                         throw new IOException("Reading from stream exceeded buffer size limit of " +
