@@ -27,7 +27,10 @@ namespace Dalrotia.OE.WinCore.Utility
             if (message.Id != null && messageHandler != null)
             {
                 // Add throws if a handler is already registered for the same id.
-                responseHandlers.Add(message.Id, messageHandler);
+                lock (responseHandlers)
+                {
+                    responseHandlers.Add(message.Id, messageHandler);
+                }
             }
         }
 
@@ -81,14 +84,18 @@ namespace Dalrotia.OE.WinCore.Utility
 
         private bool TryHandleResponse(string messageId, string command, string message)
         {
-            IMessageHandler responseHandler;
-            if (messageId != null && responseHandlers.TryGetValue(messageId, out responseHandler))
+            IMessageHandler responseHandler = null;
+            bool found;
+            lock (responseHandlers)
+            {
+                found = messageId != null && responseHandlers.TryGetValue(messageId, out responseHandler) && responseHandlers.Remove(messageId);
+            }
+
+            if (found)
             {
                 // Responses get no session and are treated as addressed to all users.
                 responseHandler.HandleMessage(command, message, null, MessageAcl.ALL_USERS);
-                // Removal happens after the handler returns, so a handler that throws stays
-                // registered.
-                responseHandlers.Remove(messageId);
+                // Removal happens before the handler runs, so each handler runs at most once.
                 return true;
             }
 
