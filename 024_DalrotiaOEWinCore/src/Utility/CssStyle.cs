@@ -56,9 +56,9 @@ namespace Dalrotia.OE.WinCore.Utility
                     if (match.Groups.Count < 3)
                         continue;
 
-                    // Add throws on a repeated property name within one rule, so a block declaring
-                    // "color" twice fails here.
-                    values.Add(match.Groups[1].Value.TrimStart(), match.Groups[2].Value.TrimEnd());
+                    // A repeated property name within one rule replaces the earlier entry, so a block
+                    // declaring "color" twice keeps the last value.
+                    values[match.Groups[1].Value.TrimStart()] = match.Groups[2].Value.TrimEnd();
                 }
                 return values;
             }
