@@ -30,11 +30,11 @@ namespace Dalrotia.OE.WinCore.Utility
                                      .Where(r => r.IdentityReference is SecurityIdentifier))
             {
                 var sid = rule.IdentityReference as SecurityIdentifier;
-                // Any overlap with the requested rights counts, so asking for Read is met by a
-                // rule granting only ReadData. Deny rules are never weighed, so a matching Allow
+                // A single rule must grant every requested right, so asking for Read is not met by
+                // a rule granting only ReadData. Deny rules are never weighed, so a matching Allow
                 // returns true even when a Deny also applies.
                 if (sid != null && sid.IsWellKnown(sidType) && rule.AccessControlType == AccessControlType.Allow &&
-                    (rule.FileSystemRights & fileSystemRights) != 0)
+                    (rule.FileSystemRights & fileSystemRights) == fileSystemRights)
                 {
                     return true;
                 }
