@@ -107,7 +107,7 @@ namespace Dalrotia.OE.WinCore.Utility
             // Names are inserted unescaped, so regex characters in them such as "." act as pattern
             // syntax. The value replaced runs up to the next semicolon, leaving the semicolon in
             // place.
-            string pattern = "(" + styleName + ")(\\s)*\\{([^\\}]*)(" + propertyName + "):([^\\;]*)";
+            string pattern = "(" + styleName + ")(\\s)*\\{([^\\}]*)(?<![\\w-])(" + propertyName + "):([^\\;]*)";
             StyleTagContent = System.Text.RegularExpressions.Regex.Replace(StyleTagContent, pattern, match =>
             {
                 if (match.Groups.Count < 5)
@@ -162,7 +162,7 @@ namespace Dalrotia.OE.WinCore.Utility
         {
             // Without single-line mode each greedy part stops at a line end, so the anchor must
             // sit on one line; only one anchor per line is matched.
-            html = System.Text.RegularExpressions.Regex.Replace(html, "(.*)(<a id=\"" + anchorId + "\" href=\")(.*)(\">)(.*)", match =>
+            html = System.Text.RegularExpressions.Regex.Replace(html, "(.*)(<a id=\"" + anchorId + "\" href=\")([^\"]*)(\"[^>]*>)(.*)", match =>
             {
                 if (match.Groups.Count != 6)
                     return match.Value;
@@ -179,7 +179,7 @@ namespace Dalrotia.OE.WinCore.Utility
         {
             // The greedy parts mean that with several images on a line the last matching id, src
             // and closing mark win.
-            html = System.Text.RegularExpressions.Regex.Replace(html, "(.*)(<img .*id=\"" + imgId + "\".*src=\")(.*)(\".*/.*>)(.*)", match =>
+            html = System.Text.RegularExpressions.Regex.Replace(html, "(.*)(<img .*id=\"" + imgId + "\".*src=\")([^\"]*)(\".*/.*>)(.*)", match =>
             {
                 if (match.Groups.Count != 6)
                     return match.Value;
