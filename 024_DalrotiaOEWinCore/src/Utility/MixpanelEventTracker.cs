@@ -254,7 +254,13 @@ namespace Dalrotia.OE.WinCore.Utility
             // The "time" property makes the service record when the event happened rather than
             // when it is finally sent.
             eventProperties.Add("time", DateTime.UtcNow.ToUnixTime());
-            postponedEvents.Add(DateTime.UtcNow, new MixpanelEvent(eventName, eventProperties));
+            var postponedAt = DateTime.UtcNow;
+            while (postponedEvents.ContainsKey(postponedAt))
+            {
+                postponedAt = postponedAt.AddTicks(1);
+            }
+
+            postponedEvents.Add(postponedAt, new MixpanelEvent(eventName, eventProperties));
         }
 
         public void TrackEventAsync(string eventName, Dictionary<string, string> additionalEventProperties)
