@@ -19,8 +19,10 @@ namespace Dalrotia.OE.WinCore.Utility
             try
             {
                 // If the mutex can be opened, an installation is in progress.
-                Mutex.OpenExisting(MsiMutexName);
-                return true;
+                using (Mutex.OpenExisting(MsiMutexName))
+                {
+                    return true;
+                }
             }
             catch (UnauthorizedAccessException)
             {
