@@ -456,9 +456,9 @@ namespace Dalrotia.OE.WinCore.Utility
         // In UTF-16 each terminator is two zero bytes.
         var stringOSeparator = Encoding.Unicode.GetBytes("\0");
         var data = ((string[])value).Select(s => Encoding.Unicode.GetBytes(s)).ToArray();
-        // Each string is followed by one null, for example {"ab","c"} gives 4+2 + 2+2 + 2*2 = 14
-        // bytes. The list ends with no extra null.
-        var multiStringData = new byte[data.Sum(b => b.Length) + (data.Length * stringOSeparator.Length)];
+        // Each string is followed by one null, for example {"ab","c"} gives 4+2 + 2+2 + 2 = 12
+        // bytes. The list ends with one extra null, left as zero bytes by the allocation.
+        var multiStringData = new byte[data.Sum(b => b.Length) + ((data.Length + 1) * stringOSeparator.Length)];
         var currentPosition = 0;
         foreach (var bytes in data)
         {
