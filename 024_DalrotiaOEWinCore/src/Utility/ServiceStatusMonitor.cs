@@ -137,12 +137,13 @@ namespace Dalrotia.OE.WinCore.Utility
     private void OnStatusChanged(ServiceControllerStatus newServiceControllerStatus)
     {
       // Handlers run on the monitoring thread, not on the thread that subscribed.
-      if (StatusChanged != null)
+      var handler = StatusChanged;
+      if (handler != null)
       {
         var newStatus = newServiceControllerStatus == ServiceControllerStatus.Running
                         ? WindowsServiceStatus.Running
                         : WindowsServiceStatus.Stopped;
-        this.StatusChanged(this, new StatusChangedEventArgs<WindowsServiceStatus>(newStatus));
+        handler(this, new StatusChangedEventArgs<WindowsServiceStatus>(newStatus));
       }
     }
 
