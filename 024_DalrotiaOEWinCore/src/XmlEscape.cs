@@ -66,8 +66,9 @@ namespace Dalrotia.OE.WinCore
             }
 
             var unescapedXml = xml;
-            foreach (var escapeCharacter in EscapeCharacters)
+            for (var i = EscapeCharacters.Length - 1; i >= 0; i--)
             {
+                var escapeCharacter = EscapeCharacters[i];
                 // Only these five named entities are replaced. Numeric character references are
                 // left as they are.
                 unescapedXml = unescapedXml.Replace(escapeCharacter.EscapedSequence, escapeCharacter.Character);
