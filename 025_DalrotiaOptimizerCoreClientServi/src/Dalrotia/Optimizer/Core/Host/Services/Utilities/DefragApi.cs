@@ -65,8 +65,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         }
 
         /// <summary>
-        /// Clears _wnd at once, but the native stop runs in the background. The finish callbacks
-        /// still fire later on the job's task.
+        /// Leaves _wnd set until the job's last callback clears it, because the native stop runs in
+        /// the background. The finish callbacks still fire later on the job's task.
         /// </summary>
         public void Stop()
         {
@@ -75,7 +75,6 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             if (_wnd!=null)
             {
                _wnd.Dispose();
-               _wnd = null;
             }
         }
         
@@ -128,9 +127,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             // create the handle and run the pump.
             _messagePump = new Thread(RunMessagePump) {Name = "ManualMessagePump"};
             _messagePump.Start();
-            // Blocks the caller until the context and window are attached. If init throws before
-            // Set, this wait never returns.
+            // Blocks the caller until the context and window are attached. If init throws, the
+            // error is rethrown here on the caller's thread.
             _messagePumpRunning.WaitOne();
+            if (_initError != null)
+            {
+                throw _initError;
+            }
         }
 
         #endregion
@@ -144,6 +147,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         private string _script;
         private int _dbgLevel;
         private Task _t;
+        private Exception _initError;
 
 
         private Action _finishedHandler;
@@ -177,6 +181,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 // Signals here, after attach and before the script starts, so the constructor
                 // returns while the job is still running.
                 _messagePumpRunning.Set();
+
+                var pumpSync = new WindowsFormsSynchronizationContext();
 
                 // The script runs on a pool thread so this thread can reach Application.Run and
                 // deliver the engine's window messages while the long call blocks.
@@ -214,9 +220,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                     Context.Lock(() =>
                     {
                         _messageHandler = null;
-                        // Called from the pool thread, ExitThread affects that thread and not the
-                        // pump thread started in the constructor.
-                        Application.ExitThread();
+                        // Posted to the pump thread, so ExitThread ends that thread's message loop.
+                        pumpSync.Post(_ => Application.ExitThread(), null);
                         MyDefragNative.MydCleanup(Context.Value);
                         Context.Value = IntPtr.Zero;
                     });
@@ -239,9 +244,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             catch (Exception e)
             {
                 Log.Error(LogModule.DefragmenterDll, "Defrag Init exception: " + e.Message);
-                // Rethrowing on the pump thread goes unhandled, and the constructor's wait is
-                // never released.
-                throw e;
+                // The error is handed to the constructor, which rethrows it on the caller's thread.
+                _initError = e;
+                _messagePumpRunning.Set();
+                return;
             }
 
             // Runs the message loop for the engine's window on this thread.
