@@ -17,6 +17,8 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
     {
         private Task _pollTask;
         private bool _cancelled;
+        private readonly object _pollLock = new object();
+        private bool _repoll;
 
         protected override Type HostServiceType
         {
@@ -35,6 +37,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
 
                 // Only one poll loop runs at a time; a second Optimize while polling sends the
                 // request but reuses the existing loop.
+                lock (_pollLock)
                 if (_pollTask == null)
                 {
                     _pollTask = TaskFactory.Start(MethodInfo.GetCurrentMethod().Name, () =>
@@ -44,11 +47,11 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                             OnStarted();
                         }
 
-                        var status = GetStatus();
+                        var status = PollStatus();
 
-                        // Polling continues while the host reports Processing or DataManipulated;
-                        // any other response ends the loop and raises OnFinished.
-                        while (status.Response == EResponse.DataManipulated || status.Response == EResponse.Processing)
+                        // Polling continues while the host reports Processing or DataManipulated, or a
+                        // later Optimize reused this loop; otherwise the loop ends and raises OnFinished.
+                        while (KeepPolling(status))
                         {
                             if (OnProgress != null)
                             {
@@ -63,7 +66,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                             // about two host calls per second.
                             Thread.Sleep(500);
 
-                            status = GetStatus();
+                            status = PollStatus();
                         }
 
                         if (OnFinished != null)
@@ -74,9 +77,11 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                             OnFinished(args.Items.Any() && status.Stage >= BootOptimizationStage.StartupOptimization, _cancelled);
                         }
 
-                        // Cleared last so a later Optimize can start a new poll loop.
-                        _pollTask = null;
                     }, null);
+                }
+                else
+                {
+                    _repoll = true;
                 }
             }
 
@@ -95,6 +100,40 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
         public BootOptimizerCommandStatusResponse GetStatus()
         {
             return SendRequest<BootOptimizerCommandStatusResponse>(MethodInfo.GetCurrentMethod());
+        }
+
+        private BootOptimizerCommandStatusResponse PollStatus()
+        {
+            try
+            {
+                return GetStatus();
+            }
+            catch
+            {
+                lock (_pollLock)
+                {
+                    _pollTask = null;
+                    _repoll = false;
+                }
+
+                throw;
+            }
+        }
+
+        private bool KeepPolling(BootOptimizerCommandStatusResponse status)
+        {
+            lock (_pollLock)
+            {
+                if (status.Response == EResponse.DataManipulated || status.Response == EResponse.Processing || _repoll)
+                {
+                    _repoll = false;
+                    return true;
+                }
+
+                // Cleared here so a later Optimize can start a new poll loop.
+                _pollTask = null;
+                return false;
+            }
         }
 
         public event BootApplyStartedEventHandler OnStarted;
