@@ -32,7 +32,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
 
                 if (_pollTask == null)
                 {
-                    _pollTask = TaskFactory.Start(MethodInfo.GetCurrentMethod().Name, () =>
+                    Task pollTask = TaskFactory.Start(MethodInfo.GetCurrentMethod().Name, () =>
                     {
                         if (OnStarted != null)
                         {
@@ -67,6 +67,8 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                         // Cleared when polling ends so the next Analyze can start a new loop.
                         _pollTask = null;
                     }, null);
+                    _pollTask = pollTask;
+                    pollTask.ContinueWith(t => Interlocked.CompareExchange(ref _pollTask, null, pollTask));
                 }
             }
 
