@@ -221,6 +221,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
         public void Disconnect()
         {
             Log.Verbose(LogModule.Acp, "Disconnecting from connect");
+            _connected = false;
 
             if (_connectCancellationToken != null)
             {
