@@ -351,7 +351,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
 
                 // System, Windows and admin tool folders are protected with all their contents;
                 // any other special folder is protected only when it is itself the folder picked.
-                if (forbiddenFolders.Contains(sFodler) && di.FullName.StartsWith(aFolderPath))
+                if (forbiddenFolders.Contains(sFodler) && di.FullName.StartsWith(aFolderPath, StringComparison.OrdinalIgnoreCase))
                 {
                     return Exclusion.SelfAndRecursive;
                 }
@@ -385,8 +385,23 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
 
                 // Checked again at deletion time, even when hidden and system items were allowed
                 // during expansion.
-                bool isSystemDir = isFile ? (new FileInfo(aItem).Attributes.HasFlag(FileAttributes.System)) :
-                                            (new DirectoryInfo(aItem).Attributes.HasFlag(FileAttributes.System));
+                bool isSystemDir;
+                try
+                {
+                    isSystemDir = isFile ? (new FileInfo(aItem).Attributes.HasFlag(FileAttributes.System)) :
+                                           (new DirectoryInfo(aItem).Attributes.HasFlag(FileAttributes.System));
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(LogModule.Optimzier, ex.Message);
+                    #region Null Operator
+                    if (OnFailed != null)
+                    {
+                        OnFailed(aItem, isFile ? DeletionErrors.DeleteFileFailedOthers : DeletionErrors.DeleteDirectoryFailedOthers);
+                    }
+                    #endregion
+                    continue;
+                }
                 if (isSystemDir)
                 {
                     #region Null Operator
