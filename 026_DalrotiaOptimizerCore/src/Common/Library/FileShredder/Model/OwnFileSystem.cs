@@ -33,7 +33,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
                 {
                     // 0x20 is retried with a pause, 0x05 becomes an access error, and any other
                     // code is rethrown unchanged.
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(exception) & 0xFFFF)
                     {
                         case 0x20:
                             {
