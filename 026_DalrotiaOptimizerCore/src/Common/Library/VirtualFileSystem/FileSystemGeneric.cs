@@ -35,6 +35,9 @@ namespace Dalrotia.Optimizer.Core.Common.Library.VirtualFileSystem
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
+
 
         /// <summary>
         /// Fills five parallel tables keyed by item id: items, sizes, attributes and child lists
@@ -164,12 +167,19 @@ namespace Dalrotia.Optimizer.Core.Common.Library.VirtualFileSystem
 
 
         /// <summary>
-        /// A file whose size cannot be read throws out of here and through loadV1, so it ends up
-        /// without an item or attributes entry.
+        /// A file whose size cannot be read is recorded with size 0.
         /// </summary>
         protected void processFileInfos(int index, int parent, IFileSystemInfo item)
         {
-            long s = GetSize(item); // throws UnauthorizedAccess, File not found
+            long s;
+            try
+            {
+                s = GetSize(item); // throws UnauthorizedAccess, File not found
+            }
+            catch (Exception)
+            {
+                s = 0;
+            }
             lock (_sizes) { _sizes[index] = s; }
         }
 
@@ -210,7 +220,13 @@ namespace Dalrotia.Optimizer.Core.Common.Library.VirtualFileSystem
             // inline, saving the cost of starting parallel tasks.
             if (dirs.Count >= 10)
             {
-                Parallel.ForEach(dirs, d => { loadV1(index, d); });
+                Parallel.ForEach(dirs, d =>
+                {
+                    IntPtr old = IntPtr.Zero;
+                    bool disabled = Wow64DisableWow64FsRedirection(ref old);
+                    try { loadV1(index, d); }
+                    finally { if (disabled) Wow64RevertWow64FsRedirection(old); }
+                });
             }
             else
             {
