@@ -146,8 +146,10 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization
                 UpdateThreadPoolSize();
 
                 int sessionId;
-                // The value passes through TrimCmdArg first. Non-numeric text becomes -1.
-                if (!int.TryParse(TrimCmdArg(args.Length >= 2 ? args[1] : "-1"), out sessionId))
+                // A plain number is taken as is, otherwise the value passes through TrimCmdArg.
+                // Non-numeric text becomes -1.
+                if (!int.TryParse(args.Length >= 2 ? args[1].Trim() : "-1", out sessionId) &&
+                    !int.TryParse(TrimCmdArg(args.Length >= 2 ? args[1] : "-1"), out sessionId))
                 {
                     sessionId = -1;
                 }
