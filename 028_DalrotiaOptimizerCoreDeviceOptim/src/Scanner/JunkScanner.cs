@@ -102,9 +102,10 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
       // Set before Wait. The drain loop only exits once this event is set and the cache is empty,
       // so waiting first would never return.
       _stop.Set();
-      if (_cacheTask != null)
+      Task cacheTask = _cacheTask;
+      if (cacheTask != null)
       {
-        _cacheTask.Wait();
+        cacheTask.Wait();
       }
     }
 
