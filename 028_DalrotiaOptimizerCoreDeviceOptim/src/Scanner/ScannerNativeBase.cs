@@ -161,6 +161,8 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
             // SkipItemFromResults also strips "ModifiedTime" from each row, so the rows passed to
             // the database never carry that column, whether or not the age filter is on.
             items = items.Where(item => !SkipItemFromResults(item)).ToList();
+            long prevDefaultCount = _scanDefaultItemsCount, prevDefaultSize = _scanDefaultItemsSize;
+            long prevAllCount = _scanAllItemsCount, prevAllSize = _scanAllItemsSize;
             foreach (var item in items)
             {
                 _scanAllItemsCount++;
@@ -175,13 +177,13 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Scanner
             }
             if (_scanRemoveDuplicates)
             {
-                // The 0.95 factor is applied to the running totals on every flush, not just to
-                // this batch. Totals of 100 after one flush and 5 new items in the next give
-                // round((95+5)*0.95) = 95. Moving this scaling changes every reported figure.
-                _scanDefaultItemsCount = (long) Math.Round(_scanDefaultItemsCount*0.95);
-                _scanDefaultItemsSize = (long) Math.Round(_scanDefaultItemsSize*0.95);
-                _scanAllItemsCount = (long) Math.Round(_scanAllItemsCount*0.95);
-                _scanAllItemsSize = (long) Math.Round(_scanAllItemsSize*0.95);
+                // The 0.95 factor is applied only to this batch's additions, not to the running
+                // totals. Totals of 95 after one flush and 5 new items in the next give
+                // 95 + round(5*0.95) = 100. Moving this scaling changes every reported figure.
+                _scanDefaultItemsCount = prevDefaultCount + (long) Math.Round((_scanDefaultItemsCount - prevDefaultCount)*0.95);
+                _scanDefaultItemsSize = prevDefaultSize + (long) Math.Round((_scanDefaultItemsSize - prevDefaultSize)*0.95);
+                _scanAllItemsCount = prevAllCount + (long) Math.Round((_scanAllItemsCount - prevAllCount)*0.95);
+                _scanAllItemsSize = prevAllSize + (long) Math.Round((_scanAllItemsSize - prevAllSize)*0.95);
 
                 // Rows are upserted with "EntryKey" as the key, so a repeated entry replaces the
                 // stored row instead of adding one. Every row needs "EntryKey" when
