@@ -286,9 +286,11 @@ namespace Dalrotia.Optimizer.Core.Host.Domain.Business
         {
             try
             {
-                // Works on the in-memory list; for file types that list is not filled by Get, so
-                // it may hold nothing the file contains.
+                // Works on the in-memory list; for file types that list is first filled from the
+                // file, since Get does not fill it.
                 var exclusions = GetExclusionList(exclusionType);
+                if (exclusionType != ExclusionType.CookieRemove)
+                    LoadFromFile(GetExclusionFileName(exclusionType), exclusions);
                 foreach (var itemToDelete in list)
                 {
                     // Removes only the first match for each item, so duplicates in the list stay.
