@@ -509,16 +509,16 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          // Retries BeginUpdate every 50 ms for about 1000 ms, which is 20 more tries after the
          // first. If the lock never succeeds, nothing is deleted and EndUpdate is not called, but
          // success stays true.
-         bool locked = this.BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized }).Response != EResponse.OK;
+         bool locked = this.BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized }).Response == EResponse.OK;
 
          while (!locked && timeout > 0)
          {
             Thread.Sleep(50);
             timeout -= 50;
-            locked = this.BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized }).Response != EResponse.OK;
+            locked = this.BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized }).Response == EResponse.OK;
          }
 
-         if (timeout <= 0)
+         if (!locked)
          {
             Log.Warning(LogModule.CoreHost, "Locking BootStore for deleting BootStoreItem timed out");
          }
