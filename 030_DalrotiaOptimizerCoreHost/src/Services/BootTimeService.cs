@@ -123,6 +123,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 		
 		private void BackendBootTimeReady(object sender, BootTimeReadyEventArgs e)
 		{
+			try
+			{
 			var bootTime = _backend.GetBootTimeInSec();
 			_systemState = BootTimeSystemState.Ready;
 
@@ -180,10 +182,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			{
 				SystemIsReady(this, new BootTimeSystemIsReadyEventArgs {SessionId = _sessionId});
 			}
-			
+			}
+			finally
+			{
 			// This releases Run, which blocks until this handler finishes. The event must be set
 			// on every path, or Run never returns.
 			_bootTimeReadyEvent.Set();
+			}
 		}
 
 		private void UpdateBootTimeSaved(uint bootTime, bool ultraOptimized)
@@ -404,8 +409,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			{
 				// Converts the position among the DB rows into a distance from the newest row.
 				// With 8 rows and the optimized one at index 5, the result is 8 - 1 - 5 = 2. The
-				// base is items.Count, not itemsCount, so skipped rows still count.
-				lastOptimizedIndex = items.Count - 1 - lastOptimizedIndex;
+				// base is itemsCount, so skipped rows are not counted.
+				lastOptimizedIndex = itemsCount - 1 - lastOptimizedIndex;
 			}
 
 			var result = new Dictionary<DateTime, Tuple<uint, bool>>();
