@@ -85,6 +85,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             }
             catch (Exception ex)
             {
+                _inCheck = false;
                 Log.Error(LogModule.BootWatchServiceHost, "Cannot check BootWatch items: " + ex.Message);
             }
             return new DefaultResponse { Response = EResponse.Success };
@@ -203,8 +204,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             const string lCLogPrefix = "BootWatch";
 
             // Re-entry guard: a check that is already running is not started again. The flag is a
-            // plain field and not locked, and an exception thrown inside Check leaves it set,
-            // which stops later checks.
+            // plain field and not locked; Run clears it if Check throws.
             if (_inCheck)
             {
                 return;
@@ -399,13 +399,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 {
                     throw new Exception("start analyzing startup entries returned " + dr.Response);
                 }
-                // Polls once per second until the scan reports Finished. No timeout applies, so
-                // the check waits as long as the scan runs.
+                // Polls once per second until the scan reports Finished or Failed. No timeout
+                // applies, so the check waits as long as the scan runs.
                 do
                 {
                     System.Threading.Thread.Sleep(1000);
                     dr = BootScanService.GetStatus();
-                } while (dr.Response != EResponse.Finished);
+                } while (dr.Response != EResponse.Finished && dr.Response != EResponse.Failed);
             }
             catch (Exception ex)
             {
