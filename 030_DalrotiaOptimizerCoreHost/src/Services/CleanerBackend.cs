@@ -26,6 +26,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         /// </summary>
         private readonly AutoResetEvent _itemReady = new AutoResetEvent(false);
         private readonly AutoResetEvent _resultReady = new AutoResetEvent(false);
+        /// <summary>
+        /// Set when the cleaning task has died; no result comes after that, so none is waited for.
+        /// </summary>
+        private bool _cleanTaskFailed;
         protected MasterScannerMode _scanMode = MasterScannerMode.Scan;
         #endregion Fields
 
@@ -65,6 +69,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         {
             // Written to the field directly so _itemReady is not signalled before the first item.
             _noMoreItems = false;
+            // A new task starts with no item or result left over from a task that failed.
+            _cleanTaskFailed = false;
+            _itemReady.Reset();
+            _resultReady.Reset();
 
             // Runs asynchronously; the returned 0 never reflects the action's outcome.
             TaskFactory.Start(CleanerName + "CleanTask", () =>
@@ -75,9 +83,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     }
                     catch (Exception ex)
                     {
-                        // Exceptions are only logged; if the action dies, a CleanItem already
-                        // waiting on the result blocks forever.
+                        // Exceptions are logged and a failed result is signalled, so a CleanItem
+                        // waiting on the result is released, and later ones do not wait.
                         Log.Error(LogModule.CleanerModule, "CleanTask fatal error: " + ex.Message);
+                        _cleanTaskFailed = true;
+                        CleanResult = false;
                     }
                 }
             );
@@ -121,7 +131,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         protected void WaitForResult()
         {
-            _resultReady.WaitOne();
+            if (!_cleanTaskFailed)
+            {
+                _resultReady.WaitOne();
+            }
         }
 
         private void MakeItemFrom(ICleanerFileItem item)
