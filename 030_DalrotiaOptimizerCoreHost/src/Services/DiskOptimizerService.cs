@@ -19,6 +19,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
 		private Dictionary<DiskOptimizerProfileType, DiskOptimizerProfile> _profiles = null;
 		private Task _setProfileTask = null;
+		private readonly object _setProfileLock = new object();
 
 		[Dependency]
 		public ISettingsServiceHost SettingsService { get; set; }
@@ -53,6 +54,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 		{
 			try
 			{
+				lock (_setProfileLock)
+				{
 				if (GetActivationStatus().Response == EResponse.InProgress)
 				{
 					return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Busy };
@@ -80,6 +83,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 						}
 						_setProfileTask = null;
 					});
+				}
 				return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Ok };
 			}
 			catch (Exception ex)
@@ -137,7 +141,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 		{
 			return new DefaultResponse
 				{
-					Response = _setProfileTask == null ? EResponse.Ok : EResponse.InProgress
+					Response = _setProfileTask == null || _setProfileTask.IsCompleted ? EResponse.Ok : EResponse.InProgress
 				};
 		}
 	}
