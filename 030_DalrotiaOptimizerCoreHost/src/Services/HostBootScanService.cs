@@ -534,6 +534,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             catch (Exception ex)
             {
                 Log.Error(LogModule.Boot, "Fatal scan error: " + ex.Message);
+                return;
             }
             finally
             {
