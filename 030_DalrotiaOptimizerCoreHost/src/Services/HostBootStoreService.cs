@@ -26,10 +26,21 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         /// <summary>
         /// Adds held back while a batch with CommitOnEndUpdate is open; each entry keeps its own
-        /// location, so one bulk insert can hold rows for both locations.
+        /// location, so EndUpdate on one location writes only the rows of that location.
         /// </summary>
         private readonly List<BootStoreAddUpdateArgs> _commitPendingItemsAdd = new List<BootStoreAddUpdateArgs>();
         private bool _commitOnEndUpdate;
+        private readonly Dictionary<BootStoreLocation, bool> _commitOnEndUpdateLocations = new Dictionary<BootStoreLocation, bool>
+            {
+                {BootStoreLocation.System, false},
+                {BootStoreLocation.User, false}
+            };
+
+        private bool IsCommitOnEndUpdate(BootStoreLocation location)
+        {
+            bool commitOnEndUpdate;
+            return _commitOnEndUpdateLocations.TryGetValue(location, out commitOnEndUpdate) && commitOnEndUpdate;
+        }
 
         #region IBootStoreServiceHost Members
 
@@ -194,9 +205,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             {
                 Log.Verbose(LogModule.BootStore, "BootStore lock success: " + args.Location + " (" + args.CommitOnEndUpdate + ")");
 
-                // The flag is shared by both locations, so an update begun on one location decides
-                // whether AddItem on the other is queued or written at once.
-                _commitOnEndUpdate = args.CommitOnEndUpdate;
+                // Each location keeps its own flag; the shared flag only tells whether any location
+                // is queuing adds.
+                _commitOnEndUpdateLocations[args.Location] = args.CommitOnEndUpdate;
+                _commitOnEndUpdate = _commitOnEndUpdateLocations.ContainsValue(true);
 
                 return new DefaultResponse{ Response = EResponse.Success };
             }
@@ -208,9 +220,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         private void CommitPendingItems()
         {
-            // With nothing queued, or when the batch was begun without CommitOnEndUpdate, no
-            // database call is made.
-            if (_commitOnEndUpdate && _commitPendingItemsAdd.Any())
+            // Only items whose location no longer has an open batch with CommitOnEndUpdate are
+            // written; with none such queued, no database call is made.
+            var pendingItems = _commitPendingItemsAdd.Where(a => !IsCommitOnEndUpdate(a.Location)).ToList();
+            if (pendingItems.Any())
             {
                 Log.Verbose(LogModule.BootStore, "BootStore unlock committing items");
 
@@ -218,13 +231,18 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 // converted row is used as a Dictionary<String, String>, the same shape Insert
                 // receives.
                 bool bulkInsert = DatabaseService.BulkInsert("BootStoreItems", 
-                                                             _commitPendingItemsAdd.Select(a => BootItemToDbItem(a.Location, a.Item)).Cast<Dictionary<String, String>>().ToList());
+                                                             pendingItems.Select(a => BootItemToDbItem(a.Location, a.Item)).Cast<Dictionary<String, String>>().ToList());
               
                 // The queue is cleared whether or not the bulk insert succeeded, so queued items
                 // that failed to save are dropped and not retried at the next EndUpdate.
-                _commitPendingItemsAdd.Clear();
+                _commitPendingItemsAdd.RemoveAll(a => !IsCommitOnEndUpdate(a.Location));
 
                 Log.Verbose(LogModule.BootStore, bulkInsert ? "BootStore unlock committing items success" : "BootStore unlock committing items failure");
+
+                if (!bulkInsert)
+                {
+                    throw new InvalidOperationException("BootStore committing items failed");
+                }
             }
         }
 
@@ -238,9 +256,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 // throws SemaphoreFullException, which the catch turns into a Failure response.
                 if (_storeLocks[args.Location].Release() == 0)
                 {
-                    CommitPendingItems();    
+                    _commitOnEndUpdateLocations[args.Location] = false;
+                    _commitOnEndUpdate = _commitOnEndUpdateLocations.ContainsValue(true);
 
-                    _commitOnEndUpdate = false;
+                    CommitPendingItems();    
                 }
 
                 Log.Verbose(LogModule.BootStore, "BootStore unlock success: " + args.Location);
@@ -261,9 +280,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             try
             {
                 // In batch mode the item is only queued and Success is returned before anything
-                // reaches the database; a later failure of the bulk insert is only logged and
-                // never reported to this caller.
-                if (_commitOnEndUpdate)
+                // reaches the database; a later failure of the bulk insert is reported by
+                // EndUpdate and never to this caller.
+                if (_commitOnEndUpdate && IsCommitOnEndUpdate(args.Location))
                 {
                     _commitPendingItemsAdd.Add(args);
 
