@@ -18,6 +18,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         private readonly object _startLock = new object();
         private bool _started;
+        private bool _connectionLostHooked;
         /// <summary>
         /// Start the host communication service.
         /// </summary>
@@ -38,23 +39,30 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 ParentObject = args.ParentObject;
                 ParentType = args.ParentType;
 
-                // The handler is added on every successful start, so after several reconnects more
-                // than one handler can run when the connection drops.
-                ConnectionLost += (sender, eventArgs) =>
+                // The handler is added once, on the first successful start, so only one handler
+                // runs when the connection drops.
+                if (!_connectionLostHooked)
                 {
-                    _started = false;
-                    // Only the main connection pipe starts again by itself after the client drops;
-                    // other pipes stay stopped until Start is called again.
-                    if ("OptimizerHostConnectionService".Equals(PipeName))
+                    _connectionLostHooked = true;
+                    ConnectionLost += (sender, eventArgs) =>
                     {
-                        Start(new CommunicationStartArgs
+                        lock (_startLock)
                         {
-                            PipeName = PipeName,
-                            ParentType = ParentType,
-                            ParentObject = ParentObject
-                        });
-                    }
-                };
+                            _started = false;
+                            // Only the main connection pipe starts again by itself after the client drops;
+                            // other pipes stay stopped until Start is called again.
+                            if ("OptimizerHostConnectionService".Equals(PipeName))
+                            {
+                                Start(new CommunicationStartArgs
+                                {
+                                    PipeName = PipeName,
+                                    ParentType = ParentType,
+                                    ParentObject = ParentObject
+                                });
+                            }
+                        }
+                    };
+                }
                 ((IHostPipeService)this).Start();
                 _started =
                     true;
