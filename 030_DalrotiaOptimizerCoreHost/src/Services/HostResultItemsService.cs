@@ -413,7 +413,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     // A CheckedItems of -1 marks a cache row whose checked totals are stale, as
                     // written by DoSetItemChecked and SetItemsChecked; the cache is rebuilt once
                     // and the query repeated so the sums never include a -1.
-                    if (results.Any(i => i["CheckedItems"] == "-1"))
+                    if (DatabaseService.CustomSelect("SELECT CheckedItems FROM CleanerItemsCache WHERE CheckedItems == -1", new List<string>()).Any())
                     {
                         ResultItemsCache.Rebuild(DatabaseService, true);
                         results = DatabaseService.CustomSelect(query, new List<string>());
@@ -546,7 +546,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             QuerySubcategoryItemsResponseByType<T> response = new QuerySubcategoryItemsResponseByType<T>();
             response.Response = QueryIsBusy(_querySubcategoryItemsThread) ? EResponse.Busy : EResponse.Done;
             response.Items = new List<T>(0);
-            Type type = typeof (T);
+            Type type = response.Response == EResponse.Busy ? null : typeof (T);
             if (type == typeof(FileResultItem) && _querySubcategoryFileItemsResults != null)
             {
                 response.Items.AddRange(_querySubcategoryFileItemsResults.Cast<T>());
@@ -846,8 +846,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         {
             SetCategoryItemsCheckedArgs args = arguments as SetCategoryItemsCheckedArgs;
             // The "!TotalSize" and "!TotalItems" values are passed to UpdateEntry instead of plain
-            // numbers, so checking all items copies each cached total into its checked column, and
-            // unchecking writes zero.
+            // numbers, so checking all items without a search text copies each cached total into
+            // its checked column, and unchecking writes zero. With a search text the entry is
+            // marked stale with -1.
             ResultItemsCache.UpdateEntry(DatabaseService,
                 args.Category,
                 args.Subcategory,
@@ -855,11 +856,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                         {
                             {
                                 CleanerItemsCacheTableColumn.CheckedSize.ToString(),
-                                args.Value ? "!TotalSize" : "0"
+                                !string.IsNullOrEmpty(args.Contains) ? "-1" : args.Value ? "!TotalSize" : "0"
                             },
                             {
                                 CleanerItemsCacheTableColumn.CheckedItems.ToString(),
-                                args.Value ? "!TotalItems" : "0"
+                                !string.IsNullOrEmpty(args.Contains) ? "-1" : args.Value ? "!TotalItems" : "0"
                             }
                         });
 
@@ -1305,8 +1306,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 switch (excludedItem.Key)
                 {
                     // Boot items are removed from the boot store inside a begin/end update pair,
-                    // and this case returns at once. Any later exclusion types are skipped, and
-                    // the cache is not rebuilt.
+                    // and this case then moves on to the next exclusion type.
                     case ExclusionType.StartupItemGuid:
                         try
                         {
@@ -1331,10 +1331,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                             });
                         }
 
-                        return new DefaultResponse
-                        {
-                            Response = EResponse.Success
-                        };
+                        continue;
 
                     case ExclusionType.FileName:
                         tableName = "CleanerFileItems";
