@@ -138,8 +138,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         private ICleanerItem CreateFileItem(string fileName, JunkMftCleanerRule rule)
         {
             // FileInfo reads size and attributes at this moment; a file removed since the MFT read
-            // makes Length throw, which ends the whole scan.
+            // yields no item.
             FileInfo fileInfo = new FileInfo(fileName);
+
+            if (!fileInfo.Exists)
+            {
+                return null;
+            }
 
             return new FileCleanerItem()
             {
@@ -207,7 +212,14 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                                 continue;
                             }
 
-                            callback.OnNewItem(CreateFileItem(node.FullName, rule));
+                            var item = CreateFileItem(node.FullName, rule);
+
+                            if (item == null)
+                            {
+                                continue;
+                            }
+
+                            callback.OnNewItem(item);
                             callback.OnProgress(string.Empty);
                         }
                     }
