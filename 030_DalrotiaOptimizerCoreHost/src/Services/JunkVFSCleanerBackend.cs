@@ -46,6 +46,16 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         private bool _cancel = false;
 
         /// <summary>
+        /// Callback of the current scan
+        /// </summary>
+        private ICleanerScanCallback _scanCallback;
+
+        /// <summary>
+        /// Whether the scanner handlers are attached or not
+        /// </summary>
+        private bool _handlersAttached = false;
+
+        /// <summary>
         /// Total size of repairable Scan items
         /// </summary>
         private long _size = 0;
@@ -74,8 +84,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
         /// <returns>backend errors</returns>
         public int CancelScan()
         {
-            // Only signals the scanner; the _cancel flag checked in ScanForItems is not set here,
-            // so drives still queued are left to the scanner to stop.
+            // Sets the _cancel flag checked in ScanForItems so drives still queued are skipped,
+            // and signals the scanner.
+            _cancel = true;
             Scanner.Cancel();
             return 0;
         }
@@ -217,8 +228,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             _scanMode = mode;
             _cancel = false;
 
-            // Handlers are added on every call and never removed, so repeated scans on the same
-            // scanner raise each item once per earlier subscription.
+            // Handlers are added once and report to the callback of the current scan.
+            _scanCallback = callback;
+            if (!_handlersAttached)
+            {
+            _handlersAttached = true;
             this.Scanner.OnNewItem += (rule, item) =>
                 {
                     // In Recommended mode only items of checked rules are reported; other modes
@@ -226,16 +240,17 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     if (_scanMode == MasterScannerMode.Recommended && !rule.Checked) // No editing selected for scan mode
                         return;
 
-                    callback.OnNewItem(CreateFileItem(rule, item));
+                    _scanCallback.OnNewItem(CreateFileItem(rule, item));
                 };
 
             this.Scanner.OnProgress += (progress) =>
                 {
                     // Progress text is left empty for the caller; the numeric progress only goes
                     // to the log.
-                    callback.OnProgress(string.Empty); // Can be displayed as progress details
+                    _scanCallback.OnProgress(string.Empty); // Can be displayed as progress details
                     Log.Info((LogModule)MessageCategory.VfsBackend, "Progress: " + progress);
                 };
+            }
 
             var drives = this.GetLocalDrives();
 
