@@ -233,13 +233,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			// failures leave Initialize.
 			try
 			{
-				// Each cleaner except Internet gets its own ScannerService singleton under the
-				// cleaner's name, built with that cleaner passed to its constructor. Defrag is one
-				// of the names here, so this registration replaces the one made for that name
-				// earlier in this method.
+				// Each cleaner except Internet and Defrag gets its own ScannerService singleton under
+				// the cleaner's name, built with that cleaner passed to its constructor. Defrag keeps
+				// the registration made for that name earlier in this method.
 				foreach(CleanerName cleanerName in Enum.GetValues(typeof(CleanerName)))
 				{
-					if (cleanerName != CleanerName.Internet)
+					if (cleanerName != CleanerName.Internet && cleanerName != CleanerName.Defrag)
 						Container.RegisterType<IScannerServiceHost, ScannerService>(cleanerName.ToString(),
 							new ContainerControlledLifetimeManager(), new InjectionConstructor(cleanerName));
 				}
