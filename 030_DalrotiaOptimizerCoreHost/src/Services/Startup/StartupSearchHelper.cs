@@ -204,7 +204,14 @@ namespace  Dalrotia.Optimizer.Core.Host.Services.Startup
                 // shell's COM shortcut objects need STA. Join keeps the call synchronous.
                 var thread = new System.Threading.Thread(() =>
                 {
-                    paramsShortcutPath = FileSystemBackend.GetShortcutTarget(paramsShortcutPath, UserModeHelperBackend.SessionId, out paramsArguments);
+                    try
+                    {
+                        paramsShortcutPath = FileSystemBackend.GetShortcutTarget(paramsShortcutPath, UserModeHelperBackend.SessionId, out paramsArguments);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(LogModule.StartupManager, string.Format("Cannot get shortcut target for {0}: {1}", shortcutPath, ex.Message));
+                    }
                 });
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
                 thread.Start();
