@@ -81,6 +81,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
                     (() =>
                     {
+                        try
+                        {
                         Log.Spam(LogModule.CleanerCenter, "StartCreate: Create begin");
 
                         var name = GlobalFunctions.DecodeEncodedNonAsciiCharacters(args.Name);
@@ -89,8 +91,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
                         Log.Spam(LogModule.CleanerCenter, "StartCreate: Create end");
 
-
+                        }
+                        finally
+                        {
                         _processingStatus = SystemRestoreCreateStatus.Idle;
+                        }
                     }),
 
                     null
@@ -124,13 +129,18 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
                     (() =>
                     {
+                        try
+                        {
                         Log.Spam(LogModule.CleanerCenter, "FinishCreate: Finish begin");
 
                         _processingResult = GetBackend().FinishCreate();
 
                         Log.Spam(LogModule.CleanerCenter, "FinishCreate: Finish end");
-
+                        }
+                        finally
+                        {
                         _processingStatus = SystemRestoreCreateStatus.Idle;
+                        }
                     }),
 
                     null
