@@ -82,11 +82,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                     { CleanerUncheckedTableColumn.Checked.ToString(), "0"}
                 }).ToList();
 
-                // The upsert matches on EntryKey alone, so a rule default overwrites an existing
-                // user row for the same category.
+                // The upsert matches on EntryKey and Source, so a rule default leaves an existing
+                // user row for the same category in place.
                 var whereCollection = categoryCollection.Select(entry => new Dictionary<string, string>
                 {
-                    { CleanerUncheckedTableColumn.EntryKey.ToString(), entry["EntryKey"] }
+                    { CleanerUncheckedTableColumn.EntryKey.ToString(), entry["EntryKey"] },
+                    { CleanerUncheckedTableColumn.Source.ToString(), CleanerCheckedStore.SourceRule }
                 }).ToList();
 
                 _databaseService.BulkUpdateInsert("CleanerUnchecked", categoryCollection, whereCollection);
