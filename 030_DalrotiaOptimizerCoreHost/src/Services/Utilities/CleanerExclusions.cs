@@ -127,7 +127,21 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                             // DoLoad then fills it.
                             _exclusions.Add(exclusionType, null);
                         }
-                        DoLoad(exclusionType);
+                        try
+                        {
+                            DoLoad(exclusionType);
+                        }
+                        catch (Exception)
+                        {
+                            // A load that failed before the list was read is undone, so a later
+                            // Load retries it; a list read before the definition file failed stays.
+                            if (_exclusions[exclusionType] == null)
+                            {
+                                _numOfThreads.Remove(exclusionType);
+                                _exclusions.Remove(exclusionType);
+                            }
+                            throw;
+                        }
                     }
                 }
                 else
@@ -259,8 +273,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         private void prepRegex()
         {
             _wildcardExclusions = new Dictionary<ExclusionType, List<RegexEntry>>();
-            // A type that still holds the null placeholder would throw here. The loop relies on
-            // every listed type having been filled by DoLoad.
+            // Every listed type has been filled by DoLoad: a load that failed before filling its
+            // list removed its null placeholder.
             foreach (var exclusionEntry in _exclusions)
             {
                 _wildcardExclusions[exclusionEntry.Key] = new List<RegexEntry>();
@@ -301,31 +315,34 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         /// </summary>
         public bool Match(ExclusionType exclusionType, string value)
         {
-            if (_exclusions.ContainsKey(exclusionType))
+            lock (_exclusionsSynch)
             {
-                // Simple comparison
-                if (_exclusions[exclusionType].FirstOrDefault(item => item.Equals(value, StringComparison.OrdinalIgnoreCase)) != null)
+                if (_exclusions.ContainsKey(exclusionType))
                 {
-                    Log.Info(LogModule.ExclusionService, "Excluded item: " + value);
-                    return true;
+                    // Simple comparison
+                    if (_exclusions[exclusionType].FirstOrDefault(item => item.Equals(value, StringComparison.OrdinalIgnoreCase)) != null)
+                    {
+                        Log.Info(LogModule.ExclusionService, "Excluded item: " + value);
+                        return true;
+                    }
                 }
-            }
 
-            if (_wildcardExclusions.ContainsKey(exclusionType))
-            {
-                // The prefix check runs before the regex, so entries whose static part differs
-                // never execute a regex.
-                if (_wildcardExclusions[exclusionType].Any(entry => value.StartsWith(entry.staticPart, StringComparison.OrdinalIgnoreCase) &&
-                        entry.regex != null && entry.regex.IsMatch(value)))
+                if (_wildcardExclusions.ContainsKey(exclusionType))
                 {
-                    Log.Info(LogModule.ExclusionService, "Excluded: " + value);
-                    return true;
+                    // The prefix check runs before the regex, so entries whose static part differs
+                    // never execute a regex.
+                    if (_wildcardExclusions[exclusionType].Any(entry => value.StartsWith(entry.staticPart, StringComparison.OrdinalIgnoreCase) &&
+                            entry.regex != null && entry.regex.IsMatch(value)))
+                    {
+                        Log.Info(LogModule.ExclusionService, "Excluded: " + value);
+                        return true;
+                    }
                 }
+
+
+
+                return false;
             }
-
-
-
-            return false;
         }
 
         /// <summary>
