@@ -76,13 +76,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             string name;
             string location=item["Key"];
             // With REGATTR_NEVEREXPAND the key is both name and location. Otherwise the location
-            // becomes Key plus separator plus Key again, and the name comes from Value.
+            // becomes Key plus separator plus Item, and the name comes from Value.
             if (TableHelper.ToInt(item["Attributes"]) == (int)RegistryAttributes.REGATTR_NEVEREXPAND)
                 name = item["Key"];
             else
             {
                 name = item["Value"];
-                location += Path.DirectorySeparatorChar + item["Key"];
+                location += Path.DirectorySeparatorChar + item["Item"];
             }
             return Tuple.Create<string, string>(name, location);
         }
