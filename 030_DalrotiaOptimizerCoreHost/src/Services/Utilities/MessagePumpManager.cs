@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -17,6 +18,12 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
 
         // Signals the constructor once the message pump thread is running
         private readonly AutoResetEvent _messagePumpRunning = new AutoResetEvent(false);
+
+        // Exception raised while initialising the pump thread, handed back to the constructor
+        private Exception _initException;
+
+        // Posts work onto the message pump thread's loop
+        private WindowsFormsSynchronizationContext _pumpContext;
         
         private string _volume;
         private string _script;
@@ -47,12 +54,17 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             _relaseDllWnd = relaseDllWnd;
 
             // The constructor blocks until the window is attached, so the native context is ready
-            // once it returns. If init throws before Set, this wait never ends.
+            // once it returns. If init throws, the exception is raised here.
             _messagePump = new Thread(RunMessagePump) { Name = "ManualMessagePump" };
 
             _messagePump.Start();
 
             _messagePumpRunning.WaitOne();
+
+            if (_initException != null)
+            {
+                ExceptionDispatchInfo.Capture(_initException).Throw();
+            }
         }
 
         private void RunMessagePump()
@@ -67,6 +79,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 this._messageHandler.OnProgress += this._progressHandler;
                 this._messageHandler.OnNextStage += this._nextStageHandler;
                 MyDefragNative.MydAttachWindow(Context.Value, (UInt32)(int)this._messageHandler.Handle);
+                this._pumpContext = new WindowsFormsSynchronizationContext();
 
                 Log.Spam(LogModule.DefragDll, "Message Pump Thread Started");
                 _messagePumpRunning.Set();
@@ -106,7 +119,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                         {
                             this._messageHandler = null;
                             // Asks the message loop of the pump thread to end.
-                            Application.ExitThread();
+                            this._pumpContext.Post(_ => Application.ExitThread(), null);
 
                             MyDefragNative.MydCleanup(Context.Value);
                             Context.Value = IntPtr.Zero;
@@ -130,7 +143,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
             catch (Exception e)
             {
                 Log.Error(LogModule.DefragDll, "Defrag Init exception: " + e.Message);
-                throw e;
+                _initException = e;
+                _messagePumpRunning.Set();
+                return;
             }
 
             // Blocks this thread pumping messages until ExitThread is called.
