@@ -18,6 +18,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         private readonly object _synchObject = new object();
         private bool _stopGroupSelection;
         private Thread _changeAllThread;
+        private bool _workerActive;
+        private Selection _currentGroupSelection;
 
         /// <summary>
         /// Callback for several items to perform selection
@@ -51,14 +53,17 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 if (allChanged)
                     _selectionQueue.Clear();
                 _selectionQueue.Enqueue(selection);
-            });
 
-            // If the worker is already running, a change-all also raises the stop flag so an
-            // ongoing group change aborts early.
-            if (!CleanerCommonUtils.ThreadIsBusy(ref _changeAllThread))
-                StartChangeThread();
-            else if (allChanged)
-                _stopGroupSelection = true;
+                // If the worker is already running, a change-all also raises the stop flag so an
+                // ongoing group change aborts early.
+                if (!_workerActive)
+                {
+                    _workerActive = true;
+                    StartChangeThread();
+                }
+                else if (allChanged && _currentGroupSelection != null)
+                    _stopGroupSelection = true;
+            });
         }
 
         /// <summary>
@@ -80,6 +85,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                         // The worker starts only after Add enqueued, so the queue holds at least
                         // one item on entry. The loop exits as soon as it is found empty.
                         selection = _selectionQueue.Dequeue();
+                        if (selection.SelectionType == SelectionType.Several)
+                            _currentGroupSelection = selection;
                     });
 
                     if (selection.SelectionType == SelectionType.Several)
@@ -87,7 +94,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                         // The stop flag is passed by ref so Add can interrupt the callback. It is
                         // reset afterwards so the next group change starts fresh.
                         ChangeSeveralItems(selection.Args, ref _stopGroupSelection);
-                        _stopGroupSelection = false;
+                        Synchronize(() =>
+                        {
+                            _stopGroupSelection = false;
+                            _currentGroupSelection = null;
+                        });
 
                         if (WaitLastSelectAllEnd)
                         {
@@ -108,9 +119,11 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                     Action checkAnyResultItemsAction = () =>
                     {
                         // The emptiness check is made under the lock. An Add that arrives after
-                        // the loop has ended sees the thread finishing, or not busy, and starts a
-                        // new one.
+                        // the loop has ended sees the worker marked inactive and starts a new
+                        // one.
                         anyItems = _selectionQueue.Any();
+                        if (!anyItems)
+                            _workerActive = false;
                     };
 
                     Synchronize(checkAnyResultItemsAction);
