@@ -286,7 +286,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         {
             get
             {
-                return ("drive status: " + Drive + ", " + Mode + ", " + CurrentStageIndex + "=" + OptimizationStages[CurrentStageIndex] + ", " + StageProgress + ", " + ItemsCount + ", (" + Fragmentation + ") [" + string.Join(",", OptimizationStages) + "]");
+                return ("drive status: " + Drive + ", " + Mode + ", " + CurrentStageIndex + "=" + (CurrentStageIndex >= 0 && CurrentStageIndex < OptimizationStages.Length ? OptimizationStages[CurrentStageIndex].ToString() : "?") + ", " + StageProgress + ", " + ItemsCount + ", (" + Fragmentation + ") [" + string.Join(",", OptimizationStages) + "]");
             }
         }
 
