@@ -20,7 +20,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Common
             // Scans the assembly that called Register, not this one.
             var types = Assembly.GetCallingAssembly().GetTypes();
 
-            foreach ( var t in types.Where(t => typeof(TFrom).IsAssignableFrom( t ) ) )
+            foreach ( var t in types.Where(t => typeof(TFrom).IsAssignableFrom( t ) && !t.IsInterface && !t.IsAbstract ) )
             {
                 // Each implementation is registered under its simple type name; an existing name
                 // is kept.
