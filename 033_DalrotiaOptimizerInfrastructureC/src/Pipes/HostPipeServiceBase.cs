@@ -132,6 +132,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
         protected virtual void StartCommunication()
         {
             m_cancellationToken = new CancellationTokenSource();
+            var cancellationToken = m_cancellationToken.Token;
 
             m_connectionTask = Dalrotia.Optimizer.Core.Common.Library.TaskFactory.Start(MethodInfo.GetCurrentMethod().Name, () =>
             {
@@ -152,6 +153,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                         if (connected && ClientIsAllowedToConnect(_requestResponseStream))
                         {
                             var reader = new StreamReader(_requestResponseStream, m_encoding);
+                            var cancelRegistration = cancellationToken.Register(() => _requestResponseStream.Dispose());
                             // send acknowledge for connected stream
                             SendResponse("0", new DefaultResponse() { Token = AccessToken, Response = EResponse.Success }.CreateXml(), _requestResponseStream);
 
@@ -159,7 +161,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                             string message;
                             while (_requestResponseStream.IsConnected && m_cancellationToken != null && !m_cancellationToken.IsCancellationRequested)
                             {
-                                message = MessageCoordinator.ParseMessage(reader.ReadLine(), out packetId);
+                                message = MessageCoordinator.ParseMessage(ReadLineOrNull(reader), out packetId);
 
                                 if (!string.IsNullOrEmpty(message))
                                 {
@@ -181,8 +183,9 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
 
                                 if (!_requestResponseStream.IsConnected)
                                 {
+                                    // A stream closed by Stop is no lost connection.
                                     EventHandler handler = ConnectionLostHandler;
-                                    if (handler != null)
+                                    if (handler != null && !cancellationToken.IsCancellationRequested)
                                     {
                                         handler(this, System.EventArgs.Empty);
                                     }
@@ -192,6 +195,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                             }
                             Log.Info(LogModule.dpInfra, "HostPipeService close reader: " + PipeName, false);
                             reader.Close();
+                            cancelRegistration.Dispose();
                         }
                         else if (connected)
                         {
@@ -216,6 +220,22 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
             }, m_cancellationToken.Token);
 
             Log.Verbose(LogModule.dpInfra, "HostPipeService startCommunication done " + PipeName);
+        }
+
+        private static string ReadLineOrNull(StreamReader reader)
+        {
+            try
+            {
+                return reader.ReadLine();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (ObjectDisposedException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -307,13 +327,27 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
 
             var paramInfos = method.GetParameters();
             Message responseMessage = null;
-            if (paramInfos.Length == 0)
+            try
             {
-                responseMessage = (Message)method.Invoke(ParentObject, null);
+                if (paramInfos.Length == 0)
+                {
+                    responseMessage = (Message)method.Invoke(ParentObject, null);
+                }
+                else
+                {
+                    responseMessage = (Message)method.Invoke(ParentObject, new Object[] { msg.Message });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                responseMessage = (Message)method.Invoke(ParentObject, new Object[] { msg.Message });
+                Log.Error(LogModule.dpInfra, "HostPipeService MessageReceived invoke error " + PipeName + " : " + ex.Message);
+            }
+            if (responseMessage == null)
+            {
+                return SendResponse(id, new DefaultResponse()
+                {
+                    Response = EResponse.Unknown
+                }.CreateXml(), stream);
             }
             var responseStr = responseMessage.CreateXml(); // prevent double conversion to enable GC while wait for pipe
             var ret = SendResponse(id, responseStr, stream);
