@@ -287,6 +287,13 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
         protected virtual bool MessageReceived(string id, string message, NamedPipeServerStream stream)
         {
             var msg = message.Wrap();
+            if (msg.Message == null)
+            {
+                return SendResponse(id, new DefaultResponse()
+                {
+                    Response = EResponse.Unknown
+                }.CreateXml(), stream);
+            }
             var method = ParentType.GetInterfaces().Select(i => i.GetMethod(msg.Message.Method)).Where(m => m != null).FirstOrDefault();
             if (method == null)
             {

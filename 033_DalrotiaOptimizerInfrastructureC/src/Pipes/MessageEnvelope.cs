@@ -97,7 +97,10 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                 try
                 {
                     var type = FindOrAdd(typeName, msg);
-                    envl.Message = (Message)Newtonsoft.Json.JsonConvert.DeserializeObject(msg.Substring(idx + 1), type);
+                    if (type != null)
+                    {
+                        envl.Message = (Message)Newtonsoft.Json.JsonConvert.DeserializeObject(msg.Substring(idx + 1), type);
+                    }
                 }
                 catch (System.InvalidOperationException inEx)
                 {

@@ -65,7 +65,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                 var message = MessageEnvelope.Deserialize(xml).Message;
                 if (!(message is T))
                     Log.Error(LogModule.PipeClient, "Communication Error (Response type mismatch)! Client/Server version? " + xml);
-                return (T)message;
+                return (T)message ?? new T { Response = EResponse.Error };
             }
             catch (Exception)
             {
