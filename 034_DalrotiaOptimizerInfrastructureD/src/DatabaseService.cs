@@ -135,7 +135,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database
 
             // Copied so the checked filter does not leak into the caller's dictionary.
             var whereForChecked = new Dictionary<string, string>(@where);
-            whereForChecked.Add("Checked", "1");
+            whereForChecked["Checked"] = "1";
 
             const string queryForCountWithCheck = "SELECT COUNT(*) FROM {0}{1}";
             var queryStringForCountWithCheck = string.Format(queryForCountWithCheck, tableName,
@@ -145,9 +145,9 @@ namespace Dalrotia.Optimizer.Infrastructure.Database
             var queryStringForSumWithCheck = string.Format(queryForSumWithCheck, tableName,
                     SQLHelper.CreateWhereStatement(whereForChecked, 0));
 
-            // Adds "Checked" to the caller's own dictionary, so it is changed after the call and
-            // Add throws if the key already exists.
-            @where.Add("Checked", "0");
+            // Works on a copy, so the caller's own dictionary is not changed by the unchecked filter.
+            @where = new Dictionary<string, string>(@where);
+            @where["Checked"] = "0";
 
             const string queryForCountWithoutCheck = "SELECT COUNT(*) FROM {0}{1}";
             var queryStringForCountWithoutCheck = string.Format(queryForCountWithoutCheck, tableName,
