@@ -82,7 +82,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database
                 counter++;
                 if (counter < data.Count)
                 {
-                    where += ",";
+                    where += " AND ";
                 }
             }
 
