@@ -28,6 +28,8 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
         public SQLiteConnection Connection;
 
         private string _dataBase = string.Empty;
+
+        private SQLiteErrorCode _lastOpenError = SQLiteErrorCode.Ok;
         #endregion
 
         #region Helper methods
@@ -116,9 +118,10 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                     }
                     catch (SQLiteException ex)
                     {
-                        // Clearing Connection makes the method return false, which Open uses as
-                        // its signal to rebuild the file.
+                        // Clearing Connection makes the method return false; Open uses the stored
+                        // error code to decide whether to rebuild the file.
                         Log.Error(LogModule.DatabaseService, string.Format("Can not open connection to db ({0})", ex.Message));
+                        _lastOpenError = ex.ResultCode;
                         Connection = null;
                     }
                 }
@@ -152,10 +155,15 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                 }
                 _dataBase = dataBase;
 
+                _lastOpenError = SQLiteErrorCode.Ok;
                 if (!Connect())
                 {
+                    if (_lastOpenError != SQLiteErrorCode.Corrupt && _lastOpenError != SQLiteErrorCode.NotADb)
+                    {
+                        return false;
+                    }
                     Log.Error(LogModule.DatabaseService, "Could not open db connection, recreating db...");
-                    // If opening fails, the file is treated as damaged; deleting and recreating it
+                    // If opening fails because the file is damaged, deleting and recreating it
                     // discards all stored data.
                     File.Delete(dataBase);
                     SQLiteConnection.CreateFile(dataBase);
