@@ -333,8 +333,8 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                                             // An error occured, do nothing with current record
                                         }
                                     }
-                                    // Failures inside CommitLocked are swallowed, so result can be
-                                    // non-zero even though nothing was saved.
+                                    // A failed commit throws and is caught below, so 0 is returned
+                                    // when nothing was saved.
                                     transaction.CommitLocked();
                                 }
                                 // Return commited rows

@@ -21,8 +21,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                 try
                 {
                     System.Threading.Monitor.Enter(temp, ref lockWasTaken);
-                    // Any exception from Commit is swallowed by the empty catch, so the caller
-                    // gets no sign that the commit failed.
+                    // Any exception from Commit is passed on to the caller.
                     transaction.Commit();
                 }
                 finally
@@ -35,6 +34,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
             }
             catch
             {
+                throw;
             }
         }
     }
