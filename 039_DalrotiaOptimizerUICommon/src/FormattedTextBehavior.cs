@@ -248,9 +248,10 @@ namespace Dalrotia.Optimizer.UI.Common
                         tagText = tag.ToString();
                         break;
                     }
-                    // A '<' that does not open a supported tag ends tag parsing. The rest of the
-                    // text is emitted as one plain run.
-                    if (tagFound == SupportedTags.None)
+                    // A '<' that does not open a supported tag, or opens one that is never closed,
+                    // ends tag parsing. The rest of the text is emitted as one plain run.
+                    if (tagFound == SupportedTags.None
+                        || toFormat.IndexOf(string.Format("</{0}>", tagText), startingTag, StringComparison.InvariantCultureIgnoreCase) < 0)
                         startingTag = -1;
                 }
 
