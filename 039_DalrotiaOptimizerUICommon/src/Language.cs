@@ -8,7 +8,7 @@ namespace Dalrotia.Optimizer.UI.Common
 {
     /// <summary>
     /// Every read of Languages builds new instances, so separate calls never return the same
-    /// objects and the shared Count grows on each read.
+    /// objects; the shared Count restarts from zero on each read.
     /// </summary>
     public class Language
     {
@@ -82,6 +82,7 @@ namespace Dalrotia.Optimizer.UI.Common
         {
             get
             {
+                Count = 0;
                 return new List<Language> { new Language(Dalrotia.Optimizer.UI.Resources.Text.Localization.Native_English, "en-US", "english"),
                     new Language(Dalrotia.Optimizer.UI.Resources.Text.Localization.Native_German, "de-DE", "german")};
             }
