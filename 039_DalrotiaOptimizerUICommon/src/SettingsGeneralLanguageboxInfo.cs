@@ -51,7 +51,7 @@ namespace Dalrotia.Optimizer.UI.Common
       var valueInt = (int)value;
       return valueInt >= 0 && valueInt < yourLanguages.Count
              ? yourLanguages[valueInt].CultureCode
-             : (string)Default;
+             : Default is int ? yourLanguages[(int)Default].CultureCode : "en-US";
     }
 
 
