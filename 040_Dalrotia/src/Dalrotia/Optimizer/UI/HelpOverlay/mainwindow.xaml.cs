@@ -385,11 +385,9 @@ namespace Dalrotia.Optimizer.UI.HelpOverlay
             if (isToolTip is ToolTip)
             {
                 toolTip = (ToolTip)isToolTip;
-                textMessy = shape.ToolTip.ToString();
-                // The first 33 characters of the tooltip's ToString() are treated as a prefix and
-                // stripped to get back the plain text; if ToString() yields fewer than 33
-                // characters, Substring throws.
-                textCurrent = textMessy.Substring(33,textMessy.Length-33);
+                textMessy = toolTip.Content is TextBlock ? ((TextBlock)toolTip.Content).Text : Convert.ToString(toolTip.Content);
+                // The tooltip's text block holds the plain text.
+                textCurrent = textMessy;
             }
 
             ToolTip tip = new ToolTip();
@@ -467,7 +465,7 @@ namespace Dalrotia.Optimizer.UI.HelpOverlay
             {
                 try
                 {
-                    AutomationElement has = current.FindFirst(TreeScope.Descendants, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
+                    AutomationElement has = current.FindFirst(TreeScope.Subtree, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
                     if (has != null)
                     {
                         // FindFirst matched ignoring case, so this exact comparison rejects ids
