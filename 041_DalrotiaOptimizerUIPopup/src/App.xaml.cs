@@ -587,6 +587,7 @@ namespace Dalrotia.Optimizer.UI.Popup
             catch (Exception ex)
             {
                 Tools.Log.Error(LogModule.Popup, "OnStartup exception: " + ex.Message);
+                Shutdown();
             }
         }
 
