@@ -890,7 +890,9 @@ namespace Dalrotia.Optimizer.Common.Tools
                         var di = new DirectoryInfo(folder);
 
                         // Get list of files sorted by LastWriteTime
-                        var fileList = di.GetFiles(_processName + "*.log", SearchOption.TopDirectoryOnly).ToList();
+                        var fileList = di.GetFiles(_processName + "*.log", SearchOption.TopDirectoryOnly)
+                            .Where(f => !f.Name.EndsWith(".dmp.log", StringComparison.OrdinalIgnoreCase))
+                            .ToList();
                         fileList.Sort(new FileLastWriteComparer());
 
                         // With a newest-first sort, the end of the list is the oldest file. Each
