@@ -556,7 +556,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library
                 // is the redirection-disabled lookup tried.
                 if (FileExistsEnv(fileName, false))
                 {
-                    ret = FileVersionInfo.GetVersionInfo(fileName);
+                    ret = FileVersionInfo.GetVersionInfo(GetFullFileName(fileName));
                 }
                 if (ret == null && FileExistsEnv(fileName, true))
                 {
@@ -565,7 +565,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library
                     {
                         try
                         {
-                            ret = FileVersionInfo.GetVersionInfo(fileName);
+                            ret = FileVersionInfo.GetVersionInfo(GetFullFileName(fileName));
                         }
                         finally
                         {
