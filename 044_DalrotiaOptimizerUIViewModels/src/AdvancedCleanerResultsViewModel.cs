@@ -262,9 +262,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 
         public bool OnShowView()
         {
-            // The host is queried only when nothing is shown yet, so returning to this view keeps
-            // the current list and its scroll state.
-            if (Items == null || !Items.Any())
+            // The host is queried when nothing is shown yet to build the list, and on later shows
+            // to refresh selection counts in place, keeping the current list and its scroll state.
+            if (Items == null || !Items.Any() || !_firstShowAfterScan)
             {
                 InitializeView();
             }
@@ -619,7 +619,10 @@ namespace Dalrotia.Optimizer.UI.ViewModels
         private void OnRebuildResult(ScannerResultsRebuild msg) 
         {
             _firstShowAfterScan = true;
-            Items.Clear();
+            if (Items != null)
+            {
+                Items.Clear();
+            }
         }
 
         private bool ShowDetailResults()
