@@ -320,10 +320,13 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 });
             }
 
-            // Disposes the wait handle; a second call finds _resetEvent null here.
-            _resetEvent.Reset();
-            _resetEvent.Dispose();
-            _resetEvent = null;
+            // Disposes the wait handle once; a second call finds it already taken and skips this.
+            var resetEvent = Interlocked.Exchange(ref _resetEvent, null);
+            if (resetEvent != null)
+            {
+                resetEvent.Reset();
+                resetEvent.Dispose();
+            }
 
             RunningApplications = null;
         }
