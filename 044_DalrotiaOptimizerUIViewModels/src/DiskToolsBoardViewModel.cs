@@ -633,11 +633,12 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 }
                 catch (Exception ex)
                 {
+                    Container.Resolve<System.Windows.Threading.Dispatcher>().Invoke(() => { _readPhysicalDrivesTask = null; });
                     throw new Exception(string.Format("Can't update physical disks info: {0} at {1}", ex.Message, test));
                 }
 
-                // Clearing the task field on the dispatcher re-enables the next refresh, but only
-                // after a pass that completed without throwing.
+                // Clearing the task field on the dispatcher re-enables the next refresh; a pass that
+                // throws clears it in the catch above.
                 Container.Resolve<System.Windows.Threading.Dispatcher>().Invoke(() =>
                 {
                     UpdateSmartStatus();
