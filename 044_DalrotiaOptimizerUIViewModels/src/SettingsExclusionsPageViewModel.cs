@@ -261,6 +261,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 {
                     while (!string.IsNullOrEmpty(ExclCookieSelected))
                     {
+                        if (!KeepCookieList.Contains(ExclCookieSelected)) break;
                         RemoveCookieList.Add(ExclCookieSelected);
                         KeepCookieList.Remove(ExclCookieSelected);
                     }
@@ -279,6 +280,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                 {
                     while (!string.IsNullOrEmpty(CleanupCookieSelected))
                     {
+                        if (!RemoveCookieList.Contains(CleanupCookieSelected)) break;
                         KeepCookieList.Add(CleanupCookieSelected);
                         RemoveCookieList.Remove(CleanupCookieSelected);
                     }
