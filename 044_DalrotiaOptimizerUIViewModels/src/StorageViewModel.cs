@@ -176,7 +176,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             {
                 shredderSelected = value;
                 if (value)
-                    Frame = analyzer;
+                    Frame = shredder;
                 this.Update("ShredderSelected");
                 this.Update("SelectedTool");
                 this.Update("Description");
