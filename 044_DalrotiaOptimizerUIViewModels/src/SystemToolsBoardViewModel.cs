@@ -657,10 +657,13 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             // Call service to change power mode.
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
                 {
-                    // _schemeGuid is overwritten on the worker thread with the GUID for the new
-                    // mode. SelectedPowerScheme is refreshed on the dispatcher only after the
-                    // switch call.
-                    _schemeGuid = PowerModeConsts.PowerModeToGuid(_powerMode);
+                    // Outside Windows mode, _schemeGuid is overwritten on the worker thread with
+                    // the GUID for the new mode. SelectedPowerScheme is refreshed on the
+                    // dispatcher only after the switch call.
+                    if (_powerMode != PowerMode.Windows)
+                    {
+                        _schemeGuid = PowerModeConsts.PowerModeToGuid(_powerMode);
+                    }
                     PowerModeService.SwitchCurrentMode(new SwitchModeRequest(_powerMode, _schemeGuid, false));
 
                     Container.Resolve<Dispatcher>().Invoke(() =>
