@@ -130,7 +130,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
             get
             {
                 //at the moment we only show the "copied x MB" text once.
-                if (_waitingTipActiveIndex >= 0 && ProgressSize > 0)
+                if (_waitingTipActiveIndex == 0 && ProgressSize > 0)
                 {
                     _waitingTipActiveIndex = -1;
                     object value = new FileSizeConverter().Convert(ProgressSize, null, null, System.Globalization.CultureInfo.CurrentUICulture);
@@ -200,11 +200,12 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
                 // The size only grows. Lower or equal values are ignored, so a late or repeated
                 // status cannot shrink the shown amount.
                 bool first = value > _progressSize;
+                // The size text is triggered once a run, by its first positive size (a run starts
+                // from 0), even while the waiting tips rotate.
+                bool firstSize = first && _progressSize == 0;
                 if (first)
                     _progressSize = value;
-                // The size text is triggered only while the index is -1. Once it has been shown
-                // the index returns to -1, so a later growth can show it again.
-                if (first && _progressSize > 0 && _waitingTipActiveIndex == -1)
+                if (firstSize)
                 {
                     //show the first update of the progress size, 
                     // for the rest of the scan show the waiting tips
@@ -412,8 +413,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
 
         protected bool IsRunning()
         {
-            // Only Running counts; a paused service is not running, so Start would start it again.
-            return (MasterService.GetStatus().Response == EResponse.Running);
+            // Running and Paused both count as active, matching the polling loop.
+            EResponse state = MasterService.GetStatus().Response;
+            return (state == EResponse.Running || state == EResponse.Paused);
         }
 
         private void HideProgressFromTaskbar()
