@@ -55,7 +55,14 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
         private void SelectAllTask()
         {
             // Runs outside the mutex so new requests can be queued during the long selection work.
-            SelectAllProc(_requestInProgress.SelectAll, _requestInProgress.ExpertCategories);
+            try
+            {
+                SelectAllProc(_requestInProgress.SelectAll, _requestInProgress.ExpertCategories);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(LogModule.LogUIViewModels, "SelectAllProc failed: " + ex);
+            }
 
             _mutex.WaitOne();
 
