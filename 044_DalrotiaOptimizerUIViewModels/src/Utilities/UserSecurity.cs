@@ -48,9 +48,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
 
                 if (currentRule.AccessControlType.Equals(AccessControlType.Deny))
                 {
-                    // A rule counts only if it covers every requested bit; a deny holding only
-                    // part of them is ignored.
-                    if ((currentRule.FileSystemRights & right) != right)
+                    // A deny counts if it covers any requested bit, since denying part of the
+                    // right denies the right as a whole.
+                    if ((currentRule.FileSystemRights & right) == 0)
                     {
                         continue;
                     }
@@ -61,7 +61,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.Utilities
                     }
                     else
                     {
-                        // An explicit deny for the full right wins straight away over any allow.
+                        // An explicit deny for any part of the right wins straight away over any allow.
                         return false;
                     }
                 }
