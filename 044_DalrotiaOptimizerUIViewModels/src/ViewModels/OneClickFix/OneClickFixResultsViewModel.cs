@@ -313,12 +313,16 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.OneClickFix
             if (result.Response != EResponse.Success)
             {
                 Log.Error(LogModule.None, "Cannot query categories from host");
+                ResultItemsService.OnQueryCategoriesFinished -= OnQueryCategoriesFinished;
                 return;
             }
 
             // Waits at most 20 seconds; on timeout the method goes on with whatever Items holds
             // and no error is raised.
-            _queryCategoriesFinishedEvent.WaitOne(20000);
+            if (!_queryCategoriesFinishedEvent.WaitOne(20000))
+            {
+                ResultItemsService.OnQueryCategoriesFinished -= OnQueryCategoriesFinished;
+            }
 
             Log.Verbose(LogModule.GUI, string.Format("Received {0} category items from host", Items.Count));
         }
@@ -457,7 +461,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.OneClickFix
                 return;
             }
 
-            if (sender is AdvancedCleanerParentCategory)
+            if (Items.Contains(sender))
             {
                 // The task name includes the category and new value, which keeps rapid toggles
                 // apart.
