@@ -113,9 +113,9 @@ namespace Dalrotia.Optimizer.UI.ViewModels.ViewModels.Tools
                         updateAction(status);
                         _getStatusPollToken.Token.WaitHandle.WaitOne(500);
                         status = DefragmenterService.GetStatus();
-                        // A null status from this call throws here, before the loop condition can
-                        // check it.
-                        Log.Verbose(LogModule.DalrotiaProtect, "<Defragmenter> GetStatus() poll response: " + status.Response);
+                        // A null status from this call is logged as such, and the loop condition
+                        // then ends the loop.
+                        Log.Verbose(LogModule.DalrotiaProtect, "<Defragmenter> GetStatus() poll response: " + (status != null ? status.Response.ToString() : "null"));
                     }
 
                     // The last status is always passed on, so the view sees the final state, even
