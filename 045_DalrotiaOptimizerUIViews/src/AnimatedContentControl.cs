@@ -137,7 +137,7 @@ namespace Dalrotia.Optimizer.UI.Views {
 		{
 			// When this fails, the content is swapped at once with no snapshot and no FPS
 			// measurement.
-			if (m_paintArea != null && m_mainContent != null && AnimationType != Animation.None && !animationDisabled) {
+			if (m_paintArea != null && m_mainContent != null && AnimationType != Animation.None && !animationDisabled && (int)ActualWidth > 0 && (int)ActualHeight > 0) {
 				// A split needs a ratio strictly between 0 and 1; other ratios take the
 				// whole-picture path and fall back to a scale in BeginAnimateContentReplacement.
 				if ((AnimationType == Animation.HorizontalSplit) && (RelativeSizeOfSplittingPanels < 1 && RelativeSizeOfSplittingPanels > 0))
