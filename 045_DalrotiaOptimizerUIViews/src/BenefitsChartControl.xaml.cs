@@ -168,6 +168,9 @@ namespace Dalrotia.Optimizer.UI.Views
                 if (!data.Any())
                 {
                     ctrl.HistoryPoints.Points = new PointCollection();
+                    ctrl.RebuildDots(data);
+                    ctrl.UpdateValue();
+                    ctrl.HasData = false;
                     return;
                 }
 
@@ -221,7 +224,7 @@ namespace Dalrotia.Optimizer.UI.Views
                     {
                         // Maps minimum..maximum onto ChartHight..0. For example, minimum 0,
                         // maximum 200 and value 50 give y = 37.5.
-                        var y = ChartHight - (item.Item1 - minimum) * ChartHight / (maximum - minimum);
+                        var y = maximum == minimum ? ChartHight : ChartHight - (item.Item1 - minimum) * ChartHight / (maximum - minimum);
                         points.Add(new Point(x, y * scaleFactor));
                     }
                     x += step;
