@@ -333,6 +333,7 @@ namespace Dalrotia.Optimizer.UI.Views {
             _wbHandler.Detach();
             _webBrowser.LoadCompleted -= WebBrowserOnLoadCompleted;
             _webBrowser.Navigating -= WebBrowserOnNavigating;
+            _navigationRegirected = false;
         }
 
         private WebBrowser _webBrowser;
@@ -340,7 +341,7 @@ namespace Dalrotia.Optimizer.UI.Views {
         public NavigatingCancelEventHandler BrowserNavigating;
         /// <summary>
         /// The Navigating hook is added only after the first page finishes loading, so the initial
-        /// navigation is not cancelled. The flag is never reset, so this happens once per window.
+        /// navigation is not cancelled. The flag is reset when the browser is removed, so this happens once per browser.
         /// </summary>
         private void WebBrowserOnLoadCompleted(object sender, NavigationEventArgs args) {
             if (_navigationRegirected) return;
