@@ -117,7 +117,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                     if (!item.DatabaseTreatAsFile && StatExclusions.Match(ExclusionType.Cookies, item.DatabaseValue))
                         return !Cancelled;
                     
-                    if (StatExclusions.Match(ExclusionType.File, item.FileName))
+                    if (StatExclusions.Match(ExclusionType.File, item.DatabaseName))
                         return !Cancelled;
 
                     if (DynExclusions.IsExcluded(item.DatabaseName))
