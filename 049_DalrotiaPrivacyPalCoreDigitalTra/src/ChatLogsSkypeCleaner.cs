@@ -29,6 +29,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
         {
             _progressCurrent = 0;
             _progressLast = 0;
+            var cleanedAll = false;
             try
             {                
                 try
@@ -59,15 +60,19 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                         }
                         
                     }
+                    cleanedAll = _progressCurrent == _progressMax;
                 }
                 finally
                 {
-                    // Deletes all checked TracesChatLogs rows with no category filter, so checked
-                    // rows of other categories are removed too.
-                    DatabaseService.Delete("TracesChatLogs", new Dictionary<string, string>
-                        {
-                            {CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(true)}
-                        });                    
+                    // Deletes the checked cat_Skype rows only once every selected entry was cleaned.
+                    if (cleanedAll)
+                    {
+                        DatabaseService.Delete("TracesChatLogs", new Dictionary<string, string>
+                            {
+                                {CleanerResultTableBaseColumn.Checked.ToString(), TableHelper.FromBool(true)},
+                                {CleanerResultTableBaseColumn.Category.ToString(), "cat_Skype" }
+                            });
+                    }
                 }
                 return true;           
             }
@@ -117,8 +122,8 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             catch (Exception ex)
             {
                 Log.Error(LogModule.Service, "Unknown error while cleaning skype chat log entry: " + ex.Message);
-                // Rethrows after logging, so one failing entry stops the loop and makes DoExecute
-                // return false once the rows are cleared.
+                // Rethrows after logging, so one failing entry stops the loop, leaves the rows for
+                // a later run and makes DoExecute return false.
                 throw;
             }
         }
