@@ -91,7 +91,8 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
             try
             {
                 foreach (var subpath in Directory.GetDirectories(path))
-                    DeleteDirectoryResursive(subpath);
+                    if ((File.GetAttributes(subpath) & FileAttributes.ReparsePoint) == 0)
+                        DeleteDirectoryResursive(subpath);
                 foreach (var file in Directory.GetFiles(path))
                 {
                     // The file may have disappeared since it was listed; a file that is already
