@@ -82,10 +82,12 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                 {TracesFileExclusionsColumn.ExcludedAt.ToString(), string.Format("! < '{0}'", TableHelper.FromDateTime(DateTime.Now.AddMinutes(-_exclusionsExpPeriod)))}
             });
 
-            // The reload has no filter, so it brings back rows of every traces type, not just this
-            // one.
+            // The reload is filtered on the traces type, so it brings back only rows of this type.
             DatabaseBackendExecuteResults resultsDb = _databaseService.Select("TracesFileExclusions", 
-                new Dictionary<string, string>());
+                new Dictionary<string, string>()
+                {
+                    {TracesFileExclusionsColumn.TracesType.ToString(), ((Int32) tracesType).ToString(CultureInfo.CurrentCulture)}
+                });
 
             _fileExclusions = resultsDb.Select(item => item[TracesFileExclusionsColumn.FileName.ToString()]).ToList();
         }
