@@ -91,7 +91,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
         // sets the action to load/unload to call the do load/unload methods
         private void RequestAction(ExclusionType exclusionType, ExclusionListAction action)
         {
-            // Loads and unloads are serialized through this lock. Match does not take the lock.
+            // Loads, unloads and Match are serialized through this lock.
             lock (_exclusionsSynch)
             {
                 switch (action)
@@ -258,24 +258,27 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
         /// </summary>
         public bool Match(ExclusionType exclusionType, String value)
         {
-            // exact matching
-            if (_exclusions.ContainsKey(exclusionType) && _exclusions[exclusionType].FirstOrDefault(item => item.Equals(value, StringComparison.OrdinalIgnoreCase)) != null)
+            lock (_exclusionsSynch)
             {
-                Log.Info(LogModule.Common, "Excluded (exact): " + value);
-                return true;
-            }
+                // exact matching
+                if (_exclusions.ContainsKey(exclusionType) && _exclusions[exclusionType].FirstOrDefault(item => item.Equals(value, StringComparison.OrdinalIgnoreCase)) != null)
+                {
+                    Log.Info(LogModule.Common, "Excluded (exact): " + value);
+                    return true;
+                }
 
-            // wildcard matching, static part first, then regex
-            if (_wildcardExclusions.ContainsKey(exclusionType) && 
-                _wildcardExclusions[exclusionType].Any(
-                    entry => value.StartsWith(entry.staticPart, StringComparison.OrdinalIgnoreCase) &&
-                        entry.regex != null && entry.regex.IsMatch(value)))
-            {
-                Log.Info(LogModule.Common, "Excluded (wildcard): " + value);
-                return true;
-            }
+                // wildcard matching, static part first, then regex
+                if (_wildcardExclusions.ContainsKey(exclusionType) && 
+                    _wildcardExclusions[exclusionType].Any(
+                        entry => value.StartsWith(entry.staticPart, StringComparison.OrdinalIgnoreCase) &&
+                            entry.regex != null && entry.regex.IsMatch(value)))
+                {
+                    Log.Info(LogModule.Common, "Excluded (wildcard): " + value);
+                    return true;
+                }
 
-            return false;
+                return false;
+            }
         }
 
         // frees the memory
