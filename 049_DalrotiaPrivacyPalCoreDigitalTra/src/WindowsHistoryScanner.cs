@@ -175,7 +175,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                 var fsDirs = new List<Tuple<string, string, string>>
                     { 
                         new Tuple<string, string, string>("Files_Folders_MRU", "%appdata%", @"Microsoft\Windows\Recent"), // Recent Items & Jump Lists
-                        new Tuple<string, string, string>("Internet_History", "%localappdata%", @"Microsoft\Windows\Recent"),
+                        new Tuple<string, string, string>("Internet_History", "%localappdata%", @"Microsoft\Windows\History"),
                     };
 
                 for (int i = 0; i < fsDirs.Count; i++)

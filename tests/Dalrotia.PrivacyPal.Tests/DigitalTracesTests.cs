@@ -158,7 +158,7 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response != EResponse.InProgress, 60000));
         }
 
-        // Issue 63: a Windows history scan finds 2 files in %appdata%'s Recent folder and 1 in %localappdata%'s, two
+        // Issue 63: a Windows history scan finds 2 files in %appdata%'s Recent folder and 1 in %localappdata%'s History, two
         // categories of Application usage. The traces page's Edit hands the cleaner to the categories page and shows it;
         // the rows it makes of the answer its proxy gets carry each category's name and counts, and opening a row hands
         // that category to the details page, whose query lists the category's items. Under Mono the pages' own answer
@@ -170,7 +170,7 @@ namespace Dalrotia.PrivacyPal.Tests
             File.AppendAllText(SessionFile, "localappdata=" + Path.Combine(_dir, "Local") + "\n");
             foreach (var file in new[] { @"Roaming\a.lnk", @"Roaming\b.lnk", @"Local\c.lnk" })
             {
-                var path = Path.Combine(_dir, Path.GetDirectoryName(file), "Microsoft", "Windows", "Recent", Path.GetFileName(file));
+                var path = Path.Combine(_dir, Path.GetDirectoryName(file), "Microsoft", "Windows", file.StartsWith("Local") ? "History" : "Recent", Path.GetFileName(file));
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, file);
             }
