@@ -149,7 +149,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
                         // "X2" sets only a minimum width, so 5 gives "0x05" and 300 gives "0x12C".
                         // The result round-trips through the hex branch of
                         // DeserializeRegistryValue.
-                        return "0x" + (Convert.ToUInt32(value)).ToString("X2");
+                        return "0x" + (value is int ? unchecked((uint)(int)value) : Convert.ToUInt32(value)).ToString("X2");
                     case RegistryValueKind.QWord:
                         return "0x" + (Convert.ToUInt64(value)).ToString("X2");
                     default:
