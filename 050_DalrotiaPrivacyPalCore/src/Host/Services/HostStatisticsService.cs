@@ -153,9 +153,10 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                         }
                     }
                     int highTuningsEnabled = rules.Rules.Count(tuningData => tuningData.IsEnabled);
-                    // When no High rule is enabled, this divides 0.0 by zero and gives NaN, which
-                    // fails both range tests and so is kept as the score.
-                    double score = InitialDigitalTracesScore*(differenceRules/highTuningsEnabled);
+                    // When no High rule is enabled, no rule can be missing, so the score is 0.
+                    double score = highTuningsEnabled == 0
+                        ? 0
+                        : InitialDigitalTracesScore*(differenceRules/highTuningsEnabled);
 
                     response.PrivacySettingsScore = (score > InitialDigitalTracesScore || score < 0)
                         ? InitialDigitalTracesScore
