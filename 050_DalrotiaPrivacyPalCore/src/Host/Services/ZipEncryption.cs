@@ -218,7 +218,12 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                         {
                             foreach (string file in InputFiles)
                             {
-                                szc.CompressFilesEncrypted(OutputDirectory + "\\" + Path.GetFileNameWithoutExtension(file) + ext, Convert.ToBase64String(_hash), file);
+                                using (FileStream individualStream = new FileStream(OutputDirectory + "\\" + Path.GetFileNameWithoutExtension(file) + ext, FileMode.Create))
+                                {
+                                    szc.CompressFilesEncrypted(individualStream, Convert.ToBase64String(_hash), file);
+                                    individualStream.Seek(0, SeekOrigin.End);
+                                    AttachHintAndSaltToFile(individualStream);
+                                }
                             }
                         }
                     }
@@ -314,7 +319,16 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     string str = Encoding.ASCII.GetString(check);
                     char[] splitCharacters = { ':' };
                     string[] words = str.Split(splitCharacters);
-                    int size = ParseHintSize(words, fs.Length);
+                    int size;
+                    try
+                    {
+                        size = ParseHintSize(words, fs.Length);
+                    }
+                    catch
+                    {
+                        RestoreSaltAndClose(fs);
+                        throw;
+                    }
 
                     check = new byte[size];
                     fs.Seek(-size, SeekOrigin.End);
@@ -361,8 +375,9 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                         sze.Extracting -= Sze_Extracting;
                         sze.FileExtractionStarted -= Sze_FileExtractionStarted;
 
-                        if (DeleteSource)
+                        if (DeleteSource && !_cancel)
                         {
+                            fs.Close();
                             // when we selected this option the zip files might be readonly and thus won't be deleted
                             File.SetAttributes(str, FileAttributes.Normal);
                             File.Delete(str);
@@ -378,7 +393,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
 
                 // Puts the hint and salt back on the first input so it can be opened again. The
                 // Hint used is the one just read from the file.
-                if (!DeleteSource)
+                if (!DeleteSource || File.Exists(InputFiles[0]))
                 {
                     fs.Close();
                     fs = new FileStream(InputFiles[0], FileMode.Open);
@@ -456,7 +471,16 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     string str = Encoding.ASCII.GetString(check);
                     char[] splitCharacters = { ':' };
                     string[] words = str.Split(splitCharacters);
-                    int size = ParseHintSize(words, outputFileStream.Length);
+                    int size;
+                    try
+                    {
+                        size = ParseHintSize(words, outputFileStream.Length);
+                    }
+                    catch
+                    {
+                        RestoreSaltAndClose(outputFileStream);
+                        throw;
+                    }
 
                     check = new byte[size];
                     outputFileStream.Seek(-size, SeekOrigin.End);
@@ -474,6 +498,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                 RetrieveHash(password, _salt);
                 outputFileStream.Close();
 
+                bool trailerRestored = false;
                 try
                 {
                     outputFileStream = new FileStream(inFile, FileMode.Open);
@@ -492,11 +517,13 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                         {
                             outputFileStream.Seek(0, SeekOrigin.End);
                             AttachHintAndSaltToFile(outputFileStream);
+                            trailerRestored = true;
                             outputFileStream.Close();
                             return true;
                         }
                         outputFileStream.Seek(0, SeekOrigin.End);
                         AttachHintAndSaltToFile(outputFileStream);
+                        trailerRestored = true;
                         outputFileStream.Close();
                         return false;
                     }
@@ -504,6 +531,22 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                 catch (Exception e)
                 {
                     Log.Error(LogModule.PrivacyPrivacy, "Error with integrity check, Exception - " + e);
+                    outputFileStream.Close();
+                    if (!trailerRestored)
+                    {
+                        try
+                        {
+                            using (FileStream restoreStream = new FileStream(inFile, FileMode.Open))
+                            {
+                                restoreStream.Seek(0, SeekOrigin.End);
+                                AttachHintAndSaltToFile(restoreStream);
+                            }
+                        }
+                        catch (Exception restoreError)
+                        {
+                            Log.Error(LogModule.PrivacyPrivacy, "Could not restore archive trailer: " + restoreError.Message);
+                        }
+                    }
                     return false;
                 }
             }
@@ -532,7 +575,16 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     string str = Encoding.ASCII.GetString(check);
                     char[] splitCharacters = { ':' };
                     string[] words = str.Split(splitCharacters);
-                    int size = ParseHintSize(words, outputFileStream.Length);
+                    int size;
+                    try
+                    {
+                        size = ParseHintSize(words, outputFileStream.Length);
+                    }
+                    catch
+                    {
+                        RestoreSaltAndClose(outputFileStream);
+                        throw;
+                    }
 
                     check = new byte[size];
                     outputFileStream.Seek(-size, SeekOrigin.End);
@@ -559,7 +611,8 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             public void Cancel()
             {
                 // Only sets a flag. The flag is checked while expanding directories, before output
-                // is created, and in the 7-Zip progress and per-file events.
+                // is created, in the 7-Zip progress and per-file events, and before sources are
+                // deleted.
                 _cancel = true;
             }
 
@@ -575,6 +628,16 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     throw new InvalidDataException("Invalid hint size in archive trailer");
                 }
                 return size;
+            }
+
+            /// <summary>
+            /// Writes the salt back to the end of the stream and closes it.
+            /// </summary>
+            private void RestoreSaltAndClose(FileStream fs)
+            {
+                fs.Seek(0, SeekOrigin.End);
+                fs.Write(_salt, 0, _salt.Length);
+                fs.Close();
             }
 
 
@@ -657,7 +720,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     Log.Error(LogModule.PrivacyUI, "Output path is too long");
                     return;
                 }
-                if (File.Exists(OutputString) && OverWrite)
+                if (File.Exists(OutputString) && !OverWrite)
                 {
                     // The timestamp suffix is precise to the millisecond, so repeated runs get
                     // distinct names.
@@ -694,15 +757,15 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             private void Cleanup(FileStream outputFileStream)
             {
                 outputFileStream.Close();
-                if (DeleteSource)
+                if (DeleteSource && !_cancel)
                 {
-                    // Inputs without an extension are treated as directories and deleted
-                    // recursively. Inputs with an extension are deleted as files.
-                    foreach (string file in InputFiles.Where(f => Path.HasExtension(f) == false))
+                    // Inputs that are directories are deleted recursively. Inputs that are
+                    // still present as files are deleted as files.
+                    foreach (string file in InputFiles.Where(f => Directory.Exists(f)))
                     {
                         Directory.Delete(file, true);
                     }
-                    foreach (string file in InputFiles.Where(f => Path.HasExtension(f)))
+                    foreach (string file in InputFiles.Where(f => File.Exists(f)))
                     {
                         // when we selected this option the zip files might be read-only and thus won't be deleted
                         File.SetAttributes(file, FileAttributes.Normal);
