@@ -36,7 +36,7 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
                                new DeletionMethodPass(WriteConstantBuffer, new byte[1]),
                                new DeletionMethodPass(WriteConstantBuffer, new byte[] {0xFF}),
                                new DeletionMethodPass(WriteRandom),
-                               new DeletionMethodPass(WriteConstantBuffer, new byte[] {(byte) ((temp >> 8) & 0xFF)}),
+                               new DeletionMethodPass(WriteConstantBuffer, new byte[] {temp}),
                                new DeletionMethodPass(WriteConstantBuffer, new byte[1]),
                                new DeletionMethodPass(WriteConstantBuffer, new byte[] {0xFF}),
                                new DeletionMethodPass(WriteRandom)
