@@ -36,7 +36,7 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
                 }
                 catch (IOException iOEx)
                 {
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(iOEx) & 0xFFFF)
                     {
                         // Error 5 (access denied) is never retried. It is rethrown at once as
                         // UnauthorizedAccessException.
