@@ -80,7 +80,7 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
             double count = Convert.ToDouble(rndNumberArray2[0]) / 255 * stepWidth;
             double tmpRand = Math.Floor(Math.Max(0.0, (sRand/255.0)) % count*stepWidth);
 
-            double value = tmpRand;
+            double value = stepWidth == 0 ? 0.0 : tmpRand;
 
             return (int)(minValue + value);
         }
