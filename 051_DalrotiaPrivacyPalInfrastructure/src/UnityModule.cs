@@ -31,7 +31,7 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Common {
             // GetCallingAssembly scans the assembly that called Register, normally the derived
             // module, not this library.
             var subtypes = from t in Assembly.GetCallingAssembly().GetTypes()
-                           where typeof(TFrom).IsAssignableFrom(t)
+                           where typeof(TFrom).IsAssignableFrom(t) && !t.IsAbstract
                            select t;
             foreach(Type type in subtypes) {
                 // Keys use the short type name, so types with the same name in different
@@ -62,7 +62,7 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Common {
             // TFrom.
             var subtypes = from t in Assembly.GetCallingAssembly().GetTypes()
                            where typeof(TTo).IsAssignableFrom(t) &&
-                           typeof(TFrom).IsAssignableFrom(t)
+                           typeof(TFrom).IsAssignableFrom(t) && !t.IsAbstract
                            select t;
             // Unlike Register<TFrom>, nothing checks for an earlier registration, so an existing
             // mapping with the same name is replaced.
