@@ -206,11 +206,12 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
 			if (string.IsNullOrEmpty(text))
 			{
 				Log.Error(LogModule.PipeClient, "try resending " + data + " count: " + tryReconnectCount + " " + logId());
-				Disconnect();
 				if (tryReconnectCount > 0)
 				{
+					_coordinator.Disconnect();
 					return SendMessage(args, tryReconnectCount - 1);
 				}
+				Disconnect();
 				Log.Error(LogModule.PipeClient, "resending limit reached, returning empty response " + logId());
 			}
 			Log.Spam(LogModule.PipeClient, "SendMessage: " + data + " response: " + text + " " + logId());
