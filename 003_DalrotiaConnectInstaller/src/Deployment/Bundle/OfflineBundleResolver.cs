@@ -30,7 +30,7 @@ namespace Dalrotia.Connect.Installer.Deployment.Bundle
 
         private static BundleId ResolveBundleId(string bundleIdString)
         {
-            if (!Enum.TryParse(bundleIdString, true, out BundleId bundleId))
+            if (!Enum.TryParse(bundleIdString, true, out BundleId bundleId) || !Enum.IsDefined(typeof(BundleId), bundleId))
             {
                 bundleId = BundleId.Undefined;
             }
