@@ -46,6 +46,12 @@ namespace Dalrotia.Connect.Installer.Tests
         }
 
         [Fact]
+        public void NumericBundleIdThatNamesNoBundleGivesTheDefaultBundle()
+        {
+            Assert.Equal("Free Antivirus", OfflineBundleResolver.ResolveBundle("99").Products.Single().DisplayName);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task OnlineBundleIsReadFromTheBackend()
         {
             string App(string id, string attributes) => $"{{\"data\":{{\"id\":\"{id}\",\"type\":\"apps\",\"attributes\":{attributes}," +
