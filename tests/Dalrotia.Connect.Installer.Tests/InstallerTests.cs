@@ -14,6 +14,7 @@ using Dalrotia.Connect.Installer.REST;
 using Dalrotia.Connect.Installer.REST.Authentication;
 using Dalrotia.Connect.Installer.REST.Models;
 using Dalrotia.Connect.Installer.Telemetry;
+using Dalrotia.Connect.Installer.Utility;
 using RestSharp;
 using Xunit;
 
@@ -131,6 +132,23 @@ namespace Dalrotia.Connect.Installer.Tests
                 Assert.Contains("external_update_url", File.ReadAllText(root + BrowserInfo.Chrome.ExtensionSideloadPath + "/chromeid.json"));
                 Assert.Equal("XPI", File.ReadAllText(root + BrowserInfo.FireFox.ExtensionSideloadPath + "/ff@dalrotia.com.xpi"));
             }
+        }
+
+        [Fact]
+        public void ExtensionWhoseCopyFailsIsReportedFailed()
+        {
+            var browsers = new Browsers();
+            var info = new BrowserExtensionInfo(AppPrototype.SafeSearch, "chromeid", "ff@dalrotia.com", new Uri("http://127.0.0.1/x.xpi"),
+                "SafeSearch", "", null, browsers, browsers);
+            // The elevated copy run never answers, so the copy times out.
+            var copy = new ElevatedCopyClient(new FakeAuthorization(), new AppInstallerMessageReceiver()) { Timeout = TimeSpan.FromMilliseconds(200) };
+            var deployment = new BrowserExtensionDeployment(info, new DeploymentTracker(Tracker.Instance), new List<IExtensionDeployer> { new ChromeExtensionDeployer(copy) });
+            ProductDeploymentProgressEventArgs end = null;
+            deployment.DeploymentStateChanged += (s, e) => { if (e is ProductDeploymentProgressEventArgs<ErrorInfo>) end = e; };
+
+            deployment.Start();
+
+            Assert.Equal(ProductDeploymentState.InstallationFailed, Local.Wait(() => end)?.AppDeploymentState);
         }
 
         [Fact]
