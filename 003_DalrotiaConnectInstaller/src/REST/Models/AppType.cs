@@ -3,14 +3,14 @@ using System.Runtime.Serialization;
 namespace Dalrotia.Connect.Installer.REST.Models
 {
     /// <summary>
-    /// The lowercase DataMember names are the strings matched against these values.
+    /// The lowercase EnumMember values are the strings matched against these values.
     /// </summary>
     [DataContract]
     public enum AppType
     {
-        [DataMember(Name = "app")]
+        [EnumMember(Value = "app")]
         App,
-        [DataMember(Name = "bundle")]
+        [EnumMember(Value = "bundle")]
         Bundle
     }
 }
