@@ -46,12 +46,20 @@ namespace Dalrotia.Connect.Installer
         /// <summary>Hands the value to the elevated run in a temp file; the run is not waited for.</summary>
         public void Write(string property, string value)
         {
-            var folder = Path.Combine("/tmp", Guid.NewGuid().ToString());
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
             var source = Path.Combine(folder, property);
             File.WriteAllText(source, value);
-            authorizationContext.StartElevatedProcess(Process.GetCurrentProcess().MainModule.FileName,
-                new[] { "-command=\"writeProperty\"", $"-source=\"{source}\"", $"-property={property}" });
+            try
+            {
+                authorizationContext.StartElevatedProcess(Process.GetCurrentProcess().MainModule.FileName,
+                    new[] { "-command=\"writeProperty\"", $"-source=\"{source}\"", $"-property={property}" });
+            }
+            catch
+            {
+                Directory.Delete(folder, true);
+                throw;
+            }
         }
     }
 }
