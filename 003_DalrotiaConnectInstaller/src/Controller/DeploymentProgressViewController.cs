@@ -94,8 +94,8 @@ namespace Dalrotia.Connect.Installer.Controller
 		[Export("GetAppsAsJson")]
 		public string GetAppsAsJson()
 		{
-            // Values are inserted without JSON escaping, so quotes in product text change the
-            // output.
+            // Values are escaped as JSON string content, so quotes, backslashes and line breaks in
+            // product text keep the output valid.
             var appInfo = bundleDeployment.Bundle.Products;
 
             StringBuilder jsonBuilder = new StringBuilder();
@@ -103,7 +103,7 @@ namespace Dalrotia.Connect.Installer.Controller
 
             for (var i = 0; i < appInfo.Count; i++)
             {
-                jsonBuilder.Append($"{{\"Icon\": \"{appInfo[i].IconGrey}\", \"MarketingText\":\"{appInfo[i].Marketingtext}\", \"Name\":\"{appInfo[i].DisplayName}\"}}");
+                jsonBuilder.Append($"{{\"Icon\": \"{appInfo[i].IconGrey.EscapeJson()}\", \"MarketingText\":\"{appInfo[i].Marketingtext.EscapeJson()}\", \"Name\":\"{appInfo[i].DisplayName.EscapeJson()}\"}}");
                 if (i < appInfo.Count - 1)
                 {
                     jsonBuilder.Append(',');

@@ -22,6 +22,11 @@ namespace Dalrotia.Connect.Installer.Extensions
                 Logger.Instance.Warn($"Dispose of {obj.GetType().Name} failed: {e.Message}");
             }
         }
+
+        /// <summary>The object's text as JSON string content: quotes, backslashes and control characters escaped.</summary>
+        public static string EscapeJson(this object obj) =>
+            string.Concat(Convert.ToString(obj, CultureInfo.InvariantCulture).Select(c =>
+                c == '"' || c == '\\' ? "\\" + c : c < ' ' ? $"\\u{(int)c:x4}" : c.ToString()));
     }
 
     public static class TaskExtensions
