@@ -6,6 +6,7 @@ using ObjCRuntime;
 
 using Dalrotia.Connect.Installer.Deployment;
 using Dalrotia.Connect.Installer.Deployment.Bundle;
+using Dalrotia.Connect.Installer.Extensions;
 
 namespace Dalrotia.Connect.Installer.Controller
 {
@@ -98,7 +99,7 @@ namespace Dalrotia.Connect.Installer.Controller
                 // A skipped free product is shown under its generic name instead of its display
                 // name.
                 var title = bundleDeployment.GetDeployment(productInfo.Prototype)?.CurrentState == ProductDeploymentState.Skipped && productInfo.LicenseType == LicenseType.Free ? productInfo.GenericDisplayName : productInfo.DisplayName;
-                jsonBuilder.Append($"{{\"Title\": \"{title}\", \"AppPrototype\":\"{productInfo.Prototype}\"}}");
+                jsonBuilder.Append($"{{\"Title\": \"{title.EscapeJson()}\", \"AppPrototype\":\"{productInfo.Prototype}\"}}");
 
                 if (i < appInfo.Count - 1)
                 {
