@@ -157,7 +157,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
 
         public static string DecodeEncodedNonAsciiCharacters(string value)
         {
-            return Regex.Replace(value, @"\\u(?<Value>[a-zA-Z0-9]{4})", m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
+            return Regex.Replace(value, @"\\u(?<Value>[a-fA-F0-9]{4})", m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
         }
 
         /// <summary>
