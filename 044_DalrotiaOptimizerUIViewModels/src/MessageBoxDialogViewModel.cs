@@ -238,6 +238,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             Update("Caption");
             Update("Text");
             Update("DoNotShowAgainVisible");
+            Update("DoNotShowAgain");
             Update("IconGlyph");
             Update("IconColor");
             Update("HasCustomContent");
