@@ -253,6 +253,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 			Update("Caption");
 			Update("Text");
 			Update("DoNotShowAgainVisible");
+			Update("DoNotShowAgain");
 			Update("IconGlyph");
 			Update("IconColor");
 			Update("HasCustomContent");
