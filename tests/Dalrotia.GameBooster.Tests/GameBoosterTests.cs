@@ -55,6 +55,21 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal(Game.StartModes.Executable, game.StartMode);
         }
 
+        [Fact] // job 1: a shortcuts.vdf that ends inside an entry keeps the entries before it and the detection goes on
+        public void DetectionSurvivesTruncatedSteamShortcuts()
+        {
+            var config = Directory.CreateDirectory(Path.Combine(_dir, "userdata", "42", "config")).FullName;
+            File.WriteAllText(Path.Combine(config, "shortcuts.vdf"),
+                "\0shortcuts\0\00\0\u0001AppName\0My Game\0\u0001Exe\0\"C:\\Games\\my.exe\"\0\u0001StartDir\0\"C:\\Games\\\"\0\u0001icon\0\0\b\b" +
+                "\u0001AppName\0Other\0\u0001Exe\0\"C:\\Ga");
+            Registry.SetValue(@"HKEY_CURRENT_USER\Software\Valve\Steam", "SteamPath", _dir);
+
+            var games = _host.Resolve<IDetectGamesService>().DetectAllGames();
+
+            Assert.Equal(EResponse.Ok, games.Response);
+            Assert.Single(games.Games, g => g.Name == "My Game");
+        }
+
         [Fact] // job 2: the games table in the SQLite file keeps a game and its favourite flag
         public void StoresGameWithSettings()
         {
