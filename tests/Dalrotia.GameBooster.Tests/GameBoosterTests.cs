@@ -70,6 +70,17 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Single(games.Games, g => g.Name == "My Game");
         }
 
+        [Fact] // job 2: a game added by its executable alone takes the executable's folder
+        public void AddsGameByExecutableAlone()
+        {
+            var games = _host.Resolve<IGameService>();
+            var exe = Path.Combine(_dir, "quake.exe");
+            File.WriteAllText(exe, "");
+
+            Assert.Equal(EResponse.Ok, games.AddGame(new Game { Name = "Quake", ExecutablePath = exe, StartMode = Game.StartModes.Standalone }).Response);
+            Assert.Equal(_dir.Replace('/', '\\'), games.GetGames(false).Games.Single().FolderPath); // stored with backslashes
+        }
+
         [Fact] // job 2: the games table in the SQLite file keeps a game and its favourite flag
         public void StoresGameWithSettings()
         {
