@@ -26,7 +26,7 @@ namespace Dalrotia.OE.Communicator
                 return true;
             }
 
-            return certificate.Issuer.Contains("Dalrotia");
+            return false;
         }
     }
 }
