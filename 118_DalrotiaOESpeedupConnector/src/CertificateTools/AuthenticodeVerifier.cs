@@ -212,7 +212,7 @@ namespace Dalrotia.OE.SpeedupConnector.CertificateTools
             lastWin32Error = 0;
             trustCheckResult = WinVerifyTrustNativeMethods.WinVerifyTrust(file, ref lastWin32Error);
             //if trustCheckResult is 0 the file is signed and the trust is not expired
-            if (trustCheckResult != 0x0 && trustCheckResult != 0x800B0001) { return false; }
+            if (trustCheckResult != 0x0) { return false; }
             return true;
         }
 
