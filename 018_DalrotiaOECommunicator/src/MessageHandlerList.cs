@@ -322,11 +322,13 @@ namespace Dalrotia.OE.Communicator {
 
           // The failed message is put back in the queue only when no other handler still serves
           // the prefix, so it reaches the next one that registers.
-          if (CommandShouldBeQueued(depiMessage.Command) && !HasEntry(depiMessage.MessagePrefix)) {
-            logger.Value.Debug("Add message to queue");
-            SerializedMessage physicalMessage = new SerializedMessage(depiMessage.Command, depiMessage.Message, depiMessage.UserSid, depiMessage.Session, depiMessage.MessageAcl);
+          lock (this) {
+            if (CommandShouldBeQueued(depiMessage.Command) && !HasEntry(depiMessage.MessagePrefix)) {
+              logger.Value.Debug("Add message to queue");
+              SerializedMessage physicalMessage = new SerializedMessage(depiMessage.Command, depiMessage.Message, depiMessage.UserSid, depiMessage.Session, depiMessage.MessageAcl);
 
-            messageQueue.QueueMessage(physicalMessage);
+              messageQueue.QueueMessage(physicalMessage);
+            }
           }
         }
       }
