@@ -114,6 +114,80 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(1, repeats);
         }
 
+        // Job 7: a message queued while the token is not valid waits for authentication. If the token has lapsed again
+        // when authentication reports success, the queue asks for one new authentication instead of spinning on it,
+        // and the message goes out once a valid token is there.
+        [Fact]
+        public void QueuedMessageWaitsForAValidTokenWithoutSpinning()
+        {
+            var host = new CommunicatorHost();
+            var communicator = new Communicator.Communicator(host, host, host, host, host, host);
+            communicator.SendMessage(new MessageInformation { Command = "FRIENDS.EV_LIST", Id = "1" });
+            Assert.Equal(1, host.Authentications);
+
+            host.RaiseAuthenticated();
+            Assert.True(SpinWait.SpinUntil(() => host.Authentications >= 2, 5000));
+            Thread.Sleep(300);
+            Assert.Equal(2, host.Authentications);
+
+            host.Valid = true;
+            host.RaiseAuthenticated();
+            Assert.True(SpinWait.SpinUntil(() => host.Sent == 1, 5000));
+        }
+
+        /// <summary>The communicator's token validator, session, backend target and broker in one stand-in.</summary>
+        private sealed class CommunicatorHost : IAcpOauthValidator, ISessionManager, IRpcMessageTarget, IMessageBroker, IBackendConnectionEventTracker, IKeepConnectionOpenHandler
+        {
+            private int authentications, sent;
+            public volatile bool Valid;
+            public int Authentications => authentications;
+            public int Sent => sent;
+            public void RaiseAuthenticated() => AuthenticationChanged?.Invoke(this, new AcpOAuthEventArgs(new AcpOAuthToken()));
+
+            public event EventHandler<AcpOAuthEventArgs> AuthenticationChanged;
+            public event EventHandler<EventArgs> AnonymousToRegistered { add { } remove { } }
+            public void AuthenticateAsync() => Interlocked.Increment(ref authentications);
+            public void RefreshAuthenticationAsync() { }
+            public bool HasValidToken() => Valid;
+            public bool IsAnonymous() => false;
+            public bool TryGetPermanentConnectionUri(out Uri uri) { uri = null; return false; }
+            public bool TryGetLoginUri(out Uri uri) { uri = null; return false; }
+            public bool IsAuthenticationPending() => !Valid;
+
+            public event EventHandler<ActiveSessionChangedEventArgs> ActiveSessionChanged { add { } remove { } }
+            public event EventHandler<SessionChangedEventArgs> LogOn { add { } remove { } }
+            public event EventHandler<SessionChangedEventArgs> LogOff { add { } remove { } }
+            public void OnSessionChange(int sessionId, System.ServiceProcess.SessionChangeReason reason) { }
+            public Session GetActiveSession() => new Session("S-1-5-21-7", 1, true);
+            public void Initialize() { }
+            public System.Collections.Generic.List<uint> GetActiveSessions() => new System.Collections.Generic.List<uint> { 1 };
+            public Session GetSessionByUserSid(string userSid) => GetActiveSession();
+            public string GetUserSidBySessionId(int sessionId) => "S-1-5-21-7";
+            public System.Collections.Generic.List<Session> GetAllSessions() => new System.Collections.Generic.List<Session> { GetActiveSession() };
+
+            public event EventHandler<SecureConnectionMessageReceivedEventArgs> MessageReceived { add { } remove { } }
+            public Message ExecuteRequest(Message msg) => null;
+            public SendMessageResult SendMessage(MessageInformation msg) { Interlocked.Increment(ref sent); return new SendMessageResult(true); }
+
+            public void RegisterMessageHandler(IMessageHandler messageHandler, string messagePrefix, string targetUserSid = null) { }
+            public void RegisterMessageHandler(Action<Message, Session, MessageAcl> handler, string messagePrefix, string targetUserSid = null) { }
+            public void UnregisterMessageHandler(IMessageHandler messageHandler, string messagePrefix) { }
+            public void DispatchResponseAsync(Message message, Session session) { }
+            public void DispatchResponseAsync(Message message, Session session, string targetUserSid) { }
+            public void DispatchRequestAsync(Message message, Session session, IMessageHandler messageHandler) { }
+            public void DispatchRequestAsync(Message message, Session session, IMessageHandler messageHandler, string targetUserSid) { }
+            public void DispatchRequestAsync(Message message, Session session, IMessageHandler messageHandler, string targetUserSid, MessageAcl messageAcl) { }
+            public void DispatchNotificationAsync(Message message, Session session) { }
+            public void DispatchNotificationAsync(Message message, Session session, string targetUserSid) { }
+            public void DispatchMessage(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl = MessageAcl.User) { }
+            public void DispatchMessageAsync(string messageId, IMessageHandler messageHandler, string command, string jsonMessage, Session session, string targetUserSid, MessageAcl messageAcl = MessageAcl.User) { }
+
+            public void TrackError(string errorMessage, string messageCommand) { }
+            public void Start() { }
+            public void Start(TimeSpan interval, TimeSpan timeout) { }
+            public void Stop() { }
+        }
+
         private sealed class Socket : ISocketProvider, ISocketChannel
         {
             private bool open;
