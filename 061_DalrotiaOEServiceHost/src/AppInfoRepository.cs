@@ -42,9 +42,9 @@ namespace Dalrotia.OE.ServiceHost
                 {
                     appInfoDictionary = ReadRepository();
                 }
-                // Returns the live value collection of the dictionary. Later registry changes
-                // mutate it outside the caller's view of the lock.
-                return appInfoDictionary.Values;
+                // Returns a copy of the values, so a later registry change cannot alter it while
+                // the caller is still enumerating it.
+                return appInfoDictionary.Values.ToList();
             }
         }
 
