@@ -88,7 +88,7 @@ namespace Dalrotia.OE.ServiceHost
                 {
                     // The rule's DisplayName is a regex pattern, unanchored, so "Foo" matches "Foo
                     // Pro 2".
-                    if (Regex.IsMatch(appInfo.DisplayName, installedAppRuleSet.DisplayName))
+                    if (installedAppRuleSet != null && Regex.IsMatch(appInfo.DisplayName, installedAppRuleSet.DisplayName))
                     {
                         return ruleSetByServiceId.Key;
                     }
