@@ -36,6 +36,20 @@ namespace Dalrotia.OE.Tray.Tests
         }
 
         [Fact]
+        public void AoeSpotlightDeploymentAsksTheLauncherAndReportsItsResult()
+        {
+            var broker = new AcpMessageBroker("launcher");
+            string asked = null;
+            broker.RegisterResource(new ResourceLocation("launcher", "/actions"), request => asked = request.Verb);
+            var results = new List<ExecuteAoeCommandResult>();
+            new AoeProtocolParser().Parse(new Uri("aoe://deployspotlight"), out var command, out var parameters);
+            new AoeProtocolHandler(null, null, null, null, null, null, broker).ExecuteCommand(command, parameters, null, results.Add);
+
+            Assert.Equal("POST", asked);
+            Assert.Equal("Succeeded", string.Join(" ", results)); // the page or the backend's AOE call gets its answer
+        }
+
+        [Fact]
         public void NotificationIsFilledFromItsTemplate()
         {
             var template = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
