@@ -52,7 +52,7 @@ namespace Dalrotia.GameBooster.Core.ErrorReporter
         {
             try {
                 // Only checks existence; the setup's mutex is never acquired or held.
-                Mutex.OpenExisting("GAMEBOOSTER-39FBE3AF-0F09-4D8A-A450-F6ABE0577BB4", MutexRights.Synchronize);
+                Mutex.OpenExisting("GAMEBOOSTER-39FBE3AF-0F09-4D8A-A450-F6ABE0577BB4", MutexRights.Synchronize).Dispose();
                 return true;
             } catch (Exception) {
                 return false;
