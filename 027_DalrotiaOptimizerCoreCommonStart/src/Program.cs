@@ -242,7 +242,7 @@ namespace Dalrotia.Optimizer.Core.Common.Starter
 			{
 				// Only the mutex's existence matters; any failure to open it, including missing
 				// rights, counts as no setup running.
-				Mutex.OpenExisting("OPTIMIZER-FFF53A3E-5F55-4DD4-B68B-F73D5378E9B5", System.Security.AccessControl.MutexRights.Synchronize);
+				Mutex.OpenExisting("OPTIMIZER-FFF53A3E-5F55-4DD4-B68B-F73D5378E9B5", System.Security.AccessControl.MutexRights.Synchronize).Dispose();
 				return true;
 			}
 			catch (Exception)
