@@ -734,7 +734,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
         {
             try
             {
-                System.Threading.Mutex.OpenExisting("SPEEDUP-39FBE3AF-0F09-4D8A-A450-F6ABE0577BB4", System.Security.AccessControl.MutexRights.Synchronize);
+                System.Threading.Mutex.OpenExisting("SPEEDUP-39FBE3AF-0F09-4D8A-A450-F6ABE0577BB4", System.Security.AccessControl.MutexRights.Synchronize).Dispose();
                 return true;
             }
             catch (Exception)
