@@ -102,7 +102,7 @@ namespace Dalrotia.Optimizer.Common.ErrorReporter
                     return false;
 
                 // Only tests that the mutex exists; the handle it returns is not kept.
-                Mutex.OpenExisting(_setupMutex, MutexRights.Synchronize);
+                Mutex.OpenExisting(_setupMutex, MutexRights.Synchronize).Dispose();
                 return true;
             }
             catch (Exception)
