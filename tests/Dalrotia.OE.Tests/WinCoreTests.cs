@@ -92,6 +92,14 @@ namespace Dalrotia.OE.Tests
             Assert.Throws<ArgumentException>(() => new JsonWebToken<JwtPayloadData>("no-token"));
         }
 
+        // Job 7: a token whose base64url parts hold '-' and '_', as most real tokens do, is decoded.
+        [Fact]
+        public void JsonWebTokenWithUrlSafeCharactersIsDecoded()
+        {
+            var token = new JsonWebToken<JwtPayloadData>("eyJhbGciOiJub25lIn0.eyJ1aWQiOiI_Pj8-In0.sig");
+            Assert.Equal("?>?>", token.Payload.UserId);
+        }
+
         // Job 7: a notification template gets its {{key}} placeholders filled; unknown placeholders stay.
         [Fact]
         public void MustacheTemplateFillsItsPlaceholders()
