@@ -100,6 +100,22 @@ namespace Dalrotia.OE.Tests
             Assert.Equal("?>?>", token.Payload.UserId);
         }
 
+        // Job 2: an anonymous user whose authentication brings a registered token is announced as registered.
+        [Fact]
+        public void AuthenticationOfAnAnonymousUserWithARegisteredTokenIsAnnounced()
+        {
+            var tokens = new TokenProvider(new DataStorage(Path.Combine(dir, DataStorage.DefaultSettingsFileName)))
+                { OauthAccessToken = "eyJhbGciOiJub25lIn0.eyJhbm9uIjp0cnVlfQ.sig", OuathAccessTokenExpirationDate = DateTime.UtcNow.AddDays(-1) };
+            var authenticator = new FakeAuthenticator();
+            var validator = new AcpOauthValidator(authenticator, tokens, authenticator, new IOauthFlowInterceptor[0]);
+            var announced = false;
+            validator.AnonymousToRegistered += (sender, args) => announced = true;
+
+            validator.AuthenticateAsync();
+            authenticator.Finish(new AcpOAuthToken { AccessToken = "eyJhbGciOiJub25lIn0.eyJ1aWQiOiJ1MSIsImFub24iOmZhbHNlfQ.sig", ExpiresIn = 3600 });
+            Assert.True(announced);
+        }
+
         // Job 7: a notification template gets its {{key}} placeholders filled; unknown placeholders stay.
         [Fact]
         public void MustacheTemplateFillsItsPlaceholders()
@@ -178,6 +194,17 @@ namespace Dalrotia.OE.Tests
             public string GetDefaultProfilePath() => Path.GetDirectoryName(extensionsJson);
             public string GetExtensionPath(string extensionId) => null;
             public string GetCookiePath() => null;
+        }
+
+        private sealed class FakeAuthenticator : IAcpAuthenticator, IAcpOauthNotifier
+        {
+            public event EventHandler<AcpOAuthEventArgs> AuthenticationFinished;
+            public event EventHandler<AcpOAuthEventArgs> NotificationReceived { add { } remove { } }
+            public void Finish(AcpOAuthToken token) => AuthenticationFinished?.Invoke(this, new AcpOAuthEventArgs(token));
+            public void AuthenticateAsync(string partnerId) { }
+            public void AuthenticateWithCustomKitTokenAsync(string partnerId, string customKitToken) { }
+            public void AuthenticateWithCustomKitAndPermanentTokenAsync(string customKitToken, string permanentToken) { }
+            public void RefreshAuthenticationAsync(string partnerId, string refreshToken) { }
         }
 
         private sealed class FakeConnectionMonitor : IInternetConnectionMonitor
