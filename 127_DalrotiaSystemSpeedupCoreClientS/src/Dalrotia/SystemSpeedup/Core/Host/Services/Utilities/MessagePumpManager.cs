@@ -29,6 +29,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         private Task _t;
 
+        private Exception _initError;
+
         private Action _finishedHandler;
 
         private Action _releasedHandler;
@@ -56,9 +58,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             // object back once the window is attached.
             _messagePump = new Thread(RunMessagePump) { Name = "ManualMessagePump" };
             _messagePump.Start();
-            // The event is only set on the success path; if init returns zero or throws, this wait
-            // never returns.
+            // If init returns zero or throws, the error is rethrown here on the caller's thread.
             _messagePumpRunning.WaitOne();
+            if (_initError != null)
+            {
+                throw _initError;
+            }
         }
 
         private void RunMessagePump()
@@ -98,6 +103,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                      // Signal before starting the script task so the constructor returns while the
                      // script is still running.
                      _messagePumpRunning.Set();
+
+                     var pumpSync = new WindowsFormsSynchronizationContext();
 
                      // The script runs on a pool task because MydRunCommandline blocks until the
                      // script ends; this thread must stay free to reach Application.Run and pump
@@ -146,9 +153,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
                                      _messageHandler = null;
 
-                                     // ExitThread is called from the task, so it ends the message
-                                     // loop only if it reaches the pump thread's loop.
-                                     Application.ExitThread();
+                                     // Posted to the pump thread, so ExitThread ends that thread's
+                                     // message loop.
+                                     pumpSync.Post(_ => Application.ExitThread(), null);
                                      MyDefragNative.MydCleanup(Context.Value);
                                      Context.Value = IntPtr.Zero;
                                  });
@@ -171,14 +178,18 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                  else
                  {
                      Log.Error(LogModule.Defrag, "Message Pump Myd is NULL");
+                     _initError = new InvalidOperationException("Message Pump Myd is NULL");
+                     _messagePumpRunning.Set();
                      return;
                  }
              }
             catch (Exception e)
             {
                 Log.Error(LogModule.Defrag, "Defrag Init exception: " + e.Message);
-                // Rethrowing with "throw e" resets the stack trace to this line.
-                throw e;
+                // The error is handed to the constructor, which rethrows it on the caller's thread.
+                _initError = e;
+                _messagePumpRunning.Set();
+                return;
             }
             // Blocks here pumping window messages until the message loop is exited.
             Application.Run(); //Starts a standard application message loop on the current thread
