@@ -18,6 +18,8 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
     {
         private System.Threading.Tasks.Task _pollTask;
         private bool _cancelled;
+        private readonly object _pollLock = new object();
+        private bool _repoll;
 
         protected override Type HostServiceType
         {
@@ -36,29 +38,31 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 
                 // Only one poll task runs at a time; a repeated Optimize while polling reuses the
                 // running loop and its original args.
+                lock (_pollLock)
                 if (_pollTask == null)
                 {
                     _pollTask = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
                     {
                         OnStarted?.Invoke();
 
-                        var status = GetStatus();
+                        var status = PollStatus();
                         // Canceling keeps the loop alive, so polling continues every 500 ms
-                        // until the host reports another state.
-                        while (status.Response == EResponse.Busy || status.Response == EResponse.Canceling)
+                        // until the host reports another state and no later Optimize reused this loop.
+                        while (KeepPolling(status))
                         {
                             OnProgress?.Invoke(new BootOptimizerCommandStatusResponse { Stage = status.Stage, Progress = status.Progress });
                             Thread.Sleep(500);
-                            status = GetStatus();
+                            status = PollStatus();
                         }
 
                         // Success needs a non-empty item list and a stage at or past Done; an
                         // empty Items list always reports false.
                         OnFinished?.Invoke(args.Items.Any() && status.Stage >= EStage.Done, _cancelled);
-                        // Cleared last so a later Optimize can start a new poll after this one has
-                        // reported.
-                        _pollTask = null;
                     }, null);
+                }
+                else
+                {
+                    _repoll = true;
                 }
             }
 
@@ -76,6 +80,40 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
         public BootOptimizerCommandStatusResponse GetStatus()
         {
             return SendRequest<BootOptimizerCommandStatusResponse>(MethodBase.GetCurrentMethod());
+        }
+
+        private BootOptimizerCommandStatusResponse PollStatus()
+        {
+            try
+            {
+                return GetStatus();
+            }
+            catch
+            {
+                lock (_pollLock)
+                {
+                    _pollTask = null;
+                    _repoll = false;
+                }
+
+                throw;
+            }
+        }
+
+        private bool KeepPolling(BootOptimizerCommandStatusResponse status)
+        {
+            lock (_pollLock)
+            {
+                if (status.Response == EResponse.Busy || status.Response == EResponse.Canceling || _repoll)
+                {
+                    _repoll = false;
+                    return true;
+                }
+
+                // Cleared here so a later Optimize can start a new poll loop.
+                _pollTask = null;
+                return false;
+            }
         }
 
         public event BootApplyStartedEventHandler OnStarted;
