@@ -38,7 +38,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 
                 if (_pollTask == null)
                 {
-                    _pollTask = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
+                    Task pollTask = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
                     {
                         OnStarted?.Invoke();
 
@@ -55,6 +55,8 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
                         OnFinished?.Invoke(_cancelled);
                         _pollTask = null;
                     });
+                    _pollTask = pollTask;
+                    pollTask.ContinueWith(t => Interlocked.CompareExchange(ref _pollTask, null, pollTask));
                 }
             }
             return response;
