@@ -65,6 +65,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
 
         public void Disconnect()
         {
+            _connected = false;
             _connectCancellationToken.Cancel(false);
             if (_resourceHandler == null) return;
             _resourceHandler.Dispose();
