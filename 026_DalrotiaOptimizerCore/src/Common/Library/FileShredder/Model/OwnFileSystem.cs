@@ -82,7 +82,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
                 }
                 catch (IOException exception)
                 {
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(exception) & 0xFFFF)
                     {
                         case 0x20:
                             {
