@@ -42,7 +42,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
                 {
                     // Only error 32 (sharing violation) is retried; access denied becomes
                     // UnauthorizedAccessException and any other IO error is rethrown.
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(e) & 0xFFFF)
                     {
                         case 32: // This process cannot access the file because it is being used by another process.
                             {
@@ -85,7 +85,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model
                 }
                 catch (IOException e)
                 {
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(e) & 0xFFFF)
                     {
                         case 32: // This process cannot access the file because it is being used by another process.
                             {
