@@ -101,11 +101,12 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
         private void Stop()
         {
             _stop.Set();
-            if (_cacheTask != null)
+            Task cacheTask = _cacheTask;
+            if (cacheTask != null)
             {
                 // This waits for the drain loop to exit, so every queued finding is added to the
                 // results before the scan end completes.
-                _cacheTask.Wait();
+                cacheTask.Wait();
             }
         }
 
