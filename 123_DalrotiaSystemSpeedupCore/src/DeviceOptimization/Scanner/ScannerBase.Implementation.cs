@@ -174,6 +174,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
       // Rows modified within the skip range are left out; the others keep their ModifiedTime, which the
       // host's item queries read for the same setting.
       list = list.Where(item => !SkipItemFromResults(item)).ToList();
+      long prevDefaultCount = _scanDefaultItemsCount, prevDefaultSize = _scanDefaultItemsSize;
+      long prevAllCount = _scanAllItemsCount, prevAllSize = _scanAllItemsSize;
       foreach (var i in list)
       {
         _scanAllItemsCount++;
@@ -190,11 +192,12 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Scanner
 
       if (_scanRemoveDuplicates)
       {
-        // note that insert can update items if existing to get the latest records
-        _scanDefaultItemsCount = (long)Math.Round(_scanDefaultItemsCount * 0.95);
-        _scanDefaultItemsSize = (long)Math.Round(_scanDefaultItemsSize * 0.95);
-        _scanAllItemsCount = (long)Math.Round(_scanAllItemsCount * 0.95);
-        _scanAllItemsSize = (long)Math.Round(_scanAllItemsSize * 0.95);
+        // note that insert can update items if existing to get the latest records; the 0.95 factor
+        // scales only this batch's additions, not the running totals
+        _scanDefaultItemsCount = prevDefaultCount + (long)Math.Round((_scanDefaultItemsCount - prevDefaultCount) * 0.95);
+        _scanDefaultItemsSize = prevDefaultSize + (long)Math.Round((_scanDefaultItemsSize - prevDefaultSize) * 0.95);
+        _scanAllItemsCount = prevAllCount + (long)Math.Round((_scanAllItemsCount - prevAllCount) * 0.95);
+        _scanAllItemsSize = prevAllSize + (long)Math.Round((_scanAllItemsSize - prevAllSize) * 0.95);
 
         // update on english object name because a value could have multiple different translations
         var keys = new List<Dictionary<string, string>>();
