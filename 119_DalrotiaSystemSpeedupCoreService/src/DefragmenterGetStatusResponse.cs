@@ -322,7 +322,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         public string LogString
         {
             // Indexes OptimizationStages directly, so an invalid stored index throws here.
-            get => "drive status: " + Drive + ", " + Mode + ", " + CurrentStageIndex + "=" + OptimizationStages[CurrentStageIndex] + ", " + StageProgress + ", " + ItemsCount + ", (" + Fragmentation + ") [" + string.Join(",", OptimizationStages) + "]";
+            get => "drive status: " + Drive + ", " + Mode + ", " + CurrentStageIndex + "=" + (CurrentStageIndex >= 0 && CurrentStageIndex < OptimizationStages.Length ? OptimizationStages[CurrentStageIndex].ToString() : "?") + ", " + StageProgress + ", " + ItemsCount + ", (" + Fragmentation + ") [" + string.Join(",", OptimizationStages) + "]";
         }
     }
 
