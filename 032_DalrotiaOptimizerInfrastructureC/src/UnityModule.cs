@@ -46,7 +46,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Common
 
             // Unlike the single-type overload, existing registrations with the same name are
             // overwritten.
-            foreach (var t in types.Where( t => typeof( TTo ).IsAssignableFrom( t ) && typeof( TFrom ).IsAssignableFrom( t ) ) )
+            foreach (var t in types.Where( t => typeof( TTo ).IsAssignableFrom( t ) && typeof( TFrom ).IsAssignableFrom( t ) && !t.IsInterface && !t.IsAbstract ) )
             {
                 LifetimeManager lmanager = null;
 
