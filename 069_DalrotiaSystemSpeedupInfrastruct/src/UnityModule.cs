@@ -25,9 +25,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Common
         public void Register<TFrom>(bool useLifetimeManager = true)
         {
             // GetCallingAssembly scans the assembly of the calling code, which is the subclass's
-            // module only when called from it. Abstract types and interfaces are included if they
-            // match.
-            foreach (Type l_type in Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TFrom).IsAssignableFrom(t)))
+            // module only when called from it. Abstract types and interfaces are left out.
+            foreach (Type l_type in Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TFrom).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract))
             {
                 // Each type is registered under its simple name; a name already mapped for TFrom
                 // is skipped.
@@ -55,7 +54,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Common
         {
             // No IsRegistered check here, so repeated calls overwrite earlier registrations with
             // the same name.
-            foreach (Type l_type in Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TTo).IsAssignableFrom(t) && typeof(TFrom).IsAssignableFrom(t)))
+            foreach (Type l_type in Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TTo).IsAssignableFrom(t) && typeof(TFrom).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract))
             {
                 LifetimeManager l_scope = null;
                 if (useLifetimeManager)
