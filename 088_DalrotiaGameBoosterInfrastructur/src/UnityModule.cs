@@ -22,7 +22,7 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
         {
             // GetCallingAssembly means the types come from the module that calls this method, not
             // from this library.
-            var types = Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TFrom).IsAssignableFrom(t));
+            var types = Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TFrom).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract);
             var fromType = typeof(TFrom);
             foreach (var type in types)
             {
@@ -51,7 +51,7 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
         /// </summary>
         public void Register<TFrom, TTo>(bool useLifetimeManager = true)
         {
-            var types = Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TTo).IsAssignableFrom(t) && typeof(TFrom).IsAssignableFrom(t));
+            var types = Assembly.GetCallingAssembly().GetTypes().Where(t => typeof(TTo).IsAssignableFrom(t) && typeof(TFrom).IsAssignableFrom(t) && !t.IsInterface && !t.IsAbstract);
             var fromType = typeof(TFrom);
             foreach (var type in types)
             {
