@@ -83,6 +83,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
         protected virtual void StartCommunication()
         {
             m_cancellationToken = new CancellationTokenSource();
+            var cancellationToken = m_cancellationToken.Token;
 
             m_connectionTask = Dalrotia.SystemSpeedup.Core.Common.Library.TaskFactory.Start(
                 MethodBase.GetCurrentMethod().Name,
@@ -101,6 +102,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
                             if (connected && ClientIsAllowedToConnect(serverStream))
                             {
                                 StreamReader reader = new StreamReader(serverStream, m_encoding);
+                                var cancelRegistration = cancellationToken.Register(() => serverStream.Dispose());
 
                                 SendResponse(
                                     "0",
@@ -115,7 +117,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
                                 while (serverStream.IsConnected && m_cancellationToken != null && !m_cancellationToken.IsCancellationRequested)
                                 {
                                     string id;
-                                    string message = MessageCoordinator.ParseMessage(reader.ReadLine(), out id);
+                                    string message = MessageCoordinator.ParseMessage(ReadLineOrNull(reader), out id);
 
                                     if (!string.IsNullOrEmpty(message))
                                     {
@@ -133,7 +135,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
 
                                         if (!serverStream.IsConnected)
                                         {
-                                            if (ConnectionLost != null) { ConnectionLost(this, EventArgs.Empty); }
+                                            // A stream closed by Stop is no lost connection.
+                                            if (ConnectionLost != null && !cancellationToken.IsCancellationRequested) { ConnectionLost(this, EventArgs.Empty); }
                                             Log.Warning(LogModule.Communication, "HostPipeService not connected -> break: " + PipeName + " " + message);
                                             break;
                                         }
@@ -142,6 +145,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
 
                                 Log.Info(LogModule.Communication, "HostPipeService close reader: " + PipeName, false);
                                 reader.Close();
+                                cancelRegistration.Dispose();
                             }
                             else if (connected)
                             {
@@ -166,6 +170,22 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
                 null);
 
             Log.Verbose(LogModule.Communication, "HostPipeService startCommunication done " + PipeName);
+        }
+
+        private static string ReadLineOrNull(StreamReader reader)
+        {
+            try
+            {
+                return reader.ReadLine();
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+            catch (ObjectDisposedException)
+            {
+                return null;
+            }
         }
 
         protected abstract bool ClientIsAllowedToConnect(NamedPipeServerStream serverStream);
@@ -210,6 +230,10 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
         protected virtual bool MessageReceived(string id, string message, NamedPipeServerStream stream)
         {
             MessageEnvelope msg = message.Wrap();
+            if (msg.Message == null)
+            {
+                return SendResponse(id, new DefaultResponse { Response = EResponse.Fail }.CreateXml(), stream);
+            }
 
             //first try the parent's interfaces
             var parentMethod = ParentType.GetInterfaces().Select(
@@ -246,13 +270,24 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
 
             ParameterInfo[] parentMethodParams = parentMethod.GetParameters();
             Message returnObject = null;
-            if (parentMethodParams.Length == 0)
+            try
             {
-                returnObject = (Message)parentMethod.Invoke(ParentObject, null);
+                if (parentMethodParams.Length == 0)
+                {
+                    returnObject = (Message)parentMethod.Invoke(ParentObject, null);
+                }
+                else
+                {
+                        returnObject = (Message)parentMethod.Invoke(ParentObject, new object[] { msg.Message });
+                }
             }
-            else
+            catch (Exception ex)
             {
-                    returnObject = (Message)parentMethod.Invoke(ParentObject, new object[] { msg.Message });
+                Log.Error(LogModule.Communication, "HostPipeService MessageReceived invoke error " + PipeName + " : " + ex.Message);
+            }
+            if (returnObject == null)
+            {
+                return SendResponse(id, new DefaultResponse { Response = EResponse.Fail }.CreateXml(), stream);
             }
 
             string xml = returnObject.CreateXml();
