@@ -89,8 +89,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
 
         // for a given key-value pairs create for each pair
         // a string that pairs a column (key) and the value, each pair seprated
-        // by a comma
-        // "COLUMN" = 5 ,"COLUMN2"= "VALUE"
+        // by AND
+        // "COLUMN" = 5 AND "COLUMN2"= "VALUE"
         public static string CreateOnStatement(Dictionary<string, string> data)
         {
             var onStatement = "";
@@ -103,7 +103,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
                 ++collectionCount;
                 if (collectionCount >= data.Count)
                     continue;
-                onStatement += ",";
+                onStatement += " AND ";
             }
 
             return onStatement;
