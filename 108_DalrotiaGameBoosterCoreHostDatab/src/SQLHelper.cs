@@ -84,7 +84,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database
                 i++;
 
                 if (i < data.Count)
-                    result += ",";
+                    result += " AND ";
             }
 
             return result;
