@@ -80,6 +80,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
 
         public SQLiteConnection Connection;
         private int _tryOpenCount;
+        private SQLiteErrorCode _lastOpenError = SQLiteErrorCode.Ok;
 
         private SQLiteCommand CreatePreparedCommand(string query, List<string> args)
         {
@@ -155,7 +156,9 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                     CommonFunctions.CreateErrorReport(ex, "SystemSpeedup", true);
                 }
 
-                // A null Connection is what Opened() treats as closed.
+                // A null Connection is what Opened() treats as closed; OpenInternal uses the
+                // stored error code to decide whether to rebuild the file.
+                _lastOpenError = ex is SQLiteException sqliteError ? sqliteError.ResultCode : SQLiteErrorCode.Error;
                 Connection = null;
             }
             var result = Connection != null;
@@ -176,12 +179,16 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                 }
 
                 _databasePath = path;
+                _lastOpenError = SQLiteErrorCode.Ok;
                 if (!Connect(false))
                 {
+                    if (_lastOpenError != SQLiteErrorCode.Corrupt && _lastOpenError != SQLiteErrorCode.NotADb)
+                    {
+                        return false;
+                    }
                     Log.Error(LogModule.Database, "Could not open db connection, recreating db...");
 
-                    // A file that cannot be opened is deleted and recreated empty, so its previous
-                    // data is lost.
+                    // A damaged file is deleted and recreated empty, so its previous data is lost.
                     RecreateDatabaseFile(path);
 
                     _databasePath = path;
