@@ -65,7 +65,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
             }
             catch
             {
-                // ignored
+                throw;
             }
         }
     }
