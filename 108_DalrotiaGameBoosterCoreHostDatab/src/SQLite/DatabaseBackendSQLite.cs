@@ -267,8 +267,8 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                                         }
                                     }
 
-                                    // Commit errors are swallowed inside CommitLocked, so the
-                                    // count can be returned even though nothing was persisted.
+                                    // A failed commit throws and is caught below, so 0 is
+                                    // returned when nothing was persisted.
                                     stl.CommitLocked();
                                 }
 
@@ -398,7 +398,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
         {
             try
             {
-                // Errors on commit are ignored; callers cannot tell whether the data was written.
+                // Errors on commit are passed on to the caller.
                 lock (transaction.Connection)
                 {
                     transaction.Commit();
@@ -406,6 +406,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
             }
             catch
             {
+                throw;
             }
         }
     }
