@@ -12,8 +12,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
     /// <param name="transaction">Specifies the database transaction to be used to commit</param>
     public static void CommitLocked(this SQLiteTransaction transaction)
     {
-      // Exceptions from the commit are swallowed, so the caller gets no sign that the transaction
-      // failed to commit.
+      // Exceptions from the commit are passed on to the caller.
       try
       {
         bool lockTaken = false;
@@ -35,6 +34,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
       }
       catch
       {
+        throw;
       }
     }
   }
