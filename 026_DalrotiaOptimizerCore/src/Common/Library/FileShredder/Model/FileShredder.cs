@@ -318,7 +318,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
             if (di.Parent != null)
             {
                 DirectoryInfo user = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));                
-                if (di.Parent.FullName == user.Parent.FullName)//C:\Users
+                if (string.Equals(di.Parent.FullName, user.Parent.FullName, StringComparison.OrdinalIgnoreCase))//C:\Users
                 {
                     return Exclusion.SelfAndRecursive;
                 }
@@ -333,7 +333,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
             }
 
             //current application folder
-            if (di.FullName.StartsWith(appInstalledDir))
+            if (di.FullName.StartsWith(appInstalledDir, StringComparison.OrdinalIgnoreCase))
             {
                 return Exclusion.SelfAndRecursive;
             }
@@ -357,7 +357,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
                 }
                 else if (fi == null)
                 {
-                    if (di.FullName == aFolderPath)
+                    if (string.Equals(di.FullName, aFolderPath, StringComparison.OrdinalIgnoreCase))
                     {
                         return Exclusion.SelfAndRecursive;
                     }
