@@ -190,6 +190,27 @@ namespace Dalrotia.Optimizer.Tests
             }
         }
 
+        // The host's database that another program holds locked is kept: opening fails for now, and its rows are read
+        // once the lock is gone.
+        [Fact]
+        public void A_locked_database_keeps_its_rows()
+        {
+            var path = Path.Combine(_dir, "locked.db");
+            var backend = new Dalrotia.Optimizer.Infrastructure.Database.SQLite.DatabaseBackendSQLite();
+            using (var other = new System.Data.SQLite.SQLiteConnection("Data Source=" + path))
+            {
+                other.Open();
+                using (var command = other.CreateCommand())
+                {
+                    command.CommandText = "CREATE TABLE t (v TEXT); INSERT INTO t VALUES ('kept'); BEGIN EXCLUSIVE;";
+                    command.ExecuteNonQuery();
+                }
+                backend.Open(path);
+            }
+            Assert.Equal("kept", backend.ExecuteRead("SELECT v FROM t", new System.Collections.Generic.List<string>()).Single()["v"]);
+            backend.Close();
+        }
+
         [Fact]
         public void Without_a_licence_paid_features_stay_locked()
         {
