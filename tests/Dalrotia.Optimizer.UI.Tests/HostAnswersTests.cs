@@ -52,6 +52,31 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
+        /// <summary>The host's boot scan: its first status request fails, later ones answer that the scan is finished.</summary>
+        private class FirstStatusFailsBootScan : IBootScanServiceHost
+        {
+            public int Polls;
+            public DefaultResponse Analyze(BootScanAnalyzeArgs args) => new DefaultResponse { Response = EResponse.Success };
+            public DefaultResponse Cancel() => new DefaultResponse { Response = EResponse.Success };
+            public BootScanGetStatusResponse GetStatus() =>
+                Interlocked.Increment(ref Polls) == 1 ? throw new InvalidOperationException("no answer") : new BootScanGetStatusResponse { Response = EResponse.Finished };
+        }
+
+        // Boot optimizer: a status request that fails ends that poll, and a later Analyze polls the host again.
+        [Fact]
+        public void BootScanPollsAgainAfterAFailedStatusRequest()
+        {
+            var container = HostedUiTests.UiContainer(out var host);
+            var hostScan = new FirstStatusFailsBootScan();
+            host.Host.RegisterInstance<IBootScanServiceHost>(hostScan);
+            var scan = container.Resolve<IBootScanServiceClient>();
+            var finished = new ManualResetEventSlim();
+            scan.OnFinished += cancelled => finished.Set();
+            scan.Analyze(new BootScanAnalyzeArgs { SessionId = 1 });
+            Assert.True(SpinWait.SpinUntil(() => hostScan.Polls == 1, 10000));
+            Assert.True(SpinWait.SpinUntil(() => { scan.Analyze(new BootScanAnalyzeArgs { SessionId = 1 }); return finished.Wait(100); }, 10000));
+        }
+
         // Power modes: a paid switch applies the mode's service profile; here (no Windows services under Mono) the
         // profile changer throws, and the switch ends, answering the failure the UI's poll stops on.
         [Fact]
