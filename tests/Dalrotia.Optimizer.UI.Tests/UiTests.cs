@@ -151,6 +151,29 @@ namespace Dalrotia.Optimizer.UI.Tests
             Assert.Equal("t0k/Language", seenKey);
         }
 
+        private class ThrowingService
+        {
+            public DefaultResponse Fail(DefaultArgs args) => throw new InvalidOperationException("failed");
+        }
+
+        private class TestHostPipe : HostPipeServiceBase
+        {
+            public TestHostPipe() { m_cancellationToken = new CancellationTokenSource(); AccessToken = "t0k"; }
+            protected override bool ClientIsAllowedToConnect(NamedPipeServerStream serverStream) => true;
+            public bool Receive(DefaultArgs request, NamedPipeServerStream stream) => MessageReceived("1", request.CreateXml(), stream);
+        }
+
+        // Host pipe (033): a request whose service method throws is answered as failed and does not throw out of the
+        // pipe's receive loop, which would end the pipe for every later request.
+        [Fact]
+        public void HostPipeOutlivesAServiceMethodThatThrows()
+        {
+            ContractExtensions.RegisterAdditionalTypes(typeof(DefaultResponse).Assembly);
+            var host = new TestHostPipe { ParentType = typeof(ThrowingService), ParentObject = new ThrowingService() };
+            using (var stream = new NamedPipeServerStream("OptimizerUiTest" + Guid.NewGuid().ToString("N").Substring(0, 8), PipeDirection.InOut, 1))
+                Assert.Null(Record.Exception(() => host.Receive(new DefaultArgs { Method = "Fail", Token = "t0k" }, stream)));
+        }
+
         // Popups: the close command of a popup view model (a DelegateCommand) marks the close button pressed and
         // closes the popup window the container holds under the popup's type.
         [Fact]
