@@ -181,6 +181,19 @@ namespace Dalrotia.Optimizer.Tests
             Assert.Equal(new[] { "Files" }, Subcategories().Select(s => s.Subcategory));
         }
 
+        // A repair whose engine's cleaning task fails (the host's privacy engine: its native library is not here) still
+        // ends, with its checked rows left unrepaired.
+        [Fact]
+        public void Repair_ends_when_the_engines_cleaning_task_fails()
+        {
+            Scan();
+            _container.RegisterInstance<ICleanerBackend>(CleanerName.Privacy.ToString(), new PrivacyCleanerBackend());
+            var cleaner = _container.Resolve<Cleaner>();
+            Assert.Equal(EResponse.Successful, cleaner.StartRepair(new RepairStartRepairArgs()).Response);
+            Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response == EResponse.Finished, 10000));
+            Assert.Equal(0L, cleaner.GetStatus().TotalRepairedItems);
+        }
+
         // A built-in exclusion (sdf\exclusions.sdf, a "File=<pattern>" line) keeps its file out of the scan's results.
         [Fact]
         public void Built_in_exclusions_keep_their_files_out_of_a_scan()
