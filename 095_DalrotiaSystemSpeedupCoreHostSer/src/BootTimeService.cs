@@ -165,6 +165,20 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         private void BackendBootTimeReady(object sender, BootTimeReadyEventArgs e)
         {
+            // The event is set on every path, also when handling the boot time throws, or Run
+            // never returns.
+            try
+            {
+                OnBootTimeReady(e);
+            }
+            finally
+            {
+                _bootTimeReadyEvent.Set();
+            }
+        }
+
+        private void OnBootTimeReady(BootTimeReadyEventArgs e)
+        {
             uint bootTime = _backend.GetBootTimeInSec();
             var reason = _backend.GetBootTimeReason();
 
@@ -242,8 +256,6 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // The event is set only after the boot reason has been corrected. That way the
             // database row is final by the time Run returns.
             windowsUpdateTask?.Wait();
-
-            _bootTimeReadyEvent.Set();
         }
 
         /// <summary>
@@ -576,7 +588,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 // Converted to a distance from the newest entry, so it can be compared with the
                 // number of newest items taken.
-                indexOfLastOptimization = result.Count - 1 - indexOfLastOptimization;
+                indexOfLastOptimization = resultLength - 1 - indexOfLastOptimization;
             }
 
             var finalResult = new Dictionary<DateTime, Tuple<uint, bool, BootTimeReason>>();
