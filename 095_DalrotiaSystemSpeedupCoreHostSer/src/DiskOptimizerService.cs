@@ -37,6 +37,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         private Task _setProfileTask;
 
+        private readonly object _setProfileLock = new object();
+
         #endregion
 
         private void LoadProfiles()
@@ -80,43 +82,46 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             try
             {
-                // A non-null _setProfileTask means an apply is still running; a second apply is
-                // refused with Busy.
-                if (GetActivationStatus().Response == EResponse.Ongoing)
+                lock (_setProfileLock)
                 {
-                    return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Busy };
-                }
-                if (args.Profile == null)
-                {
-                    return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Failed };
-                }
-
-                // Set the profile
-                _setProfileTask = TaskFactory.Start("DiskOptimierSetActiveProfile", () =>
-                {
-                    try
+                    // An unfinished _setProfileTask means an apply is still running; a second
+                    // apply is refused with Busy. The check and the start are made under one lock.
+                    if (GetActivationStatus().Response == EResponse.Ongoing)
                     {
-                        Log.Verbose(LogModule.All, "Setting active disk profile: " + args.Profile.Type);
-                        DiskOptimizerBackend.ApplyProfile(args.Profile);
+                        return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Busy };
+                    }
+                    if (args.Profile == null)
+                    {
+                        return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Failed };
+                    }
 
-                        // The profile type is stored as an integer string, for example type 2 is
-                        // stored as "2". GetActiveProfile parses it back with Convert.ToInt32.
-                        SettingsService.SetValue(new SettingsSetArgs
+                    // Set the profile
+                    _setProfileTask = TaskFactory.Start("DiskOptimierSetActiveProfile", () =>
+                    {
+                        try
                         {
-                            Section = "DiskOptimizer",
-                            Key = "ActiveProfile",
-                            Value = ((int)args.Profile.Type).ToString()
-                        });
-                    }
-                    catch (Exception e)
-                    {
-                        Log.Error(LogModule.All, "Unknown error applying disk profile: " + e.Message);
-                    }
+                            Log.Verbose(LogModule.All, "Setting active disk profile: " + args.Profile.Type);
+                            DiskOptimizerBackend.ApplyProfile(args.Profile);
 
-                    // Runs even when applying failed, so the status always leaves Ongoing
-                    // afterwards.
-                    _setProfileTask = null;
-                });
+                            // The profile type is stored as an integer string, for example type 2 is
+                            // stored as "2". GetActiveProfile parses it back with Convert.ToInt32.
+                            SettingsService.SetValue(new SettingsSetArgs
+                            {
+                                Section = "DiskOptimizer",
+                                Key = "ActiveProfile",
+                                Value = ((int)args.Profile.Type).ToString()
+                            });
+                        }
+                        catch (Exception e)
+                        {
+                            Log.Error(LogModule.All, "Unknown error applying disk profile: " + e.Message);
+                        }
+
+                        // Runs even when applying failed, so the status always leaves Ongoing
+                        // afterwards.
+                        _setProfileTask = null;
+                    });
+                }
 
                 return new DiskOptimizerGetProfileStateResponse { Response = EResponse.Success };
             }
@@ -191,7 +196,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             return new DefaultResponse
             {
-                Response = _setProfileTask == null ? EResponse.Success : EResponse.Ongoing
+                Response = _setProfileTask == null || _setProfileTask.IsCompleted ? EResponse.Success : EResponse.Ongoing
             };
         }
     }
