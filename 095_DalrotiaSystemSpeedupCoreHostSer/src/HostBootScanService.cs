@@ -493,6 +493,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             catch (Exception e)
             {
                 Log.Error(LogModule.Host, "Fatal scan error: " + e.Message);
+                return;
             }
             finally
             {
