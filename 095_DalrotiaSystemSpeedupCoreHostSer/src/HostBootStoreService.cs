@@ -26,12 +26,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         };
 
         /// <summary>
-        /// Adds queued while the commit flag is set. Each entry keeps its own location, so a single
-        /// bulk insert can hold rows for both areas.
+        /// Adds queued while their location's commit flag is set. Each entry keeps its own
+        /// location, so EndUpdate on one location writes only the rows of that location.
         /// </summary>
         private readonly List<BootStoreAddUpdateArgs> _commitPendingItemsAdd = new List<BootStoreAddUpdateArgs>();
 
-        private bool _commitOnEndUpdate;
+        private readonly Dictionary<BootStoreLocation, bool> _commitOnEndUpdate = new Dictionary<BootStoreLocation, bool>
+        {
+            {BootStoreLocation.Offline, false},
+            {BootStoreLocation.Online, false}
+        };
 
         #region Mapping
 
@@ -194,10 +198,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 Log.Verbose(LogModule.CoreHost, $"BootStore lock success: {args.Location} ({args.CommitOnEndUpdate})");
 
-                // The commit flag is shared by both locations, so the most recent successful
-                // BeginUpdate decides for all of them whether AddItem queues or inserts
-                // immediately.
-                _commitOnEndUpdate = args.CommitOnEndUpdate;
+                // Each location keeps its own commit flag, so a batch begun on one location does
+                // not decide whether AddItem on the other queues or inserts immediately.
+                _commitOnEndUpdate[args.Location] = args.CommitOnEndUpdate;
                 return new DefaultResponse {Response = EResponse.Success};
             }
 
@@ -205,11 +208,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             return new DefaultResponse {Response = EResponse.Fail};
         }
 
-        private void CommitPendingItems()
+        private void CommitPendingItems(BootStoreLocation location)
         {
-            // When nothing is queued or committing is off, this returns without touching the
+            // When nothing is queued for the location, this returns without touching the
             // database, so an empty update session costs no write.
-            if (!_commitOnEndUpdate || !_commitPendingItemsAdd.Any()) return;
+            var pendingItems = _commitPendingItemsAdd.Where(a => a.Location == location).ToList();
+            if (!pendingItems.Any()) return;
             
             Log.Verbose(LogModule.CoreHost, "BootStore unlock committing items");
 
@@ -217,14 +221,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Dictionary<string, string>; this cast only works while the row type derives from
             // that dictionary.
             var success = DatabaseService.BulkInsert("BootStoreItems",
-                _commitPendingItemsAdd.Select(a => BootItemToDbItem(a.Location, a.Item)).ToList()
+                pendingItems.Select(a => BootItemToDbItem(a.Location, a.Item)).ToList()
                     .Cast<Dictionary<string, string>>().ToList()
             );
-            // The queue is emptied whatever BulkInsert returns, so on failure the queued items are
-            // lost and only a log line records it.
-            _commitPendingItemsAdd.Clear();
+            // The location's queue is emptied whatever BulkInsert returns; a failure is reported
+            // by EndUpdate.
+            _commitPendingItemsAdd.RemoveAll(a => a.Location == location);
 
             Log.Verbose(LogModule.CoreHost, success ? "BootStore unlock committing items success": "BootStore unlock committing items failure");
+            if (!success)
+                throw new InvalidOperationException("BootStore committing items failed");
         }
 
         public DefaultResponse EndUpdate(BootStoreBeginEndUpdateArgs args)
@@ -237,12 +243,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // committing anything.
                 if (_storeLocks[args.Location].Release() == 0)
                 {
-                    // Queued items are written before the flag is reset, because
-                    // CommitPendingItems returns early once the flag is false.
-                    CommitPendingItems();
-                    // Resetting the flag makes later AddItem calls go straight to the database
-                    // until the next BeginUpdate asks to commit again.
-                    _commitOnEndUpdate = false;
+                    // Resetting the location's flag makes later AddItem calls for it go straight
+                    // to the database until the next BeginUpdate asks to commit again; the items
+                    // it queued are written now.
+                    var commit = _commitOnEndUpdate[args.Location];
+                    _commitOnEndUpdate[args.Location] = false;
+                    if (commit)
+                        CommitPendingItems(args.Location);
                 }
 
                 Log.Verbose(LogModule.CoreHost, "BootStore unlock success: " + args.Location);
@@ -262,7 +269,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             try
             {
                 // add item to pending list
-                if (_commitOnEndUpdate)
+                if (_commitOnEndUpdate.TryGetValue(args.Location, out var commitOnEndUpdate) && commitOnEndUpdate)
                 {
                     // Only adds are queued; updates and deletes always go straight to the
                     // database, so they cannot target an item that is still waiting in the queue.
