@@ -13,6 +13,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     {
         private readonly object _startLock = new object();
         private bool _started;
+        private bool _connectionLostHooked;
 
         public DefaultResponse Start(CommunicationStartArgs args)
         {
@@ -27,17 +28,24 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 ParentObject = args.ParentObject;
                 ParentType = args.ParentType;
 
-                // A handler is added on every successful Start, including the restart below, so
-                // handlers accumulate across reconnects.
-                ConnectionLost += (sender, eventArgs) =>
+                // The handler is added once, on the first successful Start, so only one handler
+                // runs when the connection drops.
+                if (!_connectionLostHooked)
                 {
-                    _started = false;
+                    _connectionLostHooked = true;
+                    ConnectionLost += (sender, eventArgs) =>
+                    {
+                        lock (_startLock)
+                        {
+                            _started = false;
 
-                    // Only the main connection pipe restarts itself after a lost client;
-                    // per-client service pipes stay closed once their client goes.
-                    if ("SpeedupHostConnectionService".Equals(PipeName))
-                        Start(new CommunicationStartArgs { PipeName = PipeName, ParentType = ParentType, ParentObject = ParentObject });
-                };
+                            // Only the main connection pipe restarts itself after a lost client;
+                            // per-client service pipes stay closed once their client goes.
+                            if ("SpeedupHostConnectionService".Equals(PipeName))
+                                Start(new CommunicationStartArgs { PipeName = PipeName, ParentType = ParentType, ParentObject = ParentObject });
+                        }
+                    };
+                }
 
                 (this as IHostPipeService).Start();
                 // Set only after the pipe has started, so a throwing start leaves the endpoint
