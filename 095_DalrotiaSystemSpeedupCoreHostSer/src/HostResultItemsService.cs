@@ -446,8 +446,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 
                 // "-1" means stale counters, as written by the item-selection paths. One stale
-                // group forces a full cache rebuild and a re-query before anything is summed.
-                if (itemsResults.Any(i => i["CheckedItems"] == "-1"))
+                // row forces a full cache rebuild and a re-query before anything is summed; the
+                // sums would hide it, so the cache itself is asked.
+                if (DatabaseService.CustomSelect("SELECT CheckedItems FROM CleanerItemsCache WHERE CheckedItems == -1", new List<string>()).Any())
                 {
                     ResultItemsCache.Rebuild(DatabaseService, true);
                     itemsResults = DatabaseService.CustomSelect(sql, new List<string>());
@@ -617,7 +618,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         }
 
         /// <summary>
-        /// Hands out and clears the list for T. MixedResultItem merges every non-null list into
+        /// Hands out and clears the list for T once the query has finished; while it runs, the
+        /// answer is Pending with no items. MixedResultItem merges every non-null list into
         /// one, with Size -1 for types that have no size and OriginalType recording the source. An
         /// unknown T yields an empty list. Any exception becomes Finished with no items, so callers
         /// cannot tell an error from an empty result.
@@ -632,7 +634,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Items = new List<T>(0)
                 };
 
-                Type itemType = typeof(T);
+                Type itemType = response.Response == EResponse.Pending ? null : typeof(T);
                 if (itemType == typeof(FileResultItem) && _querySubcategoryFileItemsResults != null)
                 {
                     response.Items.AddRange(_querySubcategoryFileItemsResults.Cast<T>());
@@ -1151,15 +1153,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // The cache counters are set before any item is changed. "?TotalSize" and
             // "?TotalItems" are written as strings; this handler relies on UpdateEntry treating
             // them as references to those columns, so selecting all copies the totals and
-            // deselecting writes 0. The Contains filter is ignored here, so a filtered select-all
-            // still marks the whole subcategory's totals.
+            // deselecting writes 0. A filtered select-all marks the counters stale with -1.
             ResultItemsCache.UpdateEntry(DatabaseService, args.Category, args.Subcategory, new Dictionary<string, string>
             {
                 {
-                    "CheckedSize", args.Value ? "?TotalSize" : "0"
+                    "CheckedSize", !string.IsNullOrEmpty(args.Contains) ? "-1" : args.Value ? "?TotalSize" : "0"
                 },
                 {
-                    "CheckedItems", args.Value ? "?TotalItems" : "0"
+                    "CheckedItems", !string.IsNullOrEmpty(args.Contains) ? "-1" : args.Value ? "?TotalItems" : "0"
                 }
             });
             //Workaround for "special cases" (boot item category)
@@ -1603,9 +1604,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         #region Manually exclude items
         /// <summary>
-        /// Removes items from the results by type. A Boot entry returns Success immediately, so any
-        /// later pairs are skipped and the cache is not rebuilt. A failed delete returns Failed
-        /// with earlier deletions kept.
+        /// Removes items from the results by type; boot entries are removed from the BootStore. A
+        /// failed delete returns Failed with earlier deletions kept.
         /// </summary>
         public DefaultResponse ExcludeItemFromResult(ExcludeArgs args)
         {
@@ -1642,7 +1642,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                                 Location = BootStoreLocation.DefaultStore
                             });
                         }
-                        return new DefaultResponse { Response = EResponse.Success };
+                        break;
                     case ExclusionType.File:
                         string tableName = "CleanerFileItems";
                         List<Dictionary<string, string>> items = pair.Value.Select(item => new Dictionary<string, string>
