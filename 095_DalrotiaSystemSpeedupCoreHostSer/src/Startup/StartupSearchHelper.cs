@@ -165,8 +165,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Startup
                 // The lookup runs on its own STA thread because shortcut resolution goes through
                 // COM, which needs a single-threaded apartment; the lambda writes its results back
                 // through the captured locals.
-                var thread = new System.Threading.Thread(() => { paramsShortcutPath = FileSystemBackend.GetShortcutTarget(paramsShortcutPath, UserModeHelperBackend.SessionId, out paramsArguments); 
-                                                                           return; });
+                var thread = new System.Threading.Thread(() =>
+                {
+                    try
+                    {
+                        paramsShortcutPath = FileSystemBackend.GetShortcutTarget(paramsShortcutPath, UserModeHelperBackend.SessionId, out paramsArguments);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(LogModule.TiSysMon, string.Format("Cannot get shortcut target for {0}: {1}", shortcutPath, ex.Message));
+                    }
+                });
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
                 thread.Start();
                 // The wait is capped at ten seconds so a hung shortcut cannot stall the scan. On
