@@ -83,13 +83,19 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 _processingThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
                 {
-                    Log.Spam(LogModule.SystemRestore, "StartCreate: Create begin");
-                    var name = GlobalFunctions.DecodeEncodedNonAsciiCharacters(args.Name);
-                    _processingResult = GetBackend().StartCreate(name);
-                    Log.Spam(LogModule.SystemRestore, "StartCreate: Create end");
-                    // Ready is set after the result, so a poll that sees Ready also sees the final
-                    // error code.
-                    _processingStatus = SystemRestoreCreateStatus.Ready;
+                    try
+                    {
+                        Log.Spam(LogModule.SystemRestore, "StartCreate: Create begin");
+                        var name = GlobalFunctions.DecodeEncodedNonAsciiCharacters(args.Name);
+                        _processingResult = GetBackend().StartCreate(name);
+                        Log.Spam(LogModule.SystemRestore, "StartCreate: Create end");
+                    }
+                    finally
+                    {
+                        // Ready is set after the result, so a poll that sees Ready also sees the
+                        // final error code; it is set when the backend fails, too.
+                        _processingStatus = SystemRestoreCreateStatus.Ready;
+                    }
                 });
 
                 return new SystemRestoreResponse() { Result = SystemRestoreResult.Busy, ErrorCode = 1 };
@@ -107,10 +113,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 _processingThread = TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
                 {
-                    Log.Spam(LogModule.SystemRestore, "FinishCreate: Finish begin");
-                    _processingResult = GetBackend().FinishCreate();
-                    Log.Spam(LogModule.SystemRestore, "FinishCreate: Finish end");
-                    _processingStatus = SystemRestoreCreateStatus.Ready;
+                    try
+                    {
+                        Log.Spam(LogModule.SystemRestore, "FinishCreate: Finish begin");
+                        _processingResult = GetBackend().FinishCreate();
+                        Log.Spam(LogModule.SystemRestore, "FinishCreate: Finish end");
+                    }
+                    finally
+                    {
+                        _processingStatus = SystemRestoreCreateStatus.Ready;
+                    }
                 });
 
                 return new SystemRestoreResponse() { Result = SystemRestoreResult.Busy, ErrorCode = 1 };
