@@ -11,8 +11,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 {
     /// <summary>
     /// Holds file, registry and database skip rules per exclusion type, split into user and
-    /// built-in lists plus inclusions that cancel built-in rules. All list changes and loads happen
-    /// under _listSynch, but Match reads without taking the lock.
+    /// built-in lists plus inclusions that cancel built-in rules. All list changes, loads and
+    /// Match happen under _listSynch.
     /// </summary>
     public class CleanerExclusions
     {
@@ -128,7 +128,22 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                 _inclusions.Add(exclusionType, null);
                             }
 
-                            DoLoad(exclusionType);
+                            try
+                            {
+                                DoLoad(exclusionType);
+                            }
+                            catch (Exception)
+                            {
+                                // A load that failed before the user rules were read is undone, so
+                                // a later Load retries it; rules read before that stay.
+                                if (_inclusions[exclusionType] == null)
+                                {
+                                    _numOfThreads.Remove(exclusionType);
+                                    _exclusions.Remove(exclusionType);
+                                    _inclusions.Remove(exclusionType);
+                                }
+                                throw;
+                            }
                         }
                         break;
 
@@ -425,20 +440,23 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         /// </summary>
         public bool Match(ExclusionType exclusionType, String value)
         {
-            //First check if the value is in user exclusion list
-            if (CheckMatch(ExclusionSource.User, exclusionType, value, _exclusions, _wildcardExclusions))
+            lock (_listSynch)
             {
-                return true;
-            }
+                //First check if the value is in user exclusion list
+                if (CheckMatch(ExclusionSource.User, exclusionType, value, _exclusions, _wildcardExclusions))
+                {
+                    return true;
+                }
 
-            //Then check if the exclusion is in inclusions
-            if (CheckMatch(exclusionType, value, _inclusions, _wildcardInclusions))
-            {
-                return false;
-            }
+                //Then check if the exclusion is in inclusions
+                if (CheckMatch(exclusionType, value, _inclusions, _wildcardInclusions))
+                {
+                    return false;
+                }
 
-            //Then check if the exclusion is in exclusions by internal
-            return CheckMatch(ExclusionSource.Internal, exclusionType, value, _exclusions, _wildcardExclusions);
+                //Then check if the exclusion is in exclusions by internal
+                return CheckMatch(ExclusionSource.Internal, exclusionType, value, _exclusions, _wildcardExclusions);
+            }
         }
 
         private void DoUnload(ExclusionType exclusionType)
