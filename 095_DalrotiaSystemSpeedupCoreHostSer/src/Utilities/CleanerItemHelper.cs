@@ -72,7 +72,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             else
             {
                 content = item["Value"];
-                location = item["Key"] + System.IO.Path.DirectorySeparatorChar + item["Key"];
+                location = item["Key"] + System.IO.Path.DirectorySeparatorChar + item["Item"];
             }
 
             return Tuple.Create(content, location);
