@@ -17,6 +17,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
     private readonly object _synchObject = new object();
     private bool _stopGroupSelection;
     Thread _changeAllThread;
+    private bool _workerActive;
+    private Selection _currentGroupSelection;
     public ChangeSeveralItems ChangeSeveralItems;
     public ChangeSingleItem ChangeSingleItem;
     /// <summary>
@@ -40,17 +42,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                       if (allChanged)
                         _selectionQueue.Clear();
                       _selectionQueue.Enqueue(selection);
-                    });
 
-      // If the worker is still running it will pick up the new item. A select-all also asks the
-      // group change in progress to stop.
-      if (!CleanerCommonUtils.ThreadIsBusy(ref _changeAllThread))
-        StartChangeThread();
-      else
-      {
-        if (allChanged)
-          _stopGroupSelection = true;
-      }
+                      // If the worker is still running it will pick up the new item. A select-all
+                      // also asks the group change in progress to stop.
+                      if (!_workerActive)
+                      {
+                        _workerActive = true;
+                        StartChangeThread();
+                      }
+                      else if (allChanged && _currentGroupSelection != null)
+                        _stopGroupSelection = true;
+                    });
     }
 
     void StartChangeThread()
@@ -66,6 +68,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                                                                                                             Synchronize(() =>
                                                                                                                                           {
                                                                                                                                             selection = _selectionQueue.Dequeue();
+                                                                                                                                            if (selection.SelectionType == SelectionType.SeveralItems)
+                                                                                                                                              _currentGroupSelection = selection;
                                                                                                                                           });
 
                                                                                                                             if (selection.SelectionType == SelectionType.SeveralItems)
@@ -74,7 +78,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                                                                                                               // newer select-all can break it off partway through;
                                                                                                                               // the flag is reset once the call ends.
                                                                                                                               ChangeSeveralItems.Invoke(selection.Args, ref _stopGroupSelection);
-                                                                                                                              _stopGroupSelection = false;
+                                                                                                                              Synchronize(() =>
+                                                                                                                              {
+                                                                                                                                _stopGroupSelection = false;
+                                                                                                                                _currentGroupSelection = null;
+                                                                                                                              });
                                                                                                                               if (WaitLastSelectAllEnd)
                                                                                                                                 Synchronize(() => { NormalizeQueue(selection); });
                                                                                                                             }
@@ -82,11 +90,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                                                                                                             else
                                                                                                                               ChangeSingleItem.Invoke(selection.Args);
 
-                                                                                                                            // The loop ends as soon as the queue is seen empty.
-                                                                                                                            // An Add after this check starts a new thread
-                                                                                                                            // because ThreadIsBusy then reports the worker as
-                                                                                                                            // finished.
-                                                                                                                            Synchronize(() => anyItems = _selectionQueue.Any());
+                                                                                                                            // The loop ends as soon as the queue is seen empty, and the worker is then marked
+                                                                                                                            // inactive under the same lock, so an Add after this check starts a new thread.
+                                                                                                                            Synchronize(() =>
+                                                                                                                            {
+                                                                                                                              anyItems = _selectionQueue.Any();
+                                                                                                                              if (!anyItems)
+                                                                                                                                _workerActive = false;
+                                                                                                                            });
                                                                                                                           }
                                                                                                                         });
     }
