@@ -29,6 +29,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private readonly AutoResetEvent _itemReady = new AutoResetEvent(false);
         private readonly AutoResetEvent _resultReady = new AutoResetEvent(false);
         private bool _cleanResult, _noMoreItems;
+        /// <summary>Set when the clean task has died: no result comes after that, so none is waited for.</summary>
+        private bool _cleanTaskFailed;
 
         protected bool CleanResult
         {
@@ -46,6 +48,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         protected int StartRepair(Action action)
         {
             _noMoreItems = false;
+            // A new task starts with no item or result left over from a task that failed.
+            _cleanTaskFailed = false;
+            _itemReady.Reset();
+            _resultReady.Reset();
             TaskFactory.Start(CleanerName + "CleanTask", () =>
             {
                 try
@@ -55,6 +61,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 catch (Exception ex)
                 {
                     Log.Error(LogModule.Cleaner, "CleanTask fatal error: " + ex.Message);
+                    _cleanTaskFailed = true;
                     CleanResult = false;
                 }
             }, null);
@@ -93,7 +100,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         protected void WaitForItem() => _itemReady.WaitOne();
 
-        protected void WaitForResult() => _resultReady.WaitOne();
+        protected void WaitForResult()
+        {
+            if (!_cleanTaskFailed)
+                _resultReady.WaitOne();
+        }
     }
 
     /// <summary>The repair side shared by the junk and registry backends: each item goes to the native clean loop.</summary>
