@@ -173,6 +173,21 @@ namespace Dalrotia.Optimizer.Tests
             }
         }
 
+        // Boot optimize with a restore point (the page's default): a restore point that cannot be created (its native API
+        // is not here) still lets the optimize end.
+        [Fact]
+        public void Boot_optimize_ends_when_its_restore_point_cannot_be_created()
+        {
+            using (var container = HostContainer())
+            {
+                container.RegisterInstance<ILicenseServiceHost>(container.Resolve<CleanerScanResultsRepairTests.PaidLicence>());
+                var boot = container.Resolve<IBootApplyServiceHost>();
+                Assert.Equal(EResponse.Success, boot.Optimize(new BootApplyOptimizeArgs { Mode = BootOptimizeMode.Manual, CreateRestorePoint = true, RestorePointName = "Test", Items = new System.Collections.Generic.List<BootApplyOptimizeItem>() }).Response);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => boot.GetStatus().Response != EResponse.Running, 10000));
+                Assert.Equal(BootOptimizationStage.Completed, boot.GetStatus().Stage);
+            }
+        }
+
         [Fact]
         public void Defragmenter_statistics_list_the_last_run_per_drive()
         {
