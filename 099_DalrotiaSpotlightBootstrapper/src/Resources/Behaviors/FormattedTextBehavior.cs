@@ -55,8 +55,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Resources.Behaviors
             int tagOpenStartIndex = 0;
 
             textBlock.Inlines.Clear();
-            // Any "<" that does not start a supported tag ends parsing, and the rest of the text,
-            // including that "<", is added as a plain run.
+            // Any "<" that does not start a supported tag, or starts one that is never closed,
+            // ends parsing, and the rest of the text, including that "<", is added as a plain run.
             while (tagOpenStartIndex >= 0)
             {
                 tagOpenStartIndex = argsv.IndexOf("<", prevIndex, StringComparison.InvariantCultureIgnoreCase);
@@ -77,7 +77,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Resources.Behaviors
                     }
 
 
-                    if (tag == SupportedTags.None)
+                    if (tag == SupportedTags.None
+                        || (tag != SupportedTags.Br && argsv.IndexOf("</" + tagName + ">", tagOpenStartIndex, StringComparison.InvariantCultureIgnoreCase) < 0))
                     {
                         tagOpenStartIndex = -1;
                     }
