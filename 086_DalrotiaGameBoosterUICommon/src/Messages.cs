@@ -115,34 +115,53 @@ namespace Dalrotia.GameBooster.UI.Common
     public class WeakAction<T> : WeakAction, IExecuteWithObject
     {
         private readonly System.Action<T> _action;
+        private readonly System.Reflection.MethodInfo _method;
         public WeakAction(object target, System.Action<T> action)
             : base(target, null)
         {
-            _action = action;
+            // A method of the target itself is kept without the target, so the reference to it stays weak.
+            if (action != null && target != null && ReferenceEquals(action.Target, target))
+            {
+                _method = action.Method;
+            }
+            else
+            {
+                _action = action;
+            }
         }
 
         public new System.Action<T> Action
         {
-            get { return _action; }
+            get
+            {
+                if (_method == null)
+                {
+                    return _action;
+                }
+                var target = Target;
+                return target == null ? null : (System.Action<T>)System.Delegate.CreateDelegate(typeof(System.Action<T>), target, _method);
+            }
         }
 
         public new void Execute()
         {
-            if (_action != null
+            var action = Action;
+            if (action != null
                 && IsAlive)
             {
                 // Without a parameter the action receives default(T), which is null for reference
                 // types and zero for numbers.
-                _action(default(T));
+                action(default(T));
             }
         }
 
         public void Execute(T parameter)
         {
-            if (_action != null
+            var action = Action;
+            if (action != null
                 && IsAlive)
             {
-                _action(parameter);
+                action(parameter);
             }
         }
 
