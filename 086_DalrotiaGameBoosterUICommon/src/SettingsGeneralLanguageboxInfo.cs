@@ -40,7 +40,7 @@ namespace Dalrotia.GameBooster.UI.Common
             {
                 return items[index].CultureCode;
             }
-            return (string) Default;
+            return Default is int ? items[(int)Default].CultureCode : "en-US";
         }
 
         protected override object StringToValue(string value)
