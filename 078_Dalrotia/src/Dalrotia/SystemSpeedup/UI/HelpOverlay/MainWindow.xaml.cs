@@ -292,8 +292,9 @@ namespace Dalrotia.SystemSpeedup.UI.HelpOverlay
             Shape obj = sender as Shape;            
             string text = "";
             string all = "";
-            all = obj.ToolTip.ToString();
-            text = all.Substring(33, all.Length-33);
+            var toolTip = obj.ToolTip as ToolTip;
+            all = toolTip != null && toolTip.Content is TextBlock ? ((TextBlock)toolTip.Content).Text : Convert.ToString(obj.ToolTip);
+            text = all;
 
             ToolTip tipSingleClick = new ToolTip();
             tipSingleClick = ToolTipDesign(tipSingleClick, text);
@@ -373,7 +374,7 @@ namespace Dalrotia.SystemSpeedup.UI.HelpOverlay
                 {
                     // The search ignores case, but only an exact-case match is returned. Otherwise
                     // the next top-level child is searched.
-                    var targetedElement = element.FindFirst(TreeScope.Descendants, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
+                    var targetedElement = element.FindFirst(TreeScope.Subtree, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
                     if (targetedElement != null)
                     {
                         if (targetedElement.Current.AutomationId == automationID)
