@@ -289,7 +289,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 {
                     // The search ignores case, but the check below only keeps an exact-case match.
                     // For a case-only match, the search moves on to the next sibling.
-                    AutomationElement child = parentWindow.FindFirst(TreeScope.Descendants, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
+                    AutomationElement child = parentWindow.FindFirst(TreeScope.Subtree, new PropertyCondition(AutomationElement.AutomationIdProperty, automationID, PropertyConditionFlags.IgnoreCase));
 
                     if (child != null && child.Current.AutomationId == automationID)
                     {
