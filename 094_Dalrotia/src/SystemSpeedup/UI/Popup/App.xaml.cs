@@ -254,7 +254,7 @@ namespace Dalrotia.SystemSpeedup.UI.Popup
             catch (System.Exception ex)
             {
                 Log.Error(LogModule.Ui, "OnStartup exception: " + ex.Message);
-
+                Shutdown();
             }
         }
 
