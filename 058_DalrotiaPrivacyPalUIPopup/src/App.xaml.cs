@@ -151,6 +151,7 @@ namespace Dalrotia.PrivacyPal.UI.Popup
             catch (Exception ex)
             {
                 Log.Error(LogModule.UI, "OnStartup exception: " + ex.Message);
+                Shutdown();
             }
         }
 
