@@ -673,7 +673,9 @@ namespace Dalrotia.Optimizer.Common.Tools
                 try
                 {
                     DirectoryInfo directory = new DirectoryInfo(path);
-                    List<FileInfo> files = directory.GetFiles(_processName + "*.log", SearchOption.TopDirectoryOnly).ToList();
+                    List<FileInfo> files = directory.GetFiles(_processName + "*.log", SearchOption.TopDirectoryOnly)
+                        .Where(f => !f.Name.EndsWith(".dmp.log", StringComparison.OrdinalIgnoreCase))
+                        .ToList();
                     files.Sort(new FileLastWriteComparer());
                     // Keeps the MaxLogFileCount newest files; the new file is created after this
                     // list is taken, so it is not counted.
