@@ -414,7 +414,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                 string logPath = GetLogfileFolder();
 
                 // Get list of existing log files
-                string[] logfiles = System.IO.Directory.GetFiles(logPath, _processName + "*.log");
+                string[] logfiles = System.IO.Directory.GetFiles(logPath, _processName + "*.log")
+                    .Where(f => !f.EndsWith(".dmp.log", StringComparison.OrdinalIgnoreCase)).ToArray();
                 List<string> existingLogfiles = new List<string>();
                 existingLogfiles.AddRange(logfiles);
                 existingLogfiles.Sort();
