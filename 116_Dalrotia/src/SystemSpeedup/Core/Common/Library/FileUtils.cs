@@ -542,9 +542,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                 // the file or DLL is accessible by default
                 if (FileExistsEnv(fileName, false))
                 {
-                    // GetVersionInfo is given the bare name even when FileExistsEnv found the file
+                    // GetVersionInfo is given the full name, as FileExistsEnv may have found the file
                     // through a PATH folder.
-                    fileInfo = FileVersionInfo.GetVersionInfo(fileName);
+                    fileInfo = FileVersionInfo.GetVersionInfo(GetFullFileName(fileName));
                 }
 
                 // if it's not found we try to get it from redirect
@@ -560,7 +560,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                         {
                             try
                             {
-                                fileInfo = FileVersionInfo.GetVersionInfo(fileName);
+                                fileInfo = FileVersionInfo.GetVersionInfo(GetFullFileName(fileName));
                             }
                             finally
                             {
