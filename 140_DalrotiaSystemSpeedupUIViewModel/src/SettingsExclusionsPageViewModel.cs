@@ -410,6 +410,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
     {
       while (!string.IsNullOrEmpty(ExclCookieSelected))
       {
+        if (!KeepCookieList.Contains(ExclCookieSelected))
+          break;
+
         RemoveCookieList.Add(ExclCookieSelected);
         KeepCookieList.Remove(ExclCookieSelected);
       }
@@ -422,6 +425,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
     {
       while (!string.IsNullOrEmpty(CleanupCookieSelected))
       {
+        if (!RemoveCookieList.Contains(CleanupCookieSelected))
+          break;
+
         KeepCookieList.Add(CleanupCookieSelected);
         RemoveCookieList.Remove(CleanupCookieSelected);
       }
