@@ -203,7 +203,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 shredderSelected = value;
                 if (value)
                 {
-                    Frame = analyzer;
+                    Frame = shredder;
                 }
                 Update("ShredderSelected");
                 Update("SelectedTool");
