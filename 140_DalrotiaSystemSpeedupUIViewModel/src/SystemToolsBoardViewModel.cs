@@ -601,10 +601,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
             TaskFactory.Start(System.Reflection.MethodBase.GetCurrentMethod().Name, () =>
             {
-                // The target GUID is derived from the new mode on the background task.
-                // SelectedPowerScheme is refreshed on the UI thread once the request has been
-                // sent.
-                _schemeGuid = PowerModeConsts.PowerModeToGuid(_powerMode);
+                // Outside the Windows tile (Custom), the target GUID is derived from the new mode
+                // on the background task. SelectedPowerScheme is refreshed on the UI thread once
+                // the request has been sent.
+                if (_powerMode != PowerMode.Custom)
+                {
+                    _schemeGuid = PowerModeConsts.PowerModeToGuid(_powerMode);
+                }
                 PowerModeService.SwitchCurrentMode(new SwitchModeRequest(_powerMode, _schemeGuid, false));
 
                 var dispatcher = Container.Resolve<System.Windows.Threading.Dispatcher>();
