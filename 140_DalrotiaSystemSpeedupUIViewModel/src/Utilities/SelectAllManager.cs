@@ -52,7 +52,14 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
 
         private void SelectAllTask()
         {
-            SelectAllProc(_requestInProgress.SelectAll, _requestInProgress.ExpertCategories);
+            try
+            {
+                SelectAllProc(_requestInProgress.SelectAll, _requestInProgress.ExpertCategories);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(LogModule.Application, "SelectAllProc failed: " + ex);
+            }
 
             _mutex.WaitOne();
             try
