@@ -39,9 +39,9 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.Utilities
                 {
                     if (currentRule.AccessControlType.Equals(AccessControlType.Deny))
                     {
-                        // A rule matches only if it covers every bit of the requested right, so a
-                        // Deny on part of a combined right does not block it here.
-                        if ((currentRule.FileSystemRights & right) == right)
+                        // A Deny matches if it covers any bit of the requested right, since denying
+                        // part of a combined right denies the right as a whole.
+                        if ((currentRule.FileSystemRights & right) != 0)
                         {
                             // Special case - if the ACE is inherited, then check if it's applied for an existing Allow rule.
                             // In this case the Allow rule has priority, because it's applied for the closest parent.
