@@ -465,7 +465,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             bool allow = false, inheritedAllow = false, inheritedDeny = false;
             foreach (FileSystemAccessRule rule in rules)
             {
-                if ((rule.FileSystemRights & right) != right || !(user.User.Equals(rule.IdentityReference) || principal.IsInRole((SecurityIdentifier)rule.IdentityReference)))
+                // A Deny counts if it covers any requested bit, an Allow only if it covers them all.
+                var covered = rule.AccessControlType == AccessControlType.Deny ? (rule.FileSystemRights & right) != 0 : (rule.FileSystemRights & right) == right;
+                if (!covered || !(user.User.Equals(rule.IdentityReference) || principal.IsInRole((SecurityIdentifier)rule.IdentityReference)))
                     continue;
                 if (rule.AccessControlType == AccessControlType.Deny)
                 {
