@@ -317,12 +317,16 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.OneClickFix
             if (response.Response != EResponse.OK)
             {
                 Log.Error(LogModule.All, "Cannot query categories from host");
+                ResultItemsService.OnQueryCategoriesFinished -= OnQueryCategoriesFinished;
                 return;
             }
 
             // This waits at most 20 seconds. If it times out, Items may still be empty or only
             // partly filled when the totals are computed.
-            _queryCategoriesFinishedEvent.WaitOne(20000);
+            if (!_queryCategoriesFinishedEvent.WaitOne(20000))
+            {
+                ResultItemsService.OnQueryCategoriesFinished -= OnQueryCategoriesFinished;
+            }
 
             Log.Verbose(LogModule.UIViewModel, $"Received {Items.Count} category items from host");
         }
@@ -477,7 +481,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.OneClickFix
                 return;
             }
 
-            if (sender is AdvancedCleanerParentCategory)
+            if (Items.Contains(sender))
             {
                 // The task name includes the ids and the new value, so every toggle gets its own
                 // name.
