@@ -174,7 +174,7 @@ namespace Dalrotia.PrivacyPal.UI.Views
                     default:
                         // _animationDisabled is static, so once one instance measures a slow frame
                         // rate every instance skips its transitions for the rest of the process.
-                        if (!_animationDisabled)
+                        if (!_animationDisabled && (int)ActualWidth > 0 && (int)ActualHeight > 0)
                         {
                             if (AnimationType == Animation.HorizontalSplit)
                             {
