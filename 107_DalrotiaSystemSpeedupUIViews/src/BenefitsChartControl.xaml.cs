@@ -143,11 +143,14 @@ namespace Dalrotia.SystemSpeedup.UI.Views
 			{
 				List<Tuple<long, DateTime>> data = ((IEnumerable<Tuple<long, DateTime>>)args.NewValue).ToList();
 
-				// An empty set clears only the line. The dots, the stored history and HasData keep
-				// their previous state.
+				// An empty set clears the line, the dots, the stored history and the total, and
+				// shows the empty state.
 				if (!data.Any())
 				{
 					ctrl.HistoryPoints.Points = new PointCollection();
+					ctrl.RebuildDots(data);
+					ctrl.UpdateValue();
+					ctrl.HasData = false;
 					return;
 				}
 
@@ -202,7 +205,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views
 					{
 						// Canvas Y grows downward, so maxPoints maps to 0 and minPoints to
 						// ChartHight. With min 0 and max 200, a value of 100 gives 25.
-						double yPosition = ChartHight - (item.Item1 - minPoints) * ChartHight / (maxPoints - minPoints);
+						double yPosition = maxPoints == minPoints ? ChartHight : ChartHight - (item.Item1 - minPoints) * ChartHight / (maxPoints - minPoints);
 						points.Add(new Point(xPosition, yPosition * ratio));
 					}
 
