@@ -79,7 +79,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 
         private CancellationTokenSource _poll;
 
-        /// <summary>Polls the host every 500 ms while it is busy with the run; its last status (done or canceled) goes to onEnd.</summary>
+        /// <summary>Polls the host every 500 ms while it is busy with the run; its last status (done or canceled, or null
+        /// when the host gave none) goes to onEnd.</summary>
         protected void StartGetStatusPoll(Action<DefragmenterGetStatusResponse> onStatus, Action<DefragmenterGetStatusResponse> onEnd)
         {
             if (_poll != null)
@@ -88,7 +89,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             TaskFactory.Start("DefragmenterGetStatusPoll", () =>
             {
                 var status = DefragmenterService.GetStatus();
-                while (!poll.IsCancellationRequested && status.Response == EResponse.Busy)
+                while (!poll.IsCancellationRequested && status != null && status.Response == EResponse.Busy)
                 {
                     onStatus(status);
                     poll.Token.WaitHandle.WaitOne(500);
