@@ -66,10 +66,11 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
             Update("Progress");
         }
 
-        /// <summary>A canceled analysis goes back to the drive choice; a finished one hands its drives on.</summary>
+        /// <summary>A canceled analysis, or one whose status was lost, goes back to the drive choice; a finished one hands
+        /// its drives on.</summary>
         protected virtual void OnEnd(DefragmenterGetStatusResponse status)
         {
-            if (status.Drives.Any(d => d.IsCanceled))
+            if (status == null || status.Drives.Any(d => d.IsCanceled))
             {
                 ShowPageLater("DefragmenterSelectDrives");
                 return;
