@@ -58,27 +58,29 @@ namespace Dalrotia.SystemSpeedup.UI.Common
 
     /// <summary>
     /// The message bus between view models: Send delivers a message to every live recipient registered
-    /// for its type. Recipients are held weakly, so a registration does not keep them alive.
+    /// for its type. Recipients are held weakly, so a registration does not keep them alive: an action that is the
+    /// recipient's own method is kept as that method.
     /// </summary>
     public class Messenger
     {
         public static Messenger Default { get; } = new Messenger();
 
-        private readonly Dictionary<Type, List<Tuple<WeakReference, Delegate>>> _recipients = new Dictionary<Type, List<Tuple<WeakReference, Delegate>>>();
+        private readonly Dictionary<Type, List<Tuple<WeakReference, Delegate, System.Reflection.MethodInfo>>> _recipients = new Dictionary<Type, List<Tuple<WeakReference, Delegate, System.Reflection.MethodInfo>>>();
 
         public void Register<TMessage>(object recipient, Action<TMessage> action)
         {
+            var own = action != null && recipient != null && ReferenceEquals(action.Target, recipient);
             lock (_recipients)
             {
                 if (!_recipients.TryGetValue(typeof(TMessage), out var list))
-                    _recipients[typeof(TMessage)] = list = new List<Tuple<WeakReference, Delegate>>();
-                list.Add(Tuple.Create(new WeakReference(recipient), (Delegate)action));
+                    _recipients[typeof(TMessage)] = list = new List<Tuple<WeakReference, Delegate, System.Reflection.MethodInfo>>();
+                list.Add(Tuple.Create(new WeakReference(recipient), own ? null : (Delegate)action, own ? action.Method : null));
             }
         }
 
         public void Send<TMessage>(TMessage message)
         {
-            List<Tuple<WeakReference, Delegate>> targets;
+            List<Tuple<WeakReference, Delegate, System.Reflection.MethodInfo>> targets;
             lock (_recipients)
             {
                 if (!_recipients.TryGetValue(typeof(TMessage), out var list)) return;
@@ -86,7 +88,16 @@ namespace Dalrotia.SystemSpeedup.UI.Common
                 targets = list.ToList();
             }
             foreach (var target in targets)
-                ((Action<TMessage>)target.Item2)(message);
+            {
+                if (target.Item3 == null)
+                {
+                    ((Action<TMessage>)target.Item2)(message);
+                    continue;
+                }
+                var recipient = target.Item1.Target;
+                if (recipient != null)
+                    ((Action<TMessage>)Delegate.CreateDelegate(typeof(Action<TMessage>), recipient, target.Item3))(message);
+            }
         }
     }
 }
