@@ -215,5 +215,29 @@ namespace Dalrotia.Optimizer.UI.Tests
             Assert.Equal(@"C:\keep\*", ((IEnumerable<string>)vm.GetType().GetProperty("FileExclusions").GetValue(vm)).Single());
             Assert.Contains(host.Requests, r => r.Item1 == typeof(IExclusionListServiceHost) && r.Item3 == "GetList");
         }
+
+        // Exclusions page: the cookie chosen in the keep list moves to the cleanup list, and the move ends (no view
+        // clears the choice here).
+        [Fact]
+        public void ExclusionsPageMovesTheChosenCookieToCleanup()
+        {
+            var host = new FakeHost
+            {
+                Answer = (m, a) => new ExclusionListResponse(false, (a as GetExclusionListRequest)?.ExclusionType == ExclusionType.Cookies ? new[] { "example.com" } : new string[0])
+            };
+            var container = Container(host);
+            var dialogs = new FakeFileDialogs();
+            container.RegisterInstance<IOpenFileDialog>(dialogs);
+            container.RegisterInstance<IFolderBrowserDialog>(dialogs);
+            container.RegisterType<Microsoft.Practices.Prism.Modularity.IModule, ViewModels.Module>("vm", new ContainerControlledLifetimeManager());
+            container.Resolve<Microsoft.Practices.Prism.Modularity.IModule>("vm").Initialize();
+            var vm = container.Resolve<object>("SettingsExclusionsPageViewModel");
+            Func<string, object> get = name => vm.GetType().GetProperty(name).GetValue(vm);
+            ((Infrastructure.Presentation.IViewModelEvents)vm).OnShowView();
+            vm.GetType().GetProperty("ExclCookieSelected").SetValue(vm, "example.com");
+            Assert.True(Task.Run(() => ((ICommand)get("ExclToCleanup")).Execute(null)).Wait(10000));
+            Assert.Empty((IEnumerable<string>)get("KeepCookieList"));
+            Assert.Equal(new[] { "example.com" }, (IEnumerable<string>)get("RemoveCookieList"));
+        }
     }
 }
