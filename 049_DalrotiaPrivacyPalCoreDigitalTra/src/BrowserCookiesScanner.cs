@@ -173,9 +173,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                         return !Cancelled;
                     }
 
-                    // The static file exclusion is matched against FileName but the dynamic one
-                    // against DatabaseName.
-                    if (StatExclusions.Match(ExclusionType.File, item.FileName)
+                    if (StatExclusions.Match(ExclusionType.File, item.DatabaseName)
                         || DynExclusions.IsExcluded(item.DatabaseName))
                     {
                         return !Cancelled;
