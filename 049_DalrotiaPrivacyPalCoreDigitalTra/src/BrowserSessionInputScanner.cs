@@ -128,7 +128,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
                         return !Cancelled;
                     }
 
-                    if (StatExclusions.Match(ExclusionType.File, item.FileName) ||
+                    if (StatExclusions.Match(ExclusionType.File, item.DatabaseName) ||
                         DynExclusions.IsExcluded(item.DatabaseName))
                     {
                         return !Cancelled;
