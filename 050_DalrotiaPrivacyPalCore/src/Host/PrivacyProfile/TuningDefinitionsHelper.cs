@@ -151,7 +151,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.PrivacyProfile
                         // DeserializeRegistryValue.
                         return "0x" + (value is int ? unchecked((uint)(int)value) : Convert.ToUInt32(value)).ToString("X2");
                     case RegistryValueKind.QWord:
-                        return "0x" + (Convert.ToUInt64(value)).ToString("X2");
+                        return "0x" + (value is long ? unchecked((ulong)(long)value) : Convert.ToUInt64(value)).ToString("X2");
                     default:
                         throw new ArgumentOutOfRangeException("ValueType", kind, null);
                 }
