@@ -88,7 +88,7 @@ namespace Dalrotia.PrivacyPal.Core.Service.FileShredder
                 }
                 catch (IOException iOEx)
                 {
-                    switch (Marshal.GetLastWin32Error())
+                    switch (Marshal.GetHRForException(iOEx) & 0xFFFF)
                     {
                         case 5:
                             throw new UnauthorizedAccessException("No Deletion completed because of unauthorized access. " + info.FullName + iOEx);
