@@ -102,7 +102,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.PseudoRa
             // Parsed as (x % valueNorm) * length, then floored. Example: min 0, max 10, byte 128,
             // prime 51: valueNorm is 2, 0.502 % 2 is 0.502, times 10 floors to 5, so 5 is
             // returned.
-            double numbercalculated = Math.Floor((Math.Max((0d), (value / 255d))) % valueNorm * lenghtValue);
+            double numbercalculated = lenghtValue == 0 ? 0d : Math.Floor((Math.Max((0d), (value / 255d))) % valueNorm * lenghtValue);
             return (int)(minValue + numbercalculated);
         }
 
