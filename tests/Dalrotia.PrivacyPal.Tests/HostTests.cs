@@ -244,6 +244,26 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(EResponse.Failed, WaitFor(service));
         }
 
+        // Encrypting again under a name already taken (overwrite off, the default) keeps the earlier archive.
+        [Fact]
+        public void EncryptingUnderATakenNameKeepsTheEarlierArchive()
+        {
+            var input = Path.Combine(_dir, "letter.txt");
+            File.WriteAllText(input, "dear diary");
+            var service = _container.Resolve<IEncryptionToolServiceHost>();
+            var archive = Path.Combine(_dir, "letter.aef3");
+            var args = new EncryptionToolEncryptionArgs { InputItems = new List<string> { input }, OutputFileName = "letter", OutputDestination = _dir, Password = "s3cret", EncryptionType = EncryptionMethod.ZipCrypto };
+
+            service.EncryptItems(args);
+            Assert.Equal(EResponse.Finished, WaitFor(service));
+            var first = File.ReadAllBytes(archive);
+            service.EncryptItems(args);
+            Assert.Equal(EResponse.Finished, WaitFor(service));
+
+            Assert.Equal(first, File.ReadAllBytes(archive));
+            Assert.Equal(2, Directory.GetFiles(_dir, "letter*.aef3").Length);
+        }
+
         // Dashboard: never cleaned is the worst traces score (0.5); a clean recorded in the Statistics table brings it to about 0.
         [Fact]
         public void TracesScoreFollowsTheLastClean()
