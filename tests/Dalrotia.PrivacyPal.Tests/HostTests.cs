@@ -264,6 +264,20 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(2, Directory.GetFiles(_dir, "letter*.aef3").Length);
         }
 
+        // An encryption that is to delete its sources and is cancelled after the first file keeps the sources.
+        [Fact]
+        public void CancelledEncryptionKeepsItsSources()
+        {
+            var inputs = new[] { "a.txt", "b.txt" }.Select(name => Path.Combine(_dir, name)).ToList();
+            inputs.ForEach(file => File.WriteAllText(file, file));
+            var job = new Core.Host.Services.ZipEncryption.Encryption { EncryptionMethod = SevenZip.ZipEncryptionMethod.ZipCrypto, DeleteSource = true };
+            job.Progress += (sender, e) => job.Cancel();
+
+            job.CompressFiles(inputs.ToList(), "ab", _dir, "s3cret");
+
+            Assert.All(inputs, file => Assert.True(File.Exists(file)));
+        }
+
         // Dashboard: never cleaned is the worst traces score (0.5); a clean recorded in the Statistics table brings it to about 0.
         [Fact]
         public void TracesScoreFollowsTheLastClean()
