@@ -792,7 +792,7 @@ namespace Dalrotia.OE.Systray
 
             if (notifMessage != null)
             {
-                if (notifMessage.Parameters.Display.Equals("tooltip"))
+                if (string.Equals(notifMessage.Parameters.Display, "tooltip"))
                 {
                     this.DisplayBaloonTooltip(notifMessage.Parameters.HtmlMessage);
                 }
