@@ -72,7 +72,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
           int result;
           // A missing or non-numeric second argument gives session -1; "-5" is trimmed to "5", so
           // a leading dash is taken as a switch prefix, not a sign.
-          if (!int.TryParse(Program.TrimCmdArg(args.Length >= 2 ? args[1] : "-1"), out result))
+          if (!int.TryParse(args.Length >= 2 ? Program.TrimCmdArg(args[1]) : "-1", out result))
             result = -1;
           if (((IUnityContainer) container).IsRegistered<IDigitalTracesCommand>(name))
           {
