@@ -25,6 +25,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
         public const string MainPipeName = "PrivacyPalHostConnectionService";
         private readonly object _startLock = new object();
         private bool _started;
+        private bool _connectionLostHooked;
 
         public DefaultResponse Start(CommunicationStartArgs args)
         {
@@ -35,12 +36,19 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                 PipeName = args.PipeName;
                 ParentObject = args.ParentObject;
                 ParentType = args.ParentType;
-                ConnectionLost += (sender, eventArgs) =>
+                if (!_connectionLostHooked)
                 {
-                    _started = false;
-                    if (MainPipeName.Equals(PipeName))
-                        Start(new CommunicationStartArgs { PipeName = PipeName, ParentType = ParentType, ParentObject = ParentObject });
-                };
+                    _connectionLostHooked = true;
+                    ConnectionLost += (sender, eventArgs) =>
+                    {
+                        lock (_startLock)
+                        {
+                            _started = false;
+                            if (MainPipeName.Equals(PipeName))
+                                Start(new CommunicationStartArgs { PipeName = PipeName, ParentType = ParentType, ParentObject = ParentObject });
+                        }
+                    };
+                }
                 ((IHostPipeService)this).Start();
                 _started = true;
                 return new DefaultResponse { Response = EResponse.Success, Token = AccessToken };
