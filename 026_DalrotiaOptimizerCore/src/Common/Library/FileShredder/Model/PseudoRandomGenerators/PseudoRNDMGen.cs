@@ -84,7 +84,7 @@ namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model.PseudoRandom
             double normalizedValue =  Math.Max(0, values / 255f) % dNewMax;
             // Example: a value byte of 102 gives 0.4 % 20 = 0.4, floor(0.4 * 100) = 40, and then
             // minValue + 40.
-            double scaleddValue = Math.Floor(normalizedValue * newMax);
+            double scaleddValue = newMax == 0 ? 0 : Math.Floor(normalizedValue * newMax);
             
             return (Int32)(minValue + scaleddValue);
         }
