@@ -15,9 +15,7 @@ namespace Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes
             Html,
             Balloontip,
             // Members the service host (061) uses that the enum lacked.
-            Native,
-            // Member the IPM handler (023) uses that the enum lacked.
-            Advanced
+            Native
         }
 
         public enum DisplayPosition
@@ -25,9 +23,7 @@ namespace Dalrotia.OE.WinCore.Interface.Acp.ResourceTypes
             NotificationArea,
             Center,
             // Members the service host (061) uses that the enum lacked.
-            FullScreen,
-            // Member the IPM presenter (023) uses that the enum lacked.
-            topLeft
+            FullScreen
         }
 
         public enum DisplayPriority
