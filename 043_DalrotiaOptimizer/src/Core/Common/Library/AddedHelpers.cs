@@ -117,8 +117,10 @@ namespace Dalrotia.Optimizer.Core.Common.Library
         public UserModeHelper(int sessionId, Action<int> onSessionReady)
         {
             _sessionId = sessionId;
+            // The callback runs on another thread: the host's UserModeHelperBackend holds its ready
+            // event reset while this constructor runs and waits for it inside the callback.
             if (onSessionReady != null && File.Exists(GetUserVarsFileName(sessionId)))
-                onSessionReady(sessionId);
+                ThreadPool.QueueUserWorkItem(_ => onSessionReady(sessionId));
         }
 
         public static string GetUserVarsFileName(int sessionId) => Path.Combine(FullSessionDir, sessionId + ".usp");
