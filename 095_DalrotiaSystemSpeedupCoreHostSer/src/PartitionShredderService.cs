@@ -95,12 +95,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			_remainingPartitions.Clear();
 
 			// Start returning false means nothing runs, so the status goes straight to Error with
-			// no finish event expected.
-			_status = _shredder.Start(args.DeletionMethod, args.Feature, args.Paths, args.ShreddedDiskLabel)
-				? EResponse.FunctionStillRunning
-				: EResponse.Error;
+			// no finish event expected. The running status is set before Start, so a job that
+			// finishes before Start returns keeps Complete.
+			_status = EResponse.FunctionStillRunning;
+			var started = _shredder.Start(args.DeletionMethod, args.Feature, args.Paths, args.ShreddedDiskLabel);
+			if (!started) _status = EResponse.Error;
 
-			return new DefaultResponse { Response = _status };
+			return new DefaultResponse { Response = started ? EResponse.FunctionStillRunning : EResponse.Error };
 		}
 
 		public DefaultResponse Cancel()

@@ -118,10 +118,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 			// Select the SSD drives the files are on.
 			this._trimDrives = DiskInfo.SelectUniqueSSDDrives(args.FileNames).ToList();
 
+			// The running status is set before Start, so a job that finishes before Start returns
+			// keeps its finished status.
+			this._status = EResponse.InProgress;
 			bool result = _shredder.Start(args.DeletionMethod, args.FileNames, args.TrimSSD, args.ShredSSD, args.DeleteHiddenSystem);
-			this._status = result ? EResponse.InProgress : EResponse.Failed;
+			if (!result) this._status = EResponse.Failed;
 
-			return new DefaultResponse() { Response = this._status };
+			return new DefaultResponse() { Response = result ? EResponse.InProgress : EResponse.Failed };
 		}
 
 		public DefaultResponse Cancel()
