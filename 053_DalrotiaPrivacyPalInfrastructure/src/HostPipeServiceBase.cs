@@ -222,13 +222,25 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
       var parameters = method.GetParameters();
 
       Message response = null;
-      if (parameters.Length == 0)
+      try
       {
-        response = (Message)method.Invoke(this.ParentObject, null); 
+        if (parameters.Length == 0)
+        {
+          response = (Message)method.Invoke(this.ParentObject, null);
+        }
+        else
+        {
+          response = (Message)method.Invoke(this.ParentObject, new object[] { envelope.Message });
+        }
       }
-      else
+      catch (Exception exc)
       {
-        response = (Message)method.Invoke(this.ParentObject, new object[] { envelope.Message });
+        Log.Error(LogModule.PrivacyPal, "HostPipeService MessageReceived invoke error " + PipeName + " " + envelope.Message.Method + " : " + exc.Message);
+      }
+
+      if (response == null)
+      {
+        return this.SendResponse(id, new DefaultResponse { Response = EResponse.Failure }.CreateXml(), stream);
       }
 
       var responseXml = response.CreateXml();
