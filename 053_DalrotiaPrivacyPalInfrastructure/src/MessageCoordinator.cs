@@ -140,6 +140,7 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
 			}).Wait(timeout))
 			{
 				Log.Warning(LogModule.PipeClient, "Connect timeout" + _logId());
+				Disconnect();
 				return string.Empty;
 			}
 			if ("0" == id && !string.IsNullOrEmpty(result))
@@ -148,6 +149,7 @@ namespace Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes
 			}
 			else
 			{
+				Disconnect();
 				return string.Empty;
 			}
 			// The read loop starts only after the greeting, so the greeting is never routed
