@@ -244,7 +244,10 @@ namespace Dalrotia.PrivacyPal.UI.Application
                 if (arg.StartsWith("-lang"))
                 {
                     //Example: -lang en
-                    Language.SetOnetimeLanguage(arg.Substring(("-lang".Length + 1)));
+                    if (arg.Length > "-lang".Length)
+                        Language.SetOnetimeLanguage(arg.Substring(("-lang".Length + 1)));
+                    else if (i + 1 < args.Length)
+                        Language.SetOnetimeLanguage(args[i + 1]);
                     break;
                 }
             }
