@@ -283,10 +283,19 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                         var index = i;
                         // The removal runs on the UI thread because the view is bound to Apps;
                         // Invoke waits for it, so the count returned below already reflects it.
-                        Container.Resolve<Dispatcher>().Invoke(() =>
+                        // The lock is released while waiting so the UI thread can take it meanwhile.
+                        Monitor.Exit(_appsLock);
+                        try
                         {
-                            Apps.RemoveAt(index);
-                        });
+                            Container.Resolve<Dispatcher>().Invoke(() =>
+                            {
+                                Apps.RemoveAt(index);
+                            });
+                        }
+                        finally
+                        {
+                            Monitor.Enter(_appsLock);
+                        }
                     }
                 }
                 return Apps.Count;
