@@ -190,8 +190,14 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels.Loading
                 var waitEvent = new ManualResetEvent(false);                
                 TaskFactory.Start("CheckingPrivacyStatus", () =>
                                  {
-                                         CheckPrivacyStatus();
-                                         waitEvent.Set();
+                                         try
+                                         {
+                                             CheckPrivacyStatus();
+                                         }
+                                         finally
+                                         {
+                                             waitEvent.Set();
+                                         }
                                  });
                 // Wait 2000ms before showing the "Checking" message
                 Thread.Sleep(2000);                
