@@ -208,20 +208,28 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
 
         private void UpdateItems(PrivacyLevel level)
         {
-            // Requests the Statistics category, yet the loop below looks up each rule across all
-            // tabs. A returned rule with no matching tab, subcategory or id ends in a
-            // NullReferenceException.
+            // Requests the Statistics category, which the host answers with every rule; the loop
+            // below looks up each rule across all tabs and skips a rule with no matching tab,
+            // subcategory or id.
             var response = PrivacyProfileService.GetRules(new PrivacyProfileGetArgs
 			{ UserName = System.Security.Principal.WindowsIdentity.GetCurrent().Name, Level = level, Category = PrivacyProfileCategory.Statistics });
 
             // Prevents each Selected change below from triggering its own Synchronize call.
             _groupSynch = true;
-            foreach (var rule in response.Rules)
+            try
             {
-                Items.FirstOrDefault(it => it.Category == rule.Category).Items.FirstOrDefault(it => it.Name.Equals(rule.SubCategory)).Items.
-                    FirstOrDefault(it => it.RuleId == rule.Id).Selected = rule.IsEnabled;
+                foreach (var rule in response.Rules)
+                {
+                    var ruleItem = Items.FirstOrDefault(it => it.Category == rule.Category)?.Items.FirstOrDefault(it => it.Name.Equals(rule.SubCategory))?.Items.
+                        FirstOrDefault(it => it.RuleId == rule.Id);
+                    if (ruleItem != null)
+                        ruleItem.Selected = rule.IsEnabled;
+                }
             }
-            _groupSynch = false;
+            finally
+            {
+                _groupSynch = false;
+            }
         }
 
         private void UpdateItems(PrivacyLevel level, PrivacyProfileCategory category)
