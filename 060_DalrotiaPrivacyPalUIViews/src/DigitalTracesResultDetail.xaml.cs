@@ -120,10 +120,11 @@ namespace Dalrotia.PrivacyPal.UI.Views
                 usedWidth += DetailsGridView.Columns[i].ActualWidth;
                 TableHeadersGrid.ColumnDefinitions[i].Width = new GridLength(DetailsGridView.Columns[i].ActualWidth);
             }
-            DetailsGridView.Columns[0].Width = (this.ActualWidth - usedWidth) / 2;
-            TableHeadersGrid.ColumnDefinitions[0].Width = new GridLength(DetailsGridView.Columns[0].ActualWidth);
-            DetailsGridView.Columns[1].Width = DetailsGridView.Columns[0].Width;
-            TableHeadersGrid.ColumnDefinitions[1].Width = new GridLength(DetailsGridView.Columns[0].ActualWidth);
+            double halfWidth = (this.ActualWidth - usedWidth) / 2;
+            DetailsGridView.Columns[0].Width = halfWidth;
+            TableHeadersGrid.ColumnDefinitions[0].Width = new GridLength(Math.Max(0, halfWidth));
+            DetailsGridView.Columns[1].Width = halfWidth;
+            TableHeadersGrid.ColumnDefinitions[1].Width = new GridLength(Math.Max(0, halfWidth));
         }
 
         private void DetailsListView_Loaded(object sender, RoutedEventArgs e)
