@@ -77,11 +77,14 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
                 // Spin is 2 to 2.75 degrees per step, never near zero, with random sign.
                 _rotateDelta += _rotateDelta >= 0 ? 2 : -2;
 
+                // The required spacing shrinks with each attempt so placement always ends.
+                int attempts = 0;
                 do
                 {
                     _posX = _r.NextDouble() * (AreaRadiusX * 2 + halfGrid) - halfGrid;
                     _posY = _r.NextDouble() * (AreaRadiusY * 2 + halfGrid) - halfGrid;
-                } while (AreaRadiusX > outerGrid && AllItems.Count() > 1 && AllItems.Where(i => i != this).Any(i => Distance(_posX, _posY, i._posX, i._posY) < outerGrid));
+                    attempts++;
+                } while (AreaRadiusX > outerGrid && AllItems.Count() > 1 && AllItems.Where(i => i != this).Any(i => Distance(_posX, _posY, i._posX, i._posY) < outerGrid - attempts));
             }
 
             _phase += _moveDelta;
