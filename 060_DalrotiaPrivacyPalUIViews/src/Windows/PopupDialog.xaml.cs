@@ -292,6 +292,9 @@ namespace Dalrotia.PrivacyPal.UI.Views.Windows
             [DllImport("wtsapi32.dll")]
             private static extern void WTSFreeMemoryEx(WTS_TYPE_CLASS WTSTypeClass, IntPtr pMemory, uint NumberOfEntries);
 
+            [DllImport("wtsapi32.dll")]
+            private static extern void WTSFreeMemory(IntPtr pMemory);
+
             private static readonly IntPtr WTS_CURRENT_SERVER = IntPtr.Zero;
 
             private const int WTS_SESSIONSTATE_LOCK = 0;
@@ -328,7 +331,7 @@ namespace Dalrotia.PrivacyPal.UI.Views.Windows
                 // must not be read afterwards.
                 int session_flags = info.Data.WTSInfoExLevel1.SessionFlags;
 
-                WTSFreeMemoryEx(WTS_TYPE_CLASS.WTSTypeSessionInfoLevel1, ppBuffer, byte_count);
+                WTSFreeMemory(ppBuffer);
 
                 // win7 != win8
                 if (_is_win7)
