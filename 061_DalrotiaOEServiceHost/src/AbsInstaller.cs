@@ -26,6 +26,7 @@ namespace Dalrotia.OE.ServiceHost
 
             foreach (var absInstaller in absExtensionInstallers)
             {
+                absInstaller.ServiceDeploymentStateChanged -= OnServiceDeploymentStateChanged;
                 absInstaller.ServiceDeploymentStateChanged += OnServiceDeploymentStateChanged;
                 absInstaller.Deploy(serviceInstallTask);
             }
@@ -41,7 +42,7 @@ namespace Dalrotia.OE.ServiceHost
             if (absExtensionInstallers.All(installer => installer.IsInstallationFinished))
             {
                 TrackDeployFinished();
-                ServiceDeploymentStateChanged.SafeInvoke(sender, new ServiceDeploymentStateChangeEventArgs(ServiceModel.Status.Ok, "abs", true));
+                ServiceDeploymentStateChanged.SafeInvoke(sender, new ServiceDeploymentStateChangeEventArgs(ServiceModel.Status.Ok, "abs", !installErrors.Any()));
             }
         }
 
