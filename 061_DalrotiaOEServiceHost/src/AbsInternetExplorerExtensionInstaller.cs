@@ -45,6 +45,7 @@ namespace Dalrotia.OE.ServiceHost
         public void Deploy(ServiceInstallTask serviceInstallTask)
         {
             currentInstallTask = serviceInstallTask;
+            this.IsInstallationFinished = false;
 
             var serviceModel = serviceInstallTask.ServiceModel;
             try
@@ -168,7 +169,7 @@ namespace Dalrotia.OE.ServiceHost
                                                          bool deploymentFinishedSuccessfully, string errorMessage)
         {
             // Set before the event fires, so handlers already see the installation as finished,
-            // and it is never reset to false.
+            // and it is reset to false only when Deploy starts again.
             this.IsInstallationFinished = true;
             this.ServiceDeploymentStateChanged.SafeInvoke(this,
                                                           new ServiceDeploymentStateChangeEventArgs(currentStatus,
