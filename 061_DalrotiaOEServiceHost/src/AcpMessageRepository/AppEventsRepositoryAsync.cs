@@ -96,9 +96,20 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                     // PostDataAsync.
                     appEvent.Meta = null;
                     // GetUserId throws a ResourceCreateException when the user can't be read; here
-                    // that happens inside the device-id callback, so it does not reach this
-                    // method's caller or the error callback.
-                    appEvent.AddRelationship("user", new Relationship { Id = this.GetUserId(), Type = "users" });
+                    // that happens inside the device-id callback, so it is passed to the error
+                    // callback.
+                    string userId;
+                    try
+                    {
+                        userId = this.GetUserId();
+                    }
+                    catch (ResourceCreateException e)
+                    {
+                        errorCallback(e);
+                        return;
+                    }
+
+                    appEvent.AddRelationship("user", new Relationship { Id = userId, Type = "users" });
                     appEvent.AddRelationship("device", new Relationship { Id = deviceId, Type = "devices" });
 
                     // Experiment data is added only after the relationships, just before posting,
