@@ -106,7 +106,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             // A POST of the antivirus resource means it came back, so the pending guard-down check
             // is cancelled.
             if (resourceLocation != null && notification.Verb == "POST" && resourceLocation.Host == "antivirus" &&
-                resourceLocation.Path == "/resources")
+                resourceLocation.Path == AppStatusesPath)
             {
                 avResourceId = notification.Payload.Data.Id;
                 serviceCheckTimer.Stop();
