@@ -14,6 +14,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     private readonly IAcpMessageBroker messageBroker;
     private readonly Dictionary<string, CollectionResponse<AppInstance>> responseCache = new Dictionary<string, CollectionResponse<AppInstance>>();
     private readonly ManualResetEvent requestInProgress;
+    private readonly object requestLock = new object();
     private bool disposed;
 
     public CachedAppInstancesRepository(IAcpMessageBroker messageBroker)
@@ -26,15 +27,23 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     
     private void ReadAll(string path, CollectionResponseHandler<AppInstance> callback)
     {
-      // Not allowing simultaneous requests
-      requestInProgress.WaitOne();
       CollectionResponse<AppInstance> resp;
-      if (!responseCache.TryGetValue(path, out resp))
+      bool found;
+      lock (requestLock)
+      {
+        // Not allowing simultaneous requests
+        requestInProgress.WaitOne();
+        found = responseCache.TryGetValue(path, out resp);
+        if (!found)
+        {
+          requestInProgress.Reset();
+        }
+      }
+      if (!found)
       {
         var request = Request.Create("GET", "backend", path);
         // The gate stays closed until the backend answers, so later callers block in WaitOne
         // instead of sending duplicate lookups for the same path.
-        requestInProgress.Reset();
         messageBroker.DispatchRequest<AppInstance>(request, response =>
         {
           // A null Errors list counts as failed and is not cached.
