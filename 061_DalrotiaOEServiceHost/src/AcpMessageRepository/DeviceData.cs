@@ -27,7 +27,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// Initializes a new instance of the <see cref="T:Dalrotia.OE.ServiceHost.AcpMessageRepository.DeviceData"/> class.
         /// </summary>
         /// <param name="device">Device.</param>
-        public DeviceData(Device device) : this()
+        public DeviceData(Dalrotia.Acp.Resources.ConnectServices.Device device) : this()
         {
             Name = GetDeviceName(device);
             Alias = device.Alias;
@@ -105,7 +105,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         [DataMember(Name = "locked")]
         public bool Locked { get; set; }
 
-        private string GetDeviceName(Device device)
+        private string GetDeviceName(Dalrotia.Acp.Resources.ConnectServices.Device device)
         {
             if (!string.IsNullOrEmpty(device.Name))
             {
