@@ -66,7 +66,9 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
 		{
 		    Resource<DeviceData> resource = new Resource<DeviceData>
 		    {
-		        Attributes = new DeviceData(deviceResponse.Attributes)
+		        Attributes = new DeviceData(deviceResponse.Attributes),
+		        Type = "devices",
+		        Id = deviceResponse.Id
 		    };
 
 		    SetAppInstanceData(resource, appInstanceResponse);
