@@ -101,6 +101,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                     // Any failure of that request, including timeout, falls back to the remaining
                     // actions, so the request action itself is never sent to /executions.
                     openActions.Remove(uiAndExecutionOpenAction);
+                    ValidateOpenActions(resource, openActions);
                 }
             }
 
