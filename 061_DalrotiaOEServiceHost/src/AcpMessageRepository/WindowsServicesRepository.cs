@@ -18,6 +18,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
     public class WindowsServicesRepository : BaseResourceRepository<WindowsServiceState>, IDisposable
     {
         private readonly IServiceController serviceController;
+        private readonly object controllerLock = new object();
         private readonly IGlobalResourceProvider globalResourceProvider;
         private bool disposed;
 
@@ -51,10 +52,11 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// </summary>
         public override Resource<WindowsServiceState> Read(string id)
         {
+            lock (controllerLock)
             try
             {
                 // One controller is shared by all calls; it is pointed at the requested service
-                // each time, so concurrent Read and Update calls would target the same object.
+                // each time, so Read and Update calls take turns using it under a lock.
                 serviceController.ServiceName = id;
                 // Status is queried from the system at this point, which is where an unknown
                 // service name throws.
@@ -82,6 +84,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
         /// </summary>
         public override Resource<WindowsServiceState> Update(string id, Resource<WindowsServiceState> resource)
         {
+            lock (controllerLock)
             try
             {
                 // A missing Attributes object or any other status value is rejected, and that
