@@ -94,7 +94,17 @@ namespace Dalrotia.OE.ServiceHost.AcpSubstitute
 
     private void ReEvaluateConditionalSubstitutes()
     {
-      conditionalSubstituteRegistrationDatas.ForEach(ReEvaluateConditionalSubstitute);
+      foreach (var substituteRegistrationData in conditionalSubstituteRegistrationDatas)
+      {
+        try
+        {
+          ReEvaluateConditionalSubstitute(substituteRegistrationData);
+        }
+        catch (Exception e)
+        {
+          logger.Value.Error("Failed to create substitute provider. " + e.Message);
+        }
+      }
     }
 
     /// <summary>
