@@ -82,9 +82,9 @@ namespace Dalrotia.OE.ServiceHost
         public override System.Collections.Generic.List<Dalrotia.Acp.Messages.JsonApi.Resource<Dalrotia.Acp.Resources.QuickAction>> ReadAll(string filter)
         {
             lock (this.quickActions) {
-                // Returns the live list itself, not a copy. Once the lock is released, callers can
-                // see later changes made by a refresh.
-                return this.quickActions;
+                // Returns a copy taken under the lock, so later changes made by a refresh do not
+                // affect callers.
+                return this.quickActions.ToList();
             }
         }
         
