@@ -78,13 +78,13 @@ namespace Dalrotia.OE.ServiceHost
 		}
 
 		/// <summary>
-		/// Only one pending handler is kept in the field. A second request arriving before
-		/// authentication replaces the reference, so the first handler can never unsubscribe and
-		/// will send again on later authentication changes.
+		/// Only the most recent pending handler is kept in the field. Each handler removes itself
+		/// after the first successful authentication, so every parked request is sent once.
 		/// </summary>
 		private void WaitUntilAuthenticationChanged(Session session, Message<ConnectWebParameters> requestMessage)
 		{
-			onAuthenticationChanged = (sender, args) =>
+			EventHandler<AcpOAuthEventArgs> handler = null;
+			handler = (sender, args) =>
 			{
 				// Failed or signed-out changes keep the handler attached so that a later
 				// successful sign-in still answers the request.
@@ -94,9 +94,10 @@ namespace Dalrotia.OE.ServiceHost
 				}
 
 				Send(session, requestMessage);
-				acpOauthValidator.AuthenticationChanged -= onAuthenticationChanged;
+				acpOauthValidator.AuthenticationChanged -= handler;
 			};
-			acpOauthValidator.AuthenticationChanged += onAuthenticationChanged;
+			onAuthenticationChanged = handler;
+			acpOauthValidator.AuthenticationChanged += handler;
 		}
 
 		/// <summary>
