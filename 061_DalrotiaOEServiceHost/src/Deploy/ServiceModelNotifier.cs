@@ -199,8 +199,8 @@ namespace Dalrotia.OE.ServiceHost.Deploy
                 {
                     if (deployMessage.ProcessStartContext.Value == ProcessStartBehavior.StartInUserSession)
                     {
-                        var serviceModel = serviceModelList.GetServiceModelDictionary(sessionManager.GetActiveSession().UserSid)?[serviceIdentifier];
-                        if (serviceModel != null)
+                        ServiceModel serviceModel = null;
+                        if (serviceModelList.GetServiceModelDictionary(sessionManager.GetActiveSession().UserSid)?.TryGetValue(serviceIdentifier, out serviceModel) == true && serviceModel != null)
                         {
                             serviceModels.Add(serviceModel);
                             return true;
@@ -209,8 +209,8 @@ namespace Dalrotia.OE.ServiceHost.Deploy
                 }
 
                 // Otherwise every user's model for this identifier is updated. A dictionary that
-                // lacks the key throws, and the catch reports "not found" for all users.
-                serviceModels = serviceModelList.GetAllServiceModels().Values.Select(serviceModelDictionary => serviceModelDictionary[serviceIdentifier]).ToList();
+                // lacks the key is skipped.
+                serviceModels = serviceModelList.GetAllServiceModels().Values.Where(serviceModelDictionary => serviceModelDictionary.ContainsKey(serviceIdentifier)).Select(serviceModelDictionary => serviceModelDictionary[serviceIdentifier]).ToList();
             }
             catch (Exception e)
             {
