@@ -20,6 +20,7 @@ namespace Dalrotia.OE.ServiceHost.Deploy
         private readonly IMultiFileDownloader multiFileDownloader;
 
         private WorkItem currentWorkItem;
+        private bool cancelPending;
         readonly TimeSpan progressUpdateInterval = TimeSpan.FromSeconds(1);
         private readonly object workItemLock = new object();
         private readonly ListQueue<WorkItem> queue = new ListQueue<WorkItem>();
@@ -45,12 +46,20 @@ namespace Dalrotia.OE.ServiceHost.Deploy
         {
             // A completion after Cancel cleared the current item is swallowed, so no completed
             // event is raised for cancelled downloads.
-            if (currentWorkItem == null)
+            WorkItem workItem;
+            lock (workItemLock)
             {
+                workItem = cancelPending ? null : currentWorkItem;
+                cancelPending = false;
+            }
+
+            if (workItem == null)
+            {
+                HandlePendingWorkItem();
                 return;
             }
 
-            var args = new SynchronizedDownloaderCompletedEventArgs(currentWorkItem.PackageItems, multiDownloadFileCompletedArgs);
+            var args = new SynchronizedDownloaderCompletedEventArgs(workItem.PackageItems, multiDownloadFileCompletedArgs);
             DownloadCompleted.SafeInvoke(this, args);
 
             // Called after listeners run, so the next queued list starts only once completion has
@@ -64,8 +73,10 @@ namespace Dalrotia.OE.ServiceHost.Deploy
             lock (workItemLock)
             {
                 // Cleared inside the lock before dequeueing, so a concurrent Start either queues
-                // behind the next item or becomes current itself.
+                // behind the next item or becomes current itself. A cancel that came after the
+                // completion was taken waits for no further completion.
                 currentWorkItem = null;
+                cancelPending = false;
 
                 if (!queue.TryDequeue(out workItem))
                 {
@@ -92,7 +103,13 @@ namespace Dalrotia.OE.ServiceHost.Deploy
 
         void MultiFileDownloaderOnDownloadsProgressChanged(object sender, MultiDownloadFileProgressChangedArgs multiDownloadFileProgressChangedArgs)
         {
-            var args = new SynchronizedDownloaderProgressChangedEventArgs(currentWorkItem.PackageItems, multiDownloadFileProgressChangedArgs);
+            var workItem = currentWorkItem;
+            if (workItem == null)
+            {
+                return;
+            }
+
+            var args = new SynchronizedDownloaderProgressChangedEventArgs(workItem.PackageItems, multiDownloadFileProgressChangedArgs);
             ProgressChanged.SafeInvoke(this, args);
         }
 
@@ -108,7 +125,7 @@ namespace Dalrotia.OE.ServiceHost.Deploy
 
             lock (workItemLock)
             {
-                if (currentWorkItem != null)
+                if (currentWorkItem != null || cancelPending)
                 {
                     queue.Enqueue(workItem);
                     return;
@@ -137,10 +154,11 @@ namespace Dalrotia.OE.ServiceHost.Deploy
             {
                 if (currentWorkItem != null && currentWorkItem.RelatedServiceIdentifier.Equals(serviceIdentifier))
                 {
-                    multiFileDownloader.Cancel();
-                    // After cancelling, the queue is not advanced here; the next item starts only
-                    // if the downloader still raises completion, which is then ignored.
+                    // The queue is advanced when the downloader raises completion for the cancelled
+                    // download, which is then ignored; until then Start queues.
                     currentWorkItem = null;
+                    cancelPending = true;
+                    multiFileDownloader.Cancel();
                     return 1;
                 }
             }
