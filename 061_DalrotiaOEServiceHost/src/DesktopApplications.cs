@@ -133,7 +133,8 @@ namespace Dalrotia.OE.ServiceHost
                         UpdateOnNewUserSid(userSid);
                     }
                 }
-                else
+
+                if (lastUserSid == null)
                 {
                     InitializeWithoutUser();
                 }
@@ -191,11 +192,11 @@ namespace Dalrotia.OE.ServiceHost
 
             lock (appInfoCollection)
             {
-                // When a per-user install is recorded, the machine-wide entry for the same service
-                // is dropped. This lets the user-specific info win.
+                // When a per-user install of the current user is recorded, the machine-wide entry
+                // for the same service is dropped. This lets the user-specific info win.
                 appInfoCollection.Add(GetKey(serviceId, appInfo.UserSid), appInfo);
 
-                if (!string.IsNullOrEmpty(appInfo.UserSid))
+                if (!string.IsNullOrEmpty(appInfo.UserSid) && appInfo.UserSid == lastUserSid)
                 {
                     appInfoCollection.RemoveAll(GetKey(serviceId, null));
                 }
@@ -305,8 +306,8 @@ namespace Dalrotia.OE.ServiceHost
         }
 
         /// <summary>
-        /// Logoff only stops the user's registry monitor. The repository stays in userRepositories
-        /// and is reused if the same user logs on again.
+        /// Logoff stops and releases the user's repository. A new one is created if the same user
+        /// logs on again.
         /// </summary>
         public void OnSessionChange(int sessionId, SessionChangeReason reason)
         {
@@ -336,7 +337,7 @@ namespace Dalrotia.OE.ServiceHost
 
         /// <summary>
         /// Rebuilds the lookup for the given user. Switching back to the same SID as last time is a
-        /// no-op, and a user's repository is created only once.
+        /// no-op, and a user's repository is created only once per logon.
         /// </summary>
         private void UpdateOnNewUserSid(string userSid)
         {
@@ -390,6 +391,14 @@ namespace Dalrotia.OE.ServiceHost
             if (userRepositories.TryGetValue(userSid, out repository))
             {
                 repository.Stop();
+                UninitializeRepository(repository);
+                repository.Dispose();
+                userRepositories.Remove(userSid);
+            }
+
+            if (userSid == lastUserSid)
+            {
+                lastUserSid = null;
             }
         }
 
@@ -414,9 +423,9 @@ namespace Dalrotia.OE.ServiceHost
                 appInfos.AddRange(localMachine64BitAppInfoRepository.GetAppInfos());
             }
 
-            // Machine entries that also appear in a user hive are removed by AppInfo.Same, so each
+            // Machine entries that also appear in this user's hive are removed by AppInfo.Same, so each
             // app is listed once, with the user entry kept.
-            Exclude(appInfos, userRepositories.Values);
+            Exclude(appInfos, userRepositories.Where(pair => pair.Key == userSid).Select(pair => pair.Value));
 
             appInfos.AddRange(GetAppInfosForUser(userSid));
 
