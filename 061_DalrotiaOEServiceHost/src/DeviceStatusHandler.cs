@@ -147,8 +147,11 @@ namespace Dalrotia.OE.ServiceHost
             var currentDeviceStatus = this.serviceStatusProviderContainer.GetDeviceStatus();
             // Change flags are set against the old checksums before they are overwritten on the
             // next line; swapping the two steps would make every status look unchanged.
-            currentDeviceStatus.UpdateChangedStatus(this.CheckSums);
-            this.UpdateChecksums(currentDeviceStatus);
+            lock (this.CheckSums)
+            {
+                currentDeviceStatus.UpdateChangedStatus(this.CheckSums);
+                this.UpdateChecksums(currentDeviceStatus);
+            }
             return currentDeviceStatus;
         }
 
