@@ -122,7 +122,10 @@ namespace Dalrotia.OE.ServiceHost
             // stored path.
             SetAdministratorPhotoProperties(e);
             var session = sessionManager.GetActiveSession();
-            SendAdministratorInfoUpdatedCommand(session);
+            if (session != null)
+            {
+                SendAdministratorInfoUpdatedCommand(session);
+            }
         }
 
         private void SendAdministratorInfoUpdatedCommand(Session session)
