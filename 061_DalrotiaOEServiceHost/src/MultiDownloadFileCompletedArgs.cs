@@ -23,9 +23,9 @@ namespace Dalrotia.OE.ServiceHost
             TotalProgress = global::System.Convert.ToInt32(downloadFileCompletedArgs.Values.Average(arg => arg.DownloadProgress));
             TotalDownloadSpeedInKiloBytes = global::System.Convert.ToInt32(downloadFileCompletedArgs.Values.Average(arg => arg.DownloadSpeedInKiloBytesPerSecond));
             // Byte counts are summed and then narrowed to int, so a total beyond int.MaxValue
-            // makes Convert.ToInt32 throw OverflowException.
-            TotalBytesReceived = global::System.Convert.ToInt32(downloadFileCompletedArgs.Values.Sum(arg => arg.BytesReceived));
-            TotalBytes = global::System.Convert.ToInt32(downloadFileCompletedArgs.Values.Sum(arg => arg.BytesTotal));
+            // is capped at int.MaxValue.
+            TotalBytesReceived = global::System.Convert.ToInt32(Math.Min(downloadFileCompletedArgs.Values.Sum(arg => arg.BytesReceived), int.MaxValue));
+            TotalBytes = global::System.Convert.ToInt32(Math.Min(downloadFileCompletedArgs.Values.Sum(arg => arg.BytesTotal), int.MaxValue));
             Downloads = downloadFileCompletedArgs;
         }
     }
