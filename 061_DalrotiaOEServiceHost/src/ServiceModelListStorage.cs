@@ -76,14 +76,26 @@ namespace Dalrotia.OE.ServiceHost
             bool toReturn = false;
             ServiceModelDictionary currentData = this.ReadServiceModelDictionaryFromManifest();
 
-            // The same filtered manifest snapshot is merged into every user, so its model
-            // instances are shared between users' catalogues when added as new entries.
+            // The filtered manifest snapshot is merged into the first user; every further user gets
+            // its own snapshot, so model instances are not shared between users' catalogues.
             currentData = this.RemoveUnsupportedServices(currentData);
 
             // Keys are copied first because the merge below can run while other threads add users.
-            foreach (var userId in this.userSpecificServiceModelDictionary.Keys.ToList())
+            List<string> userIds;
+            lock (this.userSpecificServiceModelDictionary)
             {
+                userIds = this.userSpecificServiceModelDictionary.Keys.ToList();
+            }
+
+            foreach (var userId in userIds)
+            {
+                if (currentData == null)
+                {
+                    currentData = this.RemoveUnsupportedServices(this.ReadServiceModelDictionaryFromManifest());
+                }
+
                 toReturn |= this.RefreshServiceModelDictionary(userId, currentData);
+                currentData = null;
             }
 
             if (!toReturn)
@@ -267,18 +279,21 @@ namespace Dalrotia.OE.ServiceHost
         }
 
         /// <summary>
-        /// Reads without the lock; the match is an exact, case-sensitive key compare.
+        /// Reads under the lock; the match is an exact, case-sensitive key compare.
         /// </summary>
         public IList<ServiceModel> GetAllUsersServiceModelsOfServiceType(string serviceIdentifier)
         {
             var serviceModels = new List<ServiceModel>();
-            foreach (var serviceModelDictionary in this.userSpecificServiceModelDictionary.Values)
+            lock (this.userSpecificServiceModelDictionary)
             {
-                foreach (var serviceModel in serviceModelDictionary)
+                foreach (var serviceModelDictionary in this.userSpecificServiceModelDictionary.Values)
                 {
-                    if (serviceModel.Key.Equals(serviceIdentifier))
+                    foreach (var serviceModel in serviceModelDictionary)
                     {
-                        serviceModels.Add(serviceModel.Value);
+                        if (serviceModel.Key.Equals(serviceIdentifier))
+                        {
+                            serviceModels.Add(serviceModel.Value);
+                        }
                     }
                 }
             }
@@ -302,11 +317,17 @@ namespace Dalrotia.OE.ServiceHost
         /// </summary>
         public void RemoveServiceModel(string serviceIdentifier)
         {
-            foreach (var serviceModelDictionaryEntry in this.userSpecificServiceModelDictionary)
+            var removedArgs = new List<ServiceModelRemovedEventArgs>();
+            lock (this.userSpecificServiceModelDictionary)
             {
-                serviceModelDictionaryEntry.Value.Remove(serviceIdentifier);
-                this.ServiceModelRemoved.SafeInvoke(this, new ServiceModelRemovedEventArgs(serviceIdentifier, serviceModelDictionaryEntry.Key, this.IsLastServiceModel(serviceIdentifier)));
+                foreach (var serviceModelDictionaryEntry in this.userSpecificServiceModelDictionary)
+                {
+                    serviceModelDictionaryEntry.Value.Remove(serviceIdentifier);
+                    removedArgs.Add(new ServiceModelRemovedEventArgs(serviceIdentifier, serviceModelDictionaryEntry.Key, this.IsLastServiceModel(serviceIdentifier)));
+                }
             }
+
+            removedArgs.ForEach(a => this.ServiceModelRemoved.SafeInvoke(this, a));
         }
 
         /// <summary>
@@ -315,7 +336,10 @@ namespace Dalrotia.OE.ServiceHost
         /// </summary>
         private bool IsLastServiceModel(string serviceIdentifier)
         {
-            return this.userSpecificServiceModelDictionary.All(d => !d.Value.ContainsKey(serviceIdentifier));
+            lock (this.userSpecificServiceModelDictionary)
+            {
+                return this.userSpecificServiceModelDictionary.All(d => !d.Value.ContainsKey(serviceIdentifier));
+            }
         }
 
         /// <summary>
