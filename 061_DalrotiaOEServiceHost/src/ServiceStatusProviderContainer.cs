@@ -136,7 +136,10 @@ namespace Dalrotia.OE.ServiceHost
             {
                 // Services that were skipped at creation (static-value checks) are not in the
                 // dictionary, so they never show up here as removed.
-                serviceStatusProviders.Remove(serviceIdentifier);
+                lock (serviceStatusProviders)
+                {
+                    serviceStatusProviders.Remove(serviceIdentifier);
+                }
                 ServiceStatusProviderRemoved?.Invoke(this, new EventArgs<string>(serviceIdentifier));
                 logger.Value.Debug("Removed service status provider for " + serviceIdentifier);
             }
