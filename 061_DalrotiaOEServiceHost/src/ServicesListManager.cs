@@ -144,6 +144,10 @@ namespace Dalrotia.OE.ServiceHost
                 return;
             }
             var serviceModelDictionary = serviceModelListStorage.GetServiceModelDictionary(UserSid);
+            if (serviceModelDictionary == null)
+            {
+                return;
+            }
 
             UpdateStaticInstallCheck(serviceModelDictionary);
 
