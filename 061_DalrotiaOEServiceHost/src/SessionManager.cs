@@ -33,7 +33,10 @@ namespace Dalrotia.OE.ServiceHost
 
         public List<Session> GetAllSessions()
         {
-            return Sessions.Values.ToList();
+            lock (Sessions)
+            {
+                return Sessions.Values.ToList();
+            }
         }
 
         public List<uint> GetActiveSessions()
@@ -49,7 +52,10 @@ namespace Dalrotia.OE.ServiceHost
         public Session GetSessionByUserSid(string userSid)
         {
             // Returns null if no cached session has this SID.
-            return Sessions.Where(session => session.Value.UserSid == userSid).Select(session => session.Value).FirstOrDefault();
+            lock (Sessions)
+            {
+                return Sessions.Where(session => session.Value.UserSid == userSid).Select(session => session.Value).FirstOrDefault();
+            }
         }
 
         public void Initialize()
@@ -78,7 +84,10 @@ namespace Dalrotia.OE.ServiceHost
                 // Subscribers get the session before it is invalidated and dropped from the cache.
                 LogOff.SafeInvoke(this, new SessionChangedEventArgs(loggedOffSession));
                 loggedOffSession.Invalidate();
-                Sessions.Remove(loggedOffSession.SessionId);
+                lock (Sessions)
+                {
+                    Sessions.Remove(loggedOffSession.SessionId);
+                }
                 // On logoff the active-session event always fires, even if the active session did
                 // not change.
                 FireActiveSessionChangeAndSetActiveSession(activeSession);
