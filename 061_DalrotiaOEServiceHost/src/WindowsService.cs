@@ -10,6 +10,7 @@ namespace Dalrotia.OE.ServiceHost
             ServiceName = serviceName;
             CanHandleSessionChangeEvent = true;
             CanHandlePowerEvent = true;
+            CanShutdown = true;
             AutoLog = true;
         }
 
