@@ -145,12 +145,12 @@ namespace Dalrotia.Optimizer.Analyzer
 		    Paths = new List<string>();
 
 			// A rule is per-user only if it lies under a local or roaming AppData root and
-			// UsersDirs has already been filled. Rules are built in static initialisers, so
+			// UsersDirs has already been filled and the profile path is known. Rules are built in static initialisers, so
 			// UsersDirs must be set before JunkDefinitions or PrivacyDefinitions is first touched;
 			// later changes do not affect them.
 			if ((path.StartsWith(LocalAppDataDir, StringComparison.InvariantCultureIgnoreCase)
 			     || path.StartsWith(AppDataDir, StringComparison.InvariantCultureIgnoreCase))
-			    && UsersDirs.Count > 0)
+			    && UsersDirs.Count > 0 && !string.IsNullOrEmpty(CurrentUser))
 			{
 				foreach (var userDir in UsersDirs)
 				{
