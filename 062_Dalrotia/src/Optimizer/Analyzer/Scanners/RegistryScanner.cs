@@ -31,8 +31,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
             {
                 return false;
             }
-            // On an exception the method returns before this flag is cleared, so the instance
-            // stays busy and every later call returns false.
+            // On an exception the flag is cleared before returning, so later calls can scan again.
             _busy = true;
             foreach (var rule in RegistryDefinitions.Rules)
             {
@@ -44,6 +43,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                 catch (Exception e)
                 {
                     WriteLog("Calculate Registry issues error: " + e.Message, true);
+                    _busy = false;
                     return false;
                 }
             }
@@ -177,11 +177,11 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                             }
                             break;
                         case RegistryCheckCriterion.EmptyValue:
-                            // A value that is missing or not a string ends the whole key,
-                            // including value names not yet tested, not just this one.
+                            // A value that is missing or not a string is skipped; the remaining
+                            // value names are still tested.
                             if (!RegistryGetStringValue(key, valueName, ref value))
                             {
-                                return;
+                                continue;
                             }
                             if (value.Length == 0)
                             {
@@ -194,7 +194,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                         case RegistryCheckCriterion.NotCheckValueLocalFileExists:
                             if (!RegistryGetStringValue(key, valueName, ref value))
                             {
-                                return;
+                                continue;
                             }
                             if (!File.Exists(value) && !Directory.Exists(value))
                             {
