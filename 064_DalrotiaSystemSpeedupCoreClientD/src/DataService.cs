@@ -87,7 +87,10 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Domain.Data
                         // rest.
                         try
                         {
-                            DbContext.Attach<T>(obj);
+                            lock (DbContext)
+                            {
+                                DbContext.Attach<T>(obj);
+                            }
                             SendEntityAttachedNotification(this, obj);
                         }
                         catch (Exception) { }
@@ -286,9 +289,9 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Domain.Data
 
         public override void Reload<T>()
         {
-            var dbSet = m_dbContext.GetType().GetProperties().FirstOrDefault(pi => pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition() is System.Data.Entity.DbSet<T>);
+            var dbSet = m_dbContext.Set(typeof(T));
 
-            ((IObjectContextAdapter)m_dbContext).ObjectContext.Refresh(RefreshMode.StoreWins, dbSet);
+            ((IObjectContextAdapter)m_dbContext).ObjectContext.Refresh(RefreshMode.StoreWins, dbSet.Local.Cast<object>().ToList());
         }
     }
 }
