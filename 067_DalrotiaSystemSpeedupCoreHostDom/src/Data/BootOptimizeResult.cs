@@ -12,26 +12,26 @@ using System.ComponentModel.DataAnnotations;
 
 namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Data {
     /// <summary>
-    /// Startup-item optimization result. Only ID is public; every other property is private.
+    /// Startup-item optimization result. All properties are public.
     /// </summary>
     public class BootOptimizeResult  {
         [Key]
         public decimal ID { get; set; }
-        private int Advice { get; set; }
-        private string Description { get; set; }
-        private int Flags { get; set; }
-        private string Location { get; set; }
-        private string Publisher { get; set; }
-        private int RegAttributes { get; set; }
-        private string RegItem { get; set; }
-        private string RegKey { get; set; }
-        private string RegPath { get; set; }
-        private int RegRoot { get; set; }
-        private string RegValue { get; set; }
-        private int Tag { get; set; }
-        private string Title { get; set; }
-        private int Type { get; set; }
-        private string GroupTitle { get; set; }
-        private int GroupId { get; set; }
+        public int Advice { get; set; }
+        public string Description { get; set; }
+        public int Flags { get; set; }
+        public string Location { get; set; }
+        public string Publisher { get; set; }
+        public int RegAttributes { get; set; }
+        public string RegItem { get; set; }
+        public string RegKey { get; set; }
+        public string RegPath { get; set; }
+        public int RegRoot { get; set; }
+        public string RegValue { get; set; }
+        public int Tag { get; set; }
+        public string Title { get; set; }
+        public int Type { get; set; }
+        public string GroupTitle { get; set; }
+        public int GroupId { get; set; }
     }
 }
