@@ -68,7 +68,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Data {
                             // Attach runs after this method has returned, so callers cannot assume
                             // the items are tracked yet; an item that fails to attach is logged
                             // and skipped, not rethrown.
-                            m_dbContext.Attach<T>(item);
+                            lock (m_dbContext) {
+                                m_dbContext.Attach<T>(item);
+                            }
                             SendEntityAttachedNotification(this, item);
                         } catch (Exception ex) {
                             System.Diagnostics.Debug.WriteLine(ex.Message);
@@ -224,7 +226,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Domain.Data {
 
 			// Refresh is only called when the set has rows in the store.
 			if (((DbSet<T>)dbSet).Count() > 0)
-				((IObjectContextAdapter)m_dbContext).ObjectContext.Refresh(RefreshMode.StoreWins, dbSet);
+				((IObjectContextAdapter)m_dbContext).ObjectContext.Refresh(RefreshMode.StoreWins, ((DbSet<T>)dbSet).ToList());
 		}
 	}
 }
