@@ -152,9 +152,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
             {
                 string[] items = lines[i].Split(';');
 
-                // With a ">=" check, a row exactly notOnOsColumn cells long still indexes past its
-                // end. A trailing empty line splits into a single cell.
-                if (items.Length >= notOnOsColumn)
+                // Rows too short to hold the NotOnOS cell are skipped. A trailing empty line splits
+                // into a single cell.
+                if (items.Length > notOnOsColumn)
                 {
                     if (!Excluded(items[notOnOsColumn]))
                     {
@@ -194,7 +194,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
             for (int i = 1; i < lines.Length; i++)
             {
                 string[] items = lines[i].Split(';');
-                if (items.Length >= Math.Max(regKeyColumn, serviceNamesColumn))
+                if (items.Length > Math.Max(regKeyColumn, serviceNamesColumn))
                 {
                     serviceRegValues.Add(items[serviceNamesColumn], items[regKeyColumn]);
                 }
