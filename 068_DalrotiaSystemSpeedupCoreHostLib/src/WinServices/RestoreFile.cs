@@ -169,6 +169,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
                 catch (Exception ex)
                 {
                     Cin.Log.Error(Cin.LogModule.BoostProfiles, "Exception " + ex.Message + " while GetRestoreFile @" + filename + ":\r\n" + content);
+                    throw;
                 }
             else
                 Cin.Log.Info(Cin.LogModule.BoostProfiles, "GetRestoreFile @" + filename + " -> no file");
