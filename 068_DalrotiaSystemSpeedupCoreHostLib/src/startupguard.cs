@@ -143,6 +143,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library
                     int res = (ScheduledStartup.Update(_scheduledStartupList)) ? 1 : 0;
                     Registry.SetValue(_bootOptimizerRegKey, BootOptimizerKeys.ScheduledStartup, res, Microsoft.Win32.RegistryValueKind.DWord);
                     _scheduledStartupList.Clear();
+                    _updateScheduledStartup = false;
                 }
             }
         }
