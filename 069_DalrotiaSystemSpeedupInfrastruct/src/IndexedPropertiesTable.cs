@@ -44,12 +44,15 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Common
         void IIndexedPropertiesTable.Remove(object key)
         {
             string l_key = checkKey(key);
-            if (!m_table.ContainsKey(l_key))
+            lock (m_table)
             {
-                // Removing an absent key throws, unlike reads, which return null for it.
-                throw new KeyNotFoundException();
+                if (!m_table.ContainsKey(l_key))
+                {
+                    // Removing an absent key throws, unlike reads, which return null for it.
+                    throw new KeyNotFoundException();
+                }
+                m_table.Remove(l_key);
             }
-            m_table.Remove(l_key);
         }
 
         object IIndexedExplicit.GetValue(object key)
