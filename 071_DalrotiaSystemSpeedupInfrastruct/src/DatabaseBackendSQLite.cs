@@ -75,18 +75,25 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
         // synchronous=1 is the NORMAL setting, which syncs to disk less often than FULL.
         Connection = new SQLiteConnection(@"Data Source=" + _dataBase + ";Version=3;" + @"synchronous = ""1"";");
 
+        var connection = Connection;
         bool lockTaken = false;
         try
         {
-          Monitor.Enter(Connection, ref lockTaken);
+          Monitor.Enter(connection, ref lockTaken);
 
-          Connection.Open();
+          connection.Open();
+        }
+        catch
+        {
+          Connection = null;
+          connection.Dispose();
+          throw;
         }
         finally
         {
           if (lockTaken)
           {
-            Monitor.Exit(Connection);
+            Monitor.Exit(connection);
           }
         }
       }
