@@ -75,11 +75,12 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain.Business
                 }
 
                 // Values not mapped to a record property only raise change notifications.
-                // BusinessChangeTrackerService is used here without a null check.
+                // BusinessChangeTrackerService is only told when one is registered.
                 if (setPocoValue(key.ToString(), value))
                 {
                     updateControl(key);
-                    BusinessChangeTrackerService.TrackDataValue(this, key.ToString(), result.OldValue, result.NewValue);
+                    if (BusinessChangeTrackerService != null)
+                        BusinessChangeTrackerService.TrackDataValue(this, key.ToString(), result.OldValue, result.NewValue);
                 }
                 else
                     updateControl(key);
@@ -167,7 +168,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain.Business
 
                     return true;
                 }
-                else if (myPropInfo.PropertyType.IsValueType || myPropInfo.PropertyType == typeof(string))
+                else
                 {
                     myPropInfo.SetValue(Poco, null, null);
 
