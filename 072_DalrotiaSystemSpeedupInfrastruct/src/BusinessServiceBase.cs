@@ -72,7 +72,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain.Business
 
         bool IBusinessService.HasChanges()
         {
-            return ChangeTracker.HasChanges();
+            return ChangeTracker != null && ChangeTracker.HasChanges();
         }
 
         void IBusinessService.RevertChanges()
