@@ -265,11 +265,11 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain
 
 		static string checkFileName(string fileName)
 		{
-			// For input such as "Data Source=app.db" the part after the first "=" is kept; a value
-			// that itself holds another "=" is cut at it.
+			// For input such as "Data Source=app.db" the part after the first "=" is kept, up to any
+			// following ";" and without surrounding spaces.
 			if (fileName.Contains("="))
 			{
-				fileName = fileName.Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)[1];
+				fileName = fileName.Substring(fileName.IndexOf('=') + 1).Split(';')[0].Trim();
 			}
 
             // Only when the directory is missing is the path adjusted, and only a bare file name
