@@ -218,8 +218,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain
                 insertSql.Replace(",", ")", insertSql.Length - 1, 1);
                 valuesSql.Replace(",", ")", valuesSql.Length - 1, 1);
                 insertSql.Append(valuesSql);
-                // The parameters are added to the command's collection and never removed. On
-                // reuse, a second set with the same names is appended to the first.
+                // The parameters are added to the command's collection. On reuse, the previous
+                // set is cleared before the new set with the same names is added.
                 cmd.Parameters.AddRange(parameters);
                 cmd.CommandText = insertSql.ToString();
             }
@@ -235,6 +235,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain
                     var parameterName = "@" + properites[i].getColumnName();
                     parameters[i] = cmd.createDbParameter(parameterName, properites[i], entity);
                 }
+                cmd.Parameters.Clear();
                 cmd.Parameters.AddRange(parameters);
             }
 
@@ -259,31 +260,34 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain
             // double single quotes. A schema-qualified name therefore gains a backslash inside the
             // quoted literal.
             cmd.CommandText = "select * from '" + Regex.Escape(getTableName<T>()) + "'";
-            SQLiteDataReader reader = cmd.ExecuteReader();
-            int count = reader.FieldCount;
-            List<T> entities = new List<T>();
-            while (reader.Read())
+            using (SQLiteDataReader reader = cmd.ExecuteReader())
             {
-                T entity = new T();
-                for (int i = 0; i < count; i++)
+                int count = reader.FieldCount;
+                List<T> entities = new List<T>();
+                while (reader.Read())
                 {
-                    // Columns that hold DBNull are skipped, so those properties keep their default
-                    // from new T().
-                    var value = reader.GetValue(i);
-                    if (value != DBNull.Value)
+                    T entity = new T();
+                    for (int i = 0; i < count; i++)
                     {
-                        // The reader's column name is used as the property name, so
-                        // ColumnAttribute renames are not honoured here. A column with no matching
-                        // property makes GetProperty return null and then throws. SetValue needs
-                        // the reader's runtime type to fit the property type, for example a long
-                        // read into an int property throws.
-                        typeof(T).GetProperty(reader.GetName(i)).SetValue(entity, reader.GetValue(i), null);
+                        // Columns that hold DBNull are skipped, so those properties keep their default
+                        // from new T().
+                        var value = reader.GetValue(i);
+                        if (value != DBNull.Value)
+                        {
+                            // The reader's column name is matched against each property's column
+                            // name, so ColumnAttribute renames are honoured here. A column with no
+                            // matching property leaves the lookup null and then throws. SetValue needs
+                            // the reader's runtime type to fit the property type, for example a long
+                            // read into an int property throws.
+                            var property = getEntityProperties<T>().FirstOrDefault(p => p.getColumnName() == reader.GetName(i)) ?? typeof(T).GetProperty(reader.GetName(i));
+                            property.SetValue(entity, reader.GetValue(i), null);
+                        }
                     }
+                    entities.Add(entity);
                 }
-                entities.Add(entity);
+                // All rows are read before returning. The reader is closed when this block ends.
+                return entities;
             }
-            // All rows are read before returning. The reader is never closed here.
-            return entities;
         }
 
         /// <summary>
@@ -312,9 +316,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Domain
         public static IEnumerable<T> SelectWhere<T>(this DbContext db, string whereStatement) where T : class, new()
         {
             var sql = createBaseSql<T>();
-            // Regex.Escape changes the caller's SQL text. Any regex metacharacter in the
-            // condition, such as "(", ".", "*" or "+", gets a backslash.
-            sql.Append(" where ").Append(Regex.Escape(whereStatement));
+            // The caller's condition is appended as written.
+            sql.Append(" where ").Append(whereStatement);
             return db.Database.SqlQuery<T>(sql.ToString());
         }
 
