@@ -80,11 +80,12 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Exception
                     // igore any exception
                 }
                 _e.Timer.Dispose();
-            }, _cancelArgs, period, period);
+            }, _cancelArgs, Timeout.Infinite, Timeout.Infinite);
 
             // The callback reads the timer from this shared state object, because the Timer
             // reference only exists once its constructor has returned.
             _cancelArgs.Timer = timer;
+            timer.Change(period, period);
 
             return tokenSource.Token;
         }
@@ -102,9 +103,10 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Exception
                 // The handler runs on every tick and gets both the source and the timer. Nothing
                 // here cancels or disposes them, so stopping them is up to the handler.
                 handler(_e.Token, _e.Timer);
-            }, _cancelArgs, period, period);
+            }, _cancelArgs, Timeout.Infinite, Timeout.Infinite);
 
             _cancelArgs.Timer = timer;
+            timer.Change(period, period);
 
             return tokenSource.Token;
         }
