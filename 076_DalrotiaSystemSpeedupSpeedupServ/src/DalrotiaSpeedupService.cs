@@ -63,6 +63,7 @@ namespace Dalrotia.SystemSpeedup.SpeedupService
             // power notifications, and OnSessionChange and OnPowerEvent never run.
             this.CanHandleSessionChangeEvent = true;
             this.CanHandlePowerEvent = true;
+            this.CanShutdown = true;
             // Turns automatic event log entries for start, stop and similar commands back on after
             // InitializeComponent turned them off.
             this.AutoLog = true;
