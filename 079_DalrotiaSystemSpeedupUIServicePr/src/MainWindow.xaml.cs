@@ -98,6 +98,8 @@ namespace Dalrotia.SystemSpeedup.UI.ServiceProfiler
 
         private void DeactivateClick(object sender, RoutedEventArgs e)
         {
+            if (profiles.CurrentProfile == null)
+                return;
             ShowProgress();
             // Subscribe before the task starts so no early progress report is missed.
             profiles.CurrentProfile.ActivationProgress += p_ActivationProgress;
@@ -118,6 +120,8 @@ namespace Dalrotia.SystemSpeedup.UI.ServiceProfiler
 
         private void ActivateClick(object sender, RoutedEventArgs e)
         {
+            if (RuleList.SelectedIndex < 0)
+                return;
             ShowProgress();
             // An indeterminate (null) checkbox counts as not permanent. It is read here on the UI
             // thread because the task lambda captures only the local.
