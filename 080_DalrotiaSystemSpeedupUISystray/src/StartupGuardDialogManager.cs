@@ -231,14 +231,15 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 				return;
 			}
 
-			_trackingTokenSource = new CancellationTokenSource();
+			CancellationTokenSource trackingTokenSource = new CancellationTokenSource();
+			_trackingTokenSource = trackingTokenSource;
 			int sessionId = Process.GetCurrentProcess().SessionId;
 			int checkPeriod = GetStartupGuardCheckPeriod();
 
 			TaskFactory.Start("StartupGuard", () =>
 			{
 				// Do not detect any change until service is ready to provide candidates
-				Utils.WaitForServiceIsRunning(_container, _trackingTokenSource);
+				Utils.WaitForServiceIsRunning(_container, trackingTokenSource);
 
 				// First time detection, start detection from here, not from application start (that takes some seconds until tray is shown)
 				RememberCurrentState();
@@ -248,7 +249,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 				{
 					// True means tracking was cancelled, so the task ends. A false result means
 					// the period elapsed.
-					bool timeout = _trackingTokenSource.Token.WaitHandle.WaitOne(checkPeriod);
+					bool timeout = trackingTokenSource.Token.WaitHandle.WaitOne(checkPeriod);
 					if (timeout) return;
 
 					// While the main application window is open, changes are not fetched and stay
