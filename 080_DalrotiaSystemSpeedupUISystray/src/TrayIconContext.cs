@@ -185,12 +185,15 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
             _container.Resolve<ServiceCommunicator>().DisconnectFromService();
 
             Log.Verbose(LogModule.SpeedupTray, "ExitThreadCore done");
-            // Skipped if any earlier step throws, because the catch only logs the error.
-            base.ExitThreadCore();
          }
          catch (Exception e)
          {
             Log.Error(LogModule.All, "ExitThreadCore error: " + e.Message);
+         }
+         finally
+         {
+            // Runs even if an earlier step throws, so the message loop always ends.
+            base.ExitThreadCore();
          }
       }
 
@@ -482,11 +485,10 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
          Log.Verbose(LogModule.SpeedupTray, "Connecting to tray service pipe");
          // The first connection attempt happens on the UI thread, and the loop below then keeps
          // the state in sync.
-         communicator.ConnectToService();
+         connected = communicator.ConnectToService();
 
-         // Initial state comes from whether the service is running, not from the ConnectToService
-         // result.
-         connected = communicator.ServiceRunning();
+         // Initial state requires both a successful ConnectToService and a running service.
+         connected = connected && communicator.ServiceRunning();
 
          TaskFactory.Start(MethodInfo.GetCurrentMethod().Name,
             () =>
