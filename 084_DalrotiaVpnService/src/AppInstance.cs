@@ -40,7 +40,7 @@ namespace Dalrotia.VpnService
 
         public JToken Status
         {
-            get { return JsonObject.SelectToken("/AppStatus"); }
+            get { return JsonObject.SelectToken("AppStatus"); }
         }
 
         public JToken About
