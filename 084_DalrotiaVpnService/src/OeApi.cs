@@ -49,8 +49,9 @@ namespace Dalrotia.VpnService
             var result =
                 await
                     HttpAsyncHelper.Put(
-                        BaseUrl + resource + "(" + data.Id + ")" + "?$format=json" + GetAuthorizationHeader(),
-                        new JObject { { "Resource", data.JsonObject } }.ToString());
+                        BaseUrl + resource + "(" + data.Id + ")" + "?$format=json",
+                        new JObject { { "Resource", data.JsonObject } }.ToString(),
+                        GetAuthorizationHeader());
 
             var resultObject = JObject.Parse(result);
             return resultObject["Resource"];
