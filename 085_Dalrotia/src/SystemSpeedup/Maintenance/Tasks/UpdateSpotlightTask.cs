@@ -77,7 +77,16 @@ namespace Dalrotia.SystemSpeedup.Maintenance.Tasks
                 return false;
             }
             string[] array2 = CurrentSpotlightVersion.Split('.');
-            return Convert.ToInt32(array[1]) <= Convert.ToInt32(array2[1]) && Convert.ToInt32(array[2]) < Convert.ToInt32(array2[2]);
+            for (int i = 0; i < 4; i++)
+            {
+                int installedPart = Convert.ToInt32(array[i]);
+                int currentPart = Convert.ToInt32(array2[i]);
+                if (installedPart != currentPart)
+                {
+                    return installedPart < currentPart;
+                }
+            }
+            return false;
         }
 
         private static bool IsEndpointProtectionActive()
