@@ -113,7 +113,7 @@ namespace Dalrotia.GameBooster.UI.Common
 
         public void ShowModalWindow(object viewId)
         {
-            ShowModalDialog(viewId, null);
+            ShowModalWindow(viewId, null);
         }
 
         public void ShowModalWindow(object viewId, object viewModel)
