@@ -86,9 +86,17 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Download
 
         public void Cancel()
         {
-            _downloader?.CancelDownloadAsync();
+            var downloader = _downloader;
+            if (downloader == null)
+            {
+                ClearQueue();
+                return;
+            }
 
-            ClearQueue();
+            // The slot stays taken until the cancelled download reports completion.
+            lock (_downloadQueueLock)
+                DownloadQueue.Clear();
+            downloader.CancelDownloadAsync();
         }
 
         public IDisposable Subscribe(Reactive.IObserver<DownloadStatus> observer)
