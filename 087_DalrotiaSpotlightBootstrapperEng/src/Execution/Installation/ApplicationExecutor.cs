@@ -70,7 +70,14 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 		public void Enqueue(params Configuration.ApplicationPackageInfo[] packages)
 		{
 			Guard.NotNull(packages, nameof(packages));
-			packages.ForEach(Enqueue);
+			foreach (var package in packages)
+			{
+				Enqueue(package);
+				if (!TryGetPackageInfo(package.DownloadInfo, out _))
+				{
+					break;
+				}
+			}
 		}
 
 		public void Cancel()
@@ -126,6 +133,11 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 			if (!TryGetPackageInfo(e.InstallationContext.InstallInfo, out var package))
 			{
 				e.InstallationContext.CleanUp();
+				lock (_pendingInstallationsLock)
+				{
+					_isInstalling = false;
+				}
+				ProcessPendingInstallations();
 				return;
 			}
 
@@ -226,8 +238,15 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 				},
 				onError: () =>
 				{
+					lock (_pendingInstallationsLock)
+					{
+						var remaining = _pendingInstallations.Where(p => p != pendingInstallation).ToList();
+						_pendingInstallations.Clear();
+						remaining.ForEach(_pendingInstallations.Enqueue);
+					}
 					DownloadFinished?.Invoke(this, new DownloadFinishedEventArgs(package, Download.FinishedDownloadState.SignatureVerificationFailed, "Signature verification failed"));
 					HandleFailedPackage(package);
+					ProcessPendingInstallations();
 				});
 		}
 
@@ -257,6 +276,11 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
 			if (!TryGetPackageInfo(pendingInstallation.Context.InstallInfo, out _))
 			{
 				pendingInstallation.Context.CleanUp();
+				lock (_pendingInstallationsLock)
+				{
+					_isInstalling = false;
+				}
+				ProcessPendingInstallations();
 				return;
 			}
 			_installScheduler.Enqueue(pendingInstallation.Context);
