@@ -12,6 +12,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
         public ExitCodeDescriptionDictionary(IDictionary<int, ExitCodeDescription> specificExitCodes)
         {
             SpecificExitCodes = specificExitCodes;
+            _defaultExitCodeDescription = new ExitCodeDescription(-1, OperationOutcome.Failed, false);
         }
 
         public ExitCodeDescriptionDictionary(params ExitCodeDescription[] specificDescriptions)
