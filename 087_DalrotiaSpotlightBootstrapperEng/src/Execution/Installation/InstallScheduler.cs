@@ -174,6 +174,13 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation
             if (!eventArgs.InstallationContext.Optional && eventArgs.OperationResult.Outcome != OperationOutcome.Succeeded)
             {
                 ClearQueue();
+                lock (_lockObject)
+                {
+                    if (dequeued != null && _currentItem == dequeued)
+                    {
+                        _currentItem = null;
+                    }
+                }
                 dequeued = null;
             }
             Finished?.Invoke(this, new InstallationFinishedEventArgs(eventArgs.InstallationContext, eventArgs.OperationResult, _isRetry));
