@@ -107,7 +107,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry.Native
 
             if (result != Win32Error.ERROR_SUCCESS)
             {
-                return null;
+                return defaultValue;
             }
 
             IntPtr ptr = Marshal.AllocHGlobal(bufferSize);
