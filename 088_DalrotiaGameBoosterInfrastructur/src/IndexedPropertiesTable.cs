@@ -64,8 +64,8 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
         }
 
         /// <summary>
-        /// A missing key and a stored null look the same here: both throw for value types and give
-        /// default(T) for reference types.
+        /// A missing key and a stored null look the same here: both throw for non-nullable value types
+        /// and give default(T) for reference and nullable types.
         /// </summary>
         T IIndexedExplicit.GetValue<T>(object key)
         {
@@ -78,7 +78,7 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
             }
             if (val == null)
             {
-                if (typeof(T).IsValueType)
+                if (typeof(T).IsValueType && Nullable.GetUnderlyingType(typeof(T)) == null)
                 {
                     throw new KeyNotFoundException(String.Join("\n", 
                         String.Join(" ", "Der Wert für den Schlüssel", key),
