@@ -112,7 +112,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Popups
         {
             // The tip lies 2 units above the element's outer margin edge. It is translated into
             // this control's coordinates, so the tip follows the element wherever it sits.
-            Point activationElementCenter = m_activatingElement.TranslatePoint(new Point(m_activatingElement.Width / 2, -m_activatingElement.Margin.Top-2), this);
+            Point activationElementCenter = m_activatingElement.TranslatePoint(new Point(m_activatingElement.ActualWidth / 2, -m_activatingElement.Margin.Top-2), this);
 
             Point[] points = new[]
             {
