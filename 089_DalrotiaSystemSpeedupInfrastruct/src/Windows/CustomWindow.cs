@@ -353,7 +353,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Windows
             // held down, which the event behind this handler ensures.
             if(Icon == null || Mouse.DirectlyOver!=Icon)
                 if(Mouse.DirectlyOver!=IconReplacement)
-                    if (!(Mouse.DirectlyOver is FrameworkElement &&
+                    if (IconReplacement == null || !(Mouse.DirectlyOver is FrameworkElement &&
                           ((FrameworkElement) Mouse.DirectlyOver).TemplatedParent == IconReplacement))
                 {
                     this.DragMove();
