@@ -51,7 +51,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Acp
 				if (quickAction.Id == id)
 				{
 					_quickActions.Remove(quickAction);
-					OnDeleted(new DeletedEventArgs(quickAction.Id, typeof (SpeedupAction).GetAcpTypeName()));
+					OnDeleted(new DeletedEventArgs(quickAction.Id, typeof (QuickAction).GetAcpTypeName()));
 					break;
 				}
 			}
@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Acp
 			// Deleted events are raised for every entry before the list is cleared.
 			foreach (var quickAction in _quickActions)
 			{
-				OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(SpeedupAction).GetAcpTypeName()));
+				OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(QuickAction).GetAcpTypeName()));
 			}
 
 			_quickActions.Clear();
