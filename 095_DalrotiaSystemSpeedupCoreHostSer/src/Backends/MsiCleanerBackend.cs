@@ -13,6 +13,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Backends
     public class MsiCleanerBackend : ICleanerBackend
     {
         private readonly MicrosoftInstallerScanner _installerScanner = new MicrosoftInstallerScanner();
+        private ICleanerScanCallback _scanCallback;
+        private bool _handlerAttached;
 
         private const string DefaultRuleCategory = "STR_CAT_UNUSED_WIN_FILES";
         private const string DefaultRuleSubCategory = "STR_SCAT_MICROSOFTINSTALLER";
@@ -108,9 +110,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Backends
         {
             try
             {
-                // Each scan adds a further handler, so repeated scans on one instance report every
-                // file once per earlier scan too.
-                _installerScanner.OnNewFileFound += fileName => callback.OnNewItem(CreateFileItem(fileName));
+                // A single handler is attached once and reports each file to the current scan's callback.
+                _scanCallback = callback;
+                if (!_handlerAttached)
+                {
+                    _installerScanner.OnNewFileFound += fileName => _scanCallback.OnNewItem(CreateFileItem(fileName));
+                    _handlerAttached = true;
+                }
                 _installerScanner.FindOrphanedFiles();
             }
             catch (Exception e)
