@@ -3,8 +3,7 @@ using Dalrotia.SystemSpeedup.Core.Services.Interface;
 namespace Dalrotia.SystemSpeedup.Core.Host.Services.Backends
 {
     /// <summary>
-    /// Equality covers user name, value and Wow64 flag but not Key, while the hash also mixes in
-    /// Key.
+    /// Equality and the hash cover user name, value and Wow64 flag but not Key.
     /// </summary>
     public class RegistryStartupItem : StartupItemBase, IRegistryStartupItem
     {
@@ -15,9 +14,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Backends
 
         public override int GetHashCode()
         {
-            // Throws if Key, UserName or Value is null, so every string must be set before the
+            // Throws if UserName or Value is null, so these strings must be set before the
             // item goes into a hashed collection.
-            return Key.GetHashCode() ^ IsWow64.GetHashCode() ^ UserName.GetHashCode() ^ Value.GetHashCode();
+            return IsWow64.GetHashCode() ^ UserName.GetHashCode() ^ Value.GetHashCode();
         }
 
         public override bool Equals(object obj)
