@@ -185,9 +185,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // Too few stored boots, so older boots from the event log are added to fill the
             // baseline.
-            if(histCount < 6)
+            if(histCount < 6 + num)
             {
-                AppendWithEventLog(history, 5 - histCount);
+                AppendWithEventLog(history, 5 + num - histCount);
             }
 
             // At least one baseline boot must remain after skipping the newest 1 + num entries.
