@@ -64,6 +64,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             catch (Exception e)
             {
                 Log.Error(LogModule.TrayIcoHost, "Cannot check BootWatch items: " + e.Message);
+                _inCheck = false;
             }
 
             return new DefaultResponse { Response = EResponse.Ok };
@@ -186,8 +187,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         private void Check()
         {
-            // Skips re-entry while a check is running; if a check throws, the flag stays set and
-            // later checks return here at once.
+            // Skips re-entry while a check is running; if a check throws, Run clears the flag.
             if (_inCheck)
                 return;
 
@@ -359,15 +359,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         private void MarkAsChanged(BootStoreItem item)
         {
-            // Marks the entry changed inside its own Autoroot update; the result of BeginUpdate is
-            // not checked here.
+            // Marks the entry changed inside its own Autoroot update; nothing is written when
+            // BeginUpdate is not granted.
             BootStoreBeginEndUpdateArgs res = new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.Autoroot };
-            BootStoreService.BeginUpdate(res);
+            if (BootStoreService.BeginUpdate(res).Response != EResponse.Ok)
+                return;
 
-            item.IsChanged = true;
-            BootStoreService.UpdateItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Autoroot, Item = item });
-
-            BootStoreService.EndUpdate(res);
+            try
+            {
+                item.IsChanged = true;
+                BootStoreService.UpdateItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Autoroot, Item = item });
+            }
+            finally
+            {
+                BootStoreService.EndUpdate(res);
+            }
         }
 
         private void KeepOptimizedStartUpEntries()
@@ -388,6 +394,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 {
                     Thread.Sleep(1000);
                     response = BootScanService.GetStatus();
+                    if (response.Response == EResponse.Fail)
+                        throw new Exception("analyzing startup entries returned " + response.Response);
                 }
             }
             catch (Exception e)
