@@ -42,12 +42,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         }
 
         /// <summary>
-        /// The finalizer waits for the watcher to be disabled, so an object not disposed still
-        /// stops watching.
+        /// The finalizer requests the watcher to be disabled without waiting, so an object not
+        /// disposed still stops watching.
         /// </summary>
         ~ChangesServiceBase()
         {
-            Stop(false);
+            Stop(true);
         }
 
         protected virtual void OnDbUpdate(EventArgs e)
@@ -131,6 +131,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         public void Dispose()
         {
             Stop(false);
+            GC.SuppressFinalize(this);
         }
 
         public void Update(bool async)
@@ -157,10 +158,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public virtual void LockChanges(bool isLocked)
         {
-            // The assignment repeats the value Interlocked already stored, so a concurrent change
-            // between the two can be overwritten.
-            LockCount = isLocked ? System.Threading.Interlocked.Increment(ref LockCount) :
-                                   System.Threading.Interlocked.Decrement(ref LockCount);
+            // Interlocked updates the count in place, so concurrent changes are not lost.
+            if (isLocked) System.Threading.Interlocked.Increment(ref LockCount);
+            else System.Threading.Interlocked.Decrement(ref LockCount);
         }
 
         /// <summary>
