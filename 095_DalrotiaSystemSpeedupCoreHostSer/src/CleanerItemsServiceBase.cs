@@ -875,6 +875,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			if (response.Response != EResponse.Running && _querySubcategorySummaryResults != null)
 			{
 				response = _querySubcategorySummaryResults;
+				response.Response = EResponse.Finished;
 
 				_querySubcategorySummaryResults = null;
 			}
