@@ -64,10 +64,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 {
                     // The argument 4 is passed to the backend as given; the result replaces any
                     // earlier list only when the scan returns.
-                    _processList = _backend.GetProcessList(4);
-                    // If GetProcessList throws, this line is skipped and _isBusy stays true, so
-                    // every later start returns Busy.
-                    _isBusy = false;
+                    try
+                    {
+                        _processList = _backend.GetProcessList(4);
+                    }
+                    finally
+                    {
+                        // _isBusy is cleared even if GetProcessList throws, so later starts can run.
+                        _isBusy = false;
+                    }
                 }
             );
 
