@@ -42,7 +42,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             {
                 // Reads the cancel flag of the last scan; if it is 1, the stored found-item count
                 // is not trusted and the total is learned from the backend instead.
-                DbAccessHelper.ReadLongValue(DatabaseService, "DefragLastScanCanceled", CleanerName.ToString() + StatisticsServiceKey.LastScanFoundItems, ref DefragLastScanCanceled);
+                DbAccessHelper.ReadLongValue(DatabaseService, "CleanerStatistics", "DefragLastScanCanceled", ref DefragLastScanCanceled);
                 if (DefragLastScanCanceled == 1)
                 {
                     CheckedFiles = 0;
