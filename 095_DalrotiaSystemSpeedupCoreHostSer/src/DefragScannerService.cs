@@ -221,7 +221,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 });
                 // Polls once a second until the run leaves Running, then persists the final count;
                 // clearing _pingTask last keeps IsBusy true until the statistics are written.
-                _pingTask = Common.Library.TaskFactory.Start("ping", () =>
+                var pingLock = new object();
+                lock (pingLock) _pingTask = Common.Library.TaskFactory.Start("ping", () =>
                 {
                     var status = GetDefragmenterStatus();
                     while (status.Response == EResponse.Running)
@@ -232,7 +233,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         Thread.Sleep(1000);
                         status = GetDefragmenterStatus();
                     }
-                    _itemsFoundStatistics = status.Drives.First().ItemsCount;
+                    if (status.Drives.Count > 0)
+                    {
+                        _itemsFoundStatistics = status.Drives.First().ItemsCount;
+                    }
                     UpdateStatistics();
                     // Signals unused only when no caller holds the scanner, so an owner marked in
                     // use is not torn down after the scan.
@@ -243,7 +247,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                             OnUnused();
                         }
                     }
-                    _pingTask = null;
+                    lock (pingLock) _pingTask = null;
                 }, null);
                 Log.Verbose(LogModule.DefragmenterEngine, "StartAnalysis: Defrag started");
             }
