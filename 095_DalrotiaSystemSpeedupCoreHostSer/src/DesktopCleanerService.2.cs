@@ -43,6 +43,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     break;
             }
 
+            if (response.Extensions == null)
+            {
+                response.Response = EResponse.Failed;
+            }
+
             return response;
         }
 
