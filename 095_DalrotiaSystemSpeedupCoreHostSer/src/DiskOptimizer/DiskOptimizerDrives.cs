@@ -31,7 +31,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.DiskOptimizer
                 var searcher = new ManagementObjectSearcher("Select * from Win32_LogicalDiskToPartition");
                 foreach (var queryObj in searcher.Get())
                 {
-                    if (!queryObj["Antecedent"].ToString().Contains(pnpDeviceId))
+                    if (string.IsNullOrEmpty(pnpDeviceId) || !queryObj["Antecedent"].ToString().Contains(pnpDeviceId))
                         continue;
                     var dependent = queryObj["Dependent"].ToString();
                     // Dependent ends with a quoted DeviceID such as ...DeviceID="C:"; taking two
