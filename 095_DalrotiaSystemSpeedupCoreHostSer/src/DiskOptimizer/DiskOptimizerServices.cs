@@ -48,7 +48,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.DiskOptimizer
                     // Enabling always sets the start mode to Automatic, whatever it was before it
                     // was disabled.
                     wmiParams["startmode"] = activated ? "Automatic" : "Disabled";
-                    queryObj.InvokeMethod("ChangeStartMode", wmiParams, null);
+                    var outParams = queryObj.InvokeMethod("ChangeStartMode", wmiParams, null);
+                    if (outParams != null && Convert.ToUInt32(outParams["ReturnValue"]) != 0)
+                    {
+                        Log.Error(LogModule.Core, "Cannot change service start mode, return code: " + outParams["ReturnValue"]);
+                        return false;
+                    }
 
                     var service = new ServiceController(serviceName);
 
