@@ -113,6 +113,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             _task = TaskFactory.Start("StartClean", () =>
             {
+                try
+                {
                 Impersonate.RunImpersonated((uint)args.SessionId, () =>
                 {
                     Dictionary<long, IFSItem> selectedFilesMap = new Dictionary<long, IFSItem>();
@@ -164,7 +166,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     }
                 });
                 _progress = 100;
-                _task = null;
+                }
+                finally
+                {
+                    _task = null;
+                }
             }, null);
             return new DefaultResponse { Response = EResponse.Response_OK };
         }
@@ -200,6 +206,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
                 // Impersonation is needed only when the service runs in a session other than the
                 // caller's.
+                try
+                {
                 if (System.Diagnostics.Process.GetCurrentProcess().SessionId == args.SessionId)
                 {
                     scan();
@@ -209,7 +217,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Impersonate.RunImpersonated((uint)args.SessionId, scan);
                 }
                 _progress = 100;
-                _task = null;
+                }
+                finally
+                {
+                    _task = null;
+                }
             }, null);
             return new DefaultResponse { Response = EResponse.Response_OK };
         }
@@ -309,10 +321,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             if (!reportProgress)
             {
                 // For size 20000 there are 4 whole 4 KB blocks. mid is 4 / 2 * 4096 = 8192,
-                // endSize is 20000 % 4096 = 3616, and end is 20000 - 3616 = 16384.
+                // endSize is 20000 % 4096 = 3616, and end is 20000 - 3616 = 16384. Below 8 KB
+                // mid is 4096, so the sample covers the rest of the file after its first 4 KB.
                 reportProgress = size <= 8 * 1024;
                 long endSize = size % (4 * 1024);
-                int mid = (int)(size / (4 * 1024)) / 2 * _clusterSize;
+                int mid = Math.Max(1, (int)(size / (4 * 1024)) / 2) * _clusterSize;
                 duplicatesWithSameHash = duplicatesWithSameHash.SelectMany(g => FilterByHash(g, mid, 4 * 1024, reportProgress)).ToList();
 
                 if (!reportProgress)
@@ -371,10 +384,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     UpdateScanProgress();
                     return null;
                 }
-                // The stream starts at offset 0 whatever the start argument is, and reading stops
+                // The stream starts at the start offset, and reading stops
                 // after at least size bytes or at end of file.
                 using (FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Read))
                 {
+                    fs.Seek(start, SeekOrigin.Begin);
                     long readBytes = 0;
                     while (readBytes < size)
                     {
@@ -423,10 +437,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         prevHash = (prevHash << 5) + prevHash ^ toHash[toHash.Length - 1];
                         break;
                     case 2:
-                        prevHash = (prevHash << 5) + prevHash ^ toHash[toHash.Length - 2] << 8 + toHash[toHash.Length - 1];
+                        prevHash = (prevHash << 5) + prevHash ^ ((toHash[toHash.Length - 2] << 8) + toHash[toHash.Length - 1]);
                         break;
                     case 3:
-                        prevHash = (prevHash << 5) + prevHash ^ toHash[toHash.Length - 3] << 16 + toHash[toHash.Length - 2] << 8 + toHash[toHash.Length - 1];
+                        prevHash = (prevHash << 5) + prevHash ^ ((toHash[toHash.Length - 3] << 16) + (toHash[toHash.Length - 2] << 8) + toHash[toHash.Length - 1]);
                         break;
                 }
                 return prevHash;
