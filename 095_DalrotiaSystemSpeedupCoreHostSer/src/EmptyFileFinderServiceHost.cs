@@ -215,6 +215,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // until this one begins.
             _task = TaskFactory.Start(nameof(StartScan), () =>
             {
+                try
+                {
 	            _cancelled = false;
                 _progress = 0;
                 _emptyFiles = null;
@@ -256,10 +258,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     });
                 }
                 
+                }
+                finally
+                {
                 // Set even on cancel or load failure; QueryScanResult then tells them apart
                 // through _allLocationsSucceeded and the file list.
                 _progress = 100;
                 _task = null;
+                }
             });
 
             return new DefaultResponse
