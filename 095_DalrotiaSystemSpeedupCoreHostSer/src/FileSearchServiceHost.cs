@@ -344,9 +344,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         public DefaultResponse Load(FileSearchLoadArgs args)
         {
-            // A second Load while one is running is refused with Throttled. _loadTask is cleared
-            // only at the end of the load task body.
-            if (_loadTask != null)
+            // A second Load while one is running is refused with Throttled. A load task that has
+            // ended, also by an exception, no longer counts as running.
+            if (_loadTask != null && !_loadTask.IsCompleted)
             {
                 return new DefaultResponse
                 {
