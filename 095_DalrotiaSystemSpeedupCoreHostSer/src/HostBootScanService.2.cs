@@ -162,13 +162,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services {
                         if (storeExistingItem.IsChanged || storeExistingItem.IsNew) {
                             var newOrChangedItem = _newOrChangedItems.FirstOrDefault(it => it.Key.Equals(storeExistingItem.Key));
                             if (newOrChangedItem == null) {
-                                _newOrChangedItems.Add(storeExistingItem);
+                                _newOrChangedItems.Add(item);
                             }
                             else {
-                                // An item already queued keeps its entry, but takes the id of the
-                                // latest stored copy so that ResetNewOrChangedItems updates the
-                                // right record.
-                                newOrChangedItem.Id = storeExistingItem.Id;
+                                // An item already queued is replaced by the scanned copy that is
+                                // stored in the desktop location, so that ResetNewOrChangedItems
+                                // updates the right record.
+                                _newOrChangedItems[_newOrChangedItems.IndexOf(newOrChangedItem)] = item;
                             }
                         }
                     }
