@@ -100,6 +100,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             _rebuildingResultCache          = false;
             _bootUnoptimizedItemsCount      = 0;
             _canceled                       = false;
+            _readyToCancel.Reset();
 
             // The scanner count is the total to wait for. In PreOptimization mode the boot
             // analysis counts as one more scanner, so GetStatus must count its Finished state too.
@@ -167,7 +168,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			// Cancel queues a cancel task. Start resets the flag.
 			lock (_readyToCancel)
 			{
-				if (_cancelling)
+				if (_cancelling || _state == ScanState.Initial || _state == ScanState.Finished)
 				{
 					return new DefaultResponse();
 				}
