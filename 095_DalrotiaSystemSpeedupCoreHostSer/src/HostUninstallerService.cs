@@ -39,11 +39,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             _applicationsListReady = false;
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
             {
-                _applicationItems = UninstallerBackend.GetApplicationItems(args.RequestedApplicationType, args.UserSecurityId);
-                _applicationsListReady = true;
-                // Never cleared if GetApplicationItems throws, so later queries would keep
-                // answering Busy.
-                _gettingApplicationsListBusy = false;
+                try
+                {
+                    _applicationItems = UninstallerBackend.GetApplicationItems(args.RequestedApplicationType, args.UserSecurityId);
+                    _applicationsListReady = true;
+                }
+                finally
+                {
+                    // Cleared even if GetApplicationItems throws, so later queries are not
+                    // answered Busy.
+                    _gettingApplicationsListBusy = false;
+                }
             });
             return new ApplicationsQueryResponse
             {
