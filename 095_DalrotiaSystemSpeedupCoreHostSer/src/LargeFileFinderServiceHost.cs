@@ -147,14 +147,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 foreach (long fileId in args.SelectedFileIds)
                 {
                     // All sizes are summed before any delete so progress has a fixed denominator
-                    // from the start. An id that appears twice makes Add throw inside the task
-                    // before _task is cleared.
-                    var file = _mfs.Fetch(fileId);
+                    // from the start. An id that appears twice or fetches nothing is skipped.
+                    var file = _mfs?.Fetch(fileId);
+                    if (file == null || largeFiles.ContainsKey(fileId))
+                    {
+                        continue;
+                    }
                     largeFiles.Add(fileId, file);
                     totalFileSize += file.Size;
                 }
 
-                foreach (long fileId in args.SelectedFileIds)   //delete all selected large files
+                foreach (long fileId in largeFiles.Keys)   //delete all selected large files
                 {
                     string fileSystemItemName = "";
                     if (_cancelled)
