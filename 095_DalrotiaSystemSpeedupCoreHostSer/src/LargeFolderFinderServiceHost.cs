@@ -87,6 +87,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // are not one atomic step.
             _task = TaskFactory.Start("StartScan", () =>
             {
+                try
+                {
                 _cancelled = false;
                 _progress = 0;
                 _rootFolders = null;
@@ -110,8 +112,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // 100 is set even when the scan is cancelled or loading fails, and QueryProgress
                 // then reports Cancelled or Finished.
                 _progress = 100;
+                }
+                finally
+                {
                 //delete task when it finished or cancelled
                 _task = null;
+                }
             });
             
 
@@ -561,6 +567,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             
             _task = TaskFactory.Start("StartCompressionForItem", () =>
             {
+                try
+                {
                 _cancelled = false;
                 _progress = 0;
 
@@ -577,7 +585,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 }
                 
                 _progress = 100;
+                }
+                finally
+                {
                 _task = null;
+                }
             });
 
             return new DefaultResponse
