@@ -57,10 +57,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             isBusy = true;
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
             {
-                // If this throws, isBusy is never reset, and every later start and status call
-                // stays refused.
-                networkTraffic = networkBackend.GetNetworkTraffic();
-                isBusy = false;
+                // isBusy is reset even if the collection throws, so a later start is accepted.
+                try
+                {
+                    networkTraffic = networkBackend.GetNetworkTraffic();
+                }
+                finally
+                {
+                    isBusy = false;
+                }
             });
             return new DefaultResponse() { Response = EResponse.PROCESSED };
         }
