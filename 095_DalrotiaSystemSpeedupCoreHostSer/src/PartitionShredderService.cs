@@ -180,7 +180,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			// callback.
 			_shredder.OnAllPhysicalDisks -= ShredderOnDisks;
 			_disks = disks;
-			_status = EResponse.Complete;
+			if (!_shredder.IsBusy())
+			{
+				_status = EResponse.Complete;
+			}
 		}
 	}
 }
