@@ -142,16 +142,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             _querySchemes = TaskFactory.Start("QuerySchemes", () =>
                 {
+                    try
+                    {
                     // The response is published before the wait, so GetQuerySchemesStatus can
                     // return it and signal the event that ends the wait below.
                     _querySchemesResponse = new PowerSchemesListResponse(GetBackend().GetSchemeList()); 
 
                     WaitForDeliveryOrTimeout(_querySchemesResultDelivered);
-
+                    }
+                    finally
+                    {
                     // Clearing the task reference last keeps QuerySchemes answering
                     // OPERATION_INITIATED_ALREADY until the result has been delivered or the wait
                     // has timed out.
                     _querySchemes = null;
+                    }
                 });
 
             return new DefaultResponse { Response = EResponse.OPERATION_INITIATED };
