@@ -8,7 +8,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 	using System;
 	using System.Collections.Generic;
 	using System.Reflection;
-	using System.Threading.Tasks;
+	using Task = System.Threading.Tasks.Task;
 
 	public partial class PrivacyBrowserInfoService : HostBaseService, IPrivacyBrowserInfoGetCallback
 	{
