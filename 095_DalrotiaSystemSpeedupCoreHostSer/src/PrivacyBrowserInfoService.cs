@@ -60,9 +60,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             if (thread != null)
             {
-                if (!thread.Wait(1))
+                try
                 {
-                    return true;
+                    if (!thread.Wait(1))
+                    {
+                        return true;
+                    }
+                }
+                catch (AggregateException e)
+                {
+                    Log.Verbose(LogModule.Host, "GetIsBusy: previous task failed: " + e.InnerException);
                 }
 
                 thread = null;
