@@ -16,6 +16,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 		[Dependency("Privacy")]
 		public ICleanerBackend Cleaner { get { return ScanBackend; } set { ScanBackend = value; } }
 
+		private readonly object exclusionLock = new object();
+
 		public PrivacyScannerService2()
 		{
 			Name = "Privacy";
@@ -84,6 +86,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					Log.Verbose(LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem File: " + item.RuleCategory + " " + item.RuleSubcategory + " " + fileItem.Filename);
 
 					//! Skip item if excluded
+					lock (exclusionLock)
+					{
 					if(ExclusionType != ExclusionType.ET_FILE)
 					{
 						// ExclusionType is one shared property, so a change of item kind swaps it
@@ -96,6 +100,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					{
 						Log.Verbose( LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem File: " + fileItem.Filename + " is excluded" );
 						return;
+					}
 					}
 
 					rowItem[PrivacyCleanerItemsTableColumn.FILENAME] = fileItem.Filename;
@@ -117,6 +122,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					Log.Verbose(LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem Reg: " + item.RuleCategory + " " + item.RuleSubcategory + " " + registryItem.Path + " " + registryItem.Key);
 
 					//! Skip item if excluded
+					lock (exclusionLock)
+					{
 					if(ExclusionType != ExclusionType.ET_REGISTRY)
 					{
 						ExclusionType = ExclusionType.ET_REGISTRY;
@@ -126,6 +133,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					{
 						Log.Verbose( LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem Reg: " + CleanerItemHelper.RootToString(registryItem.Root) + registryItem.Path + " is excluded" );
 						return;
+					}
 					}
 
 					rowItem[PrivacyCleanerItemsTableColumn.FILE_ATTRIBUTES] = registryItem.Attributes;
@@ -148,6 +156,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					//! Skip item if excluded
 					if (databaseItem.RuleSubcategory.Equals("STR_BROWSER_COOKIES", StringComparison.CurrentCultureIgnoreCase))
 					{
+						lock (exclusionLock)
+						{
 						if (ExclusionType != ExclusionType.ET_ENTRY)
 						{
 							ExclusionType = ExclusionType.ET_ENTRY;
@@ -158,6 +168,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 						{
 							Log.Verbose(LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem Privacy: " + databaseItem.Value + " is excluded");
 							return;
+						}
 						}
 					}
 					
@@ -185,17 +196,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 					Log.Error( LogModule.MODULE_PRIVACY_SCANNER, "OnNewItem wrong item type: " + item.RuleCategory + " " + item.RuleSubcategory + " " + item.Content );
 				}
 
-				// OnNewItem may run concurrently, so additions to the shared result list are
-				// serialised on the list itself.
+				// OnNewItem may run concurrently, so additions to the shared result list and
+				// counters are serialised on the list itself.
 				lock (ScanResults)
 				{
 					ScanResults.Add(rowItem);
+
+					UpdateScoreCountersForDetectedItem(item);
+
+					ScanCurrentItemsCount++;
+					ScanCurrentItemsSize += sizeAdd;
 				}
-
-				UpdateScoreCountersForDetectedItem(item);
-
-				ScanCurrentItemsCount++;
-				ScanCurrentItemsSize += sizeAdd;
 			}
 			else
 			{
