@@ -238,6 +238,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             TaskFactory.Start(System.Reflection.MethodBase.GetCurrentMethod().Name,
                 new Action(() =>
                 {
+                    try
+                    {
                     // Enabled is written as DWORD 1 or 0 before the optimizer executable is
                     // started with -client or -stop.
                     RegistryBackend.SetValue(Path.Combine(_rootKey, _rtoBaseKey), "Enabled",
@@ -255,7 +257,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                         "Dalrotia.SystemSpeedup.RealTimeOptimizer.exe");
                     var para = (args.ToggleOn) ? "-client" : "-stop";
                     Impersonate.StartInSession(toStart, para);
-                    _toggleOnOffRunning = false;
+                    }
+                    finally
+                    {
+                        _toggleOnOffRunning = false;
+                    }
                 }), null);
 
             return new DefaultResponse()
