@@ -308,7 +308,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Default = "0"
                 }).Value;
             decimal dblScore = 0;
-            decimal.TryParse(strScore, out dblScore);
+            decimal.TryParse(strScore, NumberStyles.Number, CultureInfo.InvariantCulture, out dblScore);
 
             return dblScore;
         }
