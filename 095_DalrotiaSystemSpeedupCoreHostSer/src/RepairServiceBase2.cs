@@ -206,10 +206,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // 0, because tempScore is then set to zero.
             string score = this.SettingsService.GetValue(new SettingsGetArgs { Section = SettingsSections.Scanner, Key = regKey, Default = "0" }).Value;
             decimal tempScore = 0;
-            // The current culture is used here, while UpdateScore writes in invariant culture. On
-            // cultures with a comma as the decimal mark, a stored fractional score can be read
-            // differently.
-            decimal.TryParse(score, out tempScore);
+            // Invariant culture is used here, matching how UpdateScore writes the score.
+            decimal.TryParse(score, NumberStyles.Number, CultureInfo.InvariantCulture, out tempScore);
             return tempScore;
         }
 
