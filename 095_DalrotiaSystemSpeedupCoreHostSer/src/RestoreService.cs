@@ -254,6 +254,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // file path. RestoreRegistryItems reads it back with StringToRegObject using the same
             // ValueKind.
             var backupFile = isFolder ? BackupItem(args.Item, args.SnapshotId) : RegistryHelper.RegObjectToString(value, valueKind);
+            if (isFolder && backupFile == null)
+            {
+                // The earlier prepared item is dropped too, so the caller's ConfirmItem neither
+                // stores it again nor deletes its backup file.
+                _registryRestoreItem = null;
+                return new DefaultResponse { Response = EResponse.failure };
+            }
 
             // Only the latest prepared item is held. A second AddItem before ConfirmItem replaces
             // the first one, and its backup file stays on disk.
@@ -462,8 +469,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         }
 
         /// <summary>
-        /// Returns null for both a failed query and zero rows. Callers' Count == 0 branches
-        /// therefore never run, and a snapshot with no items counts as a failure.
+        /// Returns null only for a failed query. A snapshot with no items gives an empty result,
+        /// which callers treat as nothing to restore.
         /// </summary>
         private DatabaseBackendExecuteResults GetSnapshotItems(string tableName, string columnName, long snapShotId)
         {
@@ -472,7 +479,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 { columnName, snapShotId.ToString() }
             });
 
-            if (results == null || results.Count == 0)
+            if (results == null)
             {
                 Log.Error(LogModule.Common_Service_HostServices,
                     "Could not find snapshot with id: " + snapShotId.ToString());
@@ -707,7 +714,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 isLocked = BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs {Location = BootStoreLocation.current}).Response == EResponse.success;
             }
             // On a lock timeout nothing is deleted, yet true is still returned.
-            if (timeLeftInMillis <= 0)
+            if (!isLocked)
             {
                 Log.Warning(LogModule.Common_Service_HostServices, "Locking BootStore for deleting BootStoreItem timed out");
             }
@@ -1090,6 +1097,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     {
                         {RegistryRestoreItemsTableColumn.SnapshotId.ToString(), snapshotId.ToString()}
                     });
+            // A snapshot with no items has no rows to delete, which is no failure.
+            if (!success && DatabaseService.SelectCount(restoreType == RestoreType.startup ? "BootRestoreItems" : "RegistryRestoreItems",
+                    new Dictionary<string, string> { { BootRestoreItemsTableColumn.SnapshotId.ToString(), snapshotId.ToString() } }) == 0)
+            {
+                success = true;
+            }
             if (!success)
             {
                 Log.Error(LogModule.Common_Service_HostServices, String.Format("Could not delete restore snapshots data, snapshot id = {0}, type = {1}", snapshotId, restoreType));
@@ -1100,7 +1113,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         /// <summary>
         /// Exports a whole registry key to a numbered .reg file. An empty key gives an empty
-        /// string, and so does a failed export after logging.
+        /// string. A failed export is logged and gives null.
         /// </summary>
         private string BackupItem(RegistryRestoreItem item, long snapshotId)
         {
@@ -1125,7 +1138,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             if (!RegistryBackend.ExportKey(item.Key, backupFileName))
             {
                 Log.Error(LogModule.Common_Service_HostServices, String.Format("Failed to export registry key {0} to file {1}", item.Key, backupFileName));
-                return String.Empty;
+                return null;
             }
             return backupFileName;
         }
