@@ -97,7 +97,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // A missing or unparsable value gives 0, because TryParse leaves ret at 0 when it
             // fails.
             decimal ret = 0;
-            decimal.TryParse(valueRetrieved, out ret);
+            decimal.TryParse(valueRetrieved, NumberStyles.Number, CultureInfo.InvariantCulture, out ret);
             return ret;
         }
 
