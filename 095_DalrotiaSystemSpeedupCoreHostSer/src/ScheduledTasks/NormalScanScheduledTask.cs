@@ -45,12 +45,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
 
             long timestamp;
             DateTime startScan;
-            // Only an earlier stored time wins. It is adopted and nothing is written. A later
-            // stored time is pulled back to the computed one.
+            // Only an earlier stored time that is not yet past wins. It is adopted and nothing is
+            // written. A later or past stored time is replaced by the computed one.
             if (DbAccessHelper.ReadLongValue(dbService, "CleanerStatistics", StatisticsServiceKey.NextScheduledNormalScan, out timestamp))
             {
                 startScan = TimestampHelper.UnixTimestampToDateTime(timestamp).ToLocalTime();
-                if (startScan > NextRunDateTime)
+                if (startScan > NextRunDateTime || startScan < DateTime.Now)
                 {
                     startScan = NextRunDateTime;
                 }
