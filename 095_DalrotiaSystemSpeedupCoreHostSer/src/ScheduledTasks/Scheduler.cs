@@ -76,8 +76,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
             {
                 return DaysOfWeek.Monday;
             }
-            // DayOfWeek counts Sunday as 0, so Sunday gives 2^-1 = 0.5, which casts to 0 and
-            // matches no flag; Tuesday gives 2^1 = 2, Saturday 2^5 = 32.
+            if (dayOfWeek == DayOfWeek.Sunday)
+            {
+                return DaysOfWeek.Sunday;
+            }
+            // DayOfWeek counts Sunday as 0, which is handled above; Tuesday gives 2^1 = 2,
+            // Saturday 2^5 = 32.
             return (DaysOfWeek) Math.Pow(2, (int) dayOfWeek - 1);
         }
 
@@ -145,14 +149,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                     break;
                 case ScheduledTaskType.Weekly:
 
-                    if (IsScheduledDay(task.ScheduledDays))
+                    if (IsScheduledDay(task.ScheduledDays) && DateTime.Today + task.ScheduledTime > DateTime.Now)
                     {
                         task.NextRunDateTime = DateTime.Today + task.ScheduledTime;
                     }
                     else
                     {
-                        // MaxValue parks the task for days it is not scheduled; it is worked out
-                        // again on the next refresh.
+                        // MaxValue parks the task for days it is not scheduled, or once today's
+                        // time has passed; it is worked out again on the next refresh.
                         task.NextRunDateTime = DateTime.MaxValue;
                     }
                     break;
@@ -198,6 +202,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
 
             _isRunning = true;
             _cancellationTokenSource = new CancellationTokenSource();
+            var cancellationToken = _cancellationTokenSource.Token;
             TaskFactory.Start("Scheduler.Enable", () =>
             {
                 _nextOverdueTaskDelay = 0;
@@ -250,7 +255,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                         {
                             var toSleep = nextTaskTime - curTaskTime;
                             Log.Verbose(LogModule.Host, "Scheduler.Enable: Waiting for next task: " + toSleep);
-                            var cancelled = _cancellationTokenSource.Token.WaitHandle.WaitOne(toSleep);
+                            var cancelled = cancellationToken.WaitHandle.WaitOne(toSleep);
                             if (cancelled)
                             {
                                 // Cancelled
@@ -286,9 +291,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks
                             }
                         }
                     }
-                    // This one-second wait also happens after cancellation; the loop only exits
-                    // through the cancellation check during the wait for the next task.
-                    _cancellationTokenSource.Token.WaitHandle.WaitOne(1000); // execute this loop every second
+                    // The loop exits when cancellation is signalled during this wait or during
+                    // the wait for the next task.
+                    if (cancellationToken.WaitHandle.WaitOne(1000)) // execute this loop every second
+                    {
+                        return;
+                    }
                     // Reset so the postpone offsets do not keep growing from one pass to the next.
                     _nextOverdueTaskDelay = 0; // reset overdue postpone counter
 
