@@ -265,7 +265,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             var searcher = new ManagementObjectSearcher(string.Format("Select * From MSStorageDriver_{0}", dataType));
             // Attribute data lives in the root\wmi namespace, not the default namespace.
-            searcher.Scope = new ManagementScope(@"\\root\wmi");
+            searcher.Scope = new ManagementScope(@"root\wmi");
 
             foreach (ManagementObject queryObj in searcher.Get())
             {
