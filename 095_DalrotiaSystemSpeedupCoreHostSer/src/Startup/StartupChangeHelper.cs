@@ -163,11 +163,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Startup
                         task.Stop();
                     }
 
-                    // The task object stays usable after deletion, so its XML, including the
-                    // edited triggers, can still be read below.
-                    this.TaskSchedulerBackend.DeleteTask(item.Path);
+                    // The XML, including the edited triggers, is read from the definition before
+                    // the task is deleted.
+                    item.SystemRestore = task.Definition.XmlText;
 
-                    item.SystemRestore = task.Xml;
+                    this.TaskSchedulerBackend.DeleteTask(item.Path);
 
                     break;
             }
