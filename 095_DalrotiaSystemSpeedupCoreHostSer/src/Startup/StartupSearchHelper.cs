@@ -138,9 +138,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Startup
                     Log.Spam(LogModule.TiSysMon, "Resolve: " + value + " 64bit: " + is64Bit + " expand: " + tuple.Item1 + " mapped: " + mapped + " expanded " + mappedExpanded + " -> " + currentExpanded);
                     value = currentExpanded;
                 }
-                // The remaining variables are expanded with this process's environment, not the
-                // user session's, after the mapped ones have been replaced.
-                return Environment.ExpandEnvironmentVariables(value);
+                // The remaining variables are expanded with the user session's environment, after
+                // the mapped ones have been replaced.
+                return UserModeHelperBackend.ExpandEnvironmentVariables(value);
             }
             catch (Exception ex)
             {
