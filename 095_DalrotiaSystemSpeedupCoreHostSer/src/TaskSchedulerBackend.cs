@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Win32.TaskScheduler;
 using Dalrotia.SystemSpeedup.Core.Host.Interfaces;
 
@@ -13,9 +14,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             using (var service = new TaskService())
             {
-                // The enumerable is returned after its service has been disposed, so enumerating
-                // it later depends on the wrapper allowing use after disposal.
-                return service.AllTasks;
+                // The tasks are collected into a list before the service is disposed, so callers
+                // can enumerate the result later.
+                return service.AllTasks.ToList();
             }
         }
 
