@@ -260,9 +260,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                                     {
                                         if (start != 2) { service_key.SetValue("Start", 2); }
 
-                                        // A missing DelayedAutoStart throws on the int cast. The
-                                        // catch below logs it and moves on to the next entry.
-                                        var delayed_start = (int)service_key.GetValue("DelayedAutoStart");
+                                        // A missing DelayedAutoStart is read as 0, so it gets
+                                        // set to 1 like any other value.
+                                        var delayed_start = (int)service_key.GetValue("DelayedAutoStart", 0);
                                         if (delayed_start != 1) { service_key.SetValue("DelayedAutoStart", 1); }
 
                                         Log.Verbose(LogModule.FileMod, "Check service entries: " + value);
