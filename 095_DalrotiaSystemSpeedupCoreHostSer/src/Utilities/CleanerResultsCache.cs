@@ -103,6 +103,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
                             long tCount, tSize, cCount, cSize;
                             GetScanResultsStatistics(entryDetector, out tCount, out tSize, out cCount, out cSize);
+                            entryDetector.Remove("UserChecked");
 
                             // Pairs with no matching rows, for example because the age filter
                             // removed all of them, get no cache row.
