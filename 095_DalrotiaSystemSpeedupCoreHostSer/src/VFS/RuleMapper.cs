@@ -97,7 +97,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.VFS
          if (ValidValue(mappingRule.NewSubCategory))
             rule.SubCategory = ResolveValue(mappingRule.NewSubCategory, rule);
          if (ValidValue(mappingRule.NewAppTitle))
-            rule.SubCategory = ResolveValue(mappingRule.NewAppTitle, rule);
+            rule.AppTitle = ResolveValue(mappingRule.NewAppTitle, rule);
       }
 
       public void Apply(IRule rule, IMappingRule mappingRule)
