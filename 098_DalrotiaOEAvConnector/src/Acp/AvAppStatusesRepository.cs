@@ -263,7 +263,7 @@ namespace Dalrotia.OE.AvConnector.Acp
                 appStatuses.Add(WrapAvAppStatusInResource(aboutAcp));
             }
 
-            if (this.lastAvEvent != null)
+            if (this.lastAvEvent != null && statusData.Status.Services != null)
             {
                 var appStateAcp = this.CreateAppStateSection(this.lastAvEvent, statusData.Status.Services);
                 appStatuses.Add(WrapAvAppStatusInResource(appStateAcp));
