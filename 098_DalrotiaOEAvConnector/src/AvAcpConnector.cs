@@ -209,9 +209,9 @@ namespace Dalrotia.OE.AvConnector
                                 appStatusUpdated |= ReadLastDeviceStatusFromCache();
                             }
 
-                            // With neither a response nor a cache, the state falls back to what
-                            // the install check reported.
-                            if (!appStatusUpdated)
+                            // With neither a response, a cache nor a known state in memory, the
+                            // state falls back to what the install check reported.
+                            if (!appStatusUpdated && !(statusData != null && DeviceStateInternal is ExtendedStatusData))
                             {
                                 DeviceStateInternal = new StatusData(installExtendedStatusData.Status);
                             }
