@@ -66,9 +66,9 @@ namespace Dalrotia.OE.AvConnector
             serviceEvent.Title = LoadString(resourceReader, serviceEvent.TitleId);
 
             var typeIndex = serviceEvent.TypeId - 1;
-            // TypeId is 1-based; the upper test compares TypeId, not typeIndex, so the last entry
-            // is never used.
-            if (typeIndex >= 0 && serviceEvent.TypeId < typeStrings.Length)
+            // TypeId is 1-based; the upper test compares typeIndex so every entry, including the
+            // last, can be used.
+            if (typeIndex >= 0 && typeIndex < typeStrings.Length)
             {
                 serviceEvent.Type = typeStrings[typeIndex];
             }
@@ -90,7 +90,7 @@ namespace Dalrotia.OE.AvConnector
             serviceEvent.Action = LoadString(resourceReader, serviceEvent.ActionStringId);
 
             var typeIndex = serviceEvent.TypeId - 1;
-            if (typeIndex >= 0 && serviceEvent.TypeId < typeStrings.Length)
+            if (typeIndex >= 0 && typeIndex < typeStrings.Length)
             {
                 serviceEvent.Type = typeStrings[typeIndex];
             }
