@@ -41,8 +41,8 @@ namespace Dalrotia.OE.AvConnector
 
             using (var moduleInstance = AvConnectorNativeFactory<IStringResourceReader>.CreateInstance(path))
             {
-                // Group 1 is the greedy "$#...$" key and group 2 is the text after it.
-                Regex regex = new Regex(@"(\$#.+\$)(.*)");
+                // Group 1 is the "$#...$" key up to its first closing "$" and group 2 is the text after it.
+                Regex regex = new Regex(@"(\$#.+?\$)(.*)");
                 // Probes ids 0 to 9999 one by one; ids without a matching string are skipped.
                 for (int id = 0; id < 10000; id++)
                 {
@@ -71,7 +71,7 @@ namespace Dalrotia.OE.AvConnector
         /// </summary>
         public string Replace(string inputString)
         {
-            var regex = new Regex(@"(\$#.+\$)");
+            var regex = new Regex(@"(\$#.+?\$)");
             var match = regex.Match(inputString);
             if (match.Success)
             {
