@@ -27,6 +27,10 @@ namespace Dalrotia.OE.AvConnector
         private readonly IEventReader eventReader;
         private readonly Queue<WinAvEvent> eventsQueue = new Queue<WinAvEvent>();
         /// <summary>
+        /// New events received while catch-up mode is active; also guards the end of a catch-up read.
+        /// </summary>
+        private readonly List<WinAvEvent> eventsDuringCatchUp = new List<WinAvEvent>();
+        /// <summary>
         /// -1 means not yet loaded from storage; the getter loads it lazily on first use.
         /// </summary>
         private long lastSentEventId = -1;
@@ -108,23 +112,35 @@ namespace Dalrotia.OE.AvConnector
             {
                 eventReader.ReadAsync(LastSentEventId, events =>
                 {
+                    var readAgain = false;
                     try
                     {
-                        if (events.Any())
+                        lock (eventsDuringCatchUp)
                         {
-                            PublishEvents(events);
-                            // Only a non-empty result ends catch-up mode, so an empty read or a
-                            // read timeout keeps new events going through catch-up.
-                            LastProcessedEvent = events.Last();
+                            if (events.Any())
+                            {
+                                PublishEvents(events);
+                                // Only a non-empty result ends catch-up mode, so an empty read or a
+                                // read timeout keeps new events going through catch-up.
+                                LastProcessedEvent = events.Last();
+                                var lastReadId = events.Max(e => e.EventId);
+                                PublishEvents(eventsDuringCatchUp.Where(e => e.EventId > lastReadId).ToList());
+                            }
+                            readAgain = LastProcessedEvent == null && eventsDuringCatchUp.Count > 0;
+                            eventsDuringCatchUp.Clear();
+                            FreeProcessExistingEventsMutex();
                         }
                     }
                     catch (Exception exc)
                     {
+                        // Freed here only on an error: the flag is already freed under the lock,
+                        // and a second free could release a catch-up started since then.
+                        FreeProcessExistingEventsMutex();
                         logger.Value.Error(exc, "An error occured while publishing events.");
                     }
-                    finally
+                    if (readAgain)
                     {
-                        FreeProcessExistingEventsMutex();
+                        PublishExistingEventsAsync();
                     }
                 });
             }
@@ -153,12 +169,16 @@ namespace Dalrotia.OE.AvConnector
 
         private void ProcessNewEvent(WinAvEvent avEvent)
         {
-            // The event just received is not queued here; it is expected to come back from the
-            // catch-up read because its id is above the last sent one.
-            if (LastProcessedEvent == null)
+            // The event just received is not queued here; it is kept aside and is expected to come
+            // back from a catch-up read because its id is above the last sent one.
+            lock (eventsDuringCatchUp)
             {
-                PublishExistingEventsAsync();
-                return;
+                if (LastProcessedEvent == null)
+                {
+                    eventsDuringCatchUp.Add(avEvent);
+                    PublishExistingEventsAsync();
+                    return;
+                }
             }
             PublishEvents(new List<WinAvEvent> { avEvent });
         }
