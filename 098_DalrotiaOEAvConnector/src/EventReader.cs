@@ -70,9 +70,9 @@ namespace Dalrotia.OE.AvConnector
                     return;
                 }
 
-                // On a non-OK status or missing data, the handler has already been cleared and is
-                // not called; only a timeout that fired first has reported anything.
+                // On a non-OK status or missing data, an empty list is reported, as on a timeout.
                 logger.Value.Warn($"Could not read av events. Status code: {response.StatusCode}");
+                callback?.Invoke(new System.Collections.Generic.List<WinAvEvent>());
             });
         }
 

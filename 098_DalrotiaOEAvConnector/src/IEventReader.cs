@@ -9,14 +9,13 @@ namespace Dalrotia.OE.AvConnector
     {
         event EventHandler<EventArgs<WinAvEvent>> EventCreated;
         /// <summary>
-        /// The handler is called at most once; it may not be called at all if the read fails
-        /// without timing out.
+        /// The handler is called once, with an empty list when the read fails or times out.
         /// </summary>
         void ReadAsync(long lastEventId, ReadResultHandler resultHandler);
     }
 
     /// <summary>
-    /// Receives an empty list when the read times out.
+    /// Receives an empty list when the read fails or times out.
     /// </summary>
     public delegate void ReadResultHandler(List<WinAvEvent> events);
 }
