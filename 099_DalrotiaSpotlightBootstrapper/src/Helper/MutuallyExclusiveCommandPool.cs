@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Input;
 
@@ -13,15 +14,21 @@ namespace Dalrotia.Spotlight.Bootstrapper.Helper
     {
         public ICommand CreateCommand(Action execute)
         {
-            return new ExclusiveCommand(_context, execute);
+            var command = new ExclusiveCommand(_context, execute);
+            _commands.Add(command);
+            return command;
         }
 
         public void ReleaseMutuallyExclusiveLock()
         {
             _context.Release();
+            // RelayCommand raises CanExecuteChanged only when asked, so each command of the pool
+            // tells its bound controls to re-query.
+            _commands.ForEach(command => command.RaiseCanExecuteChanged());
         }
 
         private readonly ExclusiveContext _context = new ExclusiveContext();
+        private readonly List<ExclusiveCommand> _commands = new List<ExclusiveCommand>();
 
         private class ExclusiveContext
         {
@@ -54,7 +61,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Helper
             public override bool CanExecute(object parameter)
             {
                 // The UI only re-queries this when CanExecuteChanged is raised, so releasing the
-                // lock alone does not re-enable bound controls.
+                // lock also asks the UI to re-query bound controls.
                 return !_context.IsCaptured && base.CanExecute(parameter);
             }
 
