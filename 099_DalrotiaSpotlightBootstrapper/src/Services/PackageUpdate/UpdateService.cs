@@ -80,6 +80,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.PackageUpdate
             if (!_packagesToUpdate.Any())
             {
                 _logger.Debug("No package to update detected");
+                DetachEngineEvents();
                 OnFinishedChanged(new EngineOperationFinishedEventArgs(EngineOperationResult.Success, false, null));
                 return;
             }
@@ -113,7 +114,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.PackageUpdate
             }
             catch (Exception ex)
             {
-                TrackUpdateEnd(new EngineOperationFinishedEventArgs(EngineOperationResult.Error, false, null));
+                OnUpdateFinished(this, new EngineOperationFinishedEventArgs(EngineOperationResult.Error, false, null));
                 _logger.Error(ex, "Uninstall before new install failed.");
             }
         }
@@ -130,7 +131,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.PackageUpdate
             }
             catch (Exception ex)
             {
-                TrackUpdateEnd(new EngineOperationFinishedEventArgs(EngineOperationResult.Error, false, null));
+                OnUpdateFinished(this, new EngineOperationFinishedEventArgs(EngineOperationResult.Error, false, null));
                 _logger.Error(ex, "Update failed.");
             }
         }
@@ -155,6 +156,8 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.PackageUpdate
         {
             if (e.EngineOperationResult != EngineOperationResult.Success)
             {
+                DetachEngineEvents();
+                TrackUpdateEnd(e);
                 _repairHooks.OnRepairCompleted(e);
                 OnFinishedChanged(e);
                 return;
