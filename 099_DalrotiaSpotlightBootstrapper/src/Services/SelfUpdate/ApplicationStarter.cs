@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Services.SelfUpdate
 {
@@ -82,9 +83,20 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.SelfUpdate
 
         private bool StartApplication(string appName, IEnumerable<string> args)
         {
-            // Arguments are joined with single spaces, so an argument containing spaces is not
+            // Arguments are joined with single spaces; an argument containing spaces or quotes is
             // quoted.
-            return _secureRunnerFactory.Create().Run(new ApplicationContext(appName, string.Join(" ", args.ToArray()).Trim()), null);
+            return _secureRunnerFactory.Create().Run(new ApplicationContext(appName, string.Join(" ", args.Select(QuoteArgument).ToArray()).Trim()), null);
+        }
+
+        private static string QuoteArgument(string arg)
+        {
+            if (string.IsNullOrEmpty(arg) || arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+            {
+                return arg;
+            }
+            var escaped = Regex.Replace(arg, @"(\\*)""", @"$1$1\""");
+            escaped = Regex.Replace(escaped, @"(\\+)$", @"$1$1");
+            return "\"" + escaped + "\"";
         }
 
         private void WaitApplicationReady()
