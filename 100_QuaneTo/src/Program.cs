@@ -101,9 +101,8 @@ namespace QuaneTo
 			if (idx == -1)
 				return "";
 
-			// Returns the raw text after the first space that follows the executable name,
-			// skipping one more character.
-			return commandLine.Substring(idx + 2);
+			// Returns the raw text after the first space that follows the executable name.
+			return commandLine.Substring(idx + 1);
 		}
 	}
 }

@@ -53,8 +53,8 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                 var args = Path.Combine(dir, "Dalrotia.SystemSpeedup.UI.Application.exe.args");
                 for (int i = 0; i < 300 && !File.Exists(args); i++) Thread.Sleep(100);
                 Thread.Sleep(200);
-                // The launcher passes the text after the switch character.
-                Assert.Equal("FileSearch", File.ReadAllText(args).Trim());
+                // The launcher passes its arguments on as given.
+                Assert.Equal("-FileSearch", File.ReadAllText(args).Trim());
             }
             finally { Directory.Delete(dir, true); }
         }
@@ -80,7 +80,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
                     File.WriteAllText(at(running + ".ssn"), "");
                     Run("chattr", "+i " + at(running + ".ssn"));
                     Launch(dir);
-                    Assert.Equal("FileSearch", File.ReadAllText(at(running + ".inf")));
+                    Assert.Equal("-FileSearch", File.ReadAllText(at(running + ".inf")));
                 }
                 for (int i = 0; i < 200 && activated == 0; i++)
                 {
