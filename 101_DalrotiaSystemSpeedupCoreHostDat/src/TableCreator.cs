@@ -225,15 +225,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Database
 
                     var previousVersion = TableHelper.ToInt(rows[0][DbSchemaTableColumn.Version.ToString()]);
                     // Null here means the table is missing or has extra columns, so it falls
-                    // through to the branch below. If it can still migrate, only the version is
-                    // updated.
+                    // through to the branch below, which rebuilds the table.
                     var missingColumns = GetMissingTableColumns(table);
                     if (missingColumns != null && missingColumns.Any() && table.CanMigrate(previousVersion))
                     {
                         // There are missing columns so now we try to add them
                         AddColumnsToTable(table, missingColumns);
                     }
-                    else if (!table.CanMigrate(previousVersion))
+                    else if (missingColumns == null || !table.CanMigrate(previousVersion))
                     {
                         // Rebuilding drops every stored row of this table.
                         RecreateTable(table);
