@@ -47,10 +47,10 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
 
         private EpConfigData GetConfigJson()
         {
-            // Backslashes are doubled before the paths are combined and serialized, so the
-            // serializer escapes them again in the JSON text.
-            var appDataPath = _environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData).Replace("\\", "\\\\");
-            var programFilesPath = _environment.ProgramFilesPath.Replace("\\", "\\\\");
+            // Backslashes are kept as they are when the paths are combined and serialized; the
+            // serializer escapes them in the JSON text.
+            var appDataPath = _environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var programFilesPath = _environment.ProgramFilesPath;
             // Only the 32-bit registry view key gets the WOW6432Node segment on 64-bit systems.
             var wow6432Node = _environment.Is64BitOperatingSystem ? "\\WOW6432Node" : string.Empty;
             _logger.Debug("Adding Spotlight to EPP configuration");
@@ -94,7 +94,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
 
         private bool IsFallbackUpdaterInstalled()
         {
-            // Checks the raw ProgramFilesPath, not the doubled-backslash form used in the config
+            // Checks the raw ProgramFilesPath, the same form used in the config
             // values.
             return _fileSystem.FileExists(Path.Combine(_environment.ProgramFilesPath, "Dalrotia\\Fallback Updater\\Dalrotia.Spotlight.FallbackUpdater.exe"));
         }
