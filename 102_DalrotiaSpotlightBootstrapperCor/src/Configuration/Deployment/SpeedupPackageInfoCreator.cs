@@ -112,7 +112,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
         }
 
         /// <summary>
-        /// Builds one space-joined command line; values are not quoted, so a temp path or value
+        /// Builds one space-joined command line; only the log path is quoted, so any other value
         /// containing spaces splits into separate tokens.
         /// </summary>
         private string GenerateInstallArguments(string fourLetterLanguage, string bundleId, string downloadSource)
@@ -128,7 +128,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
                 // Email
                 "/EMAIL=",
                 // Logfile
-                "/LOG=" + logfile,
+                "/LOG=\"" + logfile + "\"",
                 // Headless installation
                 "/VERYSILENT",
                 "/SUPPRESSMSGBOXES",
