@@ -109,7 +109,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment
             var logFilePath = Path.Combine(Path.GetTempPath(), $"dalrotia_spotlight_setup_{_clock.Now:yyyyMMddHHmmssfff}.log");
             var preferredLanguage = _currentCultureProvider.FourLetterLanguage;
 
-            var install = $"/LOG={logFilePath} " +
+            var install = $"/LOG=\"{logFilePath}\" " +
                           "/SP " +
                           "/VERYSILENT " +
                           "/SUPPRESSMSGBOXES " +
