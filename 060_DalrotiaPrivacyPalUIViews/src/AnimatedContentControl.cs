@@ -855,14 +855,19 @@ namespace Dalrotia.PrivacyPal.UI.Views
         }
 
         /// <summary>
-        /// Only the frame-rate timer is released. The CompositionTarget.Rendering subscription and
-        /// any running explosion DispatcherTimer are left as they are.
+        /// The frame-rate timer is released and the CompositionTarget.Rendering subscription is
+        /// removed. Any running explosion DispatcherTimer is left as it is.
         /// </summary>
         public void Dispose()
         {
             if (_timer != null)
             {
                 _timer.Dispose();
+            }
+            if (_initializedFpsMeasureing)
+            {
+                CompositionTarget.Rendering -= CompositionTarget_Rendering;
+                _initializedFpsMeasureing = false;
             }
         }
     }
