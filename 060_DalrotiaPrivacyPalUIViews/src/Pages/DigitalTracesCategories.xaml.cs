@@ -133,7 +133,7 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages
             // Column 0 takes the rest of this control's width, so 800 wide with the others at 120,
             // 150 and 130 leaves 400.
             CategoriesGridView.Columns[0].Width = ActualWidth - totalWidth;
-            TableHeadersGrid.ColumnDefinitions[0].Width = new GridLength(CategoriesGridView.Columns[0].ActualWidth);
+            TableHeadersGrid.ColumnDefinitions[0].Width = new GridLength(Math.Max(0, ActualWidth - totalWidth));
         }
 
         // scroll to the first item when the list is loaded
