@@ -474,6 +474,9 @@ namespace Dalrotia.Optimizer.UI.Views
 				IntPtr pMemory,
 				uint NumberOfEntries);
 
+			[DllImport("wtsapi32.dll")]
+			private static extern void WTSFreeMemory(IntPtr pMemory);
+
 			private static readonly IntPtr WTS_CURRENT_SERVER = IntPtr.Zero;
 			private const int FALSE = 0;
 			private const int WTS_SESSIONSTATE_LOCK = 0x00000000;
@@ -513,7 +516,7 @@ namespace Dalrotia.Optimizer.UI.Views
 
 				var sessionFlags = tInfoEx.Data.WTSInfoExLevel1.SessionFlags;
 
-				WTSFreeMemoryEx(WTS_TYPE_CLASS.WTSTypeSessionInfoLevel1, tInfo, szOut);
+				WTSFreeMemory(tInfo);
 
 				// On Windows 7 (NT 6.1) the two flag values are read the other way round.
 				if (_is_win7)
