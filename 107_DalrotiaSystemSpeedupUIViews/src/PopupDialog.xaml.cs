@@ -527,6 +527,9 @@ namespace Dalrotia.SystemSpeedup.UI.Views
                 IntPtr pMemory,
                 [MarshalAs(UnmanagedType.U4)] uint NumberOfEntries);
 
+            [DllImport("wtsapi32.dll", EntryPoint = "WTSFreeMemory")]
+            private static extern void WTSFreeMemory(IntPtr pMemory);
+
             #endregion
 
             static SessionInfo()
@@ -566,9 +569,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views
                 int flags = session_info.Data.WTSInfoExLevel1.SessionFlags;
 
                 // The flags are copied out before the buffer is freed.
-                WTSFreeMemoryEx(
-                    WTS_TYPE_CLASS.WTSTypeSessionInfoLevel1,
-                    buffer, byte_count);
+                WTSFreeMemory(buffer);
 
                 // Windows 7 reports the lock flags inverted
                 if (_is_win7) // For Win7
