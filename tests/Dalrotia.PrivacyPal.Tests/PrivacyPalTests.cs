@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Threading;
 using Dalrotia.PrivacyPal.Core.Contracts;
 using Dalrotia.PrivacyPal.Core.Service.FileShredder;
 using Dalrotia.PrivacyPal.Infrastructure.Communication.Pipes;
@@ -31,6 +33,48 @@ namespace Dalrotia.PrivacyPal.Tests
         {
             typeof(DefaultResponse).Assembly.RegisterAdditionalTypes();
             Assert.Null(MessageEnvelope.Deserialize("NoSuchType:{}").Message);
+        }
+
+        private sealed class FailingService
+        {
+            public DefaultResponse Scan(DefaultArgs args) => throw new InvalidOperationException("scan failed");
+        }
+
+        private sealed class TestHostPipe : HostPipeServiceBase
+        {
+            public TestHostPipe() { m_cancellationToken = new CancellationTokenSource(); AccessToken = "t"; }
+            protected override bool ClientIsAllowedToConnect(NamedPipeServerStream serverStream) => true;
+            public bool Receive(DefaultArgs args, NamedPipeServerStream stream) => MessageReceived("1", args.CreateXml(), stream);
+        }
+
+        // Issue 72: a host service that throws on a request stays inside the request's handling, so the host's read loop
+        // goes on serving its clients (the answer itself is not sent here: the stream has no client).
+        [Fact]
+        public void HostPipeKeepsServingWhenARequestThrows()
+        {
+            typeof(DefaultResponse).Assembly.RegisterAdditionalTypes();
+            using (var server = new NamedPipeServerStream("pp-" + Guid.NewGuid().ToString("N"), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            {
+                var host = new TestHostPipe { ParentType = typeof(FailingService), ParentObject = new FailingService() };
+
+                Assert.Null(Record.Exception(() => host.Receive(new DefaultArgs { Method = "Scan", Token = "t" }, server)));
+            }
+        }
+
+        // Issue 72: a host that never greets leaves the client with no pipe, so its next Connect makes a new one.
+        [Fact]
+        public void ConnectWithoutGreetingDropsThePipe()
+        {
+            var name = "pp-" + Guid.NewGuid().ToString("N");
+            using (var server = new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            {
+                var accepted = server.WaitForConnectionAsync();
+                var client = new MessageCoordinator(() => "");
+
+                Assert.Equal(string.Empty, client.Connect(name, 1000));
+                Assert.False(client.HasStream());
+                accepted.Wait(1000);
+            }
         }
 
         // Shredding: every pass of the method overwrites the file's bytes, then the file is removed.
