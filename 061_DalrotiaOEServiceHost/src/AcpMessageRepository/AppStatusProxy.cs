@@ -101,7 +101,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
             ResourceLocation rl = notification?.Payload?.Data?.Attributes;
             // A POST of the antivirus endpoint means the service is back. Stop the availability
             // checks and remember its id so a later DELETE can be matched.
-            if (rl != null && notification.Verb == "POST" && rl.Host == "antivirus" && rl.Path == "/resources")
+            if (rl != null && notification.Verb == "POST" && rl.Host == "antivirus" && rl.Path == this.originalResourceLocation.Path)
             {
                 this.serviceCheckTimer.Stop();
                 this.avResourceId = notification.Payload.Data.Id;
