@@ -105,6 +105,14 @@ namespace Dalrotia.OE.ServiceHost
 
             lock (lockObject)
             {
+                if (appInfoDictionary == null)
+                {
+                    // No caller has read the apps yet, so this read is the first snapshot and
+                    // raises no events.
+                    appInfoDictionary = newAppInfoDictionary;
+                    return;
+                }
+
                 foreach (var newAppInfoEntry in newAppInfoDictionary)
                 {
                     AppInfo oldAppInfo;
