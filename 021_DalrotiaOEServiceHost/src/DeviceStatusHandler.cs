@@ -164,8 +164,11 @@ namespace Dalrotia.OE.ServiceHost
             // Order matters. Statuses are compared with the old checksums before those are
             // overwritten. Swapping the two calls would mark every status as NoChange.
             var deviceStatus = serviceStatusProviderContainer.GetDeviceStatus();
-            deviceStatus.UpdateChangedStatus(CheckSums);
-            UpdateChecksums(deviceStatus);
+            lock (CheckSums)
+            {
+                deviceStatus.UpdateChangedStatus(CheckSums);
+                UpdateChecksums(deviceStatus);
+            }
             return deviceStatus;
         }
 
