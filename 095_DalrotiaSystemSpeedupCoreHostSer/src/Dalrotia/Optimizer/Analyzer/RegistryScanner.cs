@@ -203,9 +203,9 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                         case RegistryCheckCriterion.EmptyValue:
                             if (!RegistryGetStringValue(k, valueName, ref value))
                             {
-                                // A missing or non-string value ends checking of the whole key,
-                                // not only of this value.
-                                return;
+                                // A missing or non-string value is skipped; the remaining values
+                                // of the key are still checked.
+                                continue;
                             }
 
                             if (value.Length == 0)
@@ -217,7 +217,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                         case RegistryCheckCriterion.NotCheckValueLocalFileExists:
                             if (!RegistryGetStringValue(k, valueName, ref value))
                             {
-                                return;
+                                continue;
                             }
 
                             // The value is taken as a path. An existing file and an existing
