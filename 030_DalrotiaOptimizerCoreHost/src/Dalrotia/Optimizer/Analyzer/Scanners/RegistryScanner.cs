@@ -201,10 +201,10 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
 
                         case RegistryCheckCriterion.EmptyValue:
 
-                            // A value that is missing or not a string ends the check of this whole
-                            // key, not just this value name, so the remaining names are skipped.
+                            // A value that is missing or not a string is skipped; the remaining
+                            // value names of this key are still checked.
                             if (!RegistryGetStringValue(key, valueName, ref value))
-                                return;
+                                continue;
 
                             if (value.Length == 0)
                             {
@@ -216,7 +216,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                         case RegistryCheckCriterion.NotCheckValueLocalFileExists:
 
                             if (!RegistryGetStringValue(key, valueName, ref value))
-                                return;
+                                continue;
                             
                             if (!File.Exists(value) && !Directory.Exists(value) )
                             {
