@@ -316,8 +316,7 @@ namespace Dalrotia.Optimizer.Analyzer
         public static List<string> UsersDirs = new List<string>();
 
         /// <summary>
-        /// Empty when the variable is unset, so the Replace in the constructor would then get an
-        /// empty search string.
+        /// Empty when the variable is unset; the constructor then keeps each rule's own path.
         /// </summary>
         private static string CurrentUser
         {
@@ -403,7 +402,7 @@ namespace Dalrotia.Optimizer.Analyzer
             // With UsersDirs filled, every rule then goes through the per-user Replace.
             if ((path.StartsWith(LocalAppDataDir, StringComparison.InvariantCultureIgnoreCase) ||
                  path.StartsWith(AppDataDir, StringComparison.InvariantCultureIgnoreCase)) &&
-                UsersDirs.Count > 0)
+                UsersDirs.Count > 0 && !string.IsNullOrEmpty(CurrentUser))
             {
                 foreach (var userDir in UsersDirs)
                 {
