@@ -310,7 +310,7 @@ namespace Dalrotia.Optimizer.Analyzer
                 // userDir is "C:\Users\b". A path that does not contain that text is added
                 // unchanged once for each user, which gives duplicates. The replacement is
                 // case-sensitive, even though the test above ignores case.
-                if (UsersDirs.Count > 0)
+                if (UsersDirs.Count > 0 && !string.IsNullOrEmpty(CurrentUser))
                     UsersDirs.ForEach(userDir => Paths.Add(path.Replace(CurrentUser, userDir)));
                 else
                     Paths.Add(path);
