@@ -181,6 +181,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
                 catch (Exception e)
                 {
                     Log.Error(LogModule.ServiceStartupControl, "Exception " + e.Message + " while GetRestoreFile @" + fileName + ":\r\n" + fileContent);
+                    throw;
                 }
             }
             else
