@@ -73,11 +73,11 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Common
                 {
                     return (T) l_value;
                 }
-                // A missing key and a stored null are indistinguishable here; both throw for value
-                // types and give default for reference types.
+                // A missing key and a stored null are indistinguishable here; both throw for
+                // non-nullable value types and give default for reference and nullable types.
                 if (l_value == null)
                 {
-                    if (typeof (T).IsValueType)
+                    if (typeof (T).IsValueType && Nullable.GetUnderlyingType(typeof (T)) == null)
                     {
                         throw new KeyNotFoundException(String.Join("\n", String.Join(" ", "Der Wert für den Schlüssel", key), "ist nicht belegt."));
                     }
