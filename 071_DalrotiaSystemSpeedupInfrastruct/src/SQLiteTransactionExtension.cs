@@ -16,11 +16,12 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
       try
       {
         bool lockTaken = false;
+        SQLiteConnection connection = transaction.Connection;
         try
         {
           // The lock is taken on the connection, not the transaction, so the commit is serialised
           // with the commands on that connection.
-          Monitor.Enter(transaction.Connection, ref lockTaken);
+          Monitor.Enter(connection, ref lockTaken);
 
           transaction.Commit();
         }
@@ -28,7 +29,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
         {
           if (lockTaken)
           {
-            Monitor.Exit(transaction.Connection);
+            Monitor.Exit(connection);
           }
         }
       }
