@@ -79,7 +79,17 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                                                                      "synchronous = \"1\";");
                 lock (Connection)
                 {
-                    Connection.Open();
+                    try
+                    {
+                        Connection.Open();
+                    }
+                    catch
+                    {
+                        // A connection that failed to open is dropped, so the next call tries again.
+                        Connection.Dispose();
+                        Connection = null;
+                        throw;
+                    }
                 }
             }
 
