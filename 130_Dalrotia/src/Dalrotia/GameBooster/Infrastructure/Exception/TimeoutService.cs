@@ -56,10 +56,11 @@ namespace Dalrotia.GameBooster.Infrastructure.Exception
                 // The timer is disposed after its single effective tick.
                 cancel.Timer.Dispose();
 
-            }, CancelArgs, period, period);
+            }, CancelArgs, Timeout.Infinite, Timeout.Infinite);
 
             // The tick callback reads the timer from this object.
             CancelArgs.Timer = timer;
+            timer.Change(period, period);
 
             return token.Token;
         }
@@ -78,9 +79,10 @@ namespace Dalrotia.GameBooster.Infrastructure.Exception
                 cancelArgs cancel = e as cancelArgs;
                 handler(cancel.Token, cancel.Timer);
 
-            }, CancelArgs,period, period);
+            }, CancelArgs, Timeout.Infinite, Timeout.Infinite);
 
             CancelArgs.Timer = timer;
+            timer.Change(period, period);
 
             return token.Token;
         }
