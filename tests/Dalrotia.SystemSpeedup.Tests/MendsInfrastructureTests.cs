@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Linq;
+using Dalrotia.Optimizer.Analyzer;
+using Dalrotia.Optimizer.Analyzer.Scanners;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Dalrotia.SystemSpeedup.Tests
+{
+    public class MendsInfrastructureTests : IDisposable
+    {
+        private const string Patch = @"Installer\Patches\MendsInfrastructureTests";
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssm-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose() { try { Registry.ClassesRoot.DeleteSubKeyTree(Patch); } catch (ArgumentException) { } }
+
+        // Rule 111 reads every value of a patch's network source list; a number among them is skipped,
+        // the paths after it are still checked.
+        [Fact]
+        public void Registry_scan_counts_each_missing_source_path_of_a_key_that_also_holds_a_number()
+        {
+            using (var net = Registry.ClassesRoot.CreateSubKey(Patch + @"\SourceList\Net"))
+            {
+                net.SetValue("Type", 1, RegistryValueKind.DWord);
+                net.SetValue("1", Path.Combine(_dir, "a"));
+                net.SetValue("2", Path.Combine(_dir, "b"));
+            }
+            long issues = 0;
+            Assert.True(new RegistryScanner().CalculateJunk(ref issues));
+            Assert.Equal(2u, RegistryDefinitions.Rules.Single(rule => rule.Index == 111).MatchCount);
+        }
+    }
+}
