@@ -15,7 +15,7 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
         #region IIndexed Members
 
         /// <summary>
-        /// Reads through GetValue go through the lock; Remove, ContainsKey, AreEqual, Keys and Data
+        /// Reads through GetValue and Remove go through the lock; ContainsKey, AreEqual, Keys and Data
         /// do not lock.
         /// </summary>
         object IIndexed.this[object property]
@@ -44,11 +44,14 @@ namespace Dalrotia.GameBooster.Infrastructure.Common
         void IIndexedPropertiesTable.Remove(object key)
         {
             var realKey = checkKey(key);
-            if (!m_table.ContainsKey(realKey))
+            lock (m_table)
             {
-                throw new KeyNotFoundException();
+                if (!m_table.ContainsKey(realKey))
+                {
+                    throw new KeyNotFoundException();
+                }
+                m_table.Remove(realKey);
             }
-            m_table.Remove(realKey);
         }
 
         #endregion
