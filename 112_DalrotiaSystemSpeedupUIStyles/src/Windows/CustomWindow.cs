@@ -742,7 +742,7 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Windows
                 { return; }
 
                 if (Mouse.DirectlyOver is FrameworkElement
-                    && TitleBarReplacement == null && ((FrameworkElement)Mouse.DirectlyOver).TemplatedParent == IconReplacement)
+                    && TitleBarReplacement == null && IconReplacement != null && ((FrameworkElement)Mouse.DirectlyOver).TemplatedParent == IconReplacement)
                 {
                     return;
                 }
