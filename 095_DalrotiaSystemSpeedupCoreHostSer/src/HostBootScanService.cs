@@ -402,9 +402,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 var backend = Container.Resolve<IBootScanBackend>();
                 var fileItems = backend.GetFileStartup(sessionId);
 
-                // Totals accumulate with +=. Analyze resets them to zero, but the nested rescan
-                // adds onto the first pass, so the total counts each entry twice when collisions
-                // were found.
+                // Totals accumulate with +=. Analyze resets them to zero, and the total is reset
+                // again before the nested rescan, so each entry is counted once.
                 _totalToOptimizeCount += fileItems.Count;
 
                 // Each backend's entries are counted before the cancellation check. A canceled
@@ -542,6 +541,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // refresh the store. With resolveCollisions = false the nested call skips the
                 // protection and collision steps and returns after setting the safe count, so it
                 // recurses only once.
+                _totalToOptimizeCount = 0;
                 ScanSystemForBootItems(sessionId, forceProtection, false);
             }
 
