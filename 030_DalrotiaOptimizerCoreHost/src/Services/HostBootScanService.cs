@@ -470,8 +470,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
                 var fileItems = scanBackend.GetFileStartup(sessionId);
 
-                // The total count is never reset between the first pass and the rescan, so after a
-                // rescan it holds the items of both passes; it is reset only by Analyze.
+                // The total count is reset by Analyze and again before the rescan, so it holds the
+                // items of one pass.
                 _totalToOptimizeCount += fileItems.Count;
 
                 safeItemCount += fileItems.Count(IsSafeStartupItem);
@@ -589,6 +589,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                     // Fixed collisions change the system, so the entries are scanned once more
                     // without resolving collisions; that pass only stores items and sets the safe
                     // count, so it cannot recurse again.
+                    _totalToOptimizeCount = 0;
                     ScanSystemForBootItems(sessionId, forceProtection, false);
                 }
 
