@@ -123,8 +123,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public DefaultResponse EnableCalculation()
         {
-            // Uses _registry without calling InitBackends, so it relies on an earlier call having
-            // resolved it.
+            // Resolves the backends first, so it does not rely on an earlier call.
+            InitBackends();
             _registry.SetValue(_bootOptimizerRegKey, "CalculateBootTime", 1, RegistryValueKind.DWord);
             if (GlobalDefinitions.SpotlightMode)
                 OptimizerHostTasks.AddMaintenanceLogonTask();
