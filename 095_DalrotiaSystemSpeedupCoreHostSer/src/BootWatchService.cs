@@ -450,10 +450,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         private void MarkAsChanged(BootStoreItem item)
         {
             var args = new BootStoreBeginEndUpdateArgs {Location = BootStoreLocation.Main};
-            BootStoreService.BeginUpdate(args);
-            item.IsChanged = true;
-            BootStoreService.UpdateItem(new BootStoreAddUpdateArgs {Location = BootStoreLocation.Main, Item = item});
-            BootStoreService.EndUpdate(args);
+            if (BootStoreService.BeginUpdate(args).Response != EResponse.OK)
+                return;
+            try
+            {
+                item.IsChanged = true;
+                BootStoreService.UpdateItem(new BootStoreAddUpdateArgs {Location = BootStoreLocation.Main, Item = item});
+            }
+            finally
+            {
+                BootStoreService.EndUpdate(args);
+            }
         }
 
 
