@@ -51,7 +51,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
                 if (quickAction.Id == id)
                 {
                     this._quickActions.Remove(quickAction);
-                    this.OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(OptimizerAction).GetAcpTypeName()));
+                    this.OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(QuickAction).GetAcpTypeName()));
                     // Leaving the loop right after Remove keeps the enumerator from advancing over
                     // a list that has just changed. Only the first entry with the id is removed.
                     break;
@@ -69,7 +69,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
             // only afterwards.
             foreach (var quickAction in this._quickActions)
             {
-                this.OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(OptimizerAction).GetAcpTypeName()));
+                this.OnDeleted(new DeletedEventArgs(quickAction.Id, typeof(QuickAction).GetAcpTypeName()));
             }
             this._quickActions.Clear();
         }
