@@ -194,9 +194,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			if (_storeLocks[args.Location].Wait(0))
 			{
 				Log.Verbose(LogModule.Services, string.Format("BootStore lock success: {0} ({1})", args.Location, args.CommitOnEndUpdate));
-				// This flag is shared by both locations, so the last successful BeginUpdate
-				// decides whether adds on either location are held back until EndUpdate.
-				_commitOnEndUpdate = args.CommitOnEndUpdate;
+				// Each location keeps its own flag, so a batch begun on one location does not
+				// decide whether adds on the other are held back until EndUpdate.
+				_commitOnEndUpdate[args.Location] = args.CommitOnEndUpdate;
 				return new DefaultResponse { Response = EResponse.Success };
 			}
 
@@ -204,19 +204,21 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			return new DefaultResponse { Response = EResponse.Error };
 		}
 
-		private void CommitPendingItems()
+		private void CommitPendingItems(BootStoreLocation location)
 		{
-			// Nothing is written when commit-on-end is off or nothing was queued; queued adds keep
-			// their own location, so EndUpdate on one location also flushes items queued for the
-			// other.
-			if (!_commitOnEndUpdate || !_commitPendingItemsAdd.Any())
+			// Nothing is written when nothing was queued for the location; EndUpdate on one
+			// location writes only the items queued for it.
+			var pending = _commitPendingItemsAdd.Where(it => it.Location == location).ToList();
+			if (!pending.Any())
 				return;
 			Log.Verbose(LogModule.Services, "BootStore unlock committing items");
-			// Pending adds are written in one bulk insert, and the list is cleared even when the
-			// insert reports failure, so failed items are dropped rather than retried.
-			var success = DatabaseService.BulkInsert("BootStoreItems", (from it in _commitPendingItemsAdd select BootItemToDbItem(it.Location, it.Item)).Cast<Dictionary<string, string>>().ToList());
-			_commitPendingItemsAdd.Clear();
+			// Pending adds are written in one bulk insert, and the location's queue is cleared even
+			// when the insert reports failure; EndUpdate then reports Error.
+			var success = DatabaseService.BulkInsert("BootStoreItems", (from it in pending select BootItemToDbItem(it.Location, it.Item)).Cast<Dictionary<string, string>>().ToList());
+			_commitPendingItemsAdd.RemoveAll(it => it.Location == location);
 			Log.Verbose(LogModule.Services, success ? "BootStore unlock committing items success" : "BootStore unlock committing items failure");
+			if (!success)
+				throw new InvalidOperationException("BootStore committing items failed");
 		}
 
 		public DefaultResponse EndUpdate(BootStoreBeginEndUpdateArgs args)
@@ -228,8 +230,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				// SemaphoreFullException, which the catch turns into Error.
 				if (_storeLocks[args.Location].Release() == 0)
 				{
-					CommitPendingItems();
-					_commitOnEndUpdate = false;
+					var commit = _commitOnEndUpdate[args.Location];
+					_commitOnEndUpdate[args.Location] = false;
+					if (commit)
+						CommitPendingItems(args.Location);
 				}
 
 				Log.Verbose(LogModule.Services, "BootStore unlock success: " + args.Location);
@@ -246,7 +250,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 			return new DefaultResponse { Response = EResponse.Error };
 		}
 
-		private bool _commitOnEndUpdate = false;
+		private readonly Dictionary<BootStoreLocation, bool> _commitOnEndUpdate = new Dictionary<BootStoreLocation, bool>
+		{
+			{ BootStoreLocation.Active, false },
+			{ BootStoreLocation.Archived, false }
+		};
 		/// <summary>
 		/// Pending adds live only in memory and are lost if the host stops before EndUpdate.
 		/// </summary>
@@ -261,7 +269,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				// While commit-on-end is set, adds are only queued in memory and report Success
 				// before anything reaches the database; the row gets its Id only when
 				// CommitPendingItems runs.
-				if (_commitOnEndUpdate)
+				if (_commitOnEndUpdate.TryGetValue(args.Location, out var commitOnEndUpdate) && commitOnEndUpdate)
 				{
 					_commitPendingItemsAdd.Add(args);
 
