@@ -252,10 +252,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             if(lastOptimizationIndex >= 0)
             {
-                // Turns the position into a distance from the newest row. Because the index skips
-                // failed rows while result.Count does not, this is exact only when no row was
-                // skipped.
-                lastOptimizationIndex = result.Count - 1 - lastOptimizationIndex;
+                // Turns the position into a distance from the newest row. Both the index and count
+                // skip failed rows.
+                lastOptimizationIndex = count - 1 - lastOptimizationIndex;
             }
 
             Dictionary<DateTime, Tuple<uint, bool>> limitedHistory = new Dictionary<DateTime, Tuple<uint, bool>>();
