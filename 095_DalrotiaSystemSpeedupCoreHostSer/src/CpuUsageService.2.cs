@@ -58,10 +58,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             TaskFactory.Start(MethodInfo.GetCurrentMethod().Name,
                 () =>
                 {
-                    _processList = _backend.GetProcessList(4);
-                    // Cleared only after _processList is assigned, so a caller that sees the flag
-                    // down also sees the new list.
-                    _isBusy = false;
+                    try
+                    {
+                        _processList = _backend.GetProcessList(4);
+                    }
+                    finally
+                    {
+                        // Cleared only after _processList is assigned, so a caller that sees the
+                        // flag down also sees the new list; also cleared if GetProcessList throws.
+                        _isBusy = false;
+                    }
                 });
 
             return new DefaultResponse { Response = EResponse.Ok };
