@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Microsoft.Practices.Unity;
@@ -50,6 +51,24 @@ namespace Dalrotia.SystemSpeedup.Tests
 
             var duplicate = Assert.Single(finder.QueryScanResult().DuplicateFiles);
             Assert.Equal(new[] { copy, copy2 }, duplicate.Files2.Select(f => f.Path).OrderBy(p => p));
+        }
+
+        [Fact] // boot time: turning the calculation on may be the service's first call; it sets CalculateBootTime
+        public void Boot_time_calculation_can_be_enabled_as_the_first_call()
+        {
+            var key = Path.Combine(GlobalDefinitions.RegKey, "BootOptimizer");
+            var registry = _container.Resolve<IRegistryBackend>();
+            var before = registry.GetValue(key, "CalculateBootTime", null);
+            try
+            {
+                Assert.Equal(EResponse.Ok, _container.Resolve<IBootTimeServiceHost>().EnableCalculation().Response);
+                Assert.Equal(1, registry.GetValue(key, "CalculateBootTime", null));
+            }
+            finally
+            {
+                if (before == null) registry.DeleteValue(key, "CalculateBootTime");
+                else registry.SetValue(key, "CalculateBootTime", before, Microsoft.Win32.RegistryValueKind.DWord);
+            }
         }
     }
 }
