@@ -81,8 +81,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             // Assign the result before clearing the busy flag. A status caller that sees not-busy
             // then gets the new figures.
-            this.networkTraffic = this.networkBackend.GetNetworkTraffic();
-            this.isBusy = false;
+            try
+            {
+                this.networkTraffic = this.networkBackend.GetNetworkTraffic();
+            }
+            finally
+            {
+                this.isBusy = false;
+            }
         }
     }
 }
