@@ -50,9 +50,15 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
       TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate
       {
-        networkTraffic  = networkBackend.GetNetworkTraffic();
-        // Stays true if GetNetworkTraffic throws, because this line is then never reached.
-        isBusy          = false;
+        // Cleared even if GetNetworkTraffic throws, so a later start is accepted.
+        try
+        {
+          networkTraffic  = networkBackend.GetNetworkTraffic();
+        }
+        finally
+        {
+          isBusy          = false;
+        }
       });
 
       return new DefaultResponse { Response = EResponse.Success };
