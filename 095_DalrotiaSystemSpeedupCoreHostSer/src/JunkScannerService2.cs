@@ -61,19 +61,19 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 // Lower-cased copy of the name kept for case-insensitive filtering.
                 rowItem[JunkCleanerItemsTableColumn.FILTER_FILENAME]        = fileItem.Filename.ToLower();
 
-                // OnNewItem may run concurrently, so additions to the shared result list are
-                // serialised on the list itself.
+                // OnNewItem may run concurrently, so additions to the shared result list and
+                // counters are serialised on the list itself.
                 lock( ScanResults )
                 {
                     ScanResults.Add(rowItem);
+
+                    UpdateScoreCountersForDetectedItem(item);
+
+                    ScanCurrentItemsCount++;
+                    // The running size counts only recorded items, since excluded ones returned
+                    // earlier.
+                    ScanCurrentItemsSize += fileItem.Size;
                 }
-
-                UpdateScoreCountersForDetectedItem(item);
-
-                ScanCurrentItemsCount++;
-                // The running size counts only recorded items, since excluded ones returned
-                // earlier.
-                ScanCurrentItemsSize += fileItem.Size;
             }
             else
             {
