@@ -79,17 +79,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 				
 				rowItem[RegistryCleanerItemsTableColumn.FILTER_FILENAME]        = location.ToLower();
 				
-                // OnNewItem may run concurrently, so additions to the shared result list are
-                // serialised on the list itself.
+                // OnNewItem may run concurrently, so additions to the shared result list and
+                // counters are serialised on the list itself.
                 lock( ScanResults )
                 {
                     ScanResults.Add(rowItem);
+
+                    UpdateScoreCountersForDetectedItem(item);
+
+                    ScanCurrentItemsCount++;
+                    ScanCurrentItemsSize            += 0L;
                 }
-
-                UpdateScoreCountersForDetectedItem(item);
-
-                ScanCurrentItemsCount++;
-                ScanCurrentItemsSize            += 0L;
             }
             else
             {
