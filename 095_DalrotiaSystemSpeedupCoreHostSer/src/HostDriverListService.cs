@@ -38,12 +38,19 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
 			TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
 			{
-				var driverList = new SystemDrivers();
-				_driverItems = driverList.DriverItems;
-				// Ready is set before busy is cleared, so a poll in between still sees the call as
-				// running instead of as not started.
-				_driverListReady = true;
-				_gettingDriverListBusy = false;
+				try
+				{
+					var driverList = new SystemDrivers();
+					_driverItems = driverList.DriverItems;
+					// Ready is set before busy is cleared, so a poll in between still sees the call as
+					// running instead of as not started.
+					_driverListReady = true;
+				}
+				finally
+				{
+					// Cleared even if reading the drivers throws, so a later query is not refused.
+					_gettingDriverListBusy = false;
+				}
 			});
 
 			return new DriverQueryResponse { Response = EResponse.Ok };
