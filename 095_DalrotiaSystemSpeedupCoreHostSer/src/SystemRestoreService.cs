@@ -150,26 +150,31 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
             {
-                // A Restore that returns false ends here without restarting Windows.
-                if (!(GetBackend().Restore(restorePoint.Sequence)))
+                try
                 {
-                    _restoreResult = new DefaultResponse
+                    // A Restore that returns false ends here without restarting Windows.
+                    if (!(GetBackend().Restore(restorePoint.Sequence)))
                     {
-                        Response = EResponse.Unsupported
-                    };
+                        _restoreResult = new DefaultResponse
+                        {
+                            Response = EResponse.Unsupported
+                        };
 
-                    Log.Error(LogModule.SystemRestore, "Restoring system failed");
-                    _restoringBusy = false;
-                    return;
+                        Log.Error(LogModule.SystemRestore, "Restoring system failed");
+                        return;
+                    }
+
+                    Log.Verbose(LogModule.SystemRestore, "Successfully started restore mechanism");
+                    NotifyFeatureUsed(FeatureUsedFeature.SysRestore);
+                    Log.Verbose(LogModule.SystemRestore, "Restarting to apply restore point...");
+
+                    // The restart result becomes the status that GetRestoreStatus returns.
+                    _restoreResult = UtilsService.RestartWindows();
                 }
-
-                Log.Verbose(LogModule.SystemRestore, "Successfully started restore mechanism");
-                NotifyFeatureUsed(FeatureUsedFeature.SysRestore);
-                Log.Verbose(LogModule.SystemRestore, "Restarting to apply restore point...");
-
-                // The restart result becomes the status that GetRestoreStatus returns.
-                _restoreResult = UtilsService.RestartWindows();
-                _restoringBusy = false;
+                finally
+                {
+                    _restoringBusy = false;
+                }
             });
 
             return new DefaultResponse { Response = EResponse.Success };
@@ -214,11 +219,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, () =>
             {
-                _restorePoints = GetBackend().GetRestorePoints();
-                // Ready is set before busy is cleared, so a poll in between still sees Busy, not a
-                // half-finished state.
-                _restorePointsListReady = true;
-                _gettingRestorePointsBusy = false;
+                try
+                {
+                    _restorePoints = GetBackend().GetRestorePoints();
+                    // Ready is set before busy is cleared, so a poll in between still sees Busy, not a
+                    // half-finished state.
+                    _restorePointsListReady = true;
+                }
+                finally
+                {
+                    _gettingRestorePointsBusy = false;
+                }
             });
 
             return new SystemRestoreResponse() { Response = EResponse.Success }; //Successfully started thread
