@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Dalrotia.SystemSpeedup.Core.Host.Database;
+using Dalrotia.SystemSpeedup.Infrastructure.Database;
+using Microsoft.Practices.Unity;
+using Xunit;
+
+namespace Dalrotia.SystemSpeedup.Tests
+{
+    public class MendsSpeedupDatabaseTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssdb-" + Guid.NewGuid().ToString("N"));
+
+        public MendsSpeedupDatabaseTests() { Directory.CreateDirectory(_dir); }
+
+        public void Dispose() { try { Directory.Delete(_dir, true); } catch (IOException) { } }
+
+        private IDatabaseService Open(UnityContainer container)
+        {
+            var module = container.Resolve<Module>();
+            module.DatabaseName = Path.Combine(_dir, "brain.sqlite");
+            module.Initialize();
+            return container.Resolve<IDatabaseService>();
+        }
+
+        // brain.sqlite of an older version whose UserBenefits table had a column the layout no longer has and lacked
+        // one it has now: the host's start brings the table to the current layout.
+        [Fact]
+        public void OlderTableWithADroppedAndANewColumnGetsTheCurrentLayout()
+        {
+            using (var container = new UnityContainer())
+            {
+                var db = Open(container);
+                db.Drop(UserBenefitsTable.Name);
+                db.Create(UserBenefitsTable.Name, new Dictionary<string, string> { { "Id", "INTEGER PRIMARY KEY" }, { "Type", "INTEGER" }, { "Amount", "INTEGER" }, { "Date", "DATETIME" } });
+                db.Update(DbSchemaTable.Name, new Dictionary<string, string> { { "Version", "0" } }, new Dictionary<string, string> { { "Name", UserBenefitsTable.Name } });
+                db.Dispose();
+            }
+
+            using (var container = new UnityContainer())
+            {
+                var db = Open(container);
+                var columns = db.Pragma($"table_info({UserBenefitsTable.Name})").Select(c => c["name"]).ToList();
+                Assert.Equal(new[] { "Id", "Type", "Value", "Date" }, columns);
+                db.Dispose();
+            }
+        }
+    }
+}
