@@ -114,9 +114,8 @@ namespace Dalrotia.Optimizer.Core.Host.Database
             // Newly found columns are not supported!
             foreach (var dbColumn in result)
             {
-                // Any column in the database that the layout lacks makes the whole result null.
-                // With a migratable version, that null leads MigrateTable to update the recorded
-                // version only.
+                // Any column in the database that the layout lacks makes the whole result null,
+                // and MigrateTable then rebuilds the table.
                 bool columnNotFound = false;
                 foreach (var column in layout)
                 {
@@ -197,7 +196,7 @@ namespace Dalrotia.Optimizer.Core.Host.Database
                 {
                     AddColumnsToTable(table, missingColumns);
                 }
-                else if (!table.CanMigrate(oldVersion))
+                else if (missingColumns == null || !table.CanMigrate(oldVersion))
                 {
                     RecreateTable(table);
                 }
