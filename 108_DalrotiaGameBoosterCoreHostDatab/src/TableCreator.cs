@@ -204,7 +204,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database
                 {
                     AddColumnsToTable(table, missingEntries);
                 }
-                else if (!table.CanMigrate(prePreviousDbSchemaVersion))
+                else if (missingEntries == null || !table.CanMigrate(prePreviousDbSchemaVersion))
                 {
                     RecreateTable(table);
                 }
