@@ -58,7 +58,19 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.Rollback
                         _engine.Finished += onFinished;
                         // Handlers are attached before the background work starts, so early
                         // progress or Finished events are not missed.
-                        _taskRunner.RunOnBackgroundThread(Rollback);
+                        // An engine that throws ends the rollback with that error instead of leaving it running.
+                        _taskRunner.RunOnBackgroundThread(() =>
+                        {
+                            try
+                            {
+                                Rollback();
+                            }
+                            catch (Exception e)
+                            {
+                                RemoveEventHandlers();
+                                o.OnError(e);
+                            }
+                        });
 
                         // Disposing only detaches the handlers. An uninstall already running is
                         // not stopped.
