@@ -52,6 +52,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Services.AvirastMigration
             }
             catch (Exception ex)
             {
+                _uninstallationEngine.Finished -= OnUninstallFinished;
                 _logger.Error(ex, "Uninstallation failed");
                 return EngineOperationResult.Error;
             }
