@@ -239,6 +239,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // assignment are not atomic, so two calls that arrive together can both start.
             _task = TaskFactory.Start("StartScan", () =>
             {
+                try
+                {
                 //reset values
                 _cancelled = false;
                 _progress = 0;
@@ -293,10 +295,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     Impersonate.RunImpersonated(((uint)args.SessionId), ScanMethod);
                 }
 
+                }
+                finally
+                {
                 // Set even when the scan was cancelled or failed, so callers always see the scan
                 // come to an end.
                 _progress = 100;
                 _task = null;
+                }
             }, null);
 
             return new DefaultResponse
