@@ -55,7 +55,7 @@ namespace Dalrotia.SystemSpeedup.Tests
         }
 
         [Fact] // large file finder: a clean whose selection names a file twice ends, and the finder scans again
-        public void Large_file_clean_of_a_doubled_selection_leaves_the_finder_usable()
+        public void Large_file_clean_of_a_doubled_or_stale_selection_leaves_the_finder_usable()
         {
             var tree = Path.Combine(_dir, "tree");
             Directory.CreateDirectory(tree);
@@ -67,7 +67,7 @@ namespace Dalrotia.SystemSpeedup.Tests
             for (var i = 0; i < 600 && finder.QueryProgress().Response != EResponse.Finished; i++) Thread.Sleep(50);
             var id = Assert.Single(finder.QueryScanResult().LargeFiles).Id;
 
-            Assert.Equal(EResponse.Ok, finder.StartClean(new LargeFileFinderStartCleanArgs { SelectedFileIds = new List<long> { id, id } }).Response);
+            Assert.Equal(EResponse.Ok, finder.StartClean(new LargeFileFinderStartCleanArgs { SelectedFileIds = new List<long> { id, id, id + 1000 } }).Response);
             for (var i = 0; i < 200 && finder.QueryProgress().Response != EResponse.Finished; i++) Thread.Sleep(50);
             Assert.Equal(EResponse.Finished, finder.QueryProgress().Response);
             Thread.Sleep(200); // the clean's task clears itself right after its last progress

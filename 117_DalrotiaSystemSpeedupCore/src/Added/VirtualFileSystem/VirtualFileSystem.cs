@@ -343,10 +343,14 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.VirtualFileSystem
             lock (Drives) Drives.Clear();
         }
 
+        /// <summary>The item of that id; null for an id that no loaded drive holds (callers skip it).</summary>
         public IFSItem Fetch(long itemIdWithDriveId)
         {
-            var drive = Drives[(int)GetDriveIdOfItemId(itemIdWithDriveId)];
-            return _itemFactory.Create(drive.Table[(int)(itemIdWithDriveId & 0xFFFFFFFF)], drive);
+            long driveId = GetDriveIdOfItemId(itemIdWithDriveId), itemId = itemIdWithDriveId & 0xFFFFFFFF;
+            if (driveId < 0 || driveId >= Drives.Count || itemId >= Drives[(int)driveId].Table.Count)
+                return null;
+            var drive = Drives[(int)driveId];
+            return _itemFactory.Create(drive.Table[(int)itemId], drive);
         }
 
         private IEnumerable<BasicInfo> All()
