@@ -47,7 +47,7 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.IsType<Views.DialogService>(board.DialogService);
         }
 
-        // Start page: "-FileSearch" (116's menu entry), "FileSearch" (as QuaneTo passes it on) and "-LargeFileFinder" open
+        // Start page: "-FileSearch" (116's menu entry), "FileSearch" (without the switch) and "-LargeFileFinder" open
         // their pages first; an unknown page opens the overview.
         [Fact]
         public void CommandLinePageIsFirstPage()

@@ -62,7 +62,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             }
         }
 
-        /// <summary>The page a start argument names, in the form the shell menu (116) passes it ("-FileSearch") or QuaneTo (100) ("FileSearch").</summary>
+        /// <summary>The page a start argument names, in the form the shell menu (116) and QuaneTo (100) pass it ("-FileSearch") or without the switch ("FileSearch").</summary>
         public static AppStartPage StartPageOf(string param) =>
             System.Enum.TryParse(param?.Trim(), out AppStartPage page) ? page : GlobalFunctions.ParamToAppStartPage(param?.Trim());
 
