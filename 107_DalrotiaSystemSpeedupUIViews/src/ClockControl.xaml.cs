@@ -407,6 +407,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views
                 (bool)args.NewValue)
             {
                 clock.arcOuter.EndAngle = 360;
+                clock.arcOuter.BeginAnimation(Microsoft.Expression.Shapes.Arc.EndAngleProperty, null);
                 clock.txtUnknownValue.Text = "$";
                 clock.txtUnknownValue.Foreground = new BrushConverter().ConvertFromString("#00aaff") as Brush;
                 clock.txtUnknownValue.FontSize = 72;
