@@ -126,7 +126,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views.Pages.Tools.Feature_Views.DuplicateFin
                 }
 
                 var scrollViewer = GetOuterScrollViewer();
-                if (scrollViewer.ContentVerticalOffset != scrollViewer.ScrollableHeight && scrollViewer != null)
+                if (scrollViewer != null && scrollViewer.ContentVerticalOffset != scrollViewer.ScrollableHeight)
                 {
                     scrollViewer.LineDown();
                     return;
@@ -141,7 +141,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views.Pages.Tools.Feature_Views.DuplicateFin
                 }
 
                 var scrollViewer = GetOuterScrollViewer();
-                if (scrollViewer.ContentVerticalOffset != 0)
+                if (scrollViewer != null && scrollViewer.ContentVerticalOffset != 0)
                 {
                     scrollViewer?.LineUp();
                 }
