@@ -64,6 +64,8 @@ namespace Dalrotia.SystemSpeedup.UI.Views
         //Utilising
         private Double _improveStep;
 
+        private int _sweepId;
+
         private static void changedlblNameString(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             // The as-casts assume these callbacks are registered only on PieControl, so obj is
@@ -153,9 +155,10 @@ namespace Dalrotia.SystemSpeedup.UI.Views
             {
                 // The sweep runs on its own thread so the 5 ms sleeps between steps never block
                 // the UI. The array holds the requested end angle first and the current end angle
-                // second, and ChangeValueSlow reads it in that order.
+                // second, and ChangeValueSlow reads it in that order. The third value identifies
+                // the sweep, so an older sweep stops once a newer one has started.
                 Thread updateTest = new Thread(this.ChangeValueSlow);
-                Double[] args = { value, this.arcImproveEndAngle };
+                Double[] args = { value, this.arcImproveEndAngle, Interlocked.Increment(ref this._sweepId) };
                 updateTest.Start(args);
             }
             get
@@ -500,9 +503,11 @@ namespace Dalrotia.SystemSpeedup.UI.Views
                 toValue += step;
                 // This stops the sweep when the application or its dispatcher is gone, for example
                 // during shutdown, instead of posting to nothing.
+                if (args.Length > 2 && args[2] != Thread.VolatileRead(ref this._sweepId)) return;
                 if (! this.UpdateImproveArc(toValue)) return;
             }
 
+            if (args.Length > 2 && args[2] != Thread.VolatileRead(ref this._sweepId)) return;
             this.UpdateImproveArc(fromValue * multi);
         }
 
