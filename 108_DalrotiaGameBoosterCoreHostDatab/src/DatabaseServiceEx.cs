@@ -391,10 +391,15 @@ namespace Dalrotia.GameBooster.Core.Host.Database
             if (String.IsNullOrWhiteSpace(tableName) || !columns.Any())
                 return false;
 
-            string statement = "ALTER TABLE " + tableName + " ADD COLUMN " + SQLHelper.CreateColumnsStatement(columns);
-            // DDL statements report no affected rows, so success here is any non-negative result,
-            // while the DML methods below require more than zero.
-            return Db.Execute(statement, null) >= 0;
+            foreach (var column in columns)
+            {
+                string statement = "ALTER TABLE " + tableName + " ADD COLUMN " + SQLHelper.CreateColumnsStatement(new Dictionary<string, string>() { { column.Key, column.Value } });
+                // DDL statements report no affected rows, so success here is any non-negative result,
+                // while the DML methods below require more than zero.
+                if (Db.Execute(statement, null) < 0)
+                    return false;
+            }
+            return true;
         }
 
         /// <see cref="IDatabaseService.BulkDelete"/>
