@@ -17,6 +17,10 @@ namespace Dalrotia.OE.Communicator.Interface
         {
             Reason = authenticationResult;
         }
+        protected BackendAuthenticationException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+            Reason = (AuthenticationResult)info.GetValue("Reason", typeof(AuthenticationResult));
+        }
         public AuthenticationResult Reason { get; private set; }
 
 
@@ -24,8 +28,7 @@ namespace Dalrotia.OE.Communicator.Interface
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            // Adds Reason to the serialized state, but no deserialization constructor reads it
-            // back, so a deserialized copy loses it.
+            // Adds Reason to the serialized state; the deserialization constructor reads it back.
             info.AddValue("Reason",Reason);
         }
     }
