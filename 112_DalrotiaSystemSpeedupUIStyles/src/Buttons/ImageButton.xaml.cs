@@ -12,11 +12,11 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Buttons
         #region public static readonly DependencyProperty MyPropertyProperty
 
         /// <summary>
-        /// CommandSingle is stored under this property, registered with the name "MyProperty", so
-        /// XAML binding must use that name.
+        /// CommandSingle is stored under this property, registered with the name "CommandSingle", so
+        /// XAML binding uses that name.
         /// </summary>
         public static readonly DependencyProperty MyPropertyProperty 
-            = DependencyProperty.Register("MyProperty", typeof(ICommand), typeof(ImageButton), 
+            = DependencyProperty.Register("CommandSingle", typeof(ICommand), typeof(ImageButton), 
             new PropertyMetadata(null));
         #endregion
 
