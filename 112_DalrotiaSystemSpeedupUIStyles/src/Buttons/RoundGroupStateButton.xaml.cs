@@ -9,10 +9,10 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Buttons
     public partial class RoundGroupStateButton : RadioButton
     {
         /// <summary>
-        /// The default value is null for a CornerRadius value type, and WPF rejects that default
-        /// when the property is registered.
+        /// The default value is an empty CornerRadius: WPF rejects a null default for this value
+        /// type when the property is registered.
         /// </summary>
-        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(RoundGroupStateButton), new PropertyMetadata(null));
+        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(RoundGroupStateButton), new PropertyMetadata(default(CornerRadius)));
 
         public CornerRadius CornerRadius
         {
