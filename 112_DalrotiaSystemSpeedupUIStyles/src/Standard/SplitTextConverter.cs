@@ -83,8 +83,8 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
             var removedText = string.Empty;
 
             // Each pass after the first drops the last word and measures again, until the text
-            // fits the width. removedText keeps only the most recently dropped word, not all of
-            // the dropped words.
+            // fits the width or one word remains. removedText keeps only the most recently dropped
+            // word, not all of the dropped words.
             do
             {
                 if (formattedText != null)
@@ -104,7 +104,7 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
                     new NumberSubstitution(),
                     TextFormattingMode.Display);
             }
-            while (formattedText.Width > parentWidth);
+            while (formattedText.Width > parentWidth && val.IndexOf(' ') >= 0);
 
             // True returns the shortened text that fits. False returns the last word dropped,
             // which is empty if the full text already fitted.
