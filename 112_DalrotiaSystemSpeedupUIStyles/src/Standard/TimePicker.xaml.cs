@@ -33,10 +33,10 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
         public static readonly DependencyProperty MinutesProperty = DependencyProperty.Register("Minutes", typeof(string), typeof(TimePicker), new UIPropertyMetadata("00", OnMinuteChanged));
 
         /// <summary>Private member of TimePicker control</summary>
-        private static bool is24HourFormat;
+        private bool is24HourFormat;
 
         /// <summary>Private member of TimePicker control</summary>
-        private static bool isPM;
+        private bool isPM;
 
         /// <summary>Initializes a new instance of the TimePicker class.</summary>
         public TimePicker()
@@ -44,7 +44,7 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
             this.InitializeComponent();
 
             // A pattern containing "H" marks the culture as 24-hour, and the AM/PM box is hidden.
-            // The flag is static, so the last control constructed sets it for every instance.
+            // Each control sets its own flag from the current culture.
             if (CultureInfo.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("H"))
             {
                 is24HourFormat = true;
@@ -75,7 +75,7 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
                 // --- flag for am/pm
                 if (value == 1)
                 {
-                    // isPM is static and is shared by every TimePicker. Index 1 is the "PM" item
+                    // isPM belongs to this TimePicker. Index 1 is the "PM" item
                     // in the XAML combo box.
                     isPM = true;
                 }
@@ -108,6 +108,10 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
             // Both Index and Value changes come through here, so e.NewValue may be an int rather
             // than a TimeSpan.
             var timePicker = obj as TimePicker;
+            if (!(e.NewValue is TimeSpan))
+            {
+                return;
+            }
             // Writing Hours and Minutes triggers their own change handlers, which write Value
             // back. A settled value stops the loop, because setting an equal value raises no
             // change.
@@ -133,13 +137,13 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
 
             // A failed parse leaves val at 0. That counts as valid midnight in 24-hour mode, but
             // in 12-hour mode it is rejected and the old text is restored.
-            if ((is24HourFormat && val < 24 && val >= 0) || (!is24HourFormat && val < 13 && val > 0))
+            if ((clockPicker.is24HourFormat && val < 24 && val >= 0) || (!clockPicker.is24HourFormat && val < 13 && val > 0))
             {
                 int min;
                 int.TryParse(clockPicker.Minutes, out min);
-                // In PM mode, "12" becomes hour 24. TimeSpan then reads that as one day, so
-                // Value.Hours is 0.
-                int hour = isPM ? val + 12 : val;
+                // In 12-hour mode, "12" maps to hour 0 before the PM offset, so 12 AM is
+                // midnight and 12 PM is noon.
+                int hour = (clockPicker.is24HourFormat ? val : val % 12) + (clockPicker.isPM ? 12 : 0);
                 clockPicker.Value = new TimeSpan(hour, min, 0);
                 // This rewrites the text without leading zeros, so "07" shows as "7".
                 clockPicker.Hours = val.ToString();
@@ -174,10 +178,15 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
                 int hour;
                 int.TryParse(clockPicker.Hours, out hour);
 
-                if (isPM)
+                if (!clockPicker.is24HourFormat)
                 {
-                    // The hour text is taken as shown. In PM, "12" becomes 24 here, the same as in
-                    // the hour handler.
+                    hour %= 12;
+                }
+
+                if (clockPicker.isPM)
+                {
+                    // In 12-hour mode "12" was mapped to 0 above, the same as in the hour
+                    // handler.
                     hour += 12;
                 }
 
