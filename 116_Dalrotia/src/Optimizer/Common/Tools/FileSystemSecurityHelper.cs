@@ -134,23 +134,25 @@ namespace Dalrotia.Optimizer.Common.Tools
 
                 // Zero access is enough for GetFinalPathNameByHandle and works on files the caller
                 // cannot read.
-                var handle = CreateFile((new DirectoryInfo(path)).FullName, NoAccess, FileShare.Write, IntPtr.Zero, FileMode.Open, BackupSemantics, IntPtr.Zero);
-                if (handle.IsInvalid)
-                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                using (var handle = CreateFile((new DirectoryInfo(path)).FullName, NoAccess, FileShare.Write, IntPtr.Zero, FileMode.Open, BackupSemantics, IntPtr.Zero))
+                {
+                    if (handle.IsInvalid)
+                        Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 
-                var builder = new StringBuilder(512);
-                // The buffer holds 512 characters; a longer path returns the required size, which
-                // is not negative, so the buffer keeps whatever it holds and that value is
-                // returned.
-                if (GetFinalPathNameByHandle(handle.DangerousGetHandle(), builder, builder.Capacity, 0) < 0)
-                    Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+                    var builder = new StringBuilder(512);
+                    // The buffer holds 512 characters; a longer path returns the required size, which
+                    // is not negative, so the buffer keeps whatever it holds and that value is
+                    // returned.
+                    if (GetFinalPathNameByHandle(handle.DangerousGetHandle(), builder, builder.Capacity, 0) < 0)
+                        Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
 
-                // Strips the "\\?\" prefix, e.g. "\\?\C:\Data" becomes "C:\Data", so it compares
-                // equal to a plain path.
-                if (builder.Length >= 4 && builder[0] == '\\' && builder[1] == '\\' && builder[2] == '?' && builder[3] == '\\')
-                    return builder.ToString().Substring(4);
+                    // Strips the "\\?\" prefix, e.g. "\\?\C:\Data" becomes "C:\Data", so it compares
+                    // equal to a plain path.
+                    if (builder.Length >= 4 && builder[0] == '\\' && builder[1] == '\\' && builder[2] == '?' && builder[3] == '\\')
+                        return builder.ToString().Substring(4);
 
-                return builder.ToString();
+                    return builder.ToString();
+                }
             }
             catch
             {
