@@ -11,10 +11,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
         Unknown,
         Directory,
         AllFiles,
-        Desktop,
-        // Names the desktop cleaner reads for the file and folder menus (set as AllFiles and Directory).
-        DesktopIcon = AllFiles,
-        FolderIcon = Directory
+        Desktop
     }
 
     /// <summary>

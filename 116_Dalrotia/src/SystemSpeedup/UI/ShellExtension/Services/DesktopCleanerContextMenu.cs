@@ -276,8 +276,8 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension.Services
             // entry added below.
             switch (origin)
             {
-                case ContextMenuServiceOrigin.DesktopIcon:
-                case ContextMenuServiceOrigin.FolderIcon:
+                case ContextMenuServiceOrigin.AllFiles:
+                case ContextMenuServiceOrigin.Directory:
                     CreateFilesFoldersMenu(mnuDesktopCleaner, selectedItems);
                     break;
 
