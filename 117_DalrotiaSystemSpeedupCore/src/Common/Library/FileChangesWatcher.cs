@@ -133,9 +133,12 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                                 .Select(drive => drive.Name)
                                 .ToList();
 
-            // With no drive to watch, the previous watchers stay as they are, stopped.
+            // With no drive to watch, the previous watchers are stopped and dropped.
             if (watchedDrives.Count == 0)
+            {
+                _watchers = new FileSystemWatcher[0];
                 return;
+            }
             
             _watchers = new FileSystemWatcher[watchedDrives.Count];
             for (int i = 0; i < watchedDrives.Count; ++i)
@@ -161,10 +164,13 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
 		private void WatchPath()
 		{
             WatchersEnabled(false);
-            // A missing directory leaves the previous watchers stopped, so Enabled then reads
+            // A missing directory drops the previous watchers, so Enabled then reads
             // false.
             if (!Directory.Exists(Path))
+            {
+                _watchers = new FileSystemWatcher[0];
                 return;
+            }
             
             _watchers = new FileSystemWatcher[1];
             _watchers[0] = new FileSystemWatcher {Path = _path};
