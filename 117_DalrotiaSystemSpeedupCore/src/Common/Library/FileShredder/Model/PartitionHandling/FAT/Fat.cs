@@ -308,15 +308,15 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
         public bool VerifyFAT()
         {
             // Cluster numbering starts at 2.
-            for (uint uClusterIndex = 2; uClusterIndex < m_uClustersTotal; ++uClusterIndex)
+            for (uint uClusterIndex = 2; uClusterIndex < m_uClustersTotal + 2; ++uClusterIndex)
             {
                 uint uFatIndex = item(m_pFAT, uClusterIndex);
 
                 // Entries outside the reserved range must point inside the volume
                 if ((uFatIndex < uLowValue) || (uFatIndex > uHighValue))
                 {
-                    // A next-cluster link past the cluster count is treated as a corrupt table.
-                    if (uFatIndex > m_uClustersTotal)
+                    // A next-cluster link past the highest cluster number is treated as a corrupt table.
+                    if (uFatIndex > m_uClustersTotal + 1)
                     {
                         return false;
                     }
