@@ -8,6 +8,21 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
     public static class FatLoader
     {
         /// <summary>
+        /// The FA t12_ ma x_ cluster
+        /// </summary>
+        private const uint FAT12_MAX_CLUSTERS = 0x0FF0;
+
+        /// <summary>
+        /// The FA t12_ ma x_ error
+        /// </summary>
+        private const uint FAT12_MAX_ERROR = 0x0FF7;
+
+        /// <summary>
+        /// The FA t12_ ma x_ value
+        /// </summary>
+        private const uint FAT12_MAX_VALUE = 0x0FFF;
+
+        /// <summary>
         /// The FA t16_ ma x_ cluster
         /// </summary>
         private const uint FAT16_MAX_CLUSTERS = 0xFFF0;
@@ -119,6 +134,19 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
                 info.uHighValue = FAT16_MAX_VALUE;
                 info.uLowValue = FAT16_MAX_CLUSTERS;
                 info.uErrorValue = FAT16_MAX_ERROR;
+
+                // Fewer than 4085 data clusters marks FAT12, whose 12-bit entries are packed two per
+                // 3 bytes.
+                if (info.m_uClustersTotal < 4085)
+                {
+                    info.item = (buf, index) => index % 2 == 0
+                        ? (uint)System.BitConverter.ToUInt16(buf, (int)(index * 3) / 2) & FAT12_MAX_VALUE
+                        : (uint)System.BitConverter.ToUInt16(buf, (int)(index * 3) / 2) >> 4;
+                    info.uHighValue = FAT12_MAX_VALUE;
+                    info.uLowValue = FAT12_MAX_CLUSTERS;
+                    info.uErrorValue = FAT12_MAX_ERROR;
+                }
+
                 return info;
             }
         }
@@ -135,7 +163,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
                 case "FAT32":
                     return FatLoader.GetInfo_FAT32(buffer);
 
-                // Any format other than "FAT32" is parsed as FAT16, including FAT12.
+                // Any format other than "FAT32" is parsed as FAT16 or FAT12, chosen by cluster count.
                 default: // Includes FAT
                     return FatLoader.GetInfo_FAT(buffer);
             }
