@@ -198,12 +198,12 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
 					if (!Native.DeviceIoControl(data.Volume, FSCTL_MOVE_FILE,
 						mem, (uint) size, IntPtr.Zero, NO_ERROR, ref numBytesReturned, IntPtr.Zero))
 					{
-						// Access denied means the target clusters cannot take the move; the run
-						// start goes back to the caller as RestartLcn and the rest of the run is
-						// skipped, which still counts as success.
+						// Access denied means the target clusters cannot take the move; the
+						// cluster after the run goes back to the caller as RestartLcn and the rest
+						// of the run is skipped, which still counts as success.
 						if (Marshal.GetLastWin32Error() == ERROR_ACCESS_DENIED)
 						{
-							data.RestartLcn = data.VolumeLcn;
+							data.RestartLcn = data.VolumeLcn + data.VolumeFreeClusterCount;
 							break;
 						}
 
@@ -556,7 +556,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
 				var processedClusters = 0L;
 
 				if (
-					!TraverseBitmap(volume, (uint) diskSize/clusterSize, (ref VolumeBitmapBuffer bitmap, uint bitmapLength, long offset, ref long restartOffset) => {
+					!TraverseBitmap(volume, (uint) (diskSize/clusterSize), (ref VolumeBitmapBuffer bitmap, uint bitmapLength, long offset, ref long restartOffset) => {
 
 						processedClusters = 0;
 
