@@ -29,7 +29,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
 				Native.FileShare.Read | Native.FileShare.Write,   // share read and write
 				IntPtr.Zero,                                      //security, standard
 				Native.FileMode.Open,                             // open existing
-				0,                                                // no special flags
+				Native.FileAttributes.BackupSemantics,            // backup semantics, required to open a directory
 				IntPtr.Zero                                       //use for copy from existing handles
 				)
 			)
