@@ -273,11 +273,13 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.FileShredder.Model.Partitio
 
             var bytesReturned = 0u;
 
-            // A failed lock is only logged; the handle is returned unlocked and the caller cannot
-            // tell from the result.
+            // A failed lock is logged; the handle is closed and an invalid handle is returned so
+            // the caller sees the failure.
             if (!Native.DeviceIoControl(handle, FSCTL_LOCK_VOLUME, IntPtr.Zero, 0, IntPtr.Zero, 0, ref bytesReturned, IntPtr.Zero))
             {
                 Log.Error(LogModule.Shredder, string.Format("Failed to lock partition {0}", partition));
+                handle.Close();
+                return new SafeFileHandle(new IntPtr(-1), true);
             }
 
             return handle;
