@@ -758,7 +758,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                     break;
                 }
             }
-            return false;
+            return SetupMutexExists();
         }
     }
 }
