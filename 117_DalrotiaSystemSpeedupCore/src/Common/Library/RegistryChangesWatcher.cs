@@ -69,7 +69,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             // Only a DWORD value of 1 turns this on. The field is set here even though the method
             // then returns false; from then on Enabled reads true with no connector.
             _pretendEnabledRegistryWatcher =
-                (int)Registry.GetValue(GlobalDefinitions.SpeedupRegKey + @"\Scanner", "PretendEnabledRegistryWatcher", 0) == 1;
+                (Registry.GetValue(GlobalDefinitions.SpeedupRegKey + @"\Scanner", "PretendEnabledRegistryWatcher", 0) as int?) == 1;
             if (_pretendEnabledRegistryWatcher)
             {
                 Log.Warning(LogModule.RegCleaner, "Pretend Enabled Registry Watcher");
