@@ -23,6 +23,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
             StageType.Repair,
             StageType.QueryMftEnd,
             StageType.FinishScript,
+            StageType.Finished,
         };
 
         /// <summary>
