@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -50,6 +51,67 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             }
         }
 
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public int StructSize;
+            public IntPtr FilePath;
+            public IntPtr File;
+            public IntPtr KnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public int StructSize;
+            public IntPtr PolicyCallbackData;
+            public IntPtr SipClientData;
+            public int UiChoice;
+            public int RevocationChecks;
+            public int UnionChoice;
+            public IntPtr FileInfo;
+            public int StateAction;
+            public IntPtr StateData;
+            public IntPtr UrlReference;
+            public int ProvFlags;
+            public int UiContext;
+        }
+
+        [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid actionId, ref WinTrustData data);
+
+        /// <summary>
+        /// Checks that the file's contents match the hash in its embedded signature.
+        /// </summary>
+        private static bool IsFileSignatureValid(string fileName)
+        {
+            var fileInfo = new WinTrustFileInfo
+            {
+                StructSize = Marshal.SizeOf(typeof(WinTrustFileInfo)),
+                FilePath = Marshal.StringToHGlobalUni(fileName)
+            };
+            var fileInfoPtr = Marshal.AllocHGlobal(fileInfo.StructSize);
+            try
+            {
+                Marshal.StructureToPtr(fileInfo, fileInfoPtr, false);
+                var data = new WinTrustData
+                {
+                    StructSize = Marshal.SizeOf(typeof(WinTrustData)),
+                    UiChoice = 2, // no UI
+                    RevocationChecks = 0,
+                    UnionChoice = 1, // file
+                    FileInfo = fileInfoPtr,
+                    ProvFlags = 0x200 // hash only; the chain is checked separately
+                };
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(fileInfoPtr);
+                Marshal.FreeHGlobal(fileInfo.FilePath);
+            }
+        }
+
         /// <summary>
         /// Checks that the signing certificate chains up to a trusted root and is valid for code signing.
         /// </summary>
@@ -89,6 +151,7 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
         {
             var cert = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
             if (cert == null) return false;
+            if (!IsFileSignatureValid(GetFullAssemblyFileName(assemblyName))) return false;
             if (!IsCertificateChainValid(cert)) return false;
 
 
