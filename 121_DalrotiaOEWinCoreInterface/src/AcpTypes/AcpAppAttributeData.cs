@@ -47,10 +47,10 @@ namespace Dalrotia.OE.WinCore.Interface.AcpTypes
         [DataContract]
         public enum AcpAppTypeEnum
         {
-            [DataMember(Name = "app")]
+            [EnumMember(Value = "app")]
             App = 0,
 
-            [DataMember(Name = "bundle")]
+            [EnumMember(Value = "bundle")]
             Bundle = 1
         }
 
@@ -61,13 +61,13 @@ namespace Dalrotia.OE.WinCore.Interface.AcpTypes
         [DataContract]
         public enum AcpLicenseTypeEnum
         {
-            [DataMember(Name = "free")]
+            [EnumMember(Value = "free")]
             Free = 0,
 
-            [DataMember(Name = "paid")]
+            [EnumMember(Value = "paid")]
             Paid = 1,
 
-            [DataMember(Name = "eval")]
+            [EnumMember(Value = "eval")]
             Eval = 2
         }
     }
