@@ -40,9 +40,16 @@ namespace Dalrotia.OE.WinCore.Interface
         {
             unchecked
             {
-                // Hashes the list reference, so lists with equal contents can still give different
-                // hashes.
-                return ((Browsers != null ? Browsers.GetHashCode() : 0) * 397);
+                // Hashes the browsers in order, so lists with equal contents give the same hash.
+                int hash = 0;
+                if (Browsers != null)
+                {
+                    foreach (var browser in Browsers)
+                    {
+                        hash = (hash * 397) ^ (browser != null ? browser.GetHashCode() : 0);
+                    }
+                }
+                return hash;
             }
         }
     }
