@@ -77,10 +77,9 @@ namespace Dalrotia.OE.WinCore.Interface
             {
                 var hashCode = (Url != null ? Url.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ (Parameters != null ? Parameters.GetHashCode() : 0);
-                // Hashes list references while Equals compares contents, so equal objects can hash
-                // differently and hash lookups may miss them.
-                hashCode = (hashCode * 397) ^ (PublicKeys != null ? PublicKeys.GetHashCode() : 0);
-                hashCode = (hashCode * 397) ^ (ReturnCodeActions != null ? ReturnCodeActions.GetHashCode() : 0);
+                // Hashes list sizes, which agree whenever Equals finds the contents equal.
+                hashCode = (hashCode * 397) ^ (PublicKeys != null ? PublicKeys.Count : 0);
+                hashCode = (hashCode * 397) ^ (ReturnCodeActions != null ? ReturnCodeActions.Count : 0);
                 return hashCode;
             }
         }
