@@ -12,7 +12,7 @@ namespace Dalrotia.OE.BrowserExtension
     public class BrowserExtensionInfoMatcher : IBrowserExtensionInfoMatcher
     {
         /// <summary>
-        /// This map is not locked, so a manifest update can race with lookups from the repository
+        /// This map is locked, since a manifest update can race with lookups from the repository
         /// events.
         /// </summary>
         private readonly Dictionary<string, string> extensionIdServiceIdMap = new Dictionary<string, string>();
@@ -22,9 +22,12 @@ namespace Dalrotia.OE.BrowserExtension
             string value;
 
             // TryGetValue throws on a null extensionId.
-            if (!extensionIdServiceIdMap.TryGetValue(extensionId, out value))
+            lock (extensionIdServiceIdMap)
             {
-                return null;
+                if (!extensionIdServiceIdMap.TryGetValue(extensionId, out value))
+                {
+                    return null;
+                }
             }
 
             return value;
@@ -33,11 +36,14 @@ namespace Dalrotia.OE.BrowserExtension
         public void UpdateExtensionIdsServiceIdentifierMap(List<ServiceModel> serviceModels)
         {
             // A full rebuild: ids dropped from the manifest stop matching immediately.
-            extensionIdServiceIdMap.Clear();
-
-            foreach (var serviceModel in serviceModels)
+            lock (extensionIdServiceIdMap)
             {
-                AddInstallChecks(serviceModel);
+                extensionIdServiceIdMap.Clear();
+
+                foreach (var serviceModel in serviceModels)
+                {
+                    AddInstallChecks(serviceModel);
+                }
             }
         }
 
