@@ -219,6 +219,10 @@ namespace Dalrotia.OE.BrowserExtension
                         // The live list is handed to listeners, not a copy, so they can see later
                         // edits made under the lock.
                         changedValue = ExtensionsDictionary[currentUserSid][serviceId];
+                        if (changedValue.Count == 0)
+                        {
+                            ExtensionsDictionary[currentUserSid].Remove(serviceId);
+                        }
                     }
                 }
             }
