@@ -384,13 +384,13 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization
                 lock (_statisticsSync)
                 {
                     _cleanerResults[itemContent].ItemsCount++;
-                    // The helper's running total already reached the File bucket through
-                    // OnSpaceFreed, so it is taken back out here before the enumerated size is
-                    // added.
+                    // The helper's measured space already reached the File bucket through
+                    // OnSpaceFreed, so the enumerated size is taken back out here to offset the
+                    // addition below.
                     if (hasToUpdateSize)
                     {
                         // subtract sizes from enumeration since _diskSpaceHelper will do the count
-                        _cleanerResults[itemContent].ItemsSize -= this._diskSpaceHelper.TotalSpaceFreed;
+                        _cleanerResults[itemContent].ItemsSize -= GetItemSize(item);
                     }
                     _cleanerResults[itemContent].ItemsSize += GetItemSize(item);
                 }
