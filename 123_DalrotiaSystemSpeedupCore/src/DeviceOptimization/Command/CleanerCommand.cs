@@ -84,6 +84,8 @@ namespace Dalrotia.SystemSpeedup.Core.DeviceOptimization.Command
 
         }
         while (!this._canceled && status.Response == EResponse.Busy);
+
+        if (this._canceled || status.Response != EResponse.Repair_Idle) throw new Exception("Repair did not complete, response: " + status.Response.ToString());
       }
       catch (Exception ex)
       {
