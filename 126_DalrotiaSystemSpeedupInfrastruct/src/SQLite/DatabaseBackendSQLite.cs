@@ -286,6 +286,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                     {
                         var results = new DatabaseBackendExecuteResults();
 
+                        lock (Connection)
                         using (var reader = command.ExecuteReaderLocked())
                         {
                             if (reader != null)
@@ -360,6 +361,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
             using (new ReadGuard(_connectionLock))
             {
                 CheckConnection();
+                lock (Connection)
                 using (var command = CreatePreparedCommand(query, new List<string>()))
                 using (var transaction = Connection.BeginTransactionLocked())
                 {
