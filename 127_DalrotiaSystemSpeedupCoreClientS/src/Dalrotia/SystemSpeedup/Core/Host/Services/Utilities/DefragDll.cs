@@ -291,6 +291,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
             Log.Spam(LogModule.ServicesContainerDefrag, "GetStatistics ---" + Thread.CurrentThread.ManagedThreadId + "--- ");
             // The fill runs under the shared Context lock so concurrent callers do not interleave
             // writes to the shared buffer.
+            string result = string.Empty;
             Context.Lock(() =>
             {
                 var name = typeof (DefragStatistics).GetEnumName(stat);
@@ -310,11 +311,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     Log.Spam(LogModule.ServicesContainerDefrag, name + ":\t " + _currentStatisticValue.ToString());
                 }
                 catch (Exception ex) { Log.Spam(LogModule.ServicesContainerDefrag, name + ": ------- " + ex.Message); }
+                result = _currentStatisticValue.ToString();
             });
 
-            // This is read after the lock is released, so another caller's fill can change the
-            // buffer before it is read here.
-            return _currentStatisticValue.ToString();
+            // The value was copied from the buffer while the lock was still held.
+            return result;
         }
 
         void OnLog(string message)
