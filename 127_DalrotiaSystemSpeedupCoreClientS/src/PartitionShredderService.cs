@@ -90,8 +90,10 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
             {
                 _queryDisks = true;
 
-                // The poller starts before the request is sent, so its first status may still
-                // belong to an earlier operation.
+                var resp = SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
+
+                // The poller starts after the request is sent, so its first status belongs to
+                // this operation.
                 TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
                 {
                     PartitionShredderResponse status = GetStatus();
@@ -108,7 +110,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
                     // and blocks later pollers.
                     _queryDisks = false;
                 });
-                return SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
+                return resp;
             }
 
             return SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
