@@ -283,7 +283,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
         {
             // Sorting, search and paging fields are copied into a new request; StartIndex and
             // Count come from the parameters, not from args.
-            if (this.QuerySubcategoriesResultRange(new CleanerItemsQuerySubcategoryRangeArgs()
+            while (this.QuerySubcategoriesResultRange(new CleanerItemsQuerySubcategoryRangeArgs()
             {
                 StartIndex = startIndex,
                 Count = count,
@@ -295,10 +295,9 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
                 SearchQuery = args.SearchQuery
             }).Response == EResponse.UiLocked)
             {
-                // While the host reports UiLocked, retry every 50 ms. The retry is recursive with
-                // no limit, so a lock that never clears keeps recursing until the stack overflows.
+                // While the host reports UiLocked, retry every 50 ms. The retry has no limit, so a
+                // lock that never clears keeps this call waiting.
                 System.Threading.Thread.Sleep(50);
-                return this.FetchRange(startIndex, count, args);
             }
             // Uses a shorter wait (10) than the other queries; Data may be empty or null if the
             // poll gives nothing.
