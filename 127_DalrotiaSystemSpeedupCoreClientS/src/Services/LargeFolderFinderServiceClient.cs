@@ -214,6 +214,21 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
 
             foreach (var folder in rootFolder.EnumerateDirectories())
             {
+                // A junction or symbolic link is removed as a link; its target is left untouched.
+                if ((folder.Attributes & FileAttributes.ReparsePoint) != 0)
+                {
+                    try
+                    {
+                        folder.Delete();
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Warning(LogModule.ExceptionHandling, "Couldn't delete folder " + folder.FullName + ": " + ex.GetType().Name + " - " + ex.Message);
+                        allItemsDeleted = false;
+                    }
+                    continue;
+                }
+
                 bool subFolderAllItemsDeleted;
                 long subFolderFileSize = this.RecursivelyDeleteDirectory(folder, out subFolderAllItemsDeleted);
                 deletedSize += subFolderFileSize;
