@@ -64,8 +64,11 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
 
         public ProcInfo GetProcInfo(int pid)
         {
-            _processKnowledge.TryGetValue(pid, out ProcInfo pInfo);
-            return pInfo;
+            lock (_processKnowledge)
+            {
+                _processKnowledge.TryGetValue(pid, out ProcInfo pInfo);
+                return pInfo;
+            }
         }
 
         public void AddProcInfo(ProcInfo procInfo)
@@ -256,7 +259,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                 }
             }
 
-            // Runs outside the lock; GetProcInfo itself does not lock.
+            // Runs outside the lock; GetProcInfo takes the lock itself.
             GetProcInfo(pPid)?.RemoveChildPid(pid);
         }
 
@@ -313,11 +316,19 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                 catch (Exception ex)
                 {
                     Log.Warning(LogModule.ModuleId, ex.Message);
+                    if (placeholderPath == _knowledgeBasePath)
+                    {
+                        LoadDBFromFile(string.Format(placeholderPath, "_Backup{0}"));
+                    }
                 }
             }
             else
             {
                 Log.Spam(LogModule.ModuleId, "Error loading DB: " + path + " does not exist.");
+                if (placeholderPath == _knowledgeBasePath)
+                {
+                    LoadDBFromFile(string.Format(placeholderPath, "_Backup{0}"));
+                }
             }
         }
 
@@ -345,8 +356,8 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                                 File.Delete(pathBackup);
                             }
                             // After the move the main file is gone until the write below; a failed
-                            // write leaves only the backup, which LoadDBFromFile reads only when
-                            // the main file is empty.
+                            // write leaves only the backup, which LoadDBFromFile reads when
+                            // the main file is missing, empty or unreadable.
                             File.Move(path, pathBackup);
 
                             Log.Spam(LogModule.ModuleId, "Database backup created");
@@ -358,7 +369,11 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                     }
                 }
                 // Serialized without _serializerSettings, unlike the reads.
-                var data = JsonConvert.SerializeObject(_savedProcessKnowledge);
+                string data;
+                lock (_savedProcessKnowledge)
+                {
+                    data = JsonConvert.SerializeObject(_savedProcessKnowledge);
+                }
                 File.WriteAllText(path, data);
             }
             catch (Exception e)
@@ -462,9 +477,9 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                 sw.WriteLine(DateTime.Now.ToString());
                 // Pids are removed from this list as they are printed, so each process appears
                 // once even when reached from several roots.
-                var procIdList = _processKnowledge.Keys.ToList();
+                var procIdList = GetRunningPids().ToList();
 
-                foreach (var procInfo in _processKnowledge.Values)
+                foreach (var procInfo in EnumProcInfos())
                 {
                     var tmpInfo = procInfo;
                     if (!procIdList.Contains(tmpInfo.ProcessId)) continue;
@@ -472,9 +487,10 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.DecisionMaker
                     // itself as parent.
                     while (tmpInfo.ParentProcessId != null && tmpInfo.ProcessId != tmpInfo.ParentProcessId.Value)
                     {
-                        // A parent pid missing from the map returns null and the next loop check
-                        // throws, ending the log through the catch.
-                        tmpInfo = GetProcInfo(tmpInfo.ParentProcessId.Value);
+                        // A parent pid missing from the map ends the climb at the current process.
+                        var parentInfo = GetProcInfo(tmpInfo.ParentProcessId.Value);
+                        if (parentInfo == null) break;
+                        tmpInfo = parentInfo;
                     }
                     LogProcess(tmpInfo, procIdList, sw, "");
                 }
