@@ -109,10 +109,9 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
 
                 if (lastIdx >= 0)
                 {
-                    // The interval is measured from the first to the last event, but the first
-                    // slice starts at the carried-over previous event, so fractions can add up to
-                    // more than 1.
-                    var totalTime = events[lastIdx].TimeStamp - events[firstIdx].TimeStamp;
+                    // The interval is measured from the carried-over previous event to the last
+                    // event, matching the slices below, so fractions add up to 1.
+                    var totalTime = events[lastIdx].TimeStamp - _lastEvents[i].TimeStamp;
                     var lastEvent = _lastEvents[i];
 
                     for (var k = firstIdx; k <= lastIdx; k++)
@@ -170,8 +169,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
 
             _currentCpuUsageTotal = 0f;
 
-            // The average over cores is capped at 100, because the per-core fractions can exceed
-            // 1.
+            // The average over cores is capped at 100.
             _currentCpuUsageTotal = Math.Min(100f, _currentCpuUsagePerCore.Sum() / Constants.CpuCoreCount);
         }
 
