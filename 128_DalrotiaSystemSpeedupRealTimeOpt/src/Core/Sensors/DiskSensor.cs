@@ -146,9 +146,9 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                         var evt = eventList[i];
                         var timestampsTicks = evt.TimeStamp.Ticks;
                         var processId = evt.ProcessId;
-                        // The service time is truncated to whole milliseconds before conversion,
-                        // so 2.7 ms counts as 2 ms.
-                        var startTicks = timestampsTicks - (long)evt.DiskServiceTimeMSec * TimeSpan.TicksPerMillisecond;
+                        // The service time is converted to ticks before truncation, so
+                        // sub-millisecond IOs still count.
+                        var startTicks = timestampsTicks - (long)(evt.DiskServiceTimeMSec * TimeSpan.TicksPerMillisecond);
 
                         // Calc period of IO
                         long period;
@@ -156,7 +156,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                         // Clips each IO to the window from the last calculation to now; for
                         // example, with the window starting at 10 000 ticks, an IO from 9 000 to
                         // 12 000 counts 2 000 ticks.
-                        if (startTicks < _lastCalcTimestamp.Ticks)
+                        if (startTicks < _lastCalcTimestamp.Ticks && timestampsTicks > _lastCalcTimestamp.Ticks)
                         {
                             // Started before current period -> count period since last period
                             period = timestampsTicks - _lastCalcTimestamp.Ticks;
