@@ -18,9 +18,9 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Utilities
         public int PriorityClassBase;
         public uint Flags;
         /// <summary>
-        /// Fixed 256-character buffer, so longer names are cut.
+        /// Fixed 260-character buffer, so longer names are cut.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string ExeFilename;
     }
 }
