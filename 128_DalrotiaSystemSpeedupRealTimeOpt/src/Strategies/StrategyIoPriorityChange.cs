@@ -11,7 +11,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Strategies
   {
     /// <summary>
     /// Above 75% disk usage, non-foreground processes are moved to very low I/O priority. Otherwise
-    /// nothing is done and the stored setting stays as it is.
+    /// the stored setting is cleared and default I/O priorities are restored.
     /// </summary>
     protected override bool Execute(IoPriorityChangeTrigger param)
     {
@@ -23,7 +23,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Strategies
       }
       else
       {
-        return false;
+        newPriority = new ProcessIoPriority?();
       }
       ProcessIoPriority? targetPriority = newPriority;
       ProcessIoPriority? previousPriority = ioPriorityOpt;
