@@ -9,8 +9,8 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Strategies
   public class StrategyProcessPriorityChange : StrategyBase<ProcessPriorityChangeTrigger>
   {
     /// <summary>
-    /// Above 75% total CPU, non-foreground processes are set to Idle priority; otherwise nothing is
-    /// done.
+    /// Above 75% total CPU, non-foreground processes are set to Idle priority; otherwise their default
+    /// priority is restored.
     /// </summary>
     protected override bool Execute(ProcessPriorityChangeTrigger param)
     {
@@ -22,7 +22,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Strategies
       }
       else
       {
-        return false;
+        newPriority = new PriorityClass?();
       }
       PriorityClass? targetPriority = newPriority;
       PriorityClass? previousPriority = priorityOpt;
