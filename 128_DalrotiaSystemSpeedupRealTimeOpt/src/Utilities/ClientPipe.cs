@@ -36,8 +36,11 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Utilities
             // Any short read (0 bytes at client disconnect, or a partial int) is dropped, so _pid
             // keeps its previous value. 4 bytes are decoded in machine byte order, e.g. 2A 00 00
             // 00 gives pid 42 on x86.
-            if (_server.Read(numArray, 0, 4) == 4)
+            int bytesRead = _server.Read(numArray, 0, 4);
+            if (bytesRead == 4)
               _pid = BitConverter.ToInt32(numArray, 0);
+            else if (bytesRead == 0)
+              _server.Disconnect();
           }
         }
         catch (Exception ex)
