@@ -190,19 +190,24 @@ namespace ST.Engines.Interop.Patch
             // Wait throws if the token is already cancelled, so no id is set up for a dead token.
             _scanSetupLock.Wait(cancellationToken);
             int scanId;
-            if (!_cancellationIdFromCancellationToken.TryGetValue(cancellationToken, out scanId))
+            try
             {
-                scanId = ++_nextScanId;
-                _cancellationIdFromCancellationToken[cancellationToken] = scanId;
-                // The lambda captures the scan id for this token, so cancelling the token cancels
-                // only scans that used it.
-                CancellationTokenRegistration ctRegistration = cancellationToken.Register(() => Cancel(scanId));
-                _ctRegistrations.Add(ctRegistration);
+                if (!_cancellationIdFromCancellationToken.TryGetValue(cancellationToken, out scanId))
+                {
+                    scanId = ++_nextScanId;
+                    _cancellationIdFromCancellationToken[cancellationToken] = scanId;
+                    // The lambda captures the scan id for this token, so cancelling the token cancels
+                    // only scans that used it.
+                    CancellationTokenRegistration ctRegistration = cancellationToken.Register(() => Cancel(scanId));
+                    _ctRegistrations.Add(ctRegistration);
+                }
             }
-
-            // Not in a finally block: if Register runs the callback inline and Cancel throws, the
-            // semaphore stays held.
-            _scanSetupLock.Release();
+            finally
+            {
+                // In a finally block: if Register runs the callback inline and Cancel throws, the
+                // semaphore is still released.
+                _scanSetupLock.Release();
+            }
 
             return scanId;
         }
