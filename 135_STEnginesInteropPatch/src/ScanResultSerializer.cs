@@ -217,8 +217,8 @@ namespace ST.Engines.Interop.Patch {
                         writer.WriteAttributeString( "RegistryKey", registryFailureReason );
                     }
                 }
-                // Each file test writes the same attribute names. With more than one file test in
-                // this loop, the second File attribute would repeat a name on the same element.
+                // Each file test writes the same attribute names, so only the first file test is
+                // written, and no attribute name repeats on the same element.
                 if ( CollectiveTestResult.TestFailed == reportablePatch.PatchDetectionTestResults.SummaryFileTestsResult ) {
                     foreach ( FileTestResult fileTestResult in reportablePatch.PatchDetectionTestResults.FileTestResults ) {
                         writer.WriteAttributeString( "File", fileTestResult.PatchFilePath );
@@ -229,6 +229,7 @@ namespace ST.Engines.Interop.Patch {
                         }
                         writer.WriteAttributeString( "FiletestMode", XmlConvert.ToString( (uint)fileTestResult.FileTestAction ) );
                         writer.WriteAttributeString( "FileDetection", XmlConvert.ToString( (uint)fileTestResult.PatchFileError ) );
+                        break;
                     }
                 }
                 if ( 0 < reportablePatch.CalvavexPatchRegistryIndicator.Count || 0 < reportablePatch.SystemPatchRegistryIndicator.Count ) {
