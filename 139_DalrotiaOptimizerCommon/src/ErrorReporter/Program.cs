@@ -183,10 +183,11 @@ namespace Dalrotia.Optimizer.Common.ErrorReporter
         {
             try
             {
-                // The DSN must be an absolute URI whose host part ends in the expected domain and
-                // is followed by whitespace or '/'.
+                // The DSN must be an absolute URI whose host part ends in the expected domain.
+                Uri dsnUri;
                 return (Uri.IsWellFormedUriString(_sentryDsn, UriKind.Absolute) &&
-                        Regex.IsMatch(_sentryDsn, @".*sentry.dalrotia.net{1}(\s|\/)"));
+                        Uri.TryCreate(_sentryDsn, UriKind.Absolute, out dsnUri) &&
+                        dsnUri.Host.EndsWith("sentry.dalrotia.net", StringComparison.OrdinalIgnoreCase));
             }
             catch (Exception e)
             {
@@ -197,7 +198,8 @@ namespace Dalrotia.Optimizer.Common.ErrorReporter
 
         private static bool CheckReportsDir()
         {
-            var rootPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dalrotia\");
+            var rootPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dalrotia\"));
+            _reportsDir = System.IO.Path.GetFullPath(_reportsDir);
             // The reports directory must be under CommonApplicationData\Dalrotia\ and contain
             // "Errors" somewhere after the start.
             return _reportsDir.StartsWith(rootPath, StringComparison.InvariantCultureIgnoreCase) && _reportsDir.IndexOf("Errors", StringComparison.InvariantCultureIgnoreCase ) > 0;
