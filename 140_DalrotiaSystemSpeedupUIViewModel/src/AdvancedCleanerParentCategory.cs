@@ -21,6 +21,14 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             // subscribes its current items.
             set
             {
+                if (_items != null)
+                {
+                    _items.CollectionChanged -= Items_CollectionChanged;
+                    foreach (var item in _items)
+                    {
+                        item.PropertyChanged -= Item_PropertyChanged;
+                    }
+                }
                 _items = value;
                 _items.CollectionChanged += Items_CollectionChanged;
                 Items_CollectionChanged(this, null);
@@ -29,10 +37,17 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
         private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Subscribes every current item on each change, so an item that was already present
-            // gets one more handler each time.
+            // Unsubscribes removed items and subscribes every current item exactly once.
+            if (e != null && e.OldItems != null)
+            {
+                foreach (AdvancedCleanerCategory item in e.OldItems)
+                {
+                    item.PropertyChanged -= Item_PropertyChanged;
+                }
+            }
             foreach (var item in _items)
             {
+                item.PropertyChanged -= Item_PropertyChanged;
                 item.PropertyChanged += Item_PropertyChanged;
             }
         }
