@@ -179,6 +179,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 return;
             }
             _cancellationTokenSource = new CancellationTokenSource();
+            var smoothingSource = _cancellationTokenSource;
             TaskFactory.Start("SmoothProgressing", () =>
                 {
                     // Steps one unit every 100 ms until the bar passes the target; from 40 to 45
@@ -187,7 +188,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     {
                         // Returns without clearing the token source; the field is then left for
                         // whoever cancelled it.
-                        var cancelled = _cancellationTokenSource.Token.WaitHandle.WaitOne(100);
+                        var cancelled = smoothingSource.Token.WaitHandle.WaitOne(100);
                         if (cancelled)
                         {
                             return;
@@ -200,8 +201,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                                 Update("Progress");
                             });
                     }
-                    _cancellationTokenSource = null;
-                }, _cancellationTokenSource.Token);
+                    Interlocked.CompareExchange(ref _cancellationTokenSource, null, smoothingSource);
+                }, smoothingSource.Token);
         }
 
         /// <summary>
@@ -280,15 +281,16 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     // This token source is the same field ChangeProgressSmoothly checks, so the
                     // two progress modes never run together.
                     _cancellationTokenSource = new CancellationTokenSource();
+                    var animationSource = _cancellationTokenSource;
                     TaskFactory.Start("AnalyzeAnimation", () =>
                     {
                         while (true)
                         {
                             // 20 ms per step gives one full 0 to 100 sweep in about two seconds.
-                            var cancelled = _cancellationTokenSource.Token.WaitHandle.WaitOne(ProgressDelay);
+                            var cancelled = animationSource.Token.WaitHandle.WaitOne(ProgressDelay);
                             if (cancelled)
                             {
-                                _cancellationTokenSource = null;
+                                Interlocked.CompareExchange(ref _cancellationTokenSource, null, animationSource);
                                 break;
                             }
                             var newValue = Progress + 1;
@@ -303,7 +305,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                                 Progress = newValue;
                             });
                         }
-                    }, _cancellationTokenSource.Token);
+                    }, animationSource.Token);
                 }
                 // Stored after starting or cancelling, so the early return above sees the new
                 // state on the next set.
