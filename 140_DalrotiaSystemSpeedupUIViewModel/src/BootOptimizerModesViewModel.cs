@@ -474,6 +474,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
             //Initialize optimization progress
             Update("OptimizationRunning");
+            ApplyCommand.UpdateCommand();
 
             // The handlers must be attached before Optimize is called, so that no early progress
             // or finish callback is missed.
