@@ -929,18 +929,19 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             // is no longer starting up.
             if (IsStartingUp)
             {
-                _updateStartingUpCancellationTokenSource = new CancellationTokenSource();
+                var cancellationTokenSource = new CancellationTokenSource();
+                _updateStartingUpCancellationTokenSource = cancellationTokenSource;
 
                 Core.Common.Library.TaskFactory.Start("UpdateStartingUpTask", () =>
                 {
                     // This task will wait until the the boot time system reports that it is no longer
                     // starting up and will then update the state of "isStartingUp".
-                    while (!_updateStartingUpCancellationTokenSource.IsCancellationRequested)
+                    while (!cancellationTokenSource.IsCancellationRequested)
                     {
                         // Returns early when Cancel is called, so hiding the view stops the wait
                         // without the full second passing.
-                        _updateStartingUpCancellationTokenSource.Token.WaitHandle.WaitOne(1000);
-                        if (_updateStartingUpCancellationTokenSource.IsCancellationRequested)
+                        cancellationTokenSource.Token.WaitHandle.WaitOne(1000);
+                        if (cancellationTokenSource.IsCancellationRequested)
                         {
                             break;
                         }
@@ -954,7 +955,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     }
 
                     // Clearing the field lets OnHideView skip cancelling after the loop has ended.
-                    _updateStartingUpCancellationTokenSource = null;
+                    Interlocked.CompareExchange(ref _updateStartingUpCancellationTokenSource, null, cancellationTokenSource);
                 });
             }
         }
