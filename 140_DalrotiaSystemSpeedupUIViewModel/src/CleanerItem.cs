@@ -66,9 +66,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 ItemsToRepair = info.ExpertMode ? RepairItemsToRepair.Selected : RepairItemsToRepair.Safe
             };
 
-            RepairService.StartRepair(args);
+            var repairService = RepairService;
+            if (repairService != null)
+            {
+                repairService.StartRepair(args);
 
-            _repairFinishedEvent.WaitOne();
+                _repairFinishedEvent.WaitOne();
+            }
         }
 
         Log.Spam(LogModule.MGui, "Repair Finished " + _scannerItem.Name);
