@@ -502,6 +502,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             LoadingAnimation = true;
             TaskFactory.Start("ApplyDiskProfile", () =>
             {
+                var applied = false;
                 try
                 {
                     // _availableProfiles is null when GetProfiles failed, so this call throws
@@ -532,14 +533,25 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     }
 
                     Log.Verbose(LogModule.MajorPit, "Applying profile " + profile);
-                    DiskOptimizerService.SetActiveProfile(new DiskOptimizerSetProfileArgs
+                    var applyResponse = DiskOptimizerService.SetActiveProfile(new DiskOptimizerSetProfileArgs
                     {
                         Profile = profileData
                     });
+                    if (applyResponse == null || applyResponse.Response != EResponse.Success)
+                    {
+                        return;
+                    }
+
+                    applied = true;
                 }
                 finally
                 {
                     IsBusy = false;
+                    if (!applied)
+                    {
+                        LoadingAnimation = false;
+                        LoadingAnimationCaption = null;
+                    }
                 }
 
                 // This runs after the finally has cleared IsBusy, because LoadProfile refuses to
