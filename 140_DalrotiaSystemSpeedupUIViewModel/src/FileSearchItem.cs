@@ -166,7 +166,13 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
             }
 
             _loading = false;
-            _waitForUpdate?.Set();
+            try
+            {
+                _waitForUpdate?.Set();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         private ManualResetEvent _waitForUpdate = null;
@@ -208,6 +214,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 item.Update(null);
             }
             _stop.Set();
+            _enqueued.Set();
             _loader.Wait(1000);
         }
     }
