@@ -554,8 +554,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                             : Path.Combine(p, n);
                     }).Where(path => !string.IsNullOrWhiteSpace(path));
 
-                    // AppendAllLines adds to an existing file and does not overwrite it.
-                    File.AppendAllLines(SaveFileDialog.FileName, paths);
+                    // WriteAllLines replaces the content of an existing file.
+                    File.WriteAllLines(SaveFileDialog.FileName, paths);
                 }
             }
             catch (Exception ex)
