@@ -104,7 +104,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     // route. Listed types are decoded from disk on every get and are not cached.
                     if (_canUseAsBmpSource.Contains(FileExtension))
                     {
-                        using (FileStream stream = new FileStream(DisplayPath, System.IO.FileMode.Open))
+                        using (FileStream stream = new FileStream(DisplayPath, System.IO.FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             stream.Position = 0;
 
