@@ -129,6 +129,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         {
             // Reset so that a cancel from an earlier run does not block navigation on this run.
             this._canceled = false;
+            this.CancelPossible = true;
+            this.Update("CancelPossible");
+            this.Title = Localization.DuplicateFinderCleaningTitle;
+            this.Update("Title");
             // The progress handler marshals all UI updates onto this dispatcher.
             this._dispatcher = (Dispatcher)this.Container.Resolve<Dispatcher>();
             this.Progress = 0;
@@ -147,12 +151,15 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         {
             this.LargeFileFinderService.OnLargeFileFinderCancelled -= LargeFileFinderService_OnLargeFileFinderCancelled;
 
-            var mainVM = Container.Resolve<object>("LargeFileFinderMainViewModel") as LargeFileFinderMainViewModel;
-            if (mainVM != null)
+            this._dispatcher.Invoke((System.Action)(() =>
             {
-                // true gives the backward (left) slide to the dashboard.
-                mainVM.ExitToDashboard(true);
-            }
+                var mainVM = Container.Resolve<object>("LargeFileFinderMainViewModel") as LargeFileFinderMainViewModel;
+                if (mainVM != null)
+                {
+                    // true gives the backward (left) slide to the dashboard.
+                    mainVM.ExitToDashboard(true);
+                }
+            }));
         }
 
         private void LargeFileFinderService_OnLargeFileFinderProgress(LargeFileFinderProgressResponse response)
