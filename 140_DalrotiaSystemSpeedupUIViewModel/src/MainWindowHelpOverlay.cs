@@ -195,18 +195,17 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                     }
                 }
 
-                // The "NoContent" entry supplies the fallback text. Fallbacks drawn for tips
-                // earlier in the list use whatever message has been read by then, which may still
-                // be empty.
+                // The "NoContent" entry supplies the fallback text. The fallback is drawn after
+                // the last tip, so the message has been read by then if the entry exists.
                 if (help.First["id"] == "NoContent")
                 {
                     noContentMessage = help.First["description"].ToString();
                 }
 
-                // hasAutomationId is never reset between tips. The "NoContent" fallback can only
-                // be drawn while no tip has matched so far. The count check always holds, because
-                // numberOfVisibleElements counts tips, not elements.
-                if (!hasAutomationId && numberOfVisibleElements <= numberOfTips)
+                // hasAutomationId is never reset between tips. The "NoContent" fallback is drawn
+                // once, at the last tip, and only when no tip has matched. numberOfVisibleElements
+                // counts tips, not elements.
+                if (!hasAutomationId && numberOfVisibleElements == numberOfTips)
                 {
                     _helpOverlay.DrawEllipse("NoContent", null, location, noContentMessage, false);
                 }
