@@ -189,6 +189,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 				}
 
 				if (button == MessageBoxButton.OkCancel
+					|| button == MessageBoxButton.OkDontShowAgainCancel
 					|| button == MessageBoxButton.YesNoCancel)
 				{
 					_buttons.Add(new MessageBoxButtonInfo
