@@ -577,9 +577,8 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         /// </summary>
         private bool IsOptimizationRunning()
         {
-            // The first cleaner without a repair service ends the check with false, even if a
-            // later cleaner is still repairing. The result therefore depends on the order of
-            // _cleaners.
+            // Cleaners without a repair service are skipped, so a later cleaner that is still
+            // repairing is found whatever the order of _cleaners.
             foreach (CleanerItem cleaner in _cleaners)
             {
                 IRepairServiceClient service = cleaner.RepairService;
@@ -595,7 +594,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 }
                 else
                 {
-                    return false;
+                    continue;
                 }
             }
 
@@ -623,7 +622,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
                 StartCreateRestorePoint();
             }
 
-            ChangeScannerState(OptimizingState.Optimizing);
+            if (_optimizingState != OptimizingState.Cancelling && _optimizingState != OptimizingState.Canceled)
+            {
+                ChangeScannerState(OptimizingState.Optimizing);
+            }
 
             // Optimizing
             for (int i = 0; i < _cleaners.Count(); ++i)
@@ -684,10 +686,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 
             RepairPostProcessing();
 
-            // When a stop arrived during the run, the state is left at Cancelling here.
-            // WaitForRepairCancellationEnd then moves it to Canceled, so the run never reaches
+            // When a stop arrived during the run, the state is left at Cancelling or Canceled here.
+            // WaitForRepairCancellationEnd moves it to Canceled, so the run never reaches
             // both Finished and Canceled.
-            if (_optimizingState != OptimizingState.Cancelling)
+            if (_optimizingState != OptimizingState.Cancelling && _optimizingState != OptimizingState.Canceled)
             {
                 ChangeScannerState(OptimizingState.Finished);
             }
