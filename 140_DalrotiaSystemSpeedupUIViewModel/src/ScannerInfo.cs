@@ -173,6 +173,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
 			{
 				this._notoptimized = value;
 				this.Update("NotOptimized");
+				this.Update("CheckboxVisible");
 			}
 		}
 
