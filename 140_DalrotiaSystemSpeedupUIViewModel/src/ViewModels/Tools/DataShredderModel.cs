@@ -49,8 +49,11 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 
             _feature = feature;
 
-            // The handlers are attached for each run and detached in OnFinished, so each run has
-            // exactly one set of handlers.
+            // The handlers are detached and attached again for each run and detached in OnFinished,
+            // so each run has exactly one set of handlers.
+            PartitionShredderService.OnStarted -= OnStarted;
+            PartitionShredderService.OnProgress -= OnProgress;
+            PartitionShredderService.OnFinished -= OnFinished;
             PartitionShredderService.OnStarted += OnStarted;
             PartitionShredderService.OnProgress += OnProgress;
             PartitionShredderService.OnFinished += OnFinished;
