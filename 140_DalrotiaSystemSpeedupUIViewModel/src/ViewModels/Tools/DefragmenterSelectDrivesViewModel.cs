@@ -102,10 +102,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.ViewModels.Tools
 
 		private bool GetDriveChecked(UtilsGetDrivesResponseItem item)
 		{
-			// Of the two types the list accepts, only removable media without the compressed flag
+			// Of the two types the list accepts, only normal drives without the compressed flag
 			// start checked. A stored setting then overrides this.
 			return item.Flags != UtilsGetDrivesFlags.UTILS_GET_DRIVES_FLAG_COMPRESSED &&
-					item.Type != UtilsGetDrivesType.UTILS_GET_DRIVES_TYPE_NORMAL;
+					item.Type == UtilsGetDrivesType.UTILS_GET_DRIVES_TYPE_NORMAL;
 		}
 
 		private DateTime GetDriveLastDefragmentation(UtilsGetDrivesResponseItem item, DefragmenterGetStatisticsResponse stats)
