@@ -265,6 +265,11 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
                             .Select(a => a.GetType(msg.Message.GenericType, false))
                             .FirstOrDefault(t2 => t2 != default(Type));
                 }
+                if (t == default(Type))
+                {
+                    Log.Error(LogModule.Communication, "HostPipeService unknown generic type " + msg.Message.GenericType + " " + PipeName);
+                    return SendResponse(id, new DefaultResponse { Response = EResponse.Fail }.CreateXml(), stream);
+                }
                 parentMethod = parentMethod.MakeGenericMethod(t);
             }
 
