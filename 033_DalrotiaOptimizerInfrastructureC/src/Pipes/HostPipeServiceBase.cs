@@ -329,6 +329,14 @@ namespace Dalrotia.Optimizer.Infrastructure.Communication.Pipes
                     var assemblies = AppDomain.CurrentDomain.GetAssemblies();
                     gt = assemblies.Select(a => a.GetType(msg.Message.GenericType, false)).FirstOrDefault(t => t != null);
                 }
+                if (gt == null)
+                {
+                    Log.Error(LogModule.dpInfra, "HostPipeService unknown generic type " + msg.Message.GenericType + " " + PipeName);
+                    return SendResponse(id, new DefaultResponse()
+                    {
+                        Response = EResponse.Unknown
+                    }.CreateXml(), stream);
+                }
                 method = method.MakeGenericMethod(gt);
             }
 
