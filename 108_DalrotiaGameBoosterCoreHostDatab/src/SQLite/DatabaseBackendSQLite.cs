@@ -133,8 +133,8 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
         {
             if (Connect())
             {
-                // Interlocked returns the new value, so assigning it back keeps the same count.
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                // Interlocked updates the counter in place, so no assignment is needed.
+                Interlocked.Increment(ref _activeQueries);
 
                 try
                 {
@@ -163,7 +163,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                                                 // current culture via DateTime.ToString.
                                                 if (reader.GetFieldType(index) == typeof(DateTime))
                                                 {
-                                                    tmp.Add(reader.GetName(index), reader.GetString(index));
+                                                    tmp.Add(reader.GetName(index), reader.IsDBNull(index) ? String.Empty : reader.GetString(index));
 								                }
                                                 else
                                                 {
@@ -192,7 +192,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
 
@@ -209,7 +209,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
         {
             if (Connect())
             {
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                Interlocked.Increment(ref _activeQueries);
 
                 try
                 {
@@ -227,7 +227,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
 
@@ -243,7 +243,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
         {
             if (Connect())
             {
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                Interlocked.Increment(ref _activeQueries);
 
                 try
                 {
@@ -294,7 +294,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
 
