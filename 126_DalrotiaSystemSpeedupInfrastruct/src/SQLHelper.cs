@@ -267,13 +267,13 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
         public static List<List<string>> ExtractBulkValues(List<Dictionary<string, string>> data1,
             List<Dictionary<string, string>> data2)
         {
-            // Values from data2 are appended in full, raw "?" entries included, after the filtered
+            // Values from data2 are appended, raw "?" entries excluded, after the filtered
             // values of data1.
             var bulkList = ExtractBulkValues(data1);
             var index1 = 0;
             foreach (var list in bulkList)
             {
-                foreach (var item in data2[index1])
+                foreach (var item in data2[index1].Where(item => !item.Value.StartsWith(CustomSqlTag)))
                 {
                     list.Add(item.Value);
                 }
