@@ -144,6 +144,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                         {
                             DatabaseBackendExecuteResults results = new DatabaseBackendExecuteResults();
 
+                            lock (Connection)
                             using (var reader = command.ExecuteReaderLocked())
                             {    
                                 if (reader != null)
@@ -249,6 +250,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                 {
                     // The command is built with no parameters; each row's values are bound just
                     // before it runs.
+                    lock (Connection)
                     using (System.Data.SQLite.SQLiteCommand command = CreatePreparedCommand(query, new List<string>()))
                     {
                         using (System.Data.SQLite.SQLiteTransaction stl = Connection.BeginTransactionLocked())
