@@ -189,7 +189,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
             if (Connect())
             {
                 // Interlocked keeps concurrent callers from losing an update to the counter.
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                Interlocked.Increment(ref _activeQueries);
 
                 try
                 {
@@ -199,6 +199,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                         {
                             var results = new DatabaseBackendExecuteResults();
 
+                            lock (Connection)
                             using (var reader = command.ExecuteReaderLocked())
                             {
                                 // Check is exsists, return emtpy list if no results
@@ -245,7 +246,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
             // Reached only when Connect fails, meaning no path has been set or the file could not
@@ -264,7 +265,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
         {
             if (Connect())
             {
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                Interlocked.Increment(ref _activeQueries);
                 try
                 {
                     using (var command = CreatePreparedCommand(query, args))
@@ -284,7 +285,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
             throw new InvalidOperationException("No connection to database opened");
@@ -300,10 +301,11 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
         {
             if (Connect())
             {
-                _activeQueries = Interlocked.Increment(ref _activeQueries);
+                Interlocked.Increment(ref _activeQueries);
                 try
                 {
                     // Get insert command with query only
+                    lock (Connection)
                     using (var command = CreatePreparedCommand(query, new List<string>()))
                     {
                         // Create iinsert transaction
@@ -350,7 +352,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                 }
                 finally
                 {
-                    _activeQueries = Interlocked.Decrement(ref _activeQueries);
+                    Interlocked.Decrement(ref _activeQueries);
                 }
             }
             throw new InvalidOperationException("No connection to database opened");
