@@ -94,10 +94,13 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             if (_processName != null) return; // Already called
 
             _processName = Process.GetCurrentProcess().ProcessName;
+            _processId = Process.GetCurrentProcess().Id;
             _levels = levels;
             _modules = modules;
             _outputs = outputs;
             _columns = columns;
+
+            InitColumnFormat();
 
             // The constructor opens the log file and writes three start lines through Any, which
             // calls Init again; that returns early because _processName is already set.
@@ -414,8 +417,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                 string logPath = GetLogfileFolder();
 
                 // Get list of existing log files
-                string[] logfiles = System.IO.Directory.GetFiles(logPath, _processName + "*.log")
-                    .Where(f => !f.EndsWith(".dmp.log", StringComparison.OrdinalIgnoreCase)).ToArray();
+                string[] logfiles = System.IO.Directory.GetFiles(logPath, _processName + ".??.log");
                 List<string> existingLogfiles = new List<string>();
                 existingLogfiles.AddRange(logfiles);
                 existingLogfiles.Sort();
@@ -502,7 +504,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
             string logPath = GetLogfileFolder();
 
             // Get list of existing dmp.log files and add new one
-            string[] dmplogfiles = System.IO.Directory.GetFiles(logPath, _processName + "*.dmp.log");
+            string[] dmplogfiles = System.IO.Directory.GetFiles(logPath, _processName + ".??.dmp.log");
             List<string> existingDmplogfiles = new List<string>();
             existingDmplogfiles.AddRange(dmplogfiles);
             existingDmplogfiles.Sort();
@@ -544,9 +546,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library
                     using (System.IO.FileStream stream = new FileStream(new_dmplogfile, FileMode.Create, System.IO.FileAccess.Write))
                     using (System.IO.StreamWriter writer = new System.IO.StreamWriter(stream))
                     {
-                        // The first line gives the process name, file version and id. _processId
-                        // stays 0 after the explicit-settings Init, so this lookup would fail
-                        // there.
+                        // The first line gives the process name, file version and id.
                         writer.WriteLine(_processName + " " + Process.GetProcessById(_processId).MainModule.FileVersionInfo.FileVersion + " (" + _processId + ")");
                         foreach (var line in logHistoryCache)
                         {
