@@ -222,6 +222,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
             catch (Exception e)
             {
                 Log.Error(LogModule.ServiceStartupControl, "Exception " + e.Message + " while SaveChanges @" + fileName + ":\r\n" + fileContent);
+                throw;
             }
         }
 
