@@ -208,6 +208,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library.WinServices
             catch (Exception ex)
             {
                 Cin.Log.Error(Cin.LogModule.BoostProfiles, "Exception " + ex.Message + " while SaveChanges @" + filename + ":\r\n" + content);
+                throw;
             }
         }
 
