@@ -28,6 +28,29 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
                 return null;
             }
         }
+
+        /// <summary>
+        /// Builds the signing certificate's chain up to a trusted root; an expired signing
+        /// certificate (a timestamped signature) or an unknown revocation state does not fail it.
+        /// </summary>
+        private static bool IsCertificateChainValid(X509Certificate certificate)
+        {
+            try
+            {
+                using (var cert2 = new X509Certificate2(certificate))
+                using (var chain = new X509Chain())
+                {
+                    chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid |
+                                                          X509VerificationFlags.IgnoreEndRevocationUnknown |
+                                                          X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown;
+                    return chain.Build(cert2);
+                }
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
         
         public static bool VerifyCommonTools()
         {
@@ -39,7 +62,7 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
             var fileName = GetFullAssemblyFileName(assemblyName);
             var cert = GetAssemblyCertificate(fileName);
 
-            if (cert == null)
+            if (cert == null || !IsCertificateChainValid(cert))
             {
                 return false;
             }
