@@ -33,6 +33,29 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
             }
         }
 
+        /// <summary>
+        /// Builds the signing certificate's chain up to a trusted root; an expired signing
+        /// certificate (a timestamped signature) or an unknown revocation state does not fail it.
+        /// </summary>
+        private static bool IsCertificateChainValid(X509Certificate certificate)
+        {
+            try
+            {
+                using (var cert2 = new X509Certificate2(certificate))
+                using (var chain = new X509Chain())
+                {
+                    chain.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreNotTimeValid |
+                                                          X509VerificationFlags.IgnoreEndRevocationUnknown |
+                                                          X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown;
+                    return chain.Build(cert2);
+                }
+            }
+            catch (System.Security.Cryptography.CryptographicException)
+            {
+                return false;
+            }
+        }
+
         public static bool VerifyCommonTools()
         {
             return VerifyAssembly("Dalrotia.Optimizer.Common.Tools.dll");
@@ -45,7 +68,7 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
         public static bool VerifyAssembly(string assemblyName)
         {
             var certificate = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
-            if (certificate == null)
+            if (certificate == null || !IsCertificateChainValid(certificate))
                 return false;
 
             return
