@@ -88,6 +88,11 @@ namespace Dalrotia.Optimizer.Core.DeviceOptimization.Command
                     _deviceOptimizationBackend.WriteToConsoleOut(string.Join(",", new[] { status.CheckedRepairItems.ToString(), status.CheckedRepairSize.ToString(), status.TotalRepairedItems.ToString(), status.TotalRepairedSize.ToString() }));
                 }
                 while (!_canceled && status.Response == EResponse.Pending);
+
+                if (_canceled || status.Response != EResponse.Finished)
+                {
+                    throw new Exception("Repair did not complete, response: " + status.Response);
+                }
             }
             catch (Exception e)
             {
