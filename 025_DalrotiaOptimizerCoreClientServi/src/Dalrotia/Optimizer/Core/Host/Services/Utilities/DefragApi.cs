@@ -359,6 +359,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         {
             Log.Spam(LogModule.DefragmenterDll, "GetStatistics ---" + Thread.CurrentThread.ManagedThreadId + @"--- ");
 
+            string result = string.Empty;
             Context.Lock(() =>
             {
                 var name = typeof(DefragStatistics).GetEnumName(stat);
@@ -382,10 +383,10 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 {
                     Log.Spam(LogModule.DefragmenterDll, name + @": ------- " + e.Message);
                 }
+                result = _currentStatisticValue.ToString();
             });
-            // Read after the lock is released, so a call running at the same time on another
-            // thread can change the shared buffer first.
-            return _currentStatisticValue.ToString();
+            // The value was copied from the shared buffer while the lock was still held.
+            return result;
         }
 
         #endregion
