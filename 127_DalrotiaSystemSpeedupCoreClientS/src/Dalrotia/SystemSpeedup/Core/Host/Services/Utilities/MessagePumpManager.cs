@@ -286,6 +286,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
         public string GetStatistics(DefragStatistics stat)
         {
             Log.Spam(LogModule.Defrag, "GetStatistics ---" + Thread.CurrentThread.ManagedThreadId + "--- ");
+            string result = string.Empty;
             Context.Lock(() =>
             {
                 var name = typeof(DefragStatistics).GetEnumName(stat);
@@ -313,11 +314,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     {
                         Log.Spam(LogModule.Defrag, name + ": ------- " + ex.Message);
                     }
-
+                    result = _currentStatisticValue.ToString();
             });
-            // The shared buffer is read after the lock is released, so a concurrent call could
-            // change it before this returns.
-            return _currentStatisticValue.ToString();
+            // The value was copied from the shared buffer while the lock was still held.
+            return result;
         }
 
         protected bool HandleDefragMessage(Message msg)
