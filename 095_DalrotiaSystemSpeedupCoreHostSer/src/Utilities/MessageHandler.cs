@@ -50,6 +50,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
             var statString = typeof(DefragStatistics).GetEnumName(stat);
             Log.Spam(LogModule.COMPONENT_HOST_SERVICE, "GetStatistics ---" + Thread.CurrentThread.ManagedThreadId + "--- ");
+            string result = string.Empty;
             Context.Lock(()=> 
                 {
                     try
@@ -74,10 +75,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                     {
                         Log.Spam(LogModule.COMPONENT_HOST_SERVICE, statString + ": ------- " + ex.Message);
                     }
+                    result = _currentStatisticValue.ToString();
                 });
-            // This is read after the lock is released, so a call on another thread can clear or
-            // overwrite the buffer before it is returned.
-            return _currentStatisticValue.ToString();
+            // The value was copied from the buffer while the lock was still held.
+            return result;
         }
 
         /// <summary>
