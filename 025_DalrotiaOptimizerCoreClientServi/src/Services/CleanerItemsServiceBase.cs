@@ -335,7 +335,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
             CleanerItemsSubcategoriesRangeResponse res;
             DefaultResponse resp;
 // ReSharper disable RedundantTypeArgumentsOfMethod
-            resp = QuerySubcategoriesResultRange(new CleanerItemsQuerySubcategoryRangeArgs
+            while ((resp = QuerySubcategoriesResultRange(new CleanerItemsQuerySubcategoryRangeArgs
             {
                 StartIndex = startIndex,
                 Count = count,
@@ -345,14 +345,11 @@ namespace Dalrotia.Optimizer.Core.Client.Services.Services
                 SortColumn = args.SortColumn,
                 SearchColumn = args.SearchColumn,
                 SearchQuery = args.SearchQuery,
-            });
-            // The host is still busy with an earlier range, so this waits 50 ms and retries. The
-            // retry is recursive and has no limit, so a host that stays InProgress keeps the
-            // caller blocked and deepens the stack.
-            if (resp.Response == EResponse.InProgress)
+            })).Response == EResponse.InProgress)
             {
+                // The host is still busy with an earlier range, so this waits 50 ms and retries. The
+                // retry has no limit, so a host that stays InProgress keeps the caller waiting.
                 Thread.Sleep(50);
-                return FetchRange(startIndex, count, args);
             }
             // The shorter wait of 10 fits paged fetches for a virtual list; a null response here
             // would throw on res.Data.
