@@ -321,7 +321,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// </summary>
         public string LogString
         {
-            // Indexes OptimizationStages directly, so an invalid stored index throws here.
+            // An invalid stored index is shown as "?" instead of indexing OptimizationStages.
             get => "drive status: " + Drive + ", " + Mode + ", " + CurrentStageIndex + "=" + (CurrentStageIndex >= 0 && CurrentStageIndex < OptimizationStages.Length ? OptimizationStages[CurrentStageIndex].ToString() : "?") + ", " + StageProgress + ", " + ItemsCount + ", (" + Fragmentation + ") [" + string.Join(",", OptimizationStages) + "]";
         }
     }
