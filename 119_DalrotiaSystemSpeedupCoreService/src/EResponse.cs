@@ -57,7 +57,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         Failure = Error,
         FatalError = Error,
         Forbidden = Denied,
-        FunctionStillRunning = Busy,
+        FunctionStillRunning = InProgress,
         GENERAL_ERROR = Error,
         GeneralError = Error,
         INVALIDPARAM = Invalid,
