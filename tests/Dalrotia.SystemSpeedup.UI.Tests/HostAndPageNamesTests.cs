@@ -18,7 +18,7 @@ using ManualProductUpdateResult = Dalrotia.SystemSpeedup.Core.Services.Interface
 namespace Dalrotia.SystemSpeedup.UI.Tests
 {
     /// <summary>Jobs where the host (095, its Module over 101's database in a temp folder) answers under one name and the
-    /// pages (140, over 127's proxies reaching the host in-process) test another.</summary>
+    /// pages (140, over 127's proxies reaching the host in-process) test another, and the proxies' own file jobs.</summary>
     public class HostAndPageNamesTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssn-" + Guid.NewGuid().ToString("N"));
@@ -42,6 +42,35 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         {
             _host.Resolve<Infrastructure.Database.IDatabaseService>().Dispose();
             try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        [Fact] // data shredder page: the disk list arrives once the host has listed the disks (none through WMI here), not at once without them
+        public void Partition_shredder_disk_query_answers_with_the_disk_list()
+        {
+            var shredder = _ui.Resolve<IPartitionShredderServiceClient>();
+            var answered = new ManualResetEventSlim();
+            PartitionShredderQueryAllPhysicalDisksEventArgs disks = null;
+            shredder.OnDisks += (sender, e) => { disks = e; answered.Set(); };
+            shredder.QueryPhysicalDisks();
+            Assert.True(answered.Wait(20000));
+            Assert.NotNull(disks?.Disks);
+        }
+
+        [Fact] // large folder finder: deleting a folder removes a link inside it to a folder elsewhere, not the linked folder's files
+        public void Large_folder_delete_keeps_the_files_a_link_inside_points_to()
+        {
+            var outside = Directory.CreateDirectory(Path.Combine(_dir, "outside")).FullName;
+            File.WriteAllText(Path.Combine(outside, "keep.txt"), "x");
+            var selected = Directory.CreateDirectory(Path.Combine(_dir, "selected")).FullName;
+            File.WriteAllText(Path.Combine(selected, "big.bin"), new string('x', 1000));
+            using (var ln = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ln", "-s \"" + outside + "\" \"" + Path.Combine(selected, "link") + "\"") { UseShellExecute = false }))
+                ln.WaitForExit();
+
+            var response = _ui.Resolve<ILargeFolderFinderServiceClient>().DeleteFolderOrFileWithUserRights(selected, true);
+
+            Assert.True(File.Exists(Path.Combine(outside, "keep.txt")));
+            Assert.False(Directory.Exists(selected));
+            Assert.Equal(1000, response.DeletedFileSize);
         }
 
         private static int Session => System.Diagnostics.Process.GetCurrentProcess().SessionId;
