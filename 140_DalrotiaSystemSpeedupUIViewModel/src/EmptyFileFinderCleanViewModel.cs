@@ -62,6 +62,10 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         {
             // Reset on every show so a cancel from an earlier run does not block the next one.
             _canceled = false;
+            CancelPossible = true;
+            Update("CancelPossible");
+            Title = Localization.DuplicateFinderCleaningTitle;
+            Update("Title");
             _dispatcher = Container.Resolve<System.Windows.Threading.Dispatcher>();
 
             Progress = 0;
@@ -82,9 +86,12 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels
         {
             EmptyFileFinderService.OnEmptyFileFinderCancelled -= EmptyFileFinderService_OnEmptyFileFinderCancelled;
 
-            var mainViewModel = Container.Resolve<object>("EmptyFileFinderMainViewModel") as EmptyFileFinderMainViewModel;
-            // A cancelled clean exits with true; the done page exits with false.
-            mainViewModel?.ExitToDashboard(true);
+            _dispatcher.Invoke(new Action(() =>
+            {
+                var mainViewModel = Container.Resolve<object>("EmptyFileFinderMainViewModel") as EmptyFileFinderMainViewModel;
+                // A cancelled clean exits with true; the done page exits with false.
+                mainViewModel?.ExitToDashboard(true);
+            }));
         }
 
         private void EmptyFileFinderService_OnEmptyFileFinderProgress(EmptyFileFinderProgressResponse response)
