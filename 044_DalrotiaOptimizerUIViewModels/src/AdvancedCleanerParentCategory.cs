@@ -18,9 +18,15 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             }
             set
             {
+                if (_items != null)
+                {
+                    _items.CollectionChanged -= Items_CollectionChanged;
+                    foreach (var item in _items)
+                    {
+                        item.PropertyChanged -= Item_PropertyChanged;
+                    }
+                }
                 _items = value;
-                // The handler goes on the new collection only; the old collection keeps its
-                // subscription.
                 _items.CollectionChanged += Items_CollectionChanged;
                 Items_CollectionChanged(this, null);
             }
@@ -28,10 +34,17 @@ namespace Dalrotia.Optimizer.UI.ViewModels
 
         private void Items_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Every call subscribes all current items again, so an item already present gets one
-            // more handler each time the collection changes.
+            // Unsubscribes removed items and subscribes every current item exactly once.
+            if (e != null && e.OldItems != null)
+            {
+                foreach (AdvancedCleanerCategory item in e.OldItems)
+                {
+                    item.PropertyChanged -= Item_PropertyChanged;
+                }
+            }
             foreach (var item in _items)
             {
+                item.PropertyChanged -= Item_PropertyChanged;
                 item.PropertyChanged += Item_PropertyChanged;
             }
         }
