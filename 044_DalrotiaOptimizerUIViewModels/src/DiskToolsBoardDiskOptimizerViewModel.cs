@@ -560,6 +560,7 @@ namespace Dalrotia.Optimizer.UI.ViewModels
             LoadingAnimation = true;
             TaskFactory.Start("ApplyDiskProfile", () =>
             {
+                var applied = false;
                 try
                 {
                     var applyProfile = _availableProfiles.FirstOrDefault(item => item.Type == profile);
@@ -592,12 +593,23 @@ namespace Dalrotia.Optimizer.UI.ViewModels
                             Profile = applyProfile,
                         }
                     );
+                    if (response == null || response.Response != EResponse.Success)
+                    {
+                        return;
+                    }
+
+                    applied = true;
                 }
                 finally
                 {
                     // Cleared before the reload below, because LoadProfile returns at once while
                     // IsBusy is set.
                     IsBusy = false;
+                    if (!applied)
+                    {
+                        LoadingAnimation = false;
+                        LoadingAnimationCaption = null;
+                    }
                 }
 
                 Log.Verbose(LogModule.UI, "Reloading current profile");
