@@ -1,4 +1,4 @@
-// Added: the worker's cleaner (the repair service CleanerCommand runs) and the shortcut check, missing from the
+// The worker's cleaner (the repair service CleanerCommand runs) and the shortcut check, missing from the
 // first commit; written from their callers (the later version of this worker has a fuller Cleaner).
 using System;
 using System.Collections.Generic;

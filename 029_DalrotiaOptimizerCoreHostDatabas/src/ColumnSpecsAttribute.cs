@@ -1,4 +1,4 @@
-// Added: the attribute the table layouts mark their columns with (declared nowhere in the first commit).
+// The attribute the table layouts mark their columns with (declared nowhere in the first commit).
 using System;
 
 namespace Dalrotia.Optimizer.Core.Host.Database

@@ -1,4 +1,4 @@
-// Added: namespaces the host files import whose types were never part of the first commit (their types live elsewhere).
+// Namespaces the host files import whose types were never part of the first commit (their types live elsewhere).
 namespace Dalrotia.Optimizer.Common.Native.Structs { }
 namespace Dalrotia.Optimizer.Common.Native.Win32 { }
 namespace Dalrotia.Optimizer.Core.Common.Native { }

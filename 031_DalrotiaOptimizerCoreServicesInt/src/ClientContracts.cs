@@ -1,4 +1,4 @@
-// Added: the client-side contracts (the UI's view of a host service, implemented by the 025 proxies),
+// The client-side contracts (the UI's view of a host service, implemented by the 025 proxies),
 // declared nowhere in the first commit; each is the shared Base contract plus the events the proxies raise.
 namespace Dalrotia.Optimizer.Core.Services.Interface
 {

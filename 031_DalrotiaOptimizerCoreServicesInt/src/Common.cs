@@ -24,7 +24,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 	{
 		Free  = 0x1,
         Pro   = 0x2,
-		// Added: members the code uses.
+		// Members the code uses.
 		Invalid,
         // Further names the UI uses.
         ProfessionalSpeedUp = 0x4, QuaneTo = 0x8,
@@ -86,7 +86,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         AdvancedCleanerOptimizeFull,
         OneClickFixFull,
         BootOptimizerFull,
-        // Added: members the code uses.
+        // Members the code uses.
         OPTIMIZER_BOOT,
         OptimizerPopup,
         HyperBoostAll,
@@ -153,7 +153,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 	{
 		Hklm,
 		Hkcu,
-		// Added: the names the code uses for the two hives.
+		// The names the code uses for the two hives.
 		LocalMachine = Hklm,
 		CurrentUser = Hkcu
     }
@@ -171,7 +171,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
 		Average = 1,
 		Bad = 2,
         Unknown = 3,
-		// Added: members the code uses.
+		// Members the code uses.
 		Warning,
         // Further names the UI uses.
         SmartStatusBad = Bad, SmartStatusGood = Good, SmartStatusUnknown = Unknown, SmartStatusWarning = Warning,
@@ -203,7 +203,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         All,
         CheckedOnly,
-        // Added: members the code uses.
+        // Members the code uses.
         FilterChecked,
         Checked,
         // Further names the UI uses.
@@ -227,7 +227,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         OneClickFix = 0,
         Advanced = 1,
-        // Added: members the code uses.
+        // Members the code uses.
         Scan,
         Full,
         Clean,
@@ -235,7 +235,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         ActionCenter,
         // Further names the UI uses.
         AnalyzeModeSimple, FixItNow, RepairModeSimple, ScanOnly,
-        // Added: members the code uses.
+        // Members the code uses.
         Complete, DEFAULT,
     }
 
@@ -246,7 +246,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         JunkFiles = 1,
         MoreSpace = 2,
         BootOptimization = 3,
-        // Added: members the code uses.
+        // Members the code uses.
         Database,
         Registry,
         Files,
@@ -263,7 +263,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         NewUpdatesInstalled,
         NewUpdatesDownloaded,
         UnknownError,
-        // Added: members the code uses.
+        // Members the code uses.
         Error,
         Installed,
         Downloaded,
@@ -289,7 +289,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         LauncherStatusNoJunkDetected,
         LauncherStatusNothingOptimized,
         LauncherStatusAnalyzingDone,
-        // Added: members the code uses.
+        // Members the code uses.
         StartScanning,
         JunkFilesFound,
         ScanFinishedNoJunkFilesFound,
@@ -313,9 +313,9 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Low = 0,
         Default = 2,
         High = 3,
-        // Added: members the code uses.
+        // Members the code uses.
         Middle,
-        // Added: members the code uses.
+        // Members the code uses.
         Background = Low, Interactive = Default, ReadOnly = High,
     }
 

@@ -1,4 +1,4 @@
-// Added: types the service contracts use and no file declared (written from their callers).
+// Types the service contracts use and no file declared (written from their callers).
 namespace Dalrotia.Optimizer.Core.Services.Interface
 {
     /// <summary>Cleaner identities, one name each (scanner, backend and service registrations are keyed by it);

@@ -32,7 +32,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Login,
         Dashboard,
         BuyUrl,
-        // Added: members the code uses.
+        // Members the code uses.
         Buy,
         // Further names the UI uses.
         NONE, UpdateCheck,
@@ -69,7 +69,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// High-Performance mode
         /// </summary>
         High = 1,
-        // Added: members the code uses.
+        // Members the code uses.
         Automatic,
         Manual,
         BootOptimize,
@@ -132,7 +132,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// The Boot-Time system is running
         /// </summary>
         Running = 1,
-        // Added: members the code uses.
+        // Members the code uses.
         Ready,
         Unknown
     }
@@ -174,7 +174,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Delayed,
         Manual,
         Removed,
-        // Added: members the code uses.
+        // Members the code uses.
         Orig,
         IgnoredByUser,
         BootRestore,
@@ -220,7 +220,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         /// Service item
         /// </summary>
         Service,
-        // Added: members the code uses.
+        // Members the code uses.
         FilePerUser,
         File,
         Registry,
@@ -280,7 +280,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         BootOptimizer = 1,
         DiskDefragmenter = 2,
         MyDevice = DeviceOptimizer, Booster = BootOptimizer, Defragmenter = DiskDefragmenter,
-        // Added: members the code uses.
+        // Members the code uses.
         BootApply,
         // Further names the UI uses.
         OptimizeOSTab, User, Service,
@@ -296,7 +296,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         CookieKeep = 2,
         CookieRemove = 3,
         Boot = 4,
-        // Added: members the code uses.
+        // Members the code uses.
         StartupItemGuid = 7,
         FileName,
         RegistryEntryKey,
@@ -391,7 +391,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         MyPictures = 3,
         MyVideos = 4,
         Downloads = 5,
-        // Added: members the code uses.
+        // Members the code uses.
         Documents,
         Music,
         Pictures,
@@ -405,7 +405,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         High = 0,
         Battery = 1,
         Balanced = 2,
-        // Added: members the code uses.
+        // Members the code uses.
         DoNothing,
         TurnOffTheDisc,
         // Further names the UI uses.
@@ -418,7 +418,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         SystemManaged = 0,
         NoneSystemManaged = 1,
         Custom = 2,
-        // Added: members the code uses.
+        // Members the code uses.
         NoPagingFile,
         // Further names the UI uses.
         Automatic = SystemManaged, Manual = Custom,

@@ -23,7 +23,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Product,
         Reason,
         Data,
-        // Added: members the code uses.
+        // Members the code uses.
         Value,
         Context,
         Empty,
@@ -48,7 +48,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         AdvertismentClick,
         General,
         ActiveProduct,
-        // Added: members the code uses.
+        // Members the code uses.
         Statistics,
         AdvertismentShow,
         SendCustomerValue,

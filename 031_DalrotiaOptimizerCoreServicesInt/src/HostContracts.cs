@@ -1,4 +1,4 @@
-// Added: the host sides of the service contracts, which the host registers its services under and
+// The host sides of the service contracts, which the host registers its services under and
 // no first-commit file declares (written from the host's services and their callers).
 namespace Dalrotia.Optimizer.Core.Services.Interface
 {

@@ -7,7 +7,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
     {
         Success,
         Failed,
-        // Added: members the code uses.
+        // Members the code uses.
         Complete,
         InProgress
     }
@@ -23,7 +23,7 @@ namespace Dalrotia.Optimizer.Core.Services.Interface
         Startup = 3,
         Mixed = 4,
         All = 5,
-        // Added: members the code uses.
+        // Members the code uses.
         Multiple
     }
 

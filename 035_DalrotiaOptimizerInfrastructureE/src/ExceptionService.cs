@@ -1,4 +1,4 @@
-// Added: the IExceptionService implementation that Module registers (declared nowhere in the first commit),
+// The IExceptionService implementation that Module registers (declared nowhere in the first commit),
 // and the four texts the release exception window shows.
 using System;
 using System.Collections.Generic;

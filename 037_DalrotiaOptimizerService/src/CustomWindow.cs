@@ -1,4 +1,4 @@
-// Added: the host's hidden message window (missing from the first commit), written from HostServiceContext's calls.
+// The host's hidden message window (missing from the first commit), written from HostServiceContext's calls.
 using System;
 using System.Windows.Forms;
 

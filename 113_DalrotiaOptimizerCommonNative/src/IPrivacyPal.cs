@@ -26,7 +26,7 @@ namespace Dalrotia.Optimizer.Common.Native
         public const int ContentDatabase = 3;
         public const int ContentUrlCache = 4;
 
-        // Added: the content kinds by name, as the digital-traces tool (049) uses them; values as the constants above.
+        // The content kinds by name, as the digital-traces tool (049) uses them; values as the constants above.
         public enum Content : uint { File = 1, Registry = 2, Database = 3, UrlCache = 4 }
         public static class CommonV1BrowserContent { public const int Cache = 1, Storage = 2, Session = 3, UrlCache = 4; }
 

@@ -1,4 +1,4 @@
-// Added: P/Invoke declarations into the product's native library (a Windows host part), written from their callers.
+// P/Invoke declarations into the product's native library (a Windows host part), written from their callers.
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,4 +1,4 @@
-// Added: the client proxies Module registers and no first-commit file declares (written after the
+// The client proxies Module registers and no first-commit file declares (written after the
 // other proxies of this part and their SystemSpeedup twins in 127): each forwards its calls to the host
 // service of the same contract over ClientCommunicationService.
 using System;

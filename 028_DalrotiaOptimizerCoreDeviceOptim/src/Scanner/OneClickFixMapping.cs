@@ -1,4 +1,4 @@
-// Added: the one-click-fix mapping the scanners call and no Optimizer file declares, written from its callers.
+// The one-click-fix mapping the scanners call and no Optimizer file declares, written from its callers.
 using System;
 using System.Collections.Generic;
 using Dalrotia.Optimizer.Common.Tools;

@@ -1,4 +1,4 @@
-// Added: the host side of device optimization (scans and repairs run in the worker process
+// The host side of device optimization (scans and repairs run in the worker process
 // Dalrotia.Optimizer.Core.DeviceOptimization.exe), the quick scans and the registry helpers the host
 // registers or calls and no Optimizer file declares; written from their callers.
 using System;

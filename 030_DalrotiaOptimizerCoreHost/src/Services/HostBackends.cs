@@ -1,4 +1,4 @@
-// Added: the backends Module registers and no Optimizer file holds, written from their interfaces (136) and callers.
+// The backends Module registers and no Optimizer file holds, written from their interfaces (136) and callers.
 // Native scans and the definition loader go to the product's native library; shortcut targets and drive
 // settings are Windows host parts.
 using System;

@@ -1,4 +1,4 @@
-// Added: helpers, enums and P/Invoke declarations the host files call and no Optimizer file declares, written from
+// Helpers, enums and P/Invoke declarations the host files call and no Optimizer file declares, written from
 // their callers. Shell, service-manager, event-log and idle measurements are Windows host parts.
 global using OptimizerHostClient = Dalrotia.Optimizer.Common.Tools.OptimizerHostClient;
 using System;

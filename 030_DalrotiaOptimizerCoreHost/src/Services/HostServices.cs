@@ -1,4 +1,4 @@
-// Added: the host services Module registers and no Optimizer file holds, written from their contracts (031) and the
+// The host services Module registers and no Optimizer file holds, written from their contracts (031) and the
 // host's own backends. Restarting Windows is a host part: the stand-in only logs.
 using System;
 using System.Collections.Generic;

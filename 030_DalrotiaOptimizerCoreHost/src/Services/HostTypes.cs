@@ -1,4 +1,4 @@
-// Added: enums, delegates and interfaces the host files use and no first-commit file declares,
+// Enums, delegates and interfaces the host files use and no first-commit file declares,
 // written from their callers (member values where the callers imply them).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the pipe framing and message helpers the host pipe service calls (declared nowhere in the Optimizer;
+// The pipe framing and message helpers the host pipe service calls (declared nowhere in the Optimizer;
 // PrivacyPal 053 holds its own copy). A packet is one line "<id>#<type>:<json>\r\n".
 using System;
 using Dalrotia.Optimizer.Common.Tools;

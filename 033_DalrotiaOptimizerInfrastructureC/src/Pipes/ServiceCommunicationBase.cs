@@ -1,4 +1,4 @@
-// Added: the base of the pipe services (declared nowhere in the Optimizer; PrivacyPal 053 and SystemSpeedup 103 hold their own).
+// The base of the pipe services (declared nowhere in the Optimizer; PrivacyPal 053 and SystemSpeedup 103 hold their own).
 using System;
 using System.Threading;
 using Dalrotia.Optimizer.Common.Tools;

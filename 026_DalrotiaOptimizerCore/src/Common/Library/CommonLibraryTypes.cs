@@ -1,4 +1,4 @@
-// Added: Core.Common.Library types that the Optimizer code uses and no first-commit file declares, written from their callers.
+// Core.Common.Library types that the Optimizer code uses and no first-commit file declares, written from their callers.
 using System.Collections.Generic;
 
 namespace Dalrotia.Optimizer.Core.Common.Library

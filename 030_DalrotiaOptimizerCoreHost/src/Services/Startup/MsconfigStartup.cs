@@ -1,4 +1,4 @@
-// Added: the msconfig side of the startup manager (MsconfigStartup) and the services backend's unsupported
+// The msconfig side of the startup manager (MsconfigStartup) and the services backend's unsupported
 // install/uninstall (as in the later version of this backend), which the host calls and no Optimizer file declares.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the Optimizer's connection to the ACP message broker (IAcpClient and ResourceHandler), which AcpClient and
+// The Optimizer's connection to the ACP message broker (IAcpClient and ResourceHandler), which AcpClient and
 // the resource extensions use and no first-commit file declares; written from their calls on the Dalrotia.Acp library.
 using System;
 using System.Collections.Generic;

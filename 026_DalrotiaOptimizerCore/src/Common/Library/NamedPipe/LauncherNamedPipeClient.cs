@@ -1,4 +1,4 @@
-// Added: the client of the launcher's external named pipe (Core.Common.Library.NamedPipe), which the host's licence
+// The client of the launcher's external named pipe (Core.Common.Library.NamedPipe), which the host's licence
 // helper resolves and no Optimizer file declares; written from its calls.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: shredder parts that the Optimizer code calls and no first-commit file declares, written from their callers.
+// Shredder parts that the Optimizer code calls and no first-commit file declares, written from their callers.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

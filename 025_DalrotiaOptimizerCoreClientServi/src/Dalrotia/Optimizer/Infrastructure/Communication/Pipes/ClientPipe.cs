@@ -1,4 +1,4 @@
-// Added: the client end of the Optimizer's pipes (declared nowhere in the Optimizer; PrivacyPal 053 holds its own).
+// The client end of the Optimizer's pipes (declared nowhere in the Optimizer; PrivacyPal 053 holds its own).
 // It speaks 033's HostPipeServiceBase framing: the host greets with "0#<DefaultResponse with token>", then each
 // request line is "<id>#<envelope>" and its answer comes back as "<id>#<envelope>".
 using System;
