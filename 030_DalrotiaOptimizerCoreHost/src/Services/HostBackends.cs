@@ -192,7 +192,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
         public int ScanForItems(ICleanerScanCallback callback, int sessionId, MasterScannerMode mode)
         {
-            var worker = Path.Combine(GlobalFunctions.GetModuleDir(), "Dalrotia.Optimizer.Core.DeviceOptimization.exe");
+            var worker = Path.Combine(GlobalFunctions.GetModuleDir(), DeviceOptimizationBackend.WorkerExe);
             if (!File.Exists(worker) || Impersonate.StartAndWaitInSession(worker, "ScanRecycleBin", (uint)sessionId, true) != 0 || !File.Exists(ResultFile(sessionId)))
                 return -1;
             foreach (var line in File.ReadAllLines(ResultFile(sessionId)))
