@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Dalrotia.Misc.Tests
 {
-    public class Mends74OeTests
+    public class MissingPatchReportTests
     {
         [Fact]
         public void ReportOfAMissingPatchWithTwoFailedFileTestsIsWritten()
