@@ -14,7 +14,7 @@ namespace Dalrotia.Spotlight.Tests
 {
     public partial class BootstrapperJobsTests
     {
-        [Fact] // issue 72: an optional package whose installer fails its signature check no longer holds up the packages after it
+        [Fact] // An optional package whose installer fails its signature check does not hold up the packages after it
         public void PackageAfterAnOptionalPackageWithABadSignatureIsStillInstalled()
         {
             var container = Start("Action=Install", "Silent=true", "AcceptEula=true");
@@ -32,7 +32,7 @@ namespace Dalrotia.Spotlight.Tests
             Assert.Equal(new[] { "spotlight" }, installs.Queued);
         }
 
-        [Fact] // issue 72: a download enqueued right after a cancel waits for the cancelled one and then completes
+        [Fact] // A download enqueued right after a cancel waits for the cancelled one and then completes
         public void DownloadEnqueuedAfterCancelCompletes()
         {
             var container = Start("Action=Install", "Silent=true", "AcceptEula=true");
