@@ -7,8 +7,8 @@ using Dalrotia.SystemSpeedup.RealTimeOptimizer.Strategies;
 using Microsoft.Practices.Unity;
 using Xunit;
 
-/// <summary>128, the real-time optimizer, as its Program's container joins it: faults of issue 74.</summary>
-public class Mends74RtoTests
+/// <summary>128, the real-time optimizer, as its Program's container joins it.</summary>
+public class RealTimeOptimizerTests
 {
     // Once the load drops back, the CPU and disk strategies lift the throttle they set.
     [Fact]
