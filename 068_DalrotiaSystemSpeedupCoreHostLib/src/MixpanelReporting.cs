@@ -40,10 +40,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Library {
         public static void SendError(string message)
         {
             Log.Error(LogModule.Mixpanel, "Send error: " + message);
-            var p0 = new System.Collections.Generic.Dictionary<string, string>();
-            p0.Add("Process", Process.GetCurrentProcess().ProcessName);
-            p0.Add("Message", message);
-            SendEvent(Events.Error, p0);
+            var properties = new System.Collections.Generic.Dictionary<string, string>();
+            properties.Add("Process", Process.GetCurrentProcess().ProcessName);
+            properties.Add("Message", message);
+            SendEvent(Events.Error, properties);
         }
     }
 

@@ -65,8 +65,8 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {            
             string path = System.IO.Path.Combine(GlobalDefinitions.SpeedupRegKey, "General");
             long result = RegistryHelper.ReadQWord(path, "ServiceAutoStarted", 0L);
-            long num2 = TimestampHelper.DateTimeToUnixTimestampMs(BootTimeHelper.ServiceStartTime);
-            if (result != num2)
+            long serviceStartTime = TimestampHelper.DateTimeToUnixTimestampMs(BootTimeHelper.ServiceStartTime);
+            if (result != serviceStartTime)
                 return true;
             return false;
         }

@@ -12,11 +12,11 @@ namespace Dalrotia.SystemSpeedup.Service
     public partial class HostServiceContext
     {
         /// <summary>Waits until a scanner or repair service reports it is no longer busy (polled, 60 ms apart).</summary>
-        private void WaitForCancelation(object p)
+        private void WaitForCancelation(object service)
         {
-            if (p is ScannerService scanner)
+            if (service is ScannerService scanner)
                 scanner.WaitForQueryResult(scanner.GetStatus, 60);
-            if (p is RepairService repair)
+            if (service is RepairService repair)
                 repair.WaitForQueryResult(repair.GetStatus, 60);
         }
     }

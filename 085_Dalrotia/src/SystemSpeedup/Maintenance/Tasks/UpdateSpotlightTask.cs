@@ -70,17 +70,17 @@ namespace Dalrotia.SystemSpeedup.Maintenance.Tasks
             }
             // Fewer than four dot-separated parts is treated as not outdated, so malformed
             // versions never trigger an update.
-            string[] array = version.Split('.');
-            if (array.Length < 4)
+            string[] installedParts = version.Split('.');
+            if (installedParts.Length < 4)
             {
                 Log.Warning(LogModule.Speedup, "Invalid Spotlight version number: " + version);
                 return false;
             }
-            string[] array2 = CurrentSpotlightVersion.Split('.');
+            string[] currentParts = CurrentSpotlightVersion.Split('.');
             for (int i = 0; i < 4; i++)
             {
-                int installedPart = Convert.ToInt32(array[i]);
-                int currentPart = Convert.ToInt32(array2[i]);
+                int installedPart = Convert.ToInt32(installedParts[i]);
+                int currentPart = Convert.ToInt32(currentParts[i]);
                 if (installedPart != currentPart)
                 {
                     return installedPart < currentPart;
