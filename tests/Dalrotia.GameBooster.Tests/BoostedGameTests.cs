@@ -21,7 +21,7 @@ namespace Dalrotia.GameBooster.Tests
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        [Fact] // issue 47 job 2: the games page follows the host's boost states: Boosted while the started game runs, Restoring on restore
+        [Fact] // the games page follows the host's boost states: Boosted while the started game runs, Restoring on restore
         public void GamesPageShowsTheHostsBoostedAndRestoringGame()
         {
             var exe = Path.Combine(_dir, "quake.sh");

@@ -39,7 +39,7 @@ namespace Dalrotia.GameBooster.Tests
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
-        [Fact] // job 1: non-Steam games from userdata\<id>\config\shortcuts.vdf
+        [Fact] // non-Steam games from userdata\<id>\config\shortcuts.vdf
         public void DetectsSteamShortcutGames()
         {
             var config = Directory.CreateDirectory(Path.Combine(_dir, "userdata", "42", "config")).FullName;
@@ -55,7 +55,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal(Game.StartModes.Executable, game.StartMode);
         }
 
-        [Fact] // job 1: a shortcuts.vdf that ends inside an entry keeps the entries before it and the detection goes on
+        [Fact] // a shortcuts.vdf that ends inside an entry keeps the entries before it and the detection goes on
         public void DetectionSurvivesTruncatedSteamShortcuts()
         {
             var config = Directory.CreateDirectory(Path.Combine(_dir, "userdata", "42", "config")).FullName;
@@ -70,7 +70,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Single(games.Games, g => g.Name == "My Game");
         }
 
-        [Fact] // job 2: a game added by its executable alone takes the executable's folder
+        [Fact] // a game added by its executable alone takes the executable's folder
         public void AddsGameByExecutableAlone()
         {
             var games = _host.Resolve<IGameService>();
@@ -81,7 +81,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal(_dir.Replace('/', '\\'), games.GetGames(false).Games.Single().FolderPath); // stored with backslashes
         }
 
-        [Fact] // job 2: the games table in the SQLite file keeps a game and its favourite flag
+        [Fact] // the games table in the SQLite file keeps a game and its favourite flag
         public void StoresGameWithSettings()
         {
             var games = _host.Resolve<IGameService>();
@@ -97,7 +97,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.True(File.Exists(Path.Combine(_dir, "brain.sqlite")));
         }
 
-        [Fact] // job 3: a Steam game without Steam installed fails to start and the boost is restored at once
+        [Fact] // a Steam game without Steam installed fails to start and the boost is restored at once
         public void GameThatCannotStartIsRestored()
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Valve\Steam", false);
@@ -108,7 +108,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.True(SpinWait.SpinUntil(() => state.GetBoostState().BoostState == BoostState.PostGameRestored, 5000));
         }
 
-        [Fact] // job 3: boost switches the power plan through Windows' powercfg (a script here) and marks the apps closed; restore puts the plan back
+        [Fact] // boost switches the power plan through Windows' powercfg (a script here) and marks the apps closed; restore puts the plan back
         public void BoostAppliesAndRestoresPowerProfile()
         {
             var log = Path.Combine(_dir, "powercfg.log");
@@ -136,7 +136,7 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
-        [Fact] // job 4: a game fits a RAM disk by its size, unless the hard-coded list leaves it out (the boost itself stops at the ImDisk driver check, WMI, a Windows host part)
+        [Fact] // a game fits a RAM disk by its size, unless the hard-coded list leaves it out (the boost itself stops at the ImDisk driver check, WMI, a Windows host part)
         public void RamDiskTakesGameBySize()
         {
             var folder = Directory.CreateDirectory(Path.Combine(_dir, "Quake")).FullName;
@@ -148,13 +148,13 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal(EResponse.AccessDenied, ramDisk.IsNotHardcodeExcluded(new RamDiskArgs.CreateRamDiskArgs { Game = new Game { Name = "Minecraft" } }).Response);
         }
 
-        [Fact] // job 3: programs are started through the ProcessStarter (137), whose exit code is the new process id
+        [Fact] // programs are started through the ProcessStarter (137), whose exit code is the new process id
         public void ProcessStarterStartsProgram()
         {
             Assert.NotEqual(-1, ProcessLauncher.RunAsDesktopUser("/bin/true", ""));
         }
 
-        [Fact] // job 6: the TCP settings are written for the boost and the saved values put back on restore
+        [Fact] // the TCP settings are written for the boost and the saved values put back on restore
         public void ImprovesAndRestoresPing()
         {
             const string tcp = @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces";
@@ -170,7 +170,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.False(_host.Resolve<ISettingsService>().IsSettingSet(SettingsSections.BoostState, "NetworkImproved", "0"));
         }
 
-        [Fact] // job 9: three reports a day, then the limit holds
+        [Fact] // three reports a day, then the limit holds
         public void CrashReportDailyLimit()
         {
             var observer = new ErrorReportsObserver(3);
@@ -184,7 +184,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal(AllowedResult.LimitReached, observer.Allowed("A4"));
         }
 
-        [Fact] // job 9: a report file is parsed, posted to the DSN's endpoint and deleted
+        [Fact] // a report file is parsed, posted to the DSN's endpoint and deleted
         public void UploadsCrashReport()
         {
             var port = new Random().Next(20000, 40000);
@@ -213,7 +213,7 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
-        [Fact] // issue 23: the view models' analytics calls reach the Mixpanel endpoint (token and address from the registry)
+        [Fact] // the view models' analytics calls reach the Mixpanel endpoint (token and address from the registry)
         public void ClickEventReachesMixpanel()
         {
             var port = new Random().Next(20000, 40000);
@@ -260,7 +260,7 @@ namespace Dalrotia.GameBooster.Tests
             Assert.Equal("", _host.Resolve<ISettingsService>().GetValue(new SettingsGetArgs { Section = SettingsSections.Restore, Key = "RestoreApps", Default = "" }).Value);
         }
 
-        [Fact] // issue 23: the UI program's container builds the main window's view model (title from the texts, toolbar, start page)
+        [Fact] // the UI program's container builds the main window's view model (title from the texts, toolbar, start page)
         public void UiProgramBuildsMainWindow()
         {
             using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
@@ -272,7 +272,7 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
-        [Fact] // issue 23: a game's settings page gets its services from the UI program; without a licence the RAM disk stays off
+        [Fact] // a game's settings page gets its services from the UI program; without a licence the RAM disk stays off
         public void GameSettingsPageGatesRamDisk()
         {
             using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
@@ -287,7 +287,7 @@ namespace Dalrotia.GameBooster.Tests
             }
         }
 
-        [Fact] // issue 34 job 1: the settings window's Exclusions page adds a running process to the ProcessExclusions table the boost reads, and removes it
+        [Fact] // the settings window's Exclusions page adds a running process to the ProcessExclusions table the boost reads, and removes it
         public void ExclusionsPageAddsAndRemovesProcess()
         {
             using (var ui = UI.Application.ModuleLoader.CreateContainer(Path.Combine(_dir, "ui.sqlite")))
@@ -312,7 +312,7 @@ namespace Dalrotia.GameBooster.Tests
 
         private class PageViewModel : ViewModel { }
 
-        [Fact] // issue 3 job 2: a view model's command runs its action only when it may
+        [Fact] // a view model's command runs its action only when it may
         public void ViewModelCommandRespectsCanExecute()
         {
             var runs = 0;

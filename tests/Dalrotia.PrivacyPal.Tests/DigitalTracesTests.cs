@@ -79,7 +79,7 @@ namespace Dalrotia.PrivacyPal.Tests
             }
         }
 
-        // Issue 59 item 3: after a scan that found 3 Application usage traces, the scanning page asks the summary through its
+        // After a scan that found 3 Application usage traces, the scanning page asks the summary through its
         // proxy while the host is still counting (its database connection held, the lock its own queries take); the proxy
         // waits out the host's Busy answers and hands on the count.
         [Fact]
@@ -158,7 +158,7 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.True(SpinWait.SpinUntil(() => cleaner.GetStatus().Response != EResponse.InProgress, 60000));
         }
 
-        // Issue 63: a Windows history scan finds 2 files in %appdata%'s Recent folder and 1 in %localappdata%'s History, two
+        // A Windows history scan finds 2 files in %appdata%'s Recent folder and 1 in %localappdata%'s History, two
         // categories of Application usage. The traces page's Edit hands the cleaner to the categories page and shows it;
         // the rows it makes of the answer its proxy gets carry each category's name and counts, and opening a row hands
         // that category to the details page, whose query lists the category's items. Under Mono the pages' own answer

@@ -47,7 +47,7 @@ namespace Dalrotia.PrivacyPal.Tests
             public bool Receive(DefaultArgs args, NamedPipeServerStream stream) => MessageReceived("1", args.CreateXml(), stream);
         }
 
-        // Issue 72: a host service that throws on a request stays inside the request's handling, so the host's read loop
+        // A host service that throws on a request stays inside the request's handling, so the host's read loop
         // goes on serving its clients (the answer itself is not sent here: the stream has no client).
         [Fact]
         public void HostPipeKeepsServingWhenARequestThrows()
@@ -61,7 +61,7 @@ namespace Dalrotia.PrivacyPal.Tests
             }
         }
 
-        // Issue 72: a host that never greets leaves the client with no pipe, so its next Connect makes a new one.
+        // A host that never greets leaves the client with no pipe, so its next Connect makes a new one.
         [Fact]
         public void ConnectWithoutGreetingDropsThePipe()
         {

@@ -17,7 +17,7 @@ namespace Dalrotia.PrivacyPal.Tests
             public int Heartbeat() => 0;
         }
 
-        // Issue 47 job 3: the screen event as the UI's client (046) sends it reaches the host's backend as "Show Screen".
+        // The screen event as the UI's client (046) sends it reaches the host's backend as "Show Screen".
         [Fact]
         public void ScreenEventReachesTheHostsEvent()
         {
