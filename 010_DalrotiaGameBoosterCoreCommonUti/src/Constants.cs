@@ -23,7 +23,7 @@ namespace Dalrotia.GameBooster.Core.CommonUtils
 		Thread = 0x10000,
 		XmlParsing = 0x20000,
 		Defrag = 0x20000,
-		// Added: the modules the GameBooster callers name.
+		// The modules the GameBooster callers name.
 		Core = 0x40000,
 		GameBoosterCore = 0x80000,
 		GbCore = 0x100000,
@@ -43,7 +43,7 @@ namespace Dalrotia.GameBooster.Core.CommonUtils
 		Any = uint.MaxValue
 	}
 
-	// Added: the module names 012's RAM-disk service logs under.
+	// The module names 012's RAM-disk service logs under.
 	public enum LogModules
 	{
 		RamDisk,

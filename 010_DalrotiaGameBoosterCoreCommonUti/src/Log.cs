@@ -1,4 +1,4 @@
-// Added: the GameBooster log (callers in 010-014 use it; the first commit lacks it). Lines go to
+// The GameBooster log (callers in 010-014 use it; the first commit lacks it). Lines go to
 // <process>.log in GlobalDefinitions.LoggingDir (after Init) and to Trace.
 using System;
 using System.Diagnostics;

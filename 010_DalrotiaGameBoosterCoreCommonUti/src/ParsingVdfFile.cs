@@ -1,4 +1,4 @@
-// Added: reads Valve's text key-value files (libraryfolders.vdf, appmanifest_*.acf); missing from the first commit.
+// Reads Valve's text key-value files (libraryfolders.vdf, appmanifest_*.acf); missing from the first commit.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;

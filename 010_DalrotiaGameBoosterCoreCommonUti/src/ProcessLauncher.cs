@@ -1,4 +1,4 @@
-// Added: starts a program for the desktop user through ProcessStarter (part 137), whose exit code is the started
+// Starts a program for the desktop user through ProcessStarter (part 137), whose exit code is the started
 // process id (missing from the first commit). Stand-in for the session switch: ProcessStarter runs as this user.
 using System;
 using System.Diagnostics;

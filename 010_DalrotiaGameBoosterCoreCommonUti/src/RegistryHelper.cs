@@ -1,4 +1,4 @@
-// Added: reads and writes one registry value (RegistryHelper is missing from the first commit).
+// Reads and writes one registry value (RegistryHelper is missing from the first commit).
 using Microsoft.Win32;
 
 namespace Dalrotia.GameBooster.Core.CommonUtils

@@ -1,4 +1,4 @@
-// Added: where the game launchers are installed (SystemPaths is missing from the first commit).
+// Where the game launchers are installed (SystemPaths is missing from the first commit).
 using Dalrotia.GameBooster.Core.BackendInterfaces;
 
 namespace Dalrotia.GameBooster.Core.CommonUtils

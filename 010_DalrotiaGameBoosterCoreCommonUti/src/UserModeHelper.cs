@@ -1,4 +1,4 @@
-// Added: writes the environment of the current session to the session folder (GlobalFunctions.WriteSessionFile; missing from the first commit).
+// Writes the environment of the current session to the session folder (GlobalFunctions.WriteSessionFile; missing from the first commit).
 using System;
 using System.Diagnostics;
 using System.IO;

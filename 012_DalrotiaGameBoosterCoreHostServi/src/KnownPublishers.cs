@@ -1,4 +1,4 @@
-// Added: the game publishers whose uninstall entries count as games (missing from the first commit).
+// The game publishers whose uninstall entries count as games (missing from the first commit).
 // The list is KnownPublishers.txt beside the host, one company a line.
 using System;
 using System.Collections.Generic;

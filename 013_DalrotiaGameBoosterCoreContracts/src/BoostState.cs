@@ -12,7 +12,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
         Restoring,
         CreatingNewRamDisk,
         Starting,
-        // Added: the names the start service and view models use.
+        // The names the start service and view models use.
         PreGameBoosting,
         PreGameBoosted,
         PreGameBoostFailure,

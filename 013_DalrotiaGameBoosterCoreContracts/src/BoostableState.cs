@@ -16,10 +16,10 @@ namespace Dalrotia.GameBooster.Core.Contracts
             BoostFinished,
             Restoring,
             RestoreFinished,
-            // Added: the names NetworkService uses.
+            // The names NetworkService uses.
             Ready,
             Boosted,
-            // Added: the names the RAM-disk service uses, for a finished boost and a finished restore.
+            // The names the RAM-disk service uses, for a finished boost and a finished restore.
             Active = BoostFinished,
             Inactive = RestoreFinished
         }

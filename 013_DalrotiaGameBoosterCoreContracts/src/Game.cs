@@ -48,7 +48,7 @@ namespace Dalrotia.GameBooster.Core.Contracts
             UPlay,
             Uri,
             BigFish,
-            // Added: the names the detection, start and view-model code use.
+            // The names the detection, start and view-model code use.
             Other,
             Dynamic,
             Standalone = Local,

@@ -1,4 +1,4 @@
-// Added: the contract StartGameService implements and the games view model calls (missing from the first commit).
+// The contract StartGameService implements and the games view model calls (missing from the first commit).
 namespace Dalrotia.GameBooster.Core.Contracts
 {
     public interface IStartGameService

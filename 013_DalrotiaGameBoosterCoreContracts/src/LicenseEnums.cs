@@ -1,4 +1,4 @@
-// Added: the licence and settings enums and the settings-change delegate the contracts name (missing from the first commit; PrivacyPal 047 has its own copies).
+// The licence and settings enums and the settings-change delegate the contracts name (missing from the first commit; PrivacyPal 047 has its own copies).
 using System;
 
 namespace Dalrotia.GameBooster.Core.Contracts

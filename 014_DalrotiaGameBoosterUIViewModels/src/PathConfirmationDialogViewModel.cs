@@ -1,4 +1,4 @@
-// Added: the view model of the path confirmation dialog GamesViewModel opens when a game's folder is unclear
+// The view model of the path confirmation dialog GamesViewModel opens when a game's folder is unclear
 // (missing from the first commit): the dialog edits GamePath and sets Cancelled.
 using Dalrotia.GameBooster.Infrastructure.Presentation;
 

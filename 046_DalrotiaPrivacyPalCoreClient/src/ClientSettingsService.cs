@@ -37,7 +37,7 @@ namespace Dalrotia.PrivacyPal.Core.Client
             return SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
         }
 
-        // Added: ISettingsServiceClient declares it; the connection is the shared one of the communication service.
+        // ISettingsServiceClient declares it; the connection is the shared one of the communication service.
         public DefaultResponse Disconnect()
         {
             return ClientCommunicationService.Disconnect();

@@ -1,4 +1,4 @@
-// Added: the kinds of rows the digital-traces tool (049) stores and its cleaners switch on (missing from the
+// The kinds of rows the digital-traces tool (049) stores and its cleaners switch on (missing from the
 // first commit); values as its scanners write them.
 namespace Dalrotia.PrivacyPal.Core.Contracts
 {

@@ -35,7 +35,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Dashboard,
         BuyUrl,
 
-        // Added: members the code uses that the enum lacked
+        // Members the code uses that the enum lacked
         MyAccount,
         ValueSelection, // used by 059's ProductUrl
         Buy = BuyUrl

@@ -12,7 +12,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         NoVisible,
         HoHidden,
 
-        // Added: the names the code uses, the same values as above
+        // The names the code uses, the same values as above
         Enabled = Yes,
         Disabled = NoVisible,
         Hidden = HoHidden

@@ -12,7 +12,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Product,
         Reason,
 
-        // Added: members the code uses that the enum lacked
+        // Members the code uses that the enum lacked
         Unknown,
         POPUP_TYPE
     }

@@ -11,7 +11,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         ErrorReport,
         General,
         ActiveProduct,
-        // Added: members the code uses that the enum lacked
+        // Members the code uses that the enum lacked
         ErrorReporting = ErrorReport, // the names the host's map uses
         ScreenView = ShowScreen,
         Click = ButtonClick // the name the client uses

@@ -14,7 +14,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Initial = 4,
         CurrentChanged = 5,
 
-        // Added: members the code uses that the enum lacked
+        // Members the code uses that the enum lacked
         Factory,
         High,
         Manual,

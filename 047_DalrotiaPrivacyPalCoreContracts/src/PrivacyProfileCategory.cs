@@ -17,7 +17,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         PAC_BROWSER_PRIVACY,
         PAC_APPS_PRIVACY,
 
-        // Added: members the code uses that the enum lacked (RuleLoader: the flattened lists of all categories)
+        // Members the code uses that the enum lacked (RuleLoader: the flattened lists of all categories)
         Recommended,
         Dettaglis,
         Tuning,

@@ -1,4 +1,4 @@
-// Added: the client and host sides of the services that the first commit declares only as I*ServiceBase
+// The client and host sides of the services that the first commit declares only as I*ServiceBase
 // (the other sides are missing). Each adds what its one implementation offers beyond the base.
 namespace Dalrotia.PrivacyPal.Core.Contracts
 {

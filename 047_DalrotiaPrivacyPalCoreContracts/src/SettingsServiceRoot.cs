@@ -8,7 +8,7 @@ namespace Dalrotia.PrivacyPal.Core.Contracts
         Hklm = 0,
         Hkcu = 1,
 
-        // Added: the names the code uses, the same values as above
+        // The names the code uses, the same values as above
         CurrentMachine = Hklm,
         CurrentUser = Hkcu
     }

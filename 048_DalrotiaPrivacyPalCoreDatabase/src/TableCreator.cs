@@ -1,4 +1,4 @@
-// Added: creates or migrates one table and keeps its version in DbSchema (missing from the first commit;
+// Creates or migrates one table and keeps its version in DbSchema (missing from the first commit;
 // written after the same class of the GameBooster database, 108, for this part's IDatabaseTable).
 using System.Collections.Generic;
 using System.Linq;

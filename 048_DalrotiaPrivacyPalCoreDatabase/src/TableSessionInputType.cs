@@ -1,4 +1,4 @@
-// Added: the kinds of rows in TracesBrowserSessionInput (missing from the first commit); the scanner writes file 1,
+// The kinds of rows in TracesBrowserSessionInput (missing from the first commit); the scanner writes file 1,
 // database 2 and registry 3.
 namespace Dalrotia.PrivacyPal.Core.Database
 {

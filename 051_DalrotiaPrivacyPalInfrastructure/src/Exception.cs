@@ -1,4 +1,4 @@
-// Added: PrivacyPal's exception module (Infrastructure.Exception is missing from the first commit), written from its
+// PrivacyPal's exception module (Infrastructure.Exception is missing from the first commit), written from its
 // callers: the host and the apps register Module, resolve IExceptionService and report through IExceptionReportService.
 using System;
 using Dalrotia.Optimizer.Common.Tools;

@@ -1,4 +1,4 @@
-// Added: PrivacyPal's Core.CommonUtils helpers (missing from the first commit), written from their callers.
+// PrivacyPal's Core.CommonUtils helpers (missing from the first commit), written from their callers.
 using System;
 using System.Diagnostics;
 using System.IO;

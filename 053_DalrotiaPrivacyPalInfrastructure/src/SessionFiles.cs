@@ -1,4 +1,4 @@
-// Added: PrivacyPal's session folder and its file watcher (Core.CommonUtils is missing from the first commit),
+// PrivacyPal's session folder and its file watcher (Core.CommonUtils is missing from the first commit),
 // written from their callers: the host writes "license.inf" there after a validation, the apps watch it.
 using System;
 using System.IO;

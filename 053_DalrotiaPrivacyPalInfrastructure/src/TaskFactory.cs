@@ -1,4 +1,4 @@
-// Added: PrivacyPal's TaskFactory (Core.CommonUtils is missing from the first commit), written from its callers:
+// PrivacyPal's TaskFactory (Core.CommonUtils is missing from the first commit), written from its callers:
 // named background tasks that run in the culture set by CultureCode, log start/end and log what they throw.
 using System;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Added: the Core.CommonUtils helpers that PrivacyPal's UI, app and popup call (missing from the first commit),
+// The Core.CommonUtils helpers that PrivacyPal's UI, app and popup call (missing from the first commit),
 // written from their callers: start pages, the last app start the re-engagement popup counts from, culture, message box.
 using System;
 using System.Globalization;

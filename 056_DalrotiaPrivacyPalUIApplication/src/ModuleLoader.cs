@@ -1,4 +1,4 @@
-// Added: the module loader App calls (missing from the first commit), after the Optimizer app's (038 ModuleLoader.2.cs).
+// The module loader App calls (missing from the first commit), after the Optimizer app's (038 ModuleLoader.2.cs).
 using System;
 using Dalrotia.Optimizer.Common.Tools;
 using Microsoft.Practices.Prism.Modularity;

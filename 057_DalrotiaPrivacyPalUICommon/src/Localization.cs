@@ -1,4 +1,4 @@
-// Added: the PrivacyPal UI texts (the Dalrotia.PrivacyPal.UI.Resources.Text assembly, which the first commit lacks):
+// The PrivacyPal UI texts (the Dalrotia.PrivacyPal.UI.Resources.Text assembly, which the first commit lacks):
 // a resource class with the keys the code uses, each text the key in plain words ({0}.. where the code formats it).
 using System.Globalization;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Added: the settings-row kinds, the settings and upgrade messages, the message bus and the drive-list row that the
+// The settings-row kinds, the settings and upgrade messages, the message bus and the drive-list row that the
 // settings rows (SettingsParameterInfo.cs) use; missing from the first commit, written from their callers.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the window and dialog contracts, messages, languages, popup types and settings rows that the PrivacyPal
+// The window and dialog contracts, messages, languages, popup types and settings rows that the PrivacyPal
 // view models, views and apps name (missing from the first commit); written from their callers after GameBooster's 086.
 using System;
 using System.Collections.Generic;

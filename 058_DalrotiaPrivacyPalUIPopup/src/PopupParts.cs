@@ -1,4 +1,4 @@
-// Added: the popup's module and the helpers its App calls (missing from the first commit), written from App.xaml.cs.
+// The popup's module and the helpers its App calls (missing from the first commit), written from App.xaml.cs.
 using Dalrotia.Optimizer.Common.Tools;
 using Dalrotia.PrivacyPal.Infrastructure.Common;
 using Dalrotia.PrivacyPal.Infrastructure.Exception;

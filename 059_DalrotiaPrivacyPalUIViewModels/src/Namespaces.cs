@@ -1,4 +1,4 @@
-// Added: namespaces the view models import that no first-commit file declares (their declarations only), the file-size
+// Namespaces the view models import that no first-commit file declares (their declarations only), the file-size
 // converter of the missing UI.Styles assembly, the shell icon of a file, and the shredder's method list.
 namespace Dalrotia.PrivacyPal.UI.Styles.Controls { }
 namespace Dalrotia.PrivacyPal.Infrastructure.Presentation.Delegations { }

@@ -1,4 +1,4 @@
-// Added: the view models and dialog contracts the PrivacyPal view models, views and app reach and no first-commit
+// The view models and dialog contracts the PrivacyPal view models, views and app reach and no first-commit
 // file declares (the shell, the message box, the shredder's progress page, the language row), written from their
 // callers after the Optimizer (044) and SystemSpeedup (140) copies.
 using System;

@@ -1,4 +1,4 @@
-// Added: the controls the pages' XAML names and the namespace a page imports, missing from the first commit.
+// The controls the pages' XAML names and the namespace a page imports, missing from the first commit.
 namespace Dalrotia.PrivacyPal.Infrastructure.Presentation.ViewModel.Services { }
 
 namespace Dalrotia.PrivacyPal.UI.Views

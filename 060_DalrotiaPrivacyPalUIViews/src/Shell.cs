@@ -1,4 +1,4 @@
-// Added: the main window and the views module (missing from the first commit), written from their callers: App
+// The main window and the views module (missing from the first commit), written from their callers: App
 // (056) resolves the "MainWindow" window and listens to its window messages; the view models resolve the pages,
 // the message box and the file dialogs from the container by name.
 using System;

@@ -1,4 +1,4 @@
-// Added: the size converter of GameBooster's missing UI.Styles assembly, as the view models call it (bytes to "1.5 MB").
+// The size converter of GameBooster's missing UI.Styles assembly, as the view models call it (bytes to "1.5 MB").
 using System;
 using System.Globalization;
 using System.Windows.Data;

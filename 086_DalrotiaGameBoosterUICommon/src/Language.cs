@@ -1,4 +1,4 @@
-// Added: the UI languages the language box lists (missing from GameBooster; Optimizer's 039 has its own two-language copy).
+// The UI languages the language box lists (missing from GameBooster; Optimizer's 039 has its own two-language copy).
 using System.Collections.ObjectModel;
 using Dalrotia.GameBooster.UI.Resources.Text;
 

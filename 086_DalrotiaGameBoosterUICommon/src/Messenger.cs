@@ -1,4 +1,4 @@
-// Added: the message bus the view models send and register through (Messenger.Default; missing from the first commit).
+// The message bus the view models send and register through (Messenger.Default; missing from the first commit).
 // Recipients are held through Messages.cs's WeakAction<T>, so a registration does not keep its recipient alive.
 using System;
 using System.Collections.Generic;

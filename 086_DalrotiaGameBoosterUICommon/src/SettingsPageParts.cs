@@ -1,4 +1,4 @@
-// Added: the settings tab, expander and page-description rows the settings view models build (missing from
+// The settings tab, expander and page-description rows the settings view models build (missing from
 // GameBooster; written after Optimizer's 039 copies, which derive from Optimizer's own SettingsParameterInfo).
 using System;
 using System.Collections.ObjectModel;

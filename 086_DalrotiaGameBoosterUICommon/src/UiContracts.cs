@@ -1,4 +1,4 @@
-// Added: the window contracts, setting-row styles and upgrade-page origins the UI code names (missing from the first commit).
+// The window contracts, setting-row styles and upgrade-page origins the UI code names (missing from the first commit).
 namespace Dalrotia.GameBooster.UI.Common
 {
     /// <summary>A dialog that is shown modally; true/false/null as WPF's Window.ShowDialog.</summary>

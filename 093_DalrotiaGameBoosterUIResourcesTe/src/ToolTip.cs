@@ -1,4 +1,4 @@
-// Added: the tooltip texts MainWindowViewModel names (Resources.ToolTip, missing from the first commit), read as Localization reads its texts.
+// The tooltip texts MainWindowViewModel names (Resources.ToolTip, missing from the first commit), read as Localization reads its texts.
 using System.Resources;
 
 namespace Dalrotia.GameBooster.UI.Resources.ToolTip

@@ -1,4 +1,4 @@
-// Added: the file access the game services go through (Core.Service.Interface is missing from the first commit).
+// The file access the game services go through (Core.Service.Interface is missing from the first commit).
 using System.Collections.Generic;
 using System.IO;
 

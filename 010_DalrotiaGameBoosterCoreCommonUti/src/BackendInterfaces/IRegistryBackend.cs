@@ -1,4 +1,4 @@
-// Added: the registry access the game detection and start code go through (Core.BackendInterfaces is missing from the first commit).
+// The registry access the game detection and start code go through (Core.BackendInterfaces is missing from the first commit).
 using System.Collections.Generic;
 
 namespace Dalrotia.GameBooster.Core.BackendInterfaces

@@ -1,4 +1,4 @@
-// Added: locks the given files and checks their publisher signatures (FileAuthentication and 011's Program call it; missing from the first commit).
+// Locks the given files and checks their publisher signatures (FileAuthentication and 011's Program call it; missing from the first commit).
 using System;
 using System.Collections.Generic;
 using System.IO;

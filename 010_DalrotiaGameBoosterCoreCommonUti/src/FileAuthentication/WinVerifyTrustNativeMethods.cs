@@ -1,4 +1,4 @@
-// Added: the WinVerifyTrust call AuthenticodeVerifier makes through the delegate it loads from wintrust.dll (a Windows host API).
+// The WinVerifyTrust call AuthenticodeVerifier makes through the delegate it loads from wintrust.dll (a Windows host API).
 using System;
 using System.Runtime.InteropServices;
 

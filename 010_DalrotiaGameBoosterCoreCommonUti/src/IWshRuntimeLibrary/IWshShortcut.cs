@@ -39,7 +39,7 @@ namespace IWshRuntimeLibrary
 			set;
 		}
 
-		// Added from 014's copy (GamesViewModel reads it).
+		// From 014's copy (GamesViewModel reads it).
 		[DispId(1007)]
 		string WorkingDirectory { [MethodImpl(MethodImplOptions.InternalCall)][return: MarshalAs(UnmanagedType.BStr)] [DispId(1007)] get; [MethodImpl(MethodImplOptions.InternalCall)][param: MarshalAs(UnmanagedType.BStr)][param: In] [DispId(1007)] set; }
 	}

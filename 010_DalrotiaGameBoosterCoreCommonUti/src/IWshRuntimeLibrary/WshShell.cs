@@ -1,4 +1,4 @@
-// Added: the Windows Script Host shell object (COM, a Windows host part) that 013 and 014 create to read shortcuts; late-bound like FileUtils.ShortcutTargetExists.
+// The Windows Script Host shell object (COM, a Windows host part) that 013 and 014 create to read shortcuts; late-bound like FileUtils.ShortcutTargetExists.
 using System;
 
 namespace IWshRuntimeLibrary

@@ -23,7 +23,7 @@ namespace Dalrotia.GameBooster.Core.ErrorReporter
             get {
                 string val = null;
                 try {
-                    // Added: a "SentryDsn" value under the product key replaces the built-in DSN (points the upload at a local endpoint).
+                    // A "SentryDsn" value under the product key replaces the built-in DSN (points the upload at a local endpoint).
                     var dsn = Registry.GetValue(GlobalDefinitions.ProductRegKey, "SentryDsn", null) as string;
                     if (!string.IsNullOrEmpty(dsn)) return dsn;
                     val = Registry.GetValue(GlobalDefinitions.ProductRegKey, "SentryProject", null) as string;

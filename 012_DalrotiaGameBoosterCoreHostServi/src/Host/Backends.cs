@@ -1,4 +1,4 @@
-// Added: the registry and file-system backends the host services resolve (no implementation in the first commit).
+// The registry and file-system backends the host services resolve (no implementation in the first commit).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: the boost state and the boost/restore of a game (IBoostStateService and IBoostService have no
+// The boost state and the boost/restore of a game (IBoostStateService and IBoostService have no
 // implementation in the first commit), written from their callers: StartGameService and the games view model.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the boost options that 013 declares and nothing implements (IPowerProfileService, IBackgroundApplicationService,
+// The boost options that 013 declares and nothing implements (IPowerProfileService, IBackgroundApplicationService,
 // IShutdownBlockService), written from their contracts, the Boost settings and the BoostState flags in Defaults.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the licence store, licence provider and feature table LicenseService uses (missing from GameBooster),
+// The licence store, licence provider and feature table LicenseService uses (missing from GameBooster),
 // shaped as PrivacyPal's (050) are. The provider is a stand-in for the ACP licence server: it always refuses.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the helpers LicenseService calls (TaskDelay, LicenseHelper, ServiceHelper; missing from GameBooster),
+// The helpers LicenseService calls (TaskDelay, LicenseHelper, ServiceHelper; missing from GameBooster),
 // shaped as PrivacyPal's (050) are.
 using System;
 using System.Collections.Generic;

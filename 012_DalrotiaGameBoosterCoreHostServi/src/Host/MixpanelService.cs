@@ -1,4 +1,4 @@
-// Added: the analytics service the view models take (IMixpanelService has no implementation in the first commit),
+// The analytics service the view models take (IMixpanelService has no implementation in the first commit),
 // handing on to the suite's Mixpanel tracker (090), with the event names of the sibling products' hosts. The project
 // token (registry value MixpanelToken under the product key) is a setting, as is the address (MixpanelUrl); without
 // a token nothing is sent.

@@ -1,4 +1,4 @@
-// Added: the host's module (the host process of 012's services is not in the first commit): registers the
+// The host's module (the host process of 012's services is not in the first commit): registers the
 // backends and services in the Unity container, as the sibling products' host modules do.
 using Dalrotia.GameBooster.Core.BackendInterfaces;
 using Dalrotia.GameBooster.Core.CommonUtils.Launcher;

@@ -1,4 +1,4 @@
-// Added: the process exclusion list (013's IProcessExclusionService, implemented nowhere in the first commit), over
+// The process exclusion list (013's IProcessExclusionService, implemented nowhere in the first commit), over
 // 108's ProcessExclusions table that the boost reads to leave those processes running.
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: the host start (not in the first commit): sets up the container, the database and the services,
+// The host start (not in the first commit): sets up the container, the database and the services,
 // refreshes the game list once and keeps the services until Enter is pressed or stdin closes.
 using System;
 using Dalrotia.GameBooster.Core.CommonUtils;

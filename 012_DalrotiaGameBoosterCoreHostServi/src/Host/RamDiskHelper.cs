@@ -1,4 +1,4 @@
-// Added: the RAM-disk helpers RamDiskService and ImageHelper call (Helper, ServiceHandler; not in the first commit),
+// The RAM-disk helpers RamDiskService and ImageHelper call (Helper, ServiceHandler; not in the first commit),
 // written from their callers. The game folder is renamed to "<folder>_" and the RAM disk is mounted at the folder's
 // own path; the BoostState section keeps what is optimized so that a restore (or the shutdown script) can undo it.
 using System;

@@ -1,4 +1,4 @@
-// Added: the host's settings store (ISettingsService has no implementation in the first commit): one registry
+// The host's settings store (ISettingsService has no implementation in the first commit): one registry
 // value per key under Software\Dalrotia\GameBooster\<section> of the hive that Root names.
 using Dalrotia.GameBooster.Core.Contracts;
 using Microsoft.Win32;

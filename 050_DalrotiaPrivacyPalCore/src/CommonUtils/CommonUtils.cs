@@ -1,4 +1,4 @@
-// Added: PrivacyPal's Core.CommonUtils helpers used by the host (missing from the first commit), written from
+// PrivacyPal's Core.CommonUtils helpers used by the host (missing from the first commit), written from
 // their callers, with the native product library's loaders that this assembly calls.
 using System;
 using System.Diagnostics;

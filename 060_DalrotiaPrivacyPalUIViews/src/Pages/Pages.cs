@@ -1,4 +1,4 @@
-// Added: the code of the pages that the view models switch to and the first commit has no view for (DashBoard,
+// The code of the pages that the view models switch to and the first commit has no view for (DashBoard,
 // Scanning, Settings with its general tab, ProfileFineTunings, FileShredderChoose): like the other pages, the view
 // model registered as the page's name plus "ViewModel" is its data context.
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Added: PrivacyPal's client of the ACP message bus (Core.CommonUtils.Acp is missing from the first commit), written
+// PrivacyPal's client of the ACP message bus (Core.CommonUtils.Acp is missing from the first commit), written
 // from AcpService's calls. The bus broker is the maker's Windows host (reached through its launcher); none runs here,
 // so this is a plain stand-in: Connect fails and nothing is registered or sent. The resource helpers ask the
 // backend only over a connected client, so here they always answer with nothing (no licence, no user).

@@ -1,4 +1,4 @@
-// Added: the backends that Core.Host.Module registers and the first commit lacks, written from their interfaces and
+// The backends that Core.Host.Module registers and the first commit lacks, written from their interfaces and
 // callers. Registry: Microsoft.Win32 (Mono keeps a file-backed registry); services: ServiceController; tasks: the
 // TaskScheduler package; rules: the product's definition file through the definition loader.
 using System;

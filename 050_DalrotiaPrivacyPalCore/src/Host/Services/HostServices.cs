@@ -1,4 +1,4 @@
-// Added: the host services that Core.Host.Module registers and the first commit lacks, written from their
+// The host services that Core.Host.Module registers and the first commit lacks, written from their
 // contracts (047), their clients (046) and the same services of the Optimizer host (030).
 using System;
 using System.Collections.Generic;

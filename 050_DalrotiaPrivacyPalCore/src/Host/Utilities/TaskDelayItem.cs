@@ -13,7 +13,7 @@ namespace Dalrotia.PrivacyPal.Core.Host.Utilities
         Somewhen,
         OneDay,
 
-        // Added: members the host uses that the enum lacked, as the delay classes they take
+        // Members the host uses that the enum lacked, as the delay classes they take
         AcpInitDelay = Immediate,
         LicenseValidationDelay = ShortDelay
     };

@@ -1,4 +1,4 @@
-// Added: the shredder method base and its pass (missing here; written after the Optimizer's DeletionMethod and
+// The shredder method base and its pass (missing here; written after the Optimizer's DeletionMethod and
 // DeletionMethodPass in 026, for this part's ShredderMethods, SafetyMode and random generators).
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: the shredder engine behind IFileShredder (missing from the first commit), after the Optimizer's FileShredder
+// The shredder engine behind IFileShredder (missing from the first commit), after the Optimizer's FileShredder
 // (026): every file of the given paths is overwritten with the passes of the chosen method, then deleted; folders
 // are removed once emptied. One run at a time, on a background task.
 using System;

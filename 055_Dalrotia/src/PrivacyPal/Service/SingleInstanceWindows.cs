@@ -1,4 +1,4 @@
-// Added: the host's single-instance guard and its hidden message window (missing from the first commit), written
+// The host's single-instance guard and its hidden message window (missing from the first commit), written
 // from Program's and AppContext's calls.
 using System;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Added: the settings window's Exclusions page (SettingsViewModel's "SettingsExclusionsPage" tab; the first commit
+// The settings window's Exclusions page (SettingsViewModel's "SettingsExclusionsPage" tab; the first commit
 // has no view model for it): lists the processes the boost leaves running, adds one of the running processes that
 // are not in the list, removes one, through the host's IProcessExclusionService.
 namespace Dalrotia.GameBooster.UI.ViewModels.ViewModels.Settings.Pages
