@@ -146,7 +146,7 @@ namespace Dalrotia.PrivacyPal.Core.DigitalTraces
 
                 case CleanerResultType.Registry:
                     item.Content = ApiPrivacy.CommonV1BrowserContent.Storage;
-                    item.RegistryRoot = (int) TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0);
+                    item.RegistryRoot = TableHelper.ToInt(dbItem[TracesBrowserSessionInputTableColumn.Attributes.ToString()], 0);
                     item.RegistryPath = dbItem[TracesBrowserSessionInputTableColumn.Location.ToString()];
                     item.RegistryKey = dbItem[TracesBrowserSessionInputTableColumn.Query.ToString()];
                     item.RegistryValue = dbItem[TracesBrowserSessionInputTableColumn.Value.ToString()];
