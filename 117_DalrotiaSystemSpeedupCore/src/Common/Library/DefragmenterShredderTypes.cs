@@ -2,7 +2,7 @@
 // Optimizer has (031/043) start from its members, plus the ones the SystemSpeedup code uses.
 using System;
 
-// The VirtualFileSystem types (BasicInfo, KnownFileTypes ...) are in src/Added/VirtualFileSystem/.
+// The VirtualFileSystem types (BasicInfo, KnownFileTypes ...) are in Common/Library/VirtualFileSystem/.
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.Defragmenter
 {
     public enum DefragmenterMode
