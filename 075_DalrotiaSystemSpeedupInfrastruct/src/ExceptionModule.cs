@@ -1,4 +1,4 @@
-// Added: the exception module the SystemSpeedup programs initialize (076, 085, 109, 120) and the exception
+// The exception module the SystemSpeedup programs initialize (076, 085, 109, 120) and the exception
 // contracts their code resolves, declared nowhere in SystemSpeedup (the Optimizer's 035 holds the earlier forms).
 using Dalrotia.SystemSpeedup.Core.Common.Library;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;

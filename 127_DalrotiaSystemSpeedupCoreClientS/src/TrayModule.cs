@@ -1,4 +1,4 @@
-// Added: the tray's module. The tray (080) loaded 127's older ModuleTray (Module.2.cs, left out: it registers the
+// The tray's module. The tray (080) loaded 127's older ModuleTray (Module.2.cs, left out: it registers the
 // ClientPipeServiceBase generation of the settings/licence/utils proxies, which are not built). This one registers the
 // built proxies (Module) and, for the older contracts the tray still calls that have a built proxy (StartupGuardService,
 // NotificationService), the client of the service's tray connection pipe that those proxies ask for a pipe of their own.

@@ -1,4 +1,4 @@
-// Written: turns the scan result as the engine writes it (ST_ScanResult and the structs it points to) into the managed
+// Turns the scan result as the engine writes it (ST_ScanResult and the structs it points to) into the managed
 // ScanResult; the wrapper calls ToScanResult and the first commit holds no conversion.
 using System;
 using System.Collections.Generic;

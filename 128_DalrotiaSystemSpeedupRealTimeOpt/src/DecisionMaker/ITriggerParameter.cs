@@ -1,4 +1,4 @@
-// Added: the marker of the sensor trigger payloads (declared nowhere in the first commit).
+// The marker of the sensor trigger payloads (declared nowhere in the first commit).
 namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.DecisionMaker
 {
     public interface ITriggerParameter

@@ -1,4 +1,4 @@
-// Added: closes the processes the host's CPU-usage and utils services end (095, 127); declared nowhere in SystemSpeedup
+// Closes the processes the host's CPU-usage and utils services end (095, 127); declared nowhere in SystemSpeedup
 // (PrivacyPal's twin is in 053).
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: the boot-time helper and the boot event reader the service (076) and the host's boot time backend and service
+// The boot-time helper and the boot event reader the service (076) and the host's boot time backend and service
 // (095) call, declared nowhere; written from their callers. The test shortcuts are the startup-folder entries that measure the boot
 // (their creator, BootOptimizerService, is left out of the build); no first-commit file names them, so the name is set here.
 using System;

@@ -1,4 +1,4 @@
-// Added: the cleaner descriptions the scheduled tasks (095) and the UI (140) read from GlobalDefinitions.SupportedScanners,
+// The cleaner descriptions the scheduled tasks (095) and the UI (140) read from GlobalDefinitions.SupportedScanners,
 // and the power calls the periodic merge scan, the power scheme backend and the utils service (095) make, declared nowhere; written from their callers.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Added: library helpers the SystemSpeedup host (095) and UI call and no first-commit SystemSpeedup file declares, written from their callers.
+// Library helpers the SystemSpeedup host (095) and UI call and no first-commit SystemSpeedup file declares, written from their callers.
 using System;
 using System.Security.Cryptography;
 using System.Text;

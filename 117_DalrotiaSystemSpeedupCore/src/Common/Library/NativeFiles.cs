@@ -1,4 +1,4 @@
-// Added: NTFS compression of files and folders for the large folder finder (095), declared nowhere; the Windows
+// NTFS compression of files and folders for the large folder finder (095), declared nowhere; the Windows
 // calls it makes (CreateFile, DeviceIoControl FSCTL_SET_COMPRESSION, GetCompressedFileSize) are the host's.
 using System;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Added: the registry key watcher the tray (080) and the real-time optimizer (128) start, declared nowhere in
+// The registry key watcher the tray (080) and the real-time optimizer (128) start, declared nowhere in
 // SystemSpeedup. The key's values and its subkeys' are compared once a second; RegChanged is raised when they differ.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Added: the watcher of one signal file in the session folder (license.inf, issues.inf, systemready.r ...)
+// The watcher of one signal file in the session folder (license.inf, issues.inf, systemready.r ...)
 // that the client proxies (127) and the tray (080) create, declared nowhere in SystemSpeedup.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: what the device optimization worker (123) and the recycle bin backend (095) call
+// What the device optimization worker (123) and the recycle bin backend (095) call
 // and no first-commit SystemSpeedup file declares; written from their callers.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: plain stand-in for the ETW trace sessions (the NT kernel logger and the user providers), a
+// Plain stand-in for the ETW trace sessions (the NT kernel logger and the user providers), a
 // Windows host part declared nowhere: it keeps the sensors' handlers, and no session delivers events here.
 using System;
 using System.Collections.Generic;

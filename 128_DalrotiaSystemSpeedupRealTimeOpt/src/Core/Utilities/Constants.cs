@@ -1,4 +1,4 @@
-// Added: the settings and helpers the sensors, strategies and optimizations read (declared nowhere in the
+// The settings and helpers the sensors, strategies and optimizations read (declared nowhere in the
 // first commit). The registry values live under the key the program's crash marker uses (...\Speedup\RTO).
 using System;
 using System.Collections.Generic;

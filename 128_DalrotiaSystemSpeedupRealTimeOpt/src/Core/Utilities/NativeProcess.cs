@@ -1,4 +1,4 @@
-// Added: the process handle wrapper and the Windows calls the optimizations use (declared nowhere in the
+// The process handle wrapper and the Windows calls the optimizations use (declared nowhere in the
 // first commit), on the kernel32/psapi/ntdll functions whose structures and enums this folder holds.
 using System;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Added: SystemSpeedup's connection to the ACP message broker (IAcpClient, AcpClient, ResourceHandler, AmeHelper), which the
+// SystemSpeedup's connection to the ACP message broker (IAcpClient, AcpClient, ResourceHandler, AmeHelper), which the
 // resource extensions here and the host (095) use and no first-commit SystemSpeedup file declares; written from their calls
 // on the Dalrotia.Acp library (after the Optimizer's AcpClient, 026).
 using System;

@@ -1,4 +1,4 @@
-// Added: the app-event resource DeviceResource.SendAppEvent posts to the broker's "/app-events" and no SystemSpeedup
+// The app-event resource DeviceResource.SendAppEvent posts to the broker's "/app-events" and no SystemSpeedup
 // file declares; attributes and JSON names as the OE client's app events (024 AppEvents/AppEventMetaData).
 using System.Runtime.Serialization;
 using Dalrotia.Acp.Common;

@@ -1,4 +1,4 @@
-// Added: the virtual file system the host's file finders and file search (095) load and query, declared nowhere in
+// The virtual file system the host's file finders and file search (095) load and query, declared nowhere in
 // SystemSpeedup; written from those callers over System.IO (026 holds the Optimizer's drive-wide NTFS/native one).
 // Each search path is walked once into a table of names, parents, sizes, attributes and times; an item is addressed
 // by its table id with the drive (search path) index in the high 32 bits.

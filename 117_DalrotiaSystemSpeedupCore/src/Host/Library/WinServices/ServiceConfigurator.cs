@@ -1,4 +1,4 @@
-// Added (Windows host stand-in): the service configuration the profile classes read and change, declared
+// Windows host stand-in: the service configuration the profile classes read and change, declared
 // nowhere in the first commit (used by 079, 085, 095). Reads the service's registry entry
 // (HKLM\SYSTEM\CurrentControlSet\Services\<name>) and writes its Start value.
 using System.ServiceProcess;

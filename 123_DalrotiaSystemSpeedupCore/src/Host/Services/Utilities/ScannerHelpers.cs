@@ -1,4 +1,4 @@
-// Added: the scanners' and cleaner's dynamic exclusions and one-click-fix mapping, declared nowhere in SystemSpeedup;
+// The scanners' and cleaner's dynamic exclusions and one-click-fix mapping, declared nowhere in SystemSpeedup;
 // written from their callers (after the Optimizer host's CleanerDynamicExclusions, 030).
 using System;
 using System.Collections.Generic;

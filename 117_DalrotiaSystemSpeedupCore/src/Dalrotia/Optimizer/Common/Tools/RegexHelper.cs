@@ -1,4 +1,4 @@
-// Added: wildcard matching of names for the cleanup rules (095 VFS) and the Optimizer's file system items, declared nowhere.
+// Wildcard matching of names for the cleanup rules (095 VFS) and the Optimizer's file system items, declared nowhere.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Added: the client end of the SystemSpeedup pipes (declared nowhere in the first commit), on 103's
+// The client end of the SystemSpeedup pipes (declared nowhere in the first commit), on 103's
 // MessageCoordinator: the host greets with "0#<DefaultResponse with token>", then each request goes out as
 // "<id>#<message>\r\n" carrying that token and the calling method's name, and its answer comes back under the same id.
 using System.Reflection;
@@ -53,7 +53,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
 
 namespace Dalrotia.SystemSpeedup.Infrastructure.Common
 {
-    /// <summary>Added (declared nowhere): gives the thread pool enough threads at once for the proxies' pollers.</summary>
+    /// <summary>Gives the thread pool enough threads at once for the proxies' pollers.</summary>
     public static class ThreadPoolAdjuster
     {
         public static void UpdateThreadPoolSize()
