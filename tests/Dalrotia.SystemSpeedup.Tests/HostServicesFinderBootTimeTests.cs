@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    /// <summary>Host services (095) after the issue-72 mends, resolved from the host Module.</summary>
-    public class MendsHostServicesATests : HostModuleTests
+    /// <summary>Host services (095) resolved from the host Module.</summary>
+    public class HostServicesFinderBootTimeTests : HostModuleTests
     {
         private string Write(string name, byte[] content)
         {

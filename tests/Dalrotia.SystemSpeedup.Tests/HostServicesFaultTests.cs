@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    /// <summary>Host services (095) as the host Module joins them: cases of mended faults (issue 72).</summary>
-    public class MendsHostServicesBTests : HostModuleTests
+    /// <summary>Host services (095) as the host Module joins them: cases of faults.</summary>
+    public class HostServicesFaultTests : HostModuleTests
     {
         private readonly int _session = Process.GetCurrentProcess().SessionId;
 

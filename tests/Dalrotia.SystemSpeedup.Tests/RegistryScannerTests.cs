@@ -8,9 +8,9 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    public class MendsInfrastructureTests : IDisposable
+    public class RegistryScannerTests : IDisposable
     {
-        private const string Patch = @"Installer\Patches\MendsInfrastructureTests";
+        private const string Patch = @"Installer\Patches\RegistryScannerTests";
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssm-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose() { try { Registry.ClassesRoot.DeleteSubKeyTree(Patch); } catch (ArgumentException) { } }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    public class Mends74InfraTests
+    public class HostPipeTests
     {
         public class GenericService
         {

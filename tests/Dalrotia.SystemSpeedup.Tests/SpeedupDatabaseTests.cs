@@ -9,11 +9,11 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    public class MendsSpeedupDatabaseTests : IDisposable
+    public class SpeedupDatabaseTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "ssdb-" + Guid.NewGuid().ToString("N"));
 
-        public MendsSpeedupDatabaseTests() { Directory.CreateDirectory(_dir); }
+        public SpeedupDatabaseTests() { Directory.CreateDirectory(_dir); }
 
         public void Dispose() { try { Directory.Delete(_dir, true); } catch (IOException) { } }
 

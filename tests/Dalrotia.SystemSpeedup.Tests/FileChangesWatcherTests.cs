@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Dalrotia.SystemSpeedup.Tests
 {
-    /// <summary>SystemSpeedup core library (117) after the issue-74 mends, through the host's own classes.</summary>
-    public class Mends74Core117Tests : HostModuleTests
+    /// <summary>SystemSpeedup core library (117) through the host's own classes.</summary>
+    public class FileChangesWatcherTests : HostModuleTests
     {
         [Fact] // file changes: a start on a folder that is gone stops watching the folder watched before
         public void File_changes_stop_watching_the_old_folder_when_the_new_one_is_missing()
