@@ -81,7 +81,7 @@ namespace Dalrotia.OE.WinCore
     {
     }
 
-    // PrerequisiteData is in 121 (src/Added/ServiceHostMembers.cs, same namespace): ServiceModel holds a list of them.
+    // PrerequisiteData is in 121 (src/ServiceHostMembers.cs, same namespace): ServiceModel holds a list of them.
 }
 
 namespace Dalrotia.OE.WinCore.Utility
