@@ -21,7 +21,7 @@ namespace Dalrotia.OE.Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        // Job 5: AV events read from the product's SQLite event database (AvEventRepository at antivirus:/activities),
+        // AV events read from the product's SQLite event database (AvEventRepository at antivirus:/activities),
         // read back over ACP (EventReader) and published (EventPublisher): only relevant events go out, and the last
         // sent id is kept.
         [Fact]

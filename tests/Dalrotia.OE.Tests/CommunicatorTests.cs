@@ -25,7 +25,7 @@ namespace Dalrotia.OE.Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        // Job 1: login with the stored token against a backend stand-in that answers on the wire format; a rejected
+        // Login with the stored token against a backend stand-in that answers on the wire format; a rejected
         // token is deleted.
         [Fact]
         public void LoginWithTokenStoresTheSessionAndARejectedTokenIsDeleted()
@@ -53,7 +53,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(AuthenticationResult.UserNotLoggedIn, authenticator.LoginWithToken(session));
         }
 
-        // Job 1: the device registration document is posted with the bearer token to the backend (a local HTTP server).
+        // The device registration document is posted with the bearer token to the backend (a local HTTP server).
         [Fact]
         public void DeviceRegistrationIsPostedToTheBackend()
         {
@@ -91,7 +91,7 @@ namespace Dalrotia.OE.Tests
             }
         }
 
-        // Job 7: the permanent connection's ws:// address is turned into wss://.
+        // The permanent connection's ws:// address is turned into wss://.
         [Fact]
         public void UriProtocolChangerMakesTheConnectionSecure()
         {
@@ -114,7 +114,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(1, repeats);
         }
 
-        // Job 7: a message queued while the token is not valid waits for authentication. If the token has lapsed again
+        // A message queued while the token is not valid waits for authentication. If the token has lapsed again
         // when authentication reports success, the queue asks for one new authentication instead of spinning on it,
         // and the message goes out once a valid token is there.
         [Fact]

@@ -27,7 +27,7 @@ namespace Dalrotia.OE.Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        // Job 2: OAuth token and its expiry kept in the settings file, read back by a new provider.
+        // OAuth token and its expiry kept in the settings file, read back by a new provider.
         [Fact]
         public void OAuthTokenAndExpiryAreStoredAndReadBack()
         {
@@ -42,7 +42,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(string.Empty, new TokenProvider(new DataStorage(file)).GetAccessTokenAsBearer());
         }
 
-        // Job 2: the manifest cache keeps what was written; a manifest whose signature does not verify is refused.
+        // The manifest cache keeps what was written; a manifest whose signature does not verify is refused.
         [Fact]
         public void ManifestIsCachedAndUnsignedManifestIsRefused()
         {
@@ -57,7 +57,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal("c1", new ManifestCheckUpdateMessagePayloadFactory(storage).CreateUpdateMessagePayload(false).ManifestChecksum);
         }
 
-        // Job 3: offline events are queued and sent once the connection monitor reports the machine online.
+        // Offline events are queued and sent once the connection monitor reports the machine online.
         [Fact]
         public void MixpanelEventsAreQueuedWhileOfflineAndSentWhenOnline()
         {
@@ -80,7 +80,7 @@ namespace Dalrotia.OE.Tests
             Assert.Contains("\"Key\":\"Value\"", data);
         }
 
-        // Job 7: a JSON web token's payload is decoded; a text that is no token is refused.
+        // A JSON web token's payload is decoded; a text that is no token is refused.
         [Fact]
         public void JsonWebTokenPayloadIsDecoded()
         {
@@ -92,7 +92,7 @@ namespace Dalrotia.OE.Tests
             Assert.Throws<ArgumentException>(() => new JsonWebToken<JwtPayloadData>("no-token"));
         }
 
-        // Job 7: a token whose base64url parts hold '-' and '_', as most real tokens do, is decoded.
+        // A token whose base64url parts hold '-' and '_', as most real tokens do, is decoded.
         [Fact]
         public void JsonWebTokenWithUrlSafeCharactersIsDecoded()
         {
@@ -100,7 +100,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal("?>?>", token.Payload.UserId);
         }
 
-        // Job 2: an anonymous user whose authentication brings a registered token is announced as registered.
+        // An anonymous user whose authentication brings a registered token is announced as registered.
         [Fact]
         public void AuthenticationOfAnAnonymousUserWithARegisteredTokenIsAnnounced()
         {
@@ -116,7 +116,7 @@ namespace Dalrotia.OE.Tests
             Assert.True(announced);
         }
 
-        // Job 7: a notification template gets its {{key}} placeholders filled; unknown placeholders stay.
+        // A notification template gets its {{key}} placeholders filled; unknown placeholders stay.
         [Fact]
         public void MustacheTemplateFillsItsPlaceholders()
         {
@@ -125,7 +125,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal("<b>Hi</b> Hi {{other}}", html);
         }
 
-        // Job 4: the default Firefox profile is found in profiles.ini.
+        // The default Firefox profile is found in profiles.ini.
         [Fact]
         public void FirefoxDefaultProfileIsReadFromProfilesIni()
         {
@@ -137,7 +137,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal("Profiles/b.default", profile.Path);
         }
 
-        // Job 6: Dropbox counts as installed for a user only when the registry path holds Dropbox.exe.
+        // Dropbox counts as installed for a user only when the registry path holds Dropbox.exe.
         [Fact]
         public void DropboxIsInstalledOnlyWhenItsExecutableExists()
         {
@@ -151,7 +151,7 @@ namespace Dalrotia.OE.Tests
             Assert.Throws<ArgumentException>(() => productInfo.IsInstalledForUser(string.Empty));
         }
 
-        // Job 6: Speedup's control center is found through the install path the registry gives.
+        // Speedup's control center is found through the install path the registry gives.
         [Fact]
         public void SpeedupControlCenterIsFoundInTheInstallPath()
         {
@@ -165,7 +165,7 @@ namespace Dalrotia.OE.Tests
             Assert.Equal(exe, productInfo.ControlCenterPath);
         }
 
-        // Job 4: the Firefox monitor reads the add-ons of the profile's extensions.json.
+        // The Firefox monitor reads the add-ons of the profile's extensions.json.
         [Fact]
         public void FirefoxExtensionsAreReadFromExtensionsJson()
         {
