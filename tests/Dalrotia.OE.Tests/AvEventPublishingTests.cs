@@ -14,11 +14,11 @@ namespace Dalrotia.OE.Tests
 {
     // AV events on their way to the backend (EventReader, EventPublisher): a read that fails and an event that
     // arrives during a catch-up read.
-    public class MendsAvConnectorTests : IDisposable
+    public class AvEventPublishingTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "oe-av-" + Guid.NewGuid().ToString("N"));
 
-        public MendsAvConnectorTests() => Directory.CreateDirectory(dir);
+        public AvEventPublishingTests() => Directory.CreateDirectory(dir);
 
         public void Dispose() => Directory.Delete(dir, true);
 

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Dalrotia.OE.ServiceHost.Tests
 {
-    public class MendsHostTests
+    public class ServiceHostFaultTests
     {
         // Deploy downloads: cancelling the running download lets the next queued package list start.
         [Fact]

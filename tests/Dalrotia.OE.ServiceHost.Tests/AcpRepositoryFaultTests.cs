@@ -18,7 +18,7 @@ using ITimeoutTimer = Dalrotia.OE.WinCore.Interface.ITimeoutTimer;
 namespace Dalrotia.OE.ServiceHost.Tests
 {
     [Collection("Host statics")]
-    public class MendsAcpRepositoryTests
+    public class AcpRepositoryFaultTests
     {
         [Fact]
         public void AppEvent_WhenTheBackendHasNoUserProfile_IsAnsweredWithAnError()
