@@ -47,14 +47,14 @@ namespace Dalrotia.OE.WinCore
 
             // A second, logging-only handler; a malformed token must not disturb the handler above
             // it, so all exceptions are swallowed.
-            this.authenticator.AuthenticationFinished += OnBackendRepositoryRecievedLogToken;
-            this.acpOauthNotifier.NotificationReceived += OnBackendRepositoryRecievedLogToken;
+            this.authenticator.AuthenticationFinished += OnBackendRepositoryReceivedLogToken;
+            this.acpOauthNotifier.NotificationReceived += OnBackendRepositoryReceivedLogToken;
         }
 
         public event EventHandler<AcpOAuthEventArgs> AuthenticationChanged;
         public event EventHandler<EventArgs> AnonymousToRegistered;
 
-        private void OnBackendRepositoryRecievedLogToken(object sender, AcpOAuthEventArgs acpOAuthEventArgs)
+        private void OnBackendRepositoryReceivedLogToken(object sender, AcpOAuthEventArgs acpOAuthEventArgs)
        {
             try
             {

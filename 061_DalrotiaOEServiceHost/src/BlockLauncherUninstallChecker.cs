@@ -87,8 +87,8 @@ namespace Dalrotia.OE.ServiceHost
         private void DispatchResultBack(string messageId, Session session,
             UninstallationBlockingSuccessPayload payload)
         {
-            var sucessMsg = Message.CreateResponse(messageId, "SVC.EXTERNAL.ISUNINSTALLATIONBLOCKING.SUCCESS", payload);
-            messageBroker.DispatchResponseAsync(sucessMsg, session);
+            var successMsg = Message.CreateResponse(messageId, "SVC.EXTERNAL.ISUNINSTALLATIONBLOCKING.SUCCESS", payload);
+            messageBroker.DispatchResponseAsync(successMsg, session);
         }
 
         /// <summary>

@@ -58,8 +58,8 @@ namespace Dalrotia.OE.BrowserExtension
 		{
 			// The "*Preferences" pattern matches both "Preferences" and "Secure Preferences" in
 			// the default profile.
-			string googleChromePrefrencesPath = Path.Combine(GetDefaultUserDataPath(), "*Preferences");
-			return googleChromePrefrencesPath;
+			string googleChromePreferencesPath = Path.Combine(GetDefaultUserDataPath(), "*Preferences");
+			return googleChromePreferencesPath;
 		}
 
 		/// <summary>
@@ -71,10 +71,10 @@ namespace Dalrotia.OE.BrowserExtension
 			var fileName = Path.GetFileName(filePath);
 			if (fileName == PreferencesFileName)
 			{
-				return GetGoogleChromeSecurePrefrencesPath();
+				return GetGoogleChromeSecurePreferencesPath();
 			}
             
-			return fileName == SecurePreferencesFileName ? GetGoogleChromePrefrencesPath() : string.Empty;
+			return fileName == SecurePreferencesFileName ? GetGoogleChromePreferencesPath() : string.Empty;
 		}
 
 		/// <summary>
@@ -117,16 +117,16 @@ namespace Dalrotia.OE.BrowserExtension
 	        return Path.Combine(GetDefaultUserDataPath(), "Local Storage", "chrome-extension_" + extensionId + "_0.localstorage");
 	    }
 
-	    private string GetGoogleChromePrefrencesPath()
+	    private string GetGoogleChromePreferencesPath()
 		{
-			string googleChromePrefrencesPath = Path.Combine(GetDefaultUserDataPath(), PreferencesFileName);
-			return googleChromePrefrencesPath;
+			string googleChromePreferencesPath = Path.Combine(GetDefaultUserDataPath(), PreferencesFileName);
+			return googleChromePreferencesPath;
 		}
 
-		private string GetGoogleChromeSecurePrefrencesPath()
+		private string GetGoogleChromeSecurePreferencesPath()
 		{
-			string googleChromePrefrencesPath = Path.Combine(GetDefaultUserDataPath(), SecurePreferencesFileName);
-			return googleChromePrefrencesPath;
+			string googleChromePreferencesPath = Path.Combine(GetDefaultUserDataPath(), SecurePreferencesFileName);
+			return googleChromePreferencesPath;
 		}
 	}
 }

@@ -63,9 +63,9 @@ namespace Dalrotia.OE.WinCore.Utility
                 {
                     // Full paths are compared ignoring case, so a different letter case in a path
                     // still counts as the same executable.
-                    var p1 = ProcessUtils.GetProcessFileName(process);
+                    var instanceFileName = ProcessUtils.GetProcessFileName(process);
 
-                    if (!processFileName.Equals(p1, StringComparison.InvariantCultureIgnoreCase))
+                    if (!processFileName.Equals(instanceFileName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         // Exclude process entries that have been created from different executables with matching names as the current instance
                         continue;
