@@ -1,4 +1,4 @@
-// Written for the build: the interface AbsCompatibleBrowser is declared with (first commit lacks it).
+// The interface AbsCompatibleBrowser is declared with (first commit lacks it).
 namespace Dalrotia.OE.BrowserExtensionConnector
 {
     /// <summary>Finds the browser the ABS extension can run in.</summary>

@@ -1,4 +1,4 @@
-// Written for the build: the StatusData-typed service-status members (IServiceStatusProvider) over this part's
+// The StatusData-typed service-status members (IServiceStatusProvider) over this part's
 // ServiceModel.Status-typed DeviceState/DeviceStateChanged.
 using System;
 using System.Collections.Generic;

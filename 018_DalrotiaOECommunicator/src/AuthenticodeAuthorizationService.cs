@@ -1,4 +1,4 @@
-// Written for the build: the pipe check of the launcher's communicator pipe (ConnectionManager); first commit lacks it.
+// The pipe check of the launcher's communicator pipe (ConnectionManager); first commit lacks it.
 // It is also the WCF check ConnectionManager imports as IWcfAuthService: the caller's process must be Authenticode-signed.
 using System.ComponentModel.Composition;
 using System.ServiceModel;

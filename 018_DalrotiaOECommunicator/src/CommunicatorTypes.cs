@@ -1,4 +1,4 @@
-// Written for the build: the interfaces this part's classes implement and take, the queued message they keep and the
+// The interfaces this part's classes implement and take, the queued message they keep and the
 // web socket channel (first commit lacks them); interface members are those of the implementing classes.
 using System;
 using System.Collections.Generic;

@@ -1,2 +1,2 @@
-// Written for the build: the OE tests reach the token stores Authenticator keeps internal.
+// The OE tests reach the token stores Authenticator keeps internal.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Dalrotia.OE.Tests")]

@@ -1,4 +1,4 @@
-// Written for the build: the backend's secure web socket (first commit lacks the class). Its users name what it does:
+// The backend's secure web socket (first commit lacks the class). Its users name what it does:
 // ISecureConnection (RpcMessageTarget, AcpMessageTarget, ConnectionStateNotifier), IMonitoredConnection (ConnectionMonitor)
 // and the "SecureConnection" message target (Authenticator). The socket is the one SocketProvider gives (BackendURISecure).
 using System;

@@ -1,4 +1,4 @@
-// Written for the build: the interface DropboxProductInfo implements and the MiniGui (020) takes (first commit lacks it).
+// The interface DropboxProductInfo implements and the MiniGui (020) takes (first commit lacks it).
 namespace Dalrotia.OE.DropboxConnector.Interface
 {
     public interface IDropboxProductInfo

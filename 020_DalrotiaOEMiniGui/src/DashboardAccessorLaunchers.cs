@@ -1,4 +1,4 @@
-// Written for the build: what the MiniGui's DashboardAccessor creates and the first commit lacks (UriLauncherFactory,
+// What the MiniGui's DashboardAccessor creates and the first commit lacks (UriLauncherFactory,
 // EmbeddedWebBrowserWindowsManager), and the form the tray (081) creates it in: over the UI core's URI opener.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Written for the build: a list that disposes its items with itself (first commit lacks it; TrayIconArea returns one).
+// A list that disposes its items with itself (first commit lacks it; TrayIconArea returns one).
 using System;
 using System.Collections.Generic;
 

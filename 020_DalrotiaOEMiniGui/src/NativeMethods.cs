@@ -1,4 +1,4 @@
-// Written for the build: the Win32 calls TrayIcon and TrayIconArea make to find the tray icon in the shell's
+// The Win32 calls TrayIcon and TrayIconArea make to find the tray icon in the shell's
 // notification-area toolbar (first commit lacks them). Windows is the host here: these are plain declarations.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Written for the build: the path-markup builder ShapeCalculator draws the MiniGui border with (first commit lacks it).
+// The path-markup builder ShapeCalculator draws the MiniGui border with (first commit lacks it).
 using System.Globalization;
 using System.Text;
 

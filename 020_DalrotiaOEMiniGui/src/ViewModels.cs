@@ -1,4 +1,4 @@
-// Written for the build: the MiniGui window's view models (first commit lacks them); members are those the window,
+// The MiniGui window's view models (first commit lacks them); members are those the window,
 // its views and the service connectors call.
 using System;
 using System.Collections.Generic;

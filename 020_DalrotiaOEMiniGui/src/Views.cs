@@ -1,4 +1,4 @@
-// Written for the build: the code-behind of the MiniGui views the first commit lacks (ProfileView.xaml, FooterView.xaml).
+// The code-behind of the MiniGui views the first commit lacks (ProfileView.xaml, FooterView.xaml).
 namespace Dalrotia.OE.MiniGui
 {
     /// <summary>The profile header; VisualStateHelper drives the states of the one instance.</summary>

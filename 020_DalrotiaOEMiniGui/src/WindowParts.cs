@@ -1,4 +1,4 @@
-// Written for the build: the MiniGui window's helpers (first commit lacks them): its slide animations, the arrow of its
+// The MiniGui window's helpers (first commit lacks them): its slide animations, the arrow of its
 // border, the tray icon's place in WPF units, the download pie of a service tile and the window lookup of a process.
 using System;
 using System.Collections.Generic;

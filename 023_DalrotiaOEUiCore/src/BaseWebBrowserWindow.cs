@@ -1,4 +1,4 @@
-// Written for the build: the UI core's web-window base (the first commit lacks it), a borderless WinForms window holding
+// The UI core's web-window base (the first commit lacks it), a borderless WinForms window holding
 // a WebBrowser; its members are those the web windows (EmbeddedWebBrowserWindow, HtmlNotificationWindow, IpmWindow,
 // NotificationMessageWindow, 106's WebGuiHost) and their handlers call.
 using System;

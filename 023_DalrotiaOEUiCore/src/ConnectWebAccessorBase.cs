@@ -1,4 +1,4 @@
-// Written for the build: the base of the web-page accessors (dashboard, payment, after-install, login URLs); first commit lacks it.
+// The base of the web-page accessors (dashboard, payment, after-install, login URLs); first commit lacks it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the build: the folder browser the web UI's scripting object offers (IDirectoryView, ThisComputerItem; the
+// The folder browser the web UI's scripting object offers (IDirectoryView, ThisComputerItem; the
 // first commit lacks DirectoryItem and DirectoryView).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the build: the UI core's page-size reader is MiniGui's (020) reader, the only copy in the first commit;
+// The UI core's page-size reader is MiniGui's (020) reader, the only copy in the first commit;
 // the UI core's windows and handlers create it under this name.
 namespace Dalrotia.OE.UiCore
 {

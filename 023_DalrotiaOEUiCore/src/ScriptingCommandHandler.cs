@@ -1,4 +1,4 @@
-// Written for the build: the UI core's scripting object (the first commit lacks it; MiniGui's older copy takes a WPF
+// The UI core's scripting object (the first commit lacks it; MiniGui's older copy takes a WPF
 // window). Page scripts call it through window.external; its subclasses add the message broker, communicator and
 // deploy-state calls.
 using System;

@@ -1,4 +1,4 @@
-// Written for the build: the event data of IServicesStatus (the tray's ServicesStatus raises it); first commit lacks it.
+// The event data of IServicesStatus (the tray's ServicesStatus raises it); first commit lacks it.
 using System;
 using System.Collections.Generic;
 using Dalrotia.OE.WinCore.Interface;

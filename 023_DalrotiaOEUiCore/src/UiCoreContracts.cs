@@ -1,4 +1,4 @@
-// Written for the build: the UI core's window and AOE-call contracts (first commit lacks them); members are those
+// The UI core's window and AOE-call contracts (first commit lacks them); members are those
 // the UI classes call.
 using System;
 using System.Collections.Generic;

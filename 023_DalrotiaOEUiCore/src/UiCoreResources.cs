@@ -1,4 +1,4 @@
-// Written for the build: UI-core classes the tray (081) uses that the first commit lacks: the expansion of resource
+// UI-core classes the tray (081) uses that the first commit lacks: the expansion of resource
 // references in texts and the UI core's resource strings.
 using System.Globalization;
 using System.Resources;

@@ -1,4 +1,4 @@
-// Written for the build: where the taskbar is, for placing the tray's windows next to the notification area
+// Where the taskbar is, for placing the tray's windows next to the notification area
 // (first commit lacks it). A plain stand-in for the shell's taskbar query: it reads the screens' working areas.
 using System.Drawing;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the build: the UI-thread helper of the tray's UI core (first commit lacks it; MiniGui (020) has an older WPF copy).
+// The UI-thread helper of the tray's UI core (first commit lacks it; MiniGui (020) has an older WPF copy).
 using System;
 using System.Windows.Forms;
 using System.Windows.Threading;

@@ -1,4 +1,4 @@
-// Written for the build: data types of this assembly that its classes and the service host use (first commit lacks them).
+// Data types of this assembly that its classes and the service host use (first commit lacks them).
 using System.Runtime.Serialization;
 
 namespace Dalrotia.OE.WinCore

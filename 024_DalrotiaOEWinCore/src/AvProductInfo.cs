@@ -1,4 +1,4 @@
-// Written for the build: where the AV product lives and its state, as the AV connector (098), service host and tray read it
+// Where the AV product lives and its state, as the AV connector (098), service host and tray read it
 // (first commit lacks it). Its folder comes from the managed-products registry entry, like OnlineBackupProductInfo's.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Written for the build: the browser facts the OE classes read through BrowserInfo.Instance (first commit lacks the
+// The browser facts the OE classes read through BrowserInfo.Instance (first commit lacks the
 // class). Browsers are found as Windows registers them: the "App Paths" key of their executable.
 using System;
 using System.Collections.Generic;

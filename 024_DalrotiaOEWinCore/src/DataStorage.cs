@@ -1,4 +1,4 @@
-// Written for the build: the settings file of application and per-user properties (first commit lacks the class).
+// The settings file of application and per-user properties (first commit lacks the class).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the build: the device-update message payload DeviceUpdateDataFactory fills (first commit lacks it).
+// The device-update message payload DeviceUpdateDataFactory fills (first commit lacks it).
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

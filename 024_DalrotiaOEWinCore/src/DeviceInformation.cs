@@ -1,4 +1,4 @@
-// Written for the build: the device's ids, type and name (first commit lacks the class).
+// The device's ids, type and name (first commit lacks the class).
 using System;
 using System.Globalization;
 

@@ -1,4 +1,4 @@
-// Written for the build: the MEF container the OE programs compose their parts in (first commit lacks it).
+// The MEF container the OE programs compose their parts in (first commit lacks it).
 using System.ComponentModel.Composition.Hosting;
 
 namespace Dalrotia.OE.WinCore

@@ -1,4 +1,4 @@
-// Written for the build: small helpers of this assembly that its classes call (first commit lacks them).
+// Small helpers of this assembly that its classes call (first commit lacks them).
 // Where Windows itself does the work (sessions, integrity levels, debugging another process), the helper does what
 // this machine allows and says so.
 using System;

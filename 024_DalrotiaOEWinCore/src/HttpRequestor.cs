@@ -1,4 +1,4 @@
-// Written for the build: plain HTTP GET requests through the system proxy (first commit lacks the class).
+// Plain HTTP GET requests through the system proxy (first commit lacks the class).
 using System;
 using System.IO;
 using System.Net;

@@ -1,4 +1,4 @@
-// Written for the build: interfaces and small data types of this assembly that its classes implement or use
+// Interfaces and small data types of this assembly that its classes implement or use
 // (first commit lacks them); members are those of the implementing classes and their callers.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Written for the build: the internet connection monitor the OE classes create (first commit lacks the class).
+// The internet connection monitor the OE classes create (first commit lacks the class).
 using System;
 using System.Net.NetworkInformation;
 using System.Threading;

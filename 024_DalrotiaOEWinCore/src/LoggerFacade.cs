@@ -1,4 +1,4 @@
-// Written for the build: the logger factory all OE parts call (first commit lacks it); NLog does the logging.
+// The logger factory all OE parts call (first commit lacks it); NLog does the logging.
 using System;
 using System.Diagnostics;
 using Dalrotia.OE.WinCore.Interface;

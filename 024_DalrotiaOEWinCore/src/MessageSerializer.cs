@@ -1,4 +1,4 @@
-// Written for the build: the JSON serializer of the OE wire messages ({"id","c"|"r","p"}), first commit lacks it.
+// The JSON serializer of the OE wire messages ({"id","c"|"r","p"}), first commit lacks it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

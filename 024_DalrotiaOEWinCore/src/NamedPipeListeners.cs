@@ -1,4 +1,4 @@
-// Written for the build: the pipe listener base, its request/response and ACP factories and the pipe ACLs
+// The pipe listener base, its request/response and ACP factories and the pipe ACLs
 // that this assembly's listeners and the communicator (018) use (first commit lacks them).
 using System;
 using System.IO.Pipes;

@@ -1,4 +1,4 @@
-// Written for the build: facts about the installed OE product (first commit lacks the class).
+// Facts about the installed OE product (first commit lacks the class).
 using System;
 using System.Globalization;
 using System.IO;

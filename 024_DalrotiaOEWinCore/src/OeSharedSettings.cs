@@ -1,4 +1,4 @@
-// Written for the build: the settings the OE programs share, kept in a JSON file (first commit lacks both classes).
+// The settings the OE programs share, kept in a JSON file (first commit lacks both classes).
 using System;
 using System.Collections.Generic;
 using System.IO;

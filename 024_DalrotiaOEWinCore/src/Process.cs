@@ -1,4 +1,4 @@
-// Written for the build: process and registry-key watching helpers of this assembly (first commit lacks them).
+// Process and registry-key watching helpers of this assembly (first commit lacks them).
 using System;
 using System.Diagnostics;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Written for the build: registry access through Microsoft.Win32 (first commit lacks the class; Mono keeps its own registry).
+// Registry access through Microsoft.Win32 (first commit lacks the class; Mono keeps its own registry).
 using System;
 using System.Collections.Generic;
 using System.Linq;

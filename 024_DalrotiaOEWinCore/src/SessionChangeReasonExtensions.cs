@@ -1,4 +1,4 @@
-// Written for the build: the session-change helper the connectors call (first commit lacks it).
+// The session-change helper the connectors call (first commit lacks it).
 using System.ServiceProcess;
 
 namespace Dalrotia.OE.WinCore.Extensions

@@ -1,4 +1,4 @@
-// Written for the build: the logged-on user helpers (first commit lacks the class). Without Windows terminal
+// The logged-on user helpers (first commit lacks the class). Without Windows terminal
 // services, the user of this process stands for the logged-on user.
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Written for the build: the XML storage file and the download cache kept in it (first commit lacks both classes).
+// The XML storage file and the download cache kept in it (first commit lacks both classes).
 using System;
 using System.Collections.Generic;
 using System.IO;

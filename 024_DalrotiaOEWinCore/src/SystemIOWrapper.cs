@@ -143,7 +143,7 @@ namespace Dalrotia.OE.WinCore
             });
         }
 
-        // Written for the build: the product infos (017) ask for a file's time stamp.
+        // The product infos (017) ask for a file's time stamp.
         public DateTime GetLastWriteTime(string path)
         {
             return File.GetLastWriteTime(path);

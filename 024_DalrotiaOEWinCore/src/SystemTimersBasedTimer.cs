@@ -1,4 +1,4 @@
-// Written for the build: the base of OneShotTimer and PeriodicTimer (first commit lacks it), on System.Timers.Timer.
+// The base of OneShotTimer and PeriodicTimer (first commit lacks it), on System.Timers.Timer.
 using System;
 
 namespace Dalrotia.OE.WinCore

@@ -1,4 +1,4 @@
-// Written for the build: the service side of the WCF pipe authentication (the client side is WcfClientAuthBehavior);
+// The service side of the WCF pipe authentication (the client side is WcfClientAuthBehavior);
 // the communicator's ConnectionManager (018) adds it to its WCF host (first commit lacks it).
 using System.ServiceModel;
 using System.ServiceModel.Channels;

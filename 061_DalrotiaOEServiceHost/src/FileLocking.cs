@@ -1,4 +1,4 @@
-// Written for the build: file locking and start-up assembly verification of the service host, which the first commit
+// File locking and start-up assembly verification of the service host, which the first commit
 // calls (Program, ContinuingFilesLocker, RecursiveDirectoryFilesLocker, ApplicationInstaller, Updater) but lacks.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the build: the ACP message processor the WinCore AcpCommunicatorAdapter imports (the first commit exports
+// The ACP message processor the WinCore AcpCommunicatorAdapter imports (the first commit exports
 // none); it is the ACP library's RemoteMessageProcessor over the host's broker, for the "launcher" host.
 using System.ComponentModel.Composition;
 using Dalrotia.Acp;

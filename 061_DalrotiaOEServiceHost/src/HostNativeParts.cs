@@ -1,4 +1,4 @@
-// Written for the build: two parts of the service host's start and AV install that the first commit calls but lacks.
+// Two parts of the service host's start and AV install that the first commit calls but lacks.
 using System;
 using System.IO.Pipes;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Written for the build: message, event-argument and interface types of the service host that its classes
+// Message, event-argument and interface types of the service host that its classes
 // use and the first commit lacks; members are those of the implementing classes and their callers.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the build: the tray's WCF client of the service host's communicator (ICommunicatorService on
+// The tray's WCF client of the service host's communicator (ICommunicatorService on
 // net.pipe://localhost/Dalrotia.ServiceHost/<channel>), its connector and the admin-pipe messenger; the first commit
 // calls them but lacks them. WCF named pipes are a Windows host API: where the binding can't open, Connect returns false.
 using System;

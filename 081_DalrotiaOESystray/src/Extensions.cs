@@ -1,4 +1,4 @@
-// Written for the build: small extension methods the tray's classes call in forms the built libraries lack.
+// Small extension methods the tray's classes call in forms the built libraries lack.
 using System.Collections.Generic;
 using Dalrotia.Acp;
 using Dalrotia.Acp.Messages;

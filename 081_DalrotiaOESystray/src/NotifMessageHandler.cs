@@ -1,4 +1,4 @@
-// Written for the build: the tray's handler of the service's notifications ("NOTIF.MESSAGE") and the balloon-tip message
+// The tray's handler of the service's notifications ("NOTIF.MESSAGE") and the balloon-tip message
 // ("SHOW.BALLOON_TIP") that SystrayIcon registers and handles (the first commit lacks both).
 using Dalrotia.FileDownloader;
 using Dalrotia.OE.Communicator.Interface;

@@ -1,4 +1,4 @@
-// Written for the build: the tray's own contracts and small classes that the first commit calls but lacks
+// The tray's own contracts and small classes that the first commit calls but lacks
 // (members are those its callers use).
 using System;
 using System.Collections.Generic;

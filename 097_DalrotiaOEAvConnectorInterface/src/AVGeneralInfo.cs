@@ -1,4 +1,4 @@
-// Written for the build: the AV product's general facts the native plug-in and AvStatusReporter hand on (first
+// The AV product's general facts the native plug-in and AvStatusReporter hand on (first
 // commit lacks the class).
 using System;
 

@@ -1,4 +1,4 @@
-// Written for the build: the contract the AV app-statuses repository (098 src/Acp/AvAppStatusesRepository.cs) exports, and the
+// The contract the AV app-statuses repository (098 src/Acp/AvAppStatusesRepository.cs) exports, and the
 // two converters it calls that AvStatusConverter lacked (first commit lacks them); only the called members.
 using System;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Written for the build: the COM interface declarations of the AV product's native plug-in DLL
+// The COM interface declarations of the AV product's native plug-in DLL
 // (Dalrotia.OE.AvConnectorNative.dll, a Windows host part absent here) that the AV connector (098) calls;
 // only the called members. The GUIDs are this build's own: the native DLL that would answer to them is not in the repository.
 using System;

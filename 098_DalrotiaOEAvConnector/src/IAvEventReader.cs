@@ -1,4 +1,4 @@
-// Written for the build: the interface AvEventReader implements (first commit lacks it).
+// The interface AvEventReader implements (first commit lacks it).
 using System.Collections.Generic;
 using Dalrotia.OE.AvConnector.Interface;
 using Dalrotia.OE.WinCore.Interface;

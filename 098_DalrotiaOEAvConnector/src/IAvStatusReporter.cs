@@ -1,4 +1,4 @@
-// Written for the build: the contracts of AvStatusReporter and its factory, from their members and callers (first commit lacks them).
+// The contracts of AvStatusReporter and its factory, from their members and callers (first commit lacks them).
 using System;
 using Dalrotia.OE.AvConnector.Interface;
 using Dalrotia.OE.WinCore;

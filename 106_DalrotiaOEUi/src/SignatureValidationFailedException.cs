@@ -1,4 +1,4 @@
-// Written for the build: the exception the UI signature validator throws and the web UI host catches (first commit lacks it).
+// The exception the UI signature validator throws and the web UI host catches (first commit lacks it).
 using System;
 
 namespace Dalrotia.OE.Ui

@@ -1,4 +1,4 @@
-// Written for the build: the web UI's scripting object (the first commit lacks it), created by LazyWebguiHost and used by
+// The web UI's scripting object (the first commit lacks it), created by LazyWebguiHost and used by
 // WebGuiHost: the message-broker calls of the UI core's handler, plus the UI's loading notice and the folder browser.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Written for the build: the members of the communicator client proxy that the MiniGui (020) calls and the first commit's interface lacks.
+// The members of the communicator client proxy that the MiniGui (020) calls and the first commit's interface lacks.
 using System;
 using Dalrotia.OE.WinCore.Interface;
 

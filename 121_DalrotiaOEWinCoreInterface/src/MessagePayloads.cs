@@ -1,4 +1,4 @@
-// Written for the build: message payloads the message descriptors of this assembly name (first commit lacks them).
+// Message payloads the message descriptors of this assembly name (first commit lacks them).
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack.Text;

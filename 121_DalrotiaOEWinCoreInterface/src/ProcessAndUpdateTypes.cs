@@ -1,4 +1,4 @@
-// Written for the build: small types of this assembly that its callers use and the first commit lacks.
+// Small types of this assembly that its callers use and the first commit lacks.
 using System;
 using System.Diagnostics;
 using System.Runtime.Serialization;

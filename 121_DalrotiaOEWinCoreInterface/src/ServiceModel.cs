@@ -1,4 +1,4 @@
-// Written for the build: the service model the manifest gives for each product (callers in 017, 021, 061, 081, 122).
+// The service model the manifest gives for each product (callers in 017, 021, 061, 081, 122).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,4 @@
-// Written for the build: interfaces of this assembly that the OE parts implement and call (first commit lacks them).
+// Interfaces of this assembly that the OE parts implement and call (first commit lacks them).
 using System;
 using System.Collections.Generic;
 using Microsoft.Win32;

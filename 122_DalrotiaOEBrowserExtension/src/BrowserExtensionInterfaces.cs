@@ -1,4 +1,4 @@
-// Written for the build: the interfaces this part's classes implement and take (first commit lacks them), with the
+// The interfaces this part's classes implement and take (first commit lacks them), with the
 // members of their implementations, and FirefoxInfo, the one IFirefoxInfo that nothing implemented.
 using System;
 using System.Collections.Generic;

@@ -110,7 +110,7 @@ namespace Dalrotia.OE.BrowserExtension
 	        return Path.Combine(GetDefaultUserDataPath(), CookiesFileName);
 	    }
 
-	    // Written for the build (IChromeInfo's callers need it): the SQLite file in which Chrome keeps an
+	    // IChromeInfo's callers need it: the SQLite file in which Chrome keeps an
 	    // extension's local storage.
 	    public string GetPathToDataBaseFile(string extensionId)
 	    {

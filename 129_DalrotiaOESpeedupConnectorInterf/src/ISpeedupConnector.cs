@@ -1,4 +1,4 @@
-// Written for the build: the interface SpeedupConnector is exported as (first commit lacks it).
+// The interface SpeedupConnector is exported as (first commit lacks it).
 namespace Dalrotia.OE.SpeedupConnector.Interface
 {
     /// <summary>The Speedup product's status connector.</summary>

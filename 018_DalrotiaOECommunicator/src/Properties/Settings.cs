@@ -1,4 +1,4 @@
-// Written for the build: the communicator's backend addresses (first commit lacks the generated settings class).
+// The communicator's backend addresses (first commit lacks the generated settings class).
 // The defaults point at this machine; a program's .config file sets the real backend.
 using System.Configuration;
 

@@ -1,4 +1,4 @@
-// Written for the build: the MiniGui's strongly typed resources class (first commit lacks it and its .resx);
+// The MiniGui's strongly typed resources class (first commit lacks it and its .resx);
 // the texts are in ResourcesEvreBexMiniGui.resx beside this file.
 using System.Globalization;
 using System.Resources;

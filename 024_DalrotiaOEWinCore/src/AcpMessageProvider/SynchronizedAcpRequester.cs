@@ -1,4 +1,4 @@
-// Written for the build: the blocking ACP requester the service host, tray and UI call (first commit lacks it).
+// The blocking ACP requester the service host, tray and UI call (first commit lacks it).
 using System;
 using System.Linq;
 using System.Threading;

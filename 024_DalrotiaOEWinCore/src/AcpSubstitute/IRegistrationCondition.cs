@@ -1,4 +1,4 @@
-// Written for the build: the condition interface of the ACP substitutes (first commit lacks it). The attribute here
+// The condition interface of the ACP substitutes (first commit lacks it). The attribute here
 // implements it and the service host (061, which references this assembly) reads it.
 namespace Dalrotia.OE.WinCore.AcpSubstitute
 {

@@ -1,4 +1,4 @@
-// Written for the build: the one WinVerifyTrust call for a file that the Authenticode verifiers of the OE service host
+// The one WinVerifyTrust call for a file that the Authenticode verifiers of the OE service host
 // (061) and the OE Ui (106) make (wintrust.dll is a Windows host API; elsewhere the call throws DllNotFoundException and
 // the file counts as not verified).
 using System;

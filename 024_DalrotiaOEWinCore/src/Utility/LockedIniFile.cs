@@ -1,4 +1,4 @@
-// Written for the build: reads an INI file while holding it open against writers (first commit lacks the class).
+// Reads an INI file while holding it open against writers (first commit lacks the class).
 using System;
 using System.Collections.Generic;
 using System.IO;

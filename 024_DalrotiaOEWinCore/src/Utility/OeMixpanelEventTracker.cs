@@ -1,4 +1,4 @@
-// Written for the build: the OE programs' Mixpanel tracker (first commit lacks the class and the Dalrotia.Mixpanel
+// The OE programs' Mixpanel tracker (first commit lacks the class and the Dalrotia.Mixpanel
 // interface its callers take); it hands the events to MixpanelEventTracker, which queues them while offline.
 using System.Collections.Generic;
 using System.Globalization;

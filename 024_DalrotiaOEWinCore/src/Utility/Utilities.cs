@@ -1,4 +1,4 @@
-// Written for the build: the SHA-2 check and the router lookup the service host imports (first commit lacks the classes).
+// The SHA-2 check and the router lookup the service host imports (first commit lacks the classes).
 using System.ComponentModel.Composition;
 using System.Security.Cryptography;
 

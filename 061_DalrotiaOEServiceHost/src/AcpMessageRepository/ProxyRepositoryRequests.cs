@@ -1,4 +1,4 @@
-// Written for the build: the request half of the partial ProxyRepository (its other part is not in the first commit),
+// The request half of the partial ProxyRepository (its other part is not in the first commit),
 // written from the helpers the first part provides.
 using Dalrotia.Acp.Messages;
 

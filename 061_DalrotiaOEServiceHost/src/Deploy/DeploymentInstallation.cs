@@ -1,4 +1,4 @@
-// Written for the build: the install side of the deployment pipeline that the first commit's DeploymentManager and
+// The install side of the deployment pipeline that the first commit's DeploymentManager and
 // ServiceInstallProxy import (ISynchronizedInstaller, IExtensionInstallProxy) but has no class for; written from those
 // callers, handing on to the first commit's ApplicationInstaller and IBrowserExtensionInstaller parts.
 using System;

@@ -1,2 +1,2 @@
-// Written for the build: lets the service host tests reach the internal constructors the first commit gives for that.
+// Lets the service host tests reach the internal constructors the first commit gives for that.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Dalrotia.OE.ServiceHost.Tests")]

@@ -1,4 +1,4 @@
-// Written for the build: resource strings the service host reads that its generated resource class lacks.
+// Resource strings the service host reads that its generated resource class lacks.
 namespace Dalrotia.OE.ServiceHost.Properties
 {
     public partial class ResourcesEvreBexServiceHost

@@ -1,4 +1,4 @@
-// Written for the build: the tray's factory of in-product message windows (SystrayIcon imports its Factories namespace
+// The tray's factory of in-product message windows (SystrayIcon imports its Factories namespace
 // and creates it; the first commit lacks it).
 using Dalrotia.OE.UiCore;
 using Dalrotia.OE.WinCore;

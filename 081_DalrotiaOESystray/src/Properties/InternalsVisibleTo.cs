@@ -1,2 +1,2 @@
-// Written for the build: the tray tests create the internal repository the tray's start creates.
+// The tray tests create the internal repository the tray's start creates.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Dalrotia.OE.Tray.Tests")]

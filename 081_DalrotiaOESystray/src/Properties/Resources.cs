@@ -1,4 +1,4 @@
-// Written for the build: a resource string the tray reads that its generated resource class lacks.
+// A resource string the tray reads that its generated resource class lacks.
 namespace Dalrotia.OE.Systray.Properties
 {
     internal partial class ResourcesEvreBexSystray

@@ -1,4 +1,4 @@
-// Written for the build: the error codes, interface, delegate and WinVerifyTrust call that this part's Authenticode
+// The error codes, interface, delegate and WinVerifyTrust call that this part's Authenticode
 // verifier uses and the first commit lacks. wintrust.dll is a Windows host API: elsewhere the verifier finds no
 // WinVerifyTrust and reports ErrorCannotLoadWinTrust, as its code says.
 using System;

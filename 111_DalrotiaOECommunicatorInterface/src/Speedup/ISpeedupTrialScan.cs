@@ -1,4 +1,4 @@
-// Written for the build: the interface the service host's SpeedupTrialScan is exported as (first commit lacks it).
+// The interface the service host's SpeedupTrialScan is exported as (first commit lacks it).
 using System;
 
 namespace Dalrotia.OE.Communicator.Interface.Speedup

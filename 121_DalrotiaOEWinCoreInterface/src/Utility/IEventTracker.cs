@@ -1,4 +1,4 @@
-// Written for the build: the tracker interface MixpanelEventTracker implements (first commit lacks it).
+// The tracker interface MixpanelEventTracker implements (first commit lacks it).
 using System.Collections.Generic;
 
 namespace Dalrotia.OE.WinCore.Interface.Utility

@@ -1,4 +1,4 @@
-// Written for the build: the section models the AV app-statuses repository (src/Acp/AvAppStatusesRepository.cs) writes are
+// The section models the AV app-statuses repository (src/Acp/AvAppStatusesRepository.cs) writes are
 // the ACP library's antivirus models (Dalrotia.Acp.Resources.Antivirus), which AvAcpConnector and AvStatusMapper read from the
 // same /app-statuses resource; the repository's older names are aliases of them. AvModuleId: only the member it calls.
 global using AvAppStatus = Dalrotia.Acp.Resources.Antivirus.AvAppStatus;

@@ -1,4 +1,4 @@
-// Written for the build: the WinVerifyTrust call both Authenticode verifiers of the service host make; the call itself is
+// The WinVerifyTrust call both Authenticode verifiers of the service host make; the call itself is
 // WinCore's WinTrustFile (024), shared with the OE Ui.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Written for the build: the two composite timers the service host creates (TimeoutTimer, DelayedTimer) and the first
+// The two composite timers the service host creates (TimeoutTimer, DelayedTimer) and the first
 // commit lacks; built on WinCore's PeriodicTimer and OneShotTimer.
 using System;
 using System.ComponentModel.Composition;

@@ -1,4 +1,4 @@
-// Written for the build: UI-core classes that only the tray creates (WindowFactory, ProgramEntryPoint) and the first
+// UI-core classes that only the tray creates (WindowFactory, ProgramEntryPoint) and the first
 // commit lacks; written from their callers and from MiniGui's (020) older copies where one exists.
 using System;
 using System.Collections.Generic;

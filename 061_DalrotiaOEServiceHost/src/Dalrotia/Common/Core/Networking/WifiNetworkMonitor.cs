@@ -1,4 +1,4 @@
-// Written for the build: the Wi-Fi connection monitor of Dalrotia.Common.Core (not in the first commit), as the service
+// The Wi-Fi connection monitor of Dalrotia.Common.Core (not in the first commit), as the service
 // host calls it. The Windows WLAN notifications it listens to are a host service: here it is a plain stand-in that
 // raises no Wi-Fi events.
 using System;

@@ -1,4 +1,4 @@
-// Written for the build: extension methods the service host calls and the first commit lacks.
+// Extension methods the service host calls and the first commit lacks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Written for the build: the default web proxy setup the service host calls at start and on log-on (first commit lacks it).
+// The default web proxy setup the service host calls at start and on log-on (first commit lacks it).
 using System.Net;
 
 namespace Dalrotia.OE.WinCore.Proxy

@@ -1,4 +1,4 @@
-// Written for the build: small helpers of the service host that its classes call and the first commit lacks
+// Small helpers of the service host that its classes call and the first commit lacks
 // (settings XML document, web error codes, config message descriptors, Authenticode failure logging).
 using System;
 using System.Collections.Generic;
