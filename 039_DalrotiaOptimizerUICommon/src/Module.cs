@@ -1,4 +1,4 @@
-// Added: the UI.Common module the application loads (ModuleLoader), declared nowhere in the first commit:
+// The UI.Common module the application loads (ModuleLoader), declared nowhere in the first commit:
 // it gives the container the UI thread's dispatcher, which the view models and helpers resolve.
 using System.Windows.Threading;
 using Dalrotia.Optimizer.Common.Tools;

@@ -1,4 +1,4 @@
-// Added: the UI.Common types the views, view models and settings rows use, declared nowhere in the first commit
+// The UI.Common types the views, view models and settings rows use, declared nowhere in the first commit
 // (SystemSpeedup's 132 holds its own copies under its namespace).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the popup's exit codes and the Windows calls it makes (shell notification state, reboot, window styles),
+// The popup's exit codes and the Windows calls it makes (shell notification state, reboot, window styles),
 // declared nowhere in the Optimizer. Restarting Windows is the host's part: that stand-in only logs the request.
 using System;
 using System.Runtime.InteropServices;

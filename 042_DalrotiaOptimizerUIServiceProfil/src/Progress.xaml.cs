@@ -1,5 +1,5 @@
 extern alias speedup;
-// Added: the profiler's progress window (after its SystemSpeedup twin in 079): shows the service being
+// The profiler's progress window (after its SystemSpeedup twin in 079): shows the service being
 // processed and closes at 100 %; the work thread starts once the window is loaded.
 using System.Threading;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Added: the detailed results page's view model (DetailedResultsList, which the cleaner's and the one-click fix's
+// The detailed results page's view model (DetailedResultsList, which the cleaner's and the one-click fix's
 // results open with ShowScannerCategoryResultsMessage), declared nowhere: it asks the host's result items for the
 // subcategory's items and shows them as the first commit's DetailedResultsList*Item rows; Back returns to the page
 // that opened it.

@@ -1,4 +1,4 @@
-// Added: the UI.ViewModels module the application loads (ModuleLoader), declared nowhere in the first commit.
+// The UI.ViewModels module the application loads (ModuleLoader), declared nowhere in the first commit.
 // The views and view models find each other by name ("<View>ViewModel", resolved as object), so every view
 // model class is registered under its name, one instance per container.
 using System.Linq;

@@ -1,4 +1,4 @@
-// Added: the settings window's SystemCare, Scanner, Startup and DesktopCleaner tabs (SettingsViewModel lists them,
+// The settings window's SystemCare, Scanner, Startup and DesktopCleaner tabs (SettingsViewModel lists them,
 // no Optimizer file serves them), in the shape of their SystemSpeedup twins in 140. Each row reads and saves through
 // the settings proxy (025) only keys that the host reads: SystemCare by the OnWatch maintenance (030 OnWatchService),
 // BootOptimizer by the boot services (BootWatchService, BootProtectService, BootTimeService), Scanner by the scanners

@@ -1,4 +1,4 @@
-// Added: the view models the others reach through the container and no first-commit file declares
+// The view models the others reach through the container and no first-commit file declares
 // (MainWindowViewModel, the boot optimizer's page host and the dialogs), written from their callers.
 using System;
 using System.Threading;

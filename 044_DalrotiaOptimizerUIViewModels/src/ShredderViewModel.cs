@@ -1,4 +1,4 @@
-// Added: the file shredder page's view model (the page the disk tools' ShredderCommand opens), declared nowhere in
+// The file shredder page's view model (the page the disk tools' ShredderCommand opens), declared nowhere in
 // the Optimizer; after its SystemSpeedup twin (140's ShredderViewModel): the files to shred and the deletion method,
 // the run itself through the host's file shredder (025's IFileShredderServiceClient proxy), its progress and result.
 using System.Collections.ObjectModel;

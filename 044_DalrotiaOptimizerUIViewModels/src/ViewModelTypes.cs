@@ -1,4 +1,4 @@
-// Added: the view-model side types the view models use and no first-commit file declares (written from their
+// The view-model side types the view models use and no first-commit file declares (written from their
 // callers; PopupTextItem, the defragmenter drive item, BenefitsItem and DriveInfo after their SystemSpeedup twins in 140).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the small controls and services the views' XAML and code use and no first-commit file declares
+// The small controls and services the views' XAML and code use and no first-commit file declares
 // (written from their XAML and callers); the web-browser host handler is a plain stand-in for the Windows COM hook.
 using System.Windows;
 using System.Windows.Controls;

@@ -1,4 +1,4 @@
-// Added: the UI.Views module the application loads (ModuleLoader), declared nowhere in the first commit.
+// The UI.Views module the application loads (ModuleLoader), declared nowhere in the first commit.
 // Pages are shown by name (ProxyViewModel.SetActivePage resolves object by the page's name), so every view
 // is registered under its class name; the main window is made once and handed out under its interfaces.
 using System.Linq;

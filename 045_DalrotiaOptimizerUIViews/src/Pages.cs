@@ -1,4 +1,4 @@
-// Added: the code of the pages in Xaml/Pages (the pages the view models open that no first-commit file gives a view).
+// The code of the pages the view models open that no first-commit file gives a view.
 // A page takes the view model registered under its name plus "ViewModel", as the first-commit views do; the
 // exclusion tabs show inside the exclusions page and bind to its view model.
 using System.Windows.Controls;

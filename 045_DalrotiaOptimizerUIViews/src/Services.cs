@@ -1,4 +1,4 @@
-// Added: the message-box and dialog services the view models resolve (IMessageBox, IDialogService), declared
+// The message-box and dialog services the view models resolve (IMessageBox, IDialogService), declared
 // nowhere in the Optimizer (SystemSpeedup's 107 and PrivacyPal's 060 hold their own MessageBoxService).
 using System;
 using System.Windows;

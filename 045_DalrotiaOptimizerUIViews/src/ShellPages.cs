@@ -1,4 +1,4 @@
-// Added: the code of the main window's button bar (MainMenu, shown in its "ButtonBar" region by MainWindowViewModel)
+// The code of the main window's button bar (MainMenu, shown in its "ButtonBar" region by MainWindowViewModel)
 // and of the system tools board it opens; no first-commit file gives either a view.
 using System.Windows.Controls;
 using Dalrotia.Optimizer.UI.Common;

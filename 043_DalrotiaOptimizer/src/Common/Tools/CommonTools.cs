@@ -1,4 +1,4 @@
-// Added: Common.Tools classes that the Optimizer programs call and no first-commit file declares, written from their calls.
+// Common.Tools classes that the Optimizer programs call and no first-commit file declares, written from their calls.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: stand-in for the client of the native Dalrotia Optimizer host service (pipe "DalrotiaOptimizerHost"),
+// Stand-in for the client of the native Dalrotia Optimizer host service (pipe "DalrotiaOptimizerHost"),
 // a Windows host part: it reaches no host here, so Connect fails and nothing is started.
 namespace Dalrotia.Optimizer.Common.Tools.OptimizerHostClient
 {

@@ -1,4 +1,4 @@
-// Added: the defragmenter pages' view models that no first-commit file declares (each view takes its view model by
+// The defragmenter pages' view models that no first-commit file declares (each view takes its view model by
 // name): the drive choice (DefragmenterSelectDrives, after its SystemSpeedup twin in 140), the analysis
 // (DefragmenterAnalyze) and the optimisation (DefragmenterOptimize). Each runs the host's defragmenter for the user
 // through the base's GetStatus poll and hands its drives to the next page by message:

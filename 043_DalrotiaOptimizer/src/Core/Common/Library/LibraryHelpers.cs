@@ -1,4 +1,4 @@
-// Added: Core.Common.Library helpers that the Optimizer code calls and no first-commit file declares, written from their calls.
+// Core.Common.Library helpers that the Optimizer code calls and no first-commit file declares, written from their calls.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: Core.Common.Library enums that the Optimizer code uses and no file declared (written from their callers).
+// Core.Common.Library enums that the Optimizer code uses and no file declared (written from their callers).
 namespace Dalrotia.Optimizer.Core.Common.Library.FileShredder.Model
 {
     public enum ShredderMethods

@@ -1,4 +1,4 @@
-// Added: the parts of the Optimizer's UI.Styles.Standard assembly (absent from the first commit) that the built
+// The parts of the Optimizer's UI.Styles.Standard assembly (absent from the first commit) that the built
 // code and XAML use: the size converter and the window/button classes the views derive from.
 using System;
 using System.Globalization;

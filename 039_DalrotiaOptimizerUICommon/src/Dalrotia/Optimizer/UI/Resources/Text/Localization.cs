@@ -1,4 +1,4 @@
-// Added: the Optimizer UI texts (the Dalrotia.Optimizer.UI.Resources.Text assembly, which the first commit lacks):
+// The Optimizer UI texts (the Dalrotia.Optimizer.UI.Resources.Text assembly, which the first commit lacks):
 // a resource class with the keys the code uses. Its English texts come from the SystemSpeedup twin (125) where that
 // has the key, otherwise they are the key in plain words.
 using System.Globalization;
