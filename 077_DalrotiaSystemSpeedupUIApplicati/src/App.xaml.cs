@@ -1,4 +1,4 @@
-// Added: the main app's start, missing from the first commit (077 holds only InfrastructureService and
+// The main app's start, missing from the first commit (077 holds only InfrastructureService and
 // ExceptionRulesService): the shortest start the code implies, after the Optimizer's 038 app. The container gets the
 // exception module, the app's own services and the modules (ModuleLoader); the shell is AppMainWindow showing
 // MainWindowViewModel's active page.

@@ -1,4 +1,4 @@
-// Added: the exception-rule contracts ExceptionRulesService implements, declared nowhere in SystemSpeedup
+// The exception-rule contracts ExceptionRulesService implements, declared nowhere in SystemSpeedup
 // (the Optimizer's 035 and GameBooster's 130 hold their own under their namespaces).
 using System;
 

@@ -1,4 +1,4 @@
-// Added: loads the UI's modules in dependency order, the way the Optimizer's 038 ModuleLoader.2.cs does
+// Loads the UI's modules in dependency order, the way the Optimizer's 038 ModuleLoader.2.cs does
 // (132 UI.Common has no module; 127's Module registers the client proxies).
 using System;
 using Microsoft.Practices.Prism.Modularity;

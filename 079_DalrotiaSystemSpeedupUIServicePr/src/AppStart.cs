@@ -1,4 +1,4 @@
-// Added: the starts the first commit lacks: App's constructor (runs the command-line mode: export, /ui,
+// The starts the first commit lacks: App's constructor (runs the command-line mode: export, /ui,
 // /restore, /deactivate, /profile=; the Optimizer's 042 has the same) and MainWindow's constructor.
 using System;
 using System.Collections.Generic;

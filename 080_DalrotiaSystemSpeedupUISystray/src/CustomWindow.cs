@@ -1,4 +1,4 @@
-// Added: the tray's hidden message window, written from TrayIconContext's calls (112's CustomWindow is a WPF styled
+// The tray's hidden message window, written from TrayIconContext's calls (112's CustomWindow is a WPF styled
 // window, not this one): Windows ending the session (WM_ENDSESSION) or a WM_CLOSE sent to it raises ExitMessage.
 using System;
 using System.Windows.Forms;

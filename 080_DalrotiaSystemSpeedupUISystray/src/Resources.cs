@@ -1,4 +1,4 @@
-// Added: the tray's resources (no .resx in the first commit): its icon, a blank placeholder (src/TrayIcon.ico).
+// The tray's resources (no .resx in the first commit): its icon, a blank placeholder (src/TrayIcon.ico).
 using System.Drawing;
 
 namespace Dalrotia.SystemSpeedup.UI.Systray.Properties

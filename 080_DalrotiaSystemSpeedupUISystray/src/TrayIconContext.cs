@@ -42,7 +42,7 @@ namespace Dalrotia.SystemSpeedup.UI.Systray
 
       private readonly PopupDispatcher _popupDispatcher;
 
-      // Added: the balloon notifications and the automatic product update.
+      // The balloon notifications and the automatic product update.
       private readonly NotificationFetcher _notificationFetcher;
 
       private readonly ProductUpdater _productUpdater;

@@ -1,4 +1,4 @@
-// Added: the members of the tray's Utils that its callers use and no first-commit file declares.
+// The members of the tray's Utils that its callers use and no first-commit file declares.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -9,7 +9,7 @@ namespace Dalrotia.SystemSpeedup.UI.Views {
         public IUnityContainer Container {
             set {
                 this.SetDataContext(value);
-                // Added: no view model stands under this board's name; the backup and recovery tools board's one holds its tools.
+                // No view model stands under this board's name; the backup and recovery tools board's one holds its tools.
                 if (!value.IsRegistered(typeof(object), "BackupRestoreBoardViewModel"))
                     this.DataContext = value.Resolve(typeof(object), "BackupRecoveryToolsBoardViewModel");
             }

@@ -1,4 +1,4 @@
-// Added: code-behind of the startup-boost tab's page (see BootOptimizer.xaml); its data context is "BootOptimizerViewModel".
+// Code-behind of the startup-boost tab's page (see BootOptimizer.xaml); its data context is "BootOptimizerViewModel".
 using Dalrotia.SystemSpeedup.UI.Common;
 using Microsoft.Practices.Unity;
 

@@ -1,4 +1,4 @@
-// Added: the converters BootOptimizerResults.xaml names (Views.Converters) and no first-commit file declares; written from that page.
+// The converters BootOptimizerResults.xaml names (Views.Converters) and no first-commit file declares; written from that page.
 using System;
 using System.Globalization;
 using System.Windows;

@@ -1,4 +1,4 @@
-// Added: the small controls the views' XAML names and no first-commit file declares (their styles draw them).
+// The small controls the views' XAML names and no first-commit file declares (their styles draw them).
 using System.Windows.Controls;
 
 namespace Dalrotia.SystemSpeedup.UI.Views

@@ -1,4 +1,4 @@
-// Added: the views' module, which the main app loads after the view models' (the first commit has none):
+// The views' module, which the main app loads after the view models' (the first commit has none):
 // every view is registered under its type name, as the view models and views resolve them.
 using System.Windows;
 using Dalrotia.SystemSpeedup.Infrastructure.Common;

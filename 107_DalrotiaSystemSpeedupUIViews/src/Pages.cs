@@ -1,4 +1,4 @@
-// Added: the code of the written pages (the pages the view models open that no first-commit file gives a view).
+// The code of the written pages (the pages the view models open that no first-commit file gives a view).
 // A page takes the view model registered under its name plus "ViewModel", as the first-commit views do; the module
 // registers each under its type name. The category results show the results page's view model; the browsers tab
 // shows inside the exclusions page and binds to its view model; the scanner and real-time optimizer tabs have none.

@@ -1,4 +1,4 @@
-// Added: the dialog services the view models take by [Dependency] and nothing in SystemSpeedup implements:
+// The dialog services the view models take by [Dependency] and nothing in SystemSpeedup implements:
 // IDialogService (132), ISaveFileDialog (the file search's export), IOpenFileDialog and IFolderBrowserDialog (the
 // exclusions page, the file tools' folder selection and the file shredder add files and folders) and IInputBoxDialog (the settings pages' prompt for a
 // file type or path, shown in the first commit's InputBoxDialog window). DialogService is the same plain service as

@@ -1,4 +1,4 @@
-// Added: the "defragmentation already running" text by requester, declared nowhere in this version (the Optimizer's 039 holds its own).
+// The "defragmentation already running" text by requester, declared nowhere in this version (the Optimizer's 039 holds its own).
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.UI.Resources.Text;
 

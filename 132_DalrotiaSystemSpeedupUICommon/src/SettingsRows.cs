@@ -1,4 +1,4 @@
-// Added: the settings rows the settings pages build and no SystemSpeedup file declares, written from their callers
+// The settings rows the settings pages build and no SystemSpeedup file declares, written from their callers
 // (the Optimizer's 039 holds its own copies under its namespace, on its own SettingsParameterInfo).
 using System;
 using System.Collections.Generic;

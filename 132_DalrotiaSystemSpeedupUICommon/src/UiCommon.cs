@@ -1,4 +1,4 @@
-// Added: the UI.Common types the settings rows and the view models use, declared nowhere in the first commit
+// The UI.Common types the settings rows and the view models use, declared nowhere in the first commit
 // (the Optimizer's 039 and GameBooster's 086 hold their own copies under their namespaces).
 using System;
 using System.Collections.Generic;

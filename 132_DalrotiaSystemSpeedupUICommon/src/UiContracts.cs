@@ -1,4 +1,4 @@
-// Added: the UI.Common contracts the views, view models, tray, popup and app use, declared nowhere in the first
+// The UI.Common contracts the views, view models, tray, popup and app use, declared nowhere in the first
 // commit (the Optimizer's 039 and GameBooster's 086 hold their own copies under their namespaces).
 using System.Collections.Generic;
 using System.Linq;

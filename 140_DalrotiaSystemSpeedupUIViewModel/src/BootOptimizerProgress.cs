@@ -1,4 +1,4 @@
-// Added: the boot optimizer's progress messages and the progress view model that the start and modes pages send to and
+// The boot optimizer's progress messages and the progress view model that the start and modes pages send to and
 // create, declared nowhere in SystemSpeedup; written from their callers (Optimizer 039/044 hold the older shape).
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;

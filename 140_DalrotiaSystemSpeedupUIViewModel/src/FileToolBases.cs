@@ -1,4 +1,4 @@
-// Added: the file-tool bases and helpers the view models use and no first-commit file declares (written from their callers).
+// The file-tool bases and helpers the view models use and no first-commit file declares (written from their callers).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Added: the free-up-space board ("FreeUpSpaceBoard"), the page the file finders' wizards exit to
+// The free-up-space board ("FreeUpSpaceBoard"), the page the file finders' wizards exit to
 // (FileFinderMainViewModel.ExitToDashboard), which no first-commit file declares; it opens each of those wizards.
 using System.Windows.Input;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;

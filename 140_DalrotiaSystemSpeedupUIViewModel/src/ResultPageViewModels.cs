@@ -1,4 +1,4 @@
-// Added: the view models that the 107 views BootOptimizerDashboard, DriverList, EmptyFileFinderResults and
+// The view models that the 107 views BootOptimizerDashboard, DriverList, EmptyFileFinderResults and
 // LargeFolderFinderResults name and no first-commit file declares; written from those views and the 119 client interfaces.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the bases of the one-click-fix scanner rows (ScanningScannerItem, OptimizingScannerItem, the expert mode rows),
+// The bases of the one-click-fix scanner rows (ScanningScannerItem, OptimizingScannerItem, the expert mode rows),
 // which no first-commit file declares; written from their callers.
 using System;
 using System.ComponentModel;

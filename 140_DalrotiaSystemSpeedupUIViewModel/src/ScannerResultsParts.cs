@@ -1,4 +1,4 @@
-// Added: what the one-click-fix results page (ScannerResultsViewModel) uses and no first-commit file declares; written from its callers.
+// What the one-click-fix results page (ScannerResultsViewModel) uses and no first-commit file declares; written from its callers.
 using System.Windows.Input;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;

@@ -1,4 +1,4 @@
-// Added: the settings window's Scanner and RealTimeOptimizer tabs (SettingsViewModel lists them, no first-commit
+// The settings window's Scanner and RealTimeOptimizer tabs (SettingsViewModel lists them, no first-commit
 // file gives them a view model), in the shape of the SystemCare and Startup pages. Each row reads and saves
 // through the settings proxy only keys the host reads: Scanner by the scans' filters (095 CleanerItemsServiceBase,
 // CleanerResultsCache; 123 ScannerBase) and the change watchers (095 ChangesServiceBase); RTO\Enabled by the

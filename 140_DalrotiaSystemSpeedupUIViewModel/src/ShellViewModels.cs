@@ -1,4 +1,4 @@
-// Added: the main window's view model (the shell), which the pages reach through the container as
+// The main window's view model (the shell), which the pages reach through the container as
 // "MainWindowViewModel" and no first-commit file declares; written from its callers.
 using System.Windows.Input;
 using Dalrotia.SystemSpeedup.Core.Common.Library;

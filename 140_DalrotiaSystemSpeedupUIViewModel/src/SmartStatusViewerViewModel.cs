@@ -1,4 +1,4 @@
-// Added: the SMART details page's view model, declared nowhere; the disk tools board initializes it with a drive's serial number.
+// The SMART details page's view model, declared nowhere; the disk tools board initializes it with a drive's serial number.
 using System.Collections.Generic;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 using Dalrotia.SystemSpeedup.Infrastructure.Presentation;

@@ -1,4 +1,4 @@
-// Added: the uninstaller's list item and done page, which the confirm and progress pages use and no first-commit file declares.
+// The uninstaller's list item and done page, which the confirm and progress pages use and no first-commit file declares.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;

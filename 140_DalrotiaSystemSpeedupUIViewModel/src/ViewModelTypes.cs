@@ -1,4 +1,4 @@
-// Added: the view-model side types the view models use and no first-commit file declares (written from their callers).
+// The view-model side types the view models use and no first-commit file declares (written from their callers).
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-// Added: the two base types 112 uses and no file declares.
+// The two base types 112 uses and no file declares.
 using System;
 using System.Globalization;
 using System.Windows.Data;

@@ -1,4 +1,4 @@
-// Added: the scan/clean progress base, the one-click fix's clean page and the free-memory check the view models use and
+// The scan/clean progress base, the one-click fix's clean page and the free-memory check the view models use and
 // no first-commit file declares (written from their callers; the Optimizer's 044 has its own on its own services).
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Added: the defragmenter pages' base (declared nowhere in this version; Optimizer 044 holds its own), with only the members the pages use.
+// The defragmenter pages' base (declared nowhere in this version; Optimizer 044 holds its own), with only the members the pages use.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,4 @@
-// Added: the defragmenter's analysis and optimize pages (DefragmenterAnalyze, DefragmenterOptimize), declared nowhere in
+// The defragmenter's analysis and optimize pages (DefragmenterAnalyze, DefragmenterOptimize), declared nowhere in
 // this version; after the Optimizer's (044). Each has the host's defragmenter run the drives for the user, follows its
 // status and hands the drives to the next page by message:
 // select -> StartDefragmenterAnalyzeMessage -> analyse -> DefragmenterAnalyzeResultsMessage -> the analysed drives

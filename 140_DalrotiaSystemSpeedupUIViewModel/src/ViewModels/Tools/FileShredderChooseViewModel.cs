@@ -1,4 +1,4 @@
-// Added: the file shredder's choose page (FileShredderMainViewModel's first page, "FileShredderChoose"), which no
+// The file shredder's choose page (FileShredderMainViewModel's first page, "FileShredderChoose"), which no
 // SystemSpeedup file declares; in the shape of PrivacyPal's (059), over SystemSpeedup's file shredder service (127's
 // proxy of 095's host service). It collects files and folders, holds the deletion method (saved in the Tools settings),
 // asks for confirmation (ShowAccept), then starts the shred and shows FileShredderProgress.

@@ -1,4 +1,4 @@
-// Added: the free-space and partition shredder bases the view models use and no first-commit file declares (written from their callers).
+// The free-space and partition shredder bases the view models use and no first-commit file declares (written from their callers).
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;

@@ -1,4 +1,4 @@
-// Added: the Windows calls the popup makes (shell notification state, reboot) and the Spotlight messaging state,
+// The Windows calls the popup makes (shell notification state, reboot) and the Spotlight messaging state,
 // declared nowhere. Restarting Windows and the Spotlight product are host parts: those stand-ins only log / answer no.
 using System.Runtime.InteropServices;
 
