@@ -14,12 +14,12 @@ using Xunit;
 namespace Dalrotia.SystemSpeedup.UI.Tests
 {
     /// <summary>Shredder pages' model (140) over 127's proxy, whose pipe answers as the host's partition shredder does.</summary>
-    public class Mends74Vm2Tests
+    public class DataShredderModelTests
     {
         private readonly UnityContainer _c = new UnityContainer();
         private readonly HostPipe _pipe = new HostPipe();
 
-        public Mends74Vm2Tests()
+        public DataShredderModelTests()
         {
             _c.RegisterType(typeof(IModule), typeof(Core.Client.Services.Module), typeof(Core.Client.Services.Module).FullName, new ContainerControlledLifetimeManager());
             _c.Resolve<IModule>(typeof(Core.Client.Services.Module).FullName).Initialize();

@@ -9,7 +9,7 @@ using Xunit;
 namespace Dalrotia.SystemSpeedup.UI.Tests
 {
     // Disk profiles page (140), driven as its view drives it.
-    public class Mends74Vm1Tests
+    public class DiskProfilesPageTests
     {
         // Disk profiles: a profile the service fails to apply is not reported as applied, and the loading overlay goes.
         [Fact]
