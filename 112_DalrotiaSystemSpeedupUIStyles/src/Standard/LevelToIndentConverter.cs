@@ -31,10 +31,10 @@ namespace Dalrotia.SystemSpeedup.UI.Styles.Standard
             // indent.
             if (obj is int)
             {
-                int foo = (int)obj;
+                int level = (int)obj;
                 // Only the left side is indented, by the level times IndentSize. For example,
                 // level 3 gives 57 units. A negative level gives a negative left margin.
-                return new Thickness(foo * IndentSize, 0, 0, 0);
+                return new Thickness(level * IndentSize, 0, 0, 0);
             }
             
             return new Thickness(0);

@@ -64,12 +64,12 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.UpgradeNow
                 // The cast to int drops the fraction, so the counter only shows whole numbers.
                 var rez = ((int)(Beta * Ticks + Alpha)).ToString();
 
-                // The timer is created on the first read only, and kept in _t so it stays alive.
+                // The timer is created on the first read only, and kept in _numbersTimer so it stays alive.
                 // Each tick raises a change notice from a thread-pool thread, and the binding then
                 // reads this getter again, which works the number out anew.
-                if (_t == null) {
+                if (_numbersTimer == null) {
                     // update every 10 seconds
-                    _t = new Timer(o => Update(nameof(NumbersV2)), null, 10000, 10000);
+                    _numbersTimer = new Timer(o => Update(nameof(NumbersV2)), null, 10000, 10000);
                 }
 
                 return rez.ToCharArray();
@@ -88,7 +88,7 @@ namespace Dalrotia.SystemSpeedup.UI.ViewModels.UpgradeNow
             return (string)convert.Convert(size, null, null, System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        private Timer _t;
+        private Timer _numbersTimer;
 
         /// <summary>
         /// Acts only on messages with Show set. The Show = false message that Close sends is
