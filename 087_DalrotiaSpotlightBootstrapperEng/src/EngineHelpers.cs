@@ -1,4 +1,4 @@
-// Written for the build: small helpers the first commit's engine calls but does not declare.
+// Small helpers the first commit's engine calls but does not declare.
 using System;
 using System.Collections.Generic;
 using System.Linq;

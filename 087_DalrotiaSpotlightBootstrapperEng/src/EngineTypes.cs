@@ -1,4 +1,4 @@
-// Written for the build: the first commit's engine uses these types but does not declare them.
+// The first commit's engine uses these types but does not declare them.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Added: the boot optimizer's rule and apply backends (IBootScanRulesBackend, IBootApplyBackend), implemented nowhere in
+// The boot optimizer's rule and apply backends (IBootScanRulesBackend, IBootApplyBackend), implemented nowhere in
 // SystemSpeedup; written from their callers (HostBootScanService, HostBootApplyService) and the rule file format of the
 // earlier version (Optimizer's BootScanRulesBackend): "Active(Y/N);Startup|Service;Name;System(Y/N/empty);State;".
 using System;

@@ -1,4 +1,4 @@
-// Added: the service (076) guards the optimized startup entries through ICleanOptimizedStartupEntries, which only the
+// The service (076) guards the optimized startup entries through ICleanOptimizedStartupEntries, which only the
 // older BootOptimizerService (left out) implements; the newer BootProtectService does that job (its Run).
 using Dalrotia.SystemSpeedup.Core.Services.Interface;
 

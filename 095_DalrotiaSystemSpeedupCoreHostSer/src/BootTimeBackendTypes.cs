@@ -1,4 +1,4 @@
-// Added: the members of BootTimeBackend its methods call and IBootTimeBackend asks for, declared nowhere; the watch-file
+// The members of BootTimeBackend its methods call and IBootTimeBackend asks for, declared nowhere; the watch-file
 // commands the boot watch (BootWatchService) writes; the stage scripts of the ultra boot optimization (HostBootApplyService).
 using System;
 using System.Diagnostics;

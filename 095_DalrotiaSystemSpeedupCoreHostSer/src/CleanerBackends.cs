@@ -1,4 +1,4 @@
-// Added: the cleaner backends the host registers by cleaner name (Module.RegisterBackends) and the worker's scanners
+// The cleaner backends the host registers by cleaner name (Module.RegisterBackends) and the worker's scanners
 // and Cleaner (123) resolve, declared nowhere in SystemSpeedup besides RecycleBinCleanerBackend and PrivacyCleanerBackend;
 // after the Optimizer host's (030). Junk and registry items are scanned and cleaned by the product's native library
 // (a Windows host part); a defrag item is a fixed drive that the defragmenter service defragments.

@@ -1,4 +1,4 @@
-// Added: the cleaner items the repair side builds from a scan-result row (the worker's Cleaner, CleanerLogfile,
+// The cleaner items the repair side builds from a scan-result row (the worker's Cleaner, CleanerLogfile,
 // RecycleBinCleanerBackend), declared nowhere in SystemSpeedup; after the Optimizer host's CleanerItem.cs (030).
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: the definition-file loader the worker's scanners (123: privacy category mapping, one-click mapping), the
+// The definition-file loader the worker's scanners (123: privacy category mapping, one-click mapping), the
 // exclusions and the privacy backend resolve, registered nowhere in SystemSpeedup. After PrivacyPal's first-commit
 // DefinitionFileLoaderBackend (050, built there, for its own interface) with the winapp2 reader of the Optimizer host's (030).
 // The .sdf files are decoded and expanded by the product's native library (a Windows host part).

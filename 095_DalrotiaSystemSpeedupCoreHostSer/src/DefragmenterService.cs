@@ -1,4 +1,4 @@
-// Added: the host defragmenter the host program (120), the file shredder (TRIM) and the boot optimizer resolve as
+// The host defragmenter the host program (120), the file shredder (TRIM) and the boot optimizer resolve as
 // IDefragmenterServiceHost, declared nowhere in SystemSpeedup; after the Optimizer host's (030). The engine is the
 // native defrag DLL behind DefragDll (a Windows host part); TRIM runs Windows' own defrag.exe.
 using System;

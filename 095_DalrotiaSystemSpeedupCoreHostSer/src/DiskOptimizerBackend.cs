@@ -1,4 +1,4 @@
-// Added: the disk profile backend (IDiskOptimizerBackend), implemented nowhere in SystemSpeedup; written from its caller
+// The disk profile backend (IDiskOptimizerBackend), implemented nowhere in SystemSpeedup; written from its caller
 // (DiskOptimizerService): the three presets for the machine's disks (system disk first: Ssd, Hdd, SsdHdd, HddSsd), and
 // the settings a profile sets through Windows' own switches (hibernation, prefetch, the SysMain and WSearch services).
 using System.Collections.Generic;

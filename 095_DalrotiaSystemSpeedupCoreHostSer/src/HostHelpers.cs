@@ -1,4 +1,4 @@
-// Added: own host helpers the host files call and no first-commit SystemSpeedup file declares, written from their callers.
+// Own host helpers the host files call and no first-commit SystemSpeedup file declares, written from their callers.
 using System;
 using System.Diagnostics;
 using System.IO.Pipes;

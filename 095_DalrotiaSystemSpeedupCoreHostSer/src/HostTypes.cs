@@ -1,4 +1,4 @@
-// Added: types the host files use and no first-commit SystemSpeedup file declares, written from their callers
+// Types the host files use and no first-commit SystemSpeedup file declares, written from their callers
 // (the Optimizer host, 030, holds the earlier forms of several of them).
 using System;
 using System.Collections.Generic;

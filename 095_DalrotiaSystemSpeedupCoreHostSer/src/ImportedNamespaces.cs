@@ -1,4 +1,4 @@
-// Added: namespaces the host files import whose types are declared elsewhere (or nowhere); declared empty so the imports resolve.
+// Namespaces the host files import whose types are declared elsewhere (or nowhere); declared empty so the imports resolve.
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp { }
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.Extensions { }
 namespace Dalrotia.SystemSpeedup.Core.Common.Library.MicrosoftInstaller { }

@@ -1,4 +1,4 @@
-// Added: what the Windows service (076) calls on the host Module and no first-commit file declares: the services
+// What the Windows service (076) calls on the host Module and no first-commit file declares: the services
 // started with the service and its two connection pipes ("Host" for the UI, "Tray" for the tray).
 using System;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;

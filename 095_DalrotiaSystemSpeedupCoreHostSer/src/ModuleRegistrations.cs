@@ -1,4 +1,4 @@
-// Added: the registrations Module.Initialize calls (RegisterMiscServices/RegisterServices/RegisterBackends), declared
+// The registrations Module.Initialize calls (RegisterMiscServices/RegisterServices/RegisterBackends), declared
 // nowhere in SystemSpeedup; after the Optimizer host's Module (030), for the services and backends this build holds.
 using System;
 using Dalrotia.SystemSpeedup.Core.Host.Interfaces;

@@ -1,4 +1,4 @@
-// Added: the S.M.A.R.T. values of NVMe drives, which SmartStatusService reads when a drive has no ATA attribute table;
+// The S.M.A.R.T. values of NVMe drives, which SmartStatusService reads when a drive has no ATA attribute table;
 // declared nowhere. The NVMe SMART / health log page (02h) through IOCTL_STORAGE_QUERY_PROPERTY (Windows 10).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the other half of PowerModeService (its fields, GetCurrentPowerMode and the IPowerModeServiceHost members the
+// The other half of PowerModeService (its fields, GetCurrentPowerMode and the IPowerModeServiceHost members the
 // client proxy (127) calls) and the switch tasks it starts, declared nowhere; written from their callers.
 using System.Threading;
 using Dalrotia.SystemSpeedup.Core.Services;

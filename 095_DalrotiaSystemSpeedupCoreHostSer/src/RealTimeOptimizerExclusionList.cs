@@ -1,4 +1,4 @@
-// Added: the hard-coded exclusions of the real-time optimizer the host service lists (RealTimeOptimizerService calls
+// The hard-coded exclusions of the real-time optimizer the host service lists (RealTimeOptimizerService calls
 // ExclusionList.GetRealTimeOptimizerExclusions, declared nowhere): the system processes the optimizer never changes.
 using System.Collections.Generic;
 

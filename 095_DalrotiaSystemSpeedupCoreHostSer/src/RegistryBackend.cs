@@ -1,4 +1,4 @@
-// Added: the registry backend (IRegistryBackend, 131) that no first-commit file implements, over Microsoft.Win32.Registry.
+// The registry backend (IRegistryBackend, 131) that no first-commit file implements, over Microsoft.Win32.Registry.
 // Keys are full paths ("HKEY_LOCAL_MACHINE\..."), '/' from Path.Combine counts as '\'; wow64 picks the 32-bit view.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the half of RepairServiceBase that no first-commit file holds (its state, the hooks its subclasses
+// The half of RepairServiceBase that no first-commit file holds (its state, the hooks its subclasses
 // override and the repair run itself), written from RepairServiceBase.cs, its subclasses and the repair filters.
 using System;
 using System.Collections.Generic;

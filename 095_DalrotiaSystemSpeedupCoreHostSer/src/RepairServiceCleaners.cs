@@ -1,4 +1,4 @@
-// Added: RepairService's constructor, declared nowhere (its readonly _repairFeatures is read by StartRepair and set by
+// RepairService's constructor, declared nowhere (its readonly _repairFeatures is read by StartRepair and set by
 // nothing): the licence features a repair needs. The host registers one repair for all cleaners and one under each
 // cleaner's name (the client's Junk/Registry/Privacy repair proxies ask for those); each runs the worker on the snapshot.
 using Dalrotia.SystemSpeedup.Core.Services.Interface;

@@ -1,4 +1,4 @@
-// Added: the host side of ISchedulerService (the internal scheduler), named by SchedulerTasks and the service (076) and
+// The host side of ISchedulerService (the internal scheduler), named by SchedulerTasks and the service (076) and
 // declared nowhere; it runs the tasks on the ScheduledTasks.Scheduler.
 using System.Linq;
 using Dalrotia.SystemSpeedup.Core.Host.Services.ScheduledTasks;

@@ -1,4 +1,4 @@
-// Added: the startup optimizer's backends that no first-commit SystemSpeedup file implements (IBootScanBackend,
+// The startup optimizer's backends that no first-commit SystemSpeedup file implements (IBootScanBackend,
 // IFileSystemBackend, IScheduledStartupBackend, 131), after the Optimizer host's (030) over 095's StartupSearchHelper,
 // System.IO and ScheduledStartup.
 using System;

@@ -1,4 +1,4 @@
-// Added: the calls of IStartupGuardService (the tray's guard, 080) that StartupGuardService.cs declares and no
+// The calls of IStartupGuardService (the tray's guard, 080) that StartupGuardService.cs declares and no
 // first-commit file implements, written over its own helpers (the guard list in StartupGuardItems and 068's
 // StartupGuard, which the boot optimizer of Speedup.dll fills through Analyze).
 using System.Linq;

@@ -1,4 +1,4 @@
-// Added: names the startup optimizer chain uses and no first-commit SystemSpeedup file declares, written from
+// Names the startup optimizer chain uses and no first-commit SystemSpeedup file declares, written from
 // their callers (the Optimizer host, 030, holds the earlier forms).
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Added: the host's restore-point backend (131 ISystemRestoreBackend, which SystemRestoreService resolves), declared nowhere.
+// The host's restore-point backend (131 ISystemRestoreBackend, which SystemRestoreService resolves), declared nowhere.
 // Windows' own System Restore is the host: srclient.dll starts, finishes and removes a point, WMI's SystemRestore class
 // (root\default) lists the points and restores one. Where that API is absent, it answers as Windows does with System
 // Restore turned off: creation gives ERROR_SERVICE_DISABLED, the list is empty, Restore and Remove fail.

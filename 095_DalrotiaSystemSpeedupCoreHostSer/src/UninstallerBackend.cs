@@ -1,4 +1,4 @@
-// Added: the installed-programs backend (IUninstallerBackend), implemented nowhere; written from its callers (the host's
+// The installed-programs backend (IUninstallerBackend), implemented nowhere; written from its callers (the host's
 // HostUninstallerService lists and removes entries, the device optimization worker (123) runs the uninstallers): the
 // programs are the Uninstall keys of the machine and of the user, Windows updates those with a parent key or update type.
 using System;

@@ -1,4 +1,4 @@
-// Written for the build: the first commit uses these logging types but does not declare them.
+// The first commit uses these logging types but does not declare them.
 using System;
 
 namespace Dalrotia.Spotlight.Bootstrapper.Logging

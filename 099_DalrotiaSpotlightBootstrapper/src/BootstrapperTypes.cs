@@ -1,4 +1,4 @@
-// Written for the build: the bootstrapper's start, its action-service contracts and the install, uninstall and
+// The bootstrapper's start, its action-service contracts and the install, uninstall and
 // repair services over the engine; the first commit calls these but does not declare them.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the build: the wizard's view-model layer, navigation, messaging and dialog contracts, its flows and
+// The wizard's view-model layer, navigation, messaging and dialog contracts, its flows and
 // main window model; the first commit's pages and services use these but do not declare them.
 using System;
 using System.Collections.Generic;

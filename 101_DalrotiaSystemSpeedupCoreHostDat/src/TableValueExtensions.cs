@@ -1,4 +1,4 @@
-// Added: the text-value conversions the host (095) calls on database values as extension methods, declared nowhere; they hand on to TableHelper.
+// The text-value conversions the host (095) calls on database values as extension methods, declared nowhere; they hand on to TableHelper.
 namespace Dalrotia.SystemSpeedup.Core.Host.Database
 {
     public static class TableValueExtensions

@@ -1,4 +1,4 @@
-// Written for the build: the first commit's product labels use these contracts and base classes but do not declare them.
+// The first commit's product labels use these contracts and base classes but do not declare them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

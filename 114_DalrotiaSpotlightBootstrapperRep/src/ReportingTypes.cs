@@ -1,4 +1,4 @@
-// Written for the build: the first commit's reporting tool uses these types but does not declare them.
+// The first commit's reporting tool uses these types but does not declare them.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

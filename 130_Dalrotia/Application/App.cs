@@ -1,4 +1,4 @@
-// Added: the GameBooster UI program's start (the first commit has none), after the sibling products' apps (PrivacyPal
+// The GameBooster UI program's start (the first commit has none), after the sibling products' apps (PrivacyPal
 // 056, SystemSpeedup 077): one Unity container with the host's database and services (the view models take them in
 // this process), the exception module, the app's own dialog services and the view-model module; then the views and
 // the main window over MainWindowViewModel.

@@ -1,4 +1,4 @@
-// Added: the exception service and dialog that 130's Module registers (declared nowhere in GameBooster), as the
+// The exception service and dialog that 130's Module registers (declared nowhere in GameBooster), as the
 // sibling products hold them: each exception is logged and reported (the host's IExceptionReportService); unless
 // silent, the dialog shows it.
 using System.Windows;

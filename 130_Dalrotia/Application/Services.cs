@@ -1,4 +1,4 @@
-// Added: the message box and file dialogs that the view models take (086's IMessageBox, IOpenFileDialog,
+// The message box and file dialogs that the view models take (086's IMessageBox, IOpenFileDialog,
 // IFolderBrowserDialog; nothing implements them in GameBooster). The message box is the product's own dialog
 // (MessageBoxDialogViewModel in the "MessageBoxDialog" window); the file dialogs are Windows' (WinForms).
 using System.IO;

@@ -1,4 +1,4 @@
-// Added: the views of the GameBooster UI program (the first commit has none), in their plainest working form: each
+// The views of the GameBooster UI program (the first commit has none), in their plainest working form: each
 // page is registered as object under the name the view models resolve ("Games", "Settings", ...), with its view model
 // ("<name>ViewModel") as data context; the windows are registered as IShow under the names the view models and
 // DialogService ask for.

@@ -1,4 +1,4 @@
-// Written for the build: members of this assembly's types that the service host (061) uses and the first commit lacks.
+// Members of this assembly's types that the service host (061) uses and the first commit lacks.
 using System.Runtime.Serialization;
 
 namespace Dalrotia.Acp.Messages.JsonApi

@@ -1,4 +1,4 @@
-// Added: plain stand-in for the COM class ProductUpdater of Speedup.dll (a Windows host part, declared
+// Plain stand-in for the COM class ProductUpdater of Speedup.dll (a Windows host part, declared
 // nowhere): no update server is reachable through it here, so each call reports SwmRetVals.ERROR.
 namespace SpeedupInterface
 {

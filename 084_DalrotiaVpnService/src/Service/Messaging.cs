@@ -1,4 +1,4 @@
-// Written: the VPN service's ACP resources (quick actions, the actions the launcher posts back when one is clicked, the app
+// The VPN service's ACP resources (quick actions, the actions the launcher posts back when one is clicked, the app
 // status) under the broker host "vpn", and its link to the launcher (host "launcher" on its named pipe), as the other product
 // hosts connect; the first commit calls them and declares none.
 using System;

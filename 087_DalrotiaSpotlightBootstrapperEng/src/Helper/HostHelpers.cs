@@ -1,4 +1,4 @@
-// Written for the build: the engine calls these host services through interfaces the first commit declares
+// The engine calls these host services through interfaces the first commit declares
 // but does not implement. Process-, thread- and clock-based, as the callers use them.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Written for the build: the first commit's Bootstrapper.Reactive (own small observable, subjects and disposables) is missing.
+// The first commit's Bootstrapper.Reactive (own small observable, subjects and disposables) is missing.
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,4 +1,4 @@
-// Written for the build: the first commit calls this tracker throughout but does not declare it.
+// The first commit calls this tracker throughout but does not declare it.
 using System;
 using System.Collections.Generic;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;

@@ -1,4 +1,4 @@
-// Added: the boot optimizer's tick, which the tray (080 TrayIconContext.MigrateBootOptimizer) asks the host for and no
+// The boot optimizer's tick, which the tray (080 TrayIconContext.MigrateBootOptimizer) asks the host for and no
 // first-commit file makes; written from that caller and from the older host BootOptimizerService (left out), whose
 // boot-time and restarts markers the tray's popups (BootTimeDialogManager, RestartsDialogManager) wait for.
 using System;

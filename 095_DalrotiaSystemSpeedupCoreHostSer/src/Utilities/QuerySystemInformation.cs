@@ -1,4 +1,4 @@
-// Added: the loaded kernel modules (drivers) as SystemDrivers reads them, declared nowhere:
+// The loaded kernel modules (drivers) as SystemDrivers reads them, declared nowhere:
 // ntdll's NtQuerySystemInformation(SystemModuleInformation), Windows only.
 using System;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Added: the cleanup rules' contracts (VFS/Rule, RuleFactory, RuleMapper), declared nowhere; the members their code uses.
+// The cleanup rules' contracts (VFS/Rule, RuleFactory, RuleMapper), declared nowhere; the members their code uses.
 namespace Dalrotia.SystemSpeedup.Core.Host.Services.VFS
 {
     /// <summary>How a rule's location relates to a folder: not at all, the folder is in it, or it lies deeper.</summary>

@@ -1,4 +1,4 @@
-// Written for the build: the first commit calls the engine's IEventTracker but has no implementation;
+// The first commit calls the engine's IEventTracker but has no implementation;
 // this one sends each event to Mixpanel (named after the method, its arguments as properties).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the host's hidden message window, written from HostServiceContext's calls (112's CustomWindow is a WPF styled window, not this one).
+// The host's hidden message window, written from HostServiceContext's calls (112's CustomWindow is a WPF styled window, not this one).
 using System;
 using System.Windows.Forms;
 

@@ -1,4 +1,4 @@
-// Added: the parts of the host program that no first-commit SystemSpeedup file declares, written from their callers
+// The parts of the host program that no first-commit SystemSpeedup file declares, written from their callers
 // (the Optimizer's host program, 037, holds the earlier forms).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Added: the two minutely tasks Program starts and no first-commit file declares, in the form of the other
+// The two minutely tasks Program starts and no first-commit file declares, in the form of the other
 // tasks here (OnWatchTask): each hands the job to the host code the container holds.
 using System;
 using System.IO;

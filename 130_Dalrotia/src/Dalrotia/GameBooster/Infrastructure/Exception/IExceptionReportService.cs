@@ -1,4 +1,4 @@
-// Added: the contract the host's ExceptionReportService implements (missing from the first commit; Optimizer's 035 has its own).
+// The contract the host's ExceptionReportService implements (missing from the first commit; Optimizer's 035 has its own).
 namespace Dalrotia.GameBooster.Infrastructure.Exception
 {
     public interface IExceptionReportService

@@ -1,4 +1,4 @@
-// Added: the contract TimeoutService implements and its handler delegate (as in SystemSpeedup's 075) (missing from the first commit).
+// The contract TimeoutService implements and its handler delegate (as in SystemSpeedup's 075) (missing from the first commit).
 using System;
 using System.Threading;
 

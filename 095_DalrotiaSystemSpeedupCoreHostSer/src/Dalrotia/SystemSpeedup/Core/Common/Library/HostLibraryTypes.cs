@@ -1,4 +1,4 @@
-// Added: further types the host files use and no first-commit SystemSpeedup file declares: the Speedup.dll
+// Further types the host files use and no first-commit SystemSpeedup file declares: the Speedup.dll
 // coclass interfaces (declarations only: Speedup.dll is a Windows host part), the cleaner item kinds, the
 // settings watcher and the file shredder engine over 117's deletion methods and the Optimizer core's (026).
 extern alias optimizer;

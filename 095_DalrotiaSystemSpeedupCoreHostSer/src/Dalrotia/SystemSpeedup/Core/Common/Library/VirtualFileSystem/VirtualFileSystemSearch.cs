@@ -1,4 +1,4 @@
-// Added: the file search's call into the virtual file system (117), which knows no FilesOrFolders (119 is built on it).
+// The file search's call into the virtual file system (117), which knows no FilesOrFolders (119 is built on it).
 using System;
 using System.Collections.Generic;
 using Dalrotia.SystemSpeedup.Core.Services.Interface;

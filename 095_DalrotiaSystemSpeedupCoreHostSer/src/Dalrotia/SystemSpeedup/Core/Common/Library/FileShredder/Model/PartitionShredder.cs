@@ -1,4 +1,4 @@
-// Added: the partition shredder engine that PartitionShredderService creates and no first-commit file declares;
+// The partition shredder engine that PartitionShredderService creates and no first-commit file declares;
 // written from the service's calls and the event arguments it fills, beside the file shredder (HostLibraryTypes.cs), whose
 // deletion methods (117) it overwrites with. The raw-volume layer of 117 (PartitionHandling, PhysicalDiskHandling:
 // Windows volume handles, diskpart) is not in the build, so a path is wiped as a file stream: a partition image, or,
