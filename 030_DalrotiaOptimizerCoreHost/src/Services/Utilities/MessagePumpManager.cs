@@ -28,7 +28,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         private string _volume;
         private string _script;
         private int _dbgLevel;
-        private Task _t;
+        private Task _scriptTask;
         private Action _finishedHandler;
         private Action _releasedHandler;
         private OnProgressHandler _progressHandler;
@@ -84,7 +84,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
                 Log.Spam(LogModule.DefragDll, "Message Pump Thread Started");
                 _messagePumpRunning.Set();
 
-                this._t = Task.Factory.StartNew(() =>
+                this._scriptTask = Task.Factory.StartNew(() =>
                     {
                         Log.Spam(LogModule.DefragDll, "Message Pump STARTED --- TID:" + Thread.CurrentThread.ManagedThreadId + "--- ");
 

@@ -19,7 +19,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
         /// <summary>
         ///     Periodic update.
         /// </summary>
-        readonly Timer _t;
+        readonly Timer _updateTimer;
 
         protected ManualResetEvent _disposeEvent = new ManualResetEvent(false);
 
@@ -85,7 +85,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
             _log = new PerformanceLog(GetType().Name);
 
             // Created without a schedule; it does not fire until InitUpdateTimer runs.
-            _t = new Timer(_ =>
+            _updateTimer = new Timer(_ =>
                 {
                     // Only the first concurrent entrant runs TimerElapsed; every entrant still
                     // decrements, so the counter returns to zero.
@@ -108,7 +108,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
 
         void InitUpdateTimer()
         {
-            _t.Change(UpdateTimerStartInterval, UpdateTimerInterval);
+            _updateTimer.Change(UpdateTimerStartInterval, UpdateTimerInterval);
         }
 
         public event EventHandler<ITriggerParameter> OnSensorTriggered;
@@ -124,7 +124,7 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
 
         public virtual void Dispose()
         {
-            _t.Dispose();
+            _updateTimer.Dispose();
             // Disposing the timer stops new ticks, but a tick already running may still finish
             // after the event is set.
             _disposeEvent.Set();

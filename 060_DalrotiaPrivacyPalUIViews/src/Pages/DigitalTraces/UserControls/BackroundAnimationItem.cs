@@ -15,12 +15,12 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
     /// </summary>
     public class BackroundAnimationItem : INotifyPropertyChanged
     {
-        private static Random _r = new Random();
+        private static Random _random = new Random();
         /// <summary>
         /// Shared by all items, so each new direction turns about 0.57 to 2.14 radians past the
         /// previous one.
         /// </summary>
-        private static double _lastDirection = _r.NextDouble() * 360;
+        private static double _lastDirection = _random.NextDouble() * 360;
 
         /// <summary>
         /// AllItems is read only when AreaRadiusX exceeds 100.
@@ -57,23 +57,23 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
             {
                 if (_phase < 0)
                 {
-                    _phase = _r.NextDouble();
+                    _phase = _random.NextDouble();
                 }
                 else
                 {
                     _phase = 0;
                 }
 
-                _rotation = _r.NextDouble() * 360;
+                _rotation = _random.NextDouble() * 360;
 
-                _moveAngle = _lastDirection + Math.PI / 5.5 + _r.NextDouble() * Math.PI / 2;
+                _moveAngle = _lastDirection + Math.PI / 5.5 + _random.NextDouble() * Math.PI / 2;
 
                 _lastDirection = _moveAngle;
 
                 // Steps of 0.004 to 0.008 make one cycle last 125 to 250 steps.
-                _moveDelta = _r.NextDouble() * 0.004 + 0.004;
+                _moveDelta = _random.NextDouble() * 0.004 + 0.004;
 
-                _rotateDelta = (_r.NextDouble() * 2 - 1) * 0.75;
+                _rotateDelta = (_random.NextDouble() * 2 - 1) * 0.75;
                 // Spin is 2 to 2.75 degrees per step, never near zero, with random sign.
                 _rotateDelta += _rotateDelta >= 0 ? 2 : -2;
 
@@ -81,8 +81,8 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
                 int attempts = 0;
                 do
                 {
-                    _posX = _r.NextDouble() * (AreaRadiusX * 2 + halfGrid) - halfGrid;
-                    _posY = _r.NextDouble() * (AreaRadiusY * 2 + halfGrid) - halfGrid;
+                    _posX = _random.NextDouble() * (AreaRadiusX * 2 + halfGrid) - halfGrid;
+                    _posY = _random.NextDouble() * (AreaRadiusY * 2 + halfGrid) - halfGrid;
                     attempts++;
                 } while (AreaRadiusX > outerGrid && AllItems.Count() > 1 && AllItems.Where(i => i != this).Any(i => Distance(_posX, _posY, i._posX, i._posY) < outerGrid - attempts));
             }

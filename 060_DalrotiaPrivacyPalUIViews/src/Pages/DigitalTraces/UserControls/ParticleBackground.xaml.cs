@@ -16,7 +16,7 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
             '\ue001', '\ue002', '\ue007', '\ue012', '\ue013', '\ue014','\ue015', '\ue016', '\ue017'
         };
 
-        private System.Threading.Tasks.Task _t = null;
+        private System.Threading.Tasks.Task _animationTask = null;
         private System.Threading.ManualResetEvent _ev = new System.Threading.ManualResetEvent(false);
 
         private ObservableCollection<BackroundAnimationItem> _items = new ObservableCollection<BackroundAnimationItem>();
@@ -53,7 +53,7 @@ namespace Dalrotia.PrivacyPal.UI.Views.Pages.DigitalTraces.UserControls
 
         void ParticleBackground_Loaded(object sender, RoutedEventArgs e)
         {
-            _t = Task.Factory.StartNew(() =>
+            _animationTask = Task.Factory.StartNew(() =>
             {
                 // WaitOne returns false after each 40 ms timeout, so the loop keeps stepping until
                 // Unloaded signals the event.

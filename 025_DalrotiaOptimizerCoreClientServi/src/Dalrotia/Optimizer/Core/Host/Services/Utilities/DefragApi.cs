@@ -146,7 +146,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
         private string _volume;
         private string _script;
         private int _dbgLevel;
-        private Task _t;
+        private Task _scriptTask;
         private Exception _initError;
 
 
@@ -186,7 +186,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services.Utilities
 
                 // The script runs on a pool thread so this thread can reach Application.Run and
                 // deliver the engine's window messages while the long call blocks.
-                _t = System.Threading.Tasks.Task.Factory.StartNew(() =>
+                _scriptTask = System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
                     //this code must not be synced   
                     Log.Spam(LogModule.DefragmenterDll,

@@ -27,7 +27,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
 
         private int _dbgLevel;
 
-        private Task _t;
+        private Task _scriptTask;
 
         private Exception _initError;
 
@@ -109,7 +109,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services.Utilities
                      // The script runs on a pool task because MydRunCommandline blocks until the
                      // script ends; this thread must stay free to reach Application.Run and pump
                      // the progress messages.
-                     _t =
+                     _scriptTask =
                          Task.Factory.StartNew(() =>
                              {
                                  Log.Spam(LogModule.Defrag,
