@@ -62,7 +62,9 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
             var fileName = GetFullAssemblyFileName(assemblyName);
             var cert = GetAssemblyCertificate(fileName);
 
-            if (cert == null || !IsCertificateChainValid(cert))
+            // The file must also carry an intact, trusted signature (WinVerifyTrust) made out to the CN.
+            if (cert == null || !IsCertificateChainValid(cert) ||
+                !new AuthenticodeVerifier().CheckTrustworthySignature(fileName, new[] { SubjectCn.Substring(3) }).IsSuccessful)
             {
                 return false;
             }

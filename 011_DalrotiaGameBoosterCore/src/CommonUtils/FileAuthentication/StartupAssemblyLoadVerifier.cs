@@ -62,13 +62,14 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
         }
 
         /// <summary>
-        /// Both CN and O must appear in the subject, compared case-insensitively; an unsigned or
-        /// missing file returns false.
+        /// The file's signature must be intact and trusted, and both CN and O must appear in the
+        /// subject, compared case-insensitively; an unsigned or missing file returns false.
         /// </summary>
         public static bool VerifyAssembly(string assemblyName)
         {
             var certificate = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
-            if (certificate == null || !IsCertificateChainValid(certificate))
+            if (certificate == null || !IsCertificateChainValid(certificate) ||
+                !new AuthenticodeVerifier().CheckTrustworthySignature(GetFullAssemblyFileName(assemblyName), new[] { SubjectCn.Substring(3) }).IsSuccessful)
                 return false;
 
             return

@@ -65,7 +65,8 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
         {
             var certificate = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
 
-            if (certificate == null || !HasValidChain(certificate))
+            if (certificate == null || !HasValidChain(certificate) ||
+                !VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
             {
                 return false;
             }

@@ -81,6 +81,10 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             if (!IsCertificateChainValid(cert))
                 return false;
 
+            // The file must not have been changed since signing, and its signature must be trusted.
+            if (!VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
+                return false;
+
             // Both the CN and O parts must appear, compared without case. For example, "CN=Dalrotia
             // Operations GmbH, O=Dalrotia Operations GmbH, C=DE" passes. This is a substring test,
             // so longer names containing these strings also match.

@@ -66,6 +66,12 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
+            // The file must not have been changed since signing, and its signature must be trusted.
+            if (!VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
+            {
+                return false;
+            }
+
             // Both the CN and O parts must appear in the subject, compared as case-insensitive
             // substrings.
             return certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant())

@@ -70,7 +70,8 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
         public static bool VerifyAssembly(string assemblyName)
         {
             var cert = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
-            if (cert == null || !IsCertificateChainValid(cert))
+            if (cert == null || !IsCertificateChainValid(cert) ||
+                !VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
             {
                 return false;
             }

@@ -85,7 +85,8 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
         {
             X509Certificate cert = GetAssemblyCertificate(GetFullAssemblyFileName(assemblyName));
 
-            if (cert == null || !IsCertificateChainValid(cert))
+            if (cert == null || !IsCertificateChainValid(cert) ||
+                !VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
             {
                 return false;
             }

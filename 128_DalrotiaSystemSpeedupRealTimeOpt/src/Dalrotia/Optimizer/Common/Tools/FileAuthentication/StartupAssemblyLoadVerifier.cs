@@ -7,8 +7,8 @@ using System.Security.Cryptography.X509Certificates;
 namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
 {
     /// <summary>
-    /// Accepts an assembly only if it is Authenticode-signed, its chain builds for code signing,
-    /// and its subject names the expected company.
+    /// Accepts an assembly only if its Authenticode signature is intact, its chain builds for code
+    /// signing, and its subject names the expected company.
     /// </summary>
     public static class StartupAssemblyLoadVerifier
     {
@@ -77,6 +77,12 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             }
 
             if (!IsCertificateChainValid(certificate))
+            {
+                return false;
+            }
+
+            // The file must not have been changed since signing, and its signature must be trusted.
+            if (!VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
             {
                 return false;
             }
