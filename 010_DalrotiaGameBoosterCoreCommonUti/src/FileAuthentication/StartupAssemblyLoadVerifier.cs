@@ -69,8 +69,10 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
                 return false;
             }
 
-            return cert.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                   cert.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            // CN and O must each be a whole field of the subject, not a part of a longer one.
+            var fields = cert.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
+            return Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+                   Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

@@ -62,8 +62,8 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
         }
 
         /// <summary>
-        /// The file's signature must be intact and trusted, and both CN and O must appear in the
-        /// subject, compared case-insensitively; an unsigned or missing file returns false.
+        /// The file's signature must be intact and trusted, and CN and O must each be a whole field
+        /// of the subject, compared case-insensitively; an unsigned or missing file returns false.
         /// </summary>
         public static bool VerifyAssembly(string assemblyName)
         {
@@ -72,9 +72,10 @@ namespace Dalrotia.GameBooster.Core.CommonUtils.FileAuthentication
                 !new AuthenticodeVerifier().CheckTrustworthySignature(GetFullAssemblyFileName(assemblyName), new[] { SubjectCn.Substring(3) }).IsSuccessful)
                 return false;
 
+            var fields = certificate.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
             return
-                certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                certificate.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+                Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+                Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

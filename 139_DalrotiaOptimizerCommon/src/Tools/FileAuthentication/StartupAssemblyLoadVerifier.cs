@@ -71,9 +71,10 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
-            // Both the CN and O parts must appear in the subject; case is ignored.
-            return certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                   certificate.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            // Both the CN and O parts must be whole fields of the subject; case is ignored.
+            var fields = certificate.Subject.ToLowerInvariant().Split(new[] { ", " }, System.StringSplitOptions.None);
+            return System.Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+                   System.Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

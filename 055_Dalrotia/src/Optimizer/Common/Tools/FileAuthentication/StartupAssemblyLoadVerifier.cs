@@ -12,8 +12,7 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
     public static class StartupAssemblyLoadVerifier
     {
         /// <summary>
-        /// Both values must appear in the certificate subject, ignoring case. This matches
-        /// substrings and does not parse the name.
+        /// Both values must be whole fields of the certificate subject, ignoring case.
         /// </summary>
         private const string SubjectCn = "CN=Dalrotia Operations GmbH & Co. KG";
         private const string SubjectO = "O=Dalrotia Operations GmbH & Co. KG";
@@ -115,8 +114,9 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
-            return certificate.Subject.ToLowerInvariant().Contains( SubjectCn.ToLowerInvariant() ) &&
-                   certificate.Subject.ToLowerInvariant().Contains( SubjectO.ToLowerInvariant() );
+            var fields = certificate.Subject.ToLowerInvariant().Split( new[] { ", " }, StringSplitOptions.None );
+            return Array.IndexOf( fields, SubjectCn.ToLowerInvariant() ) >= 0 &&
+                   Array.IndexOf( fields, SubjectO.ToLowerInvariant() ) >= 0;
         }
     }
 }

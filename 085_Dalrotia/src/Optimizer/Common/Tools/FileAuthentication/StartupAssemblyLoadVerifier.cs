@@ -85,11 +85,12 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             if (!VerifySignature.CheckFileNotModified(GetFullAssemblyFileName(assemblyName)))
                 return false;
 
-            // Both the CN and O parts must appear, compared without case. For example, "CN=Dalrotia
-            // Operations GmbH, O=Dalrotia Operations GmbH, C=DE" passes. This is a substring test,
-            // so longer names containing these strings also match.
-            return cert.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant())
-                && cert.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            // Both the CN and O parts must be whole fields of the subject, compared without case. For
+            // example, "CN=Dalrotia Operations GmbH, O=Dalrotia Operations GmbH, C=DE" passes; a longer
+            // name containing these strings does not.
+            var fields = cert.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
+            return Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0
+                && Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

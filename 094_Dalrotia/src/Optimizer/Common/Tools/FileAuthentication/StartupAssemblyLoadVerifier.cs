@@ -72,10 +72,10 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
-            // Both the CN and O parts must appear in the subject, compared as case-insensitive
-            // substrings.
-            return certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant())
-                && certificate.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            // Both the CN and O parts must be whole fields of the subject, compared without case.
+            var fields = certificate.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
+            return Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0
+                && Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

@@ -75,9 +75,10 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             {
                 return false;
             }
-            // Both the CN and the O part must appear, in any letter case.
-            return cert.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                   cert.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            // Both the CN and the O part must be whole fields of the subject, in any letter case.
+            var fields = cert.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
+            return Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+                   Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }

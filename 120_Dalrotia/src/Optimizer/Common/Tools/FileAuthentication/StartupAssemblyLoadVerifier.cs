@@ -155,8 +155,9 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
             if (!IsCertificateChainValid(cert)) return false;
 
 
-            return cert.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                   cert.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            var fields = cert.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
+            return Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+                   Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
 
     }

@@ -91,10 +91,10 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
-            string subject = cert.Subject;
+            string[] subject = cert.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
 
-            return subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-                   subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+            return subject.Contains(SubjectCn.ToLowerInvariant()) &&
+                   subject.Contains(SubjectO.ToLowerInvariant());
         }
         #endregion
     }

@@ -87,10 +87,11 @@ namespace Dalrotia.Optimizer.Common.Tools.FileAuthentication
                 return false;
             }
 
-      // Both the CN and the O parts must appear; the comparison ignores case.
+      // Both the CN and the O parts must be whole fields of the subject; the comparison ignores case.
+      var fields = certificate.Subject.ToLowerInvariant().Split(new[] { ", " }, StringSplitOptions.None);
       return
-        certificate.Subject.ToLowerInvariant().Contains(SubjectCn.ToLowerInvariant()) &&
-        certificate.Subject.ToLowerInvariant().Contains(SubjectO.ToLowerInvariant());
+        Array.IndexOf(fields, SubjectCn.ToLowerInvariant()) >= 0 &&
+        Array.IndexOf(fields, SubjectO.ToLowerInvariant()) >= 0;
         }
     }
 }
