@@ -24,6 +24,33 @@ namespace Dalrotia.SystemSpeedup.Tests
                 MessageReceived("1", MessageCoordinator.ParseMessage(MessageCoordinator.AssembleNewMessage(request.CreateXml(), out _).TrimEnd(), out _), stream);
         }
 
+        public interface IContract { DefaultResponse Scan(DefaultArgs args); }
+
+        private class ContractPipe : HostPipeService, IContract
+        {
+            public readonly List<string> Calls = new List<string>();
+            public ContractPipe() { m_cancellationToken = new CancellationTokenSource(); }
+            public DefaultResponse Scan(DefaultArgs args) { Calls.Add("Scan"); return new DefaultResponse(); }
+            public DefaultResponse Clear(DefaultArgs args) { Calls.Add("Clear"); return new DefaultResponse(); }
+            public bool Receive(DefaultArgs request, NamedPipeServerStream stream) =>
+                MessageReceived("1", MessageCoordinator.ParseMessage(MessageCoordinator.AssembleNewMessage(request.CreateXml(), out _).TrimEnd(), out _), stream);
+        }
+
+        [Fact] // host pipe service: a client runs the methods of the service's contract, and no other public method of the service
+        public void Host_pipe_service_runs_only_the_methods_of_its_contract()
+        {
+            using (var server = new NamedPipeServerStream("ssc-" + Guid.NewGuid().ToString("N"), PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+            {
+                var host = new ContractPipe();
+                typeof(DefaultResponse).Assembly.RegisterAdditionalTypes();
+
+                host.Receive(new DefaultArgs { Method = "Clear" }, server);
+                host.Receive(new DefaultArgs { Method = "Scan" }, server);
+
+                Assert.Equal(new List<string> { "Scan" }, host.Calls);
+            }
+        }
+
         [Fact] // host pipe: a generic call naming a type the host has not loaded gets a failure answer and the pipe serves the next request
         public void Host_pipe_answers_a_generic_call_of_an_unknown_type_and_keeps_serving()
         {

@@ -79,8 +79,10 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes
         {
             var env = message.Wrap();
 
+            // Only the service's contract is callable: the methods of the interfaces it adds to this base class.
             var service = GetType();
-            var method = service.GetMethod(env.Message.Method);
+            var method = service.GetInterfaces().Except(typeof(HostPipeService).GetInterfaces())
+                .Select(i => i.GetMethod(env.Message.Method)).FirstOrDefault(m => m != null);
 
             // operation not supported -> send response
             if (method == null || !method.IsPublic)
