@@ -27,6 +27,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         [Dependency]
         public IUserModeHelperBackend UserModeHelperBackend { get; set; }
 
+        [Dependency]
+        public IRegistryBackend RegistryBackend { get; set; }
+
         #endregion
 
         #region ICleanerBackend Members
@@ -113,6 +116,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 parent = parent.Parent;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Accepts a path only inside the given user's own folder of a root-level recycle bin, for
+        /// example C:\$Recycle.Bin\&lt;sid&gt;\$R1.txt for that user's SID; an unknown (empty) SID accepts none.
+        /// </summary>
+        private static bool IsUserRecycleBinEntry(string path, string userSid)
+        {
+            string fullPath = Path.GetFullPath(path);
+            return !string.IsNullOrEmpty(userSid) && fullPath.StartsWith(Path.Combine(Path.GetPathRoot(fullPath), RecycleBinFolderName, userSid) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
        
         private bool _canceled = true;
@@ -236,12 +249,17 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 Log.Verbose(LogModule.CleaningService,"Recycle bin tmp file content: " + string.Join(Environment.NewLine, lines));
 
+                // The file lies in the user's writable temp folder, so only entries in the scanning
+                // user's own recycle bin folder become items (RepairItem deletes what they name).
+                string userSid = RegistryBackend.GetSidByUserName(UserModeHelperBackend.GetUserName());
+
                 foreach (var l in lines)
                 {
-                    // Lines that FromString cannot parse return null and are skipped.
+                    // Lines that FromString cannot parse return null and are skipped, as are entries
+                    // outside the scanning user's recycle bin folder.
                     RecycledItem item = RecycledItem.FromString(l);
 
-                    if (item != null)
+                    if (item != null && IsUserRecycleBinEntry(item.FullFileName, userSid))
                     {
                         callback.OnNewItem(CreateFileItem(item));
                     }
