@@ -159,6 +159,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
     {
         private const string Category = "STR_CAT_RECYCLE_BIN";
 
+        [Dependency]
+        public IRegistryBackend RegistryBackend { get; set; }
+
         public static string ResultFile(int sessionId) => Path.Combine(UserModeHelper.FullSessionDir, "recyclebin" + sessionId + ".txt");
 
         /// <summary>The user's recycle bin folders: "$Recycle.Bin\&lt;SID&gt;" on each fixed drive.</summary>
@@ -195,10 +198,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             var worker = Path.Combine(GlobalFunctions.GetModuleDir(), DeviceOptimizationBackend.WorkerExe);
             if (!File.Exists(worker) || Impersonate.StartAndWaitInSession(worker, "ScanRecycleBin", (uint)sessionId, true) != 0 || !File.Exists(ResultFile(sessionId)))
                 return -1;
+            // The result file lies in a folder users write to, so only entries in the session user's own
+            // recycle bin folder become items (RepairItem deletes what they name).
+            var sid = RegistryBackend.GetSidByUserName(new UserModeHelper(sessionId, null).GetUserName());
             foreach (var line in File.ReadAllLines(ResultFile(sessionId)))
             {
                 var parts = line.Split('\t');
-                if (parts.Length < 2) continue;
+                if (parts.Length < 2 || !IsUserRecycleBinEntry(parts[0], sid)) continue;
                 callback.OnNewItem(new FileCleanerItem
                 {
                     Content = CleanerItemContent.File, RuleCategory = Category, RuleSubcategory = Category, Checked = 1,
@@ -208,6 +214,13 @@ namespace Dalrotia.Optimizer.Core.Host.Services
             }
             File.Delete(ResultFile(sessionId));
             return 0;
+        }
+
+        /// <summary>A path inside "$Recycle.Bin\&lt;SID&gt;" at a drive's root for the given SID; an unknown (empty) SID accepts none.</summary>
+        private static bool IsUserRecycleBinEntry(string path, string sid)
+        {
+            var full = Path.GetFullPath(path);
+            return !string.IsNullOrEmpty(sid) && full.StartsWith(Path.Combine(Path.GetPathRoot(full), "$Recycle.Bin", sid) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Deletes the item only if it lies in a recycle bin folder.</summary>
