@@ -86,9 +86,9 @@ namespace Dalrotia.OE.Communicator
                 {
                     executeRequestMessageHandler.Disable();
                 }
-            }
 
-            return MessageSerializer.DeSerializeMessage(executeRequestMessageHandler.Response, executeRequestMessageHandler.Message);
+                return MessageSerializer.DeSerializeMessage(executeRequestMessageHandler.Response, executeRequestMessageHandler.Message);
+            }
         }
 
 
