@@ -62,16 +62,16 @@ namespace Dalrotia.OE.MiniGui.CommandBehavior
                 gen.Emit(OpCodes.Stelem_Ref);
             }
 
-            // Load arr onto the evaluation stack
-            gen.Emit(OpCodes.Ldloc, arr);
-
             // Load arg 0, the method invoker
             gen.Emit(OpCodes.Ldarg_0);
 
+            // Load arr onto the evaluation stack
+            gen.Emit(OpCodes.Ldloc, arr);
+
             // Call the method on the evaluation stack
             gen.EmitCall(OpCodes.Call, methodToInvoke, null);
-            // The Pop discards the value left by methodToInvoke, which is called with the array
-            // and then the invoker on the stack.
+            // The Pop discards the value left by methodToInvoke, which is called on the invoker
+            // with the array as its argument.
             gen.Emit(OpCodes.Pop);
             gen.Emit(OpCodes.Ret);
             // Binding methodInvoker as the first argument gives the delegate the exact parameter
