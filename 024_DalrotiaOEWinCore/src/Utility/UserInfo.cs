@@ -45,7 +45,7 @@ namespace Dalrotia.OE.WinCore.Utility
         public string Optin { get; set; }
 
         [DataMember(Name = "fb_id")]
-        public int FbId { get; set; }
+        public long FbId { get; set; }
 
         [DataMember(Name = "state")]
         public string State { get; set; }
