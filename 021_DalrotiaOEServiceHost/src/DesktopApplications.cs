@@ -145,26 +145,26 @@ namespace Dalrotia.OE.ServiceHost
         private void OnAppInfoAdded(object sender, AppInfoEventArgs appInfoEventArgs)
         {
             this.logger.Value.Debug("AppInfoAdded {0} ({1}) {2}", appInfoEventArgs.AppInfo.DisplayName, appInfoEventArgs.AppInfo.DisplayVersion, appInfoEventArgs.AppInfo.InstallLocation);
-            this.HandleAppInfoEvent(this.ApplicationInstalled, appInfoEventArgs.AppInfo);
+            this.HandleAppInfoEvent(this.ApplicationInstalled, appInfoEventArgs.AppInfo, false);
         }
 
         private void OnAppInfoRemoved(object sender, AppInfoEventArgs appInfoEventArgs)
         {
             this.logger.Value.Debug("AppInfoRemoved {0} ({1}) {2}", appInfoEventArgs.AppInfo.DisplayName, appInfoEventArgs.AppInfo.DisplayVersion, appInfoEventArgs.AppInfo.InstallLocation);
-            this.HandleAppInfoEvent(this.ApplicationUninstalled, appInfoEventArgs.AppInfo);
+            this.HandleAppInfoEvent(this.ApplicationUninstalled, appInfoEventArgs.AppInfo, true);
         }
 
         private void OnAppInfoChanged(object sender, AppInfoEventArgs appInfoEventArgs)
         {
             this.logger.Value.Debug("AppInfoChanged {0} ({1}) {2}", appInfoEventArgs.AppInfo.DisplayName, appInfoEventArgs.AppInfo.DisplayVersion, appInfoEventArgs.AppInfo.InstallLocation);
-            this.HandleAppInfoEvent(this.ApplicationChanged, appInfoEventArgs.AppInfo);
+            this.HandleAppInfoEvent(this.ApplicationChanged, appInfoEventArgs.AppInfo, false);
         }
 
         /// <summary>
         /// Entries are stored only under the current user's dictionary, whichever repository raised
         /// the event.
         /// </summary>
-        private void HandleAppInfoEvent(EventHandler<DesktopApplicationEventArgs> eventHandler, AppInfo appInfo)
+        private void HandleAppInfoEvent(EventHandler<DesktopApplicationEventArgs> eventHandler, AppInfo appInfo, bool removed)
         {
             string serviceIdentifier = this.appInfoServiceMatcher.GetServiceIdByAppInfo(appInfo);
             // Apps that match no known service are ignored and raise no event.
@@ -182,10 +182,7 @@ namespace Dalrotia.OE.ServiceHost
 
             lock (appInfoDictionary)
             {
-                // The handler is told apart by comparing delegates, so if ApplicationInstalled and
-                // ApplicationChanged have the same subscribers, an uninstall could be taken for an
-                // add; with no subscribers, all three are null and compare equal.
-                if (eventHandler == this.ApplicationInstalled || eventHandler == this.ApplicationChanged)
+                if (!removed)
                 {
                     appInfoDictionary[serviceIdentifier] = appInfo;
                 }
