@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Threading;
+using Dalrotia.Acp.Extensions;
 using Dalrotia.Acp.Messages;
 using Dalrotia.Acp.Messages.JsonApi;
 using Dalrotia.Optimizer.Common.Tools;
@@ -85,13 +86,15 @@ namespace Dalrotia.Optimizer.Core.Common.Library.Acp
                     // A string payload is parsed into a JsonObject first; any other object is
                     // passed on as given.
                     request = Request.Create("PUT", "backend", "/v2/app-instances/" + appInstanceId, (payload as string) != null ? JsonSerializer.DeserializeFromString<JsonObject>((string)payload) : payload);
-                    if (acpClient.ResourceHandler().DispatchRequest(request, delegate(Response response) { Log.Verbose(LogModule.Acp, "Received response: " + JsonSerializer.SerializeToString(response)); requestEvent.Set(); }))
+                    var updated = false;
+                    if (acpClient.ResourceHandler().DispatchRequest(request, delegate(Response response) { Log.Verbose(LogModule.Acp, "Received response: " + JsonSerializer.SerializeToString(response)); updated = response.StatusCode.IsSuccess(); requestEvent.Set(); }))
                     {
-                        // This returns true once the PUT was dispatched, whether or not a response
-                        // arrived within 10 s. Its status is not checked.
-                        requestEvent.WaitOne(10000);
-                        Log.Verbose(LogModule.Acp, "App instance successfully updated");
-                        return true;
+                        // Only a success status received within 10 s counts as updated.
+                        if (requestEvent.WaitOne(10000) && updated)
+                        {
+                            Log.Verbose(LogModule.Acp, "App instance successfully updated");
+                            return true;
+                        }
                     }
                 }
             }

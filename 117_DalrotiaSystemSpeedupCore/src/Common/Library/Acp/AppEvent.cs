@@ -33,6 +33,7 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
     using System;
     using System.Collections;
     using System.Threading;
+    using Dalrotia.Acp.Extensions;
     using Dalrotia.Acp.Messages;
     using Dalrotia.Acp.Messages.JsonApi;
     using Dalrotia.Optimizer.Common.Tools;
@@ -40,7 +41,8 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
 
     /// <summary>
     /// Updates the app instance of an app in the backend: its id from GET /v2/app-instances (the first one listed),
-    /// then PUT of the payload (as the Optimizer's AppInstancesResource, 026); each call waits at most 10 s.
+    /// then PUT of the payload (as the Optimizer's AppInstancesResource, 026); each call waits at most 10 s, and only a
+    /// success answer to the PUT counts as updated.
     /// </summary>
     public static class AppInstancesResource
     {
@@ -77,11 +79,9 @@ namespace Dalrotia.SystemSpeedup.Core.Common.Library.Acp
                 }
                 done.Reset();
                 request = Request.Create("PUT", "backend", "/v2/app-instances/" + id, payload is string text ? JsonSerializer.DeserializeFromString<JsonObject>(text) : payload);
-                if (acpClient.ResourceHandler().DispatchRequest(request, r => done.Set()))
-                {
-                    done.WaitOne(10000);
-                    return true;
-                }
+                var updated = false;
+                if (acpClient.ResourceHandler().DispatchRequest(request, r => { updated = r.StatusCode.IsSuccess(); done.Set(); }))
+                    return done.WaitOne(10000) && updated;
             }
             catch (Exception e)
             {
