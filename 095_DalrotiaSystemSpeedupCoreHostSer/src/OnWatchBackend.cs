@@ -53,6 +53,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
                 if (mode == OnWatchScanMode.Safe)
                 {
+                    // The scanner starts on the shared JunkDefinitions list; the unsafe rules are
+                    // removed from this scan's own copy, so later scans keep them.
+                    scanner.Rules = scanner.Rules.ToList();
                     // ToList copies the matching rules first, because removing items while
                     // enumerating the same collection would throw.
                     foreach (var unsafeRule in scanner.Rules.Where(rule => !rule.Safe).ToList())

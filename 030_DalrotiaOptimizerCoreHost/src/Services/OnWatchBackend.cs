@@ -54,6 +54,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
                 // while enumerating it would throw.
                 if (mode == OnWatchScanMode.Safe)
                 {
+                    // The scanner starts on the shared JunkDefinitions list; the unsafe rules are
+                    // removed from this scan's own copy, so later scans keep them.
+                    scanner.Rules = scanner.Rules.ToList();
                     var unsafeRules = scanner.Rules.Where(rule => !rule.Safe).ToList();
                     foreach (var unsafeRule in unsafeRules)
                     {
