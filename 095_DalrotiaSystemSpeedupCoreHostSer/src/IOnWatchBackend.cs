@@ -6,9 +6,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
     {
         Full,
         Safe,
-        // used by the host services (095), declared nowhere
-        Remove,
-        Scan
+        // the host services' (095) names for Safe (mode 1, safe junk only) and Full
+        Remove = Safe,
+        Scan = Full
     }
 
     /// <summary>
