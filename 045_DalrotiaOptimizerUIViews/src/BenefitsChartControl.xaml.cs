@@ -327,9 +327,9 @@ namespace Dalrotia.Optimizer.UI.Views
         /// <summary>
         /// The history of the control, in a list of data, time tuples
         /// </summary>
-        public PointCollection Points
+        public IEnumerable<Tuple<long, DateTime>> Points
         {
-            get { return (PointCollection)GetValue(PointsProperty); }
+            get { return (IEnumerable<Tuple<long, DateTime>>)GetValue(PointsProperty); }
             set { SetValue(PointsProperty, value); }
         }
 

@@ -306,9 +306,9 @@ namespace Dalrotia.SystemSpeedup.UI.Views
 			set { SetValue(SubtitleProperty, value); }
 		}
 
-		public PointCollection Points
+		public IEnumerable<Tuple<long, DateTime>> Points
 		{
-			get { return (PointCollection)GetValue(PointsProperty); }
+			get { return (IEnumerable<Tuple<long, DateTime>>)GetValue(PointsProperty); }
 			set { SetValue(PointsProperty, value); }
 		}
 
