@@ -80,7 +80,14 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                         // fast completion cannot be lost by a later reset.
                         this._applyPrivacyProfileEvent.Reset();
                         this.ProfileService.OnApplyFinished += this.ProfileServiceOnApplyFinished;
-                        this.ProfileService.Apply(new PrivacyProfileApplyArgs { Level = this._newPrivacyLevel });
+                        // Only a Pending reply is followed by OnApplyFinished; any other reply (host
+                        // busy or not reached) applied nothing, so the wait ends here with no rules
+                        // and the level is not reported as changed.
+                        var applyStarted = this.ProfileService.Apply(new PrivacyProfileApplyArgs { Level = this._newPrivacyLevel }).Response == EResponse.Pending;
+                        if (!applyStarted)
+                        {
+                            this.ProfileServiceOnApplyFinished(this, 0);
+                        }
 
                         // Custom is sent as the apply level but reported onward as Standard in
                         // ProfileChangedMessage.
@@ -92,11 +99,14 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
                         // Keeps the page on screen for at least two seconds even when the apply
                         // finishes at once.
                         Thread.Sleep(2000);
-                        // No timeout: if OnApplyFinished never fires, this task waits forever and
-                        // page switching stays off.
+                        // No timeout: if OnApplyFinished never fires after a Pending reply, this task
+                        // waits forever and page switching stays off.
                         this._applyPrivacyProfileEvent.WaitOne();
 
-                        Messenger.Default.Send(new ProfileChangedMessage { Level = this._newPrivacyLevel });
+                        if (applyStarted)
+                        {
+                            Messenger.Default.Send(new ProfileChangedMessage { Level = this._newPrivacyLevel });
+                        }
 
                         // Navigation changes UI state, so it is marshalled back onto the
                         // dispatcher thread.

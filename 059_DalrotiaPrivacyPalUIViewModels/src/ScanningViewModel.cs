@@ -199,7 +199,12 @@ namespace Dalrotia.PrivacyPal.UI.ViewModels
             UpdateStatus(Text.Localization.FixingPrivacySettings);
             _privacyLevelReapplyFinishedEvent.Reset();
             PrivacyProfileService.OnApplyFinished += PrivacyProfileServiceOnApplyFinished;
-            PrivacyProfileService.ReapplyCurrentProfile();
+            // Only a Pending reply is followed by OnApplyFinished; on any other reply the wait ends
+            // here.
+            if (PrivacyProfileService.ReapplyCurrentProfile().Response != EResponse.Pending)
+            {
+                PrivacyProfileServiceOnApplyFinished(this, 0);
+            }
             // The sleep keeps the fixing status visible for at least two seconds; the wait has no
             // timeout.
             Thread.Sleep(2000);
