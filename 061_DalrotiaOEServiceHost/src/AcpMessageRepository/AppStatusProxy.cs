@@ -153,7 +153,7 @@ namespace Dalrotia.OE.ServiceHost.AcpMessageRepository
                         RawValue = new JsonObjectWrapper("{" +
                                     "\"action_id\": 6, " +
                                     "\"action_required_count\": 1, " +
-                                    $"\"display_text\": \"{this.errorCodeLocalizedStringMapper.GetLocalizedAvErrorMessage(AvActionIds.UpdateCompleted)}\", " +
+                                    $"\"display_text\": \"{this.errorCodeLocalizedStringMapper.GetLocalizedAvErrorMessage(AvActionIds.AVAIL_PROT_STATE_GUARDDOWN)}\", " +
                                     "\"last_event_date\": \"1900-01-01T00:00:00\", " +
                                     "\"last_event_id\": 0, " +
                                     "\"status\": \"action_required\", " +
