@@ -28,23 +28,23 @@ namespace Dalrotia.OE.ServiceHost
         internal ServicesListManager(IServiceStatusProviderContainer serviceStatusProviderContainer, ICommunicator communicator, IServiceInstallQueue serviceInstallQueue, IServiceModelListStorage serviceModelListStorage, IBundledProductsStorage bundledProductsStorage, IDesktopApplications desktopApplications)
         {
             this.serviceStatusProviderContainer = serviceStatusProviderContainer;
-            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
-            this.serviceStatusProviderContainer.ServiceNameChanged += ServiceStatusProviderContainerOnServiceNameChanged;
-            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
 
             this.communicator = communicator;
-
-            InitMessageDescriptors();
-            RegisterMessageHandlers();
 
             this.serviceInstallQueue = serviceInstallQueue;
             this.serviceModelListStorage = serviceModelListStorage;
             this.bundledProductsStorage = bundledProductsStorage;
             this.desktopApplications = desktopApplications;
+            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
+            this.serviceStatusProviderContainer.ServiceNameChanged += ServiceStatusProviderContainerOnServiceNameChanged;
+            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
 
             this.serviceModelListStorage.ServiceModelCreated += ServiceModelListStorage_ServiceModelCreated;
             this.serviceModelListStorage.ServiceModelUpdated += ServiceModelListStorage_ServiceModelUpdated;
             this.serviceModelListStorage.ServiceModelDictionaryChanged += ServiceModelDictionaryChanged;
+
+            InitMessageDescriptors();
+            RegisterMessageHandlers();
         }
 
         private string UserSid

@@ -48,17 +48,10 @@ namespace Dalrotia.OE.ServiceHost
             IServiceInstallerFactory serviceInstallerFactory)
         {
             this.serviceStatusProviderContainer = serviceStatusProviderContainer;
-            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
-            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
 
             this.authenticator = authenticator;
             this.messageBroker = messageBroker;
             this.serviceInstallerFactory = serviceInstallerFactory;
-
-            // Descriptors are registered before the handlers so that an incoming SVC.DEPLOY can
-            // already be deserialized into Message<ServiceDeployMessage>.
-            InitMessageDescriptors();
-            RegisterMessageHandlers();
 
             this.serviceInstallQueue = serviceInstallQueue;
             this.serviceModelListStorage = serviceModelListStorage;
@@ -66,10 +59,19 @@ namespace Dalrotia.OE.ServiceHost
             this.desktopApplications = desktopApplications;
             this.sessionManager = sessionManager;
             this.customInstallerFactory = customInstallerFactory;
+            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
+            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
 
             this.serviceModelListStorage.ServiceModelCreated += ServiceModelListStorage_ServiceModelCreated;
             this.serviceModelListStorage.ServiceModelUpdated += ServiceModelListStorage_ServiceModelUpdated;
             this.serviceModelListStorage.ServiceModelDictionaryChanged += ServiceModelDictionaryChanged;
+
+            // Descriptors are registered before the handlers so that an incoming SVC.DEPLOY can
+            // already be deserialized into Message<ServiceDeployMessage>. The handlers are
+            // registered only once every field they read is assigned, as the broker hands a
+            // message queued for them over at once.
+            InitMessageDescriptors();
+            RegisterMessageHandlers();
 
             // Storage events only report later changes, so models already loaded before the
             // subscriptions above would never get provider state, install location or static

@@ -144,6 +144,21 @@ namespace Dalrotia.OE.ServiceHost.Tests
         }
 
         [Fact]
+        public void Deploy_AnOrderQueuedBeforeTheServicesListManagerRegistersIsKept()
+        {
+            // A backend order that came before the deploy handler registered is handed to it as it registers.
+            StartHost(out var container, App("safesearch", 20.5));
+            T Part<T>() => container.GetExportedValue<T>();
+            var order = WinCore.Interface.Message.CreateRequest("SVC.DEPLOY", new ServiceDeployMessage { ServiceIdentifier = "safesearch" });
+            var broker = new HandingOverBroker(Part<Communicator.IMessageHandlerList>(), Part<Communicator.IResponseMessageHandlerList>(), MessageSerializer.SerializeMessage(order));
+
+            new Deploy.ServicesListManager(Part<IServiceStatusProviderContainer>(), Part<IServiceModelListStorage>(), Part<Deploy.IServiceDeployMessageStorage>(),
+                Part<IDesktopApplications>(), Part<ISessionManager>(), broker, Part<Deploy.IDeploymentManager>(), Part<IErrorCodeLocalizedStringMapper>());
+
+            Assert.Contains(Part<Deploy.IServiceDeployMessageStorage>().Get(), m => m.ServiceIdentifier == "safesearch");
+        }
+
+        [Fact]
         public void PushedIpm_ArrivingOnTheBackendSocketIsStored()
         {
             // ServiceHost.Initialize creates the communicator adapter, which hands the backend's ACP messages to the launcher broker.
@@ -185,6 +200,19 @@ namespace Dalrotia.OE.ServiceHost.Tests
             public override List<Resource<T>> ReadAll(string filter) => items;
             public override Resource<T> Read(string id) => items.Single(i => i.Id == id);
             public override Resource<T> Update(string id, Resource<T> resource) { items.RemoveAll(i => i.Id == id); items.Add(resource); return resource; }
+        }
+
+        /// <summary>The host's broker, handing a message queued before a handler registered to it as it registers (the broker's
+        /// queue does so on a pool thread; here at once).</summary>
+        private sealed class HandingOverBroker : Communicator.MessageBroker, Communicator.Interface.IMessageBroker
+        {
+            private readonly string queued;
+            public HandingOverBroker(Communicator.IMessageHandlerList handlers, Communicator.IResponseMessageHandlerList responses, string queued) : base(handlers, responses) => this.queued = queued;
+            public new void RegisterMessageHandler(IMessageHandler messageHandler, string messagePrefix, string targetUserSid)
+            {
+                base.RegisterMessageHandler(messageHandler, messagePrefix, targetUserSid);
+                messageHandler.HandleMessage(messagePrefix, queued, null, MessageAcl.CheckDisabled);
+            }
         }
 
         /// <summary>The backend's web socket: what the test hands to <see cref="Receive"/> arrives as the backend's message.</summary>

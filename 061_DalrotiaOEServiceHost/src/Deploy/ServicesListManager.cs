@@ -42,21 +42,16 @@ namespace Dalrotia.OE.ServiceHost.Deploy
             IErrorCodeLocalizedStringMapper errorCodeLocalizedStringMapper)
         {
             this.serviceStatusProviderContainer = serviceStatusProviderContainer;
-            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
-            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
             this.messageBroker = messageBroker;
             this.deploymentManager = deploymentManager;
             this.errorCodeLocalizedStringMapper = errorCodeLocalizedStringMapper;
-
-            // Message descriptors are registered before the handler is registered, so a deploy
-            // message can be deserialized as soon as it can arrive.
-            InitMessageDescriptors();
-            RegisterMessageHandlers();
 
             this.serviceModelListStorage = serviceModelListStorage;
             this.serviceDeployMessageStorage = serviceDeployMessageStorage;
             this.desktopApplications = desktopApplications;
             this.sessionManager = sessionManager;
+            this.serviceStatusProviderContainer.ServiceStateChanged += ServiceStatusProviderContainerOnServiceStateChanged;
+            this.serviceStatusProviderContainer.InstallLocationChanged += ServiceStatusProviderContainerOnInstallLocationChanged;
             this.sessionManager.ActiveSessionChanged += OnActiveSessionChanged;
 
             this.serviceModelListStorage.ServiceModelCreated += ServiceModelListStorage_ServiceModelCreated;
@@ -65,6 +60,13 @@ namespace Dalrotia.OE.ServiceHost.Deploy
 
             this.deploymentManager.DeploymentCompleted += OnDeploymentCompleted;
             this.deploymentManager.DeploymentSkipped += OnDeploymentSkipped;
+
+            // Message descriptors are registered before the handler is registered, so a deploy
+            // message can be deserialized as soon as it can arrive. The handler is registered only
+            // once every field it reads is assigned, as the broker hands a message queued for it
+            // over at once.
+            InitMessageDescriptors();
+            RegisterMessageHandlers();
 
             // Models already in storage were loaded before the subscriptions above, so their
             // created event is replayed here. This must stay last, because the created handler
