@@ -26,8 +26,8 @@ namespace Dalrotia.OE.ServiceHost
 
             // The watcher matches child processes of this launcher by name and parent id.
             var processId = (uint)process.Id;
-            this.processWatcher.Start(this.setupProcessName, processId);
             this.processWatcher.ProcessStarted += this.ProcessStarted;
+            this.processWatcher.Start(this.setupProcessName, processId);
         }
 
         protected override void OnProcessOnExited(object sender, EventArgs eventArgs)

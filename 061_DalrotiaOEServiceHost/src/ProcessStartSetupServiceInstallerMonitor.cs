@@ -19,10 +19,10 @@ namespace Dalrotia.OE.ServiceHost
             base.Start(process, pathToSetup);
 
             var pid = (uint)process.Id;
-            this.processWatcher.Start(this.setupProcessName, pid);
-            // The handler is attached after the watcher starts, so a setup process reported before
-            // this line would be missed.
+            // The handler is attached before the watcher starts, so a setup process reported at
+            // once is not missed.
             this.processWatcher.ProcessStarted += this.ProcessStarted;
+            this.processWatcher.Start(this.setupProcessName, pid);
         }
 
         protected override void OnProcessOnExited(object sender, EventArgs eventArgs)
