@@ -159,6 +159,22 @@ namespace Dalrotia.OE.ServiceHost.Tests
         }
 
         [Fact]
+        public void DeployRequests_OneEndingWithoutAnInstallLetsTheNextQueuedRequestGo()
+        {
+            // The Spotlight rollout's deploy requests go to the backend one at a time; a deploy that ends canceled frees the queue.
+            StartHost(out var container);
+            var sent = new System.Threading.Semaphore(0, 10);
+            container.GetExportedValue<Communicator.Interface.IMessageBroker>().RegisterMessageHandler((m, s, a) => sent.Release(), "SVC.DEPLOY_REQUEST");
+            var requests = container.GetExportedValue<SpotlightRollout.ISynchronizedDeployRequestSender>();
+
+            requests.SendDeployRequest("sptl1", "launcher");
+            Assert.True(sent.WaitOne(10000));
+            container.GetExportedValue<Deploy.IDeploymentManager>().Cancel("spotlight");
+            requests.SendDeployRequest("safesearch", "launcher");
+            Assert.True(sent.WaitOne(10000));
+        }
+
+        [Fact]
         public void PushedIpm_ArrivingOnTheBackendSocketIsStored()
         {
             // ServiceHost.Initialize creates the communicator adapter, which hands the backend's ACP messages to the launcher broker.

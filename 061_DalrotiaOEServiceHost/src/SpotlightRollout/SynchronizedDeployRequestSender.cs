@@ -87,6 +87,9 @@ namespace Dalrotia.OE.ServiceHost.SpotlightRollout
 
         public void NotifyDeployCanceled(string serviceIdentifier)
         {
+            // A canceled, skipped or failed download deploy gets no install-completed callback,
+            // so the queue moves on here.
+            NotifyInstallCompleted(null, DeploymentResult.CancelledByUser, 0, null);
         }
 
         public void NotifyDeployStarted(ServiceDeployMessage deployMessage)
@@ -95,6 +98,7 @@ namespace Dalrotia.OE.ServiceHost.SpotlightRollout
 
         public void NotifyDeploySkipped(ServiceDeployMessage deployMessage, DeploymentResult reason)
         {
+            NotifyInstallCompleted(deployMessage, reason, 0, null);
         }
 
         public void NotifyDownloadStarted(ServiceDeployMessage deployMessage,
@@ -109,6 +113,8 @@ namespace Dalrotia.OE.ServiceHost.SpotlightRollout
         public void NotifyDownloadCompleted(ServiceDeployMessage deployMessage, DownloadInfo downloadInfo, CompletedState completedState,
             Exception error)
         {
+            if (completedState != CompletedState.Success)
+                NotifyInstallCompleted(deployMessage, DeploymentResult.DownloadError, 0, null);
         }
 
         public void NotifyInstallStarted(ServiceDeployMessage deployMessage)
