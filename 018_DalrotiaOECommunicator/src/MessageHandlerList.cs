@@ -78,6 +78,7 @@ namespace Dalrotia.OE.Communicator {
         HandleAsync(handler, messagePrefix,
             queuedMessage.Command,
             queuedMessage.Message,
+            queuedMessage.UserSid,
             queuedMessage.Session,
             queuedMessage.MessageAcl);
       }
@@ -172,7 +173,7 @@ namespace Dalrotia.OE.Communicator {
         }
       }
 
-      HandleMessage(command, message, session, messageAcl, handleMessageOption, messageHandlers);
+      HandleMessage(command, message, session, userSid, messageAcl, handleMessageOption, messageHandlers);
     }
 
     private void
@@ -190,6 +191,7 @@ namespace Dalrotia.OE.Communicator {
 
     private void HandleMessage(string command, string message,
       Session session,
+      string userSid,
       MessageAcl messageAcl,
       Dalrotia.OE.Communicator.Interface.HandleMessageOption
         handleMessageOption,
@@ -202,13 +204,13 @@ namespace Dalrotia.OE.Communicator {
                 Asynchronous) {
             HandleAsync(messageMap.MessageHandler,
               messageMap.MessagePrefix,
-              command, message,
+              command, message, userSid,
               session, messageAcl);
           }
           else {
             Handle(messageMap.MessageHandler,
               messageMap.MessagePrefix, command,
-              message, session, messageAcl);
+              message, userSid, session, messageAcl);
           }
         });
     }
@@ -250,13 +252,13 @@ namespace Dalrotia.OE.Communicator {
     /// <param name="session">The Session object containing identification data</param>
     protected void HandleAsync(IMessageHandler messageHandler,
       string messagePrefix, string command, string message,
-      Session session, MessageAcl messageAcl) {
+      string userSid, Session session, MessageAcl messageAcl) {
       System.Threading.ThreadPool.QueueUserWorkItem(
         delegate {
           HandleMessage(
             new HandleMessageContext(messageHandler, messagePrefix,
               command,
-              message, session, messageAcl)
+              message, userSid, session, messageAcl)
           );
         }
       );
@@ -268,18 +270,18 @@ namespace Dalrotia.OE.Communicator {
     /// <param name="session">The Session object containing identification data</param>
     protected void Handle(IMessageHandler messageHandler,
       string messagePrefix, string command, string message,
-      Session session, MessageAcl messageAcl) {
+      string userSid, Session session, MessageAcl messageAcl) {
       HandleMessage(new HandleMessageContext(messageHandler,
         messagePrefix, command,
-        message, session, messageAcl));
+        message, userSid, session, messageAcl));
     }
 
     /// <summary>
     /// Calls IMessageHandler.HandleMessage.
     /// </summary>
     protected void HandleMessage(object context) {
-      // Context carries no user, so a message queued again after a failure is queued for every
-      // user.
+      // Context carries the message's user, so a message queued again after a failure keeps its
+      // recipient.
       var depiMessage = context as HandleMessageContext;
       bool removeHandler = false;
       try {
@@ -342,7 +344,7 @@ namespace Dalrotia.OE.Communicator {
     }
 
     /// <summary>
-    /// Passes a null user to the base message; see the requeue step in HandleMessage.
+    /// Passes the message's user to the base message; see the requeue step in HandleMessage.
     /// </summary>
     private class HandleMessageContext : SerializedMessage {
       /// <summary>
@@ -353,9 +355,10 @@ namespace Dalrotia.OE.Communicator {
         string messagePrefix,
         string command,
         string message,
+        string userSid,
         Session session,
         MessageAcl messageAcl
-        ) : base(command, message, null, session, messageAcl) {
+        ) : base(command, message, userSid, session, messageAcl) {
         this.MessageHandler = messageHandler;
         this.MessagePrefix = messagePrefix;
       }

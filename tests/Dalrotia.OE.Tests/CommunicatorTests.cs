@@ -135,6 +135,27 @@ namespace Dalrotia.OE.Tests
             Assert.True(SpinWait.SpinUntil(() => host.Sent == 1, 5000));
         }
 
+        // A message for one user whose handler has gone away is queued again for that user: a handler of another
+        // user that registers next does not take it, the user's next handler gets it.
+        [Fact]
+        public void MessageRequeuedAfterAFailedDeliveryKeepsItsUser()
+        {
+            var broker = new MessageBroker(new MessageHandlerList(new MessageQueue(100)), new ResponseMessageHandlerList());
+            var gone = new ManualResetEvent(false);
+            var other = new ManualResetEvent(false);
+            var own = new ManualResetEvent(false);
+            broker.RegisterMessageHandler((m, s, a) => { gone.Set(); throw new System.ServiceModel.CommunicationException(); }, "NOTIF", "S-1-5-21-A");
+            var notification = Message.CreateNotification("NOTIF.UPDATE");
+
+            broker.DispatchMessage(notification.Id, null, notification.Command, MessageSerializer.SerializeMessage(notification), new Session("S-1-5-21-A", 1, true), "S-1-5-21-A", MessageAcl.CheckDisabled);
+            broker.RegisterMessageHandler((m, s, a) => other.Set(), "NOTIF", "S-1-5-21-B");
+            broker.RegisterMessageHandler((m, s, a) => own.Set(), "NOTIF", "S-1-5-21-A");
+
+            Assert.True(gone.WaitOne(0));
+            Assert.True(own.WaitOne(10000));
+            Assert.False(other.WaitOne(0));
+        }
+
         /// <summary>The communicator's token validator, session, backend target and broker in one stand-in.</summary>
         private sealed class CommunicatorHost : IAcpOauthValidator, ISessionManager, IRpcMessageTarget, IMessageBroker, IBackendConnectionEventTracker, IKeepConnectionOpenHandler
         {
