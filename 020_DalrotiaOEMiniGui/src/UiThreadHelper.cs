@@ -38,10 +38,10 @@ namespace Dalrotia.OE.MiniGui
 
                 var handle = new WindowInteropHelper(w).Handle;
                 WindowUtils.ActivateWindow(handle);                
-                w.Dispatcher.Invoke(action, DispatcherPriority.Normal);
                 // The helper window closes itself once it loses activation; until then it stays
                 // open.
                 w.Deactivated += (sender, args) => w.Close();
+                w.Dispatcher.Invoke(action, DispatcherPriority.Normal);
             }));
         }
 

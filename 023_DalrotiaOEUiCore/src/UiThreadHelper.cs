@@ -39,8 +39,8 @@ namespace Dalrotia.OE.UiCore
                 var window = new Form { FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, Opacity = 0, Width = 1, Height = 1 };
                 window.Show();
                 window.Activate();
-                action();
                 window.Deactivate += (sender, args) => window.Close();
+                action();
             });
         }
     }
