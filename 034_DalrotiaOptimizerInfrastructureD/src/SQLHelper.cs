@@ -13,12 +13,16 @@ namespace Dalrotia.Optimizer.Infrastructure.Database
             var columns = "";
             var values = "";
             var counter = 0;
+            var placeHolderIndex = 0;
 
             foreach (var v in data)
             {
                 columns += v.Key;
-                //We need to prepare the values for the prepared statement => @{counter}
-                values += $"{PrepTag}{counter}";
+                //We need to prepare the values for the prepared statement => @{placeHolderIndex}; a "!" value is raw SQL and takes none
+                if (v.Value.StartsWith(CustomSqlTag))
+                    values += v.Value.Substring(1);
+                else
+                    values += $"{PrepTag}{placeHolderIndex++}";
                 counter++;
                 if (counter < data.Count)
                 {

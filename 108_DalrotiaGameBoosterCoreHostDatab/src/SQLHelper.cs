@@ -18,14 +18,18 @@ namespace Dalrotia.GameBooster.Core.Host.Database
             var columns = "";
             var placeHolders = "";
 
+            var i = 0;
             var paramIndex = 0;
             foreach (var element in data)
             {
                 columns += element.Key;
-                placeHolders += PrepTag + paramIndex;
-                paramIndex++;
+                if (element.Value.StartsWith(CustomSqlTag))
+                    placeHolders += element.Value.Substring(1);
+                else
+                    placeHolders += PrepTag + paramIndex++;
 
-                if (paramIndex < data.Count)
+                i++;
+                if (i < data.Count)
                 {
                     columns += ",";
                     placeHolders += ",";

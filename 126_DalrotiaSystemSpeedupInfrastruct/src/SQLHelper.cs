@@ -23,14 +23,19 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database
         public static Tuple<string, string> PrepareInsertStatement(Dictionary<string, string> data)
         {
             // For {"USER":"a","NUMBER":"5"} this yields ("USER,NUMBER", "@0,@1"); an empty map
-            // yields two empty strings.
+            // yields two empty strings. Values starting with "?" are spliced in as raw SQL and
+            // consume no parameter number, as in CreateSetStatement and ExtractValues.
             var stringArguments = "";
             var stringValues = "";
             var i = 0;
+            var prepCount = 0;
             foreach (var item in data)
             {
                 stringArguments += item.Key;
-                stringValues = stringValues + (PrepTag) + i;
+                if (item.Value.StartsWith(CustomSqlTag))
+                    stringValues += item.Value.Substring(1);
+                else
+                    stringValues = stringValues + (PrepTag) + prepCount++;
                 ++i;
                 // The comma is skipped only after the last entry, so the output never ends with a
                 // separator.

@@ -47,5 +47,20 @@ namespace Dalrotia.SystemSpeedup.Tests
                 db.Dispose();
             }
         }
+
+        // An insert whose map holds a raw SQL value ("?" tag) binds the other values to their own columns.
+        [Fact]
+        public void InsertWithARawSqlValueStoresEachValueInItsColumn()
+        {
+            using (var container = new UnityContainer())
+            {
+                var db = Open(container);
+                Assert.True(db.Insert(UserBenefitsTable.Name, new Dictionary<string, string> { { "Type", "3" }, { "Date", "?date('now')" }, { "Value", "700" } }));
+                var row = db.Select(UserBenefitsTable.Name, new Dictionary<string, string> { { "Type", "3" } }).Single();
+                Assert.Equal("700", row["Value"]);
+                Assert.Equal(DateTime.UtcNow.ToString("yyyy-MM-dd"), row["Date"]);
+                db.Dispose();
+            }
+        }
     }
 }
