@@ -56,6 +56,20 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.NotNull(disks?.Disks);
         }
 
+        [Fact] // driver list page: when the host refuses to start the driver list service, the query still ends with an answer
+        public void Driver_list_query_ends_when_the_host_refuses_it()
+        {
+            _ui.RegisterType<IClientCommunicationService, Core.Client.Services.Services.ClientCommunicationService>();
+            _ui.RegisterInstance<IConnectionServiceClient>(new RefusingConnection());
+            var answered = new ManualResetEventSlim();
+            DriverListResponse list = null;
+            var drivers = _ui.Resolve<IDriverListServiceClient>();
+            drivers.OnFinishedQueryDrivers += response => { list = response; answered.Set(); };
+            drivers.QueryDriverList();
+            Assert.True(answered.Wait(10000));
+            Assert.NotEqual(EResponse.Ok, list.Response);
+        }
+
         [Fact] // large folder finder: deleting a folder removes a link inside it to a folder elsewhere, not the linked folder's files
         public void Large_folder_delete_keeps_the_files_a_link_inside_points_to()
         {
@@ -269,6 +283,15 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
         }
 
         /// <summary>The licence answer of a paid product (the tests begin behind the licence checks).</summary>
+        private class RefusingConnection : IConnectionServiceClient
+        {
+            public ConnectionCreateServiceResponse CreateService(ConnectionCreateServiceArgs args) => new ConnectionCreateServiceResponse { Response = EResponse.Error };
+            public DefaultResponse StartHost(int timeout) => new DefaultResponse { Response = EResponse.Error };
+            public DefaultResponse Connect(int timeout) => new DefaultResponse { Response = EResponse.Error };
+            public DefaultResponse Disconnect() => new DefaultResponse { Response = EResponse.Failed };
+            public bool IsConnected() => false;
+        }
+
         private class Licensed : ILicenseServiceHost
         {
             public LicenseResponse GetLicense() => new LicenseResponse();

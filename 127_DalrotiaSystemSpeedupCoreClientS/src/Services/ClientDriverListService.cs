@@ -19,14 +19,13 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services.Services
             var method = MethodBase.GetCurrentMethod();
             TaskFactory.Start(method.Name, () =>
             {
-                // The reply to the start request is ignored, so polling starts even if the host
-                // refused.
-                SendRequest<DriverQueryResponse>(method);
+                // A refused or failed start request ends the query at once with its answer, rather
+                // than polling for a list the host may never mark Ready.
+                var start = SendRequest<DriverQueryResponse>(method);
 
-                var driverList = new DriverListResponse { Ready = false };
-                // Polls every 250 ms until the host marks the list Ready, with no time limit or
-                // cancel check.
-                while (driverList.Ready == false)
+                var driverList = new DriverListResponse { Ready = false, Response = start.Response };
+                // After a started query, polls every 250 ms until the host marks the list Ready.
+                while (driverList.Ready == false && start.Response == EResponse.Ok)
                 {
                     Thread.Sleep(250);
                     driverList = GetDriverList();
