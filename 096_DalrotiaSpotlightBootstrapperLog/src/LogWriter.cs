@@ -44,8 +44,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.Logging
             {
                 var date = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
                 // Second-resolution name with FileMode.Create: two processes starting in the same
-                // second collide, and the second open fails.
-                string filePath = Path.Combine(Path.GetTempPath(), $"Dalrotia_Spotlight_Bootstrapper_{date}.log");
+                // second collide, and the second open fails. The suffix keeps it apart from the
+                // file that FileSink opens in the same second of this process.
+                string filePath = Path.Combine(Path.GetTempPath(), $"Dalrotia_Spotlight_Bootstrapper_{date}_typed.log");
                 // FileShare.Read lets the log be viewed while it is still being written.
                 return new StreamWriter(File.Open(filePath, FileMode.Create, FileAccess.Write, FileShare.Read));
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Download;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.ErrorReporting;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Execution.Installation;
@@ -73,6 +74,31 @@ namespace Dalrotia.Spotlight.Tests
             {
                 File.Delete(log);
             }
+        }
+
+        [Fact]
+        public void ContainerLoggerAndFactoryLoggerFirstUsedInOneSecondBothReachALogFile()
+        {
+            // A fresh domain, as a fresh process: both loggers open their files on first use.
+            var domain = AppDomain.CreateDomain("logging", null, AppDomain.CurrentDomain.SetupInformation);
+            var marker = Guid.NewGuid().ToString("N");
+            domain.SetData("marker", marker);
+            domain.DoCallBack(WriteWithBothLoggers);
+            AppDomain.Unload(domain);
+            var lines = Directory.GetFiles(Path.GetTempPath(), "Dalrotia_Spotlight_Bootstrapper_*.log")
+                .SelectMany(f => { using (var r = new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))) return r.ReadToEnd().Split('\n'); })
+                .Where(l => l.Contains(marker)).ToList();
+            Assert.Contains(lines, l => l.Contains("container " + marker));
+            Assert.Contains(lines, l => l.Contains("factory " + marker));
+        }
+
+        private static void WriteWithBothLoggers()
+        {
+            var marker = (string)AppDomain.CurrentDomain.GetData("marker");
+            var logger = CreateContainer().Resolve<ILogger<ExportsTests>>();
+            while (DateTime.Now.Millisecond > 500) System.Threading.Thread.Sleep(10);
+            logger.Info("container " + marker);
+            LoggerFactory.GetLogger<ExportsTests>().Info("factory " + marker);
         }
 
         private sealed class NoProcesses : IProcessFactory
