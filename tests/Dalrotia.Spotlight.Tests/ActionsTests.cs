@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.ServiceProcess;
 using System.Threading;
 using Dalrotia.Spotlight.Bootstrapper;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment;
+using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.Avirast.PackageInfoCreators;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
 using Dalrotia.Spotlight.Bootstrapper.Helper;
 using DryIoc;
 using Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry;
@@ -113,7 +118,7 @@ namespace Dalrotia.Spotlight.Tests
         public void FallbackUpdaterAndAvirastActionsReachTheirServices()
         {
             // Action= gives PerformAvirastMigration and CleanupAvirastMigration; their services name them otherwise.
-            Assert.Equal(ExitCode.Failure, Program.Run(Start("Action=PerformAvirastMigration", "Silent=true"))); // its installer URL is a test machine's file
+            Assert.Equal(ExitCode.Failure, Program.Run(Start("Action=PerformAvirastMigration", "Silent=true"))); // its installer is on the vendor's package host, not here
             var cleanup = Start("Action=CleanupAvirastMigration", "Silent=true");
             var services = new Services();
             cleanup.RegisterInstance<IWindowsServiceUtils>(services);
@@ -123,6 +128,17 @@ namespace Dalrotia.Spotlight.Tests
             // No presetup process to copy: registration does nothing; removal is best effort.
             Assert.Equal(ExitCode.Failure, Program.Run(Start("Action=RegisterFallbackUpdater", "Silent=true")));
             Assert.Equal(ExitCode.Success, Program.Run(Start("Action=RemoveFallbackUpdater", "Silent=true")));
+        }
+
+        [Fact]
+        public void AvirastInstallerIsDownloadedFromThePackageHostOfTheEnvironment()
+        {
+            foreach (var environment in new[] { BackendEnvironment.Prod, BackendEnvironment.Acc })
+            {
+                var avirast = (ApplicationPackageInfo)Start("Action=PerformAvirastMigration", "Silent=true", "Environment=" + environment)
+                    .Resolve<IAvirastMigrationPackagesProvider>().GetPackagesToInstallAvirast().Single();
+                Assert.Equal(DalrotiaHostedPackageSettings.GetPackageDomain(environment), avirast.DownloadInfo.DownloadUris.Single().Host);
+            }
         }
 
         // The Windows service control manager (the host).

@@ -44,7 +44,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.Avirast.P
                 DetectionInfo = AvirastDetector.DetectionInfo,
                 WhenInstalled = DeployAction.Always,
 
-                DownloadInfo = new DownloadInfo(new Uri("file:///C:/c4/tests/testdata/dalrotia_suite_online_setup.exe"), 1307152L, null, null, false),
+                DownloadInfo = new DownloadInfo(new Uri($"https://{DalrotiaHostedPackageSettings.GetPackageDomain(environment)}/download/spotlight-windows-bootstrapper/dalrotia_suite_online_setup.exe"), 1307152L, null, null, false),
                 InstallInfo = new InstallInfo
                 {
                     Arguments = $"/silent /migration /tmp-path:\"{_fileSystemUtils.GetCurrentDirectory()}\"{GetLanguageId()}",
