@@ -11,6 +11,8 @@ using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Deployment;
 using Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.Avirast.PackageInfoCreators;
 using Dalrotia.Spotlight.Bootstrapper.Core.Helper;
 using Dalrotia.Spotlight.Bootstrapper.Engine.Configuration;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Execution;
+using Dalrotia.Spotlight.Bootstrapper.Engine.Helper;
 using Dalrotia.Spotlight.Bootstrapper.Helper;
 using DryIoc;
 using Dalrotia.Spotlight.Bootstrapper.Engine.WindowsRegistry;
@@ -138,6 +140,22 @@ namespace Dalrotia.Spotlight.Tests
                 var avirast = (ApplicationPackageInfo)Start("Action=PerformAvirastMigration", "Silent=true", "Environment=" + environment)
                     .Resolve<IAvirastMigrationPackagesProvider>().GetPackagesToInstallAvirast().Single();
                 Assert.Equal(DalrotiaHostedPackageSettings.GetPackageDomain(environment), avirast.DownloadInfo.DownloadUris.Single().Host);
+            }
+        }
+
+        [Fact]
+        public void SettingsMigrationToolIsSkippedOnceItHasRun()
+        {
+            var tools = Start("Action=PerformAvirastMigration", "Silent=true").Resolve<IAvirastMigrationPackagesProvider>();
+            var settings = (ApplicationPackageInfo)tools.GetMigrationTools().Single(p => ((ApplicationPackageInfo)p).InstallInfo.Arguments.StartsWith("MigrateSettings"));
+            settings.InstallInfo.PostInstallAction(new OperationResult(OperationOutcome.Success, false, 0)); // stores its exit code
+            try
+            {
+                Assert.DoesNotContain(settings.PackageId, tools.GetMigrationTools().Select(p => p.PackageId));
+            }
+            finally
+            {
+                Start().Resolve<IBootstrapperRegistry>().Delete(settings.PackageId);
             }
         }
 

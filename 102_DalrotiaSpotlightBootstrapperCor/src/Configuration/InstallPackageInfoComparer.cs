@@ -35,7 +35,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration
                 "browser",
                 "avirast",
                 "quarantine-migration-tool",
-                "settings-migration-tool"
+                "migration-tool-settings"
             };
 
             return orderedPackageIds;

@@ -6,7 +6,8 @@ using DryIocAttributes;
 namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.Avirast.PackageInfoCreators
 {
     /// <summary>
-    /// Skips its package once any value is stored under "settings-migration-tool". An absent entry
+    /// Skips its package once any value is stored under "migration-tool-settings", the id under
+    /// which the settings migration tool's post-install step writes its exit code. An absent entry
     /// reads as empty and allows the run.
     /// </summary>
     [ExportEx(typeof(IPackageFilter))]
@@ -19,7 +20,7 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Configuration.Migration.Avirast.P
             _bootstrapperRegistry = bootstrapperRegistry;
         }
 
-        public string PackageId { get; } = "settings-migration-tool";
+        public string PackageId { get; } = "migration-tool-settings";
 
         public bool ShouldSkip(PackageInfo packageInfo)
         {
