@@ -62,6 +62,7 @@ namespace Dalrotia.SystemSpeedup.UI.ShellExtension
         public static List<IContextMenuService> MenuServices = new List<IContextMenuService>()
         {
             new DesktopCleanerContextMenu(),
+            new FileSearchContextMenu(),
         };
         #endregion
     }
