@@ -445,12 +445,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             Log.Info(LogModule.HostServices,  String.Format("Restoring item {0}, from {1} to {2}", item.Title, item.OriginalState, item.OptimizedState));
 
-            // Unchanged items are reported as false, which makes Restore report Failed and keeps
-            // the snapshot from being deleted.
+            // Unchanged items (the snapshot's default rows) need no work and count as restored.
             if (item.OptimizedState == item.OriginalState)
             {
                 Log.Spam(LogModule.HostServices, String.Format("Ignored to restore unchanged item \"{0}\"", item.Title));
-                return false;
+                return true;
             }
 
             if (item.OriginalState == BootStoreItemState.Removed)

@@ -405,12 +405,11 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             Log.Info(LogModule.HostService,
                      String.Format("Restoring item {0}, from {1} to {2}", item.Title, item.OriginalState, item.OptimizedState));
 
-            // Unchanged items return false, and Restore then reports RetryableError for the whole
-            // snapshot. That also keeps the snapshot from being deleted.
+            // Unchanged items (the snapshot's default rows) need no work and count as restored.
             if (item.OptimizedState == item.OriginalState)
             {
                 Log.Spam(LogModule.HostService, String.Format("Ignored to restore unchanged item \"{0}\"", item.Title));
-                return false;
+                return true;
             }
 
             // A removed entry has to exist again before it can be optimized, so it is put back

@@ -332,6 +332,23 @@ namespace Dalrotia.SystemSpeedup.Tests
             }
         }
 
+        [Fact] // startup snapshot (an earlier version's BootRestoreSnapshots table, kept while empty): the found entries go in as
+               // unchanged default rows; restoring it needs nothing changed for them, answers Ok and deletes the snapshot
+        public void Boot_restore_of_a_snapshot_with_unchanged_default_rows_succeeds()
+        {
+            new TableCreator(_container.Resolve<IDatabaseService>()).Setup(new BootRestoreSnapshotsTable());
+            var item = new BootStoreItem { Title = "SsTest", TargetFile = "/bin/true", OriginalState = BootStoreItemState.Enabled }; // as a scan leaves it
+            item.Publisher = item.UserName = item.TargetIcon = item.TargetArgs = item.SystemEntry = item.SystemPath = item.SystemRestore = item.Description = "";
+            Assert.Equal(EResponse.Success, _container.Resolve<IBootStoreServiceHost>().AddItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Found, Item = item }).Response);
+            var restore = _container.Resolve<IBootRestoreServiceHost>();
+            var snapshot = restore.NewSnapshot(new BootRestoreNewSnapshotArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId });
+            Assert.Equal(EResponse.Ok, snapshot.Response);
+            Assert.Equal("SsTest", Assert.Single(restore.GetSnapShotDetails(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Items).Title);
+
+            Assert.Equal(EResponse.Ok, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
+            Assert.Empty(restore.GetSnapshots().Snapshots);
+        }
+
         [Fact] // registry cleaner: a clean of checked results makes its restore snapshot under the type the undo reads
         public void Clean_snapshot_is_one_the_restore_reads()
         {
