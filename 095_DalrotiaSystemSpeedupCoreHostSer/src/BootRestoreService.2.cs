@@ -512,7 +512,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // After a timeout nothing is written but the result stays true, so Restore does not
             // fail because of the lock.
-            if (maximumDelay <= 0)
+            if (!locked)
             {
                 Log.Warning(LogModule.HostServices, "Locking BootStore for deleting BootStoreItem timed out");
             }

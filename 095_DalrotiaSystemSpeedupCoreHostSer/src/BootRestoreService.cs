@@ -475,7 +475,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             // On timeout nothing is written and no EndUpdate is called, yet the method still
             // returns true.
-            if (timeToWait <= 0)
+            if (!lockResults)
             {
                 Log.Warning(LogModule.HostService, "Locking BootStore for deleting BootStoreItem timed out");
             }

@@ -349,6 +349,36 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Empty(restore.GetSnapshots().Snapshots);
         }
 
+        private class LockFreedBeforeLastTry : Dalrotia.SystemSpeedup.Core.Host.Services.HostBootStoreService, IBootStoreServiceHost
+        {
+            private int _tries;
+
+            public new DefaultResponse BeginUpdate(BootStoreBeginEndUpdateArgs args)
+            {
+                if (++_tries == 21) EndUpdate(args); // the other holder lets go before the restore's last try (1 + 1000 ms / 50 ms)
+                return base.BeginUpdate(args);
+            }
+        }
+
+        [Fact] // startup restore: the store's lock, held by another update, is taken on the restore's last try; the restore
+               // writes the store back and lets the lock go
+        public void Boot_restore_releases_a_store_lock_taken_on_the_last_try()
+        {
+            new TableCreator(_container.Resolve<IDatabaseService>()).Setup(new BootRestoreSnapshotsTable());
+            var store = _container.Resolve<LockFreedBeforeLastTry>();
+            var item = new BootStoreItem { Title = "SsTest", TargetFile = "/bin/true", OriginalState = BootStoreItemState.Enabled };
+            item.Publisher = item.UserName = item.TargetIcon = item.TargetArgs = item.SystemEntry = item.SystemPath = item.SystemRestore = item.Description = "";
+            store.AddItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Found, Item = item });
+            var restore = (Dalrotia.SystemSpeedup.Core.Host.Services.BootRestoreService)_container.Resolve<IBootRestoreServiceHost>();
+            restore.BootStoreService = store;
+            var snapshot = restore.NewSnapshot(new BootRestoreNewSnapshotArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId });
+            var upper = new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.Upper };
+            Assert.Equal(EResponse.Success, ((Dalrotia.SystemSpeedup.Core.Host.Services.HostBootStoreService)store).BeginUpdate(upper).Response);
+
+            Assert.Equal(EResponse.Ok, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
+            Assert.Equal(EResponse.Success, ((Dalrotia.SystemSpeedup.Core.Host.Services.HostBootStoreService)store).BeginUpdate(upper).Response);
+        }
+
         [Fact] // registry cleaner: a clean of checked results makes its restore snapshot under the type the undo reads
         public void Clean_snapshot_is_one_the_restore_reads()
         {
