@@ -29,13 +29,13 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
             switch (args.ConsolidationType)
             {
-                // Collects maps to the Dangerous list and Exclusions to the Safe list;
+                // Documents maps to the Documents list and Images to the Images list;
                 // SaveExtensions uses the same mapping.
-                case DesktopCleanerConsolidationType.Collects:
-                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Dangerous);
+                case DesktopCleanerConsolidationType.Documents:
+                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Documents);
                     break;
-                case DesktopCleanerConsolidationType.Exclusions:
-                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Safe);
+                case DesktopCleanerConsolidationType.Images:
+                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Images);
                     break;
                 default:
                     // Unknown consolidation types answer Failed with Extensions left null.
@@ -55,14 +55,14 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             switch (args.ConsolidationType)
             {
-                case DesktopCleanerConsolidationType.Collects:
-                    GetBackend().SetExtensions(DesktopCleanerExtension.Dangerous, args.Extensions);
+                case DesktopCleanerConsolidationType.Documents:
+                    GetBackend().SetExtensions(DesktopCleanerExtension.Documents, args.Extensions);
                     return new DefaultResponse
                     {
                         Response = EResponse.Ok
                     };
-                case DesktopCleanerConsolidationType.Exclusions:
-                    GetBackend().SetExtensions(DesktopCleanerExtension.Safe, args.Extensions);
+                case DesktopCleanerConsolidationType.Images:
+                    GetBackend().SetExtensions(DesktopCleanerExtension.Images, args.Extensions);
                     return new DefaultResponse
                     {
                         Response = EResponse.Ok

@@ -38,16 +38,16 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 Response = EResponse.Success
             };
 
-            // Only None and Cut map to a backend extension set; any other type returns Failed with
-            // null Extensions.
+            // Only Documents and Images map to a backend extension set; any other type returns Failed
+            // with null Extensions.
             switch (args.ConsolidationType)
             {
-                case DesktopCleanerConsolidationType.None:
-                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.None);
+                case DesktopCleanerConsolidationType.Documents:
+                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Documents);
                     break;
 
-                case DesktopCleanerConsolidationType.Cut:
-                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Cut);
+                case DesktopCleanerConsolidationType.Images:
+                    response.Extensions = GetBackend().GetExtensions(DesktopCleanerExtension.Images);
                     break;
 
                 default:
@@ -63,12 +63,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
             // Any unknown consolidation type stores nothing and reports Failed.
             switch (args.ConsolidationType)
             {
-                case DesktopCleanerConsolidationType.None:
-                    GetBackend().SetExtensions(DesktopCleanerExtension.None, args.Extensions);
+                case DesktopCleanerConsolidationType.Documents:
+                    GetBackend().SetExtensions(DesktopCleanerExtension.Documents, args.Extensions);
                     return new DefaultResponse { Response = EResponse.Success };
 
-                case DesktopCleanerConsolidationType.Cut:
-                    GetBackend().SetExtensions(DesktopCleanerExtension.Cut, args.Extensions);
+                case DesktopCleanerConsolidationType.Images:
+                    GetBackend().SetExtensions(DesktopCleanerExtension.Images, args.Extensions);
                     return new DefaultResponse { Response = EResponse.Success };
 
                 default:

@@ -10,8 +10,7 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// </summary>
         Documents = 1,
         Images    = 2,
-        // used by the host services (095), declared nowhere
-        Cut,
+        // used by the settings page (140) for a list of neither type, declared nowhere
         None
     }
 }

@@ -235,6 +235,20 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(3, total.TotalCleanerIssuesSolved);
         }
 
+        [Fact] // desktop cleaner settings: the image list the settings page saves is the one the host then loads
+        public void Desktop_cleaner_image_list_saved_through_the_host_loads_back()
+        {
+            var desktop = _container.Resolve<IDesktopCleanerServiceHost>();
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dalrotia\SystemSpeedup\ImageExtensions.ini");
+            try
+            {
+                var saved = desktop.SaveExtensions(new DesktopCleanerSaveExtensionsArgs { ConsolidationType = DesktopCleanerConsolidationType.Images, Extensions = new List<string> { ".png", ".heic" } });
+                Assert.Equal(EResponse.Ok, saved.Response);
+                Assert.Equal(new[] { ".png", ".heic" }, desktop.LoadExtensions(new DesktopCleanerLoadExtensionsArgs { ConsolidationType = DesktopCleanerConsolidationType.Images }).Extensions);
+            }
+            finally { File.Delete(file); }
+        }
+
         [Fact] // file shredder service: overwrites and deletes the files it is given, then reports what it deleted and the sizes and passes it ran
         public void File_shredder_service_shreds_a_temp_file()
         {

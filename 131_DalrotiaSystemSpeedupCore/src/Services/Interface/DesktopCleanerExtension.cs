@@ -7,9 +7,6 @@ namespace Dalrotia.SystemSpeedup.Core.Services.Interface
         /// Documents is 0 and Images is 1; keep the order in sync with the native side.
         /// </summary>
         Documents,
-        Images,
-        // used by the host services (095), declared nowhere
-        Cut,
-        None
+        Images
     }
 }
