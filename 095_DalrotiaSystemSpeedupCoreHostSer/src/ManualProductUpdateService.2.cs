@@ -70,7 +70,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             // Only one check or install runs at a time. A second request while one is pending is
             // refused with StatusError, not queued.
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 return new DefaultResponse
                 {
@@ -78,8 +78,9 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 };
             }
 
-            // The task is stored before the work starts. The work method clears it when done, and
-            // that is what releases the busy state.
+            // The work method clears the field when done, but a fast task can finish before this
+            // assignment and leave its finished task stored here; the busy tests therefore count a
+            // finished task as not busy.
             _commandTask = TaskFactory.Start(
                 "ManualProductUpdateCheckCommand", CheckWork);
             
@@ -97,7 +98,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// <returns>Returns with the response.</returns>
         public DefaultResponse Install()
         {
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 return new DefaultResponse
                 {
@@ -126,7 +127,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         {
             // While a command runs, the returned result is the previous command's outcome. It is
             // not the one in progress.
-            if (_commandTask != null)
+            if (_commandTask?.IsCompleted == false)
             {
                 return new ManualProductUpdateGetStatusResponse
                 {
