@@ -30,7 +30,10 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
 
             new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache),
                                "*", true, 2),
-            new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)  +
+            new JunkSearchRule((Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE")
+                               .StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache) + @"\", StringComparison.OrdinalIgnoreCase)
+                               ? string.Empty
+                               : Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)  +
                                @"\Microsoft\Windows\INetCache\IE",
                                "*", true, 2),
             //

@@ -21,7 +21,7 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
             new JunkSearchRule(@"" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Packages\*\AC\INetCookies", "*", true, 1),
             new JunkSearchRule(@"" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Packages\*\AC\INetHistory", "*", true, 1),
             new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache), "*", true, 2),
-            new JunkSearchRule(@"" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE", "*", true, 2),
+            new JunkSearchRule((Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE").StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache) + @"\", StringComparison.OrdinalIgnoreCase) ? string.Empty : @"" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE", "*", true, 2),
             new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.Cookies), "*.txt", false, 2),
             // Firefox
             new JunkSearchRule(@"" + Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Mozilla\Firefox\Profiles\*\cache2", "*", true, 3),

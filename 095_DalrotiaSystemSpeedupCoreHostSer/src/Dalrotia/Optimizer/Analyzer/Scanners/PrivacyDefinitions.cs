@@ -31,8 +31,12 @@ namespace Dalrotia.Optimizer.Analyzer.Scanners
                 "*", true, 1),
             new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache),
                 "*", true, 2),
+            // Empty (no folder) where the internet cache above already holds the IE folder.
             new JunkSearchRule(
-                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE",
+                (Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE")
+                    .StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.InternetCache) + @"\", StringComparison.OrdinalIgnoreCase)
+                    ? string.Empty
+                    : Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\Microsoft\Windows\INetCache\IE",
                 "*", true, 2),
             new JunkSearchRule(Environment.GetFolderPath(Environment.SpecialFolder.Cookies), "*.txt",
                 false, 2),
