@@ -113,7 +113,7 @@ namespace Dalrotia.OE.ServiceHost.SpotlightRollout
         public void NotifyDownloadCompleted(ServiceDeployMessage deployMessage, DownloadInfo downloadInfo, CompletedState completedState,
             Exception error)
         {
-            if (completedState != CompletedState.Success)
+            if (completedState != CompletedState.Successful)
                 NotifyInstallCompleted(deployMessage, DeploymentResult.DownloadError, 0, null);
         }
 
