@@ -48,7 +48,10 @@ namespace Dalrotia.OE.ServiceHost
             var executeInUserContextMessage = Message.CreateMessage<ExecuteInUserContextCommand>("SYSTRAY.EXECUTE_IN_USER_CONTEXT", new ExecuteInUserContextCommand(path, arguments));
             communicator.DispatchMessage("SYSTRAY.EXECUTE_IN_USER_CONTEXT", MessageSerializer.SerializeMessage(executeInUserContextMessage), SessionUtils.GetLoggedOnUserSid());
 
-            if (!waitHandle.WaitOne(TimeSpan.FromSeconds(10)))
+            bool replied = waitHandle.WaitOne(TimeSpan.FromSeconds(10));
+            communicator.UnregisterMessageHandler(commandHandler, commandString);
+
+            if (!replied)
             {
                 return null;
             }
