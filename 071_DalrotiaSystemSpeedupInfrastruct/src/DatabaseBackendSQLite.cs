@@ -267,8 +267,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                 {
                   foreach (var arg in args)
                   {
-                    // A failing row is skipped and the other rows still run, so the total counts
-                    // only the rows that succeeded.
+                    // A failing row ends the batch: its error goes on to the catch below, so the
+                    // transaction is disposed uncommitted (rolled back) and 0 is returned.
                     try
                     {
                       //update execute command parameters
@@ -279,6 +279,7 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                     }
                     catch (Exception)
                     {
+                      throw;
                     }
                   }
 

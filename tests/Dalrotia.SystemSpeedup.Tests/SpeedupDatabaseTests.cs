@@ -62,5 +62,20 @@ namespace Dalrotia.SystemSpeedup.Tests
                 db.Dispose();
             }
         }
+
+        // A bulk insert with a row that breaks a constraint (an Id already taken) keeps none of its rows and is reported
+        // as failed.
+        [Fact]
+        public void FailedWritesAreReportedAsFailed()
+        {
+            using (var container = new UnityContainer())
+            {
+                var db = Open(container);
+                var rows = new[] { "1", "2" }.Select(type => new Dictionary<string, string> { { "Id", "900" }, { "Type", type } }).ToList();
+                Assert.False(db.BulkInsert(UserBenefitsTable.Name, rows));
+                Assert.Empty(db.Select(UserBenefitsTable.Name, new Dictionary<string, string> { { "Id", "900" } }));
+                db.Dispose();
+            }
+        }
     }
 }

@@ -332,7 +332,9 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                                         }
                                         catch (Exception)
                                         {
-                                            // An error occured, do nothing with current record
+                                            // An error occured: the batch ends, the transaction is
+                                            // disposed uncommitted (rolled back) and 0 is returned
+                                            throw;
                                         }
                                     }
                                     // A failed commit throws and is caught below, so 0 is returned

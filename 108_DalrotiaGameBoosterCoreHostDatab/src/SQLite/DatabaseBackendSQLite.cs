@@ -265,10 +265,9 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                                 {
                                     foreach (List<string> currArguments in args)
                                     {
-                                        // A failing row is skipped and the rest still commit, so
-                                        // the result counts only rows that succeeded. For example,
-                                        // 3 rows with the second failing give 2 if each affects
-                                        // one row.
+                                        // A failing row ends the batch: its error goes on to the
+                                        // catch below, so the transaction is disposed uncommitted
+                                        // (rolled back) and 0 is returned.
                                         try
                                         {
                                             UpdatePreparedParameters(command, currArguments);
@@ -276,6 +275,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                                         }
                                         catch(Exception)
                                         {
+                                            throw;
                                         }
                                     }
 

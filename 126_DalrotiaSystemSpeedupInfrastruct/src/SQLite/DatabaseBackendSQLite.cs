@@ -374,14 +374,15 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                             {
                                 try
                                 {
-                                    // Per-row failures are skipped and the remaining rows are
-                                    // still committed; the result counts only rows that succeeded.
+                                    // A failing row ends the batch: its error goes on to the
+                                    // catch below, so the transaction is disposed uncommitted
+                                    // (rolled back) and 0 is returned.
                                     UpdatePreparedParameters(command, item);
                                     result += command.ExecuteNonQueryLocked();
                                 }
                                 catch (Exception)
                                 {
-                                    // ignored
+                                    throw;
                                 }
                             }
 
