@@ -283,8 +283,7 @@ namespace Dalrotia.Optimizer.Infrastructure.Database
 
             const string query = "CREATE TABLE {0} ({1})";
             var res = Db.Execute(string.Format(query, tableName, SQLHelper.CreateColumnsStatement(columns)), null);
-            // Execute returns 0 for DDL and also for errors, so this check is true even when the
-            // statement fails.
+            // Execute returns 0 for DDL and -1 for errors.
             return (res >= 0);
         }
 

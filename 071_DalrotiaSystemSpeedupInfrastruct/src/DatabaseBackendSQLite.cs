@@ -224,8 +224,8 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
             }
             catch(Exception ex)
             {
-              // Zero is returned on error as well as for statements that change no rows.
-              return 0;
+              // -1 is returned on error, so it is not taken for a statement that changes no rows.
+              return -1;
             }
           }
         }

@@ -97,13 +97,14 @@ namespace Dalrotia.GameBooster.Tests
             Assert.True(File.Exists(Path.Combine(_dir, "brain.sqlite")));
         }
 
-        [Fact] // a batch with a row that breaks a constraint (an Id already taken) stores none of its rows and reports failure
+        [Fact] // a batch with a row that breaks a constraint (an Id already taken) stores none of its rows and reports failure, as does a failed column add
         public void FailedDatabaseWritesAreReportedAsFailed()
         {
             var db = _host.Resolve<Core.Host.Database.IDatabaseService>();
             var rows = new[] { "a", "b" }.Select(name => new System.Collections.Generic.Dictionary<string, string> { { "Id", "900" }, { "ProcessName", name } }).ToList();
             Assert.False(db.BulkInsert("ProcessExclusions", rows));
             Assert.Empty(db.Select("ProcessExclusions", new System.Collections.Generic.Dictionary<string, string> { { "Id", "900" } }));
+            Assert.False(db.Alter("Games", new System.Collections.Generic.Dictionary<string, string> { { "Name", "NVARCHAR" } }));
         }
 
         [Fact] // a Steam game without Steam installed fails to start and the boost is restored at once

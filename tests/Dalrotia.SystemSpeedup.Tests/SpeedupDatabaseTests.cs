@@ -64,7 +64,7 @@ namespace Dalrotia.SystemSpeedup.Tests
         }
 
         // A bulk insert with a row that breaks a constraint (an Id already taken) keeps none of its rows and is reported
-        // as failed.
+        // as failed, and so is a column add that fails (the column is there).
         [Fact]
         public void FailedWritesAreReportedAsFailed()
         {
@@ -74,6 +74,7 @@ namespace Dalrotia.SystemSpeedup.Tests
                 var rows = new[] { "1", "2" }.Select(type => new Dictionary<string, string> { { "Id", "900" }, { "Type", type } }).ToList();
                 Assert.False(db.BulkInsert(UserBenefitsTable.Name, rows));
                 Assert.Empty(db.Select(UserBenefitsTable.Name, new Dictionary<string, string> { { "Id", "900" } }));
+                Assert.False(db.Alter(UserBenefitsTable.Name, new Dictionary<string, string> { { "Type", "INTEGER" } }));
                 db.Dispose();
             }
         }

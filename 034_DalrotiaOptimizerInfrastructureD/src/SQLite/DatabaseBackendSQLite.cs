@@ -272,14 +272,14 @@ namespace Dalrotia.Optimizer.Infrastructure.Database.SQLite
                     {
                         try
                         {
-                            // A failed statement returns 0, the same as a statement that changed
-                            // no rows.
+                            // A failed statement returns -1, so it is not taken for a statement
+                            // that changed no rows.
                             return command.ExecuteNonQueryLocked();
                         }
                         catch (Exception)
                         {
-                            // An error occured, return 0
-                            return 0;
+                            // An error occured, return -1
+                            return -1;
                         }
                     }
                 }

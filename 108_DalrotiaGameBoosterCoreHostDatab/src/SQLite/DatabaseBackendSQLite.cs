@@ -222,7 +222,7 @@ namespace Dalrotia.GameBooster.Core.Host.Database.SQLite
                         }
                         catch(Exception)
                         {
-                            return 0;
+                            return -1;
                         }
                     }
                 }

@@ -350,8 +350,9 @@ namespace Dalrotia.SystemSpeedup.Infrastructure.Database.SQLite
                         // ignored
                     }
 
-                    // 0 is returned both on failure and when no rows changed.
-                    return 0;
+                    // -1 is returned on failure, so it is not taken for a statement that changed
+                    // no rows.
+                    return -1;
                 }
             }
         }
