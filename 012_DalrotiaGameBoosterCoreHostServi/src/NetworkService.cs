@@ -54,9 +54,12 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 return response;
             }
 
-            // Saves the current TCP values and writes the faster ones before the state is marked
-            // as boosted.
-            improveRegistyEntries();
+            // Saves the current TCP values of each interface and writes the faster ones before the
+            // state is marked as boosted.
+            foreach (string name in interfaceNames())
+            {
+                improveRegistyEntries(name);
+            }
             _state.CurrentState = BoostableState.State.Boosted;
             response.Response = EResponse.Success;
             return response;
@@ -86,7 +89,10 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 return response;
             }
 
-            restoreRegistryEntries();
+            foreach (string name in interfaceNames())
+            {
+                restoreRegistryEntries(name);
+            }
 
             // DNS is reset only when changeDnsServer recorded a change, so adapters left alone are
             // not touched.
@@ -246,10 +252,11 @@ namespace Dalrotia.GameBooster.Core.Host.Services
         #endregion
 
         #region improveRegistyEntries
-        private void improveRegistyEntries()
+        private void improveRegistyEntries(string name)
         {
-            // Each original value is saved before anything is written, so restore can put it back.
-            object got = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TCPNoDelay");
+            // Each original value is saved, under keys named for the interface, before anything is
+            // written, so restore can put it back.
+            object got = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TCPNoDelay");
             if (got == null)
             {
                 // An absent TCPNoDelay is saved as 0, and restore writes that 0 back rather than
@@ -257,7 +264,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TCPNoDelay",
+                    Key = "TCPNoDelay" + name,
                     Value = 0.ToString()
                 });
             }
@@ -266,20 +273,20 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TCPNoDelay",
+                    Key = "TCPNoDelay" + name,
                     Value = got.ToString()
                 });
             }
 
             // The settings key is spelled TCPAckFrequency while the registry name is
             // TcpAckFrequency; restore reads the same settings key, so both must change together.
-            object got2 = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpAckFrequency");
+            object got2 = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpAckFrequency");
             if (got2 == null)
             {
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TCPAckFrequency",
+                    Key = "TCPAckFrequency" + name,
                     Value = 0.ToString()
                 });
             }
@@ -288,12 +295,12 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TCPAckFrequency",
+                    Key = "TCPAckFrequency" + name,
                     Value = got2.ToString()
                 });
             }
 
-            object got3 = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpDelAckTicks");
+            object got3 = RegistryHelper.Read(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpDelAckTicks");
             if (got3 == null)
             {
                 // An absent TcpDelAckTicks is saved as 2, which matches the default used in
@@ -301,7 +308,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TcpDelAckTicks",
+                    Key = "TcpDelAckTicks" + name,
                     Value = 2.ToString()
                 });
             }
@@ -310,7 +317,7 @@ namespace Dalrotia.GameBooster.Core.Host.Services
                 this.SettingsService.SetValue(new SettingsSetArgs()
                 {
                     Section = SettingsSections.BoostState,
-                    Key = "TcpDelAckTicks",
+                    Key = "TcpDelAckTicks" + name,
                     Value = got3.ToString()
                 });
             }
@@ -327,45 +334,59 @@ namespace Dalrotia.GameBooster.Core.Host.Services
             // Compares string forms, so a stored DWORD 1 reads as "1" and is not written again.
             if(got == null || got.ToString() != 1.ToString())
             {
-                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TCPNoDelay", 1);
+                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TCPNoDelay", 1);
             }
             if(got2 == null || got2.ToString() != 1.ToString())
             {
-                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpAckFrequency", 1);
+                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpAckFrequency", 1);
             }
             // TcpDelAckTicks goes to 0, unlike the other two values, which go to 1.
             if(got3 == null || got3.ToString() != 0.ToString())
             {
-                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpDelAckTicks", 0);
+                RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpDelAckTicks", 0);
             }
         }
         #endregion
 
         #region restoreRegistryEntries
-        private void restoreRegistryEntries()
+        private void restoreRegistryEntries(string name)
         {
-            // Int32.Parse throws on a stored value that is not an integer, and the values after it
-            // are then not restored.
-            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TCPNoDelay", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
+            // Int32.Parse throws on a stored value that is not an integer, and the values after it,
+            // on this interface and the next ones, are then not restored.
+            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TCPNoDelay", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
             {
                 Section = SettingsSections.BoostState,
-                Key = "TCPNoDelay",
+                Key = "TCPNoDelay" + name,
                 Default = "0"
             }).Value));
-            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpAckFrequency", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
+            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpAckFrequency", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
             {
                 Section = SettingsSections.BoostState,
-                Key = "TCPAckFrequency",
+                Key = "TCPAckFrequency" + name,
                 Default = "0"
             }).Value));
             // The default of 2 here must match the value saved for an absent entry in
             // improveRegistyEntries.
-            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces", "TcpDelAckTicks", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
+            RegistryHelper.Write(Registry.LocalMachine, @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces\" + name, "TcpDelAckTicks", Int32.Parse(this.SettingsService.GetValue(new SettingsGetArgs()
             {
                 Section = SettingsSections.BoostState,
-                Key = "TcpDelAckTicks",
+                Key = "TcpDelAckTicks" + name,
                 Default = "2"
             }).Value));
+        }
+        #endregion
+
+        #region interfaceNames
+        /// <summary>
+        /// The subkeys of the network interfaces: the TCP values take effect there, not on the
+        /// Interfaces key itself.
+        /// </summary>
+        private static string[] interfaceNames()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces"))
+            {
+                return key == null ? new string[0] : key.GetSubKeyNames();
+            }
         }
         #endregion
 

@@ -164,20 +164,30 @@ namespace Dalrotia.GameBooster.Tests
             Assert.NotEqual(-1, ProcessLauncher.RunAsDesktopUser("/bin/true", ""));
         }
 
-        [Fact] // the TCP settings are written for the boost and the saved values put back on restore
+        [Fact] // the TCP settings are written on each interface's key for the boost and each one's saved values put back on restore
         public void ImprovesAndRestoresPing()
         {
             const string tcp = @"SYSTEM\CurrentControlSet\Services\Tcpip\Parameters\Interfaces";
-            RegistryHelper.Write(Registry.LocalMachine, tcp, "TcpDelAckTicks", 2);
+            string first = tcp + @"\{" + Guid.NewGuid() + "}", second = tcp + @"\{" + Guid.NewGuid() + "}";
+            RegistryHelper.Write(Registry.LocalMachine, first, "TcpDelAckTicks", 3);
+            Registry.LocalMachine.CreateSubKey(second).Dispose();
             var network = _host.Resolve<INetworkService>();
+            try
+            {
+                network.ImprovePing();
+                Assert.Equal(1, RegistryHelper.Read(Registry.LocalMachine, second, "TCPNoDelay"));
+                Assert.Equal(0, RegistryHelper.Read(Registry.LocalMachine, first, "TcpDelAckTicks"));
 
-            network.ImprovePing();
-            Assert.Equal(1, RegistryHelper.Read(Registry.LocalMachine, tcp, "TCPNoDelay"));
-            Assert.Equal(0, RegistryHelper.Read(Registry.LocalMachine, tcp, "TcpDelAckTicks"));
-
-            network.RestorePingSettings();
-            Assert.Equal(2, RegistryHelper.Read(Registry.LocalMachine, tcp, "TcpDelAckTicks"));
-            Assert.False(_host.Resolve<ISettingsService>().IsSettingSet(SettingsSections.BoostState, "NetworkImproved", "0"));
+                network.RestorePingSettings();
+                Assert.Equal(3, RegistryHelper.Read(Registry.LocalMachine, first, "TcpDelAckTicks"));
+                Assert.Equal(2, RegistryHelper.Read(Registry.LocalMachine, second, "TcpDelAckTicks"));
+                Assert.False(_host.Resolve<ISettingsService>().IsSettingSet(SettingsSections.BoostState, "NetworkImproved", "0"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(first, false);
+                Registry.LocalMachine.DeleteSubKeyTree(second, false);
+            }
         }
 
         [Fact] // three reports a day, then the limit holds
