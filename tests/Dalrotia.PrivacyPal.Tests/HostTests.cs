@@ -244,6 +244,29 @@ namespace Dalrotia.PrivacyPal.Tests
             Assert.Equal(EResponse.Failed, WaitFor(service));
         }
 
+        // Archives encrypted one at a time (each with its own salt, one with a hint) decrypt together, and each keeps its own hint.
+        [Fact]
+        public void EncryptionServiceDecryptsSeveralArchivesTogether()
+        {
+            var output = Directory.CreateDirectory(Path.Combine(_dir, "out")).FullName;
+            var service = _container.Resolve<IEncryptionToolServiceHost>();
+            var archives = new List<string>();
+            foreach (var name in new[] { "a", "b" })
+            {
+                File.WriteAllText(Path.Combine(_dir, name + ".txt"), name);
+                service.EncryptItems(new EncryptionToolEncryptionArgs { InputItems = new List<string> { Path.Combine(_dir, name + ".txt") }, OutputFileName = name, OutputDestination = _dir, Password = "s3cret", Hint = name == "a" ? "pet name" : null, EncryptionType = EncryptionMethod.ZipCrypto });
+                Assert.Equal(EResponse.Finished, WaitFor(service));
+                archives.Add(Path.Combine(_dir, name + ".aef3"));
+            }
+
+            service.DecryptItems(new EncryptionToolDecryptionArgs { InputItems = archives, OutputDestination = output, Password = "s3cret" });
+            Assert.Equal(EResponse.Finished, WaitFor(service));
+
+            Assert.Equal("b", File.ReadAllText(Path.Combine(output, "b.txt")));
+            Assert.Equal("pet name", service.GetPasswordHint(new EncryptionToolHintArgs { InputItem = archives[0] }).Hint);
+            Assert.Equal("", service.GetPasswordHint(new EncryptionToolHintArgs { InputItem = archives[1] }).Hint);
+        }
+
         // Encrypting again under a name already taken (overwrite off, the default) keeps the earlier archive.
         [Fact]
         public void EncryptingUnderATakenNameKeepsTheEarlierArchive()

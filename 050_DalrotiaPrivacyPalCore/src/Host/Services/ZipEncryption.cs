@@ -298,62 +298,68 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
             public void DecompressFiles(string password)
             {
                 OnStarted();
-                FileStream fs = new FileStream(InputFiles[0], FileMode.Open);
-                fs.Seek(-32, SeekOrigin.End);
-                _salt = new byte[32];
-                fs.Read(_salt, 0, 32);
-                // Truncates the file on disk. If the method stops before the trailer is rewritten,
-                // the salt is lost from the file.
-                fs.SetLength(fs.Length - 32);
-
-                fs.Seek(-4, SeekOrigin.End);
-                byte[] check = new byte[4];
-                fs.Read(check, 0, 4);
-                // A file ending in the ASCII text "hint" carries a hint block. Its size sits
-                // between the last two colons of the final 10 bytes.
-                if (Encoding.ASCII.GetString(check) == "hint")
+                // Each archive carries its own salt and hint, so each one is read, stripped and put
+                // back in turn.
+                foreach (string file in InputFiles)
                 {
-                    check = new byte[10];
-                    fs.Seek(-10, SeekOrigin.End);
-                    fs.Read(check, 0, 10);
-                    string str = Encoding.ASCII.GetString(check);
-                    char[] splitCharacters = { ':' };
-                    string[] words = str.Split(splitCharacters);
-                    int size;
-                    try
+                    FileStream fs = new FileStream(file, FileMode.Open);
+                    fs.Seek(-32, SeekOrigin.End);
+                    _salt = new byte[32];
+                    fs.Read(_salt, 0, 32);
+                    // Truncates the file on disk. If the method stops before the trailer is rewritten,
+                    // the salt is lost from the file.
+                    fs.SetLength(fs.Length - 32);
+
+                    fs.Seek(-4, SeekOrigin.End);
+                    byte[] check = new byte[4];
+                    fs.Read(check, 0, 4);
+                    // A file ending in the ASCII text "hint" carries a hint block. Its size sits
+                    // between the last two colons of the final 10 bytes.
+                    if (Encoding.ASCII.GetString(check) == "hint")
                     {
-                        size = ParseHintSize(words, fs.Length);
+                        check = new byte[10];
+                        fs.Seek(-10, SeekOrigin.End);
+                        fs.Read(check, 0, 10);
+                        string str = Encoding.ASCII.GetString(check);
+                        char[] splitCharacters = { ':' };
+                        string[] words = str.Split(splitCharacters);
+                        int size;
+                        try
+                        {
+                            size = ParseHintSize(words, fs.Length);
+                        }
+                        catch
+                        {
+                            RestoreSaltAndClose(fs);
+                            throw;
+                        }
+
+                        check = new byte[size];
+                        fs.Seek(-size, SeekOrigin.End);
+                        fs.Read(check, 0, size);
+                        str = Encoding.ASCII.GetString(check);
+
+                        words = str.Split(splitCharacters);
+                        // The hint text is everything before the first colon, so a hint that contains
+                        // ':' is cut short.
+                        Hint = words[0];
+
+                        // The hint block is removed so that only the archive bytes remain for the
+                        // extractor.
+                        fs.SetLength(fs.Length - size);
                     }
-                    catch
+                    else
                     {
-                        RestoreSaltAndClose(fs);
-                        throw;
+                        Hint = string.Empty;
                     }
 
-                    check = new byte[size];
-                    fs.Seek(-size, SeekOrigin.End);
-                    fs.Read(check, 0, size);
-                    str = Encoding.ASCII.GetString(check);
+                    RetrieveHash(password, _salt);
+                    fs.Close();
 
-                    words = str.Split(splitCharacters);
-                    // The hint text is everything before the first colon, so a hint that contains
-                    // ':' is cut short.
-                    Hint = words[0];
-
-                    // The hint block is removed so that only the archive bytes remain for the
-                    // extractor.
-                    fs.SetLength(fs.Length - size);
-                }
-
-                RetrieveHash(password, _salt);
-                fs.Close();
-
-                foreach (string str in InputFiles)
-                {
                     try
                     {
                         SevenZipExtractor sze;
-                        fs = new FileStream(str, FileMode.Open);
+                        fs = new FileStream(file, FileMode.Open);
                         if (string.IsNullOrEmpty(password))
                         {
                             sze = new SevenZipExtractor(fs);
@@ -379,8 +385,8 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                         {
                             fs.Close();
                             // when we selected this option the zip files might be readonly and thus won't be deleted
-                            File.SetAttributes(str, FileAttributes.Normal);
-                            File.Delete(str);
+                            File.SetAttributes(file, FileAttributes.Normal);
+                            File.Delete(file);
                         }
 
                         fs.Close();
@@ -389,17 +395,17 @@ namespace Dalrotia.PrivacyPal.Core.Host.Services
                     {
                         Log.Error(LogModule.PrivacyPrivacy, "Data: " + ex.Data + " Message: " + ex.Message + " Source: " + ex.Source);
                     }
-                }
 
-                // Puts the hint and salt back on the first input so it can be opened again. The
-                // Hint used is the one just read from the file.
-                if (!DeleteSource || File.Exists(InputFiles[0]))
-                {
-                    fs.Close();
-                    fs = new FileStream(InputFiles[0], FileMode.Open);
-                    fs.Seek(0, SeekOrigin.End);
-                    AttachHintAndSaltToFile(fs);
-                    fs.Close();
+                    // Puts the hint and salt back on the archive so it can be opened again. The
+                    // Hint used is the one just read from the file.
+                    if (!DeleteSource || File.Exists(file))
+                    {
+                        fs.Close();
+                        fs = new FileStream(file, FileMode.Open);
+                        fs.Seek(0, SeekOrigin.End);
+                        AttachHintAndSaltToFile(fs);
+                        fs.Close();
+                    }
                 }
 
                 OnFinished();
