@@ -35,10 +35,10 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
         /// </summary>
         public NetworkTrafficResponse GetStatusNetworkTraffic()
         {
-            // While a collection is running this returns BUSY without any data. Before the first
-            // run completes, Traffic is null.
+            // While a collection is running this returns InProgress, the answer the client's poll
+            // waits on, without any data. Before the first run completes, Traffic is null.
             if (isBusy)
-                return new NetworkTrafficResponse() { Response = EResponse.BUSY };
+                return new NetworkTrafficResponse() { Response = EResponse.InProgress };
             return new NetworkTrafficResponse() { Response = EResponse.SUCCESS, Traffic = networkTraffic };
         }
 

@@ -188,6 +188,22 @@ namespace Dalrotia.Optimizer.Tests
             }
         }
 
+        // Network traffic (tools board): the client proxy (025) polls the status while it answers that the sampling runs,
+        // then hands the sampled traffic to the page.
+        [Fact]
+        public void Network_traffic_poll_waits_for_the_sample()
+        {
+            using (var container = HostContainer())
+            {
+                var traffic = container.Resolve<INetworkTrafficServiceHost>();
+                Assert.Equal(EResponse.Success, traffic.StartGetNetworkTraffic().Response);
+                var status = (NetworkTrafficResponse)new Dalrotia.Optimizer.Infrastructure.Communication.Pipes.ServiceCommunicationBase()
+                    .WaitForQueryResult(traffic.GetStatusNetworkTraffic, 100, 20000);
+                Assert.Equal(EResponse.Finished, status.Response);
+                Assert.NotNull(status.Traffic);
+            }
+        }
+
         [Fact]
         public void Defragmenter_statistics_list_the_last_run_per_drive()
         {

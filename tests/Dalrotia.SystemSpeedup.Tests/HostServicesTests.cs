@@ -401,15 +401,13 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Single(_container.Resolve<IRestoreServiceHost>().GetSnapshots(new RestoreGetSnapshotsArgs { RestoreType = RestoreType.registry }).Snapshots);
         }
 
-        [Fact] // network traffic: the host samples the adapters' byte counters over one second
+        [Fact] // network traffic: the host samples the adapters' byte counters over one second; the client proxy (127) polls
+               // the status as long as it answers InProgress
         public void Network_traffic_is_sampled_through_the_host_service()
         {
             var traffic = _container.Resolve<INetworkTrafficServiceHost>();
             Assert.Equal(EResponse.PROCESSED, traffic.StartGetNetworkTraffic().Response);
-            NetworkTrafficResponse status;
-            var until = DateTime.Now.AddSeconds(20);
-            while ((status = traffic.GetStatusNetworkTraffic()).Response == EResponse.BUSY && DateTime.Now < until)
-                Thread.Sleep(100);
+            var status = (NetworkTrafficResponse)Dalrotia.SystemSpeedup.Infrastructure.Communication.Pipes.PipeServiceHelper.WaitForQueryResult(traffic.GetStatusNetworkTraffic, 100, 20000);
             Assert.Equal(EResponse.SUCCESS, status.Response);
             Assert.NotNull(status.Traffic);
             Assert.True(status.Traffic.BytesReceived >= 0 && status.Traffic.BytesSend >= 0);

@@ -32,9 +32,9 @@ namespace Dalrotia.Optimizer.Core.Host.Services
 
     public NetworkTrafficResponse GetStatusNetworkTraffic()
     {
-      // While a collection runs, this reports Failed rather than Busy.
+      // While a collection runs, this reports InProgress, so the client's poll waits for the result.
       if(isBusy)
-        return new NetworkTrafficResponse { Response = EResponse.Failed };
+        return new NetworkTrafficResponse { Response = EResponse.InProgress };
 
       // Before the first collection finishes, Traffic is null.
       return new NetworkTrafficResponse { Response = EResponse.Finished, Traffic = networkTraffic };
