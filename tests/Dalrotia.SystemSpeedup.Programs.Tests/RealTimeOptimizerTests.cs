@@ -34,6 +34,43 @@ public class RealTimeOptimizerTests
         }
     }
 
+    // Each interval sets a core's load from that interval's context switches alone: half idle gives 50, no switch at all
+    // idle (0), switches with no idle slice busy (100).
+    [Fact]
+    public void Real_time_optimizer_cpu_load_follows_each_interval()
+    {
+        using (var rto = new UnityContainer())
+        {
+            rto.RegisterType<Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.ETW.IEventTracing, Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.ETW.EventTracing>(new ContainerControlledLifetimeManager());
+            rto.RegisterType<IKnowledgeBase, KnowledgeBase>(new ContainerControlledLifetimeManager());
+            rto.RegisterType<Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.SensorsInterfaces.ISensor, Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors.CpuSensor>("CpuSensor", new ContainerControlledLifetimeManager());
+            var sensor = rto.Resolve<Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.SensorsInterfaces.ISensor>("CpuSensor");
+            var type = sensor.GetType();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            var switchEvent = type.GetNestedType("ContextSwitchEvent", System.Reflection.BindingFlags.NonPublic);
+            var start = DateTime.Now;
+            Func<float> interval = () =>
+            {
+                type.GetMethod("TimerElapsed", flags).Invoke(sensor, null);
+                return rto.Resolve<IKnowledgeBase>().GetSysInfo().CpuUsageCurrentCores[0];
+            };
+            Action<int, int> cswitch = (pid, seconds) => // the ETW stand-in delivers none: added to core 0 as Kernel_CSwitch adds them
+            {
+                var evt = Activator.CreateInstance(switchEvent);
+                switchEvent.GetField("OPid").SetValue(evt, pid);
+                switchEvent.GetField("TimeStamp").SetValue(evt, start.AddSeconds(seconds));
+                ((System.Collections.IList)((Array)type.GetField("_CSwitchEventsToFill", flags).GetValue(sensor)).GetValue(0)).Add(evt);
+            };
+            cswitch(0, 100);
+            cswitch(42, 200);
+            Assert.InRange(interval(), 49f, 51f);
+            Assert.Equal(0f, interval());
+            cswitch(42, 300);
+            cswitch(43, 400);
+            Assert.Equal(100f, interval());
+        }
+    }
+
     // A database whose main file is gone after a save moved it to the backup is read from the backup.
     [Fact]
     public void Real_time_optimizer_reads_its_saved_knowledge_from_the_backup()

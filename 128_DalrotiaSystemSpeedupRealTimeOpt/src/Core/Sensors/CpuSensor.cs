@@ -184,7 +184,8 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
             }
 
             // Pid 0 is treated as idle time, so busy percentage is (1 - idle) * 100. For example,
-            // idle 0.3 gives 70. A core with no pid 0 entry keeps its previous value.
+            // idle 0.3 gives 70. A core with events but no pid 0 entry was busy throughout (100); a
+            // core with no events in the interval had no slice charged to a process, so it is idle (0).
             if (_cpuUsageByCoreAndProcess[core].ContainsKey(0))
             {
                 if ((_cpuUsageByCoreAndProcess[core][0] < 0) || (_cpuUsageByCoreAndProcess[core][0] > 100))
@@ -195,6 +196,8 @@ namespace Dalrotia.SystemSpeedup.RealTimeOptimizer.Core.Sensors
                 // Negative results from idle fractions above 1 are clamped to 0.
                 _currentCpuUsagePerCore[core] = Math.Max(0, (1 - _cpuUsageByCoreAndProcess[core][0]) * 100);
             }
+            else
+                _currentCpuUsagePerCore[core] = _cpuUsageByCoreAndProcess[core].Count > 0 ? 100 : 0;
         }
 
         /// <summary>
