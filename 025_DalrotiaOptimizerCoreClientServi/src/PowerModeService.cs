@@ -85,8 +85,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services
 
         public DefaultResponse SwitchCurrentMode(SwitchModeRequest request)
         {
-            // Polling is started whatever the host replied, so a rejected switch still gets a
-            // background task.
+            // A switch the host did not accept (refused or failed) ends at once with that answer.
             var response = SendRequest<DefaultResponse>(request, MethodInfo.GetCurrentMethod());
 
             {
@@ -95,7 +94,7 @@ namespace Dalrotia.Optimizer.Core.Client.Services
                 {
                     // Passes 500 as the interval argument and forwards every intermediate progress
                     // object to OnProgress.
-                    var queryResult = (SwitchServicesProgress)WaitForQueryResult(GetSwitchingProgress,
+                    var queryResult = response.Response != EResponse.Success ? response : WaitForQueryResult(GetSwitchingProgress,
                         500,
                         progress =>
                         {
@@ -105,11 +104,10 @@ namespace Dalrotia.Optimizer.Core.Client.Services
                             }
                         });
 
-                    // OnSwitchCurrentMode is raised only for Finished, so any other final state
-                    // ends the task silently.
-                    if (queryResult.Response == EResponse.Finished && OnSwitchCurrentMode != null)
+                    // OnSwitchCurrentMode gets Success for Finished; any other end (refused, failed) as NotDefined.
+                    if (OnSwitchCurrentMode != null)
                     {
-                        OnSwitchCurrentMode(NotificationResult.Success);
+                        OnSwitchCurrentMode(queryResult.Response == EResponse.Finished ? NotificationResult.Success : NotificationResult.NotDefined);
                     }
                 }, null);
             }

@@ -105,22 +105,19 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
         /// </summary>
         public DefaultResponse SwitchCurrentState(SwitchStateRequest request)
         {
-            // The poller starts even when the switch request fails.
+            // A switch the host did not initiate (refused or failed) ends at once with that answer.
             var reply = SendRequest<DefaultResponse>(request, MethodBase.GetCurrentMethod());
 
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
             {
                 // Polls switching progress every 500 units, passing each intermediate progress to
                 // OnProgress.
-                var result = (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
+                var result = reply.Response != EResponse.OPERATION_INITIATED ? reply : (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
                     progress => { OnProgress?.Invoke((SwitchServicesProgress) progress); }
                 );
 
-                // Only success is reported; other outcomes raise no OnSwitchCurrentState event.
-                if (result.Response == EResponse.Finished)
-                {
-                    OnSwitchCurrentState?.Invoke(NotificationResult.Success);
-                }
+                // Success is reported for Finished; any other end (refused, failed) as NotDefined.
+                OnSwitchCurrentState?.Invoke(result.Response == EResponse.Finished ? NotificationResult.Success : NotificationResult.NotDefined);
             });
             return reply;
         }
@@ -141,7 +138,7 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
         }
 
         /// <summary>
-        /// Switches to a power mode; progress polling as for SwitchCurrentState, OnSwitchCurrentMode on success.
+        /// Switches to a power mode; progress polling as for SwitchCurrentState, then OnSwitchCurrentMode with its end.
         /// </summary>
         public DefaultResponse SwitchCurrentMode(SwitchModeRequest request)
         {
@@ -149,14 +146,11 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
 
             TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
             {
-                var result = (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
+                var result = reply.Response != EResponse.OPERATION_INITIATED ? reply : (DefaultResponse)WaitForQueryResult(GetSwitchingProgress, 500,
                     progress => { OnProgress?.Invoke((SwitchServicesProgress) progress); }
                 );
 
-                if (result.Response == EResponse.Finished)
-                {
-                    OnSwitchCurrentMode?.Invoke(NotificationResult.Success);
-                }
+                OnSwitchCurrentMode?.Invoke(result.Response == EResponse.Finished ? NotificationResult.Success : NotificationResult.NotDefined);
             });
             return reply;
         }

@@ -78,15 +78,21 @@ namespace Dalrotia.Optimizer.UI.Tests
         }
 
         // Power modes: a paid switch applies the mode's service profile; here (no Windows services under Mono) the
-        // profile changer throws, and the switch ends, answering the failure the UI's poll stops on.
+        // profile changer throws, and the switch ends, answering the failure the UI's poll stops on; the proxy then
+        // tells the page that the switch ended, not done, so the page leaves its busy state.
         [Fact]
         public void FailedPowerSwitchEndsAsFailed()
         {
             var container = UiOverPaidHost(out _);
             var power = container.Resolve<IPowerModeServiceClient>();
+            var ended = new ManualResetEventSlim();
+            var result = NotificationResult.Success;
+            power.OnSwitchCurrentMode += r => { result = r; ended.Set(); };
             Assert.Equal(EResponse.Success, power.SwitchCurrentMode(new SwitchModeRequest(PowerMode.Turbo, null, false)).Response);
             Assert.True(SpinWait.SpinUntil(() => power.GetSwitchingProgress().Response != EResponse.InProgress, 20000));
             Assert.Equal(EResponse.Failed, power.GetSwitchingProgress().Response);
+            Assert.True(ended.Wait(10000));
+            Assert.NotEqual(NotificationResult.Success, result);
         }
     }
 }

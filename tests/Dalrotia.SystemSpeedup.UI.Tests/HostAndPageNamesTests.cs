@@ -70,6 +70,20 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.NotEqual(EResponse.Ok, list.Response);
         }
 
+        [Fact] // power modes (system tools board): a switch the host refuses still ends, reported as not done, so the page leaves its busy state
+        public void Power_mode_switch_ends_when_the_host_refuses_it()
+        {
+            _ui.RegisterType<IClientCommunicationService, Core.Client.Services.Services.ClientCommunicationService>();
+            _ui.RegisterInstance<IConnectionServiceClient>(new RefusingConnection());
+            var ended = new ManualResetEventSlim();
+            var result = NotificationResult.Success;
+            var power = _ui.Resolve<IPowerModeServiceClient>();
+            power.OnSwitchCurrentMode += r => { result = r; ended.Set(); };
+            power.SwitchCurrentMode(new SwitchModeRequest(PowerMode.Eco, null, false));
+            Assert.True(ended.Wait(10000));
+            Assert.NotEqual(NotificationResult.Success, result);
+        }
+
         [Fact] // large folder finder: deleting a folder removes a link inside it to a folder elsewhere, not the linked folder's files
         public void Large_folder_delete_keeps_the_files_a_link_inside_points_to()
         {
