@@ -65,8 +65,8 @@ namespace Dalrotia.SystemSpeedup.Core.Client.Services
             // query started.
             var reply = SendRequest<DefaultResponse>(MethodBase.GetCurrentMethod());
 
-            // Only NoError starts the poller; InProgress or any other response raises no event.
-            if (reply.Response == EResponse.NoError)
+            // Only a query the host initiated starts the poller; any other response raises no event.
+            if (reply.Response == EResponse.OPERATION_INITIATED)
             {
                 TaskFactory.Start(MethodBase.GetCurrentMethod().Name, delegate ()
                 {

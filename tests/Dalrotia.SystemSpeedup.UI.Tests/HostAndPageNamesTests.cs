@@ -84,6 +84,19 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             Assert.NotEqual(NotificationResult.Success, result);
         }
 
+        [Fact] // power modes (system tools board): the query the page starts with, which the host initiates, brings the host's scheme list
+        public void Power_scheme_query_brings_the_hosts_scheme_list()
+        {
+            _host.RegisterInstance<IPowerSchemeManagerBackend>(new PowerSchemes());
+            var answered = new ManualResetEventSlim();
+            List<Core.Services.PowerScheme> schemes = null;
+            var power = _ui.Resolve<IPowerModeServiceClient>();
+            power.OnQueryPowerSchemes += list => { schemes = list; answered.Set(); };
+            power.QuerySchemes();
+            Assert.True(answered.Wait(10000));
+            Assert.Equal("Balanced", schemes.Single().FriendlyName);
+        }
+
         [Fact] // large folder finder: deleting a folder removes a link inside it to a folder elsewhere, not the linked folder's files
         public void Large_folder_delete_keeps_the_files_a_link_inside_points_to()
         {
@@ -316,6 +329,18 @@ namespace Dalrotia.SystemSpeedup.UI.Tests
             public DefaultResponse Init() => new DefaultResponse();
             public DefaultResponse UpdateAmeStatus() => new DefaultResponse();
             public DefaultResponse ValidateLicense(ValidateLicenseArgs args) => new DefaultResponse();
+        }
+
+        /// <summary>Stands in for Windows' power schemes: the balanced one, active.</summary>
+        private class PowerSchemes : IPowerSchemeManagerBackend
+        {
+            private const string Balanced = "{381B4222-F694-41F0-9685-FF5BB260DF2E}";
+            private string _active = Balanced;
+            public string GetActiveScheme() => _active;
+            public string GetSchemeList() => "{\"SchemeList\":[{\"Guid\":\"" + Balanced + "\",\"FriendlyName\":\"Balanced\"}]}";
+            public void SetActiveScheme(string scheme) => _active = scheme;
+            public bool GetActiveOverlayScheme(out string scheme) { scheme = Guid.Empty.ToString("B"); return false; }
+            public bool SetActiveOverlayScheme(string scheme) => false;
         }
 
         /// <summary>Stands in for the product's updater program: 1 a new version, 0 none, else an error.</summary>
