@@ -510,11 +510,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 locked = BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs() { Location = BootStoreLocation.UserInterface }).Response == EResponse.Successful;
             }
 
-            // After a timeout nothing is written but the result stays true, so Restore does not
-            // fail because of the lock.
+            // After a timeout nothing is written and the result is false, so Restore keeps the
+            // snapshot for another try.
             if (!locked)
             {
                 Log.Warning(LogModule.HostServices, "Locking BootStore for deleting BootStoreItem timed out");
+                result = false;
             }
             else
             {

@@ -473,11 +473,12 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 lockResults = BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.Upper }).Response == EResponse.Ok;
             }
 
-            // On timeout nothing is written and no EndUpdate is called, yet the method still
-            // returns true.
+            // On timeout nothing is written and no EndUpdate is called; the method returns false,
+            // so Restore keeps the snapshot for another try.
             if (!lockResults)
             {
                 Log.Warning(LogModule.HostService, "Locking BootStore for deleting BootStoreItem timed out");
+                returnValue = false;
             }
             else
             {

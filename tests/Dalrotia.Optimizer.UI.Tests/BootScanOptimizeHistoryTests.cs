@@ -109,6 +109,35 @@ namespace Dalrotia.Optimizer.UI.Tests
             }
         }
 
+        // A restore whose boot store lock stays held by another update for the whole wait writes nothing back: it answers
+        // an error and keeps the snapshot, which restores once the lock is free.
+        [Fact]
+        public void BootRestoreKeepsTheSnapshotWhenTheStoreLockIsNotTaken()
+        {
+            var host = new HostLoopback().Host;
+            var restore = host.Resolve<IBootRestoreServiceHost>();
+            var store = ((Core.Host.Services.BootRestoreService)restore).BootStoreService;
+            var item = new BootStoreItem { Title = "Boot44a" + Guid.NewGuid().ToString("N"), TargetFile = "/bin/true", OriginalState = BootStoreItemState.Enabled };
+            item.Publisher = item.UserName = item.TargetIcon = item.TargetArgs = item.SystemEntry = item.SystemPath = item.SystemRestore = "";
+            store.AddItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Found, Item = item });
+            var found = new BootStoreGetClearItemsArgs { Location = BootStoreLocation.Found };
+            var id = store.GetItems(found).ItemIds.First(i => store.GetItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Found, ItemId = i }).Item.Title == item.Title);
+            var locked = new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized };
+            try
+            {
+                var snapshot = restore.NewSnapshot(new BootRestoreNewSnapshotArgs { SessionId = Session });
+                Assert.Equal(EResponse.Success, store.BeginUpdate(locked).Response);
+                Assert.Equal(EResponse.RESPONSE_ERROR, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
+                Assert.Contains(restore.GetSnapshots().Snapshots, s => s.Id == snapshot.Id);
+                store.EndUpdate(locked);
+                Assert.Equal(EResponse.OK, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
+            }
+            finally
+            {
+                store.DeleteItem(new BootStoreGetDeleteArgs { Location = BootStoreLocation.Found, ItemId = id });
+            }
+        }
+
         // The dashboard's history (its BootTimeService.GetHistory; the view model itself needs WPF's PresentationCore,
         // not under Mono) lists the stored boot times in seconds, newest first.
         [Fact]

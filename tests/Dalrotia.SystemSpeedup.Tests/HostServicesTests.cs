@@ -393,6 +393,24 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.Equal(EResponse.Success, ((Dalrotia.SystemSpeedup.Core.Host.Services.HostBootStoreService)store).BeginUpdate(upper).Response);
         }
 
+        [Fact] // startup restore: the store's lock stays held by another update for the whole wait; nothing is written back,
+               // so the restore answers an error and keeps the snapshot for another try
+        public void Boot_restore_keeps_the_snapshot_when_the_store_lock_is_not_taken()
+        {
+            new TableCreator(_container.Resolve<IDatabaseService>()).Setup(new BootRestoreSnapshotsTable());
+            var item = new BootStoreItem { Title = "SsTest", TargetFile = "/bin/true", OriginalState = BootStoreItemState.Enabled };
+            item.Publisher = item.UserName = item.TargetIcon = item.TargetArgs = item.SystemEntry = item.SystemPath = item.SystemRestore = item.Description = "";
+            var restore = (Dalrotia.SystemSpeedup.Core.Host.Services.BootRestoreService)_container.Resolve<IBootRestoreServiceHost>();
+            restore.BootStoreService.AddItem(new BootStoreAddUpdateArgs { Location = BootStoreLocation.Found, Item = item });
+            var snapshot = restore.NewSnapshot(new BootRestoreNewSnapshotArgs { SessionId = System.Diagnostics.Process.GetCurrentProcess().SessionId });
+            var upper = new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.Upper };
+            Assert.Equal(EResponse.Success, restore.BootStoreService.BeginUpdate(upper).Response);
+
+            Assert.Equal(EResponse.RetryableError, restore.Restore(new BootRestoreSnapshotArgs { SnapshotId = snapshot.Id }).Response);
+            Assert.Equal(snapshot.Id, Assert.Single(restore.GetSnapshots().Snapshots).Id);
+            restore.BootStoreService.EndUpdate(upper);
+        }
+
         [Fact] // registry cleaner: a clean of checked results makes its restore snapshot under the type the undo reads
         public void Clean_snapshot_is_one_the_restore_reads()
         {

@@ -507,8 +507,8 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          bool success = true;
          int timeout = 1000;
          // Retries BeginUpdate every 50 ms for about 1000 ms, which is 20 more tries after the
-         // first. If the lock never succeeds, nothing is deleted and EndUpdate is not called, but
-         // success stays true.
+         // first. If the lock never succeeds, nothing is deleted, EndUpdate is not called and
+         // success is false.
          bool locked = this.BootStoreService.BeginUpdate(new BootStoreBeginEndUpdateArgs { Location = BootStoreLocation.SystemOptimized }).Response == EResponse.OK;
 
          while (!locked && timeout > 0)
@@ -521,6 +521,7 @@ namespace Dalrotia.Optimizer.Core.Host.Services
          if (!locked)
          {
             Log.Warning(LogModule.CoreHost, "Locking BootStore for deleting BootStoreItem timed out");
+            success = false;
          }
          else
          {
