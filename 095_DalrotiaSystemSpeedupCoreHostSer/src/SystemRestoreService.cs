@@ -71,7 +71,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
 
         public SystemRestoreResponse StartCreate(SystemRestoreStartCreateArgs args)
         {
-            // Starting work reports Busy with error code 1; Success with code 0 means nothing was
+            // Starting work reports Busy with error code 1; Failed with code 0 means nothing was
             // started because work is already running. Callers poll GetCreateStatus for the
             // outcome.
             if (!ProcessingIsBusy() && _processingStatus == SystemRestoreCreateStatus.Ready)
@@ -101,7 +101,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 return new SystemRestoreResponse() { Result = SystemRestoreResult.Busy, ErrorCode = 1 };
             }
 
-            return new SystemRestoreResponse() { Result = SystemRestoreResult.Success, ErrorCode = 0 };
+            return new SystemRestoreResponse() { Result = SystemRestoreResult.Failed, ErrorCode = 0 };
         }
 
         public SystemRestoreResponse FinishCreate()
@@ -128,7 +128,7 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                 return new SystemRestoreResponse() { Result = SystemRestoreResult.Busy, ErrorCode = 1 };
             }
 
-            return new SystemRestoreResponse() { Result = SystemRestoreResult.Success, ErrorCode = 0 };
+            return new SystemRestoreResponse() { Result = SystemRestoreResult.Failed, ErrorCode = 0 };
         }
 
         public SystemRestoreCreateStatusResponse GetCreateStatus()

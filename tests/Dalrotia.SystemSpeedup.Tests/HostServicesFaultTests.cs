@@ -73,5 +73,29 @@ namespace Dalrotia.SystemSpeedup.Tests
             Thread.Sleep(200); // the clean's task clears itself right after its last progress
             Assert.Equal(EResponse.Ok, finder.StartScan(scan).Response);
         }
+
+        private class HeldRestoreBackend : ISystemRestoreBackend
+        {
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+            public int StartCreate(string name) { Release.Wait(5000); return 0; }
+            public int FinishCreate() => 0;
+            public List<SystemRestorePoint> GetRestorePoints() => new List<SystemRestorePoint>();
+            public bool Restore(int sequenceNumber) => false;
+            public bool Remove(int sequenceNumber) => false;
+        }
+
+        [Fact] // restore point: a start or finish asked for while a start still runs is refused, and its answer says so
+        public void Restore_point_request_during_another_is_refused()
+        {
+            var backend = new HeldRestoreBackend();
+            _container.RegisterInstance<ISystemRestoreBackend>(backend);
+            var restore = _container.Resolve<ISystemRestoreServiceHost>();
+            Assert.Equal(SystemRestoreResult.Busy, restore.StartCreate(new SystemRestoreStartCreateArgs { Name = "first" }).Result);
+
+            Assert.Equal(SystemRestoreResult.Failed, restore.StartCreate(new SystemRestoreStartCreateArgs { Name = "second" }).Result);
+            Assert.Equal(SystemRestoreResult.Failed, restore.FinishCreate().Result);
+            backend.Release.Set();
+            Assert.True(SpinWait.SpinUntil(() => restore.GetCreateStatus().Status == SystemRestoreCreateStatus.Done, 3000));
+        }
     }
 }
