@@ -30,5 +30,22 @@ namespace Dalrotia.SystemSpeedup.Tests
             Assert.True(new RegistryScanner().CalculateJunk(ref issues));
             Assert.Equal(2u, RegistryDefinitions.Rules.Single(rule => rule.Index == 111).MatchCount);
         }
+
+        // The device-event analyzer's junk rules (062): a folder not found, as ProgramFiles(x86) on 32-bit Windows (unset
+        // here, as is windir), leaves its rule an empty path, not the rule's own part under the drive root.
+        [Fact]
+        public void Junk_rules_of_a_folder_not_found_point_under_no_drive_root()
+        {
+            Environment.SetEnvironmentVariable("appdata", _dir); // set on every Windows account
+            try
+            {
+                Assert.Null(Environment.GetEnvironmentVariable("ProgramFiles(x86)"));
+                // read in a lambda: Mono may build the rules when the code that reads them is compiled, before appdata is set
+                var paths = new Func<System.Collections.Generic.List<string>>(() => Dalrotia.SystemSpeedup.Analyzer.JunkDefinitions.Rules.SelectMany(rule => rule.Paths).ToList())();
+                Assert.DoesNotContain(paths, path => path.StartsWith(@"\"));
+                Assert.Contains("", paths);
+            }
+            finally { Environment.SetEnvironmentVariable("appdata", null); }
+        }
     }
 }

@@ -38,7 +38,8 @@ namespace Dalrotia.Optimizer.Analyzer
             // SHGetFolderPath expects; a smaller buffer could be overrun by the native call.
             var buf = new StringBuilder(260);
             // The return code is ignored, so on failure the buffer stays empty and an empty string
-            // is returned. Rules built from it then start at a relative path such as "\Temp".
+            // is returned. Rules built from it then start at a relative path such as "\Temp", which
+            // JunkSearchRule drops.
             SHGetFolderPath(IntPtr.Zero, (int)value, IntPtr.Zero, 0, buf);
             // The path comes back without a trailing backslash, which is why every rule appends a
             // suffix that starts with "\".
@@ -136,7 +137,7 @@ namespace Dalrotia.Optimizer.Analyzer
 
             /// <summary>
             /// On a 32-bit system this identifier may return an empty path, in which case the rules
-            /// built on it point at a relative folder.
+            /// built on it are left without a folder.
             /// </summary>
             ProgramFilesX86 = 42
         }

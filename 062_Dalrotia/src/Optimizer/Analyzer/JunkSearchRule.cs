@@ -128,8 +128,10 @@ namespace Dalrotia.Optimizer.Analyzer
 		// ReSharper disable once SuggestBaseTypeForParameter
 		internal JunkSearchRule(string path, string pattern, bool recursive, uint groupIndex = 0, bool safe = false)
 		{
-			// Null is turned into empty so the string calls below cannot throw.
-			if (string.IsNullOrEmpty(path))
+			// Null is turned into empty so the string calls below cannot throw. So is a path that
+			// is not a full one: a folder lookup that failed leaves the rule's own part alone
+			// ("\Google\Update\Offline", "VMMLogs"), a folder under the drive root or the current one.
+			if (!System.IO.Path.IsPathRooted(path) || path.StartsWith(@"\") && !path.StartsWith(@"\\"))
 			{
 				path = string.Empty;
 			}

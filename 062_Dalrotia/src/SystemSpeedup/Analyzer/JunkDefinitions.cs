@@ -73,6 +73,13 @@ namespace Dalrotia.SystemSpeedup.Analyzer
             internal SearchRule(string path, string pattern, bool recursive)
             {
                 Paths = new List<string>();
+                // A folder not found (ProgramFiles(x86) is unset on 32-bit Windows) leaves the
+                // rule's own part alone, "\Google\Update\Offline": a folder under the drive root,
+                // not the rule's. Such a rule keeps an empty path.
+                if (!Path.IsPathRooted(path) || path.StartsWith(@"\") && !path.StartsWith(@"\\"))
+                {
+                    path = string.Empty;
+                }
                 // The prefix test ignores case, while the Replace below is an ordinal,
                 // case-sensitive match on the profile path.
                 if (path.StartsWith(_localAppDataDir, StringComparison.InvariantCultureIgnoreCase) || path.StartsWith(_appDataDir, StringComparison.InvariantCultureIgnoreCase))

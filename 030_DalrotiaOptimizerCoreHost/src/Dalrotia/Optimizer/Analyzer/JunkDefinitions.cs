@@ -286,11 +286,13 @@ namespace Dalrotia.Optimizer.Analyzer
 
         /// <summary>
         /// Empty or null path and pattern become string.Empty, so the StartsWith and Replace calls
-        /// below never see null.
+        /// below never see null. So does a path that is not a full one: a folder lookup that failed
+        /// (ProgramFilesX86 on 32-bit Windows) leaves the rule's own part alone
+        /// ("\Google\Update\Offline"), a folder under the drive root.
         /// </summary>
         internal JunkSearchRule(string path, string pattern, bool recursive, uint groupIndex = 0, bool safe = false)
         {
-            if (string.IsNullOrEmpty(path))
+            if (!System.IO.Path.IsPathRooted(path) || path.StartsWith(@"\") && !path.StartsWith(@"\\"))
                 path = string.Empty;
 
             if (string.IsNullOrEmpty(pattern))
