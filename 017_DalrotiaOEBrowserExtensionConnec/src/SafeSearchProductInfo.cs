@@ -50,8 +50,8 @@ namespace Dalrotia.OE.BrowserExtensionConnector
         public bool IsInstalled(Browser browser)
         {
             // Browsers other than Chrome and Firefox always return false.
-            if (browser == Browser.GOOGLECHROME) return chromeProductInfo.ExtensionIsInstalled(ChromeSafeSearchIds);
-            return browser == Browser.MOZILLAFIREFOX && firefoxProductInfo.ExtensionIsInstalled(FirefoxSafeSearchId);
+            if (browser == Browser.GOOGLECHROME) return chromeProductInfo.ExtensionIsInstalled(ChromeSafeSearchIds) == ExtensionInstallState.Installed;
+            return browser == Browser.MOZILLAFIREFOX && firefoxProductInfo.ExtensionIsInstalled(FirefoxSafeSearchId) == ExtensionInstallState.Installed;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace Dalrotia.OE.BrowserExtensionConnector
         /// </summary>
         public bool IsInstalled()
         {
-            return chromeProductInfo.ExtensionIsInstalled(ChromeSafeSearchIds) || firefoxProductInfo.ExtensionIsInstalled(FirefoxSafeSearchId);
+            return chromeProductInfo.ExtensionIsInstalled(ChromeSafeSearchIds) == ExtensionInstallState.Installed || firefoxProductInfo.ExtensionIsInstalled(FirefoxSafeSearchId) == ExtensionInstallState.Installed;
         }
     }
 }
