@@ -84,10 +84,29 @@ namespace Dalrotia.Spotlight.Tests
             Assert.EndsWith("/ENVIRONMENT=ACC", acc.InstallInfo.Arguments);
             Assert.DoesNotContain("/ENVIRONMENT", prod.InstallInfo.Arguments);
 
-            // The filters drop the antivirus (this bundle's decision), the SDK and the browser offer nobody accepted.
-            Assert.Equal(new[] { "passwordmanager.chrome", "safeshopping.chrome", "connect", "dotnet", "passwordmanager.edge", "safeshopping.edge",
+            // The plain bundle installs the antivirus by default; the filters drop the SDK (its precondition fails here) and the browser offer nobody accepted.
+            Assert.Equal(new[] { "antivirus", "passwordmanager.chrome", "safeshopping.chrome", "connect", "dotnet", "passwordmanager.edge", "safeshopping.edge",
                 "fallbackupdater", "homeguard", "optimizer-host", "vpn", "updater", "speedup", "spotlight", "webview2" },
                 Start("Silent=true").Resolve<IDeploymentInfoCreator>().CreateDeploymentInfo().PackageInfos.Select(p => p.PackageId));
+        }
+
+        [Fact]
+        public void AntivirusOfferAcceptedInABundleWithoutItAllowsTheAntivirus()
+        {
+            // The offer page stores the choice (Mono's registry here); the antivirus and SDK package filters ask IsAllowed.
+            var decision = Start("Silent=true", "OriginalFileName=setup_en_trvpn_123-456-s1-2_tok_beta-exp7-grpa.exe").Resolve<IAntivirusInstallDecision>();
+            try
+            {
+                Assert.True(decision.IsRequired);
+                decision.Set(AntivirusInstallBehavior.Install);
+                Assert.True(decision.IsAllowed);
+                decision.Set(AntivirusInstallBehavior.Skip);
+                Assert.False(decision.IsAllowed);
+            }
+            finally
+            {
+                Start().Resolve<IBootstrapperRegistry>().Delete("InstallAntivirus");
+            }
         }
 
         [Fact]

@@ -8,7 +8,6 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// Auto leaves the decision to the bootstrapper instead of the command line.
         /// </summary>
         Auto,
-        Ignore,
         /// <summary>The user went on from the welcome page; the antivirus offer page decides.</summary>
         Proceed
     }

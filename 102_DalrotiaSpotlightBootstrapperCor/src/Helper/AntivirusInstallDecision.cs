@@ -54,13 +54,13 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         }
 
         /// <summary>
-        /// Order matters: Ignore or existing protection allows first, then Skip or a no-AV bundle
+        /// Order matters: Install or existing protection allows first, then Skip or a no-AV bundle
         /// denies, and only Auto allows, and only when no third-party antivirus is found.
         /// </summary>
         private bool IsAntivirusInstallationAllowed()
         {
             var installBehavior = GetAntivirusInstallBehavior();
-            if (installBehavior == AntivirusInstallBehavior.Ignore || IsAntivirusProtectionAlreadyInstalled())
+            if (installBehavior == AntivirusInstallBehavior.Install || IsAntivirusProtectionAlreadyInstalled())
             {
                 return true;
             }
