@@ -7,8 +7,6 @@ namespace Dalrotia.Spotlight.Bootstrapper.Core.Helper
         /// <summary>
         /// Auto leaves the decision to the bootstrapper instead of the command line.
         /// </summary>
-        Auto,
-        /// <summary>The user went on from the welcome page; the antivirus offer page decides.</summary>
-        Proceed
+        Auto
     }
 }

@@ -95,9 +95,9 @@ namespace Dalrotia.Spotlight.Bootstrapper.ViewModels.Installation
                 _eventTracker.AllowTracking();
                 _logger.Info("User started the installation");
                 _eventTracker.ButtonClick("Install");
-                // Proceed is set before branching, so the offer screens and the flow start from
+                // Auto is set before branching, so the offer screens and the flow start from
                 // this decision.
-                _antivirusInstallDecision.Set(AntivirusInstallBehavior.Proceed);
+                _antivirusInstallDecision.Set(AntivirusInstallBehavior.Auto);
                
                 // The secure-browser offer takes precedence over the antivirus offer. Only one of
                 // them is shown from here.
