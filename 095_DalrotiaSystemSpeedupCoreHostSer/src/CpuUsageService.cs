@@ -115,12 +115,15 @@ namespace Dalrotia.SystemSpeedup.Core.Host.Services
                     o.InvokeMethod("GetOwnerSid", argList);
                 }
 
-                // A process owned by another account is left running, yet the call still reports
-                // Success.
+                // A process owned by another account is left running, and the call reports Failed.
                 if (currentUser.User.ToString() == argList[0])
                 {
                     Process process = Process.GetProcessById(args.ProcessId);
                     CloseRunningProcess(process);
+                }
+                else
+                {
+                    return new DefaultResponse { Response = EResponse.Failed };
                 }
             }
             catch (Exception e)
