@@ -14,6 +14,10 @@ using Xunit;
 
 namespace Dalrotia.Spotlight.Tests
 {
+    // A log file is named by its second and opened exclusively, so no other test may open one in the same second.
+    [CollectionDefinition("log files", DisableParallelization = true)] public class LogFilesCollection { }
+
+    [Collection("log files")]
     public class ExportsTests
     {
         // The container set up as DiContainer.Initialize does it, over the built Spotlight assemblies.
@@ -95,6 +99,8 @@ namespace Dalrotia.Spotlight.Tests
         private static void WriteWithBothLoggers()
         {
             var marker = (string)AppDomain.CurrentDomain.GetData("marker");
+            var second = DateTime.Now.Second;
+            while (DateTime.Now.Second == second) System.Threading.Thread.Sleep(10);
             var logger = CreateContainer().Resolve<ILogger<ExportsTests>>();
             while (DateTime.Now.Millisecond > 500) System.Threading.Thread.Sleep(10);
             logger.Info("container " + marker);
